@@ -1,0 +1,35 @@
+using System;
+using Microsoft.FSharp.Core;
+using Model = Da.DatasetManagement.OpenProjectModel;
+
+namespace Da;
+
+public static partial class DatasetManagement {
+    public static void saveDatasetIfNeeded(Model newModel) {
+        // With no dataset open, duo is None, which is null here, so nothing is saved.
+        if (newModel.duo is not FSharpOption<int> duo) return;
+        var id = duo.Value;
+        var dataset = newModel.dun[id];
+        saveDatasetDebouncer.TryExecute(async ct => {
+          await saveDataset(newModel, dataset);
+          return null;
+        }, dataset.dtp);
+    }
+
+    /// <summary>
+    /// Any tag not listed, including newly added message cases, reports not busy.
+    /// </summary>
+    public static bool isBusyMsg(Msg msg) {
+      switch (msg.Tag) {
+        case 12:
+        case 13:
+        case 16:
+        case 21:
+        case 22:
+        case 23:
+        case 27:
+          return true;
+        default: return false;
+      }
+    }
+}

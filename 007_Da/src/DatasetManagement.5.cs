@@ -1,0 +1,895 @@
+using Da.Shared;
+using Microsoft.Collections.Extensions;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace Da
+{
+    public static partial class DatasetManagement
+    {
+        /// <summary>
+        /// Orders NodeStats by dtk, dtl, dtm, dtn, then dto by ordinal comparison; dqk must keep
+        /// the same field order. Each (x &gt; y) - (x &lt; y) yields only -1, 0 or 1 and cannot
+        /// overflow the way a subtraction could. Example: dtk 5 against 3 gives 1.
+        /// </summary>
+        internal static int dqj(
+    NodeStats @this,
+    NodeStats obj,
+    Microsoft.FSharp.Core.Unit unitVar) {
+            int a;
+            var arg0 = @this.dtk;
+            var arg1 = obj.dtk;
+            a = ((arg0 > arg1) ? 1 : 0) - ((arg0 < arg1) ? 1 : 0);
+            int b;
+            if (a < 0)
+            {
+                return a;
+            }
+            else
+            {
+                if (a > 0)
+                {
+                    return a;
+                }
+                else
+                {
+                    var arg0_1 = @this.dtl;
+                    var arg1_1 = obj.dtl;
+                    b = ((arg0_1 > arg1_1) ? 1 : 0) - ((arg0_1 < arg1_1) ? 1 : 0);
+                    if (b < 0)
+                    {
+                        return b;
+                    }
+                    else
+                    {
+                        if (b > 0)
+                        {
+                            return b;
+                        }
+                        else
+                        {
+                            int a_1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, @this.dtm, obj.dtm);
+                            if (a_1 < 0)
+                            {
+                                return a_1;
+                            }
+                            else
+                            {
+                                if (a_1 > 0)
+                                {
+                                    return a_1;
+                                }
+                                else
+                                {
+                                    int a_2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, @this.dtn, obj.dtn);
+                                    if (a_2 < 0)
+                                    {
+                                        return a_2;
+                                    }
+                                    else
+                                    {
+                                        if (a_2 > 0)
+                                        {
+                                            return a_2;
+                                        }
+                                        else
+                                        {
+                                            return string.CompareOrdinal(@this.dto, obj.dto);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Uses the same field order as dqj, but compares the sets with the comparer passed in
+        /// rather than the generic comparer.
+        /// </summary>
+        internal static int dqk(System.Collections.IComparer comp, NodeStats @this, NodeStats objTemp, global::Microsoft.FSharp.Core.Unit unitVar) {
+            int a = ((@this.dtk > objTemp.dtk) ? 1 : 0) - ((@this.dtk < objTemp.dtk) ? 1 : 0);
+            if (a != 0)
+            {
+                return a;
+            }
+
+            int b = ((@this.dtl > objTemp.dtl) ? 1 : 0) - ((@this.dtl < objTemp.dtl) ? 1 : 0);
+            if (b != 0)
+            {
+                return b;
+            }
+
+            int c = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(comp, @this.dtm, objTemp.dtm);
+            if (c != 0)
+            {
+                return c;
+            }
+
+            int d = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(comp, @this.dtn, objTemp.dtn);
+            if (d != 0)
+            {
+                return d;
+            }
+
+            return string.CompareOrdinal(@this.dto, objTemp.dto);
+        }
+
+        /// <summary>
+        /// Orders StoredDataset by dts, then dtt ordinally, then dtu and dtv, and leaves ties on
+        /// these to dql.
+        /// </summary>
+        internal static int dqm(
+    StoredDataset @this,
+    StoredDataset obj,
+    Microsoft.FSharp.Core.Unit unitVar) {
+            int a;
+            var arg0 = @this.dts;
+            var arg1 = obj.dts;
+            a = ((arg0 > arg1) ? 1 : 0) - ((arg0 < arg1) ? 1 : 0);
+            int b;
+            if (a < 0)
+            {
+                return a;
+            }
+            else
+            {
+                if (a > 0)
+                {
+                    return a;
+                }
+                else
+                {
+                    b = string.CompareOrdinal(@this.dtt, obj.dtt);
+                    if (b < 0)
+                    {
+                        return b;
+                    }
+                    else
+                    {
+                        if (b > 0)
+                        {
+                            return b;
+                        }
+                        else
+                        {
+                            int a_1 = System.DateTime.Compare(@this.dtu, obj.dtu);
+                            if (a_1 < 0)
+                            {
+                                return a_1;
+                            }
+                            else
+                            {
+                                if (a_1 > 0)
+                                {
+                                    return a_1;
+                                }
+                                else
+                                {
+                                    int a_2 = System.DateTime.Compare(@this.dtv, obj.dtv);
+                                    if (a_2 < 0)
+                                    {
+                                        return a_2;
+                                    }
+                                    else
+                                    {
+                                        if (a_2 > 0)
+                                        {
+                                            return a_2;
+                                        }
+                                        else
+                                        {
+                                            return DatasetManagement.dql(@this, obj, null);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A positive n is returned without comparing. Otherwise this uses the same order as dqm,
+        /// with ties going to dqn.
+        /// </summary>
+        internal static int dqo(
+    StoredDataset @this,
+    StoredDataset objTemp,
+    int n,
+    global::Microsoft.FSharp.Core.Unit unitVar) {
+            if (n > 0)
+            {
+                return n;
+            }
+            else
+            {
+                int a;
+                var arg0 = @this.dts;
+                var arg1 = objTemp.dts;
+                a = ((arg0 > arg1) ? 1 : 0) - ((arg0 < arg1) ? 1 : 0);
+                int b;
+                if (a < 0)
+                {
+                    return a;
+                }
+                else
+                {
+                    if (a > 0)
+                    {
+                        return a;
+                    }
+                    else
+                    {
+                        b = string.CompareOrdinal(@this.dtt, objTemp.dtt);
+                        if (b < 0)
+                        {
+                            return b;
+                        }
+                        else
+                        {
+                            if (b > 0)
+                            {
+                                return b;
+                            }
+                            else
+                            {
+                                int a_1 = System.DateTime.Compare(@this.dtu, objTemp.dtu);
+                                if (a_1 < 0)
+                                {
+                                    return a_1;
+                                }
+                                else
+                                {
+                                    if (a_1 > 0)
+                                    {
+                                        return a_1;
+                                    }
+                                    else
+                                    {
+                                        int a_2 = System.DateTime.Compare(@this.dtv, objTemp.dtv);
+                                        if (a_2 < 0)
+                                        {
+                                            return a_2;
+                                        }
+                                        else
+                                        {
+                                            if (a_2 > 0)
+                                            {
+                                                return a_2;
+                                            }
+                                            else
+                                            {
+                                                return DatasetManagement.dqn(@this, objTemp, null);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Combines the fields from dtx back to dtp. Each step shifts the running value before
+        /// mixing, so field order changes the result. Arithmetic wraps on overflow in the default
+        /// unchecked context, and null strings hash as 0. Fields that dqr treats as equal must hash
+        /// equally here.
+        /// </summary>
+        internal static int dqp(global::System.Collections.IEqualityComparer comp, StoredDataset @this, global::Microsoft.FSharp.Core.Unit unitVar) {
+            int num = 0;
+            num = -1640531527 + (hashIntTriple(@this.dtx) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (hashIntTriple(@this.dtw) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.DateTime>(comp, @this.dtv) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.DateTime>(comp, @this.dtu) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((@this.dtt != null ? @this.dtt.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((int)@this.dts + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((@this.dtr != null ? @this.dtr.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((int)@this.dtq + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.Guid>(comp, @this.dtp) + ((num << 6) + (num >> 2)));
+            return num;
+        }
+
+        /// <summary>
+        /// A null triple throws. Example: for (1, 2, 3), h = 33 ^ 2 = 35, then 35 * 33 = 1155, and
+        /// 1155 ^ 3 = 1152.
+        /// </summary>
+        private static int hashIntTriple(Tuple<int, int, int> triple)
+        {
+            int h = ((triple.Item1 << 5) + triple.Item1) ^ triple.Item2;
+            return ((h << 5) + h) ^ triple.Item3;
+        }
+
+        /// <summary>
+        /// Returns false for a null obj. dtx is compared only after every other field matches.
+        /// </summary>
+        internal static bool dqr(StoredDataset @this, StoredDataset obj, Unit unitVar)
+        {
+            bool result;
+            if (obj != null && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Guid>(@this.dtp, obj.dtp) && @this.dtq == obj.dtq && string.Equals(@this.dtr, obj.dtr) && @this.dts == obj.dts && string.Equals(@this.dtt, obj.dtt) && System.DateTime.Equals(@this.dtu, obj.dtu) && System.DateTime.Equals(@this.dtv, obj.dtv) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Tuple<int, int, int>>(@this.dtw, obj.dtw))
+            {
+                result = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Tuple<int, int, int>>(@this.dtx, obj.dtx);
+            }
+            else
+            {
+                result = false;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// All eight fields must match, and the check stops at the first difference.
+        /// </summary>
+        internal static bool dqs(OpenProjectModel @this, OpenProjectModel obj, System.Collections.IEqualityComparer comp, Unit unitVar)
+        {
+            return @this.dus.Equals(obj.dus, comp) && @this.dut.Equals(obj.dut, comp) && @this.duu.Equals(obj.duu, comp) && @this.duv == obj.duv && @this.duw.Equals(obj.duw, comp) && @this.dux == obj.dux && @this.duy == obj.duy && @this.duz == obj.duz;
+        }
+
+        /// <summary>
+        /// Returns the longest common prefix of strs, comparing chars ordinally. strs must hold at
+        /// least one string; an empty list throws at strs[0]. Example: "abcd" and "abxy" give "ab",
+        /// and a single string is returned whole.
+        /// </summary>
+        internal static string dqu(IReadOnlyList<string> strs, Unit unitVar) {
+            int minLength = strs[0].Length;
+            for (int k = 1; k < strs.Count; k++)
+            {
+                minLength = Math.Min(minLength, strs[k].Length);
+            }
+
+            string first = strs[0];
+            int index = -1;
+            bool allMatch = true;
+            // When a mismatch stops the loop, index points at the mismatching char, so the prefix
+            // is index chars long. Otherwise it is index + 1 chars long.
+            while (allMatch && index < minLength - 1)
+            {
+                index = index + 1;
+                char c = first[index];
+                for (int k = 1; k < strs.Count; k++)
+                {
+                    allMatch = allMatch && strs[k][index] == c;
+                }
+            }
+
+            // If strs holds a zero-length string, the loop never runs and index + 1 is 0, giving
+            // an empty prefix.
+            if (allMatch) {
+                return first.Substring(0, index + 1);
+            }
+            // index is at least 0 here, because allMatch only turns false inside the loop. If the
+            // first chars differ, the prefix is empty.
+            return first.Substring(0, Math.Max(index, 0));
+        }
+
+        /// <summary>
+        /// Visits one node of the opened tree and returns whether it is removable, adding its id to
+        /// removableNodes when it is. The counters and collections are shared across the whole walk
+        /// and only grow, so they must be reset between walks. Inactive nodes are not descended
+        /// into, so their snapshots are neither counted nor listed.
+        /// </summary>
+        internal static bool dqv<TStorageError, TDataError>(
+    FSharpSet<int> inactiveIds,
+    FSharpMap<int, TStorageError> storageErrors,
+    FSharpMap<int, TDataError> dataErrors,
+    MultiValueDictionary<DateTime, int> activeIdsByDataDate,
+    List<string> snapshotNames,
+    List<int> removableNodes,
+    FSharpRef<int> numActiveSnapshots,
+    FSharpRef<int> numActiveNodesWithStorageErrors,
+    FSharpRef<int> numActiveSnapshotsWithDataErrors,
+    bool isRoot,
+    IOpenedDatasetNode node) {
+            Microsoft.FSharp.Core.FSharpFunc<bool, Microsoft.FSharp.Core.FSharpFunc<IOpenedDatasetNode, bool>> next = new ake<TStorageError, TDataError>(inactiveIds, storageErrors, dataErrors, activeIdsByDataDate, snapshotNames, removableNodes, numActiveSnapshots, numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors);
+
+            bool removable;
+
+            if (node is Da.DatasetManagement.OpenedFolder)
+            {
+                var folder = (Da.DatasetManagement.OpenedFolder)node;
+
+                if (inactiveIds.Contains(folder.dtf))
+                {
+                    // An inactive node is removable only at the root.
+                    removable = isRoot;
+                }
+                else
+                if (storageErrors.ContainsKey(folder.dtf))
+                {
+                    // A storage error on the folder itself makes it removable without visiting its
+                    // children.
+                    numActiveNodesWithStorageErrors.contents++;
+
+                    removable = true;
+                }
+                else
+                {
+                    // SeqModule is lazy. The children are visited, and the counters updated, only
+                    // while Length consumes the sequence. Replacing Length with something that
+                    // stops early would skip children. Because this runs before the Add at the
+                    // end, child ids enter removableNodes ahead of their folder's id.
+                    var numActiveDescendants =
+                        Microsoft.FSharp.Collections.SeqModule.Length(
+                            Microsoft.FSharp.Collections.SeqModule.Filter(akf.dvf,
+                                Microsoft.FSharp.Collections.SeqModule.Map(next.Invoke(false), folder.dti)));
+
+
+                    // The folder is removable when it is a root, has no children, or has two or
+                    // more children that all pass akf.dvf. Example: a non-root folder with 3
+                    // children, all passing, is removable. With a single passing child it is not.
+                    removable = !isRoot && folder.dti.Length != 0 && (folder.dti.Length <= 1 || numActiveDescendants != folder.dti.Length) ? false : true;
+                }
+            }
+            else
+            if (node is Da.DatasetManagement.OpenedXerFile)
+            {
+                var xerFile = (Da.DatasetManagement.OpenedXerFile)node;
+
+                if (inactiveIds.Contains(xerFile.dtb))
+                {
+                    removable = isRoot;
+                }
+                else
+                if (storageErrors.ContainsKey(xerFile.dtb))
+                {
+                    numActiveNodesWithStorageErrors.contents++;
+
+                    removable = true;
+                }
+                else
+                {
+                    // Only active snapshots are counted. A snapshot with both a storage and a data
+                    // error counts only under storage errors.
+                    foreach (var snapshot in xerFile.dte)
+                    {
+                        if (inactiveIds.Contains(snapshot.dsx))
+                        {
+                        }
+                        else
+                        {
+                            snapshotNames.Add(snapshot.dsy.grs);
+
+                            // Several snapshots may share a data date; the multi-value dictionary
+                            // keeps every id under that date.
+                            activeIdsByDataDate.Add(snapshot.dsy.gru, snapshot.dsx);
+
+                            numActiveSnapshots.contents++;
+
+                            if (storageErrors.ContainsKey(snapshot.dsx))
+                            {
+                                removableNodes.Add(snapshot.dsx);
+
+                                numActiveNodesWithStorageErrors.contents++;
+                            }
+                            else if (dataErrors.ContainsKey(snapshot.dsx))
+                            {
+                                numActiveSnapshotsWithDataErrors.contents++;
+                            }
+                            else
+                            { }
+                        }
+                    }
+
+                    // A file without its own storage error is removable only at the root, whatever
+                    // errors its snapshots carry.
+                    removable = isRoot;
+                }
+            }
+            else
+            {
+                throw new Exception("impossible");
+            }
+
+            if (removable)
+            {
+                removableNodes.Add(node.Id);
+            }
+            else
+            { }
+
+            return removable;
+        }
+
+        /// <summary>
+        /// Merges the existing snapshots with the freshly read project infos.
+        /// Existing snapshots without a fresh counterpart get a "snapshot not found" storage error,
+        /// matched snapshots keep their id and have their errors queued for removal.
+        /// </summary>
+        /// <param name="errorsToRemove"></param>
+        /// <param name="storageErrorsToAdd"></param>
+        /// <param name="existing"></param>
+        /// <param name="fresh"></param>
+        /// <returns>The merged snapshot array</returns>
+        internal static DatasetManagement.OpenedSnapshot[] dqw(
+    OpenProjectModel projectModel,
+    List<int> errorsToRemove,
+    List<Tuple<int, Tuple<string, string>>> storageErrorsToAdd,
+    List<DatasetManagement.OpenedSnapshot> mergeBuffer,
+    FSharpRef<int> nextNodeId,
+    OpenedSnapshot[] existing,
+    Types.ProjectInfoSDA[] fresh)
+        {
+            // Precondition: existing and fresh are both sorted ascending in compareProjectInfos
+            // order. This is a single forward merge, so out-of-order input leaves matching
+            // snapshots unpaired. mergeBuffer is scratch shared between calls. It is cleared here
+            // and copied by ToArray, so the result does not alias it. Example: existing [A, C] and
+            // fresh [A, B] give A with its old id, B with a new id, and C with a "snapshot not
+            // found" error, in that order.
+            mergeBuffer.Clear();
+
+            int i = 0, j = 0;
+
+            while (i < existing.Length || j < fresh.Length)
+            {
+                if (i == existing.Length)
+                {
+                    // Once existing is exhausted, every remaining fresh snapshot is new. Each
+                    // takes the next id and has no dsz or dta value.
+                    for (int j2 = j; j2 < fresh.Length; j2++)
+                    {
+                        var newSnapshot = fresh[j2];
+
+                        var newId = nextNodeId.contents;
+                        nextNodeId.contents++;
+
+                        mergeBuffer.Add(new OpenedSnapshot(
+                            newId,
+                            newSnapshot,
+                            FSharpValueOption<DateTime>.ValueNone,
+                            FSharpValueOption<DateTime>.ValueNone));
+                    }
+
+                    j = fresh.Length;
+                }
+                else if (j == fresh.Length)
+                {
+                    // Leftover existing snapshots are kept rather than dropped, so the node and
+                    // its id survive until the snapshot reappears.
+                    for (int i2 = i; i2 < existing.Length; i2++)
+                    {
+                        var existingSnapshot = existing[i2];
+
+                        mergeBuffer.Add(existingSnapshot);
+
+                        storageErrorsToAdd.Add(Tuple.Create(existingSnapshot.dsx, snapshotNotFoundMsgs));
+                    }
+
+                    i = existing.Length;
+                }
+                else
+                {
+                    var existingSnapshot = existing[i];
+                    var newSnapshot = fresh[j];
+
+                    int c = compareProjectInfos(existingSnapshot.dsy, newSnapshot);
+
+                    if (c < 0)
+                    {
+                        mergeBuffer.Add(existingSnapshot);
+
+                        storageErrorsToAdd.Add(Tuple.Create(existingSnapshot.dsx, snapshotNotFoundMsgs));
+
+                        i = i + 1;
+                    }
+                    else if (c == 0)
+                    {
+                        // A match keeps the old id and the dsz and dta values, but takes the
+                        // freshly read project info.
+                        mergeBuffer.Add(new OpenedSnapshot(
+                            existingSnapshot.dsx,
+                            newSnapshot,
+                            existingSnapshot.dsz,
+                            existingSnapshot.dta));
+
+                        // Only ids that actually hold an error in duf or dug are queued for
+                        // clearing.
+                        if (projectModel.duf.ContainsKey(existingSnapshot.dsx) ||
+                            projectModel.dug.ContainsKey(existingSnapshot.dsx))
+                        {
+                            errorsToRemove.Add(existingSnapshot.dsx);
+                        }
+                        else
+                        { }
+
+                        i = i + 1;
+                        j = j + 1;
+                    }
+                    else
+                    {
+                        // A fresh snapshot that orders before the current existing one is new. i
+                        // stays put so the existing snapshot is compared with the next fresh
+                        // entry.
+                        var newId = nextNodeId.contents;
+                        nextNodeId.contents++;
+
+                        mergeBuffer.Add(new OpenedSnapshot(
+                            newId,
+                            newSnapshot,
+                            FSharpValueOption<DateTime>.ValueNone,
+                            FSharpValueOption<DateTime>.ValueNone));
+
+                        j = j + 1;
+                    }
+                }
+            }
+
+            return mergeBuffer.ToArray();
+        }
+
+        /// <summary>
+        /// Pops n nodes, filling the array from the end so it lists them in push order. The stack
+        /// must hold at least n nodes. An n of 0 gives an empty array and leaves the stack
+        /// untouched.
+        /// </summary>
+        internal static IOpenedDatasetNode[] dqx(Stack<IOpenedDatasetNode> tempNodeStack, int n) {
+            IOpenedDatasetNode[] array = Microsoft.FSharp.Collections.ArrayModule.ZeroCreate<IOpenedDatasetNode>(n);
+            int i = n - 1;
+            int num = 0;
+            if (num <= i) {
+                do {
+                    array[i] = tempNodeStack.Pop();
+                    i--;
+                }
+                while (i != num - 1);
+            }
+            return array;
+        }
+
+        /// <summary>
+        /// Discards the top n nodes without building an array.
+        /// </summary>
+        internal static void dqy(Stack<IOpenedDatasetNode> tempNodeStack, int n) {
+            int num = 0;
+            for (int i = n - 1; i >= num; i--) {
+                tempNodeStack.Pop();
+            }
+        }
+
+        /// <summary>
+        /// Records one storage error on the file listing every project missing a data date. It also
+        /// queues all the file's snapshots for removal and empties its snapshot list.
+        /// </summary>
+        internal static IOpenedDatasetNode dqz(
+    List<int> snapshotsToRemove,
+    List<Tuple<int, Tuple<string, string>>> storageErrorsToAdd,
+    IOpenedDatasetNode node,
+    OpenedXerFile xerFile,
+    Drarotro.XerFileProjects fileProjects,
+    Drarotro.ProjectInfo[] projectInfosMissingDataDates,
+    global::Microsoft.FSharp.Core.Unit unitVar
+) {
+            string errorTitle;
+            string errorMessage;
+
+            // The singular or plural wording follows the number of normal projects in the file,
+            // not the number missing a date.
+            if (fileProjects.normalProjects.Length == 1)
+            {
+                var X = new StringBuilder().Append("The following schedule ([Project ID] Project Name) is missing a data date:");
+                for (int i = 0; i < projectInfosMissingDataDates.Length; i++)
+                {
+                    var Y = projectInfosMissingDataDates[i];
+
+                    X.AppendLine().Append("• ").Append("[").Append(Y.ProjectId).Append("] ").Append(Y.ProjectName);
+                }
+                errorTitle = "The schedule is missing a data date";
+                errorMessage = X.ToString();
+            }
+            else
+            {
+                var X = new StringBuilder().Append("The following schedules (Project ID / Project Name) are missing data dates:");
+                for (int i = 0; i < projectInfosMissingDataDates.Length; i++)
+                {
+                    var Y = projectInfosMissingDataDates[i];
+
+                    X.AppendLine().Append("• ").Append("[").Append(Y.ProjectId).Append("] ").Append(Y.ProjectName);
+                }
+                errorTitle = "One or more schedules are missing data dates";
+                errorMessage = X.ToString();
+            }
+
+            Tuple<string, string> tuple = Tuple.Create(errorTitle, errorMessage);
+
+            storageErrorsToAdd.Add(Tuple.Create(xerFile.dtb, tuple));
+
+            foreach (var snapshot in xerFile.dte)
+            {
+                snapshotsToRemove.Add(snapshot.dsx);
+            }
+
+            // A file that already has no snapshots is returned as the same reference, so it does
+            // not count as changed.
+            return xerFile.dte.Length != 0 ? new DatasetManagement.OpenedXerFile(xerFile.dtb, xerFile.dtc, xerFile.dtd, Array.Empty<DatasetManagement.OpenedSnapshot>()) : node;
+        }
+
+        /// <summary>
+        /// node must be an OpenedXerFile; the cast throws otherwise. A file with no entry in
+        /// parseResults is returned as is. A successful parse always returns a new node, so every
+        /// enclosing folder is rebuilt.
+        /// </summary>
+        internal static IOpenedDatasetNode dra(
+    OpenProjectModel projectModel,
+    Dictionary<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>> parseResults,
+    List<int> snapshotsToRemove,
+    List<int> errorsToRemove,
+    List<Tuple<int, Tuple<string, string>>> storageErrorsToAdd,
+    List<DatasetManagement.OpenedSnapshot> mergeBuffer,
+    IOpenedDatasetNode node,
+    FSharpRef<int> nextNodeId,
+    Unit unitVar) {
+            var xerFile = (Da.DatasetManagement.OpenedXerFile)node;
+
+            var matchValue = UtilFs.General.__neced109b72586d28fcac4bd5<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>>(parseResults,
+              xerFile.dtb);
+
+            if (matchValue.IsNone)
+            {
+                return node;
+            }
+            else
+            {
+                if (!matchValue.Value.IsOk)
+                {
+                    var error = matchValue.Value.ErrorValue;
+
+                    string errorTitle;
+                    string errorMessage;
+
+                    if (error is Drarotro.XerParser.ParseProjectInfosError.Unknown unknown)
+                    {
+                        var exception1 = unknown.Item;
+                        errorTitle = "Couldn't read file";
+                        errorMessage = exception1.Message;
+                    }
+                    else
+                    {
+                        // Every error that is not Unknown is taken as FileNotFound, and this cast
+                        // throws if the error type has any other case.
+                        var fileNotFound = (Drarotro.XerParser.ParseProjectInfosError.FileNotFound)error;
+                        var exception0 = fileNotFound.Item;
+                        errorTitle = "File not found";
+                        errorMessage = exception0.Message;
+                    }
+
+                    Tuple<string, string> errorTuple = Tuple.Create(errorTitle, errorMessage);
+
+                    storageErrorsToAdd.Add(Tuple.Create(xerFile.dtb, errorTuple));
+
+                    foreach (var snapshot in xerFile.dte)
+                    {
+                        snapshotsToRemove.Add(snapshot.dsx);
+                    }
+
+                    // A file that already has no snapshots is returned as the same reference, so
+                    // it does not count as changed.
+                    return xerFile.dte.Length != 0 ? new DatasetManagement.OpenedXerFile(xerFile.dtb, xerFile.dtc, xerFile.dtd, Array.Empty<DatasetManagement.OpenedSnapshot>()) : node;
+                }
+                else
+                {
+                    var fileProjects = matchValue.Value.ResultValue;
+
+                    var projectInfosMissingDataDates = UtilFs.Collections.Array.choosev<Drarotro.ProjectInfo, Drarotro.ProjectInfo>(akq.dvk, fileProjects.normalProjects);
+
+                    // One project without a data date fails the whole file, and none of its
+                    // snapshots are merged.
+                    if (projectInfosMissingDataDates.Length > 0)
+                    {
+                        return DatasetManagement.dqz(snapshotsToRemove, storageErrorsToAdd, node, xerFile, fileProjects, projectInfosMissingDataDates, null);
+                    }
+                    else
+                    {
+                        var projectInfos = fileProjects.normalProjects;
+
+                        Types.ProjectInfoSDA[] array = Array.ConvertAll(
+                            projectInfos,
+                            p => Helpers.convertToProjectInfoSDA(fileProjects, p));
+
+                        if (projectModel.duf.ContainsKey(xerFile.dtb) ||
+                            projectModel.dug.ContainsKey(xerFile.dtb))
+                        {
+                            // The file's own error is queued before dqw queues its snapshots'
+                            // errors.
+                            errorsToRemove.Add(xerFile.dtb);
+                        }
+                        else
+                        { }
+
+                        // dqw requires fresh to be sorted. This sort must order project infos the
+                        // same way compareProjectInfos does, or matches are missed.
+                        Microsoft.FSharp.Collections.ArrayModule.SortInPlaceWith<Types.ProjectInfoSDA>(akr.dvl, array);
+
+                        return new DatasetManagement.OpenedXerFile(
+                            xerFile.dtb,
+                            xerFile.dtc,
+                            xerFile.dtd,
+                            dqw(projectModel, errorsToRemove, storageErrorsToAdd, mergeBuffer, nextNodeId, xerFile.dte, array));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the subtree under node from parseResults. An unchanged subtree is returned as
+        /// the same reference, so callers can detect no change by identity.
+        /// </summary>
+        internal static IOpenedDatasetNode drb(
+    OpenProjectModel projectModel,
+    Dictionary<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>> parseResults,
+    List<int> snapshotsToRemove,
+    List<int> errorsToRemove,
+    List<Tuple<int, Tuple<string, string>>> storageErrorsToAdd,
+    List<DatasetManagement.OpenedSnapshot> mergeBuffer,
+    Stack<IOpenedDatasetNode> tempNodeStack,
+    FSharpRef<int> nextNodeId,
+    IOpenedDatasetNode node
+) {
+            if (node is Da.DatasetManagement.OpenedFolder)
+            {
+                var folder = (Da.DatasetManagement.OpenedFolder)node;
+
+                bool flag = false;
+
+                // Every child pushes exactly one node, and nested calls pop everything they push
+                // before returning. So after the loop, the top folder.dti.Length entries are this
+                // folder's new children, in order.
+                foreach (var n in folder.dti)
+                {
+                    var newN = drb(projectModel, parseResults, snapshotsToRemove, errorsToRemove, storageErrorsToAdd, mergeBuffer, tempNodeStack, nextNodeId, n);
+
+                    tempNodeStack.Push(newN);
+
+                    // This compares identity, not equality: a child counts as changed whenever a
+                    // new object came back.
+                    flag = flag || !global::Microsoft.FSharp.Core.FSharpFunc<IOpenedDatasetNode, IOpenedDatasetNode>.InvokeFast(UtilFs.General.isSameObject<IOpenedDatasetNode>(), n, newN);
+                }
+
+                if (flag)
+                {
+                    return new DatasetManagement.OpenedFolder(folder.dtf, folder.dtg, folder.dth, dqx(tempNodeStack, folder.dti.Length));
+                }
+
+                // The children are still popped so the shared stack stays balanced for the parent
+                // level.
+                dqy(tempNodeStack, folder.dti.Length);
+                return node;
+            }
+            else
+            if (node is Da.DatasetManagement.OpenedXerFile)
+            {
+                return dra(projectModel, parseResults, snapshotsToRemove, errorsToRemove, storageErrorsToAdd, mergeBuffer, node, nextNodeId, null);
+            }
+            else
+            {
+                throw new Exception("impossible");
+            }
+        }
+
+        /// <summary>
+        /// Lets the user pick one or more .xer files. ShowDialog returns a nullable bool, so only
+        /// an explicit true counts as confirmation.
+        /// </summary>
+        internal static Microsoft.FSharp.Core.FSharpOption<string[]> drc(Microsoft.FSharp.Core.Unit unitVar0) {
+            var dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Multiselect = true;
+            dialog.DefaultExt = ".xer";
+            dialog.Filter = "XER files|*.xer";
+
+            bool? res = dialog.ShowDialog();
+
+            if (res == true && dialog.FileNames.Length > 0) {
+                return Microsoft.FSharp.Core.FSharpOption<string[]>.Some(dialog.FileNames);
+            }
+            // A null FSharpOption is None, returned when the dialog is cancelled or no file was
+            // chosen.
+            return null;
+        }
+    }
+}

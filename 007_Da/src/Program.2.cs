@@ -1,0 +1,184 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Controls;
+using Da.Shared;
+using Da.Views;
+using Elmish.WPF;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using UtilDa;
+
+namespace Da
+{
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Module)]
+    public static partial class Program
+    {
+        // ---------------------- static helpers --------------------
+        public static ElementHandle emptyHandle { get; }
+
+        public static LabelsMode[] labelModes { get; }
+
+        public static ColorsMode[] colorModes { get; }
+
+        public static TimelinePartitionScheme[] partitionSchemes { get; }
+
+        /// <summary>
+        /// Yields ValueNone when no timeline node is selected. Otherwise it yields two entries:
+        /// index 0 is prev2NodesOf with false and index 1 is prev2NodesOf with true. Callers depend
+        /// on that order.
+        /// </summary>
+        public static FSharpValueOption<TimelineNode[]> getTwoPrevNodes<a>(
+            SuperListBoxController listBox,
+            Annotations.DatasetModel<a> datasetModel
+        ) {
+            return ValueOption.Map(
+                FSharpFunc<TimelineNodePtr, TimelineNode[]>.FromConverter(
+                    curNodePtr => new TimelineNode[] {
+                        datasetModel.relations.prev2NodesOf(curNodePtr, false),
+                        datasetModel.relations.prev2NodesOf(curNodePtr, true),
+                    }),
+                datasetModel.tlSelection.curNodePtr);
+        }
+
+        /// <summary>
+        /// Mirrors getTwoPrevNodes. It yields ValueNone with no selection; otherwise index 0 comes
+        /// from next2NodesOf with false and index 1 with true.
+        /// </summary>
+        public static FSharpValueOption<TimelineNode[]> getTwoNextNodes<a>(
+            SuperListBoxController listBox,
+            Annotations.DatasetModel<a> datasetModel
+        ) {
+            return ValueOption.Map(
+                FSharpFunc<TimelineNodePtr, TimelineNode[]>.FromConverter(
+                    curNodePtr => new TimelineNode[] {
+                        datasetModel.relations.next2NodesOf(curNodePtr, false),
+                        datasetModel.relations.next2NodesOf(curNodePtr, true),
+                    }),
+                datasetModel.tlSelection.curNodePtr);
+        }
+
+        // ---------------------- master WBS bindings --------------------
+        public static FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>> wbsNodeBindings<a>()
+        {
+            var listNil = FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Empty;
+            // Child bindings are passed as a function, so wbsNodeBindings is only called again
+            // when a child row needs its bindings. An eager call here would recurse without end.
+            // Each child model pairs the root's Item1 with the child node, so the same value
+            // reaches every depth. Index is the key for each child row, so it must be unique among
+            // siblings. Child messages are passed up unchanged.
+            var listBndsChildren = FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
+                Binding.subModelSeq<Tuple<a, WbsTrees.WbsNodeView>, FSharpList<WbsTrees.WbsNodeView>, WbsTrees.WbsNodeView, Tuple<a, WbsTrees.WbsNodeView>, int, Msg, Msg>(
+                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, FSharpList<WbsTrees.WbsNodeView>>.FromConverter(t => t.Item2.Children),
+                    FSharpFunc<Tuple<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeView>, Tuple<a, WbsTrees.WbsNodeView>>.FromConverter(t => new Tuple<a, WbsTrees.WbsNodeView>(t.Item1.Item1, t.Item2)),
+                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, int>.FromConverter(t => t.Item2.Index),
+                    FSharpFunc<Tuple<int, Msg>, Msg>.FromConverter(t => t.Item2),
+                    FSharpFunc<Unit, FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>>.FromConverter(_ => wbsNodeBindings<a>())
+                ).Invoke("Children"),
+                FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
+                    Binding.oneWay<Tuple<a, WbsTrees.WbsNodeView>, int, Msg>(
+                        FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, int>.FromConverter(t => t.Item2.Depth)
+                    ).Invoke("Depth"),
+                    listNil));
+            // Cons builds the list front to back. The final order is Code, IsExpanded,
+            // ToggleExpansionCommand, VM, Children, Depth.
+            var listBndsCmds = FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
+                Binding.oneWay<Tuple<a, WbsTrees.WbsNodeView>, string, Msg>(
+                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, string>.FromConverter(t => t.Item2.Code)
+                ).Invoke("Code"),
+                FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
+                    Binding.twoWay<Tuple<a, WbsTrees.WbsNodeView>, bool, Msg>(
+                        FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, bool>.FromConverter(t => t.Item2.IsExpanded),
+                        FSharpFunc<bool, FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.FromConverter(
+                            isExpanded => FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, Msg>.FromConverter(
+                                t => isExpanded ? wbsnode_expanded : wbsnode_collapsed)),
+                        null
+                    ).Invoke("IsExpanded"),
+                    FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
+                        Binding.cmd<Tuple<a, WbsTrees.WbsNodeView>, Msg>(
+                            FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, Msg>.FromConverter(t => Msg.NewToggleExpansion(t.Item2.Code)),
+                            null
+                        ).Invoke("ToggleExpansionCommand"),
+                        FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
+                            Binding.oneWay<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeViewModel, Msg>(
+                                FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeViewModel>.FromConverter(t => t.Item2.VM)
+                            ).Invoke("VM"),
+                            listBndsChildren))));
+
+            // Returns a new list on each call, so every tree level gets its own bindings.
+            return listBndsCmds;
+        }
+
+        // ---------------------- section editor -------------------------
+        public static RevisionKey[] networkRevisedKeys { get; } = new RevisionKey[] {
+            RevisionKey.NewHoursOnly,
+            RevisionKey.NewUnits,
+        };
+
+        /// <summary>
+        /// Static initializers in this file run in textual order. Each label array must therefore
+        /// stay below the key array it reads, or Select would see null. Labels match their keys one
+        /// to one by index.
+        /// </summary>
+        public static String[] networkRevisedKeyLabels { get; } = networkRevisedKeys.Select(k => k.ToFriendlyString()).ToArray();
+
+        internal static RevisionKey[] networkOtherKeys { get; }
+
+        internal static String[] networkOtherKeyLabels { get; }
+
+        public static RevisionKey[] calendarDefinitionRevisedKeys { get; } = new RevisionKey[] {
+            RevisionKey.HoursBeforeOverbook,
+            RevisionKey.HoursAfterOverbook,
+            RevisionKey.WorkTimeStr,
+            RevisionKey.IsSixDayWorkWeek,
+            RevisionKey.IsFiveDayWorkWeekEq,
+            RevisionKey.NewCalendarTransform,
+        };
+
+        /// <summary>
+        /// Six labels, one per calendar key, in the same order.
+        /// </summary>
+        public static String[] calendarDefinitionRevisedKeyLabels { get; } = calendarDefinitionRevisedKeys.Select(k => k.ToFriendlyString()).ToArray();
+
+        internal static RevisionKey[] calendarDefinitionOtherKeys { get; }
+
+        internal static String[] calendarDefinitionOtherKeyLabels { get; }
+
+        public static RevisionKey[] forecastDurationChangedKeys { get; } = new RevisionKey[] {
+            RevisionKey.DurationFlag,
+        };
+
+        public static String[] forecastDurationChangedKeyLabels { get; } = forecastDurationChangedKeys.Select(k => k.ToFriendlyString()).ToArray();
+
+        internal static RevisionKey[] forecastDurationOtherKeys { get; }
+
+        internal static String[] forecastDurationOtherKeyLabels { get; }
+
+        public static RevisionKey[] activityBeforeAfterFloatKeys { get; } = new RevisionKey[] {
+            RevisionKey.FloatBeforeStr,
+            RevisionKey.FloatAfterStr,
+        };
+
+        public static String[] activityBeforeAfterFloatLabels { get; } = activityBeforeAfterFloatKeys.Select(k => k.ToFriendlyString()).ToArray();
+
+        internal static RevisionKey[] activityFloatOtherKeys { get; }
+
+        internal static String[] activityFloatOtherKeyLabels { get; }
+
+        /// <summary>
+        /// ToArray takes a copy when the type initializes. Later changes to lagKeys do not show up
+        /// here.
+        /// </summary>
+        public static RevisionKey[] lagChangedKeys { get; } = RevisionLogs.credit.lagKeys.ToArray();
+
+        /// <summary>
+        /// Declared after lagChangedKeys for the same initialization-order reason.
+        /// </summary>
+        public static String[] lagChangedKeyLabels { get; } = lagChangedKeys.Select(k => k.ToFriendlyString()).ToArray();
+
+        internal static RevisionKey[] lagOtherKeys { get; }
+
+        internal static String[] lagOtherKeyLabels { get; }
+    }
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Windows;
+using Da.Shared;
+using Da.Views;
+using Elmish;
+using Elmish.WPF;
+using Framework;
+using KeyLibrary;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Drarotro;
+using Controls;
+using DM = DatasetManagement;
+
+namespace Da
+{
+    public static partial class Program
+    {
+        /// <summary>
+        /// The type parameter and its argument are never read; the signature only has to fit the
+        /// Unit-taking factory passed to mkProgramWpf. The array order is the binding order, and
+        /// each name string must match a binding path in the XAML exactly, otherwise the view
+        /// element stays unbound with no compile-time error.
+        /// </summary>
+        public static FSharpList<Binding<Model, Msg>> bindings<T>(T unused) =>
+            ListModule.OfArray(new Binding<Model, Msg>[]
+            {
+                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.version)).Invoke("Version"),
+                Binding.cmdParam<Model, Msg>(FuncConvert.FromFunc((object p, Model m) => Msg.GoToUrl), null).Invoke("GoToUrlCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.GoToCurrentVersion), null).Invoke("GoToCurrentVersionCommand"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.hasNewVersion)).Invoke("HasNewVersion"),
+                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.newVersion)).Invoke("NewVersion"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.GoToNewVersion), null).Invoke("GoToNewVersionCommand"),
+                Binding.cmdParam<Model, Msg>(FuncConvert.FromFunc((object p, Model m) => Msg.CopyText), null).Invoke("CopyTextCommand"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.arrowsBottomPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeArrowsBottomPaneState(y)), null).Invoke("ArrowsBottomPaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.timelinePaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeTimelinePaneState(y)), null).Invoke("TimelinePaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.timelineDetailsPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeTimelineDetailsPaneState(y)), null).Invoke("TimelineDetailsPaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.bottomPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeBottomPaneState(y)), null).Invoke("BottomPaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.ganttPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeGanttPaneState(y)), null).Invoke("GanttPaneState"),
+                Binding.oneWay<Model, SuperGridBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.arrowsDetailsController)).Invoke("ArrowsDetailsController"),
+                Binding.oneWay<Model, ActivityHistogramsTableController, Msg>(FuncConvert.FromFunc((Model m) => m.reportActivityHistogramsTableController)).Invoke("ReportActivityHistogramsTableController"),
+                Binding.oneWay<Model, SuperGridBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.reportCumAccelDetailTableController)).Invoke("ReportCumAccelDetailTableController"),
+                Binding.oneWay<Model, GanttController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttController)).Invoke("GanttController"),
+                Binding.oneWay<Model, SelectedActivityDetailsController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttSelectedActivityDetailsController)).Invoke("GanttSelectedActivityDetailsController"),
+                Binding.oneWay<Model, SelectedWbsNodeDetailsController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttSelectedWbsNodeDetailsController)).Invoke("GanttSelectedWbsNodeDetailsController"),
+                Binding.oneWay<Model, SuperGridBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttPredecessorsController)).Invoke("GanttPredecessorsController"),
+                Binding.oneWay<Model, SuperGridBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttSuccessorsController)).Invoke("GanttSuccessorsController"),
+                Binding.oneWay<Model, GanttSlimController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttSlimController)).Invoke("GanttSlimController"),
+                Binding.oneWay<Model, ScheduleDetailsController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttScheduleDetailsController)).Invoke("GanttScheduleDetailsController"),
+                Binding.twoWay<Model, GanttColumn[], Msg>(FuncConvert.FromFunc((Model m) => m.ganttColumns), FuncConvert.FromFunc((GanttColumn[] y, Model m) => Msg.NewChangeGanttColumns(y)), null).Invoke("GanttColumns"),
+                Extensions.CmdC<Msg, Model>(Msg.CheckLicense, null).Invoke("WindowLoadedCommand"),
+                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.windowTitle)).Invoke("WindowTitle"),
+                Binding.twoWay<Model, Screen, Msg>(FuncConvert.FromFunc((Model m) => m.screen), FuncConvert.FromFunc((Screen y, Model m) => Msg.NewScreen(y)), null).Invoke("Screen"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isNetworkScreenEnabled)).Invoke("IsNetworkScreenEnabled"),
+                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.openDatasetName)).Invoke("OpenDatasetName"),
+                Binding.subModelWin<Model, DM.OpenProjectModel, DM.Msg, Msg, OpenProjectWindow>(FuncConvert.FromFunc((Model m) => m.openProjectWindow), FuncConvert.FromFunc((DM.Msg x) => Msg.NewDatasetManagement(x)), FuncConvert.FromFunc((Unit u) => OpenProjectModule.bindings()), FuncConvert.FromFunc((Unit u) => new OpenProjectWindow()), FSharpOption<Msg>.Some(Msg.NewDatasetManagement(DM.Msg.CancelDialog)), FSharpOption<bool>.Some(true)).Invoke("OpenProjectWindow"),
+                Extensions.CmdC<Msg, Model>(Msg.OpenDataset, FuncConvert.FromFunc((Model m) => m.canClickOpenButton), null).Invoke("OpenCommand"),
+                Binding.oneWay<Model, SuperListBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.timelineController)).Invoke("TimelineController"),
+                Binding.oneWay<Model, SuperListBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.reportTableOfContentsController)).Invoke("ReportTableOfContentsController"),
+                Binding.oneWay<Model, GanttController2, Msg>(FuncConvert.FromFunc((Model m) => m.reportSimpleAnalysisGanttController)).Invoke("ReportSimpleAnalysisGanttController"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isDatasetLoaded)).Invoke("IsDatasetLoaded"),
+                Binding.subModelOpt<Model, Annotations.DatasetModel<Gantt.GanttViewState>, Msg>(FuncConvert.FromFunc((Model m) => m.dataset), FuncConvert.FromFunc((Unit u) => Annotations.DatasetModel.bindings()), null).Invoke("Dataset"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isModalMessageVisible)).Invoke("IsModalMessageVisible"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isBusyIconVisible)).Invoke("IsBusyIconVisible"),
+                Binding.oneWayOpt<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.modalSimpleMessage)).Invoke("ModalSimpleMessage"),
+                Binding.oneWayOpt<Model, CalculationProgressVM, Msg>(FuncConvert.FromFunc((Model m) => m.modalCalculationProgressVM)).Invoke("ModalCalculationProgressVM"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.areReportExportSettingsVisible)).Invoke("AreReportExportSettingsVisible"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.areGanttExportSettingsVisible)).Invoke("AreGanttExportSettingsVisible"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.areAnalysisSettingsVisible)).Invoke("AreAnalysisSettingsVisible"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.CancelProcessing), null).Invoke("CancelProcessingCommand"),
+                Extensions.CmdC<Msg, Model>(Msg.ManageLicense, FuncConvert.FromFunc((Model m) => false), null).Invoke("ManageLicenseCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.NewChangeReportingSetting(m.reportingSetting)), null).Invoke("ChangeReportingSettingCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.FlushLogs), null).Invoke("FlushLogsCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.Exit), null).Invoke("ExitCommand"),
+            });
+
+        /// <summary>
+        /// Builds the Elmish program and starts its loop on the given window. Program setup and the
+        /// view bindings have to exist before the loop starts, so the loop is the last step.
+        /// </summary>
+        public static void run(Window window, Services services)
+        {
+            // The version string and the product name passed here are what the app manager works
+            // with, so the licence check and the newer-version check depend on them.
+            var appManager = new AppManager(KeyLibrary.Products.Da, "0.86.0 [BETA]", "Belrovel Delay Analyzer", "https://belrovel.com/support/get_license.php");
+            // Application data is kept in a "data" subfolder under the app manager's directory,
+            // not directly in that directory.
+            var appDirectory = Path.Combine(appManager.AppDirectory, "data");
+            // Only the context is kept from the tuple; the second element is discarded.
+            var (context, _) = AppSetup.createApplicationContext(appManager, window, appDirectory);
+
+            // The same ElmConfig values are used on every run; nothing here reads them from
+            // settings.
+            var elmConfig = new ElmConfig(false, false, false, 1);
+            // One subscription delegate is shared, and withSubscription below wraps it with
+            // CmdModule.ofSub, so the dispatch function reaches subscribe only through that
+            // wrapper.
+            var subscription = FuncConvert.FromAction<FSharpFunc<Msg, Unit>>(subscribe);
+            // Wrapping order matters. mkProgramWpf builds the base program, withSubscription adds
+            // to it, and withErrorHandler is applied last, on the outside. The error handler
+            // ignores both the message and the exception, so a failure reported to it leaves no
+            // trace at this level.
+            var program =
+                ProgramModule.withErrorHandler(FuncConvert.FromAction<Tuple<string, Exception>>(error => { }),
+                    ProgramModule.withSubscription(FuncConvert.FromFunc((Model m) => CmdModule.ofSub(subscription)),
+                        Elmish.WPF.Program.mkProgramWpf(
+                            FuncConvert.FromFunc((Unit u) => initialValues(context)),
+                            FuncConvert.FromFunc((Msg msg, Model model) => update(services, context, msg, model)),
+                            FuncConvert.FromFunc((Unit u) => bindings(u)))));
+            // The window is cast to FrameworkElement, so the loop uses it as the view root whose
+            // DataContext receives the bindings. From this point, every model change passes
+            // through update.
+            Elmish.WPF.Program.startElmishLoop(elmConfig, (FrameworkElement)window, program);
+        }
+
+        /// <summary>
+        /// Test program to ensure the Drarotro C# package is working as expected.
+        /// </summary>
+        public static void drarotroTest(string xerPath)
+        {
+            // ValueNone means no encoding is passed, so the parser's own choice of encoding
+            // applies when reading the XER file.
+            var xerTest = XerParser.ParseProjectInfos(FSharpValueOption<Encoding>.ValueNone, xerPath);
+            if (!xerTest.IsError)
+            {
+                // A null second argument is passed on a successful parse, so handleProjectInfos
+                // must accept null for it.
+                handleProjectInfos(xerTest, null);
+                return;
+            }
+            // This line is reached only when parsing returns an error. It stops in an attached
+            // debugger so the result can be inspected.
+            Debugger.Break();
+        }
+    }
+}

@@ -1,0 +1,281 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Da.Annotations;
+using Da.Arrows;
+using Da.Arrows.Configuration;
+using Da.Arrows.Convergence;
+using Da.Arrows.Core;
+using Da.Arrows.View;
+using Da.Cs;
+using Da.Gantt;
+using Da.Drarotro;
+using Da.Report;
+using Da.Report.ActivityHistograms;
+using Da.Report.Core;
+using Da.Report.RelationshipDetails;
+using Da.Shared;
+using Da.Shared.Settings;
+using Da.Views;
+using Da.WbsTrees;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Drarotro;
+using Drarotro.Scheduling;
+using Drarotro.Scheduling.Calendars;
+using Drarotro.Scheduling.Engine;
+using Drarotro.WithState;
+using UtilFs;
+using UtilFs.Collections;
+using static Arrows.Ctx;
+using static Da.Gantt.Gantt;
+using static Da.Shared.Da;
+using static Da.Shared.Logger;
+using static Newtonsoft.Json.JsonConvert;
+using static Types;
+using static Microsoft.FSharp.Collections.ListModule;
+using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
+using static Microsoft.FSharp.Core.Operators;
+using static Microsoft.FSharp.Core.PrintfFormatModule;
+
+namespace Da;
+
+public static partial class Program
+{
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cio(ApplicationContext appCtx, Model model, Unit unitVar) {
+        FSharpValueOption<DatasetModel<GanttViewState>> matchValue = model.ckp;
+        if (matchValue.Tag == 0) {
+            // With no dataset loaded, nothing is persisted; the handler only closes the modal.
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        }
+        else {
+            DatasetModel<GanttViewState> dataset = matchValue.Item;
+            ActivityProgressMode settingValue = dataset.ehw.ehq;
+            DatabaseMetadata appCtx2 = appCtx.grn;
+            Guid item = dataset.ehu;
+            string item2 = "activity progress mode (RD changes)";
+            // The three settings are written one after another with no rollback, so a failure
+            // partway through leaves the earlier writes in place. The booleans are stored as the
+            // lowercase text "true" or "false", not as the result of bool.ToString().
+            Database.tryWriteDatasetSetting(appCtx2, item, item2, Serialization.ActivityProgressMode.serialize(settingValue));
+            DatabaseMetadata appCtx3 = appCtx.grn;
+            Guid item3 = dataset.ehu;
+            string item4 = "treat irregular actuals as progress";
+            string t;
+            if (dataset.ehw.ehr) {
+                t = "true";
+            }
+            else {
+                t = "false";
+            }
+            Database.tryWriteDatasetSetting(appCtx3, item3, item4, t);
+            DatabaseMetadata appCtx4 = appCtx.grn;
+            Guid item5 = dataset.ehu;
+            string item6 = "create synthetic actuals";
+            string t0;
+            if (dataset.ehw.ehs) {
+                t0 = "true";
+            }
+            else {
+                t0 = "false";
+            }
+            Database.tryWriteDatasetSetting(appCtx4, item5, item6, t0);
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        }
+    }
+
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cip(ApplicationContext appCtx, Msg msg, Model model, Unit unitVar) {
+        Msg.CancelDatasetProcessing cancel = (Msg.CancelDatasetProcessing)msg;
+        RestorationStep restorationStep = cancel.item;
+        if (restorationStep.IsRestorePrevTitle) {
+            RestorationStep.RestorePrevTitle prevTitle = (RestorationStep.RestorePrevTitle)restorationStep;
+            // Puts back the saved first model field taken from the cancel message and closes the
+            // modal, leaving every other field as it is.
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(prevTitle.item, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        }
+        else if (restorationStep.IsRestoreBackwardPassTarget) {
+            RestorationStep.RestoreBackwardPassTarget backwardPass = (RestorationStep.RestoreBackwardPassTarget)restorationStep;
+            BackwardPassTarget item = backwardPass.item1;
+            ElementHandle item2 = backwardPass.item2;
+            FSharpValueOption<DatasetModel<GanttViewState>> matchValue = model.ckp;
+            if (matchValue.Tag == 0) {
+                // The saved backward-pass target cannot be reapplied without a dataset, so the
+                // modal is simply closed.
+                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            }
+            else {
+                return Program.cim(model, item, item2, matchValue, null);
+            }
+        }
+        else if (restorationStep.IsRestoreNearCriticalThreshold) {
+            FSharpValueOption<DatasetModel<GanttViewState>> matchValue0 = model.ckp;
+            if (matchValue0.Tag == 0) {
+                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            }
+            else {
+                return Program.cin(model, matchValue0, null);
+            }
+        }
+        else if (restorationStep.Tag != 0) {
+            // Any step other than the three named restore cases and tag 0 falls through to here
+            // and saves the current simulation settings. A new RestorationStep case therefore ends
+            // up on this path unless it is matched above.
+            return Program.cio(appCtx, model, null);
+        }
+        else {
+            // Tag 0 needs no restoration, so the handler only closes the modal.
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        }
+    }
+
+    internal static DatasetModel<GanttViewState> cis(Model model, DatasetModel<GanttViewState> dataset, Unit unitVar) {
+        int? nullableArgument = null;
+        // Clears the cky list selection before the timeline state is rebuilt.
+        model.cky.Select(nullableArgument, SuperListBoxSelectionOffsetMode.None, true);
+        // Index 0 of periodRoots is read with no bounds check, so this assumes the partitioned
+        // dataset has at least one period root. The timeline is reset to point at the start
+        // instant of that first root.
+        TimelineEventPtr eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.ehy.fqb, dataset.ehy.fqb.periodRoots.rawArrayUnsafe[0].cge, TimelineModule.getStartInstant(dataset.ehy.fqb.periodRoots.rawArrayUnsafe[0])));
+        Guid ehu = dataset.ehu;
+        string ehv = dataset.ehv;
+        SimulationSettings ehw = dataset.ehw;
+        UnifiedSchedule<ProcessedCalendar> ehx = dataset.ehx;
+        PartitionedDataset ehy = dataset.ehy;
+        // Resets the timeline with no selected node and both DateTime fields at MinValue. It also
+        // empties the annotation pages and sets the page index to -1, meaning no current page.
+        // Every other dataset field is carried over unchanged.
+        return new DatasetModel<GanttViewState>(ehu, ehv, ehw, ehx, ehy, new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.ehz.ehd, TimelineNodeDetailsModule.hhl), dataset.eia, dataset.eib, dataset.eic, dataset.eid, new NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, new AnnotationState(dataset.eie.egf.efx, dataset.eie.egf.efy, new AnnotationPage[0], -1, dataset.eie.egf.egb), dataset.eie.egg, dataset.eie.egh, dataset.eie.egi), dataset.eif, dataset.eig, dataset.eih);
+    }
+
+    internal static void cit(DatasetModel<GanttViewState> dataset, FSharpValueOption<int> vertexId, Unit unitVar0) {
+        // ValueNone leaves the network view as it is, with nothing focused.
+        if (vertexId.Tag == 0) {
+        }
+        else {
+            dataset.eie.egg.FocusOnVertex(vertexId.Item);
+        }
+    }
+
+    internal static void ciu(Model model, FSharpValueOption<int> rowId, Unit unitVar0) {
+        // ValueNone leaves the Gantt view as it is, with nothing focused.
+        if (rowId.Tag == 0) {
+        }
+        else {
+            int item = rowId.Item;
+            model.ckr.FocusOnBar(new BarFocusArgs(item, BarFocusBehavior.FocusOnBar));
+        }
+    }
+
+    internal static void ciy<a>(a file) {
+        try {
+            // First tries Excel directly, with the path quoted by %P() so that paths containing
+            // spaces reach excel.exe as a single argument.
+            ProcessStartInfo info = new ProcessStartInfo("excel.exe", PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, a>("\"%P()\"", new object[] { file }, null)));
+            info.UseShellExecute = true;
+            Process value = Process.Start(info);
+            if (value != null) {
+                Process process = value;
+                // Process.Start can return null when the shell reuses an existing process. Only
+                // the handle is disposed; the launched program keeps running.
+                process.Dispose();
+            }
+        }
+        catch (Exception) {
+            try {
+                // If Excel cannot be started, this falls back to opening the quoted path through
+                // the shell so that the file's default handler runs. Any failure here is
+                // swallowed, so a failed export open shows no error.
+                ProcessStartInfo info0 = new ProcessStartInfo(PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, a>("\"%P()\"", new object[] { file }, null)));
+                info0.UseShellExecute = true;
+                Process value0 = Process.Start(info0);
+                if (value0 != null) {
+                    Process process0 = value0;
+                    process0.Dispose();
+                }
+            }
+            catch (Exception) {
+            }
+        }
+    }
+
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cja(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
+        TimelineNodePtr item = matchValue.Item;
+        GanttViewState newGantt = moveSelectedRowDown(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.fpr, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
+        Model model0;
+        // The move returns the same GanttViewState instance when nothing changed, for example at
+        // the last row. In that case the original model is returned as is, so no new Model is
+        // allocated.
+        if (WbsTrees.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
+            model0 = model;
+        }
+        else {
+            model0 = new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
+        }
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model0, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+    }
+
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjb(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
+        TimelineNodePtr item = matchValue.Item;
+        GanttViewState newGantt = moveSelectedRowUp(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.fpr, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
+        Model model0;
+        // If the row cannot move up, for example at the first row, the same instance comes back
+        // and the model is left untouched.
+        if (WbsTrees.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
+            model0 = model;
+        }
+        else {
+            model0 = new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
+        }
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model0, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+    }
+
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjc(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
+        TimelineNodePtr item = matchValue.Item;
+        GanttViewState newGantt = changeSelectedActivitySubView(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.fpr, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckw, subView);
+        // There is no identity check here, unlike the row moves, so a new Model is always built
+        // even when the sub-view is unchanged.
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+    }
+
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjh(Model model, DatasetModel<GanttViewState> dataset, Unit unitVar) {
+        int? nullableArgument = null;
+        // The network vertex and Gantt row highlights are cleared only when ehi is set. The
+        // pending ActivityToFind is reset to ValueNone either way.
+        if (dataset.eih.ehi) {
+            dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+            model.ckr.SetHighlightedRow(nullableArgument, true);
+        }
+        else {
+        }
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, new ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<ActivityToFind>.ValueNone))), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+    }
+
+    internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjj(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, BackwardPassTarget newTarget, Unit unitVar0) {
+        // Progress is created on the calling thread, so its reports are posted back through the
+        // synchronization context captured there, normally the UI dispatcher.
+        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.ln(model).Invoke);
+        // Pending Gantt processing requests are stopped and the queue is cleared before the
+        // recalculation begins. The returned task is handed into the background work rather than
+        // awaited here, so the UI thread does not block.
+        Task stopProcessing = dataset.eif.dog.StopProcessingRequestsAndClearQueue();
+        return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.lp(appCtx, services, model, dataset, newTarget, progressReporter, stopProcessing).Invoke));
+    }
+
+    internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjm(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, int nearCriticalMaxMinutes, Unit unitVar0) {
+        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.lx(model).Invoke);
+        // The same ordering applies as for the backward-pass recalculation: the Gantt queue is
+        // drained first, and the stop task is passed into the background run.
+        Task stopProcessing = dataset.eif.dog.StopProcessingRequestsAndClearQueue();
+        return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.lz(appCtx, services, model, dataset, nearCriticalMaxMinutes, progressReporter, stopProcessing).Invoke));
+    }
+
+    internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjp(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, SimulationParameters simParams, Unit unitVar0) {
+        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.mg(model).Invoke);
+        Task stopProcessing = dataset.eif.dog.StopProcessingRequestsAndClearQueue();
+        // The simulation recalculation runs on the thread pool, and the result is wrapped in
+        // Cancellable so that a superseded run can report that it was cancelled.
+        return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.mj(appCtx, services, model, dataset, simParams, progressReporter, stopProcessing).Invoke));
+    }
+}

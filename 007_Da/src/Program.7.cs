@@ -1,0 +1,434 @@
+using System;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+using UtilFs.Collections;
+using Da.Shared;
+
+namespace Da;
+
+    public static partial class Program
+    {
+        /// <summary>
+        /// Maps a click on tree node nodeId to one message. Click tag 2 finds the activity and
+        /// focuses it, tag 3 sets the target activity view, and every other click selects it
+        /// without focus. Tag 3 node types give no command, and any node type other than 0, 1 or 3
+        /// throws.
+        /// </summary>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjr(Model model, int nodeId, NodeClickType clickType, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<ScheduleStructure.VisualStructure> matchValue, Unit unitVar)
+        {
+            ScheduleStructure.VisualStructure item = matchValue.Item;
+            TypedIndexArray<Trees.TreeNode> treeNodes = item.gmz.gpa;
+            // nodeId indexes the raw array directly, so it must be a valid index into the current
+            // visual structure's tree nodes.
+            Trees.TreeNode treeNode = treeNodes.rawArrayUnsafe[nodeId];
+            Trees.NodeType goi = treeNode.goi;
+            switch (clickType.Tag)
+            {
+                case 2:
+                    switch (goi.Tag)
+                    {
+                        case 0:
+                            {
+                                int activityIndex = ((Trees.NodeType.Activity)goi).item;
+                                FindActivityArgs args = new FindActivityArgs(new int?(activityIndex));
+                                args.FocusOnActivity = true;
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewFindActivity(args));
+                                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
+                            }
+                        case 1:
+                            {
+                                Trees.ChainLink[] links = ((Trees.NodeType.SimpleChain)goi).item;
+                                // A simple chain stands for its last link's activity. An empty
+                                // links array would throw here, so chains must hold at least one
+                                // link.
+                                FindActivityArgs args = new FindActivityArgs(new int?(links[links.Length - 1].gob));
+                                args.FocusOnActivity = true;
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewFindActivity(args));
+                                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
+                            }
+                        case 3:
+                            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        default:
+                            throw new Exception("impossible!");
+                    }
+                case 3:
+                    switch (goi.Tag)
+                    {
+                        case 0:
+                            {
+                                int activityIndex = ((Trees.NodeType.Activity)goi).item;
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(activityIndex))));
+                                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
+                            }
+                        case 1:
+                            {
+                                // Same rule as the find case: the chain's last link gives the
+                                // activity whose element handle becomes the target view.
+                                Trees.ChainLink[] links = ((Trees.NodeType.SimpleChain)goi).item;
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(links[links.Length - 1].gob))));
+                                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
+                            }
+                        case 3:
+                            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        default:
+                            throw new Exception("impossible!");
+                    }
+                default:
+                    switch (goi.Tag)
+                    {
+                        case 0:
+                            {
+                                int activityIndex = ((Trees.NodeType.Activity)goi).item;
+                                SelectActivityArgs args = new SelectActivityArgs(new int?(activityIndex));
+                                // A plain click only selects; unlike the find case, focus stays
+                                // where it is.
+                                args.FocusOnActivity = false;
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSelectActivity(args));
+                                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
+                            }
+                        case 1:
+                            {
+                                Trees.ChainLink[] links = ((Trees.NodeType.SimpleChain)goi).item;
+                                SelectActivityArgs args = new SelectActivityArgs(new int?(links[links.Length - 1].gob));
+                                args.FocusOnActivity = false;
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSelectActivity(args));
+                                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
+                            }
+                        case 3:
+                            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        default:
+                            throw new Exception("impossible!");
+                    }
+            }
+        }
+
+        /// <summary>
+        /// Steps the annotation index back by one with wraparound, records it for the clicked
+        /// timeline node, and returns the model with the rebuilt dataset and no commands.
+        /// </summary>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjs(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
+        {
+            TimelineNodePtr item1 = matchValue.Item;
+            Annotations.AnnotationState egf = dataset.eie.egf;
+            int num1;
+            // Wraps below zero to the last index. With efz.Length 4, ega 0 becomes 3 and ega 2
+            // becomes 1.
+            if (egf.ega - 1 < 0)
+                num1 = egf.efz.Length - 1;
+            else
+                num1 = egf.ega - 1;
+            int num2 = num1;
+            Annotations.AnnotationState egf_1 = new Annotations.AnnotationState(egf.efx, egf.efy, egf.efz, num2, egf.egb);
+            // Index 0 is never stored in egb. Removing the node's entry is how index 0 is
+            // represented, so egb holds only non-zero indices.
+            if (num2 == 0)
+            {
+                if (egf_1.egb.ContainsKey(item1.cgp))
+                    egf_1.egb.Remove(item1.cgp);
+            }
+            else
+            {
+                egf_1.egb[item1.cgp] = num2;
+            }
+            Annotations.NetworkViewState networkView = dataset.eie;
+            // Only the network view's annotation state changes; every other dataset and network
+            // view field is passed through as it was.
+            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.eif, dataset.eig, dataset.eih);
+            // The dataset is put back as ValueSome, so this path needs a loaded dataset.
+            Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            return tuple;
+        }
+
+        /// <summary>
+        /// Forward counterpart of cjs, with the same rule that index 0 removes the node's entry
+        /// from egb.
+        /// </summary>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjt(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
+        {
+            TimelineNodePtr item = matchValue.Item;
+            Annotations.AnnotationState egf = dataset.eie.egf;
+            // Wraps past the end back to 0. With efz.Length 4, ega 3 becomes 0 and ega 1 becomes
+            // 2. An empty efz makes the modulo throw DivideByZeroException.
+            int num = (egf.ega + 1) % egf.efz.Length;
+            Annotations.AnnotationState egf_1 = new Annotations.AnnotationState(egf.efx, egf.efy, egf.efz, num, egf.egb);
+            if (num == 0)
+            {
+                if (egf_1.egb.ContainsKey(item.cgp))
+                    egf_1.egb.Remove(item.cgp);
+            }
+            else
+            {
+                egf_1.egb[item.cgp] = num;
+            }
+            Annotations.NetworkViewState networkView = dataset.eie;
+            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.eif, dataset.eig, dataset.eih);
+            Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            return tuple;
+        }
+
+        internal static System.Threading.Tasks.Task<int> cjv(Types.ApplicationContext appCtx, Unit unitVar0)
+        {
+            // Runs the nh work on the thread pool, so its result is observed only through the
+            // returned task.
+            return System.Threading.Tasks.Task.Run<int>(new Func<int>(new Program.nh(appCtx).Invoke));
+        }
+
+        /// <summary>
+        /// True when the exception is a HungSimulation. An AggregateException counts when the cof
+        /// test holds for any of its direct inner exceptions; nested aggregates are not unwrapped
+        /// here.
+        /// </summary>
+        internal static bool cjz(Exception exn)
+        {
+            FSharpFunc<Exception, bool> isHungSimulation = Program.nn.cof;
+            if (exn is Simulation.HungSimulation)
+            {
+                return true;
+            }
+            if (exn is AggregateException ae)
+            {
+                return SeqModule.Exists<Exception>(isHungSimulation, ae.InnerExceptions);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Chooses how to activate an activity depending on the m.cld tag. Tag 3 goes straight to
+        /// the Gantt activity, tag 2 marks its element as the one to find, and any other tag first
+        /// switches to the Gantt view.
+        /// </summary>
+        internal static Msg cka(Model m, Annotations.DatasetModel<Gantt.GanttViewState> d, ActivateActivityCommandOptions options, FSharpValueOption<int> matchValue, Unit unitVar)
+        {
+            int item = matchValue.Item;
+            switch (m.cld.Tag)
+            {
+                case 3:
+                    return Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior);
+                case 2:
+                    return Msg.NewSetActivityToFind(FSharpValueOption<ElementHandle>.NewValueSome(d.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(item))), true);
+                default:
+                    FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> ckp = m.ckp;
+                    switch (ckp.Tag)
+                    {
+                        // With no dataset loaded there is nothing to navigate to.
+                        case 0:
+                            return Msg.NoOp;
+                        default:
+                            Annotations.DatasetModel<Gantt.GanttViewState> item1 = ckp.Item;
+                            TypedIndexArray<TimelineNode> periodRoots = item1.ehy.fqb.periodRoots;
+                            // The timeline node is the root of the current period (eic.fdu), and
+                            // the instant is that period's cbo.gvh, so the Gantt opens on the
+                            // period as a whole.
+                            TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.eic.fdu];
+                            TypedIndexArray<DiffedSnapshots> frj = item1.ehy.fpz.frj;
+                            DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.eic.fdu];
+                            int gvh = diffedSnapshots.cbo.gvh;
+                            // The messages run in list order: show the Gantt screen, select the
+                            // period node centred, then go to the activity. Going to the activity
+                            // before its screen and node are set would target the wrong view.
+                            FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Cons(Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior), FSharpList<Msg>.Empty)));
+                            return Msg.NewCompoundMsg(cmds);
+                    }
+            }
+        }
+
+        /// <summary>
+        /// Jumps to the first timeline event node of the current period that the vf test accepts
+        /// for this mode.
+        /// </summary>
+        internal static Msg ckb(Model m, global::Drarotro.Scheduling.ForwardPassMode mode, Unit unitVar)
+        {
+            FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> ckp = m.ckp;
+            switch (ckp.Tag)
+            {
+                case 0:
+                    return Msg.NoOp;
+                default:
+                    {
+                        Annotations.DatasetModel<Gantt.GanttViewState> item = ckp.Item;
+                        switch (item.eic.fdp)
+                        {
+                            // The overview section has no single current period, so nothing
+                            // happens.
+                            case ReportSection.Overview:
+                                return Msg.NoOp;
+                            default:
+                                int fdu = item.eic.fdu;
+                                TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.ehy.fqb.timelineEventNodesByPeriod;
+                                FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[fdu].cgn);
+                                // No matching event node in this period gives NoOp rather than a
+                                // partial navigation.
+                                if (fsharpOption == null)
+                                {
+                                    return Msg.NoOp;
+                                }
+                                TimelineNode item1 = fsharpOption.Value;
+                                TypedIndexArray<DiffedSnapshots> frj = item.ehy.fpz.frj;
+                                DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[fdu];
+                                // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
+                                // both the node and the instant follow the chosen mode.
+                                int gvh = (mode.Tag == 0) ? diffedSnapshots.cbp.gvh : diffedSnapshots.cbo.gvh;
+                                // The true flag here differs from the false passed in cka.
+                                FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), true, item1.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
+                                return Msg.NewCompoundMsg(cmds);
+                        }
+                    }
+            }
+        }
+
+        /// <summary>
+        /// Turns a SetCurrentInstantParameter into a timeline node selection and keeps the list
+        /// offset unchanged.
+        /// </summary>
+        internal static Msg ckc(object param, Annotations.DatasetModel<Gantt.GanttViewState> d, Unit unitVar)
+        {
+            SetCurrentInstantParameter param_1 = (SetCurrentInstantParameter)param;
+            Tuple<TimelineNode, int> tuple;
+            // When restricted and a node is selected, the node is kept and the instant is clamped
+            // into its span. With start 100 and finish 200, 250 becomes 200 and 50 becomes 100.
+            // With no node selected, the node is looked up from the instant as in the unrestricted
+            // case.
+            if (param_1.restrictedToCurrentInterval)
+            {
+                FSharpValueOption<TimelineNodePtr> egz = d.ehz.egz;
+                switch (egz.Tag)
+                {
+                    case 0:
+                        tuple = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, param_1.instant), param_1.instant);
+                        break;
+                    default:
+                        {
+                            TimelineNodePtr item = egz.Item;
+                            TimelineNode cgm = item.Node;
+                            TimelineNode item1 = item.Node;
+                            int instant = param_1.instant;
+                            int val1 = TimelineModule.getStartInstant(cgm);
+                            int num = (instant >= val1) ? instant : val1;
+                            instant = TimelineModule.getFinishInstant(cgm);
+                            int num0 = (num <= instant) ? num : instant;
+                            tuple = new Tuple<TimelineNode, int>(item1, num0);
+                            break;
+                        }
+                }
+            }
+            else
+            {
+                tuple = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, param_1.instant), param_1.instant);
+            }
+            TimelineNode timelineNode = tuple.Item1;
+            int num3 = tuple.Item2;
+            FSharpValueOption<TimelineNodePtr> egz_1 = d.ehz.egz;
+            if (egz_1.Tag == 1)
+            {
+                TimelineNodePtr item = egz_1.Item;
+                // Reselecting the same node at the same instant is skipped, which avoids a
+                // redundant update.
+                if (item.cgp == timelineNode.cge ? item.cgq == num3 : false)
+                {
+                    return Msg.NoOp;
+                }
+            }
+            return Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num3), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
+        }
+
+        /// <summary>
+        /// Moves the current instant by one day, hour or minute, clamps it to the session's instant
+        /// bounds, and then selects the node exactly as ckc does.
+        /// </summary>
+        internal static Msg ckd(object param, Model m, Annotations.DatasetModel<Gantt.GanttViewState> d, Unit unitVar)
+        {
+            MoveCurrentInstantParameter moveCurrentInstantParameter = (MoveCurrentInstantParameter)param;
+            DateTime dateTime;
+            if (moveCurrentInstantParameter.goBackward)
+            {
+                switch (moveCurrentInstantParameter.unit)
+                {
+                    case MoveCurrentInstantUnit.Day:
+                        dateTime = d.ehz.ehb.AddDays(-1.0);
+                        break;
+                    case MoveCurrentInstantUnit.Hour:
+                        dateTime = d.ehz.ehb.AddHours(-1.0);
+                        break;
+                    case MoveCurrentInstantUnit.Minute:
+                        dateTime = d.ehz.ehb.AddMinutes(-1.0);
+                        break;
+                    default:
+                        throw new Exception("impossible");
+                }
+            }
+            else
+            {
+                switch (moveCurrentInstantParameter.unit)
+                {
+                    case MoveCurrentInstantUnit.Day:
+                        dateTime = d.ehz.ehb.AddDays(1.0);
+                        break;
+                    case MoveCurrentInstantUnit.Hour:
+                        dateTime = d.ehz.ehb.AddHours(1.0);
+                        break;
+                    case MoveCurrentInstantUnit.Minute:
+                        dateTime = d.ehz.ehb.AddMinutes(1.0);
+                        break;
+                    default:
+                        throw new Exception("impossible");
+                }
+            }
+            // The shifted DateTime is converted to minutes using the ehx.gum calendar. The call's
+            // name allows the result to be negative, before the bounds clamp applies.
+            int num = global::Drarotro.Scheduling.Calendars.dateTimeToMinForPotentialNegative(d.ehx.gum, dateTime);
+            Controls.CoordinateInterval currentInstantBounds;
+            Da.Views.GanttControlSessionParams value = m.ckr.SessionParams.Value;
+            currentInstantBounds = value.currentInstantBounds;
+            int num1 = (int)currentInstantBounds.Start;
+            int val = (int)currentInstantBounds.Finish;
+            // First capped at Finish, then raised to Start, so Start wins if the bounds are
+            // inverted. With Start 0 and Finish 1000, 1060 becomes 1000 and -30 becomes 0.
+            int val1 = (val <= num) ? val : num;
+            int num2 = (num1 >= val1) ? num1 : val1;
+            int num3 = num2;
+            Tuple<TimelineNode, int> tuple_1;
+            // The optional second clamp to the selected node's span follows the same rule as in
+            // ckc.
+            if (moveCurrentInstantParameter.restrictedToCurrentInterval)
+            {
+                FSharpValueOption<TimelineNodePtr> egz = d.ehz.egz;
+                switch (egz.Tag)
+                {
+                    case 0:
+                        tuple_1 = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, num3), num3);
+                        break;
+                    default:
+                        {
+                            TimelineNodePtr item = egz.Item;
+                            TimelineNode cgm = item.Node;
+                            TimelineNode item1 = item.Node;
+                            int instant = num3;
+                            int val2 = TimelineModule.getStartInstant(cgm);
+                            int num4 = (instant >= val2) ? instant : val2;
+                            instant = TimelineModule.getFinishInstant(cgm);
+                            int num5 = (num4 <= instant) ? num4 : instant;
+                            tuple_1 = new Tuple<TimelineNode, int>(item1, num5);
+                            break;
+                        }
+                }
+            }
+            else
+            {
+                tuple_1 = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, num3), num3);
+            }
+            TimelineNode timelineNode = tuple_1.Item1;
+            int num6 = tuple_1.Item2;
+            FSharpValueOption<TimelineNodePtr> egz_1 = d.ehz.egz;
+            if (egz_1.Tag == 1)
+            {
+                TimelineNodePtr item = egz_1.Item;
+                // No message is sent when the step changes neither the node nor the instant, for
+                // example when it is held at a bound.
+                if (item.cgp == timelineNode.cge ? item.cgq == num6 : false)
+                {
+                    return Msg.NoOp;
+                }
+            }
+            return Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num6), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
+        }
+    }

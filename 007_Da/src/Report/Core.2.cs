@@ -1,0 +1,750 @@
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Da.Shared;
+
+namespace Da.Report
+{
+
+    public static partial class Core
+    {
+        /// <summary>
+        /// Structural equality over all eight fields in declaration order, returning false at the
+        /// first mismatch. The optional DateTime fields and the ezr array go through comp, so two
+        /// ezr arrays are equal when their elements match one by one, not only when they are the
+        /// same array.
+        /// </summary>
+        internal static bool XerDateValidationErrorEquals( Core.XerDateValidationError @this, Core.XerDateValidationError obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          FSharpValueOption<global::System.DateTime> left = @this.ezp;
+          FSharpValueOption<global::System.DateTime> right = obj.ezp;
+          if (left.Equals((object) right, comp)) {
+            if (@this.ezq == obj.ezq) {
+              if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<bwd<global::System.DateTime, string, string, global::System.DateTime>[]>(comp, @this.ezr, obj.ezr)) {
+                if (@this.ezs == obj.ezs) {
+                  left = @this.ezt;
+                  right = obj.ezt;
+                  if (left.Equals((object) right, comp)) {
+                    if (@this.ezu == obj.ezu) {
+                      if (@this.ezv == obj.ezv) {
+                        return @this.ezw == obj.ezw;
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return false;
+            }
+          }
+          else {
+            return false;
+          }
+
+        }
+        /// <summary>
+        /// Lexicographic order over faf, then fag, then fah, then fai. Each step returns at the
+        /// first nonzero result, so an earlier field always outranks a later one.
+        /// </summary>
+        internal static int PeriodValidationErrorsCompare( Core.PeriodValidationErrors @this, Core.PeriodValidationErrors obj, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          global::System.Collections.IComparer comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+          FSharpValueOption<Core.XerDateValidationError> left = @this.faf;
+          FSharpValueOption<Core.XerDateValidationError> right = obj.faf;
+          int result = left.CompareTo((object) right, comp);
+          if (result < 0) {
+            return result;
+          }
+          else {
+            if (result > 0) {
+              return result;
+            }
+            else {
+              comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+              left = @this.fag;
+              right = obj.fag;
+              int secondResult = left.CompareTo((object) right, comp);
+              if (secondResult < 0) {
+                return secondResult;
+              }
+              else {
+                if (secondResult > 0) {
+                  return secondResult;
+                }
+                else {
+                  comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+                  FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.fah;
+                  FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = obj.fah;
+                  int thirdResult = leftAlignment.CompareTo((object) rightAlignment, comp);
+                  if (thirdResult < 0) {
+                    return thirdResult;
+                  }
+                  else {
+                    if (thirdResult > 0) {
+                      return thirdResult;
+                    }
+                    else {
+                      comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+                      int leftValue = @this.fai;
+                      int rightValue = obj.fai;
+                      // Yields exactly -1, 0 or 1 without subtracting the values, so it cannot
+                      // overflow: for int.MinValue against 1, plain subtraction wraps to a
+                      // positive number, while this gives -1.
+                      return (
+                        leftValue > rightValue ? 1 :
+                        0) - (
+                        leftValue < rightValue ? 1 :
+                        0);
+                    }
+                  }
+                }
+              }
+            }
+          }
+        }
+        /// <summary>
+        /// Same field order as PeriodValidationErrorsCompare, but with the caller's comparer. A
+        /// positive n is handed back unchanged before any field is read.
+        /// </summary>
+        internal static int PeriodValidationErrorsCompareWith( global::System.Collections.IComparer comp, Core.PeriodValidationErrors @this, Core.PeriodValidationErrors objTemp, int n, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          if (n > 0) {
+            return n;
+          }
+          else {
+            FSharpValueOption<Core.XerDateValidationError> left = @this.faf;
+            FSharpValueOption<Core.XerDateValidationError> right = objTemp.faf;
+            int result = left.CompareTo((object) right, comp);
+            if (result < 0) {
+              return result;
+            }
+            else {
+              if (result > 0) {
+                return result;
+              }
+              else {
+                left = @this.fag;
+                right = objTemp.fag;
+                int secondResult = left.CompareTo((object) right, comp);
+                if (secondResult < 0) {
+                  return secondResult;
+                }
+                else {
+                  if (secondResult > 0) {
+                    return secondResult;
+                  }
+                  else {
+                    FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.fah;
+                    FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = objTemp.fah;
+                    int thirdResult = leftAlignment.CompareTo((object) rightAlignment, comp);
+                    if (thirdResult < 0) {
+                      return thirdResult;
+                    }
+                    else {
+                      if (thirdResult > 0) {
+                        return thirdResult;
+                      }
+                      else {
+                        int leftValue = @this.fai;
+                        int rightValue = objTemp.fai;
+                        return (
+                          leftValue > rightValue ? 1 :
+                          0) - (
+                          leftValue < rightValue ? 1 :
+                          0);
+                      }
+                    }
+                  }
+                }
+              }
+            }
+          }
+        }
+        /// <summary>
+        /// Fields fold in from fai back to fac, the reverse of declaration order. Each step is
+        /// constant + field hash + (hash &lt;&lt; 6) + (hash &gt;&gt; 2) in unchecked int
+        /// arithmetic, so overflow wraps instead of throwing. Reordering the steps changes every
+        /// hash value.
+        /// </summary>
+        internal static int PeriodValidationErrorsHash( global::System.Collections.IEqualityComparer comp, Core.PeriodValidationErrors @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          int hash = 0;
+          // Starting from 0 with fai = 5, this step gives -1640531527 + 5 + 0 = -1640531522.
+          hash = -1640531527 + (@this.fai + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<Core.DateAligmentValidationError> alignment = @this.fah;
+          hash = -1640531527 + (alignment.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<Core.XerDateValidationError> dates = @this.fag;
+          hash = -1640531527 + (dates.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          dates = @this.faf;
+          hash = -1640531527 + (dates.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<Core.ImpactValidationError> impact = @this.fae;
+          hash = -1640531527 + (impact.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          impact = @this.fad;
+          hash = -1640531527 + (impact.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          impact = @this.fac;
+          hash = -1640531527 + (impact.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
+        }
+        /// <summary>
+        /// Compares fac through fai in declaration order and stops at the first mismatch. Every
+        /// field folded into PeriodValidationErrorsHash is compared here, so equal values always
+        /// hash equal.
+        /// </summary>
+        internal static bool PeriodValidationErrorsEquals( Core.PeriodValidationErrors @this, Core.PeriodValidationErrors obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          FSharpValueOption<Core.ImpactValidationError> leftImpact = @this.fac;
+          FSharpValueOption<Core.ImpactValidationError> rightImpact = obj.fac;
+          if (leftImpact.Equals((object) rightImpact, comp)) {
+            leftImpact = @this.fad;
+            rightImpact = obj.fad;
+            if (leftImpact.Equals((object) rightImpact, comp)) {
+              leftImpact = @this.fae;
+              rightImpact = obj.fae;
+              if (leftImpact.Equals((object) rightImpact, comp)) {
+                FSharpValueOption<Core.XerDateValidationError> leftDates = @this.faf;
+                FSharpValueOption<Core.XerDateValidationError> rightDates = obj.faf;
+                if (leftDates.Equals((object) rightDates, comp)) {
+                  leftDates = @this.fag;
+                  rightDates = obj.fag;
+                  if (leftDates.Equals((object) rightDates, comp)) {
+                    FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.fah;
+                    FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = obj.fah;
+                    if (leftAlignment.Equals((object) rightAlignment, comp)) {
+                      return @this.fai == obj.fai;
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return false;
+            }
+          }
+          else {
+            return false;
+          }
+
+        }
+        /// <summary>
+        /// Folds fbm back to fbe with the same mixing step as the other hashes. The strings use
+        /// string.GetHashCode rather than comp, and a null string adds 0. .NET randomizes string
+        /// hashes per process, so these values must not be stored or compared across runs.
+        /// </summary>
+        internal static int ProgressTableEntryHash( global::System.Collections.IEqualityComparer comp, Core.ProgressTableEntry @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          int hash = 0;
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.fbm) + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<string> label = @this.fbl;
+          hash = -1640531527 + (label.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          Da.Shared.ActivityTimelineData timeline = @this.fbk;
+          hash = -1640531527 + (timeline.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          TimelineAggregation.ActivityProgressStats stats = @this.fbj;
+          hash = -1640531527 + (stats.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.fbi) + ((hash << 6) + (hash >> 2)));
+          string text = @this.fbh;
+          hash = -1640531527 + ((text == null ? 0 : text.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+          text = @this.fbg;
+          hash = -1640531527 + ((text == null ? 0 : text.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.fbf + ((hash << 6) + (hash >> 2)));
+          // A bool enters the mix as 1 or 0.
+          hash = -1640531527 + ((
+            @this.fbe ? 1 :
+            0) + ((hash << 6) + (hash >> 2)));
+          return hash;
+        }
+        /// <summary>
+        /// Field order fbf through fbm, returning false at the first mismatch. The strings compare
+        /// ordinally through string.Equals, where two nulls are equal.
+        /// </summary>
+        internal static bool ProgressTableEntryEqualsWith( Core.ProgressTableEntry @this, Core.ProgressTableEntry obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          if (@this.fbf == obj.fbf) {
+            if (string.Equals(@this.fbg, obj.fbg)) {
+              if (string.Equals(@this.fbh, obj.fbh)) {
+                // Plain == on a double, so a NaN in fbi makes two entries unequal here, even an
+                // entry compared with itself.
+                if (@this.fbi == obj.fbi) {
+                  TimelineAggregation.ActivityProgressStats leftStats = @this.fbj;
+                  TimelineAggregation.ActivityProgressStats rightStats = obj.fbj;
+                  if (leftStats.Equals(rightStats, comp)) {
+                    Da.Shared.ActivityTimelineData leftTimeline = @this.fbk;
+                    Da.Shared.ActivityTimelineData rightTimeline = obj.fbk;
+                    if (leftTimeline.Equals((object) rightTimeline, comp)) {
+                      global::Microsoft.FSharp.Core.FSharpValueOption<string> leftLabel = @this.fbl;
+                      global::Microsoft.FSharp.Core.FSharpValueOption<string> rightLabel = obj.fbl;
+                      if (leftLabel.Equals((object) rightLabel, comp)) {
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.fbm, obj.fbm);
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return false;
+            }
+          }
+          else {
+            return false;
+          }
+        }
+        internal static bool ProgressTableEntryEquals( Core.ProgressTableEntry @this, Core.ProgressTableEntry obj, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          if (@this.fbf == obj.fbf) {
+            if (string.Equals(@this.fbg, obj.fbg)) {
+              if (string.Equals(@this.fbh, obj.fbh)) {
+                double leftValue = @this.fbi;
+                double rightValue = obj.fbi;
+                // Unlike ProgressTableEntryEqualsWith, two NaNs count as equal, so an entry
+                // holding NaN in fbi still equals itself.
+                bool sameValue = leftValue == rightValue || (double.IsNaN(leftValue) && double.IsNaN(rightValue));
+                if (sameValue) {
+                  if (@this.fbj.Equals(obj.fbj)) {
+                    if (@this.fbk.Equals(obj.fbk)) {
+                      if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<string>>(@this.fbl, obj.fbl)) {
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Core.ReportDataVM>(@this.fbm, obj.fbm);
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return false;
+            }
+          }
+          else {
+            return false;
+          }
+        }
+        /// <summary>
+        /// Orders by fbv, then fbw, then fbx, then fby. Ties on all four go to eys.
+        /// DateTime.Compare looks only at ticks, so two values with different Kind but the same
+        /// ticks tie here.
+        /// </summary>
+        internal static int DrivingPathInfoCompare( Core.DrivingPathInfo @this, Core.DrivingPathInfo obj, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          global::System.Collections.IComparer comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+          int result = global::System.DateTime.Compare(@this.fbv, obj.fbv);
+          if (result < 0) {
+            return result;
+          }
+          else {
+            if (result > 0) {
+              return result;
+            }
+            else {
+              comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+              FSharpValueOption<int> left = @this.fbw;
+              FSharpValueOption<int> right = obj.fbw;
+              int secondResult = left.CompareTo((object) right, comp);
+              if (secondResult < 0) {
+                return secondResult;
+              }
+              else {
+                if (secondResult > 0) {
+                  return secondResult;
+                }
+                else {
+                  comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+                  left = @this.fbx;
+                  right = obj.fbx;
+                  int thirdResult = left.CompareTo((object) right, comp);
+                  if (thirdResult < 0) {
+                    return thirdResult;
+                  }
+                  else {
+                    if (thirdResult > 0) {
+                      return thirdResult;
+                    }
+                    else {
+                      comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+                      int leftValue = @this.fby;
+                      int rightValue = obj.fby;
+                      // Same overflow-free -1/0/1 sign step as in PeriodValidationErrorsCompare.
+                      int fourthResult = (
+                        leftValue > rightValue ? 1 :
+                        0) - (
+                        leftValue < rightValue ? 1 :
+                        0);
+                      if (fourthResult < 0) {
+                        return fourthResult;
+                      }
+                      else {
+                        if (fourthResult > 0) {
+                          return fourthResult;
+                        }
+                        else {
+                          return eys(@this, obj, null);
+                        }
+                      }
+                    }
+                  }
+                }
+              }
+            }
+          }
+        }
+        /// <summary>
+        /// Same key order as DrivingPathInfoCompare, with the caller's comparer used for the
+        /// optional fields. Ties go to eyu instead of eys.
+        /// </summary>
+        internal static int DrivingPathInfoCompareWith( global::System.Collections.IComparer comp, Core.DrivingPathInfo @this, Core.DrivingPathInfo objTemp, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          int result = global::System.DateTime.Compare(@this.fbv, objTemp.fbv);
+          if (result < 0) {
+            return result;
+          }
+          else {
+            if (result > 0) {
+              return result;
+            }
+            else {
+              FSharpValueOption<int> left = @this.fbw;
+              FSharpValueOption<int> right = objTemp.fbw;
+              int secondResult = left.CompareTo((object) right, comp);
+              if (secondResult < 0) {
+                return secondResult;
+              }
+              else {
+                if (secondResult > 0) {
+                  return secondResult;
+                }
+                else {
+                  left = @this.fbx;
+                  right = objTemp.fbx;
+                  int thirdResult = left.CompareTo((object) right, comp);
+                  if (thirdResult < 0) {
+                    return thirdResult;
+                  }
+                  else {
+                    if (thirdResult > 0) {
+                      return thirdResult;
+                    }
+                    else {
+                      int leftValue = @this.fby;
+                      int rightValue = objTemp.fby;
+                      int fourthResult = (
+                        leftValue > rightValue ? 1 :
+                        0) - (
+                        leftValue < rightValue ? 1 :
+                        0);
+                      if (fourthResult < 0) {
+                        return fourthResult;
+                      }
+                      else {
+                        if (fourthResult > 0) {
+                          return fourthResult;
+                        }
+                        else {
+                          return eyu(comp, @this, objTemp, null);
+                        }
+                      }
+                    }
+                  }
+                }
+              }
+            }
+          }
+        }
+        /// <summary>
+        /// Folds fcd back to fbt. The fcb array is hashed element by element through comp, so the
+        /// cost grows with the array length.
+        /// </summary>
+        internal static int DrivingPathInfoHash( global::System.Collections.IEqualityComparer comp, Core.DrivingPathInfo @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          int hash = 0;
+          hash = -1640531527 + ((
+            @this.fcd ? 1 :
+            0) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + ((
+            @this.fcc ? 1 :
+            0) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.DrivingPathActInfo[]>(comp, @this.fcb) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + ((
+            @this.fca ? 1 :
+            0) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.fbz + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.fby + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<int> optional = @this.fbx;
+          hash = -1640531527 + (optional.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          optional = @this.fbw;
+          hash = -1640531527 + (optional.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, @this.fbv) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, @this.fbu) + ((hash << 6) + (hash >> 2)));
+          string text = @this.fbt;
+          hash = -1640531527 + ((text == null ? 0 : text.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+          return hash;
+        }
+        /// <summary>
+        /// Stops at the first mismatch. The fcb arrays are compared element by element through
+        /// comp.
+        /// </summary>
+        internal static bool DrivingPathInfoEquals( Core.DrivingPathInfo @this, Core.DrivingPathInfo obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          global::Microsoft.FSharp.Core.FSharpValueOption<int> left = @this.fbw;
+          global::Microsoft.FSharp.Core.FSharpValueOption<int> right = obj.fbw;
+          if (left.Equals((object) right, comp)) {
+            left = @this.fbx;
+            right = obj.fbx;
+            if (left.Equals((object) right, comp)) {
+              if (@this.fby == obj.fby) {
+                if (@this.fbz == obj.fbz) {
+                  if (@this.fca == obj.fca) {
+                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Core.DrivingPathActInfo[]>(comp, @this.fcb, obj.fcb)) {
+                      if (@this.fcc == obj.fcc) {
+                        return @this.fcd == obj.fcd;
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return false;
+            }
+          }
+          else {
+            return false;
+          }
+
+        }
+        /// <summary>
+        /// Folds fdv back to fdm with the same mixing step as the other hashes. fdp enters through
+        /// an int cast.
+        /// </summary>
+        internal static int ReportDataHash( global::System.Collections.IEqualityComparer comp, Core.ReportData @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          int hash = 0;
+          hash = -1640531527 + (@this.fdv + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.fdu + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ExportVM>(comp, @this.fdt) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.fds) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<int, System.ValueTuple<Da.Shared.ActivityTimelineTransform, Da.Shared.TimescaleRange>>>(comp, @this.fdr) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<int, int>>(comp, @this.fdq) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + ((int) @this.fdp + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.fdo + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Core.PeriodData>>(comp, @this.fdn) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ProjectOverviewData>(comp, @this.fdm) + ((hash << 6) + (hash >> 2)));
+          return hash;
+        }
+        /// <summary>
+        /// Walks from actId down to an activity with no successors, picking at each step the branch
+        /// that pathIdx selects. pathIdx counts across the successors in list order, each covering
+        /// as many paths as its NumPaths entry holds. The caller's path is appended to, not
+        /// cleared.
+        /// </summary>
+        internal static void FollowPath( global::System.Collections.Generic.Dictionary<int, global::System.Collections.Generic.List<int>> pathsSuccs, global::System.Collections.Generic.Dictionary<int, Core.NumPaths> numPaths, int actId, int pathIdx, global::System.Collections.Generic.List<int> path) { 
+          while (true) {
+            // The start and every activity visited are added, so path begins with actId and ends
+            // at an activity with no successors.
+            path.Add(actId);
+            // The indexer throws KeyNotFoundException for an activity missing from pathsSuccs.
+            // numPaths must likewise hold every successor that is reached.
+            System.Collections.Generic.List<int> succ = pathsSuccs[actId];
+            if (succ.Count == 0) {
+              return;
+            }
+            // Example: successors with counts 2 and 3, pathIdx 4. The first covers indices 0–1, so
+            // remaining drops to 2 and i becomes 1. Since 2 < 3 the second successor is taken, and
+            // the walk continues there with pathIdx 2.
+            int remaining = pathIdx;
+            bool searching = true;
+            int i = 0;
+            while (i < succ.Count && searching) {
+              Core.NumPaths succPaths = numPaths[succ[i]];
+              // A successor whose NumPaths has Tag 1 carries no count. It is taken at once, and
+              // remaining passes on unchanged.
+              if (succPaths.Tag == 1) {
+                searching = false;
+              }
+              else {
+                int branchCount = succPaths.item;
+                if (remaining < branchCount) {
+                  searching = false;
+                }
+                else {
+                  remaining = remaining - branchCount;
+                  i = i + 1;
+                }
+              }
+            }
+            // Reached only when pathIdx is at least the sum of all successor counts. It also fires
+            // when the list holds no successors.
+            if (searching) {
+              throw new System.Exception("that pathIdx does not exist");
+            }
+            // Continue from the chosen successor, with the index now relative to that successor's
+            // own paths.
+            actId = succ[i];
+            pathIdx = remaining;
+          }
+        }
+        /// <summary>
+        /// Fills the two caller-owned buffers and returns a copy. Both buffers are cleared first,
+        /// so the same lists can be passed on every call.
+        /// </summary>
+        internal static bus<string, string>[] PathCodesAndNames( Types.UnifiedNetwork network, Da.Shared.ScheduleCaching.CachedScheduleInputsAndOutputs inputsAndOutputs, global::System.Collections.Generic.Dictionary<int, global::System.Collections.Generic.List<int>> pathsSuccs, global::System.Collections.Generic.Dictionary<int, Core.NumPaths> numPaths, global::System.Collections.Generic.List<int> path, global::System.Collections.Generic.List<bus<string, string>> pathStrings, int actId, int pathIdx) { 
+          (path).Clear();
+          FollowPath(pathsSuccs, numPaths, actId, pathIdx, path);
+          (pathStrings).Clear();
+          global::System.Collections.Generic.List<int>.Enumerator enumerator = path.GetEnumerator();
+          try {
+            while (enumerator.MoveNext()) {
+              int act = enumerator.Current;
+              // The activity code is read straight from gui by activity id. The name takes two
+              // steps: activityNames maps the id to an index into guk.
+              string code = ((network.gui).rawArrayUnsafe[(act)]);
+              int nameIdx = inputsAndOutputs.inputs.activityNames.rawArrayUnsafe[act];
+              pathStrings.Add(new bus<string, string>(code, network.guk.rawArrayUnsafe[nameIdx]));
+
+            }
+
+          }
+          finally {
+            enumerator.Dispose();
+          }
+          // ToArray copies, so clearing pathStrings on the next call does not change arrays
+          // already returned.
+          return pathStrings.ToArray();
+        }
+        /// <summary>
+        /// Replaces the last interval with three. Needs a non-empty raw; an empty array makes
+        /// raw[raw.Length - 1] throw IndexOutOfRangeException. With gjn = 7 and afterRevisionsIdx =
+        /// 8, the kept interval gets ValueSome 6 as its third argument, followed by intervals (7,
+        /// 7) and (8, 8).
+        /// </summary>
+        internal static Simulation.PostprocessedDrivingPathsInterval[] SplitLastIntervalAtRevisions( global::Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          Simulation.PostprocessedDrivingPathsInterval last = raw[raw.Length - 1];
+          // Only the third argument changes, to gjn - 1, so this interval stops just before gjn.
+          // Everything else is copied from last.
+          Simulation.PostprocessedDrivingPathsInterval beforeRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, last.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn - 1), last.gie, last.gif, last.gig, last.gih);
+          // A one-index interval at gjn. Its fourth and fifth arguments both come from
+          // simulation.giy.gkv.gvh, and its last two are true.
+          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.giy.gkv.gvh, simulation.giy.gkv.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.giy.gkv.gvh, simulation.giy.gkv.gvh, true, true);
+          // Take copies every interval before the last, so raw itself is never modified.
+          Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 1).ToArray();
+          return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{beforeRevisions, revisions, afterRevisions});
+        }
+        /// <summary>
+        /// Like SplitLastIntervalAtRevisions, except the last interval is extended to gjn itself
+        /// instead of stopping at gjn - 1, so no separate gjn interval is added. Needs a non-empty
+        /// raw.
+        /// </summary>
+        internal static Simulation.PostprocessedDrivingPathsInterval[] CloseLastIntervalAfterRevisions( global::Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          Simulation.PostprocessedDrivingPathsInterval last = raw[raw.Length - 1];
+          Simulation.PostprocessedDrivingPathsInterval closed = new Simulation.PostprocessedDrivingPathsInterval(last.gib, last.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn), last.gie, last.gif, last.gig, last.gih);
+          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.giy.gkv.gvh, simulation.giy.gkv.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 1).ToArray();
+          return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{closed, afterRevisions});
+        }
+        /// <summary>
+        /// Splits the second-to-last interval at gjn and keeps the last one as it is. Needs
+        /// raw.Length &gt;= 2, or indexing throws.
+        /// </summary>
+        internal static Simulation.PostprocessedDrivingPathsInterval[] SplitSecondLastInterval( global::Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, global::Microsoft.FSharp.Core.Unit unitVar) { 
+          Simulation.PostprocessedDrivingPathsInterval secondLast = raw[raw.Length - 2];
+          Simulation.PostprocessedDrivingPathsInterval beforeRevisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, secondLast.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn - 1), secondLast.gie, secondLast.gif, secondLast.gig, secondLast.gih);
+          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.giy.gkv.gvh, simulation.giy.gkv.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 2).ToArray();
+          // The original last element is reused at the end, not rebuilt.
+          return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{beforeRevisions, revisions, raw[raw.Length - 1]});
+        }
+        /// <summary>
+        /// After the call uniqueTo1 holds no element of ids2. Duplicates in ids1 collapse because
+        /// the target is a HashSet.
+        /// </summary>
+        internal static void FillUniqueToFirst<T>( T[] ids1, T[] ids2, global::System.Collections.Generic.HashSet<T> uniqueTo1) { 
+          UtilFs.Collections.__n7409ebe990114def53f57d73<T>(uniqueTo1, (System.Collections.Generic.IEnumerable<T>) ids1);
+          for (int i = 0; i < ids2.Length; i = i + 1) {
+            // Removing an id that is not in the set does nothing.
+            uniqueTo1.Remove(ids2[i]);
+          }
+        }
+        /// <summary>
+        /// Array.sortBy returns a new array and is not a stable sort, so paths with equal keys can
+        /// come out in any order.
+        /// </summary>
+        internal static int[] SortByBeforeOrdering( UtilFs.Collections.TypedIndexArray<int> beforeOrdering, int[] paths) { 
+          return Microsoft.FSharp.Collections.ArrayModule.SortBy<int, int>((Microsoft.FSharp.Core.FSharpFunc<int, int>) (new bir(beforeOrdering)), paths);
+        }
+        /// <summary>
+        /// Builds "d MMM 'yy to d MMM 'yy" as separate fragments so the year parts can be shown
+        /// faded.
+        /// </summary>
+        internal static Da.Shared.TextFragment[] DiffDateRange( global::System.DateTime baseDate, int idx, Customization.CustomizedDiff diff) { 
+          // The gvh values are offsets in minutes from baseDate: 1440 lands exactly one day after
+          // it, and 90 lands 1 h 30 min later.
+          System.DateTime start = baseDate.AddMinutes((double) diff.gku.gvh);
+          System.DateTime finish = baseDate.AddMinutes((double) diff.gkv.gvh);
+          // The backslash makes the apostrophe a literal, and "yy" gives a two-digit year. The
+          // trailing space in "d MMM " separates the day and month from the year fragment. Month
+          // names follow the current culture.
+          return new Da.Shared.TextFragment[]{new Da.Shared.TextFragment(start.ToString("d MMM "), Da.Shared.TextFragmentEmphasis.NoEmph), new Da.Shared.TextFragment(start.ToString("\\'yy"), Da.Shared.TextFragmentEmphasis.Faded), new Da.Shared.TextFragment(" to ", Da.Shared.TextFragmentEmphasis.NoEmph), new Da.Shared.TextFragment(finish.ToString("d MMM "), Da.Shared.TextFragmentEmphasis.NoEmph), new Da.Shared.TextFragment(finish.ToString("\\'yy"), Da.Shared.TextFragmentEmphasis.Faded)};
+        }
+   }
+
+}

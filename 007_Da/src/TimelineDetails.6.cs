@@ -1,0 +1,311 @@
+namespace Da;
+
+public static partial class TimelineDetails
+{
+    /// <summary>
+    /// Places the lag callout on whatever geometry currently draws the relationship. That is the
+    /// edge's midpoint annotation position for a tree or non-tree edge, or the centre of the node a
+    /// collapsed relationship has been folded into. The caller must pass a visualStructure that has
+    /// a value.
+    /// </summary>
+    internal static Da.Shared.GeometryCalloutData getLagCalloutData(System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, bxc<int, int, global::LagChangedEvent> props, global::Drarotro.RelationshipType relType, TimelineDetails.NetworkRevisionDetailActivityDataContext predView, TimelineDetails.NetworkRevisionDetailActivityDataContext succView, double beforeLagHours, double beforeLagWorkDays, double afterLagHours, double afterLagWorkDays, Microsoft.FSharp.Core.Unit unitVar)
+    {
+        var structure = visualStructure.Item;
+        var relationshipGeometry = structure.gmz.gpb[props.@event.cam];
+        int geometryId;
+        Da.Shared.GeometryType geometryType;
+        System.Windows.Point position;
+        switch (relationshipGeometry)
+        {
+            case Trees.RelationshipGeometry.TreeEdge treeEdge:
+                geometryId = treeEdge._treeEdgeId;
+                geometryType = Da.Shared.GeometryType.Edge;
+                position = getEdgeAnnotationPosition(rendering.EdgeStaticData[geometryId]);
+                break;
+            case Trees.RelationshipGeometry.NonTreeEdge nonTreeEdge:
+                geometryId = nonTreeEdge._nonTreeEdgeId;
+                geometryType = Da.Shared.GeometryType.Edge;
+                position = getEdgeAnnotationPosition(rendering.EdgeStaticData[geometryId]);
+                break;
+            default:
+                // Every case other than the two edge kinds is cast to Collapsed. A further
+                // RelationshipGeometry case would throw InvalidCastException here.
+                var collapsed = (Trees.RelationshipGeometry.Collapsed)relationshipGeometry;
+                geometryId = collapsed._nodeId;
+                geometryType = Da.Shared.GeometryType.Node;
+                position = rendering.VertexData[geometryId].center;
+                break;
+        }
+
+        // "0.#" keeps at most one decimal place and drops a trailing zero, so 2.0 prints as "2"
+        // and 1.25 prints as "1.3".
+        var lagText = string.Concat(
+            "Lag: ", beforeLagWorkDays.ToString("0.#"), " wd (", beforeLagHours.ToString("0.#"), " h) → ",
+            afterLagWorkDays.ToString("0.#"), " wd (", afterLagHours.ToString("0.#"), " h)");
+        var codes = string.Concat(predView.eeg.code, " ⮞ ", Helpers.printRelTypeAbbrev(relType), " ⮞ ", succView.eeg.code);
+        var names = string.Concat(predView.eeg.name, " ⮞ ", succView.eeg.name);
+        var subannotation = new Da.Shared.GeometrySubannotation(codes,
+            names,
+            default(Da.Shared.GeometrySubannotationIcon),
+            new Da.Shared.GeometrySubannotationItem[] { new Da.Shared.GeometrySubannotationItem(lagText, Da.Shared.GeometrySubannotationMeasurement.NewContribution(0)) });
+        var annotation = new Da.Shared.GeometryAnnotation(geometryId, geometryType, position, new Da.Shared.GeometrySubannotation[] { subannotation });
+        return new Da.Shared.GeometryCalloutData(rendering.Id, annotationSetId, node.cge, calloutBarScalar, new Da.Shared.GeometryAnnotation[] { annotation });
+    }
+
+    internal static Da.Shared.ITimelineNodeDetails getLagRevisedDetails(global::Annotations.ScheduleElementViews views, global::Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, global::AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar)
+    {
+        var lagChange = ((global::AnnotatedSyntheticEvent.AnnotatedLagChanged)matchValue).item;
+        // The calendar is looked up through the predecessor activity (can), not the successor
+        // (cao).
+        var calendarId = inputs.activities.rawArrayUnsafe[lagChange.@event.can].calendarId;
+        var factors = inputs.calendars.rawArrayUnsafe[calendarId].SourceCalendar.ConversionFactors;
+        var relType = partitioned.fqa.frd.gun.guc.rawArrayUnsafe[lagChange.@event.cam].gtl;
+
+        // The predecessor uses the default icon mode and relationship type. Only the successor row
+        // carries the Successor icon and the relationship type, so the pair reads as pred → type →
+        // succ.
+        var predView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.can)),
+            default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
+        var succView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.cao)),
+            Da.Shared.IconMode.Successor, relType);
+
+        // The lag fields are treated as minutes: dividing by 60 gives hours and dividing by
+        // HoursPerDay * 60 gives work days. With an 8-hour day, 960 minutes becomes 16 h and 2 wd.
+        double beforeLagHours = lagChange.@event.cap / 60d;
+        // The work-day figure uses the hours-per-day factor of the predecessor's calendar, so the
+        // same lag reads differently under calendars with different day lengths. A zero
+        // HoursPerDay gives infinity, or NaN when the lag is also zero.
+        double beforeLagWorkDays = lagChange.@event.cap / (factors.HoursPerDay * 60d);
+        double afterLagHours = lagChange.@event.caq / 60d;
+        double afterLagWorkDays = lagChange.@event.caq / (factors.HoursPerDay * 60d);
+
+        // A callout is built only when a visual structure exists, because getLagCalloutData reads
+        // visualStructure.Item without checking it. Otherwise the empty callout is used and the
+        // before and after values are still returned.
+        Da.Shared.GeometryCalloutData callout = visualStructure.IsSome
+            ? getLagCalloutData(annotationSetId, rendering, node, calloutBarScalar, visualStructure, lagChange, relType, predView, succView, beforeLagHours, beforeLagWorkDays, afterLagHours, afterLagWorkDays, (Microsoft.FSharp.Core.Unit)null)
+            : Da.Shared.GeometryCalloutDataModule.empty;
+        return new Da.Shared.LagRevisedDetails(beforeLagHours, beforeLagWorkDays, afterLagHours, afterLagWorkDays, predView, succView, callout);
+    }
+
+    /// <summary>
+    /// Returns "[none]" when no calendar is given. Calendars flagged with gso get a scope suffix in
+    /// brackets, and all others show their bare name.
+    /// </summary>
+    internal static string printCalendarName(Da.Arrows.Core.PartitionedDataset partitioned, Microsoft.FSharp.Core.FSharpValueOption<int> cal)
+    {
+        if (cal.IsSome)
+        {
+            var calendar = partitioned.fqa.frd.gup.gsr.rawArrayUnsafe[cal.Value];
+            if (calendar.gso)
+            {
+                string scope;
+                switch (calendar.gsm.Tag)
+                {
+                    // Tag 0 leaves an empty scope, which prints as "Name []". Tag 1 and any
+                    // unlisted tag fall through to "global".
+                    case 0:
+                        scope = "";
+                        break;
+                    case 2:
+                        scope = "project";
+                        break;
+                    case 3:
+                        scope = "resource";
+                        break;
+                    default:
+                        scope = "global";
+                        break;
+                }
+                return string.Concat(calendar.gsn, " [", scope, "]");
+            }
+
+            return calendar.gsn;
+        }
+
+        return "[none]";
+    }
+
+    /// <summary>
+    /// Routes a schedule-revision timeline node to the details builder for its synthetic event tag.
+    /// Simple activity-level changes (type, constraint, name) and the WBS and option changes are
+    /// built inline. Any tag not listed, including 0, goes to edo.
+    /// </summary>
+    internal static Da.Shared.ITimelineNodeDetails getScheduleRevisionDetails(global::ScheduleCaching.ScheduleInputsOutputsCache scheduleCache, global::Annotations.ScheduleElementViews views, global::Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, System.DateTime baseDate, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, int periodNum, global::Customization.CustomizedDiff diff, global::Simulation.DiffSimulation simulation, System.DateTime beforeDate, System.DateTime afterDate, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, Microsoft.FSharp.Core.FSharpValueOption<System.Collections.Generic.Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Microsoft.FSharp.Core.Unit unitVar)
+    {
+        var revision = ((TimelineNodeType.ScheduleRevision)matchValue).item;
+        var syntheticEvent = revision.cgc;
+        switch (syntheticEvent.Tag)
+        {
+            case 1:
+                return edp(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 2:
+                return edq(views, partitioned, inputs, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 3:
+                return edr(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 4:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedActivityTypeChanged)syntheticEvent).item;
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byq)),
+                    default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
+                var beforeType = global::Annotations.getActivityTypeLabel(change.@event.byr);
+                var afterType = global::Annotations.getActivityTypeLabel(change.@event.bys);
+                var label = string.Concat("Activity Type: ", beforeType, " → ", afterType);
+                // The activity-type, constraint and name cases show a callout only when the
+                // geometry lookup exists. Indexing the lookup throws KeyNotFoundException if the
+                // activity has no geometry entry.
+                Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byq].gow, calloutBarScalar, activity.eeg, label)
+                    : Da.Shared.GeometryCalloutDataModule.empty;
+                return new Da.Shared.ActivityTypeRevisedDetails(activity, beforeType, afterType, callout);
+            }
+            case 5:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedConstraintChanged)syntheticEvent).item;
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byt)),
+                    default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
+                var label = string.Concat("Constraint: ", global::Helpers.printConstraintAbbrev(change.@event.byu), " → ",
+                    global::Helpers.printConstraintAbbrev(change.@event.byw));
+                // AsSoonAsPossible counts as having no constraint, so the flag is false when the
+                // before or after value is ASAP, even though a printed label is still produced.
+                var hasBeforeConstraint = !change.@event.byu.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+                var beforeConstraint = global::Helpers.printConstraint(change.@event.byu);
+                var hasAfterConstraint = !change.@event.byw.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+                var afterConstraint = global::Helpers.printConstraint(change.@event.byw);
+                Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byt].gow, calloutBarScalar, activity.eeg, label)
+                    : Da.Shared.GeometryCalloutDataModule.empty;
+                return new Da.Shared.ConstraintRevisedDetails(activity, hasBeforeConstraint, beforeConstraint, hasAfterConstraint, afterConstraint, callout);
+            }
+            case 6:
+                return eds(scheduleCache, views, partitioned, annotationSetId, rendering, baseDate, diff, simulation, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 7:
+                return edt(views, annotationSetId, rendering, baseDate, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 8:
+                return edu(views, annotationSetId, rendering, inputs, periodNum, diff, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 9:
+                return edv(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 10:
+                return edy(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 11:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedActivityNameChanged)syntheticEvent).item;
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.bzr)),
+                    default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
+                var activityNames = partitioned.fqa.frd.gun.guk;
+                // bzs and bzt are indices into the shared activity-name table, not the names
+                // themselves.
+                var beforeName = activityNames.rawArrayUnsafe[change.@event.bzs];
+                var afterName = activityNames.rawArrayUnsafe[change.@event.bzt];
+                var label = string.Concat("Name: ", beforeName, " → ", afterName);
+                Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.bzr].gow, calloutBarScalar, activity.eeg, label)
+                    : Da.Shared.GeometryCalloutDataModule.empty;
+                return new Da.Shared.ActivityNameRevisedDetails(activity, beforeName, afterName, callout);
+            }
+            case 12:
+                return edw(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 13:
+                return edx(views, partitioned, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 14:
+                return getLagRevisedDetails(views, partitioned, annotationSetId, rendering, inputs, node, calloutBarScalar, visualStructure, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+            case 15:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
+                var wbs = partitioned.fqa.frd.guq;
+                var nodeName = wbs.gtc.rawArrayUnsafe[change.car].gsx;
+                // The parent is read from the after snapshot (gkv) when cat is set and from the
+                // before snapshot (gku) otherwise, so a removed node still resolves the parent it
+                // had before removal.
+                var snapshot = change.cat ? diff.gkv : diff.gku;
+                var parentNameIndex = snapshot.gvk.rawArrayUnsafe[change.car];
+                return new Da.Shared.WbsNodeAddedOrRemovedDetails(nodeName, wbs.gtf.rawArrayUnsafe[parentNameIndex], change.cat);
+            }
+            case 16:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedWbsNodeNameChanged)syntheticEvent).item;
+                var wbs = partitioned.fqa.frd.guq;
+                var nodeName = wbs.gtc.rawArrayUnsafe[change.cau].gsx;
+                // cav and caw index the WBS name table (gtf). cau indexes the node table (gtc),
+                // whose gsx gives the node's current name.
+                var beforeName = wbs.gtf.rawArrayUnsafe[change.cav];
+                return new Da.Shared.WbsNodeNameRevisedDetails(nodeName, beforeName, wbs.gtf.rawArrayUnsafe[change.caw]);
+            }
+            case 17:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedStartToStartLagModeChanged)syntheticEvent).item;
+                return new Da.Shared.StartToStartLagModeRevisedRevisedDetails(change.cax, change.cay);
+            }
+            case 18:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedAreExternalRelationshipsActiveChanged)syntheticEvent).item;
+                var items = new System.Collections.Generic.List<Controls.SuperListBoxItem>();
+                // Rows list the externals from the after snapshot only. Their dates are minute
+                // offsets from baseDate, so a value of 1440 is baseDate plus one day.
+                foreach (var external in diff.gkv.gvz)
+                {
+                    var activityView = views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(external.Key));
+                    var row = new global::bxl<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
+                        new System.Nullable<System.DateTime>(baseDate.AddMinutes((double)external.Value.Date)), !change.cba, activityView);
+                    // Each item's index is the list count before it is added, giving sequential
+                    // ids 0, 1, 2 in iteration order.
+                    items.Add(new Controls.SuperListBoxItem(items.Count, row, default(int?), default(Controls.SuperListBoxItem.ItemType), false, false, false, false,
+                        false));
+                }
+
+                return new Da.Shared.IgnoreExternalsOptionRevisedDetails(!change.cba, items.ToArray());
+            }
+            case 19:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedProgressedSchedulingModeChanged)syntheticEvent).item;
+                return new Da.Shared.ProgressedSchedulingModeRevisedRevisedDetails(change.cbd, change.cbe);
+            }
+            case 20:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedLagCalendarModeChanged)syntheticEvent).item;
+                return new Da.Shared.LagCalendarModeRevisedDetails(change.cbf, change.cbg);
+            }
+            case 21:
+            {
+                var change = ((global::AnnotatedSyntheticEvent.AnnotatedProjectDefaultCalendarChanged)syntheticEvent).item;
+                // The new default-calendar details report that the change does not affect lags
+                // only when no snapshot in fre uses the project calendar for lags.
+                var usesProjectCalendarLags = System.Array.Exists(partitioned.fqa.fre.rawArrayUnsafe,
+                    snapshot => snapshot.gwl == Drarotro.LagCalendarMode.UseProjectCalendar);
+                return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.cbh), printCalendarName(partitioned, change.cbi), !usesProjectCalendarLags);
+            }
+            default:
+                return edo(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+        }
+    }
+
+    [System.Serializable]
+    public sealed partial class ProgressIntervalLine1DataContext : System.IEquatable<TimelineDetails.ProgressIntervalLine1DataContext>, System.Collections.IStructuralEquatable
+    {
+        internal Types.GlobalActivityView _activityView;
+        internal global::Da.Shared.PushPullSummary _pushPullSummary;
+        internal bool _showSummary;
+
+        public Types.GlobalActivityView activityView
+        {
+            get => this._activityView;
+        }
+
+        public global::Da.Shared.PushPullSummary pushPullSummary
+        {
+            get => this._pushPullSummary;
+        }
+
+        public bool showSummary
+        {
+            get => this._showSummary;
+        }
+
+        public ProgressIntervalLine1DataContext(Types.GlobalActivityView activityView, global::Da.Shared.PushPullSummary pushPullSummary, bool showSummary)
+        {
+            this._activityView = activityView;
+            this._pushPullSummary = pushPullSummary;
+            this._showSummary = showSummary;
+        }
+    }
+}

@@ -1,0 +1,708 @@
+using System;
+using System.Collections;
+using Drarotro;
+
+using UtilFs.Collections;
+
+namespace Da
+{
+    public static partial class Types
+    {
+        [System.Serializable]
+        [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
+        public sealed partial class ScheduleSnapshot : System.IEquatable<ScheduleSnapshot>, IStructuralEquatable
+        {
+            /// <summary>
+            /// Backing fields are hidden from the debugger; the matching properties show their
+            /// values.
+            /// </summary>
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal int gve;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Types.ProjectInfoSDA gvf;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Guid gvg;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal int gvh;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> gvi;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<bool> gvj;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvk;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<Types.UnifiedCalendarVersion> gvl;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<bool> gvm;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvn;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<ActivityType> gvo;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<ActivityConstraint> gvp;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvq;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvr;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvs;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<double> gvt;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvu;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvv;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvw;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gvx;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>> gvy;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal System.Collections.Generic.Dictionary<int, Drarotro.Scheduling.ExternalEarlyStartDate> gvz;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal System.Collections.Generic.Dictionary<int, int> gwa;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal int[] gwb;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<bool> gwc;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gwd;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwe;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwf;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal int[] gwg;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal bool gwh;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal bool gwi;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Drarotro.StartToStartLagMode gwj;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal ProgressedSchedulingMode gwk;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal LagCalendarMode gwl;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> gwm;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal int[] gwn;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal but<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[] gwo;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gwp;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal TypedIndexArray<int> gwq;
+
+            /// <summary>
+            /// Only gve through gvi are exposed, as record fields 0 to 4. The index gives F#
+            /// reflection the field order, so it must stay unique and in sequence.
+            /// </summary>
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+            public int projectId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gve; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+            public Types.ProjectInfoSDA xerProject { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvf; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
+            public Guid snapshotId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvg; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
+            public int dataDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvh; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> xerProjectFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvi; } }
+        }
+
+        /// <summary>
+        /// This is an immutable record for a link to an activity in another project. Its equality,
+        /// hashing and ordering all start from externalProjectId.
+        /// </summary>
+        [System.Serializable]
+        [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
+        public sealed class ExternalRelationshipWithDrivingDate : System.IEquatable<ExternalRelationshipWithDrivingDate>, IStructuralEquatable, System.IComparable<ExternalRelationshipWithDrivingDate>, System.IComparable, IStructuralComparable
+        {
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal string gur;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal string gus;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> gut;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal string guu;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal string guv;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> guw;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> gux;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> guy;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> guz;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Drarotro.RelationshipType gva;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal int gvb;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> gvc;
+
+            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> gvd;
+
+            /// <summary>
+            /// Field indexes 0 to 12 match the constructor's parameter order. F# reflection reads
+            /// and builds the record by these indexes, so reorder both together.
+            /// </summary>
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+            public string externalProjectId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gur; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+            public string externalProjectName { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gus; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalProjectDataDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gut; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
+            public string externalActId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guu; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
+            public string externalActName { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guv; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemStart { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guw; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gux; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualStart { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guy; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 8)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guz; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
+            public Drarotro.RelationshipType relType { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gva; } }
+
+            /// <summary>
+            /// lag is a plain int and is never optional, unlike the dates and lagCalendar.
+            /// </summary>
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 10)]
+            public int lag { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvb; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 11)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> lagCalendar { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvc; } }
+
+            [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 12)]
+            public Microsoft.FSharp.Core.FSharpValueOption<int> drivingDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvd; } }
+
+            /// <summary>
+            /// The trimmer is told to keep all public and non-public fields and properties of this
+            /// type, so reflection-based readers such as the %+A printer in ToString can still find
+            /// them in a trimmed build.
+            /// </summary>
+            [System.Diagnostics.CodeAnalysis.DynamicDependencyAttribute(System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Types.ExternalRelationshipWithDrivingDate))]
+            public ExternalRelationshipWithDrivingDate(string externalProjectId, string externalProjectName, Microsoft.FSharp.Core.FSharpValueOption<int> externalProjectDataDate, string externalActId, string externalActName, Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemStart, Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemFinish, Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualStart, Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualFinish, Drarotro.RelationshipType relType, int lag, Microsoft.FSharp.Core.FSharpValueOption<int> lagCalendar, Microsoft.FSharp.Core.FSharpValueOption<int> drivingDate)
+            {
+                // Arguments are stored as given, with no null or range checks. Strings may be null
+                // and dates may be ValueNone; the equality and ordering above accept both.
+                this.gur = externalProjectId;
+                this.gus = externalProjectName;
+                this.gut = externalProjectDataDate;
+                this.guu = externalActId;
+                this.guv = externalActName;
+                this.guw = externalActRemStart;
+                this.gux = externalActRemFinish;
+                this.guy = externalActActualStart;
+                this.guz = externalActActualFinish;
+                this.gva = relType;
+                this.gvb = lag;
+                this.gvc = lagCalendar;
+                this.gvd = drivingDate;
+            }
+
+            public override String ToString()
+            {
+                // The text comes from F#'s "%+A" structured printer, so its layout follows the
+                // record's fields and changes whenever fields are added or renamed. Do not parse
+                // it.
+                return Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<Microsoft.FSharp.Core.FSharpFunc<ExternalRelationshipWithDrivingDate, String>>(new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<ExternalRelationshipWithDrivingDate, String>, Microsoft.FSharp.Core.Unit, String, String, ExternalRelationshipWithDrivingDate>("%+A")).Invoke(this);
+            }
+
+            public int CompareTo(ExternalRelationshipWithDrivingDate obj)
+            {
+                if (this == null)
+                {
+                    return obj == null ? 0 : -1;
+                }
+                else
+                {
+                    if (obj == null)
+                    {
+                        return 1;
+                    }
+                    else
+                    {
+                        int result;
+                        // Links are ordered by externalProjectId first, using ordinal comparison:
+                        // culture-independent and case-sensitive, with a null id sorting before
+                        // any non-null id. For example, "B" sorts before "a" because 0x42 < 0x61.
+                        // Only when the ids tie does gqq decide the order.
+                        result = string.CompareOrdinal(this.externalProjectId, obj.externalProjectId);
+
+                        if (0 != result)
+                        {
+                            return result;
+                        }
+                        else
+                        {
+                            return Da.Types.gqq(this, obj, null);
+                        }
+                    }
+                }
+            }
+
+            public int CompareTo(object obj)
+            {
+                // This is a direct cast. A non-null argument of another type throws
+                // InvalidCastException, and a null argument becomes a null record, against which
+                // this instance sorts after (returns 1).
+                return this.CompareTo((Da.Types.ExternalRelationshipWithDrivingDate)obj);
+            }
+
+            public int CompareTo(object obj, System.Collections.IComparer comp)
+            {
+                var other = (Da.Types.ExternalRelationshipWithDrivingDate)obj;
+
+                if (this == null)
+                {
+                    return other == null ? 0 : -1;
+                }
+                else
+                {
+                    if (other == null)
+                    {
+                        return 1;
+                    }
+                    else
+                    {
+                        int result;
+                        // This uses the same ordinal rule on externalProjectId as the typed
+                        // CompareTo, so null ids sort first here too.
+                        result = string.CompareOrdinal(this.externalProjectId, other.externalProjectId);
+
+                        if (result < 0)
+                        {
+                            return result;
+                        }
+                        else
+                        {
+                            return Da.Types.gqt(comp, this, other, result, null);
+                        }
+                    }
+                }
+            }
+
+            public int GetHashCode(System.Collections.IEqualityComparer comp)
+            {
+                if (this == null)
+                {
+                    return 0;
+                }
+                else
+                {
+                    return Da.Types.gqu(comp, this, null);
+                }
+            }
+
+            public sealed override int GetHashCode()
+            {
+                // The parameterless hash uses F#'s GenericEqualityComparer, so it matches the
+                // structural hash taken with that comparer.
+                return this.GetHashCode(Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+            }
+
+            public bool Equals(object obj, System.Collections.IEqualityComparer comp)
+            {
+                // The as cast turns null or an object of another type into a false result instead
+                // of an exception.
+                var exstVar = obj as ExternalRelationshipWithDrivingDate;
+
+                if (exstVar == null)
+                {
+                    return false;
+                }
+                else
+                {
+                    return this.Equals(exstVar, comp);
+                }
+            }
+
+            public bool Equals(Da.Types.ExternalRelationshipWithDrivingDate obj, System.Collections.IEqualityComparer comp)
+            {
+                if (this == null)
+                {
+                    return obj == null ? true : false;
+                }
+                else
+                {
+                    if (obj == null)
+                    {
+                        return false;
+                    }
+                    else
+                    {
+                        // string.Equals(string, string) is ordinal and case-sensitive, and two
+                        // null strings are equal. Fields are tested in declaration order, and the
+                        // first mismatch returns false.
+                        if (string.Equals(this.externalProjectId, obj.externalProjectId))
+                        {
+                            if (string.Equals(this.externalProjectName, obj.externalProjectName))
+                            {
+                                var thisValue = this.externalProjectDataDate;
+                                var otherValue = obj.externalProjectDataDate;
+
+                                // ValueNone equals ValueNone, so two links that both lack a value
+                                // here match on this field.
+                                if (thisValue.Equals(otherValue, comp))
+                                {
+                                    if (string.Equals(this.externalActId, obj.externalActId))
+                                    {
+                                        if (string.Equals(this.externalActName, obj.externalActName))
+                                        {
+                                            thisValue = this.externalActRemStart;
+                                            otherValue = obj.externalActRemStart;
+                                            if (thisValue.Equals(otherValue, comp))
+                                            {
+                                                // After externalActRemStart, gqv receives the
+                                                // comparer for the remaining fields.
+                                                return Da.Types.gqv(this, obj, comp, null);
+                                            }
+                                            else
+                                            {
+                                                return false;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            return false;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        return false;
+                                    }
+                                }
+                                else
+                                {
+                                    return false;
+                                }
+                            }
+                            else
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                }
+            }
+
+            public bool Equals(ExternalRelationshipWithDrivingDate obj)
+            {
+                if (this == null)
+                {
+                    return obj == null ? true : false;
+                }
+                else
+                {
+                    if (obj == null)
+                    {
+                        return false;
+                    }
+                    else
+                    {
+                        if (string.Equals(this.externalProjectId, obj.externalProjectId))
+                        {
+                            if (string.Equals(this.externalProjectName, obj.externalProjectName))
+                            {
+                                // For a ValueOption<int>, this treats two ValueNone values as
+                                // equal and compares two ValueSome values by their int.
+                                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.externalProjectDataDate, obj.externalProjectDataDate))
+                                {
+                                    // This path checks three fields before handing over to gqw.
+                                    // Equals(obj, comp) checks five before gqv.
+                                    return Da.Types.gqw(this, obj, null);
+                                }
+                                else
+                                {
+                                    return false;
+                                }
+                            }
+                            else
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                }
+            }
+
+            public sealed override bool Equals(object obj)
+            {
+                // The as cast turns null or an object of another type into a false result instead
+                // of an exception.
+                var exstVar = obj as ExternalRelationshipWithDrivingDate;
+
+                if (exstVar == null)
+                {
+                    return false;
+                }
+                else
+                {
+                    return this.Equals(exstVar);
+                }
+            }
+        }
+
+        public sealed partial class UnifiedSchedule<TProcessedCalendar> : System.IEquatable<UnifiedSchedule<TProcessedCalendar>>, IStructuralEquatable
+        {
+            public int GetHashCode(System.Collections.IEqualityComparer comp)
+            {
+                if (this == null)
+                {
+                    return 0;
+                }
+                else
+                {
+                    int num = 0;
+                    // Field hashes are combined in the reverse of the order Equals tests them, guq
+                    // first and gum last. Every field Equals compares is hashed, so equal
+                    // schedules get equal hashes; keep the two lists in step when adding a field.
+                    // Each step adds the constant, the field hash and shifted copies of the
+                    // running value. Starting from 0 with a guq hash of 5, both shifts give 0 and
+                    // num becomes -1640531527 + 5 = -1640531522; the next step mixes in (num << 6)
+                    // + (num >> 2), where >> keeps the sign of a negative num. This relies on
+                    // unchecked int arithmetic: with overflow checking turned on, these sums would
+                    // throw.
+                    num = -1640531527 + (this.guq.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this.gup.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this.guo.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this.gun.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    // gum is a DateTime, which has no GetHashCode(comparer) overload, so it goes
+                    // through F#'s generic hash with the comparer instead.
+                    num = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.gum) + ((num << 6) + (num >> 2)));
+                    return num;
+                }
+            }
+
+            public sealed override int GetHashCode()
+            {
+                // The parameterless hash uses F#'s GenericEqualityComparer, so it matches the
+                // structural hash taken with that comparer.
+                return this.GetHashCode(Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+            }
+
+            public bool Equals(Da.Types.UnifiedSchedule<TProcessedCalendar> obj, System.Collections.IEqualityComparer comp)
+            {
+                if (this == null)
+                {
+                    return obj == null ? true : false;
+                }
+                else
+                {
+                    if (obj == null)
+                    {
+                        return false;
+                    }
+                    else
+                    {
+                        // DateTime.Equals compares ticks only, so two gum values with the same
+                        // ticks but a different Kind count as equal here. DateTime's hash also
+                        // ignores Kind, which keeps it consistent with GetHashCode.
+                        if (System.DateTime.Equals(this.gum, obj.gum))
+                        {
+                            var thisNetwork = this.gun;
+                            var otherNetwork = obj.gun;
+
+                            // gun, guo, gup and guq are dereferenced directly here and in
+                            // GetHashCode, so each must be non-null on this instance. The comparer
+                            // is passed down so nested values follow the same equality rules. The
+                            // first mismatch returns false without testing later fields.
+                            if (thisNetwork.Equals(otherNetwork, comp))
+                            {
+                                var thisVirtualNetwork = this.guo;
+                                var otherVirtualNetwork = obj.guo;
+                                if (thisVirtualNetwork.Equals(otherVirtualNetwork, comp))
+                                {
+                                    var thisCalendars = this.gup;
+                                    var otherCalendars = obj.gup;
+
+                                    if (thisCalendars.Equals(otherCalendars, comp))
+                                    {
+                                        var thisWbs = this.guq;
+                                        var otherWbs = obj.guq;
+                                        return thisWbs.Equals(otherWbs, comp);
+                                    }
+                                    else
+                                    {
+                                        return false;
+                                    }
+                                }
+                                else
+                                {
+                                    return false;
+                                }
+                            }
+                            else
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                }
+            }
+
+            public bool Equals(object obj, System.Collections.IEqualityComparer comp)
+            {
+                // The as cast yields false for null and for any other type, including a
+                // UnifiedSchedule with a different TProcessedCalendar.
+                var exstVar = obj as UnifiedSchedule<TProcessedCalendar>;
+
+                if (exstVar == null)
+                {
+                    return false;
+                }
+                else
+                {
+                    return this.Equals(exstVar, comp);
+                }
+            }
+
+            public bool Equals(UnifiedSchedule<TProcessedCalendar> obj)
+            {
+                if (this == null)
+                {
+                    return obj == null ? true : false;
+                }
+                else
+                {
+                    if (obj == null)
+                    {
+                        return false;
+                    }
+                    else
+                    {
+                        if (System.DateTime.Equals(this.gum, obj.gum))
+                        {
+                            // This overload uses each field's own Equals rather than a comparer.
+                            if (this.gun.Equals(obj.gun))
+                            {
+                                if (this.guo.Equals(obj.guo))
+                                {
+                                    if (this.gup.Equals(obj.gup))
+                                    {
+                                        return this.guq.Equals(obj.guq);
+                                    }
+                                    else
+                                    {
+                                        return false;
+                                    }
+                                }
+                                else
+                                {
+                                    return false;
+                                }
+                            }
+                            else
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                }
+            }
+
+            public sealed override bool Equals(object obj)
+            {
+                // A UnifiedSchedule with a different TProcessedCalendar, or null, is never equal
+                // to this one.
+                var exstVar = obj as UnifiedSchedule<TProcessedCalendar>;
+
+                if (exstVar == null)
+                {
+                    return false;
+                }
+                else
+                {
+                    return this.Equals(exstVar);
+                }
+            }
+        }
+    }
+}

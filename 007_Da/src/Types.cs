@@ -1,0 +1,634 @@
+using System;
+
+namespace Da {
+  public static partial class Types {
+    public static Tuple<int, int, int> version => h.w.Types.gww;
+
+    public static Types.FileEncoding[] encodings => h.w.Types.gwx;
+
+    /// <summary>
+    /// Returns the position in encodings of the first entry matched by the predicate built from
+    /// codePage, or ValueNone when nothing matches. The index only has meaning against encodings,
+    /// so reordering that array changes every result.
+    /// </summary>
+    public static Microsoft.FSharp.Core.FSharpValueOption<int> tryGetEncodingIdxByCodePage(int codePage) {
+      return UtilFs.Option.toValueOption<int>(Microsoft.FSharp.Collections.ArrayModule.TryFindIndex<Types.FileEncoding>((Microsoft.FSharp.Core.FSharpFunc<Types.FileEncoding, bool>)new Types.buo(codePage), encodings));
+    }
+
+    /// <summary>
+    /// Same search keyed by name; when several entries match, the first one wins. Case handling is
+    /// left to the predicate object.
+    /// </summary>
+    public static Microsoft.FSharp.Core.FSharpValueOption<int> tryGetEncodingIdxByName(string name) {
+      return UtilFs.Option.toValueOption<int>(Microsoft.FSharp.Collections.ArrayModule.TryFindIndex<Types.FileEncoding>((Microsoft.FSharp.Core.FSharpFunc<Types.FileEncoding, bool>)new Types.bup(name), encodings));
+    }
+
+    /// <summary>
+    /// Mixes one field hash into the running value. The arithmetic wraps on overflow in an
+    /// unchecked context, which is the C# default. hash &gt;&gt; 2 is an arithmetic shift, so a
+    /// negative running value keeps its sign bits. The step is not commutative, so hashing the same
+    /// fields in another order gives another result. From hash = 0 and valueHash = 5 the result is
+    /// -1640531527 + 5 = -1640531522.
+    /// </summary>
+    private static int combineHash(int hash, int valueHash) {
+      return -1640531527 + (valueHash + ((hash << 6) + (hash >> 2)));
+    }
+
+    /// <summary>
+    /// Null maps to 0, so a null string collides with any string whose hash is 0.
+    /// string.GetHashCode is randomized per process in .NET, so a hash that includes a string
+    /// differs between runs and must not be persisted or compared across processes.
+    /// </summary>
+    private static int hashOfString(string value) {
+      return value == null ? 0 : value.GetHashCode();
+    }
+
+    /// <summary>
+    /// Folds the fields in a fixed order, from gsd to gro, with each boolean contributing 1 or 0.
+    /// Any field that takes part in equality must also be hashed here, or equal records could land
+    /// in different buckets.
+    /// </summary>
+    internal static int hashProjectInfoSda(System.Collections.IEqualityComparer comp, Types.ProjectInfoSDA @this, Microsoft.FSharp.Core.Unit unitVar) {
+      int hash = 0;
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.Dictionary<int, Drarotro.ProjectInfo>>(comp, @this.gsd));
+      hash = combineHash(hash, @this.gsc ? 1 : 0);
+      hash = combineHash(hash, @this.gsb ? 1 : 0);
+      hash = combineHash(hash, @this.gsa.GetHashCode(comp));
+      hash = combineHash(hash, @this.grz.GetHashCode(comp));
+      hash = combineHash(hash, @this.gry.GetHashCode(comp));
+      hash = combineHash(hash, @this.grx.GetHashCode(comp));
+      hash = combineHash(hash, @this.grw.GetHashCode(comp));
+      hash = combineHash(hash, @this.grv.GetHashCode(comp));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.DateTime>(comp, @this.gru));
+      hash = combineHash(hash, @this.grt.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.grs));
+      hash = combineHash(hash, hashOfString(@this.grr));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Text.Encoding>(comp, @this.grq));
+      hash = combineHash(hash, hashOfString(@this.grp));
+      hash = combineHash(hash, @this.gro);
+      return hash;
+    }
+
+    /// <summary>
+    /// Second half of the field-by-field equality, reached only after equalsProjectInfoSdaMiddle
+    /// has matched grq through grw. The scalar fields and both flags are checked first, so gsd is
+    /// compared only when all of them already match.
+    /// </summary>
+    internal static bool equalsProjectInfoSdaTail(Types.ProjectInfoSDA @this, Types.ProjectInfoSDA obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
+      Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> thisDate = @this.grx;
+      Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> objDate = obj.grx;
+      if (thisDate.Equals((object)objDate, comp)) {
+        thisDate = @this.gry;
+        objDate = obj.gry;
+        if (thisDate.Equals((object)objDate, comp)) {
+          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.grz;
+          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.grz;
+          if (thisValue.Equals((object)objValue, comp)) {
+            Drarotro.CriticalPathType thisCriticalPath = @this.gsa;
+            Drarotro.CriticalPathType objCriticalPath = obj.gsa;
+            if (thisCriticalPath.Equals((object)objCriticalPath, comp)) {
+              if (@this.gsb == obj.gsb) {
+                if (@this.gsc == obj.gsc) {
+                  return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.Dictionary<int, Drarotro.ProjectInfo>>(comp, @this.gsd, obj.gsd);
+                }
+                return false;
+              }
+              return false;
+            }
+            return false;
+          }
+          return false;
+        }
+        return false;
+      }
+      return false;
+    }
+
+    /// <summary>
+    /// First half of the equality: the encoding, the two strings, then the dated and optional
+    /// values, before handing over to the tail. Any mismatch returns false at once without looking
+    /// at later fields.
+    /// </summary>
+    internal static bool equalsProjectInfoSdaMiddle(Types.ProjectInfoSDA @this, Types.ProjectInfoSDA obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
+      if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Text.Encoding>(comp, @this.grq, obj.grq)) {
+        // string.Equals is ordinal and case-sensitive. Two nulls are equal; null and "" are not.
+        if (string.Equals(@this.grr, obj.grr)) {
+          if (string.Equals(@this.grs, obj.grs)) {
+            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.grt;
+            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.grt;
+            if (thisValue.Equals((object)objValue, comp)) {
+              // DateTime.Equals compares ticks only, so two values with the same ticks but a
+              // different Kind count as equal.
+              if (System.DateTime.Equals(@this.gru, obj.gru)) {
+                Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> thisDate = @this.grv;
+                Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> objDate = obj.grv;
+                if (thisDate.Equals((object)objDate, comp)) {
+                  thisDate = @this.grw;
+                  objDate = obj.grw;
+                  if (thisDate.Equals((object)objDate, comp)) {
+                    return equalsProjectInfoSdaTail(@this, obj, comp, null);
+                  }
+                  return false;
+                }
+                return false;
+              }
+              return false;
+            }
+            return false;
+          }
+          return false;
+        }
+        return false;
+      }
+      return false;
+    }
+
+    internal static int hashUnifiedCalendarVersion(System.Collections.IEqualityComparer comp, Types.UnifiedCalendarVersion @this, Microsoft.FSharp.Core.Unit unitVar) {
+      int hash = 0;
+      hash = combineHash(hash, @this.gsk);
+      hash = combineHash(hash, @this.gsj.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.gsi));
+      hash = combineHash(hash, hashOfString(@this.gsh));
+      hash = combineHash(hash, @this.gsg);
+      hash = combineHash(hash, @this.gsf);
+      hash = combineHash(hash, @this.gse);
+      return hash;
+    }
+
+    internal static int hashUnifiedWbsNode(System.Collections.IEqualityComparer comp, Types.UnifiedWbsNode @this, Microsoft.FSharp.Core.Unit unitVar) {
+      int hash = 0;
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IReadOnlyList<Types.UnifiedWbsNode>>(comp, @this.gtb));
+      hash = combineHash(hash, @this.gta.GetHashCode(comp));
+      hash = combineHash(hash, @this.gsz);
+      hash = combineHash(hash, @this.gsy);
+      hash = combineHash(hash, hashOfString(@this.gsx));
+      hash = combineHash(hash, hashOfString(@this.gsw));
+      hash = combineHash(hash, @this.gsv);
+      return hash;
+    }
+
+    internal static int hashUnifiedNetwork(System.Collections.IEqualityComparer comp, Types.UnifiedNetwork @this, Microsoft.FSharp.Core.Unit unitVar) {
+      int hash = 0;
+      // Twelve fields are folded in this order, and reordering them changes every resulting hash.
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gul));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<string>>(comp, @this.guk));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.Dictionary<string, int>>(comp, @this.guj));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<string>>(comp, @this.gui));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.RelsHandle>>(comp, @this.guh));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.RelsHandle>>(comp, @this.gug));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.guf));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Types.UnifiedRel[]>(comp, @this.gue));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.UnifiedRel>>(comp, @this.gud));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.UnifiedRel>>(comp, @this.guc));
+      hash = combineHash(hash, @this.gub);
+      hash = combineHash(hash, @this.gua);
+      return hash;
+    }
+
+    /// <summary>
+    /// Last keys of the ordering: gva by its numeric enum value, then gvb, then gvc and gvd through
+    /// the F# generic comparer.
+    /// </summary>
+    internal static int compareExternalRelationshipTail(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
+      Drarotro.RelationshipType thisType = @this.gva;
+      Drarotro.RelationshipType objType = obj.gva;
+      // (a > b) - (a < b) yields exactly -1, 0 or 1 and cannot overflow the way a - b can. For
+      // example, int.MinValue - 1 wraps to a positive number, while this form gives -1.
+      int typeResult = ((int)thisType > (int)objType ? 1 : 0) - ((int)thisType < (int)objType ? 1 : 0);
+      if (typeResult < 0) {
+        return typeResult;
+      }
+      else if (typeResult > 0) {
+        return typeResult;
+      }
+      else {
+        int thisNumber = @this.gvb;
+        int objNumber = obj.gvb;
+        int numberResult = (thisNumber > objNumber ? 1 : 0) - (thisNumber < objNumber ? 1 : 0);
+        if (numberResult < 0) {
+          return numberResult;
+        }
+        else if (numberResult > 0) {
+          return numberResult;
+        }
+        else {
+          System.Collections.IComparer comparer = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gvc;
+          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.gvc;
+          // In F# structural comparison, ValueNone sorts before any ValueSome, and two ValueSome
+          // values compare by their ints.
+          int valueResult = thisValue.CompareTo((object)objValue, comparer);
+          if (valueResult < 0) {
+            return valueResult;
+          }
+          else if (valueResult > 0) {
+            return valueResult;
+          }
+          else {
+            thisValue = @this.gvd;
+            objValue = obj.gvd;
+            return thisValue.CompareTo((object)objValue, comparer);
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Middle keys are guw, gux, guy and guz, each with ValueNone first, followed by the tail.
+    /// </summary>
+    internal static int compareExternalRelationshipMiddle(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
+      System.Collections.IComparer comparer = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+      Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.guw;
+      Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.guw;
+      int firstResult = thisValue.CompareTo((object)objValue, comparer);
+      if (firstResult < 0) {
+        return firstResult;
+      }
+      else if (firstResult > 0) {
+        return firstResult;
+      }
+      else {
+        thisValue = @this.gux;
+        objValue = obj.gux;
+        int secondResult = thisValue.CompareTo((object)objValue, comparer);
+        if (secondResult < 0) {
+          return secondResult;
+        }
+        else if (secondResult > 0) {
+          return secondResult;
+        }
+        else {
+          thisValue = @this.guy;
+          objValue = obj.guy;
+          int thirdResult = thisValue.CompareTo((object)objValue, comparer);
+          if (thirdResult < 0) {
+            return thirdResult;
+          }
+          else if (thirdResult > 0) {
+            return thirdResult;
+          }
+          else {
+            thisValue = @this.guz;
+            objValue = obj.guz;
+            int fourthResult = thisValue.CompareTo((object)objValue, comparer);
+            if (fourthResult < 0) {
+              return fourthResult;
+            }
+            else if (fourthResult > 0) {
+              return fourthResult;
+            }
+            else {
+              return compareExternalRelationshipTail(@this, obj, null);
+            }
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Orders records by gus, gut, guu and guv, with strings compared ordinally, then by the middle
+    /// keys and the tail keys. The first key that differs decides the result.
+    /// </summary>
+    internal static int compareExternalRelationship(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
+      // CompareOrdinal is culture-independent and sorts null before any string. It can return any
+      // negative or positive number, not just -1 or 1, so callers must test only the sign.
+      int firstResult = string.CompareOrdinal(@this.gus, obj.gus);
+      if (firstResult < 0) {
+        return firstResult;
+      }
+      else if (firstResult > 0) {
+        return firstResult;
+      }
+      else {
+        System.Collections.IComparer comparer = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+        Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gut;
+        Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.gut;
+        int valueResult = thisValue.CompareTo((object)objValue, comparer);
+        if (valueResult < 0) {
+          return valueResult;
+        }
+        else if (valueResult > 0) {
+          return valueResult;
+        }
+        else {
+          int thirdResult = string.CompareOrdinal(@this.guu, obj.guu);
+          if (thirdResult < 0) {
+            return thirdResult;
+          }
+          else if (thirdResult > 0) {
+            return thirdResult;
+          }
+          else {
+            int fourthResult = string.CompareOrdinal(@this.guv, obj.guv);
+            if (fourthResult < 0) {
+              return fourthResult;
+            }
+            else if (fourthResult > 0) {
+              return fourthResult;
+            }
+            else {
+              return compareExternalRelationshipMiddle(@this, obj, null);
+            }
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Uses the same keys as compareExternalRelationshipTail, but the value options go through the
+    /// supplied comparer. n is the result of the previous key, and only a positive n ends the
+    /// comparison here. Zero or a negative n falls through to the full comparison.
+    /// </summary>
+    internal static int compareExternalRelationshipTailWithComparer(System.Collections.IComparer comp, Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate objTemp, int n, Microsoft.FSharp.Core.Unit unitVar) {
+      if (n > 0) {
+        return n;
+      }
+      else {
+        Drarotro.RelationshipType thisType = @this.gva;
+        Drarotro.RelationshipType objType = objTemp.gva;
+        int typeResult = ((int)thisType > (int)objType ? 1 : 0) - ((int)thisType < (int)objType ? 1 : 0);
+        if (typeResult < 0) {
+          return typeResult;
+        }
+        else if (typeResult > 0) {
+          return typeResult;
+        }
+        else {
+          int thisNumber = @this.gvb;
+          int objNumber = objTemp.gvb;
+          int numberResult = (thisNumber > objNumber ? 1 : 0) - (thisNumber < objNumber ? 1 : 0);
+          if (numberResult < 0) {
+            return numberResult;
+          }
+          else if (numberResult > 0) {
+            return numberResult;
+          }
+          else {
+            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gvc;
+            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.gvc;
+            int valueResult = thisValue.CompareTo((object)objValue, comp);
+            if (valueResult < 0) {
+              return valueResult;
+            }
+            else if (valueResult > 0) {
+              return valueResult;
+            }
+            else {
+              thisValue = @this.gvd;
+              objValue = objTemp.gvd;
+              return thisValue.CompareTo((object)objValue, comp);
+            }
+          }
+        }
+      }
+    }
+
+    internal static int compareExternalRelationshipMiddleWithComparer(System.Collections.IComparer comp, Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate objTemp, Microsoft.FSharp.Core.Unit unitVar) {
+      Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.guw;
+      Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.guw;
+      int firstResult = thisValue.CompareTo((object)objValue, comp);
+      if (firstResult < 0) {
+        return firstResult;
+      }
+      else if (firstResult > 0) {
+        return firstResult;
+      }
+      else {
+        thisValue = @this.gux;
+        objValue = objTemp.gux;
+        int secondResult = thisValue.CompareTo((object)objValue, comp);
+        if (secondResult < 0) {
+          return secondResult;
+        }
+        else if (secondResult > 0) {
+          return secondResult;
+        }
+        else {
+          thisValue = @this.guy;
+          objValue = objTemp.guy;
+          int thirdResult = thisValue.CompareTo((object)objValue, comp);
+          if (thirdResult < 0) {
+            return thirdResult;
+          }
+          else if (thirdResult > 0) {
+            return thirdResult;
+          }
+          else {
+            thisValue = @this.guz;
+            objValue = objTemp.guz;
+            int fourthResult = thisValue.CompareTo((object)objValue, comp);
+            if (fourthResult < 0) {
+              return fourthResult;
+            }
+            else {
+              // fourthResult is zero or positive here. The callee returns a positive value
+              // straight back through its n check, and zero goes on to gva.
+              return compareExternalRelationshipTailWithComparer(comp, @this, objTemp, fourthResult, null);
+            }
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Entry point of the comparer-aware ordering. Strings are compared ordinally whatever comp is;
+    /// only the value options use comp.
+    /// </summary>
+    internal static int compareExternalRelationshipWithComparer(System.Collections.IComparer comp, Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate objTemp, int n, Microsoft.FSharp.Core.Unit unitVar) {
+      if (n > 0) {
+        return n;
+      }
+      else {
+        int firstResult = string.CompareOrdinal(@this.gus, objTemp.gus);
+        if (firstResult < 0) {
+          return firstResult;
+        }
+        else if (firstResult > 0) {
+          return firstResult;
+        }
+        else {
+          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gut;
+          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.gut;
+          int valueResult = thisValue.CompareTo((object)objValue, comp);
+          if (valueResult < 0) {
+            return valueResult;
+          }
+          else if (valueResult > 0) {
+            return valueResult;
+          }
+          else {
+            int thirdResult = string.CompareOrdinal(@this.guu, objTemp.guu);
+            if (thirdResult < 0) {
+              return thirdResult;
+            }
+            else if (thirdResult > 0) {
+              return thirdResult;
+            }
+            else {
+              int fourthResult = string.CompareOrdinal(@this.guv, objTemp.guv);
+              if (fourthResult < 0) {
+                return fourthResult;
+              }
+              else if (fourthResult > 0) {
+                return fourthResult;
+              }
+              else {
+                return compareExternalRelationshipMiddleWithComparer(comp, @this, objTemp, null);
+              }
+            }
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Folds the fields from gvd back to gur, the reverse of the comparison order. Ordering and
+    /// hashing are independent; only equality has to agree with this hash.
+    /// </summary>
+    internal static int hashExternalRelationship(System.Collections.IEqualityComparer comp, Types.ExternalRelationshipWithDrivingDate @this, Microsoft.FSharp.Core.Unit unitVar) {
+      int hash = 0;
+      hash = combineHash(hash, @this.gvd.GetHashCode(comp));
+      hash = combineHash(hash, @this.gvc.GetHashCode(comp));
+      hash = combineHash(hash, @this.gvb);
+      hash = combineHash(hash, (int)@this.gva);
+      hash = combineHash(hash, @this.guz.GetHashCode(comp));
+      hash = combineHash(hash, @this.guy.GetHashCode(comp));
+      hash = combineHash(hash, @this.gux.GetHashCode(comp));
+      hash = combineHash(hash, @this.guw.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.guv));
+      hash = combineHash(hash, hashOfString(@this.guu));
+      hash = combineHash(hash, @this.gut.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.gus));
+      hash = combineHash(hash, hashOfString(@this.gur));
+      return hash;
+    }
+
+    /// <summary>
+    /// Checks only gux through gvd; the earlier fields are left to the caller.
+    /// </summary>
+    internal static bool equalsExternalRelationshipTailWithComparer(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
+      return @this.gux.Equals((object)obj.gux, comp)
+        && @this.guy.Equals((object)obj.guy, comp)
+        && @this.guz.Equals((object)obj.guz, comp)
+        && @this.gva == obj.gva
+        && @this.gvb == obj.gvb
+        && @this.gvc.Equals((object)obj.gvc, comp)
+        && @this.gvd.Equals((object)obj.gvd, comp);
+    }
+
+    /// <summary>
+    /// Starts at guu; fields before it are not checked here. ER equality behaves the same as the
+    /// comparer-based form for these int value options.
+    /// </summary>
+    internal static bool equalsExternalRelationshipTail(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
+      if (string.Equals(@this.guu, obj.guu)) {
+        if (string.Equals(@this.guv, obj.guv)) {
+          if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.guw, obj.guw)) {
+            if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.gux, obj.gux)) {
+              if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.guy, obj.guy)) {
+                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.guz, obj.guz)) {
+                  if (@this.gva == obj.gva) {
+                    if (@this.gvb == obj.gvb) {
+                      if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.gvc, obj.gvc)) {
+                        return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.gvd, obj.gvd);
+                      }
+                      return false;
+                    }
+                    return false;
+                  }
+                  return false;
+                }
+                return false;
+              }
+              return false;
+            }
+            return false;
+          }
+          return false;
+        }
+        return false;
+      }
+      return false;
+    }
+
+    /// <summary>
+    /// gwj, gwk, gwl and gwm are compared before the arrays, so the element-by-element checks run
+    /// only when those scalars already match. F# generic equality compares arrays structurally,
+    /// requiring the same length and equal elements in order.
+    /// </summary>
+    internal static bool equalsScheduleSnapshot(Types.ScheduleSnapshot @this, Types.ScheduleSnapshot obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
+      if (@this.gwj == obj.gwj) {
+        if (@this.gwk == obj.gwk) {
+          if (@this.gwl == obj.gwl) {
+            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gwm;
+            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.gwm;
+            if (thisValue.Equals((object)objValue, comp)) {
+              if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int[]>(comp, @this.gwn, obj.gwn)) {
+                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<but<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[]>(comp, @this.gwo, obj.gwo)) {
+                  if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gwp, obj.gwp)) {
+                    return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gwq, obj.gwq);
+                  }
+                  return false;
+                }
+                return false;
+              }
+              return false;
+            }
+            return false;
+          }
+          return false;
+        }
+        return false;
+      }
+      return false;
+    }
+
+    [Serializable]
+    [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
+    public sealed partial class ConnectionStrings : IEquatable<Types.ConnectionStrings>, System.Collections.IStructuralEquatable, IComparable<Types.ConnectionStrings>, IComparable, System.Collections.IStructuralComparable {
+      [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal string mainField;
+
+      [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal string cacheField;
+
+      /// <summary>
+      /// Field index 0 makes main the first field for F# reflection and for the %+A output; cache
+      /// is index 1.
+      /// </summary>
+      [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+      public string main {
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        get {
+          return mainField;
+        }
+      }
+
+      [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+      public string cache {
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        get {
+          return cacheField;
+        }
+      }
+
+      /// <summary>
+      /// Keeps fields and properties through trimming, because the %+A printer in ToString reads
+      /// them by reflection.
+      /// </summary>
+      [System.Diagnostics.CodeAnalysis.DynamicDependencyAttribute(System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(Types.ConnectionStrings))]
+      public ConnectionStrings(string main, string cache) {
+        mainField = main;
+        cacheField = cache;
+      }
+
+      /// <summary>
+      /// Prints the record in F# structured format with field names, so the text contains both
+      /// connection strings in full.
+      /// </summary>
+      public override string ToString() {
+        return Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<Microsoft.FSharp.Core.FSharpFunc<Types.ConnectionStrings, string>>((Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<Types.ConnectionStrings, string>, Microsoft.FSharp.Core.Unit, string, string>)new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<Types.ConnectionStrings, string>, Microsoft.FSharp.Core.Unit, string, string, Types.ConnectionStrings>("%+A")).Invoke(this);
+      }
+    }
+  }
+}
