@@ -20,7 +20,7 @@ using RollingInterval = Serilog.RollingInterval;
 
 namespace Logging;
 
-class LogSystem
+public class LogSystem
 {
 	const RollingInterval LogFileRollingInterval = RollingInterval.Hour;
 	const long LogFileMaxBytesUncompressed = 5L << 20;

@@ -19,7 +19,10 @@ public enum FlexCheck
 	Refused,
 
 	/// <summary>The server could not be reached.</summary>
-	Unreachable
+	Unreachable,
+
+	/// <summary>The request failed (code 500).</summary>
+	RequestFailed
 }
 
 /// <summary>

@@ -30,7 +30,7 @@ namespace Framework.Core
 			{
 				// Only Valid runs: Expired, WrongProduct and the other statuses all give no key,
 				// even though Stored may still be set.
-				if (Status != KeyLibrary.New.StoredLicenseStatus.Valid)
+				if (Status != KeyLibrary.New.StoredLicenseStatus.Active)
 					return null;
 				return Stored?.Key;
 			}
@@ -75,14 +75,14 @@ namespace Framework.Core
 				if (result.ReadError == null)
 				{
 					logger.Verbose("key file does not exist");
-					return new LicenseState(KeyLibrary.New.StoredLicenseStatus.NoStoredLicense, null, null);
+					return new LicenseState(KeyLibrary.New.StoredLicenseStatus.Missing, null, null);
 				}
 
 				// Can't tell what's in the file right now - treated the same
 				// as a malformed one.
 				logger.Error("error reading the key file: {errorType} (HResult {hresult})",
 					result.ReadError.GetType().Name, result.ReadError.HResult);
-				return new LicenseState(KeyLibrary.New.StoredLicenseStatus.MalformedOrInvalid, null, null);
+				return new LicenseState(KeyLibrary.New.StoredLicenseStatus.Unreadable, null, null);
 			}
 
 			var parsed = KeyLibrary.New.StoredLicense.Parse(result.FileContents);
@@ -93,7 +93,7 @@ namespace Framework.Core
 				else
 					logger.Error("the key file could not be used: {problem} ({errorType})",
 						parsed.Problem, parsed.Error?.GetType().Name);
-				return new LicenseState(KeyLibrary.New.StoredLicenseStatus.MalformedOrInvalid, null, null);
+				return new LicenseState(KeyLibrary.New.StoredLicenseStatus.Unreadable, null, null);
 			}
 
 			var stored = parsed.License;
@@ -110,7 +110,7 @@ namespace Framework.Core
 				case KeyLibrary.New.StoredLicenseStatus.Expired:
 					logger.Debug("license key expired on {expiration}", stored.Key.Expiration);
 					break;
-				case KeyLibrary.New.StoredLicenseStatus.NotTrialAndNotActivated:
+				case KeyLibrary.New.StoredLicenseStatus.NotActivated:
 					logger.Debug("stored key is not a trial and also not activated");
 					break;
 			}
@@ -141,12 +141,12 @@ namespace Framework.Core
 				this.productInfo, this.service, store, logger);
 
 			var renewal = await renewer.RenewAsync(
-				stored.Key, stored.Name, stored.Email, retryOf: null, reportDays: true, token);
+				stored.Key, stored.Name, stored.Email, alreadyFetched: null, expiredKeyIsStored: true, token);
 
 			// NotNeeded with a new key means another process already renewed, so this launch
 			// adopts that key as Valid too.
 			if ((renewal.Outcome == KeyLibrary.New.RenewalOutcome.Renewed
-					|| renewal.Outcome == KeyLibrary.New.RenewalOutcome.NotNeeded)
+					|| renewal.Outcome == KeyLibrary.New.RenewalOutcome.AlreadyRenewedElsewhere)
 				&& renewal.NewKey != null)
 			{
 				// Round-trip the new key through the key file's encoding so
@@ -156,7 +156,7 @@ namespace Framework.Core
 				var reparsedLicense = reparsed.License;
 				// If the encoded key failed to reparse, Stored is null here and ActiveKey is null
 				// despite the Valid status.
-				return new LicenseState(KeyLibrary.New.StoredLicenseStatus.Valid, reparsedLicense, renewal);
+				return new LicenseState(KeyLibrary.New.StoredLicenseStatus.Active, reparsedLicense, renewal);
 			}
 
 			// On a failed renewal the old status stays, but the renewal result is kept so callers
@@ -175,7 +175,7 @@ namespace Framework.Core
 				throw new ArgumentNullException(nameof(state));
 
 			var key = state.ActiveKey;
-			if (key == null || key.LicenseType != KeyLibrary.LicenseTypes.FlexMonth)
+			if (key == null || key.LicenseType != KeyLibrary.LicenseTypes.FlexSubscription)
 				return (FlexCheck.NotFlex, null);
 
 			// Checked before the network call so a cancelled launch never contacts the server.
