@@ -34,13 +34,14 @@ public sealed class LicenseServer : IDisposable
 		Console.ReadLine();
 	}
 
-	// activatedKeys: key unknown; subscription: no newer key; verification: subscription expired
-	static string refusal(string path) => path switch
+	// activatedKeys: key unknown; subscription: no newer key; verification: subscription expired.
+	// The HTTP status repeats the errorCode, as the legacy WebActivator reads it from there.
+	static (int code, string body) refusal(string path) => path switch
 	{
-		"/api/v1/activatedKeys" => "{\"errorCode\":\"404\",\"errorMsg\":\"license key not found\"}",
-		"/api/v1/subscription"  => "{\"errorCode\":\"404\",\"errorMsg\":\"no renewed license key\"}",
-		"/api/v1/verification"  => "{\"errorCode\":\"405\",\"errorStatus\":\"expired\",\"errorMsg\":\"subscription expired\"}",
-		_                       => "{\"errorCode\":\"400\",\"errorMsg\":\"unknown request\"}",
+		"/api/v1/activatedKeys" => (404, "{\"errorCode\":\"404\",\"errorMsg\":\"license key not found\"}"),
+		"/api/v1/subscription"  => (404, "{\"errorCode\":\"404\",\"errorMsg\":\"no renewed license key\"}"),
+		"/api/v1/verification"  => (405, "{\"errorCode\":\"405\",\"errorStatus\":\"expired\",\"errorMsg\":\"subscription expired\"}"),
+		_                       => (400, "{\"errorCode\":\"400\",\"errorMsg\":\"unknown request\"}"),
 	};
 
 	async Task serve()
@@ -53,8 +54,9 @@ public sealed class LicenseServer : IDisposable
 			string path = ctx.Request.Url!.AbsolutePath;
 			using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
 				Requests.Enqueue(path + " " + reader.ReadToEnd());
-			byte[] answer = Encoding.UTF8.GetBytes(refusal(path));
-			ctx.Response.StatusCode = 200;
+			var (code, body) = refusal(path);
+			byte[] answer = Encoding.UTF8.GetBytes(body);
+			ctx.Response.StatusCode = code;
 			ctx.Response.ContentType = "application/json";
 			ctx.Response.OutputStream.Write(answer);
 			ctx.Response.Close();
