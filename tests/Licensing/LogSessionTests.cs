@@ -44,13 +44,12 @@ public class LogSessionTests : IDisposable
 		session.Logger.Information("analysis {run} started", 1);
 		Counters.Increment("analyses");
 		session.Flush();
-		// the session waits for uploads at its close only once the server has answered
+		// a close before the server's first answer leaves the files pending for the next session, so wait for it
 		Assert.True(SpinWait.SpinUntil(() => !server.Uploads.IsEmpty, 10_000));
 		session.Logger.Information("analysis {run} started", 2);
 		await session.CloseAsync();
 
 		var uploads = server.Uploads.ToArray();
-		Assert.NotEmpty(uploads);
 		Assert.All(uploads, upload => Assert.Equal(
 			("K1", "A1", machineId.ToString(), session.SessionId.ToString(), "SDA"),
 			(upload.Headers["BelrovelPrimaryId"], upload.Headers["BelrovelSecondaryId"], upload.Headers["BelrovelInstallationId"], upload.Headers["BelrovelSessionId"], upload.Headers["BelrovelProductId"])));
