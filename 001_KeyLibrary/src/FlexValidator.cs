@@ -15,6 +15,12 @@ namespace KeyLibrary
 		{
 		}
 
+		// Points the verification at another server; the default above stays for the program.
+		public FlexValidator(string url)
+		{
+			this.url = url;
+		}
+
 		public class FlexVerificationResult
 		{
 			public int ReturnCode { get; }

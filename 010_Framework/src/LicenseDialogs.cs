@@ -156,7 +156,7 @@ public sealed class LicenseDialogs
     {
         // A flex license is rechecked online on every call, even when it is already installed and
         // no dialog is requested.
-        if (licenseVm.ActiveKey is not null && licenseVm.ActiveKey.LicenseType == LicenseTypes.FlexLicense)
+        if (licenseVm.ActiveKey is not null && licenseVm.ActiveKey.LicenseType == LicenseTypes.FlexSubscription)
         {
             if (!CheckFlexLicense(
                 dialogOwnerWindow,
@@ -187,9 +187,9 @@ public sealed class LicenseDialogs
 
         // A flex key enters this branch even when unchanged, so it is always revalidated and
         // logged as an identity change.
-        if (oldKey != licenseVm.ActiveKey?.RawKey || licenseVm.ActiveKey?.LicenseType == LicenseTypes.FlexLicense)
+        if (oldKey != licenseVm.ActiveKey?.RawKey || licenseVm.ActiveKey?.LicenseType == LicenseTypes.FlexSubscription)
         {
-            if (licenseVm.ActiveKey?.LicenseType == LicenseTypes.FlexLicense)
+            if (licenseVm.ActiveKey?.LicenseType == LicenseTypes.FlexSubscription)
             {
                 if (!CheckFlexLicense(
                     dialogOwnerWindow,
