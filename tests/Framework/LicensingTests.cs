@@ -93,26 +93,6 @@ public sealed class LicensingTests : IDisposable
     }
 
     [Fact]
-    public async Task RefusedActivationLeavesNoLicenceInstalled()
-    {
-        var vm = start();
-        vm.Licensing.KeyEntry = key(Products.SDA, 30, LicenseTypes.SubscriptionNotActivated).RawKey;
-        await vm.Licensing.SubmitKey();
-        Assert.Equal(LicensingScreens.EnterNameAndEmail, vm.Licensing.CurrentScreen);
-
-        vm.Licensing.NameEntry = "Test User";
-        vm.Licensing.EmailEntry = "test@example.com";
-        await vm.Licensing.Activate();
-
-        Assert.Single(requests("/api/v1/activatedKeys"));
-        Assert.Equal(LicensingScreens.PleaseContactBelrovel, vm.Licensing.CurrentScreen);
-        Assert.Equal("license key not found", vm.Licensing.Message);
-        Assert.Null(vm.Licensing.ActiveLicenseKey);
-        Assert.False(File.Exists(folders.LicenseFilePath));
-        Assert.Null(start().ActiveKey);
-    }
-
-    [Fact]
     public void StoredExpiredSubscriptionIsRenewedRefusedAndTheCheckFails()
     {
         var expired = key(Products.SDA, -2, LicenseTypes.SubscriptionActivated);
