@@ -55,6 +55,8 @@ namespace Controls
 
             this.RowsListBox.InternalRowsActivated += RowsListBox_InternalRowsActivated;
             this.RowsListBox.InternalRowsDeactivated += RowsListBox_InternalRowsDeactivated;
+            this.RowsListBox.ViewportTopYChanged += RowsListBox_ViewportTopYChanged;
+            this.RowsListBox.ItemExpandedOrCollapsedByUser += RowsListBox_ItemExpandedOrCollapsedByUser;
         }
 
         public SuperGridBoxController? Controller
