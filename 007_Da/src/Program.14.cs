@@ -82,8 +82,8 @@ public static partial class Program {
                 if (source == SuperListBoxInteractionSource.Click)
                     if (timelineController.SelectedId == null) return;
                     else dispatch.Invoke(Msg.NewSelectTimelineNode(
-                        FSharpValueOption<SelectionRequest<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(
-                            new SelectionRequest<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(
+                        FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(
+                            new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(
                                 FSharpValueOption<int>.ValueNone, false, timelineController.SelectedId.Value * 1, SuperListBoxSelectionOffsetMode.AtLeast)
                     )));
             };

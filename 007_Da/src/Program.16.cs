@@ -58,13 +58,13 @@ public static partial class Program
   {
     public Model model;
 
-    public FSharpValueOption<bvm<FSharpValueOption<int>, bool, int,
+    public FSharpValueOption<System.ValueTuple<FSharpValueOption<int>, bool, int,
       SuperListBoxSelectionOffsetMode>> props;
 
 
     [DebuggerNonUserCode]
     internal ii(Model model,
-      FSharpValueOption<bvm<FSharpValueOption<int>, bool, int,
+      FSharpValueOption<System.ValueTuple<FSharpValueOption<int>, bool, int,
         SuperListBoxSelectionOffsetMode>> props)
     {
       this.model = model;

@@ -412,24 +412,24 @@ namespace Da
                 TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent
                 // and nothing gets selected.
-                FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned));
+                FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned));
                 // The selection is dispatched as a separate message, so it runs after this model
                 // with the new dataset has been installed.
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, model.cko, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Elmish.Cmd.OfFunc.result<Program.Msg>(Program.Msg.NewSelectTimelineNode(selection)));
             }
         }
         [Serializable]
-        internal sealed class lc : global::Microsoft.FSharp.Core.FSharpFunc<TimelineNodePtr, bvm<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>
+        internal sealed class lc : global::Microsoft.FSharp.Core.FSharpFunc<TimelineNodePtr, ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>
         {
             internal lc()
             {
             }
 
-            public override bvm<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr)
+            public override ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr)
             {
                 // The selection uses cgq as the node index, false for the flag, and cgp, with
                 // offset mode OffsetToStoredWithEpsilon.
-                return new bvm<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(global::Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(nodePtr.cgq), false, nodePtr.cgp, Controls.SuperListBoxSelectionOffsetMode.OffsetToStoredWithEpsilon);
+                return new ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(global::Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(nodePtr.cgq), false, nodePtr.cgp, Controls.SuperListBoxSelectionOffsetMode.OffsetToStoredWithEpsilon);
             }
 
             internal static readonly lc Instance = new lc();

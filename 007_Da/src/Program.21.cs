@@ -165,17 +165,17 @@ public static partial class Program {
 	}
 
 	[Serializable]
-	internal sealed class TimelineNodeSelection : FSharpFunc<TimelineNodePtr, SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> {
+	internal sealed class TimelineNodeSelection : FSharpFunc<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> {
 		internal static readonly TimelineNodeSelection Instance = new TimelineNodeSelection();
 
 		[DebuggerNonUserCode]
 		internal TimelineNodeSelection() {
 		}
 
-		public override SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
+		public override ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
 			// KeepOffsetFromEnd keeps the selected node at the same distance from the end of the
 			// list after the list box is refilled.
-			return new SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.NodeId), false, nodePtr.Slot, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
+			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.NodeId), false, nodePtr.Slot, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
 		}
 	}
 
@@ -261,7 +261,7 @@ public static partial class Program {
 			TimelineModule.addToListBox(model.TimelineSelectedNode, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.CollapsingNodes, partitioned.Timeline);
 			// When no corresponding node was found, tsn is ValueNone and the SelectTimelineNode
 			// message is still sent with it.
-			FSharpValueOption<SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
+			FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
 			// The arrows control is switched to the report's current period, in snapshot mode only
 			// when the report is showing the snapshot section.
 			analysisViewState.ArrowsCtrl.SwitchToPeriod(newReport2.CurrentPeriod, newReport2.ReportMode == Da.Shared.ReportSection.Snapshot);
@@ -306,15 +306,15 @@ public static partial class Program {
 	}
 
 	[Serializable]
-	internal sealed class TimelineNodeSelectionAfterReanalysis : FSharpFunc<TimelineNodePtr, SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> {
+	internal sealed class TimelineNodeSelectionAfterReanalysis : FSharpFunc<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> {
 		internal static readonly TimelineNodeSelectionAfterReanalysis Instance = new TimelineNodeSelectionAfterReanalysis();
 
 		[DebuggerNonUserCode]
 		internal TimelineNodeSelectionAfterReanalysis() {
 		}
 
-		public override SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
-			return new SuperListBoxSelection<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.NodeId), false, nodePtr.Slot, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
+		public override ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
+			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.NodeId), false, nodePtr.Slot, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
 		}
 	}
 

@@ -525,7 +525,7 @@ namespace Da
                         // The first returned node is the one selected, centred in the list. With
                         // the array [A, B], A's cge is the target and B only shows that the list
                         // has more to go.
-                        return Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].cge, SuperListBoxSelectionOffsetMode.Center)));
+                        return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].cge, SuperListBoxSelectionOffsetMode.Center)));
                     }
                 }
                 // Reached for ValueNone or an empty array. The list still scrolls to its top, but
@@ -563,7 +563,7 @@ namespace Da
                         {
                             model.cky.ScrollToBottom();
                         }
-                        return Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].cge, SuperListBoxSelectionOffsetMode.Center)));
+                        return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].cge, SuperListBoxSelectionOffsetMode.Center)));
                     }
                 }
                 // Reached for ValueNone or an empty array. The view scrolls, and NoOp leaves the

@@ -58,8 +58,8 @@ namespace Da
 						return Msg.NewCompoundMsg(FSharpList<Msg>.Cons(
 							Msg.NewSelectScreen(Screen.Gantt),
 							FSharpList<Msg>.Cons(
-								Msg.NewSelectTimelineNode(FSharpValueOption<TimelineNodeSelection<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(
-									new TimelineNodeSelection<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(p.revision.revisionIdx), true, node.id, SuperListBoxSelectionOffsetMode.ToSelectedItem))),
+								Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(
+									new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(p.revision.revisionIdx), true, node.id, SuperListBoxSelectionOffsetMode.ToSelectedItem))),
 								FSharpList<Msg>.Empty
 							)
 						));

@@ -226,7 +226,7 @@ namespace Da;
                             // The messages run in list order: show the Gantt screen, select the
                             // period node centred, then go to the activity. Going to the activity
                             // before its screen and node are set would target the wrong view.
-                            FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Cons(Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior), FSharpList<Msg>.Empty)));
+                            FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Cons(Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior), FSharpList<Msg>.Empty)));
                             return Msg.NewCompoundMsg(cmds);
                     }
             }
@@ -269,7 +269,7 @@ namespace Da;
                                 // both the node and the instant follow the chosen mode.
                                 int gvh = (mode.Tag == 0) ? diffedSnapshots.cbp.gvh : diffedSnapshots.cbo.gvh;
                                 // The true flag here differs from the false passed in cka.
-                                FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), true, item1.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
+                                FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), true, item1.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
                                 return Msg.NewCompoundMsg(cmds);
                         }
                     }
@@ -328,7 +328,7 @@ namespace Da;
                     return Msg.NoOp;
                 }
             }
-            return Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num3), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
+            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num3), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
         }
 
         /// <summary>
@@ -429,6 +429,6 @@ namespace Da;
                     return Msg.NoOp;
                 }
             }
-            return Msg.NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num6), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
+            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num6), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
         }
     }

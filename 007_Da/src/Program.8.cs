@@ -91,7 +91,7 @@ namespace Da
             /// Passing ValueNone asks for no node, which differs from a node with an empty inner
             /// offset. Both are legal values here.
             /// </summary>
-            public static Msg NewSelectTimelineNode(FSharpValueOption<bvm<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> item) => new SelectTimelineNode(item);
+            public static Msg NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> item) => new SelectTimelineNode(item);
             public static Msg NewSelectActivity(Da.Shared.SelectActivityArgs item) => new SelectActivity(item);
             public static Msg NewFindActivity(Da.Shared.FindActivityArgs item) => new FindActivity(item);
             public static Msg NewSelectScreen(Da.Shared.Screen item) => new SelectScreen(item);

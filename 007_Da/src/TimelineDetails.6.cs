@@ -249,7 +249,7 @@ public static partial class TimelineDetails
                         new System.Nullable<System.DateTime>(baseDate.AddMinutes((double)external.Value.Date)), !change.cba, activityView);
                     // Each item's index is the list count before it is added, giving sequential
                     // ids 0, 1, 2 in iteration order.
-                    items.Add(new Controls.SuperListBoxItem(items.Count, row, default(int?), default(Controls.SuperListBoxItem.ItemType), false, false, false, false,
+                    items.Add(new Controls.SuperListBoxItem(items.Count, row, default(int?), 0, false, false, false, false,
                         false));
                 }
 
