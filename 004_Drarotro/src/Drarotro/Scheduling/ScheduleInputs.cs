@@ -1,4 +1,4 @@
-using Calendars;
+using static Drarotro.Scheduling.Calendars;
 using Microsoft.FSharp.Core;
 using Drarotro.Scheduling;
 using UtilFs.Collections;
@@ -17,7 +17,7 @@ using static Microsoft.FSharp.Core.LanguagePrimitives;
 /// </summary>
 [global::System.Serializable]
 [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs<TCalendarVersion>>, global::System.Collections.IStructuralEquatable
+public sealed partial class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs<TCalendarVersion>>, global::System.Collections.IStructuralEquatable
 {
     /// <summary>
     /// Data date used by CPM.
@@ -53,7 +53,7 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
     /// Activity constraints
     /// </summary>
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    internal global::UtilFs.Collections.TypedIndexArray<Drarotro.Scheduling.ActivityConstraint> ActivityConstraintList;
+    internal global::UtilFs.Collections.TypedIndexArray<Drarotro.ActivityConstraint> ActivityConstraintList;
 
     /// <summary>
     /// Set of actual suspend and resume dates for activites that are suspended/resumed. Indexed by activity id.
@@ -71,7 +71,7 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
     /// Calendars for processing. Stored as an array with indices referring to calendar ids.
     /// </summary>
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    internal global::UtilFs.Collections.TypedIndexArray<global::Calendars.ProcessedCalendar> CalendarList;
+    internal global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.Calendars.ProcessedCalendar> CalendarList;
 
     /// <summary>
     /// Versions of the calendars.
@@ -83,7 +83,7 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
     /// A 24-hour calendar.
     /// </summary>
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    internal global::Calendars.ProcessedCalendar Calendar24Hr;
+    internal global::Drarotro.Scheduling.Calendars.ProcessedCalendar Calendar24Hr;
 
     /// <summary>
     /// Predecessor relationships.
@@ -268,7 +268,7 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
     /// Activity constraints
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
-    public global::UtilFs.Collections.TypedIndexArray<Drarotro.Scheduling.ActivityConstraint> activityConstraints
+    public global::UtilFs.Collections.TypedIndexArray<Drarotro.ActivityConstraint> activityConstraints
     {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
         get
@@ -333,7 +333,7 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
     /// A 24-hour calendar.
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 10)]
-    public global::Calendars.ProcessedCalendar calendar24hr
+    public global::Drarotro.Scheduling.Calendars.ProcessedCalendar calendar24hr
     {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
         get
@@ -633,7 +633,7 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
     }
 
     [global::System.Diagnostics.CodeAnalysis.DynamicDependency(global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(ScheduleInputs<>))]
-    public ScheduleInputs(int dataDate, global::UtilFs.Collections.TypedIndexArray<Drarotro.Scheduling.ActivityInputs> activities, global::UtilFs.Collections.TypedIndexArray<double> activityPhysicalPercentCompletes, global::UtilFs.Collections.TypedIndexArray<int> activityNames, global::UtilFs.Collections.TypedIndexArray<int> activityWbsNodes, global::UtilFs.Collections.TypedIndexArray<Drarotro.Scheduling.ActivityConstraint> activityConstraints, global::System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>> activitySuspendResumeDates, global::System.Collections.Generic.Dictionary<int, global::Drarotro.Scheduling.ExternalEarlyStartDate> activityExternalEarlyStarts, global::UtilFs.Collections.TypedIndexArray<global::Calendars.ProcessedCalendar> calendars, global::UtilFs.Collections.TypedIndexArray<TCalendarVersion> calendarVersions, global::Calendars.ProcessedCalendar calendar24hr, global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.RelationshipInputs> predecessorRelationships, global::Drarotro.Scheduling.RelationshipInputs[] successorRelationships, global::UtilFs.Collections.TypedIndexArray<int> lags, global::UtilFs.Collections.TypedIndexArray<int> remLags, global::UtilFs.Collections.TypedIndexArray<bool> wbsNodeExists, global::UtilFs.Collections.TypedIndexArray<int> wbsNodeNames, int periodStartDataDate, bool areExternalRelationshipsActive, bool useExpectedFinishes, bool ignoreRetainedLogicForStartToStart, bool useProgressOverride, LagCalendarMode lagCalendarMode, FSharpValueOption<int> projectDefaultCalId, int structure, int[] topoSortedActivityIds, List<int> topoSortedAlapActivityIds, int activeActivityOffset, ForwardPassMode currentForwardPassMode)
+    public ScheduleInputs(int dataDate, global::UtilFs.Collections.TypedIndexArray<Drarotro.Scheduling.ActivityInputs> activities, global::UtilFs.Collections.TypedIndexArray<double> activityPhysicalPercentCompletes, global::UtilFs.Collections.TypedIndexArray<int> activityNames, global::UtilFs.Collections.TypedIndexArray<int> activityWbsNodes, global::UtilFs.Collections.TypedIndexArray<Drarotro.ActivityConstraint> activityConstraints, global::System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>> activitySuspendResumeDates, global::System.Collections.Generic.Dictionary<int, global::Drarotro.Scheduling.ExternalEarlyStartDate> activityExternalEarlyStarts, global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.Calendars.ProcessedCalendar> calendars, global::UtilFs.Collections.TypedIndexArray<TCalendarVersion> calendarVersions, global::Drarotro.Scheduling.Calendars.ProcessedCalendar calendar24hr, global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.RelationshipInputs> predecessorRelationships, global::Drarotro.Scheduling.RelationshipInputs[] successorRelationships, global::UtilFs.Collections.TypedIndexArray<int> lags, global::UtilFs.Collections.TypedIndexArray<int> remLags, global::UtilFs.Collections.TypedIndexArray<bool> wbsNodeExists, global::UtilFs.Collections.TypedIndexArray<int> wbsNodeNames, int periodStartDataDate, bool areExternalRelationshipsActive, bool useExpectedFinishes, bool ignoreRetainedLogicForStartToStart, bool useProgressOverride, LagCalendarMode lagCalendarMode, FSharpValueOption<int> projectDefaultCalId, int structure, int[] topoSortedActivityIds, List<int> topoSortedAlapActivityIds, int activeActivityOffset, ForwardPassMode currentForwardPassMode)
     {
         this.DataDateRaw = dataDate;
         this.ActivityList = activities;
@@ -717,12 +717,12 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(comp, this.LagList));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::Drarotro.Scheduling.RelationshipInputs[]>(comp, this.SuccessorArray));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.RelationshipInputs>>(comp, this.PredecessorList));
-        n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::Calendars.ProcessedCalendar>(comp, this.Calendar24Hr));
+        n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::Drarotro.Scheduling.Calendars.ProcessedCalendar>(comp, this.Calendar24Hr));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<TCalendarVersion>>(comp, this.CalendarVersionList));
-        n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Calendars.ProcessedCalendar>>(comp, this.CalendarList));
+        n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.Calendars.ProcessedCalendar>>(comp, this.CalendarList));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::System.Collections.Generic.Dictionary<int, global::Drarotro.Scheduling.ExternalEarlyStartDate>>(comp, this.EarlyStartMap));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>>>(comp, this.SuspendResumeMap));
-        n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.ActivityConstraint>>(comp, this.ActivityConstraintList));
+        n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.ActivityConstraint>>(comp, this.ActivityConstraintList));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(comp, this.ActivityWbsNodeIds));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(comp, this.ActivityNameIds));
         n = CombineHash(n, HashCompare.GenericHashWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<double>>(comp, this.PercentCompleteList));
@@ -755,12 +755,12 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<double>>(comp, this.PercentCompleteList, obj.PercentCompleteList)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(comp, this.ActivityNameIds, obj.ActivityNameIds)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(comp, this.ActivityWbsNodeIds, obj.ActivityWbsNodeIds)
-            && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.ActivityConstraint>>(comp, this.ActivityConstraintList, obj.ActivityConstraintList)
+            && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.ActivityConstraint>>(comp, this.ActivityConstraintList, obj.ActivityConstraintList)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>>>(comp, this.SuspendResumeMap, obj.SuspendResumeMap)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::System.Collections.Generic.Dictionary<int, global::Drarotro.Scheduling.ExternalEarlyStartDate>>(comp, this.EarlyStartMap, obj.EarlyStartMap)
-            && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Calendars.ProcessedCalendar>>(comp, this.CalendarList, obj.CalendarList)
+            && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.Calendars.ProcessedCalendar>>(comp, this.CalendarList, obj.CalendarList)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<TCalendarVersion>>(comp, this.CalendarVersionList, obj.CalendarVersionList)
-            && HashCompare.GenericEqualityWithComparerIntrinsic<global::Calendars.ProcessedCalendar>(comp, this.Calendar24Hr, obj.Calendar24Hr)
+            && HashCompare.GenericEqualityWithComparerIntrinsic<global::Drarotro.Scheduling.Calendars.ProcessedCalendar>(comp, this.Calendar24Hr, obj.Calendar24Hr)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.RelationshipInputs>>(comp, this.PredecessorList, obj.PredecessorList)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::Drarotro.Scheduling.RelationshipInputs[]>(comp, this.SuccessorArray, obj.SuccessorArray)
             && HashCompare.GenericEqualityWithComparerIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(comp, this.LagList, obj.LagList)
@@ -892,12 +892,12 @@ public sealed class ScheduleInputs<TCalendarVersion> : IEquatable<ScheduleInputs
             && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<double>>(this.PercentCompleteList, obj.PercentCompleteList)
             && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(this.ActivityNameIds, obj.ActivityNameIds)
             && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(this.ActivityWbsNodeIds, obj.ActivityWbsNodeIds)
-            && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.ActivityConstraint>>(this.ActivityConstraintList, obj.ActivityConstraintList)
+            && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.ActivityConstraint>>(this.ActivityConstraintList, obj.ActivityConstraintList)
             && HashCompare.GenericEqualityERIntrinsic<global::System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>>>(this.SuspendResumeMap, obj.SuspendResumeMap)
             && HashCompare.GenericEqualityERIntrinsic<global::System.Collections.Generic.Dictionary<int, global::Drarotro.Scheduling.ExternalEarlyStartDate>>(this.EarlyStartMap, obj.EarlyStartMap)
-            && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Calendars.ProcessedCalendar>>(this.CalendarList, obj.CalendarList)
+            && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.Calendars.ProcessedCalendar>>(this.CalendarList, obj.CalendarList)
             && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<TCalendarVersion>>(this.CalendarVersionList, obj.CalendarVersionList)
-            && HashCompare.GenericEqualityERIntrinsic<global::Calendars.ProcessedCalendar>(this.Calendar24Hr, obj.Calendar24Hr)
+            && HashCompare.GenericEqualityERIntrinsic<global::Drarotro.Scheduling.Calendars.ProcessedCalendar>(this.Calendar24Hr, obj.Calendar24Hr)
             && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<global::Drarotro.Scheduling.RelationshipInputs>>(this.PredecessorList, obj.PredecessorList)
             && HashCompare.GenericEqualityERIntrinsic<global::Drarotro.Scheduling.RelationshipInputs[]>(this.SuccessorArray, obj.SuccessorArray)
             && HashCompare.GenericEqualityERIntrinsic<global::UtilFs.Collections.TypedIndexArray<int>>(this.LagList, obj.LagList)
