@@ -264,7 +264,7 @@ internal static void backwardPassProcessActivityP6RetainedLogic<T>(Microsoft.FSh
                                        taskRelTotalFloats);
 
       if (shiftFloat > 0) {
-        addCalendarExceptionsToTrackerDays(forwardOutput,
+        shiftActivity(forwardOutput,
                                            activity,
                                            remEarlyStarts,
                                            remEarlyFinishes,
@@ -283,7 +283,7 @@ internal static void backwardPassProcessActivityP6RetainedLogic<T>(Microsoft.FSh
     // finish.
     if (targetActivityId.Tag != 0) {
       if (targetActivityId.Item == activity.id) {
-        backwardPassProcessTargetActivity(forwardOutput,
+        pinLateDatesToEarlyDates(forwardOutput,
                                           activity,
                                           remLateStarts,
                                           remLateFinishes,

@@ -77,7 +77,7 @@ public static partial class Engine {
       var start = isStarted ? int.MinValue : logicalStart;
       var finish = isFinished ? int.MinValue : logicalFinish;
 
-      if (activityType == Drarotro.ActivityType.StartMilestone) {
+      if (activityType == Drarotro.ActivityType.FinishMilestone) {
         int milestoneDate;
         if (isFinished) {
           // Flag 16 replaces the actual finish with periodStartDataDate, and flag 8 does the same
@@ -94,10 +94,10 @@ public static partial class Engine {
           var actualFinish = (flags & 16) != 0 ? schedule.periodStartDataDate : activityInputs.actualFinishR;
           (start, finish) = (System.Math.Max(start, actualStart), System.Math.Max(System.Math.Max(start, finish), actualFinish));
         } else {
-          (start, finish) = Engine.computeForwardPassRegularActivity(dataDate, activityInputs, calendar, remDuration, isShifting, start, finish, null);
+          (start, finish) = Engine.ComputeBackwardInputWindow(dataDate, activityInputs, calendar, remDuration, isShifting, start, finish, null);
         }
       } else {
-        (start, finish) = Engine.computeForwardPassExcludedActivity<a>(schedule, dataDate, activityInputs, calendar, remDuration, isShifting, start, null);
+        (start, finish) = new Engine.SchedulePeriodWindow<a>(schedule, dataDate, start, activityInputs, calendar, remDuration, isShifting).Invoke(null);
       }
 
       // Flag 4 marks a constraint. Started activities honour only mandatory constraints; soft
@@ -130,11 +130,11 @@ public static partial class Engine {
               break;
             }
             case ActivityConstraintType.MandatoryFinish:
-              if (activityType == Drarotro.ActivityType.StartMilestone) {
+              if (activityType == Drarotro.ActivityType.FinishMilestone) {
                 var milestoneDate = calendar.ShiftToNextStartOrFinish(System.Math.Max(constraintDate, dataDate));
                 (start, finish) = (milestoneDate, milestoneDate);
               } else {
-                (start, finish) = Engine.computeForwardPassFromFinishConstraint(dataDate, activityInputs, calendar, remDuration, isShifting, constraintDate, null);
+                (start, finish) = new Engine.DataDateWindow(dataDate, activityInputs, calendar, remDuration, isShifting, constraintDate).Invoke(null);
               }
               break;
             case ActivityConstraintType.StartOnOrAfter:
@@ -158,7 +158,7 @@ public static partial class Engine {
             case ActivityConstraintType.FinishOnOrAfter: {
               var workingFinish = calendar.ToWorkingTime(constraintDate);
               int realStart;
-              if (activityType == Drarotro.ActivityType.StartMilestone) {
+              if (activityType == Drarotro.ActivityType.FinishMilestone) {
                 realStart = calendar.ShiftToNextStartOrFinish(constraintDate);
               } else {
                 var workingStart = workingFinish - remDuration;
@@ -287,7 +287,7 @@ public static partial class Engine {
           // Snaps the finish to the real-time start of its working instant so a shifting
           // activity's finish moves with the data date.
           var snappedFinish = calendar.ToRealTimeStart(calendar.ToWorkingTimeUnsafe(finish));
-          if (activityType == Drarotro.ActivityType.StartMilestone) {
+          if (activityType == Drarotro.ActivityType.FinishMilestone) {
             (shiftedStart, shiftedFinish) = (snappedFinish, snappedFinish);
           } else if ((flags & 32) != 0) {
             // Clearing flag 32 (mask 223) turns off stable-on-finish minutes for this activity;
@@ -395,10 +395,10 @@ public static partial class Engine {
         minUntilNextPotentialIsShiftingChange = System.Math.Min(minUntilNextPotentialIsShiftingChange, minSlack == 0 ? int.MaxValue : minSlack);
         if (isShiftingNow) {
           switch (activityType) {
-            case Drarotro.ActivityType.FinishMilestone:
+            case Drarotro.ActivityType.StartMilestone:
               minUntilNextStartJump = System.Math.Min(minUntilNextStartJump, calendar.GetRealTimeDistanceToNextNonworkingPeriod(shiftedStart));
               break;
-            case Drarotro.ActivityType.StartMilestone:
+            case Drarotro.ActivityType.FinishMilestone:
               minUntilNextFinishJump = System.Math.Min(minUntilNextFinishJump, calendar.GetRealTimeDistanceToNextNonworkingPeriod(shiftedFinish));
               break;
             default:

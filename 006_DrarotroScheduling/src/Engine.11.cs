@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.FSharp.Core;
-using Drarotro.Shared;
 
 namespace Drarotro.Scheduling {
   public static partial class Engine {
@@ -130,9 +129,9 @@ namespace Drarotro.Scheduling {
               (Math.Max(earlyStart, actualStart),
                 Math.Max(Math.Max(earlyStart, earlyFinish), actualFinish));
           } else
-            (earlyStart, earlyFinish) = dw(dataDate, actInputs, actCal, dur, isShifting, earlyStart, earlyFinish, null);
+            (earlyStart, earlyFinish) = ComputeBackwardInputWindow(dataDate, actInputs, actCal, dur, isShifting, earlyStart, earlyFinish, null);
         } else
-          (earlyStart, earlyFinish) = dx<A>(schedule, dataDate, actInputs, actCal, dur, isShifting, earlyStart, null);
+          (earlyStart, earlyFinish) = new SchedulePeriodWindow<A>(schedule, dataDate, earlyStart, actInputs, actCal, dur, isShifting).Invoke(null);
 
         // constraints
         if ((flags & IsConstrained) != 0
@@ -145,9 +144,9 @@ namespace Drarotro.Scheduling {
           var constraintDate = (actInputs.exists_activityConstraint & int.MaxValue) >> 3;
           switch (constraintType) {
             case ActivityConstraintType.StartOn:
-            // A Mandatory Start applies only when it is later than the early start; a Start On
-            // always applies.
-            case ActivityConstraintType.MandatoryStart when constraintDate > earlyStart: {
+            // Start On Or After applies only when it is later than the early start; a Start On
+            // (mandatory start) always applies.
+            case ActivityConstraintType.StartOnOrAfter when constraintDate > earlyStart: {
               var feasibleStart = Math.Max(constraintDate, dataDate);
               var feasibleStartWD = actCal.ToWorkingTime(feasibleStart);
               var start = isShifting
@@ -168,17 +167,17 @@ namespace Drarotro.Scheduling {
                 earlyStart = milestone;
                 earlyFinish = milestone;
               } else
-                (earlyStart, earlyFinish) = dy(dataDate, actInputs, actCal, dur, isShifting, constraintDate, null);
+                (earlyStart, earlyFinish) = new DataDateWindow(dataDate, actInputs, actCal, dur, isShifting, constraintDate).Invoke(null);
 
               break;
-            case ActivityConstraintType.MandatoryFinish: {
+            case ActivityConstraintType.FinishOnOrAfter: {
               var constraintFinishWD = actCal.ToWorkingTime(constraintDate);
               int start;
               if (actType == ActivityType.FinishMilestone)
                 start = actCal.ShiftToNextStartOrFinish(constraintDate);
               else {
                 var startWD = constraintFinishWD - dur;
-                // A mandatory finish earlier than the duration allows is clamped to working time
+                // A finish-on-or-after date earlier than the duration allows is clamped to working time
                 // zero instead of a negative start.
                 start = startWD < 0
                   ? 0
@@ -188,7 +187,7 @@ namespace Drarotro.Scheduling {
               }
 
               var finish = Math.Max(start, actCal.ToRealTimeFinish(constraintFinishWD));
-              // A mandatory finish only moves dates later, never earlier.
+              // Finish On Or After only moves dates later, never earlier.
               if (finish > earlyFinish) {
                 earlyStart = start;
                 earlyFinish = finish;

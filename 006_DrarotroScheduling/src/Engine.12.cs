@@ -4,11 +4,10 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
 using UtilFs.Collections;
 using Microsoft.FSharp.Core;
-using Drarotro.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using UtilFs;
 using Microsoft.FSharp.Collections;
 using System.Diagnostics;
-using Microsoft.Data.SqlClient;
 using Microsoft.FSharp.Control;
 using System.Runtime.InteropServices;
 using System.Collections;
@@ -409,7 +408,7 @@ public static partial class Engine
   [Serializable]
   [Struct]
   [CompilationMapping(SourceConstructFlags.ObjectType)]
-  public readonly struct ActShiftingStatus : IEquatable<Engine.ActShiftingStatus>, IStructuralEquatable, 
+  public readonly partial struct ActShiftingStatus : IEquatable<Engine.ActShiftingStatus>, IStructuralEquatable, 
     IComparable<Engine.ActShiftingStatus>, IComparable, IStructuralComparable
   {
     internal readonly byte ShiftingFlags;
@@ -619,7 +618,7 @@ public static partial class Engine
 
     public int GetHashCode(IEqualityComparer comp)
     {
-      return (this == null) ? 0 : Engine.cv(comp, this, null);
+      return (this == null) ? 0 : Engine.hashImpulseData(comp, this, null);
     }
 
     public sealed override int GetHashCode() => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);

@@ -1,10 +1,9 @@
 using System;
 using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Core;
-using Calendars;
+using static Drarotro.Scheduling.Calendars;
 using UtilFs;
 using UtilFs.Collections;
-using Drarotro.Shared;
 
 namespace Drarotro.Scheduling{
 public static partial class Engine{

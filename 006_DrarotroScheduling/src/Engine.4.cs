@@ -363,7 +363,7 @@ namespace Drarotro.Scheduling
             {
                 // The last argument is passed as null. The unfinished case derives its late dates
                 // from the calendar and the remaining work.
-                valueTuple = computeUnfinishedActivityLateDates(activity, calendar, logicalLateStart, logicalLateFinish, null);
+                valueTuple = alignLogicalDates(activity, calendar, logicalLateStart, logicalLateFinish, null);
             }
             return new System.ValueTuple<InstantWithStability, InstantWithStability>(valueTuple.Item1, valueTuple.Item2);
         }

@@ -288,7 +288,7 @@ namespace Drarotro.Scheduling {
         var diff = minFloat < floatToProjectFinish ? minFloat : floatToProjectFinish;
 
         if (diff > 0)
-          dc(isForwardImpulse, pseudoShiftingActsOutput, forwardOutput, activity,
+          shiftActivityAndTrackPseudoShifting(isForwardImpulse, pseudoShiftingActsOutput, forwardOutput, activity,
             activityEarlyStarts, activityEarlyFinishes,
             calendarOfActivity, diff, null);
       }
@@ -319,7 +319,7 @@ namespace Drarotro.Scheduling {
           var targetLateDates =
             activity.actualFinishR < int.MaxValue ?
               (InstantWithStability.MaxValue, InstantWithStability.MaxValue) :
-              dd(forwardOutput, activity, calendarOfActivity, startEarly, null);
+              getForwardPassDates(forwardOutput, activity, calendarOfActivity, startEarly, null);
 
           activityRemLateStarts.rawArrayUnsafe[activity.id] = targetLateDates.Item1;
           activityRemLateFinishes.rawArrayUnsafe[activity.id] = targetLateDates.Item2;

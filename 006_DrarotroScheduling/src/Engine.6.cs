@@ -287,7 +287,7 @@ public static partial class Engine
                 maxImpulse = totFltLfEs_ < hasFinToSucc ? totFltLfEs_ : hasFinToSucc;
 
             if (maxImpulse > 0)
-                processShiftActHelper(isForwardImpulse, pseudoShiftingActsOutput, forwardOutput, activity, arlErlyStrt, arlErlyFin, cal, maxImpulse, null);
+                shiftActivityAndTrackPseudoShifting(isForwardImpulse, pseudoShiftingActsOutput, forwardOutput, activity, arlErlyStrt, arlErlyFin, cal, maxImpulse, null);
         }
 
         // The early dates are read after the possible shift above, so the floats below use the
@@ -304,7 +304,7 @@ public static partial class Engine
             actWeakCrits.rawArrayUnsafe[activity.id] = new WeakCriticality(true, true, true, true);
             var (lasStrt, lasFin) = activity.actualFinishR < int.MaxValue
                 ? (InstantWithStability.MaxValue, InstantWithStability.MaxValue)
-                : processActualFinishHelper(forwardOutput, activity, cal, erlyStrt, null);
+                : getForwardPassDates(forwardOutput, activity, cal, erlyStrt, null);
             arlStrtLat.rawArrayUnsafe[activity.id] = lasStrt;
             arlFinLat.rawArrayUnsafe[activity.id] = lasFin;
         }

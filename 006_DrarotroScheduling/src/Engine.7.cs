@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CsUtilCs;
-using UtilCs;
-using CsUtilCs.Collections;
 using Option = Microsoft.FSharp.Core.FSharpOption<int>;
 using CostDurationUnitsPerMinuteDict = System.Collections.Generic.Dictionary<int, int>;
 using System.Runtime.CompilerServices;
@@ -14,10 +11,7 @@ using static Drarotro.Scheduling.ScheduleInputs<int>;
 using static Drarotro.ActivityType;
 using static Drarotro.Scheduling.ActivityConstraintType;
 using static Drarotro.RelationshipType;
-using static Drarotro.IRandomAccessDocument;
-using static Scheduling.Tuples;
 using ProjId = System.Int32;
-using SamplingMetadata = Scheduling.ScheduleLogging.SamplingMetadata;
 
 namespace Drarotro.Scheduling
 {

@@ -106,7 +106,7 @@ namespace Drarotro.Scheduling
                         else
                         {
                             (earlyStartFinal_1, earlyFinishFinal_1) =
-                                forwardPassP6_treatCriticalPath(dataDate, bugTruePDefins, currentAct, pc, dur, esForward, efForward, null);
+                                new ActualOrCalendarWindow(dataDate, esForward, efForward, currentAct, pc, dur, bugTruePDefins).Invoke(null);
                         }
 
                         int earlyStartFinal, earlyFinishFinal;
@@ -152,7 +152,7 @@ namespace Drarotro.Scheduling
                                     else
                                     {
                                         (earlyStartFinal, earlyFinishFinal) =
-                                            forwardPassP6_applyStartConstraint(dataDate, currentAct, pc, dur, constraintDate, null);
+                                            new DataDateWindow(dataDate, currentAct, pc, dur, false, constraintDate).Invoke(null);
                                     }
                                     break;
 

@@ -94,7 +94,7 @@ namespace Drarotro.Scheduling
                 var activityExists = (flattenedActivity.exists_activityConstraint & Int32.MinValue) != 0;
                 if (activityExists)
                 {
-                    var (logicalStart, logicalFinish) = computeLogicalDatesSDARetainedLogic<a>(impulse, shiftingStatusesByActivityId, schedule, flattenedActivity, output);
+                    var (logicalStart, logicalFinish) = schedule.lagCalendarMode == LagCalendarMode.Predecessor ? computeLogicalDatesSDARetainedLogic<a>(impulse, shiftingStatusesByActivityId, schedule, flattenedActivity, output) : computeLogicalDatesSDARetainedLogicNonstandardLagCalendar<a>(impulse, shiftingStatusesByActivityId, schedule, flattenedActivity, output);
                     var activityType = (ActivityType)(flattenedActivity.predsOffset_activityType & 0b111);
                     var constraintType = (ActivityConstraintType)(flattenedActivity.exists_activityConstraint & 0b111);
                     var calendars = schedule.calendars;
@@ -162,10 +162,10 @@ namespace Drarotro.Scheduling
                                 : preliminaryFinish;
                         }
                         else
-                            (logicalStartWithRetainedLogic, logicalFinishWithRetainedLogic) = computeLogicalDatesSDARetainedLogic_ActivityWithPositiveLogicalStart(dataDate, flattenedActivity, logicalStart, logicalFinish, processedCalendar, activityRemainingDuration, wasPotentialIsShifting, null);
+                            (logicalStartWithRetainedLogic, logicalFinishWithRetainedLogic) = ComputeBackwardImpulseWindow(dataDate, flattenedActivity, logicalStart, logicalFinish, processedCalendar, activityRemainingDuration, wasPotentialIsShifting, null);
                     }
                     else
-                        (logicalStartWithRetainedLogic, logicalFinishWithRetainedLogic) = computeLogicalDatesSDARetainedLogic_ActivityWithNegativeLogicalStart<a>(schedule, dataDate, flattenedActivity, logicalStart, processedCalendar, activityRemainingDuration, wasPotentialIsShifting, null);
+                        (logicalStartWithRetainedLogic, logicalFinishWithRetainedLogic) = new SchedulePeriodWindow<a>(schedule, dataDate, logicalStart, flattenedActivity, processedCalendar, activityRemainingDuration, wasPotentialIsShifting).Invoke(null);
 
                     // Constraints apply only to activities not yet started, except mandatory
                     // constraints, which apply regardless.
@@ -219,7 +219,7 @@ namespace Drarotro.Scheduling
                                             newLogicalFinish = p;
                                         }
                                         else
-                                            (newLogicalStart, newLogicalFinish) = computeMandatoryConstraintStartSDA(dataDate, flattenedActivity, processedCalendar, activityRemainingDuration, wasPotentialIsShifting, mandatoryFinish, null);
+                                            (newLogicalStart, newLogicalFinish) = new DataDateWindow(dataDate, flattenedActivity, processedCalendar, activityRemainingDuration, wasPotentialIsShifting, mandatoryFinish).Invoke(null);
                                         break;
                                     }
                                 case ActivityConstraintType.StartOnOrAfter:

@@ -1,7 +1,7 @@
 using System;
 using Drarotro;
 using UtilFs.Collections;
-using Calendars;
+using static Drarotro.Scheduling.Calendars;
 namespace Drarotro.Scheduling {
 public static partial class Engine {
 [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1 })]

@@ -44,7 +44,7 @@ public static partial class Engine
       }
     }
     else
-      Engine.dz(schedule, buffers, impulseData, forwardOutput, output, flag, fOption, null);
+      Engine.RunBackwardPassOverActivities(schedule, buffers, impulseData, forwardOutput, output, flag, fOption, null);
     // When the target is the whole schedule, the project-finish-driven flags computed by the pass
     // are kept; they are reset only when targeting a single activity.
     if (!(target is Engine.BackwardPassTarget.Activity))

@@ -2,7 +2,6 @@ using System;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using UtilFs.Collections;
-using Utility;
 
 namespace Drarotro.Scheduling
 {
