@@ -35,18 +35,27 @@ namespace Drarotro.Scheduling
         /// <summary>
         /// The forward pass the inputs ask for: P6's pass, or in SDA mode the progress-override
         /// pass (in its own variant when lags are not counted on the predecessor's calendar) or
-        /// the retained-logic pass, each as an ordinary calculation without impulse.
+        /// the retained-logic pass, each as an ordinary calculation without impulse. The SDA passes
+        /// read every predecessor's shifting status, so they get impulse data sized to the network,
+        /// with nothing shifting.
         /// </summary>
         public static void forwardPass<a>(ScheduleInputs<a> schedule, ScheduleCalculationBuffers buffers, ForwardPassOutput output, bool finalizeALAPs)
         {
             if (schedule.currentForwardPassMode.Tag == 0)
+            {
                 forwardPassP6(finalizeALAPs, schedule, output);
-            else if (schedule.useProgressOverride && schedule.lagCalendarMode == LagCalendarMode.Predecessor)
-                forwardPassSDAProgressOverride(finalizeALAPs, schedule, output, TypedIndexArray<InstantWithStability>.Empty, Impulse.None, ImpulseDataModule.empty);
+                return;
+            }
+            int numActivities = schedule.activities.rawArrayUnsafe.Length;
+            var impulseData = new ImpulseData(int.MaxValue, int.MaxValue, int.MaxValue, new Dictionary<int, int>(),
+                new TypedIndexArray<bool>(new bool[numActivities]), new TypedIndexArray<bool>(new bool[numActivities]),
+                new TypedIndexArray<ActShiftingStatus>(new ActShiftingStatus[numActivities]), new HashSet<int>(), new List<StableOnFinishMinuteSwitchback>());
+            if (schedule.useProgressOverride && schedule.lagCalendarMode == LagCalendarMode.Predecessor)
+                forwardPassSDAProgressOverride(finalizeALAPs, schedule, output, TypedIndexArray<InstantWithStability>.Empty, Impulse.None, impulseData);
             else if (schedule.useProgressOverride)
-                forwardPassSDAProgressOverrideNonstandardLagCalendar(finalizeALAPs, schedule, output, TypedIndexArray<InstantWithStability>.Empty, Impulse.None, ImpulseDataModule.empty);
+                forwardPassSDAProgressOverrideNonstandardLagCalendar(finalizeALAPs, schedule, output, TypedIndexArray<InstantWithStability>.Empty, Impulse.None, impulseData);
             else
-                forwardPassSDARetainedLogic(finalizeALAPs, schedule, buffers, output, TypedIndexArray<InstantWithStability>.Empty, Impulse.None, ImpulseDataModule.empty);
+                forwardPassSDARetainedLogic(finalizeALAPs, schedule, buffers, output, TypedIndexArray<InstantWithStability>.Empty, Impulse.None, impulseData);
         }
 
         /// <summary>
