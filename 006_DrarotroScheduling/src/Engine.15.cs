@@ -69,8 +69,7 @@ namespace Drarotro.Scheduling
         {
             if (lag == 0)
                 return date;
-            int workingTime = calendar.ToWorkingTimeForPotentialNegative(date) + lag;
-            return lag > 0 ? calendar.ToRealTimeFinishForPotentialNegative(workingTime) : calendar.ToRealTimeStartForPotentialNegative(workingTime);
+            return lag > 0 ? applyLagWithFinishEndpoint(date, lag, calendar) : applyLagWithStartEndpoint(date, lag, calendar);
         }
 
         /// <summary>The lagged date placed on the start of the working time it reaches.</summary>

@@ -79,7 +79,7 @@ public class SuperListBoxController
 
         var hadSelection = SelectedId != null;
         SelectedId = null;
-        setMouseOverId(null);
+        SetMouseOverId(null);
         view?.Invalidate();
         if (hadSelection) SelectionChanged?.Invoke(SuperListBoxInteractionSource.API);
     }
@@ -283,11 +283,6 @@ public class SuperListBoxController
         return null;
     }
 
-    internal void SetMouseOverId(int? id)
-    {
-        setMouseOverId(id);
-    }
-
     /// <summary>
     /// Collapses or expands the targeted items and their descendants down the given number of
     /// levels. Only items with children change. Returns the ids whose state changed.
@@ -375,7 +370,7 @@ public class SuperListBoxController
         }
     }
 
-    private void setMouseOverId(int? id)
+    internal void SetMouseOverId(int? id)
     {
         if (MouseOverId == id) return;
         MouseOverId = id;

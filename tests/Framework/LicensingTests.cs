@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Framework;
 using Framework.Core;
@@ -15,28 +13,18 @@ namespace Tests.Framework;
 
 // The licence gate as LicenseDialogs builds it (LicenseViewModel over FileLicenseStore and
 // BelrovelLicenseService), with the service pointed at the refusing stand-in. No window is shown.
-// Every key made here is refused: expired, for another product, or not activated.
+// Every key made here is refused: expired, or for another product.
 public sealed class LicensingTests : IDisposable
 {
-    readonly string root = Path.Combine(Path.GetTempPath(), "licensing-" + Guid.NewGuid().ToString("N"));
-    readonly BelrovelFolders folders;
-    readonly Stubs.LicenseServer server;
+    readonly Tests.Licensing.TempFolders temp = new();
+    readonly Stubs.LicenseServer server = new(Tests.Licensing.TempFolders.FreePort());
 
-    public LicensingTests()
-    {
-        folders = new BelrovelFolders(root, "Delay Analyzer");
-        folders.EnsureCreated();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new Stubs.LicenseServer(port);
-    }
+    BelrovelFolders folders => temp.Folders;
 
     public void Dispose()
     {
         server.Dispose();
-        Directory.Delete(root, true);
+        temp.Dispose();
     }
 
     LicenseViewModel start() => new("Delay Analyzer", Products.SDA, new FileLicenseStore(folders.LicenseFilePath),
