@@ -45,7 +45,7 @@ public class SuperGridBoxRow : Panel, ISuperGridBoxRow
             }
             else
             {
-                var presenter = new ContentPresenter { ContentTemplate = findCellTemplate(info.cellTemplateId) };
+                var presenter = new ContentPresenter { ContentTemplate = SuperListBox.FindTemplate(this, cellTemplatesLookup, "SuperGridBoxCellTemplate", info.cellTemplateId) };
                 Children.Add(presenter);
                 cells.Add(info.colId, (presenter, info.extent));
             }
@@ -87,13 +87,5 @@ public class SuperGridBoxRow : Panel, ISuperGridBoxRow
             presenter.Arrange(new Rect(extent.Start, 0, Math.Max(0, extent.Width), finalSize.Height));
         }
         return finalSize;
-    }
-
-    private DataTemplate? findCellTemplate(int cellTemplateId)
-    {
-        if (cellTemplatesLookup.TryGetValue(cellTemplateId, out var template)) return template;
-        template = TryFindResource($"SuperGridBoxCellTemplate{cellTemplateId}") as DataTemplate;
-        if (template != null) cellTemplatesLookup.Add(cellTemplateId, template);
-        return template;
     }
 }

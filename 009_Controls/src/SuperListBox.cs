@@ -400,14 +400,19 @@ public class SuperListBox : Panel, ISuperListBoxView
             return pooled;
         }
 
-        if (rowTemplatesLookup.TryGetValue(templateId, out var template) == false)
-        {
-            template = TryFindResource($"SuperListBoxItemTemplate{templateId}") as DataTemplate;
-            if (template != null) rowTemplatesLookup.Add(templateId, template);
-        }
+        var template = FindTemplate(this, rowTemplatesLookup, "SuperListBoxItemTemplate", templateId);
         var presenter = new SuperListBoxItemContentPresenter(templateId) { ContentTemplate = template };
         Children.Add(presenter);
         return presenter;
+    }
+
+    // The template under the resource key prefix + id, looked up once per id.
+    internal static DataTemplate? FindTemplate(FrameworkElement element, Dictionary<int, DataTemplate> lookup, string keyPrefix, int id)
+    {
+        if (lookup.TryGetValue(id, out var template)) return template;
+        template = element.TryFindResource(keyPrefix + id) as DataTemplate;
+        if (template != null) lookup.Add(id, template);
+        return template;
     }
 
     private int? rowIdAt(Point position)
