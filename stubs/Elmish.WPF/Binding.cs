@@ -86,9 +86,6 @@ namespace Elmish.WPF
 
         static bool isTrue(FSharpOption<bool> flag) => FSharpOption<bool>.get_IsSome(flag) && flag.Value;
 
-        static FSharpValueOption<A> toValueOption<A>(FSharpOption<A> value) =>
-            FSharpOption<A>.get_IsSome(value) ? FSharpValueOption<A>.NewValueSome(value.Value) : FSharpValueOption<A>.ValueNone;
-
         /// <summary>The property type of an optional value, which is null when there is none.</summary>
         static Type optType<A>() =>
             typeof(A).IsValueType && Nullable.GetUnderlyingType(typeof(A)) == null
@@ -111,7 +108,7 @@ namespace Elmish.WPF
 
         /// <summary>The property is null while the value is None.</summary>
         public static FSharpFunc<string, Binding<M, Msg>> oneWayOpt<M, A, Msg>(FSharpFunc<M, FSharpOption<A>> get) =>
-            oneWayOpt<M, A, Msg>(FuncConvert.FromFunc((M m) => toValueOption(get.Invoke(m))));
+            oneWayOpt<M, A, Msg>(FuncConvert.FromFunc((M m) => OptionModule.ToValueOption(get.Invoke(m))));
 
         /// <summary>Setting the property dispatches set(value, model).</summary>
         public static FSharpFunc<string, Binding<M, Msg>> twoWay<M, A, Msg>(
@@ -173,7 +170,7 @@ namespace Elmish.WPF
             FSharpFunc<object, FSharpFunc<M, FSharpOption<Msg>>> exec,
             FSharpOption<bool> uiBoundCmdParam = null,
             FSharpOption<FSharpFunc<FSharpFunc<Msg, Unit>, FSharpFunc<Msg, Unit>>> wrapDispatch = null) =>
-            cmdParamIf(FuncConvert.FromFunc((object p, M m) => toValueOption(FSharpFunc<object, M>.InvokeFast(exec, p, m))),
+            cmdParamIf(FuncConvert.FromFunc((object p, M m) => OptionModule.ToValueOption(FSharpFunc<object, M>.InvokeFast(exec, p, m))),
                 uiBoundCmdParam, wrapDispatch);
 
         /// <summary>A child view model over (model, get(model)); its messages go out unchanged.</summary>
