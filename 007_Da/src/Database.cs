@@ -14,7 +14,7 @@ using Microsoft.FSharp.Core;
 namespace Da;
 
 [CompilationMapping(SourceConstructFlags.Module)]
-public static class Database
+public static partial class Database
 {
     public static FSharpResult<Microsoft.FSharp.Core.Unit, Exception> createOrUpdateDatabases(
         Types.DatabaseMetadata metadata)
@@ -25,7 +25,7 @@ public static class Database
         // itself and scripts already applied stay applied.
         var metadataUpgradeResult =
             DbUp.DeployChanges.To
-                .SqliteDatabase(metadata.connectionStrings.main)
+                .SqliteDatabase(metadata.connStrings.main)
                 .WithScripts(Database.Main.migrations)
                 .WithTransactionPerScript()
                 .LogToConsole()
@@ -33,7 +33,7 @@ public static class Database
                 .PerformUpgrade();
 
         Operators.Using(
-            new SqliteConnection(metadata.connectionStrings.cache),
+            new SqliteConnection(metadata.connStrings.cache),
             FuncConvert.FromFunc<SqliteConnection, Microsoft.FSharp.Core.Unit>(conn =>
             {
                 // Switches the cache file to write-ahead logging before its migrations run. The
@@ -45,7 +45,7 @@ public static class Database
 
         var cacheUpgradeResult =
             DbUp.DeployChanges.To
-                .SqliteDatabase(metadata.connectionStrings.cache)
+                .SqliteDatabase(metadata.connStrings.cache)
                 .WithScripts(Database.Cache.migrations)
                 .WithTransactionPerScript()
                 .LogToConsole()

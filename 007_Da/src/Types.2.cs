@@ -281,22 +281,22 @@ public sealed class ApplicationContext : IEquatable<ApplicationContext>, IStruct
 [Serializable]
 public sealed partial class ProjectInfoSDA : IEquatable<ProjectInfoSDA>, IStructuralEquatable
 {
-    public int XerId { get; }
-    public string ContainingFile { get; }
-    public Encoding FileEncoding { get; }
-    public string ProjectId { get; }
-    public string ProjectName { get; }
-    public FSharpValueOption<int> RootWbsXerId { get; }
-    public DateTime DataDate { get; }
-    public FSharpValueOption<DateTime> RawDataDate { get; }
-    public FSharpValueOption<DateTime> PlannedStart { get; }
-    public FSharpValueOption<DateTime> CurrentFinish { get; }
-    public FSharpValueOption<DateTime> MustFinishBy { get; }
-    public FSharpValueOption<int> DefaultCalendarXerId { get; }
-    public CriticalPathType CriticalPathType { get; }
-    public bool IsExternalStub { get; }
-    public bool IsInMergeMode { get; }
-    public Dictionary<int, ProjectInfo> AllFileProjects { get; }
+    public int XerId => gro;
+    public string ContainingFile => grp;
+    public Encoding FileEncoding => grq;
+    public string ProjectId => grr;
+    public string ProjectName => grs;
+    public FSharpValueOption<int> RootWbsXerId => grt;
+    public DateTime DataDate => gru;
+    public FSharpValueOption<DateTime> RawDataDate => grv;
+    public FSharpValueOption<DateTime> PlannedStart => grw;
+    public FSharpValueOption<DateTime> CurrentFinish => grx;
+    public FSharpValueOption<DateTime> MustFinishBy => gry;
+    public FSharpValueOption<int> DefaultCalendarXerId => grz;
+    public CriticalPathType CriticalPathType => gsa;
+    public bool IsExternalStub => gsb;
+    public bool IsInMergeMode => gsc;
+    public Dictionary<int, ProjectInfo> AllFileProjects => gsd;
 }
 #endregion Domain types
 } // end class Types

@@ -298,7 +298,7 @@ namespace Da
 
         /// <summary>Information about a specific version of a Drarotro calendar merge into SDA.</summary>
         [Serializable]
-        public sealed class UnifiedCalendarVersion : IEquatable<UnifiedCalendarVersion>, IStructuralEquatable
+        public sealed partial class UnifiedCalendarVersion : IEquatable<UnifiedCalendarVersion>, IStructuralEquatable
         {
             /// <summary>The ID of this version entry.</summary>
             [DebuggerNonUserCode]

@@ -117,7 +117,7 @@ namespace Da
         /// <param name="relType">The type of the relationship.</param>
         [Struct]
         [Serializable]
-        public readonly struct UnifiedRel : IEquatable<UnifiedRel>, System.Collections.IStructuralEquatable, IComparable<UnifiedRel>, IComparable, System.Collections.IStructuralComparable
+        public readonly partial struct UnifiedRel : IEquatable<UnifiedRel>, System.Collections.IStructuralEquatable, IComparable<UnifiedRel>, IComparable, System.Collections.IStructuralComparable
         {
             public int id { get; }
 
@@ -544,28 +544,28 @@ namespace Da
             /// Gets the number of activities in the base project (i.e. the second
             /// lower bound to the minimum virtual activity count).
             /// </summary>
-            public int numActivities { get; }
+            public int numActivities => gts;
 
             /// <summary>
             /// Gets the number of relationships in the base project.
             /// </summary>
-            public int numRelationships { get; }
+            public int numRelationships => gtt;
 
 
             /// <summary>
             /// Gets the description of each virtual activity in the network.
             /// </summary>
-            public TypedIndexArray<VirtualActivityDesc> activityDescriptions { get; }
+            public TypedIndexArray<VirtualActivityDesc> activityDescriptions => gtu;
 
             /// <summary>
             /// If this VAN has been constructed "backwards", gets the virtual ID of each virtual activity
             /// in the order of construction of the VAN: i.e. [| 0..this.numActivities |]
             /// </summary>
-            public TypedIndexArray<int> activityVirtualIds { get; }
+            public TypedIndexArray<int> activityVirtualIds => gtv;
             /// <summary>
             /// Gets the 'RelsHandle' for each predecessor relationship list in the network.
             /// </summary>
-            public TypedIndexArray<RelsHandle> predHandles { get; }
+            public TypedIndexArray<RelsHandle> predHandles => gtw;
         }
     }
 }

@@ -91,7 +91,7 @@ public static partial class Types {
   /// Represents a unified network, combines information from the actual and virtual networks of an Unified Schedule.
   /// </summary>
   [Serializable]
-  public sealed class UnifiedNetwork : IEquatable<UnifiedNetwork?>, IStructuralEquatable {
+  public sealed partial class UnifiedNetwork : IEquatable<UnifiedNetwork?>, IStructuralEquatable {
     internal int _numActivities;
     internal int _numRelationships;
     internal TypedIndexArray<UnifiedRel> _unifiedRels;
@@ -144,7 +144,7 @@ public static partial class Types {
     /// <summary>
     /// Hashing is delegated to Types.gql and must stay consistent with both Equals overloads.
     /// </summary>
-    public int GetHashCode(IEqualityComparer comp) => Types.gql(comp, this, null);
+    public int GetHashCode(IEqualityComparer comp) => Types.hashUnifiedNetwork(comp, this, null);
     public override int GetHashCode() => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
     /// <summary>
@@ -157,13 +157,13 @@ public static partial class Types {
       && this._numRelationships == obj._numRelationships
       && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this._unifiedRels, obj._unifiedRels)
       && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this._unifiedPredRels, obj._unifiedPredRels)
-      && Types.gqm(this, obj, comp, null);
+      && Types.equalsUnifiedNetworkTailWithComparer(this, obj, comp, null);
     public bool Equals(object? obj, IEqualityComparer comp) => obj is UnifiedNetwork v ? this.Equals(v, comp) : false;
     public bool Equals(UnifiedNetwork? obj) =>
       obj is not null
       && this._numActivities == obj._numActivities
       && this._numRelationships == obj._numRelationships
-      && Types.gqn(this, obj, null);
+      && Types.equalsUnifiedNetworkTail(this, obj, null);
     public override bool Equals(object? obj) => obj is UnifiedNetwork v ? this.Equals(v) : false;
   }
 

@@ -32,106 +32,106 @@ namespace Da
             internal Microsoft.FSharp.Core.FSharpValueOption<int> gvi;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<bool> gvj;
+            internal TypedIndexArray<bool> gvj => wbsNodeExists;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvk;
+            internal TypedIndexArray<int> gvk => wbsNodeName;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<Types.UnifiedCalendarVersion> gvl;
+            internal TypedIndexArray<Types.UnifiedCalendarVersion> gvl => calendarVersion;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<bool> gvm;
+            internal TypedIndexArray<bool> gvm => activityExists;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvn;
+            internal TypedIndexArray<int> gvn => activityCalendarId;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<ActivityType> gvo;
+            internal TypedIndexArray<ActivityType> gvo => activityType;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<ActivityConstraint> gvp;
+            internal TypedIndexArray<ActivityConstraint> gvp => activityConstraint;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvq;
+            internal TypedIndexArray<int> gvq => activityCalculationConstraint;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvr;
+            internal TypedIndexArray<int> gvr => activityOriginalDuration;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvs;
+            internal TypedIndexArray<int> gvs => activityRemainingDuration;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<double> gvt;
+            internal TypedIndexArray<double> gvt => activityPhysicalPercentComplete;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvu;
+            internal TypedIndexArray<int> gvu => activityActualStart;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvv;
+            internal TypedIndexArray<int> gvv => activityActualFinish;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvw;
+            internal TypedIndexArray<int> gvw => activityWbsNode;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvx;
+            internal TypedIndexArray<int> gvx => activityName;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>> gvy;
+            internal System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>> gvy => activitySuspendResume;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, Drarotro.Scheduling.ExternalEarlyStartDate> gvz;
+            internal System.Collections.Generic.Dictionary<int, Drarotro.Scheduling.ExternalEarlyStartDate> gvz => activityExternalEarlyStarts;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, int> gwa;
+            internal System.Collections.Generic.Dictionary<int, int> gwa => activityExplicitExternalEarlyStarts;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int[] gwb;
+            internal int[] gwb => alapActivities;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<bool> gwc;
+            internal TypedIndexArray<bool> gwc => relationshipExists;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gwd;
+            internal TypedIndexArray<int> gwd => relationshipLag;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwe;
+            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwe => externalActivityPredecessors;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwf;
+            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwf => externalActivitySuccessors;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int[] gwg;
+            internal int[] gwg => externalProjects;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal bool gwh;
+            internal bool gwh => ignoreExternalRelationships;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal bool gwi;
+            internal bool gwi => useExpectedFinishes;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Drarotro.StartToStartLagMode gwj;
+            internal Drarotro.StartToStartLagMode gwj => startToStartLagMode;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal ProgressedSchedulingMode gwk;
+            internal ProgressedSchedulingMode gwk => progressedSchedulingMode;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal LagCalendarMode gwl;
+            internal LagCalendarMode gwl => lagCalendarMode;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> gwm;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> gwm => defaultCalendarId;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int[] gwn;
+            internal int[] gwn => migratedResourceDependentActivities;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal but<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[] gwo;
+            internal AlignedActivity<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[] gwo => alignedActivities;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gwp;
+            internal TypedIndexArray<int> gwp => activityXerIds;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gwq;
+            internal TypedIndexArray<int> gwq => activityXerFinishes;
 
             /// <summary>
             /// Only gve through gvi are exposed, as record fields 0 to 4. The index gives F#
@@ -306,7 +306,7 @@ namespace Da
                         }
                         else
                         {
-                            return Da.Types.gqq(this, obj, null);
+                            return Da.Types.compareExternalRelationship(this, obj, null);
                         }
                     }
                 }
@@ -347,7 +347,7 @@ namespace Da
                         }
                         else
                         {
-                            return Da.Types.gqt(comp, this, other, result, null);
+                            return Da.Types.compareExternalRelationshipWithComparer(comp, this, other, result, null);
                         }
                     }
                 }
@@ -361,7 +361,7 @@ namespace Da
                 }
                 else
                 {
-                    return Da.Types.gqu(comp, this, null);
+                    return Da.Types.hashExternalRelationship(comp, this, null);
                 }
             }
 
@@ -426,7 +426,7 @@ namespace Da
                                             {
                                                 // After externalActRemStart, gqv receives the
                                                 // comparer for the remaining fields.
-                                                return Da.Types.gqv(this, obj, comp, null);
+                                                return Da.Types.equalsExternalRelationshipTailWithComparer(this, obj, comp, null);
                                             }
                                             else
                                             {
@@ -485,7 +485,7 @@ namespace Da
                                 {
                                     // This path checks three fields before handing over to gqw.
                                     // Equals(obj, comp) checks five before gqv.
-                                    return Da.Types.gqw(this, obj, null);
+                                    return Da.Types.equalsExternalRelationshipTail(this, obj, null);
                                 }
                                 else
                                 {

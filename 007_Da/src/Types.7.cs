@@ -664,7 +664,7 @@ namespace Da
         /// </summary>
         [Serializable]
         [CompilationMapping(SourceConstructFlags.ObjectType)]
-        public class GlobalActivityView : INotifyPropertyChanged
+        public partial class GlobalActivityView : INotifyPropertyChanged
         {
             internal FSharpValueOption<int> id;
             internal string code;
@@ -902,7 +902,7 @@ namespace Da
         }
 
         [Serializable]
-        internal sealed class CodePageFilter : FSharpFunc<FileEncoding, bool>
+        internal sealed partial class CodePageFilter : FSharpFunc<FileEncoding, bool>
         {
             public int codePage;
 

@@ -12,7 +12,7 @@ namespace Da {
     /// so reordering that array changes every result.
     /// </summary>
     public static Microsoft.FSharp.Core.FSharpValueOption<int> tryGetEncodingIdxByCodePage(int codePage) {
-      return UtilFs.Option.toValueOption<int>(Microsoft.FSharp.Collections.ArrayModule.TryFindIndex<Types.FileEncoding>((Microsoft.FSharp.Core.FSharpFunc<Types.FileEncoding, bool>)new Types.buo(codePage), encodings));
+      return UtilFs.Option.toValueOption<int>(Microsoft.FSharp.Collections.ArrayModule.TryFindIndex<Types.FileEncoding>((Microsoft.FSharp.Core.FSharpFunc<Types.FileEncoding, bool>)new Types.CodePageFilter(codePage), encodings));
     }
 
     /// <summary>
@@ -20,7 +20,7 @@ namespace Da {
     /// left to the predicate object.
     /// </summary>
     public static Microsoft.FSharp.Core.FSharpValueOption<int> tryGetEncodingIdxByName(string name) {
-      return UtilFs.Option.toValueOption<int>(Microsoft.FSharp.Collections.ArrayModule.TryFindIndex<Types.FileEncoding>((Microsoft.FSharp.Core.FSharpFunc<Types.FileEncoding, bool>)new Types.bup(name), encodings));
+      return UtilFs.Option.toValueOption<int>(Microsoft.FSharp.Collections.ArrayModule.TryFindIndex<Types.FileEncoding>((Microsoft.FSharp.Core.FSharpFunc<Types.FileEncoding, bool>)new Types.NameFilter(name), encodings));
     }
 
     /// <summary>
@@ -564,7 +564,7 @@ namespace Da {
             Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.gwm;
             if (thisValue.Equals((object)objValue, comp)) {
               if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int[]>(comp, @this.gwn, obj.gwn)) {
-                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<but<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[]>(comp, @this.gwo, obj.gwo)) {
+                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<AlignedActivity<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[]>(comp, @this.gwo, obj.gwo)) {
                   if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gwp, obj.gwp)) {
                     return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gwq, obj.gwq);
                   }

@@ -96,6 +96,10 @@ namespace Drarotro
         public override bool Equals(object obj) => Equals(obj as TimeConversionFactors);
 
         public override int GetHashCode() => HashCode.Combine(hoursPerDay, hoursPerWeek, hoursPerMonth, hoursPerYear);
+
+        public bool Equals(TimeConversionFactors obj, System.Collections.IEqualityComparer comp) => Equals(obj);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comp) => GetHashCode();
     }
 
     /// <summary>

@@ -1,0 +1,313 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Text;
+using Microsoft.FSharp.Core;
+using Drarotro;
+using UtilFs.Collections;
+using static Microsoft.FSharp.Core.LanguagePrimitives.HashCompare;
+
+namespace Da
+{
+    public static partial class Types
+    {
+        /// <summary>
+        /// Equality of the UnifiedNetwork fields after the counts and the two rel arrays, under the
+        /// given comparer.
+        /// </summary>
+        internal static bool equalsUnifiedNetworkTailWithComparer(UnifiedNetwork @this, UnifiedNetwork obj, IEqualityComparer comp, Unit unitVar) =>
+            GenericEqualityWithComparerIntrinsic(comp, @this.gue, obj.gue)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.guf, obj.guf)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.gug, obj.gug)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.guh, obj.guh)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.gui, obj.gui)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.guj, obj.guj)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.guk, obj.guk)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.gul, obj.gul);
+
+        /// <summary>Equality of every UnifiedNetwork field after the two counts.</summary>
+        internal static bool equalsUnifiedNetworkTail(UnifiedNetwork @this, UnifiedNetwork obj, Unit unitVar) =>
+            GenericEqualityERIntrinsic(@this.guc, obj.guc)
+            && GenericEqualityERIntrinsic(@this.gud, obj.gud)
+            && equalsUnifiedNetworkTailWithComparer(@this, obj, LanguagePrimitives.GenericEqualityERComparer, null);
+
+        public sealed partial class ConnectionStrings
+        {
+            internal string grf => mainField;
+            internal string grg => cacheField;
+        }
+
+        public sealed partial class ProjectInfoSDA
+        {
+            internal readonly int gro;
+            internal readonly string grp;
+            internal readonly Encoding grq;
+            internal readonly string grr;
+            internal readonly string grs;
+            internal readonly FSharpValueOption<int> grt;
+            internal readonly DateTime gru;
+            internal readonly FSharpValueOption<DateTime> grv;
+            internal readonly FSharpValueOption<DateTime> grw;
+            internal readonly FSharpValueOption<DateTime> grx;
+            internal readonly FSharpValueOption<DateTime> gry;
+            internal readonly FSharpValueOption<int> grz;
+            internal readonly CriticalPathType gsa;
+            internal readonly bool gsb;
+            internal readonly bool gsc;
+            internal readonly Dictionary<int, ProjectInfo> gsd;
+        }
+
+        public sealed partial class UnifiedCalendarVersion
+        {
+            internal int gse => id;
+            internal int gsf => calId;
+            internal int gsg => processedId;
+            internal string gsh => verName;
+            internal string gsi => calName;
+            internal TimeConversionFactors gsj => conversionFactors;
+            internal int gsk => firstProject;
+        }
+
+        public sealed partial class UnifiedCalendar
+        {
+            internal int gsl => id;
+            internal UnifiedCalendarType gsm => calType;
+            internal string gsn => name;
+            internal bool gso => sharesNameWithOtherCalType;
+            internal TypedIndexArray<int> gsp => versions;
+
+            public bool Equals(UnifiedCalendar obj, IEqualityComparer comp) =>
+                obj is not null && id == obj.id && calType.Equals(obj.calType, comp) && string.Equals(name, obj.name)
+                && sharesNameWithOtherCalType == obj.sharesNameWithOtherCalType
+                && GenericEqualityWithComparerIntrinsic(comp, versions, obj.versions);
+
+            public bool Equals(object obj, IEqualityComparer comp) => obj is UnifiedCalendar other && Equals(other, comp);
+
+            public bool Equals(UnifiedCalendar obj) => Equals(obj, LanguagePrimitives.GenericEqualityERComparer);
+
+            public override bool Equals(object obj) => obj is UnifiedCalendar other && Equals(other);
+        }
+
+        /// <summary>
+        /// Every calendar of the unified schedule: the calendars by name and type, their versions,
+        /// and the processed calendar of each version (indexed by the version's processedId).
+        /// dummyCalendarId is the version that virtual activities (constraints, lags) are scheduled
+        /// on: an internal calendar that works every minute.
+        /// </summary>
+        [Serializable]
+        public sealed class UnifiedCalendars<TProcessedCalendar> : IEquatable<UnifiedCalendars<TProcessedCalendar>>, IStructuralEquatable
+        {
+            internal readonly int gsq;
+            internal readonly TypedIndexArray<UnifiedCalendar> gsr;
+            internal readonly TypedIndexArray<UnifiedCalendarVersion> gss;
+            internal readonly TypedIndexArray<TProcessedCalendar> gst;
+
+            public UnifiedCalendars(int dummyCalendarId, TypedIndexArray<UnifiedCalendar> items, TypedIndexArray<UnifiedCalendarVersion> versions, TypedIndexArray<TProcessedCalendar> processedCalendars)
+            {
+                gsq = dummyCalendarId;
+                gsr = items;
+                gss = versions;
+                gst = processedCalendars;
+            }
+
+            public int dummyCalendarId => gsq;
+            public TypedIndexArray<UnifiedCalendar> items => gsr;
+            public TypedIndexArray<UnifiedCalendarVersion> versions => gss;
+            public TypedIndexArray<TProcessedCalendar> processedCalendars => gst;
+
+            public int GetHashCode(IEqualityComparer comp) =>
+                HashCode.Combine(gsq, GenericHashWithComparerIntrinsic(comp, gsr), GenericHashWithComparerIntrinsic(comp, gss));
+
+            public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+            public bool Equals(UnifiedCalendars<TProcessedCalendar> obj, IEqualityComparer comp) =>
+                obj is not null && gsq == obj.gsq && GenericEqualityWithComparerIntrinsic(comp, gsr, obj.gsr)
+                && GenericEqualityWithComparerIntrinsic(comp, gss, obj.gss) && GenericEqualityWithComparerIntrinsic(comp, gst, obj.gst);
+
+            public bool Equals(object obj, IEqualityComparer comp) => obj is UnifiedCalendars<TProcessedCalendar> other && Equals(other, comp);
+
+            public bool Equals(UnifiedCalendars<TProcessedCalendar> obj) => Equals(obj, LanguagePrimitives.GenericEqualityERComparer);
+
+            public override bool Equals(object obj) => obj is UnifiedCalendars<TProcessedCalendar> other && Equals(other);
+        }
+
+        /// <summary>
+        /// A WBS node of the unified schedule. Nodes of different schedules with the same full code
+        /// are one node; name is an index into UnifiedWbs.names.
+        /// </summary>
+        [Serializable]
+        public sealed class UnifiedWbsNode : IEquatable<UnifiedWbsNode>, IStructuralEquatable
+        {
+            internal readonly int gsv;
+            internal readonly string gsw;
+            internal readonly string gsx;
+            internal readonly int gsy;
+            internal readonly int gsz;
+            internal readonly FSharpValueOption<UnifiedWbsNode> gta;
+            internal readonly List<UnifiedWbsNode> gtb;
+
+            public UnifiedWbsNode(int id, string shortCode, string fullCode, int name, int depth, FSharpValueOption<UnifiedWbsNode> parent, List<UnifiedWbsNode> children)
+            {
+                gsv = id;
+                gsw = shortCode;
+                gsx = fullCode;
+                gsy = name;
+                gsz = depth;
+                gta = parent;
+                gtb = children;
+            }
+
+            public int id => gsv;
+            public string shortCode => gsw;
+            public string fullCode => gsx;
+            public int name => gsy;
+            public int depth => gsz;
+            public FSharpValueOption<UnifiedWbsNode> parent => gta;
+            public List<UnifiedWbsNode> children => gtb;
+
+            public int GetHashCode(IEqualityComparer comp) => hashUnifiedWbsNode(comp, this, null);
+
+            public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+            /// <summary>
+            /// Nodes are compared by id and codes only: the parent and children links make the tree
+            /// cyclic, so they take no part.
+            /// </summary>
+            public bool Equals(UnifiedWbsNode obj, IEqualityComparer comp) => Equals(obj);
+
+            public bool Equals(object obj, IEqualityComparer comp) => obj is UnifiedWbsNode other && Equals(other);
+
+            public bool Equals(UnifiedWbsNode obj) =>
+                obj is not null && gsv == obj.gsv && string.Equals(gsw, obj.gsw) && string.Equals(gsx, obj.gsx) && gsy == obj.gsy && gsz == obj.gsz;
+
+            public override bool Equals(object obj) => obj is UnifiedWbsNode other && Equals(other);
+        }
+
+        /// <summary>The WBS of the unified schedule: its nodes by id and the distinct node names.</summary>
+        [Serializable]
+        public sealed class UnifiedWbs : IEquatable<UnifiedWbs>, IStructuralEquatable
+        {
+            internal readonly TypedIndexArray<UnifiedWbsNode> gtc;
+            internal readonly TypedIndexArray<string> gtf;
+
+            public UnifiedWbs(TypedIndexArray<UnifiedWbsNode> nodes, TypedIndexArray<string> names)
+            {
+                gtc = nodes;
+                gtf = names;
+            }
+
+            public TypedIndexArray<UnifiedWbsNode> nodes => gtc;
+            public TypedIndexArray<string> names => gtf;
+
+            public int GetHashCode(IEqualityComparer comp) =>
+                HashCode.Combine(GenericHashWithComparerIntrinsic(comp, gtc), GenericHashWithComparerIntrinsic(comp, gtf));
+
+            public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+            public bool Equals(UnifiedWbs obj, IEqualityComparer comp) =>
+                obj is not null && GenericEqualityWithComparerIntrinsic(comp, gtc, obj.gtc) && GenericEqualityWithComparerIntrinsic(comp, gtf, obj.gtf);
+
+            public bool Equals(object obj, IEqualityComparer comp) => obj is UnifiedWbs other && Equals(other, comp);
+
+            public bool Equals(UnifiedWbs obj) => Equals(obj, LanguagePrimitives.GenericEqualityERComparer);
+
+            public override bool Equals(object obj) => obj is UnifiedWbs other && Equals(other);
+        }
+
+        public readonly partial struct RelsHandle
+        {
+            internal readonly int gtg;
+            internal readonly int gth;
+
+            public int offset => gtg;
+        }
+
+        public readonly partial struct UnifiedRel
+        {
+            internal int gti => id;
+            internal int gtj => predActId;
+            internal int gtk => succActId;
+            internal RelationshipType gtl => relType;
+        }
+
+        public sealed partial class VirtualNetwork
+        {
+            internal readonly int gts;
+            internal readonly int gtt;
+            internal readonly TypedIndexArray<VirtualActivityDesc> gtu;
+            internal readonly TypedIndexArray<int> gtv;
+            internal readonly TypedIndexArray<RelsHandle> gtw;
+            internal readonly TypedIndexArray<VirtualRel> gtx;
+        }
+
+        public sealed partial class UnifiedNetwork
+        {
+            internal int gua => _numActivities;
+            internal int gub => _numRelationships;
+            internal TypedIndexArray<UnifiedRel> guc => _unifiedRels;
+            internal TypedIndexArray<UnifiedRel> gud => _unifiedPredRels;
+            internal UnifiedRel[] gue => _unifiedSuccRels;
+            internal TypedIndexArray<int> guf => _unifiedRelIdToSuccRelIdx;
+            internal TypedIndexArray<RelsHandle> gug => _unifiedPredHandles;
+            internal TypedIndexArray<RelsHandle> guh => _unifiedSuccHandles;
+            internal TypedIndexArray<string> gui => _activityCodes;
+            internal Dictionary<string, int> guj => _activityCodeToId;
+            internal TypedIndexArray<string> guk => _activityNames;
+            internal TypedIndexArray<int> gul => _activityFirstNames;
+        }
+
+        public sealed partial class UnifiedSchedule<TProcessedCalendar>
+        {
+            internal DateTime gum => _baseDate;
+            internal UnifiedNetwork gun => _network;
+            internal VirtualNetwork guo => _virtualNetwork;
+            internal UnifiedCalendars<TProcessedCalendar> gup => _calendars;
+            internal UnifiedWbs guq => _wbs;
+        }
+
+        /// <summary>
+        /// An activity of a snapshot whose actual dates or remaining duration were aligned with its
+        /// logic: the activity and its aligned actual start, actual finish and remaining duration,
+        /// each ValueNone where it was left as the schedule gives it.
+        /// </summary>
+        [Serializable]
+        public sealed class AlignedActivity<TActivity, TStart, TFinish, TDuration>
+        {
+            public AlignedActivity(TActivity activity, TStart actualStart, TFinish actualFinish, TDuration remainingDuration)
+            {
+                this.activity = activity;
+                this.actualStart = actualStart;
+                this.actualFinish = actualFinish;
+                this.remainingDuration = remainingDuration;
+            }
+
+            public TActivity activity { get; }
+            public TStart actualStart { get; }
+            public TFinish actualFinish { get; }
+            public TDuration remainingDuration { get; }
+        }
+
+        public partial class GlobalActivityView
+        {
+            public event PropertyChangedEventHandler PropertyChanged
+            {
+                add => ev.Publish.AddHandler(value);
+                remove => ev.Publish.RemoveHandler(value);
+            }
+        }
+
+        internal sealed partial class CodePageFilter
+        {
+            public override bool Invoke(FileEncoding enc) => enc.gwt.CodePage == codePage;
+        }
+    }
+
+    /// <summary>F# structural hashing of the records that fold their fields in a helper of Types.</summary>
+    public static class BasicFunctions
+    {
+        public static int StructuralHash(IEqualityComparer comp, Types.ProjectInfoSDA x) => Types.hashProjectInfoSda(comp, x, null);
+
+        public static int StructuralHash(IEqualityComparer comp, Types.UnifiedCalendarVersion x) => Types.hashUnifiedCalendarVersion(comp, x, null);
+    }
+}
