@@ -4,13 +4,10 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Shared;
-using Drarotro.Shared.Scheduling;
-using Types;
+using static Da.Types;
 using UtilFs;
 using UtilFs.Collections;
-using static Drarotro.Shared.Helpers;
-using static ScheduleStructure;
+using static Da.ScheduleStructure;
 using static UtilFs.General;
 namespace Da
 {
@@ -673,12 +670,12 @@ namespace Da
                     if ( !asPair.Value.Equals(value))
                     {
                         // changed
-                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(value), findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
+                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(value), findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
                     }
                 }
                 else if ( after.gvm[actId])
                 {
-                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.ValueNone, findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
+                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.ValueNone, findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
                 }
             }
             // Only dates new in after are handled, and the activity must have existed before.
@@ -690,7 +687,7 @@ namespace Da
                 {
                     if (before.gvm[actId])
                     {
-                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.ValueNone, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
+                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.ValueNone, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
                     }
                 }
             }

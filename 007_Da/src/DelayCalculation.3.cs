@@ -26,10 +26,10 @@ namespace Da
         internal static int commonAncestorLevel(UtilFs.Collections.TypedIndexArray<Types.UnifiedWbsNode> globalWbsNodes, UtilFs.Collections.TypedIndexArray<int> actWbsNodes, Types.UnifiedRel succRel)
         {
             Types.UnifiedWbsNode unifiedWbsNode;
-            int actIdx = succRel.predIdx;
+            int actIdx = succRel.predActId;
             int index = actWbsNodes.rawArrayUnsafe[actIdx];
             unifiedWbsNode = globalWbsNodes.rawArrayUnsafe[index];
-            actIdx = succRel.succIdx;
+            actIdx = succRel.succActId;
             index = actWbsNodes.rawArrayUnsafe[actIdx];
             Types.UnifiedWbsNode wbsNode = globalWbsNodes.rawArrayUnsafe[index];
             return WbsTrees.getDeepestCommonAncestor(unifiedWbsNode, wbsNode).depth;
@@ -41,17 +41,17 @@ namespace Da
         /// </summary>
         internal static FSharpFunc<IReadOnlyList<Types.UnifiedRel>, int> relsCommonAncestorLevel(UtilFs.Collections.TypedIndexArray<Types.UnifiedWbsNode> globalWbsNodes, UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
         {
-            return new RelsCommonAncestorLevelFunc(globalWbsNodes, actWbsNodes);
+            return new RelationshipCounter(globalWbsNodes, actWbsNodes);
         }
 
         internal static FSharpFunc<int, string> activityWbsPath(UtilFs.Collections.TypedIndexArray<Types.UnifiedWbsNode> globalWbsNodes, UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
         {
-            return new ActivityWbsPathFunc(globalWbsNodes, actWbsNodes);
+            return new ActivityWbsName(globalWbsNodes, actWbsNodes);
         }
 
         internal static FSharpFunc<Trees.ChainLink[], string> chainWbsPath(UtilFs.Collections.TypedIndexArray<Types.UnifiedWbsNode> globalWbsNodes, UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
         {
-            return new ChainWbsPathFunc(globalWbsNodes, actWbsNodes);
+            return new ChainWbsName(globalWbsNodes, actWbsNodes);
         }
 
         internal static void reportOverallStructureProgress(FSharpFunc<int, Unit> reportPercent, Dictionary<int, double> percentCompleteByStructure, Unit unitVar0)
@@ -97,7 +97,7 @@ namespace Da
                 // changes never alters the earlier snapshot's buffer.
                 T[] oldArrayUnsafe = bufSelector.Invoke(prevCustomizedSnapshot).rawArrayUnsafe;
                 T[] array = ArrayModule.ZeroCreate<T>(oldArrayUnsafe.Length);
-                Array.Copy(oldArrayUnsafe, array, array.Length);
+                System.Array.Copy(oldArrayUnsafe, array, array.Length);
                 TypedIndexArray<T> result = new TypedIndexArray<T>(array);
                 // Changes are applied in list order, so if an index appears twice the later entry
                 // wins. Each index must lie inside the copied array, which keeps the previous
@@ -118,7 +118,7 @@ namespace Da
         /// </summary>
         internal static FSharpFunc<double, Unit> periodProgressReporter(FSharpFunc<int, Unit> reportPercent, Dictionary<int, double> fractionCompleteByPeriod, double invNumPeriods, int periodId)
         {
-            return new PeriodProgressFunc(reportPercent, fractionCompleteByPeriod, invNumPeriods, periodId);
+            return new ReportPeriodProgress(reportPercent, fractionCompleteByPeriod, invNumPeriods, periodId);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Da
         /// those after the object is put in a hash set or dictionary breaks lookups.
         /// </summary>
         [Serializable]
-        public sealed class UnificationActivity : IEquatable<UnificationActivity>, IStructuralEquatable
+        public sealed partial class UnificationActivity : IEquatable<UnificationActivity>, IStructuralEquatable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             internal string codeValue;
@@ -416,7 +416,7 @@ namespace Da
 
             public override DateTime Invoke(ScheduleCaching.SnapshotToLoad s)
             {
-                return s.info.dataDate;
+                return s.projectInfo.DataDate;
             }
 
             internal static readonly SnapshotDataDate Instance = new SnapshotDataDate();
@@ -432,7 +432,7 @@ namespace Da
 
             public override string Invoke(ScheduleCaching.SnapshotToLoad s)
             {
-                return s.info.filePath;
+                return s.projectInfo.ContainingFile;
             }
 
             internal static readonly SnapshotFilePath Instance = new SnapshotFilePath();
@@ -475,7 +475,7 @@ namespace Da
 
             public override DateTime Invoke(CachedSnapshot<Guid, ScheduleCaching.SnapshotToLoad> s)
             {
-                return s.snapshot.info.dataDate;
+                return s.snapshot.projectInfo.DataDate;
             }
 
             internal static readonly CachedSnapshotDataDate Instance = new CachedSnapshotDataDate();
@@ -515,15 +515,15 @@ namespace Da
             {
                 FSharpResult<Output, ParseScheduleError> fSharpResult;
                 Stopwatch stopwatch = Stopwatch.StartNew();
-                ProjectInfo projectInfo = Helpers.convertToProjectInfo(s.snapshot.info);
+                ProjectInfo projectInfo = Helpers.convertToProjectInfo(s.snapshot.projectInfo);
                 // A parsed copy in the cache database is preferred. The schedule export is parsed
                 // only when there is no cached result for this cache id.
-                FSharpValueOption<Output> fSharpValueOption = Database.tryReadCachedParsedSchedule(appCtx.cacheDb, projectInfo, s.cacheId);
+                FSharpValueOption<Output> fSharpValueOption = Database.tryReadCachedParsedSchedule(appCtx.database, projectInfo, s.cacheId);
                 stopwatch.Stop();
                 // The timing totals are shared by loaders that may run in parallel, so they are
                 // updated with Interlocked.Add rather than +=. Only the time for the cache read is
                 // added here, not the fallback parse.
-                Interlocked.Add(ref totalParsedRead.contents, stopwatch.ElapsedMilliseconds);
+                lock (totalParsedRead) totalParsedRead.contents += stopwatch.ElapsedMilliseconds;
                 if (fSharpValueOption.IsSome)
                 {
                     fSharpResult = FSharpResult<Output, ParseScheduleError>.NewOk(fSharpValueOption.Value);
@@ -532,7 +532,9 @@ namespace Da
                 {
                     // The fallback parse uses the encoding stored with the snapshot info rather
                     // than detecting it, so that value must be set before loading.
-                    fSharpResult = Drarotro.XerParser.ParseSchedule(token, FSharpValueOption<Encoding>.NewValueSome(s.snapshot.info.encoding), parseOptions, projectInfo);
+                    fSharpResult = Drarotro.XerParser.ParseSchedule(token, FSharpValueOption<Encoding>.NewValueSome(s.snapshot.projectInfo.FileEncoding), parseOptions, projectInfo);
+                    // A parse is kept, so the next load of the same file reads it back instead.
+                    if (fSharpResult.IsOk) Database.tryWriteCachedParsedSchedule(appCtx.database, projectInfo, s.cacheId, fSharpResult.ResultValue);
                 }
 
                 FSharpResult<Output, ParseScheduleError> fSharpResult2 = fSharpResult;
@@ -558,7 +560,7 @@ namespace Da
                 stopwatch = Stopwatch.StartNew();
                 FSharpValueOption<Drarotro.Activity[]> fSharpValueOption3 = DetectCycle(output.Schedule);
                 stopwatch.Stop();
-                Interlocked.Add(ref totalCycleDetect.contents, stopwatch.ElapsedMilliseconds);
+                lock (totalCycleDetect) totalCycleDetect.contents += stopwatch.ElapsedMilliseconds;
                 if (fSharpValueOption3.IsSome)
                 {
                     Drarotro.Activity[] cycle = fSharpValueOption3.Value;

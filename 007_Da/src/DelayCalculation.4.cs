@@ -7,14 +7,14 @@ namespace Da
 {
     public static partial class DelayCalculation
     {
-        internal sealed partial class EarliestExternalDrivingDate : global::Microsoft.FSharp.Core.FSharpFunc<global::System.ValueTuple<int, global::bwn<bool, Drarotro.XerParser.Output>>, global::System.DateTime>
+        internal sealed partial class EarliestExternalDrivingDate : global::Microsoft.FSharp.Core.FSharpFunc<global::System.ValueTuple<int, global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output>>, global::System.DateTime>
         {
             /// <summary>
             /// Captures the snapshots, ordered as the caller supplies them. The array is held by
             /// reference, so later changes to it are visible here.
             /// </summary>
             [global::System.Diagnostics.DebuggerNonUserCode()]
-            internal EarliestExternalDrivingDate(global::bvb<global::System.Guid, ScheduleCaching.SnapshotToLoad>[] sortedSnapshots)
+            internal EarliestExternalDrivingDate(global::Da.CachedSnapshot<global::System.Guid, ScheduleCaching.SnapshotToLoad>[] sortedSnapshots)
             {
                 this.sortedSnapshots = sortedSnapshots;
             }
@@ -24,9 +24,9 @@ namespace Da
             /// predecessor's early finish, when one is recorded, and the data date of the external
             /// project that owns the predecessor.
             /// </summary>
-            public override global::System.DateTime Invoke(global::System.ValueTuple<int, global::bwn<bool, Drarotro.XerParser.Output>> item)
+            public override global::System.DateTime Invoke(global::System.ValueTuple<int, global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output>> item)
             {
-                global::bwn<bool, Drarotro.XerParser.Output> parsed = item.Item2;
+                global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output> parsed = item.Item2;
                 int snapshotIndex = item.Item1;
                 // The snapshot is picked by the index carried in the item. The index must be valid
                 // for sortedSnapshots, or the array access throws.
@@ -78,7 +78,7 @@ namespace Da
             }
         }
         [global::System.Serializable]
-        internal sealed class HasConvertedRdas : global::Microsoft.FSharp.Core.FSharpFunc<global::System.ValueTuple<int, global::bwn<bool, Drarotro.XerParser.Output>>, bool>
+        internal sealed class HasConvertedRdas : global::Microsoft.FSharp.Core.FSharpFunc<global::System.ValueTuple<int, global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output>>, bool>
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             internal HasConvertedRdas()
@@ -88,9 +88,9 @@ namespace Da
             /// True only when the parsed output reports at least one resource-dependent activity
             /// and those activities were converted.
             /// </summary>
-            public override bool Invoke(global::System.ValueTuple<int, global::bwn<bool, Drarotro.XerParser.Output>> item)
+            public override bool Invoke(global::System.ValueTuple<int, global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output>> item)
             {
-                global::bwn<bool, Drarotro.XerParser.Output> parsed = item.Item2;
+                global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output> parsed = item.Item2;
                 // With zero resource-dependent activities, both this check and the one in
                 // HasUnconvertedRdas return false. The conversion flag is never consulted in that
                 // case.
@@ -103,7 +103,7 @@ namespace Da
             internal static readonly global::Da.DelayCalculation.HasConvertedRdas Instance = new global::Da.DelayCalculation.HasConvertedRdas();
         }
         [global::System.Serializable]
-        internal sealed class HasUnconvertedRdas : global::Microsoft.FSharp.Core.FSharpFunc<global::System.ValueTuple<int, global::bwn<bool, Drarotro.XerParser.Output>>, bool>
+        internal sealed class HasUnconvertedRdas : global::Microsoft.FSharp.Core.FSharpFunc<global::System.ValueTuple<int, global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output>>, bool>
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             internal HasUnconvertedRdas()
@@ -113,9 +113,9 @@ namespace Da
             /// Mirror of HasConvertedRdas. For any one item, at most one of the two predicates is
             /// true, and both are false when there are no resource-dependent activities.
             /// </summary>
-            public override bool Invoke(global::System.ValueTuple<int, global::bwn<bool, Drarotro.XerParser.Output>> item)
+            public override bool Invoke(global::System.ValueTuple<int, global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output>> item)
             {
-                global::bwn<bool, Drarotro.XerParser.Output> parsed = item.Item2;
+                global::Da.LoadedSnapshot<bool, Drarotro.XerParser.Output> parsed = item.Item2;
                 if (parsed.output.AdvancedFeatureStats.NumResourceDependentActivities > 0)
                 {
                     return !parsed.hasConvertedRdas;
@@ -144,7 +144,7 @@ namespace Da
         /// Stateless projection, shared through Instance.
         /// </summary>
         [global::System.Serializable]
-        internal sealed class ProjectDate : global::Microsoft.FSharp.Core.FSharpFunc<global::Types.ProjectInfoSDA, global::Microsoft.FSharp.Core.FSharpValueOption<global::System.DateTime>>
+        internal sealed class ProjectDate : global::Microsoft.FSharp.Core.FSharpFunc<global::Da.Types.ProjectInfoSDA, global::Microsoft.FSharp.Core.FSharpValueOption<global::System.DateTime>>
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             internal ProjectDate()
@@ -153,7 +153,7 @@ namespace Da
             /// <summary>
             /// Projects the gsx-free date field grx of ProjectInfoSDA. This value may be absent.
             /// </summary>
-            public override global::Microsoft.FSharp.Core.FSharpValueOption<global::System.DateTime> Invoke(global::Types.ProjectInfoSDA info)
+            public override global::Microsoft.FSharp.Core.FSharpValueOption<global::System.DateTime> Invoke(global::Da.Types.ProjectInfoSDA info)
             {
                 return info.grx;
             }
@@ -218,7 +218,7 @@ namespace Da
             }
         }
         [global::System.Serializable]
-        internal sealed class CalendarIdByNameAndType : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.KeyValuePair<global::System.ValueTuple<string, global::Types.UnifiedCalendarType>, global::Types.UnifiedCalendar>, global::System.Tuple<global::System.ValueTuple<string, global::Types.UnifiedCalendarType>, int>>
+        internal sealed class CalendarIdByNameAndType : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.KeyValuePair<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, global::Da.Types.UnifiedCalendar>, global::System.Tuple<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int>>
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             internal CalendarIdByNameAndType()
@@ -228,9 +228,9 @@ namespace Da
             /// Pairs the (name, type) key with the calendar's gsl value. The key is kept unchanged,
             /// so duplicate keys in the source stay duplicated in the output.
             /// </summary>
-            public override global::System.Tuple<global::System.ValueTuple<string, global::Types.UnifiedCalendarType>, int> Invoke(global::System.Collections.Generic.KeyValuePair<global::System.ValueTuple<string, global::Types.UnifiedCalendarType>, global::Types.UnifiedCalendar> kvp)
+            public override global::System.Tuple<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int> Invoke(global::System.Collections.Generic.KeyValuePair<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, global::Da.Types.UnifiedCalendar> kvp)
             {
-                return new global::System.Tuple<global::System.ValueTuple<string, global::Types.UnifiedCalendarType>, int>(kvp.Key, kvp.Value.gsl);
+                return new global::System.Tuple<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int>(kvp.Key, kvp.Value.gsl);
             }
             internal static readonly global::Da.DelayCalculation.CalendarIdByNameAndType Instance = new global::Da.DelayCalculation.CalendarIdByNameAndType();
         }
@@ -338,7 +338,7 @@ namespace Da
             }
         }
         [global::System.Serializable]
-        internal sealed class DateToMinutes5 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.DateTime, int>
+        internal sealed partial class DateToMinutes5 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.DateTime, int>
         {
             public global::System.DateTime baseDate;
             [global::System.Diagnostics.DebuggerNonUserCode()]
@@ -443,26 +443,26 @@ namespace Da
             }
         }
         [global::System.Serializable]
-        internal sealed class LoadScheduleSnapshot : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<int, global::System.Tuple<global::Types.ProjectInfoSDA, global::Drarotro.Schedule>, global::System.Tuple<global::Types.ScheduleSnapshot, global::UtilFs.Collections.TypedIndexArray<int>>>
+        internal sealed class LoadScheduleSnapshot : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<int, global::System.Tuple<global::Da.Types.ProjectInfoSDA, global::Drarotro.Schedule>, global::System.Tuple<global::Da.Types.ScheduleSnapshot, global::UtilFs.Collections.TypedIndexArray<int>>>
         {
             /// <summary>
             /// The dictionaries and the AutoIncrementDictionary instances are shared, not copied,
             /// so each call can add entries that later snapshots then see.
             /// </summary>
-            public global::ScheduleCaching.LoadedDataset dataset;
-            public global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedCalendar> globalCalendars;
-            public global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedCalendarVersion> versions;
-            public global::System.Collections.Generic.Dictionary<global::System.ValueTuple<string, global::Types.UnifiedCalendarType>, int> calendarIdsByNameAndType;
+            public global::Da.ScheduleCaching.LoadedDataset dataset;
+            public global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedCalendar> globalCalendars;
+            public global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedCalendarVersion> versions;
+            public global::System.Collections.Generic.Dictionary<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int> calendarIdsByNameAndType;
             public global::System.Collections.Generic.Dictionary<int, global::UtilFs.Collections.TypedIndexArray<int>> wbsScheduleIdToGlobalIdByProject;
             public global::Drarotro.Helpers.AutoIncrementDictionary<string> wbsNodeNames;
-            public global::Types.UnifiedWbs globalWbs;
+            public global::Da.Types.UnifiedWbs globalWbs;
             public global::Drarotro.Helpers.AutoIncrementDictionary<global::System.ValueTuple<int, string>> activityNames;
             public global::System.Collections.Generic.Dictionary<string, int> globalActIdByActCode;
             public global::System.Collections.Generic.Dictionary<global::System.ValueTuple<int, int, global::Drarotro.RelationshipType>, int> globalRelIdByGlobalActIds;
             public int numActivities;
             public int numRelationships;
             [global::System.Diagnostics.DebuggerNonUserCode()]
-            internal LoadScheduleSnapshot(global::ScheduleCaching.LoadedDataset dataset, global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedCalendar> globalCalendars, global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedCalendarVersion> versions, global::System.Collections.Generic.Dictionary<global::System.ValueTuple<string, global::Types.UnifiedCalendarType>, int> calendarIdsByNameAndType, global::System.Collections.Generic.Dictionary<int, global::UtilFs.Collections.TypedIndexArray<int>> wbsScheduleIdToGlobalIdByProject, global::Drarotro.Helpers.AutoIncrementDictionary<string> wbsNodeNames, global::Types.UnifiedWbs globalWbs, global::Drarotro.Helpers.AutoIncrementDictionary<global::System.ValueTuple<int, string>> activityNames, global::System.Collections.Generic.Dictionary<string, int> globalActIdByActCode, global::System.Collections.Generic.Dictionary<global::System.ValueTuple<int, int, global::Drarotro.RelationshipType>, int> globalRelIdByGlobalActIds, int numActivities, int numRelationships)
+            internal LoadScheduleSnapshot(global::Da.ScheduleCaching.LoadedDataset dataset, global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedCalendar> globalCalendars, global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedCalendarVersion> versions, global::System.Collections.Generic.Dictionary<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int> calendarIdsByNameAndType, global::System.Collections.Generic.Dictionary<int, global::UtilFs.Collections.TypedIndexArray<int>> wbsScheduleIdToGlobalIdByProject, global::Drarotro.Helpers.AutoIncrementDictionary<string> wbsNodeNames, global::Da.Types.UnifiedWbs globalWbs, global::Drarotro.Helpers.AutoIncrementDictionary<global::System.ValueTuple<int, string>> activityNames, global::System.Collections.Generic.Dictionary<string, int> globalActIdByActCode, global::System.Collections.Generic.Dictionary<global::System.ValueTuple<int, int, global::Drarotro.RelationshipType>, int> globalRelIdByGlobalActIds, int numActivities, int numRelationships)
             {
                 this.dataset = dataset;
                 this.globalCalendars = globalCalendars;
@@ -482,7 +482,7 @@ namespace Da
             /// calendarIdsByNameAndType comes after numActivities and numRelationships, not in the
             /// field order. Keep this order if the signature changes.
             /// </summary>
-            public override global::System.Tuple<global::Types.ScheduleSnapshot, global::UtilFs.Collections.TypedIndexArray<int>> Invoke(int idx, global::System.Tuple<global::Types.ProjectInfoSDA, global::Drarotro.Schedule> tupledArg)
+            public override global::System.Tuple<global::Da.Types.ScheduleSnapshot, global::UtilFs.Collections.TypedIndexArray<int>> Invoke(int idx, global::System.Tuple<global::Da.Types.ProjectInfoSDA, global::Drarotro.Schedule> tupledArg)
             {
                 return global::Da.DelayCalculation.fhg(dataset, globalCalendars, versions, wbsScheduleIdToGlobalIdByProject, wbsNodeNames, globalWbs, activityNames, globalActIdByActCode, globalRelIdByGlobalActIds, numActivities, numRelationships, calendarIdsByNameAndType, idx, tupledArg.Item1, tupledArg.Item2);
             }
@@ -505,15 +505,15 @@ namespace Da
             internal static readonly global::Da.DelayCalculation.ExternalChangesToArray1 Instance = new global::Da.DelayCalculation.ExternalChangesToArray1();
         }
         [global::System.Serializable]
-        internal sealed class DrivingRelationshipsToArray1 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyCollection<global::Types.ExternalRelationshipWithDrivingDate>, global::Types.ExternalRelationshipWithDrivingDate[]>
+        internal sealed class DrivingRelationshipsToArray1 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyCollection<global::Da.Types.ExternalRelationshipWithDrivingDate>, global::Da.Types.ExternalRelationshipWithDrivingDate[]>
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             internal DrivingRelationshipsToArray1()
             {
             }
-            public override global::Types.ExternalRelationshipWithDrivingDate[] Invoke(global::System.Collections.Generic.IReadOnlyCollection<global::Types.ExternalRelationshipWithDrivingDate> source)
+            public override global::Da.Types.ExternalRelationshipWithDrivingDate[] Invoke(global::System.Collections.Generic.IReadOnlyCollection<global::Da.Types.ExternalRelationshipWithDrivingDate> source)
             {
-                return global::Microsoft.FSharp.Collections.SeqModule.ToArray<global::Types.ExternalRelationshipWithDrivingDate>(source);
+                return global::Microsoft.FSharp.Collections.SeqModule.ToArray<global::Da.Types.ExternalRelationshipWithDrivingDate>(source);
             }
             internal static readonly global::Da.DelayCalculation.DrivingRelationshipsToArray1 Instance = new global::Da.DelayCalculation.DrivingRelationshipsToArray1();
         }
@@ -531,15 +531,15 @@ namespace Da
             internal static readonly global::Da.DelayCalculation.ExternalChangesToArray2 Instance = new global::Da.DelayCalculation.ExternalChangesToArray2();
         }
         [global::System.Serializable]
-        internal sealed class DrivingRelationshipsToArray2 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyCollection<global::Types.ExternalRelationshipWithDrivingDate>, global::Types.ExternalRelationshipWithDrivingDate[]>
+        internal sealed class DrivingRelationshipsToArray2 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyCollection<global::Da.Types.ExternalRelationshipWithDrivingDate>, global::Da.Types.ExternalRelationshipWithDrivingDate[]>
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             internal DrivingRelationshipsToArray2()
             {
             }
-            public override global::Types.ExternalRelationshipWithDrivingDate[] Invoke(global::System.Collections.Generic.IReadOnlyCollection<global::Types.ExternalRelationshipWithDrivingDate> source)
+            public override global::Da.Types.ExternalRelationshipWithDrivingDate[] Invoke(global::System.Collections.Generic.IReadOnlyCollection<global::Da.Types.ExternalRelationshipWithDrivingDate> source)
             {
-                return global::Microsoft.FSharp.Collections.SeqModule.ToArray<global::Types.ExternalRelationshipWithDrivingDate>(source);
+                return global::Microsoft.FSharp.Collections.SeqModule.ToArray<global::Da.Types.ExternalRelationshipWithDrivingDate>(source);
             }
             internal static readonly global::Da.DelayCalculation.DrivingRelationshipsToArray2 Instance = new global::Da.DelayCalculation.DrivingRelationshipsToArray2();
         }
@@ -557,15 +557,15 @@ namespace Da
             internal static readonly global::Da.DelayCalculation.ExternalChangesToArray3 Instance = new global::Da.DelayCalculation.ExternalChangesToArray3();
         }
         [global::System.Serializable]
-        internal sealed class DrivingRelationshipsToArray3 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyCollection<global::Types.ExternalRelationshipWithDrivingDate>, global::Types.ExternalRelationshipWithDrivingDate[]>
+        internal sealed class DrivingRelationshipsToArray3 : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyCollection<global::Da.Types.ExternalRelationshipWithDrivingDate>, global::Da.Types.ExternalRelationshipWithDrivingDate[]>
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             internal DrivingRelationshipsToArray3()
             {
             }
-            public override global::Types.ExternalRelationshipWithDrivingDate[] Invoke(global::System.Collections.Generic.IReadOnlyCollection<global::Types.ExternalRelationshipWithDrivingDate> source)
+            public override global::Da.Types.ExternalRelationshipWithDrivingDate[] Invoke(global::System.Collections.Generic.IReadOnlyCollection<global::Da.Types.ExternalRelationshipWithDrivingDate> source)
             {
-                return global::Microsoft.FSharp.Collections.SeqModule.ToArray<global::Types.ExternalRelationshipWithDrivingDate>(source);
+                return global::Microsoft.FSharp.Collections.SeqModule.ToArray<global::Da.Types.ExternalRelationshipWithDrivingDate>(source);
             }
             internal static readonly global::Da.DelayCalculation.DrivingRelationshipsToArray3 Instance = new global::Da.DelayCalculation.DrivingRelationshipsToArray3();
         }
@@ -617,24 +617,24 @@ namespace Da
             internal static readonly global::Da.DelayCalculation.WbsNodeEventFlag Instance = new global::Da.DelayCalculation.WbsNodeEventFlag();
         }
         [global::System.Serializable]
-        internal sealed class DiffSnapshots : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<int, global::System.Tuple<global::Types.ScheduleSnapshot, global::Types.ScheduleSnapshot>, global::Da.DiffedSnapshots>
+        internal sealed partial class DiffSnapshots : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<int, global::System.Tuple<global::Da.Types.ScheduleSnapshot, global::Da.Types.ScheduleSnapshot>, global::Da.DiffedSnapshots>
         {
             public bool treatIrregularActualsAsProgress;
-            public global::ScheduleCaching.UnifiedDataset dataset;
+            public global::Da.ScheduleCaching.UnifiedDataset dataset;
             [global::System.Diagnostics.DebuggerNonUserCode()]
-            internal DiffSnapshots(bool treatIrregularActualsAsProgress, global::ScheduleCaching.UnifiedDataset dataset)
+            internal DiffSnapshots(bool treatIrregularActualsAsProgress, global::Da.ScheduleCaching.UnifiedDataset dataset)
             {
                 this.treatIrregularActualsAsProgress = treatIrregularActualsAsProgress;
                 this.dataset = dataset;
             }
         }
         [global::System.Serializable]
-        internal sealed class RelationshipCounter : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyList<global::Types.UnifiedRel>, int>
+        internal sealed partial class RelationshipCounter : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Collections.Generic.IReadOnlyList<global::Da.Types.UnifiedRel>, int>
         {
-            public global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedWbsNode> globalWbsNodes;
+            public global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedWbsNode> globalWbsNodes;
             public global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes;
             [global::System.Diagnostics.DebuggerNonUserCode()]
-            internal RelationshipCounter(global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedWbsNode> globalWbsNodes, global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
+            internal RelationshipCounter(global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedWbsNode> globalWbsNodes, global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
             {
                 this.globalWbsNodes = globalWbsNodes;
                 this.actWbsNodes = actWbsNodes;
@@ -643,10 +643,10 @@ namespace Da
         [global::System.Serializable]
         internal sealed class ActivityWbsName : global::Microsoft.FSharp.Core.FSharpFunc<int, string>
         {
-            public global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedWbsNode> globalWbsNodes;
+            public global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedWbsNode> globalWbsNodes;
             public global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes;
             [global::System.Diagnostics.DebuggerNonUserCode()]
-            internal ActivityWbsName(global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedWbsNode> globalWbsNodes, global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
+            internal ActivityWbsName(global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedWbsNode> globalWbsNodes, global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
             {
                 this.globalWbsNodes = globalWbsNodes;
                 this.actWbsNodes = actWbsNodes;
@@ -663,12 +663,12 @@ namespace Da
             }
         }
         [global::System.Serializable]
-        internal sealed class ChainWbsName : global::Microsoft.FSharp.Core.FSharpFunc<global::Trees.ChainLink[], string>
+        internal sealed class ChainWbsName : global::Microsoft.FSharp.Core.FSharpFunc<global::Da.Trees.ChainLink[], string>
         {
-            public global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedWbsNode> globalWbsNodes;
+            public global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedWbsNode> globalWbsNodes;
             public global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes;
             [global::System.Diagnostics.DebuggerNonUserCode()]
-            internal ChainWbsName(global::UtilFs.Collections.TypedIndexArray<global::Types.UnifiedWbsNode> globalWbsNodes, global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
+            internal ChainWbsName(global::UtilFs.Collections.TypedIndexArray<global::Da.Types.UnifiedWbsNode> globalWbsNodes, global::UtilFs.Collections.TypedIndexArray<int> actWbsNodes)
             {
                 this.globalWbsNodes = globalWbsNodes;
                 this.actWbsNodes = actWbsNodes;
@@ -677,7 +677,7 @@ namespace Da
             /// Only the first link of the chain decides the name. An empty array throws at index 0,
             /// so callers must pass at least one link.
             /// </summary>
-            public override string Invoke(global::Trees.ChainLink[] chainLinks)
+            public override string Invoke(global::Da.Trees.ChainLink[] chainLinks)
             {
                 int activityId = chainLinks[0].gob;
                 int wbsNodeId = actWbsNodes.rawArrayUnsafe[activityId];
@@ -685,7 +685,7 @@ namespace Da
             }
         }
         [global::System.Serializable]
-        internal sealed class InitPercentComplete : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<int, global::System.Tuple<int, int[], global::Microsoft.FSharp.Core.FSharpValueOption<global::Trees.TreeifiedSchedule>>, global::Microsoft.FSharp.Core.Unit>
+        internal sealed class InitPercentComplete : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<int, global::System.Tuple<int, int[], global::Microsoft.FSharp.Core.FSharpValueOption<global::Da.Trees.TreeifiedSchedule>>, global::Microsoft.FSharp.Core.Unit>
         {
             public global::System.Collections.Generic.Dictionary<int, double> percentCompleteByStructure;
             [global::System.Diagnostics.DebuggerNonUserCode()]
@@ -697,7 +697,7 @@ namespace Da
             /// Seeds each structure's percent complete at 0, keyed by its position. Dictionary.Add
             /// throws on a repeated index, so this must run only once for each set of structures.
             /// </summary>
-            public override global::Microsoft.FSharp.Core.Unit Invoke(int idx, global::System.Tuple<int, int[], global::Microsoft.FSharp.Core.FSharpValueOption<global::Trees.TreeifiedSchedule>> structure)
+            public override global::Microsoft.FSharp.Core.Unit Invoke(int idx, global::System.Tuple<int, int[], global::Microsoft.FSharp.Core.FSharpValueOption<global::Da.Trees.TreeifiedSchedule>> structure)
             {
                 percentCompleteByStructure.Add(idx, 0d);
                 return null;

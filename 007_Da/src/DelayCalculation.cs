@@ -34,33 +34,33 @@ public static partial class DelayCalculation
 
         reportPercent.Invoke(0);
 
-        var net = dataset.unifiedDataset.baseNetwork.net;
+        var net = dataset.unified.schedule.network;
 
         var visitStates = new System.Collections.Generic.Stack<int>();
-        var visitStateByActGlobalId = new TypedIndexArray<ScheduleCaching.VisitState>(new ScheduleCaching.VisitState[net.actCount]);
+        var visitStateByActGlobalId = new TypedIndexArray<ScheduleCaching.VisitState>(new ScheduleCaching.VisitState[net.numActivities]);
 
-        var wbsNodes = dataset.unifiedDataset.baseNetwork.wbsTree.nodesByGlobalId;
-        var snapshots = dataset.unifiedDataset.snapshots;
+        var wbsNodes = dataset.unified.schedule.wbs.nodes;
+        var snapshots = dataset.unified.snapshots;
 
         // The flags are copied because the loop changes them in place, and snapshot 0's own arrays
         // must stay unchanged.
-        var actHasConstraintsByActGlobalId0 = snapshots.rawArrayUnsafe[0].actHasConstraintsByActGlobalId;
+        var actHasConstraintsByActGlobalId0 = ScheduleStructure.actHasConstraints(snapshots.rawArrayUnsafe[0]);
         var actHasConstraintsByActGlobalId = new TypedIndexArray<bool>(new bool[actHasConstraintsByActGlobalId0.rawArrayUnsafe.Length]);
         System.Array.Copy(actHasConstraintsByActGlobalId0.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe.Length);
 
-        var relHasLagsByRelGlobalId0 = snapshots.rawArrayUnsafe[0].relHasLagsByRelGlobalId;
-        var relHasLagsByRelGlobalId = new TypedIndexArray<bool>(new bool[relHasLagsByRelGlobalId0.rawArrayUnsafe.Length]);
-        System.Array.Copy(relHasLagsByRelGlobalId0.rawArrayUnsafe, relHasLagsByRelGlobalId.rawArrayUnsafe, relHasLagsByRelGlobalId.rawArrayUnsafe.Length);
+        var relInStructureByRelGlobalId0 = snapshots.rawArrayUnsafe[0].relationshipExists;
+        var relInStructureByRelGlobalId = new TypedIndexArray<bool>(new bool[relInStructureByRelGlobalId0.rawArrayUnsafe.Length]);
+        System.Array.Copy(relInStructureByRelGlobalId0.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe.Length);
 
         var prevActHasConstraintsByActGlobalId = new TypedIndexArray<bool>(new bool[actHasConstraintsByActGlobalId.rawArrayUnsafe.Length]);
-        var prevRelHasLagsByRelGlobalId = new TypedIndexArray<bool>(new bool[relHasLagsByRelGlobalId.rawArrayUnsafe.Length]);
+        var prevRelInStructureByRelGlobalId = new TypedIndexArray<bool>(new bool[relInStructureByRelGlobalId.rawArrayUnsafe.Length]);
 
         var batches = new System.Collections.Generic.List<Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>>>();
         int snapshotId = 0;
 
         // Large networks skip the tree view here and their batches carry ValueNone. Only networks
         // of 4000 activities or fewer are treeified inline.
-        var treefyNotDeferred = dataset.unifiedDataset.baseNetwork.net.actCount <= 4000;
+        var treefyNotDeferred = net.numActivities <= 4000;
 
         var sw0 = new Stopwatch();
         var sw1 = new Stopwatch();
@@ -71,7 +71,7 @@ public static partial class DelayCalculation
 
         sw0.Start();
 
-        var prevsd = dataset.diffedSnapshots;
+        var prevsd = dataset.diffs;
 
         int snapIndex = 0;
         while (snapIndex <= prevsd.rawArrayUnsafe.Length - 1)
@@ -82,12 +82,12 @@ public static partial class DelayCalculation
             var prog = (double)snapIndex / (prevsd.rawArrayUnsafe.Length + 1) * REPORT_PERCENT_MAX;
             reportPercent.Invoke((int)Math.Floor(prog));
 
-            var sd = dataset.diffedSnapshots.rawArrayUnsafe[snapIndex * 1];
+            var sd = dataset.diffs.rawArrayUnsafe[snapIndex * 1];
             token.ThrowIfCancellationRequested();
 
             // A snapshot with no batch changes adds nothing, so the current batch simply extends
             // over it.
-            if (sd.iBatchChangesArr.Length == 0)
+            if (sd.changes.Length == 0)
             {
                 // This snapshot is unchanged from the last snapshot.
             }
@@ -97,14 +97,14 @@ public static partial class DelayCalculation
                 // Saves the flags before this snapshot's additions, so the batch can fall back to
                 // them if the additions create a cycle.
                 System.Array.Copy(actHasConstraintsByActGlobalId.rawArrayUnsafe, prevActHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe.Length);
-                System.Array.Copy(relHasLagsByRelGlobalId.rawArrayUnsafe, prevRelHasLagsByRelGlobalId.rawArrayUnsafe, relHasLagsByRelGlobalId.rawArrayUnsafe.Length);
+                System.Array.Copy(relInStructureByRelGlobalId.rawArrayUnsafe, prevRelInStructureByRelGlobalId.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe.Length);
                 sw2.Stop();
 
                 sw1.Start();
-                var batchesArr = sd.iBatchChangesArr;
+                var batchesArr = sd.changes;
                 for (int i = 0; i < batchesArr.Length; i++)
                 {
-                    ScheduleStructure.applyBatchAdditions(batchesArr[i], actHasConstraintsByActGlobalId, relHasLagsByRelGlobalId);
+                    ScheduleStructure.applyBatchAdditions(batchesArr[i], actHasConstraintsByActGlobalId, relInStructureByRelGlobalId);
                 }
                 sw1.Stop();
 
@@ -113,27 +113,27 @@ public static partial class DelayCalculation
                 // current batch closes with the state saved before this snapshot, and this
                 // snapshot's changes begin the next batch. Only an acyclic structure is ever
                 // topologically sorted.
-                if (hasCycle(net, visitStates, visitStateByActGlobalId, actHasConstraintsByActGlobalId, relHasLagsByRelGlobalId))
+                if (hasCycle(net, visitStates, visitStateByActGlobalId, actHasConstraintsByActGlobalId, relInStructureByRelGlobalId))
                 {
                     sw3.Stop();
 
                     sw5.Start();
                     // Sorts the saved previous flags, not the current ones, because the current
                     // ones now contain the cycle.
-                    var structureTopologicalOrder = topoSortInstances(net, visitStates, visitStateByActGlobalId, prevActHasConstraintsByActGlobalId, prevRelHasLagsByRelGlobalId);
+                    var structureTopologicalOrder = topoSortInstances(net, visitStates, visitStateByActGlobalId, prevActHasConstraintsByActGlobalId, prevRelInStructureByRelGlobalId);
                     sw5.Stop();
 
                     FSharpValueOption<Trees.TreeifiedSchedule> treeifiedNow;
 
                     if (treefyNotDeferred)
                     {
-                        var actTypeByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].actTypeByActGlobalId;
-                        var nodeGlobalIdByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].nodeGlobalIdByActGlobalId;
+                        var actTypeByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityType;
+                        var nodeGlobalIdByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityWbsNode;
 
                         sw4.Start();
                         var treeifiedSchedule = Trees.getTreefiedSchedule(
                             getGlobalIdsSortedByNodeId(wbsNodes, nodeGlobalIdByActGlobalId), structureTopologicalOrder, prevActHasConstraintsByActGlobalId,
-                            prevRelHasLagsByRelGlobalId, actTypeByActGlobalId, net);
+                            prevRelInStructureByRelGlobalId, actTypeByActGlobalId, net);
                         sw4.Stop();
 
                         treeifiedNow = FSharpValueOption<Trees.TreeifiedSchedule>.NewValueSome(treeifiedSchedule);
@@ -149,13 +149,13 @@ public static partial class DelayCalculation
                     sw2.Start();
                     // Resets the working flags to the accumulated state held by this snapshot, so
                     // the new batch does not carry changes from the batch just closed.
-                    System.Array.Copy(sd.iBatchChangesAccum.actHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe.Length);
-                    System.Array.Copy(sd.iBatchChangesAccum.relHasLagsByRelGlobalId.rawArrayUnsafe, relHasLagsByRelGlobalId.rawArrayUnsafe, relHasLagsByRelGlobalId.rawArrayUnsafe.Length);
+                    System.Array.Copy(ScheduleStructure.actHasConstraints(sd.after).rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe.Length);
+                    System.Array.Copy(sd.after.relationshipExists.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe.Length);
                     sw2.Stop();
 
                     // The next batch is keyed by the snapshot id stored with that accumulated
                     // state, not by snapIndex.
-                    snapshotId = sd.iBatchChangesAccum.snapshotId;
+                    snapshotId = sd.after.projectId;
                 }
                 else
                 {
@@ -178,17 +178,17 @@ public static partial class DelayCalculation
         // The last open batch is always added, so batches is never empty and the lookup of the
         // last element further down always has an element.
         var structureTopologicalOrder99 = topoSortInstances(
-            net, visitStates, visitStateByActGlobalId, actHasConstraintsByActGlobalId, relHasLagsByRelGlobalId);
+            net, visitStates, visitStateByActGlobalId, actHasConstraintsByActGlobalId, relInStructureByRelGlobalId);
 
         FSharpValueOption<Trees.TreeifiedSchedule> treeifiedNow99;
         if (treefyNotDeferred)
         {
-            var actTypeByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].actTypeByActGlobalId;
-            var nodeGlobalIdByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].nodeGlobalIdByActGlobalId;
+            var actTypeByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityType;
+            var nodeGlobalIdByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityWbsNode;
             treeifiedNow99 = FSharpValueOption<Trees.TreeifiedSchedule>.NewValueSome(
                 Trees.getTreefiedSchedule(
                     getGlobalIdsSortedByNodeId(wbsNodes, nodeGlobalIdByActGlobalId), structureTopologicalOrder99, actHasConstraintsByActGlobalId,
-                    relHasLagsByRelGlobalId, actTypeByActGlobalId, net));
+                    relInStructureByRelGlobalId, actTypeByActGlobalId, net));
         }
         else
         {
@@ -204,7 +204,7 @@ public static partial class DelayCalculation
         var rawSnaps = new System.Collections.Generic.Dictionary<int, double>();
         SeqModule.IterateIndexed(
             FuncConvert.FromAction<int, Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>>>(
-                (index, batchTuple) => fillRawSnaps(rawSnaps, index, batchTuple)),
+                (index, batchTuple) => new InitPercentComplete(rawSnaps).Invoke(index, batchTuple)),
             batches);
 
         // Ordering keeps the mapi indices and the oldIdx array in the same order as batches, which
@@ -212,12 +212,12 @@ public static partial class DelayCalculation
         var orderedBatches = PSeqModule.ordered(batches);
         var cancellableBatches = PSeqModule.withCancellation(token, orderedBatches);
         var iterBatches = PSeqModule.mapi(
-            FuncConvert.FromFunc<int, Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>>, ScheduleStructure.IterBatch>(
+            FuncConvert.FromFunc<int, Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>>, ScheduleStructure.Structure>(
                 (index, batchTuple) => analyzeIterBatch(reportPercent, dataset, net, wbsNodes, rawSnaps, index, batchTuple)),
             cancellableBatches);
 
-        var oldIdx = new TypedIndexArray<ScheduleStructure.IterBatch>(SeqModule.ToArray<ScheduleStructure.IterBatch>(iterBatches));
-        var newIdx = new TypedIndexArray<ScheduleStructure.IterBatch>(new ScheduleStructure.IterBatch[snapshots.rawArrayUnsafe.Length]);
+        var oldIdx = new TypedIndexArray<ScheduleStructure.Structure>(SeqModule.ToArray<ScheduleStructure.Structure>(iterBatches));
+        var newIdx = new TypedIndexArray<ScheduleStructure.Structure>(new ScheduleStructure.Structure[snapshots.rawArrayUnsafe.Length]);
 
         // Expands the batches into one entry per snapshot. Each batch covers the snapshots from
         // its iSnapFrom up to one before the next batch's iSnapFrom. For example, with batches
@@ -252,7 +252,7 @@ public static partial class DelayCalculation
             i99++;
         }
 
-        return new ScheduleCaching.StructureAnalyzedDataset(dataset, dataset.unifiedDataset, oldIdx, newIdx, stopwatch.Elapsed);
+        return new ScheduleCaching.StructureAnalyzedDataset(dataset, dataset.unified, oldIdx, newIdx, stopwatch.Elapsed);
     }
 
     internal static Types.UnifiedCalendarType toUnifiedCalType(Drarotro.CalendarType calType)
@@ -319,7 +319,7 @@ public static partial class DelayCalculation
 
         // Every call records a use, including repeated identities, so this list can hold several
         // entries that point to the same version.
-        versionsByCal[unifCal0.id].Add((projId, unifCalVersion0.indexInProject));
+        versionsByCal[unifCal0.id].Add((projId, unifCalVersion0.id));
         return unifCal0;
     }
 
@@ -399,24 +399,24 @@ public static partial class DelayCalculation
     {
         // Add throws if the activity code is already present, so every code must be unique across
         // the calls.
-        globalActIdByActCode.Add(act.actCode, nextGlobalActId.contents);
+        globalActIdByActCode.Add(act.code, nextGlobalActId.contents);
         // An activity's predecessor links take a contiguous block of relationship ids, starting at
         // the current next id and as long as its predecessor count.
-        globalPredHandles[nextGlobalActId.contents] = new Types.RelsHandle(nextGlobalRelId.contents, act.predRels.Count);
-        actCodes[nextGlobalActId.contents] = act.actCode;
+        globalPredHandles[nextGlobalActId.contents] = new Types.RelsHandle(nextGlobalRelId.contents, act.predecessors.Count);
+        actCodes[nextGlobalActId.contents] = act.code;
         foreach (var name in act.names)
         {
             var x = activityNames.GetOrIncrement((nextGlobalActId.contents, name));
         }
 
-        for (int i = 0; i <= act.predRels.Count - 1; i++)
+        for (int i = 0; i <= act.predecessors.Count - 1; i++)
         {
-            var (predAct, predType) = act.predRels[i];
+            var (predAct, predType) = act.predecessors[i];
             // The relationship id is reserved now, even when the predecessor is not yet known, so
             // the block stays contiguous.
             var relGlobalId = nextGlobalRelId.contents + i * 1;
 
-            if (globalActIdByActCode.TryGetValue(predAct.actCode, out var globalPredActId))
+            if (globalActIdByActCode.TryGetValue(predAct.code, out var globalPredActId))
             {
                 // Add throws on a repeated predecessor, successor and type combination.
                 globalRelIdByGlobalActIds.Add((globalPredActId, nextGlobalActId.contents, predType), relGlobalId);
@@ -425,7 +425,7 @@ public static partial class DelayCalculation
             else
             {
                 // Wait for the predecessor activity to be added.
-                deferredPredRels.Add((relGlobalId, predAct.actCode, nextGlobalActId.contents, predType));
+                deferredPredRels.Add((relGlobalId, predAct.code, nextGlobalActId.contents, predType));
             }
         }
 
@@ -433,7 +433,7 @@ public static partial class DelayCalculation
         // example, with next ids 5 and 12 and 3 predecessors, the activity takes 5 and links
         // 12–14, and the counters become 6 and 15.
         nextGlobalActId.contents++;
-        nextGlobalRelId.contents += act.predRels.Count * 1;
+        nextGlobalRelId.contents += act.predecessors.Count * 1;
     }
 
     internal static Types.ExternalRelationshipWithDrivingDate addExtRel(

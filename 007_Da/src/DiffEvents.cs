@@ -42,56 +42,52 @@ public sealed class CalendarEditedEvent
 
 /// <summary>
 /// An actual start reported in the period. isIrregular marks a start re-reported from irregular
-/// actuals.
+/// actuals; it is kept in the sign bit of the activity.
 /// </summary>
 [Serializable]
 public sealed class ActivityStartedEvent
 {
-    internal int bxp;
     internal int bxq;
-    internal bool bxr;
+    internal int bxr;
 
     public ActivityStartedEvent(int activity, int date, bool isIrregular)
     {
-        this.bxp = activity;
-        this.bxq = date;
-        this.bxr = isIrregular;
+        this.bxq = isIrregular ? activity | int.MinValue : activity;
+        this.bxr = date;
     }
 
-    public int activity => bxp;
+    public int activity => bxq & int.MaxValue;
 
-    public int date => bxq;
+    public int date => bxr;
 
-    public bool isIrregular => bxr;
+    public bool isIrregular => bxq < 0;
 
-    internal int ves => bxq;
+    internal int ves => bxr;
 }
 
 /// <summary>
 /// An actual finish reported in the period. isIrregular marks a finish re-reported from irregular
-/// actuals.
+/// actuals; it is kept in the sign bit of the activity.
 /// </summary>
 [Serializable]
 public sealed class ActivityFinishedEvent
 {
     internal int bxs;
     internal int bxt;
-    internal bool bxu;
 
     public ActivityFinishedEvent(int activity, int date, bool isIrregular)
     {
-        this.bxs = activity;
+        this.bxs = isIrregular ? activity | int.MinValue : activity;
         this.bxt = date;
-        this.bxu = isIrregular;
     }
 
-    public int activity => bxs;
+    public int activity => bxs & int.MaxValue;
 
     public int date => bxt;
 
-    public bool isIrregular => bxu;
+    public bool isIrregular => bxs < 0;
 
-    internal int veu => bxs;
+    internal int veu => bxt;
 }
 
 /// <summary>
@@ -667,23 +663,23 @@ public sealed class ProjectDefaultCalendarChangedEvent
 }
 
 /// <summary>
-/// Two values of one thing, before and after.
+/// Two values of one thing, after and before.
 /// </summary>
 [Serializable]
 public sealed class Pair<T1, T2>
 {
-    internal T1 _before;
-    internal T2 _after;
+    internal T1 _after;
+    internal T2 _before;
 
-    public Pair(T1 before, T2 after)
+    public Pair(T1 after, T2 before)
     {
-        this._before = before;
         this._after = after;
+        this._before = before;
     }
 
-    public T1 before => _before;
+    public T1 after => _after;
 
-    public T2 after => _after;
+    public T2 before => _before;
 }
 
 /// <summary>

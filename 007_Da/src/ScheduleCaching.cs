@@ -375,7 +375,7 @@ public static partial class ScheduleCaching
     /// are converted. All four must match for two instances to be equal.
     /// </summary>
     [Serializable]
-    public sealed class SnapshotToLoad : IEquatable<SnapshotToLoad>, IStructuralEquatable
+    public sealed partial class SnapshotToLoad : IEquatable<SnapshotToLoad>, IStructuralEquatable
     {
         internal int _xerNodeId;
         internal int _snapshotNodeId;
@@ -884,7 +884,7 @@ public static partial class ScheduleCaching
     /// mapping from its activity ids into the unified schedule.
     /// </summary>
     [Serializable]
-    public sealed class UnifiedDataset : IEquatable<UnifiedDataset>, IStructuralEquatable
+    public sealed partial class UnifiedDataset : IEquatable<UnifiedDataset>, IStructuralEquatable
     {
         internal Types.UnifiedSchedule<ProcessedCalendar> _schedule;
         internal TypedIndexArray<Types.ScheduleSnapshot> _snapshots;
@@ -1105,14 +1105,14 @@ public static partial class ScheduleCaching
     {
         internal DiffedDataset _diffed;
         internal UnifiedDataset _unified;
-        internal TypedIndexArray<ScheduleStructure.btq> _structures;
-        internal TypedIndexArray<ScheduleStructure.btq> _structuresByProject;
+        internal TypedIndexArray<ScheduleStructure.Structure> _structures;
+        internal TypedIndexArray<ScheduleStructure.Structure> _structuresByProject;
         internal TimeSpan _time;
 
         public StructureAnalyzedDataset(DiffedDataset diffed,
                                         UnifiedDataset unified,
-                                        TypedIndexArray<ScheduleStructure.btq> structures,
-                                        TypedIndexArray<ScheduleStructure.btq> structuresByProject,
+                                        TypedIndexArray<ScheduleStructure.Structure> structures,
+                                        TypedIndexArray<ScheduleStructure.Structure> structuresByProject,
                                         TimeSpan time)
         {
             this._diffed = diffed;
@@ -1126,9 +1126,9 @@ public static partial class ScheduleCaching
 
         public UnifiedDataset unified => this._unified;
 
-        public TypedIndexArray<ScheduleStructure.btq> structures => this._structures;
+        public TypedIndexArray<ScheduleStructure.Structure> structures => this._structures;
 
-        public TypedIndexArray<ScheduleStructure.btq> structuresByProject => _structuresByProject;
+        public TypedIndexArray<ScheduleStructure.Structure> structuresByProject => _structuresByProject;
 
         public TimeSpan time => _time;
 
@@ -1230,7 +1230,7 @@ public static partial class ScheduleCaching
         internal DiffedDataset _diffed;
         internal UnifiedDataset _unified;
         internal TypedIndexArray<Types.ScheduleSnapshot> _snapshots;
-        internal TypedIndexArray<ScheduleStructure.btq> _structuresByProject;
+        internal TypedIndexArray<ScheduleStructure.Structure> _structuresByProject;
         internal TypedIndexArray<Types.VirtualNetworkSnapshot> _virtualNetworkSnapshots;
         internal TypedIndexArray<Customization.CustomizedDiff> _diffs;
         internal TimeSpan _time;
@@ -1239,7 +1239,7 @@ public static partial class ScheduleCaching
                                  DiffedDataset diffed,
                                  UnifiedDataset unified,
                                  TypedIndexArray<Types.ScheduleSnapshot> snapshots,
-                                 TypedIndexArray<ScheduleStructure.btq> structuresByProject,
+                                 TypedIndexArray<ScheduleStructure.Structure> structuresByProject,
                                  TypedIndexArray<Types.VirtualNetworkSnapshot> virtualNetworkSnapshots,
                                  TypedIndexArray<Customization.CustomizedDiff> diffs,
                                  TimeSpan time)
@@ -1262,7 +1262,7 @@ public static partial class ScheduleCaching
 
         public TypedIndexArray<Types.ScheduleSnapshot> snapshots => _snapshots;
 
-        public TypedIndexArray<ScheduleStructure.btq> structuresByProject => _structuresByProject;
+        public TypedIndexArray<ScheduleStructure.Structure> structuresByProject => _structuresByProject;
 
         public TypedIndexArray<Types.VirtualNetworkSnapshot> virtualNetworkSnapshots => _virtualNetworkSnapshots;
 

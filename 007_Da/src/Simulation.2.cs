@@ -8,7 +8,7 @@ using UtilG = UtilFs.General;
 using UtilC = UtilFs.Collections;
 using PriScheduling = Drarotro.Scheduling;
 using PriSchedulingEngine = Drarotro.Scheduling.Engine;
-using Types;
+using static Da.Types;
 
 namespace Da
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using UtilFs.Collections;
 
 namespace Da
@@ -459,7 +459,7 @@ namespace Da
                         var buf = scheduleInputs.activityPhysicalPercentCompletes;
                         // The copy length is the destination's length, so the source must be at
                         // least as long.
-                        Array.Copy(src, dst, buf.rawArrayUnsafe.Length);
+                        System.Array.Copy(src, dst, buf.rawArrayUnsafe.Length);
                     }
                     else if (iAt >= simulation.activityPhysicalPercentCompletesHereInclusiveGrouped)
                     {
