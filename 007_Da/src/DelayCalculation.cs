@@ -42,17 +42,17 @@ public static partial class DelayCalculation
         var wbsNodes = dataset.unified.schedule.wbs.nodes;
         var snapshots = dataset.unified.snapshots;
 
-        // The flags are copied because the loop changes them in place, and snapshot 0's own arrays
-        // must stay unchanged.
-        var actHasConstraintsByActGlobalId0 = ScheduleStructure.actHasConstraints(snapshots.rawArrayUnsafe[0]);
-        var actHasConstraintsByActGlobalId = new TypedIndexArray<bool>(new bool[actHasConstraintsByActGlobalId0.rawArrayUnsafe.Length]);
-        System.Array.Copy(actHasConstraintsByActGlobalId0.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe.Length);
+        // The structure's activities and relationships, from snapshot 0's on. The flags are copied
+        // because the loop changes them in place, and snapshot 0's own arrays must stay unchanged.
+        var actInStructureByActGlobalId0 = snapshots.rawArrayUnsafe[0].activityExists;
+        var actInStructureByActGlobalId = new TypedIndexArray<bool>(new bool[actInStructureByActGlobalId0.rawArrayUnsafe.Length]);
+        System.Array.Copy(actInStructureByActGlobalId0.rawArrayUnsafe, actInStructureByActGlobalId.rawArrayUnsafe, actInStructureByActGlobalId.rawArrayUnsafe.Length);
 
         var relInStructureByRelGlobalId0 = snapshots.rawArrayUnsafe[0].relationshipExists;
         var relInStructureByRelGlobalId = new TypedIndexArray<bool>(new bool[relInStructureByRelGlobalId0.rawArrayUnsafe.Length]);
         System.Array.Copy(relInStructureByRelGlobalId0.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe.Length);
 
-        var prevActHasConstraintsByActGlobalId = new TypedIndexArray<bool>(new bool[actHasConstraintsByActGlobalId.rawArrayUnsafe.Length]);
+        var prevActInStructureByActGlobalId = new TypedIndexArray<bool>(new bool[actInStructureByActGlobalId.rawArrayUnsafe.Length]);
         var prevRelInStructureByRelGlobalId = new TypedIndexArray<bool>(new bool[relInStructureByRelGlobalId.rawArrayUnsafe.Length]);
 
         var batches = new System.Collections.Generic.List<Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>>>();
@@ -96,7 +96,7 @@ public static partial class DelayCalculation
                 sw2.Start();
                 // Saves the flags before this snapshot's additions, so the batch can fall back to
                 // them if the additions create a cycle.
-                System.Array.Copy(actHasConstraintsByActGlobalId.rawArrayUnsafe, prevActHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe.Length);
+                System.Array.Copy(actInStructureByActGlobalId.rawArrayUnsafe, prevActInStructureByActGlobalId.rawArrayUnsafe, actInStructureByActGlobalId.rawArrayUnsafe.Length);
                 System.Array.Copy(relInStructureByRelGlobalId.rawArrayUnsafe, prevRelInStructureByRelGlobalId.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe.Length);
                 sw2.Stop();
 
@@ -104,7 +104,7 @@ public static partial class DelayCalculation
                 var batchesArr = sd.changes;
                 for (int i = 0; i < batchesArr.Length; i++)
                 {
-                    ScheduleStructure.applyBatchAdditions(batchesArr[i], actHasConstraintsByActGlobalId, relInStructureByRelGlobalId);
+                    ScheduleStructure.applyBatchAdditions(batchesArr[i], actInStructureByActGlobalId, relInStructureByRelGlobalId);
                 }
                 sw1.Stop();
 
@@ -113,27 +113,26 @@ public static partial class DelayCalculation
                 // current batch closes with the state saved before this snapshot, and this
                 // snapshot's changes begin the next batch. Only an acyclic structure is ever
                 // topologically sorted.
-                if (hasCycle(net, visitStates, visitStateByActGlobalId, actHasConstraintsByActGlobalId, relInStructureByRelGlobalId))
+                if (hasCycle(net, visitStates, visitStateByActGlobalId, relInStructureByRelGlobalId))
                 {
                     sw3.Stop();
 
                     sw5.Start();
                     // Sorts the saved previous flags, not the current ones, because the current
                     // ones now contain the cycle.
-                    var structureTopologicalOrder = topoSortInstances(net, visitStates, visitStateByActGlobalId, prevActHasConstraintsByActGlobalId, prevRelInStructureByRelGlobalId);
+                    var structureTopologicalOrder = topoSortInstances(net, visitStates, visitStateByActGlobalId, prevRelInStructureByRelGlobalId);
                     sw5.Stop();
 
                     FSharpValueOption<Trees.TreeifiedSchedule> treeifiedNow;
 
                     if (treefyNotDeferred)
                     {
-                        var actTypeByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityType;
                         var nodeGlobalIdByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityWbsNode;
 
                         sw4.Start();
                         var treeifiedSchedule = Trees.getTreefiedSchedule(
-                            getGlobalIdsSortedByNodeId(wbsNodes, nodeGlobalIdByActGlobalId), structureTopologicalOrder, prevActHasConstraintsByActGlobalId,
-                            prevRelInStructureByRelGlobalId, actTypeByActGlobalId, net);
+                            getGlobalIdsSortedByNodeId(wbsNodes, nodeGlobalIdByActGlobalId), structureTopologicalOrder, prevActInStructureByActGlobalId,
+                            prevRelInStructureByRelGlobalId, net);
                         sw4.Stop();
 
                         treeifiedNow = FSharpValueOption<Trees.TreeifiedSchedule>.NewValueSome(treeifiedSchedule);
@@ -147,14 +146,14 @@ public static partial class DelayCalculation
                         snapshotId, structureTopologicalOrder, treeifiedNow));
 
                     sw2.Start();
-                    // Resets the working flags to the accumulated state held by this snapshot, so
-                    // the new batch does not carry changes from the batch just closed.
-                    System.Array.Copy(ScheduleStructure.actHasConstraints(sd.after).rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe, actHasConstraintsByActGlobalId.rawArrayUnsafe.Length);
+                    // Resets the working flags to this snapshot's own activities and relationships,
+                    // so the new batch does not carry changes from the batch just closed.
+                    System.Array.Copy(sd.after.activityExists.rawArrayUnsafe, actInStructureByActGlobalId.rawArrayUnsafe, actInStructureByActGlobalId.rawArrayUnsafe.Length);
                     System.Array.Copy(sd.after.relationshipExists.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe, relInStructureByRelGlobalId.rawArrayUnsafe.Length);
                     sw2.Stop();
 
-                    // The next batch is keyed by the snapshot id stored with that accumulated
-                    // state, not by snapIndex.
+                    // The next batch starts at this diff's after snapshot, whose projectId is its
+                    // index (snapIndex + 1).
                     snapshotId = sd.after.projectId;
                 }
                 else
@@ -178,17 +177,16 @@ public static partial class DelayCalculation
         // The last open batch is always added, so batches is never empty and the lookup of the
         // last element further down always has an element.
         var structureTopologicalOrder99 = topoSortInstances(
-            net, visitStates, visitStateByActGlobalId, actHasConstraintsByActGlobalId, relInStructureByRelGlobalId);
+            net, visitStates, visitStateByActGlobalId, relInStructureByRelGlobalId);
 
         FSharpValueOption<Trees.TreeifiedSchedule> treeifiedNow99;
         if (treefyNotDeferred)
         {
-            var actTypeByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityType;
             var nodeGlobalIdByActGlobalId = snapshots.rawArrayUnsafe[snapshotId].activityWbsNode;
             treeifiedNow99 = FSharpValueOption<Trees.TreeifiedSchedule>.NewValueSome(
                 Trees.getTreefiedSchedule(
-                    getGlobalIdsSortedByNodeId(wbsNodes, nodeGlobalIdByActGlobalId), structureTopologicalOrder99, actHasConstraintsByActGlobalId,
-                    relInStructureByRelGlobalId, actTypeByActGlobalId, net));
+                    getGlobalIdsSortedByNodeId(wbsNodes, nodeGlobalIdByActGlobalId), structureTopologicalOrder99, actInStructureByActGlobalId,
+                    relInStructureByRelGlobalId, net));
         }
         else
         {
@@ -200,7 +198,8 @@ public static partial class DelayCalculation
 
         reportPercent.Invoke((int)REPORT_PERCENT_MAX);
 
-        // rawSnaps is filled one batch at a time before the parallel stage, which only reads it.
+        // rawSnaps is seeded one batch at a time before the parallel stage, where each batch marks
+        // itself done under a lock.
         var rawSnaps = new System.Collections.Generic.Dictionary<int, double>();
         SeqModule.IterateIndexed(
             FuncConvert.FromAction<int, Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>>>(
@@ -213,7 +212,8 @@ public static partial class DelayCalculation
         var cancellableBatches = PSeqModule.withCancellation(token, orderedBatches);
         var iterBatches = PSeqModule.mapi(
             FuncConvert.FromFunc<int, Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>>, ScheduleStructure.Structure>(
-                (index, batchTuple) => analyzeIterBatch(reportPercent, dataset, net, wbsNodes, rawSnaps, index, batchTuple)),
+                (index, batchTuple) => analyzeIterBatch(reportPercent, dataset, net, rawSnaps, index,
+                    index + 1 < batches.Count ? batches[index + 1].Item1 : snapshots.rawArrayUnsafe.Length, batchTuple)),
             cancellableBatches);
 
         var oldIdx = new TypedIndexArray<ScheduleStructure.Structure>(SeqModule.ToArray<ScheduleStructure.Structure>(iterBatches));

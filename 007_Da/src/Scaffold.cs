@@ -10,68 +10,8 @@ using ProcessedCalendar = Drarotro.Scheduling.Calendars.ProcessedCalendar;
 
 namespace Da
 {
-    // ---- structure area (ScheduleStructure, Trees, WbsTrees, structure analysis)
-    public static partial class ScheduleStructure
-    {
-        /// <summary>A change of the network between two snapshots: activities and relationships that come or go together.</summary>
-        public sealed class StructureChangeBatch
-        {
-        }
-
-        /// <summary>
-        /// The network shared by a run of snapshots, from iSnapFrom on: every relationship present
-        /// in one of them, without a cycle, and its activities in topological order.
-        /// </summary>
-        public sealed class Structure
-        {
-            public int iSnapFrom { get; }
-            public TypedIndexArray<int> topoOrdinals { get; }
-            public TypedIndexArray<int> chainIdByActivityId { get; }
-        }
-
-        public static TypedIndexArray<bool> actHasConstraints(Types.ScheduleSnapshot snapshot) => throw new NotImplementedException();
-
-        public static void applyBatchAdditions(StructureChangeBatch batch, TypedIndexArray<bool> actHasConstraints, TypedIndexArray<bool> relInStructure) => throw new NotImplementedException();
-
-        public static int[][] getFragnets(List<int> activities, Types.UnifiedNetwork network, Types.ScheduleSnapshot snapshot) => throw new NotImplementedException();
-
-        public static StructureChangeBatch[] batchStructureChanges(Types.UnifiedNetwork network, int[][] post, int[][] pre, List<int> insertedRelationships, List<int> removedRelationships) => throw new NotImplementedException();
-    }
-
-    public static partial class Trees
-    {
-        public sealed class TreeifiedSchedule
-        {
-        }
-
-        public sealed class ChainLink
-        {
-            internal int gob;
-        }
-
-        public static TreeifiedSchedule getTreefiedSchedule(int[] sortedIds, int[] topoOrder, TypedIndexArray<bool> actHasConstraints, TypedIndexArray<bool> relInStructure, TypedIndexArray<Drarotro.ActivityType> actTypes, Types.UnifiedNetwork net) => throw new NotImplementedException();
-    }
-
-    public static partial class WbsTrees
-    {
-        public static Types.UnifiedWbsNode getDeepestCommonAncestor(Types.UnifiedWbsNode a, Types.UnifiedWbsNode b) => throw new NotImplementedException();
-    }
-
     public static partial class DelayCalculation
     {
-        internal static bool hasCycle(Types.UnifiedNetwork net, Stack<int> visitStates, TypedIndexArray<ScheduleCaching.VisitState> visitStateByActGlobalId, TypedIndexArray<bool> actHasConstraints, TypedIndexArray<bool> relInStructure) => throw new NotImplementedException();
-
-        internal static int[] topoSortInstances(Types.UnifiedNetwork net, Stack<int> visitStates, TypedIndexArray<ScheduleCaching.VisitState> visitStateByActGlobalId, TypedIndexArray<bool> actHasConstraints, TypedIndexArray<bool> relInStructure) => throw new NotImplementedException();
-
-        internal static int[] getGlobalIdsSortedByNodeId(TypedIndexArray<Types.UnifiedWbsNode> wbsNodes, TypedIndexArray<int> activityWbsNode) => throw new NotImplementedException();
-
-        internal static ScheduleStructure.Structure analyzeIterBatch(FSharpFunc<int, Unit> reportPercent, ScheduleCaching.DiffedDataset dataset, Types.UnifiedNetwork net, TypedIndexArray<Types.UnifiedWbsNode> wbsNodes, Dictionary<int, double> rawSnaps, int index, Tuple<int, int[], FSharpValueOption<Trees.TreeifiedSchedule>> batch) => throw new NotImplementedException();
-
-        internal sealed partial class RelationshipCounter
-        {
-            public override int Invoke(IReadOnlyList<Types.UnifiedRel> rels) => throw new NotImplementedException();
-        }
-
         // ---- unify area
         internal static Tuple<Types.ScheduleSnapshot, TypedIndexArray<int>> fhg(ScheduleCaching.LoadedDataset dataset, TypedIndexArray<Types.UnifiedCalendar> globalCalendars, TypedIndexArray<Types.UnifiedCalendarVersion> versions, Dictionary<int, TypedIndexArray<int>> wbsScheduleIdToGlobalIdByProject, Drarotro.Helpers.AutoIncrementDictionary<string> wbsNodeNames, Types.UnifiedWbs globalWbs, Drarotro.Helpers.AutoIncrementDictionary<(int, string)> activityNames, Dictionary<string, int> globalActIdByActCode, Dictionary<(int, int, Drarotro.RelationshipType), int> globalRelIdByGlobalActIds, int numActivities, int numRelationships, Dictionary<(string, Types.UnifiedCalendarType), int> calendarIdsByNameAndType, int idx, Types.ProjectInfoSDA projectInfo, Drarotro.Schedule schedule) => throw new NotImplementedException();
 
