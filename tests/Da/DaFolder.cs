@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Da;
@@ -37,6 +38,21 @@ public sealed class DaFolder : IDisposable
 	}
 
 	public static string Xer(string name, [CallerFilePath] string here = "") => Path.Combine(Path.GetDirectoryName(here), "Xer", name);
+
+	/// <summary>The snapshots of the given .xer files, prepared as the command line prepares them.</summary>
+	public static ScheduleCaching.SnapshotToLoad[] Snapshots(params string[] files)
+	{
+		var encoding = FSharpValueOption<System.Text.Encoding>.NewValueSome(Types.encodings[0].encoding);
+		return files.SelectMany((file, fileIdx) =>
+		{
+			var projects = global::Drarotro.XerParser.ParseProjectInfos(encoding, Xer(file)).ResultValue;
+			return projects.normalProjects.Select(p => (fileIdx, info: Helpers.convertToProjectInfoSDA(projects, p)));
+		}).Select((s, idx) => new ScheduleCaching.SnapshotToLoad(s.fileIdx, idx, s.info, true)).ToArray();
+	}
+
+	/// <summary>The loaded dataset of the given .xer files.</summary>
+	public ScheduleCaching.LoadedDataset Load(params string[] files) =>
+		DelayCalculation.loadDataset(Context(), System.Threading.CancellationToken.None, Snapshots(files)).ResultValue;
 
 	public void Dispose()
 	{
