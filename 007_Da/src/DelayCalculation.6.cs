@@ -1,3 +1,4 @@
+using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using System;
 using System.Collections;
@@ -27,7 +28,7 @@ namespace Da
 
             internal int Invoke(int id1, int id2)
             {
-                VirtualActivityDesc v = virtualNetwork.activities.rawArrayUnsafe[id1];
+                VirtualActivityDesc v = virtualNetwork.activityDescriptions.rawArrayUnsafe[id1];
                 int num;
                 int rawOrdinal;
                 UnifiedRel unifiedRel;
@@ -35,10 +36,10 @@ namespace Da
                 // The top 8 bits of actKind select the kind of virtual activity and the low 24
                 // bits hold an ordinal; any kind above 4 throws, so a new kind must be added to
                 // both switches.
-                switch (v.actKind >> 24)
+                switch (v._word >> 24)
                 {
                     case 0:
-                        num = (v.actKind & 0xFFFFFF) * 1;
+                        num = (v._word & 0xFFFFFF) * 1;
                         // Kinds compare first by the topological ordinal of their activity and
                         // then by a fixed rank: kind 2 ranks 0, kind 3 ranks 1, kind 4 ranks 2,
                         // kind 1 ranks 3 and kind 0 ranks 4. For example, kinds 2 and 0 on the
@@ -47,60 +48,60 @@ namespace Da
                         item = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num], 4);
                         break;
                     case 1:
-                        rawOrdinal = (v.actKind & 0xFFFFFF) * 1;
+                        rawOrdinal = (v._word & 0xFFFFFF) * 1;
                         // For kind 1 the low 24 bits index unifiedRels rather than an activity, so
-                        // the position comes from the relation's fromRawOrdinal. The entry
-                        // therefore sorts among the virtual activities of the relation's source
-                        // activity, after its kind 2, 3 and 4 entries.
+                        // the position comes from the relation's successor. The lag therefore
+                        // sorts after its predecessor and just before its successor, after the
+                        // successor's kind 2, 3 and 4 entries.
                         unifiedRel = unifiedRels.rawArrayUnsafe[rawOrdinal];
-                        num = unifiedRel.fromRawOrdinal;
+                        num = unifiedRel.succActId;
                         item = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num], 3);
                         break;
                     case 2:
-                        num = (v.actKind & 0xFFFFFF) * 1;
+                        num = (v._word & 0xFFFFFF) * 1;
                         item = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num], 0);
                         break;
                     case 3:
-                        num = (v.actKind & 0xFFFFFF) * 1;
+                        num = (v._word & 0xFFFFFF) * 1;
                         item = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num], 1);
                         break;
                     case 4:
-                        num = (v.actKind & 0xFFFFFF) * 1;
+                        num = (v._word & 0xFFFFFF) * 1;
                         item = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num], 2);
                         break;
                     default:
                         throw new Exception("impossible");
                 }
                 ValueTuple<int, int> tuple = item;
-                v = virtualNetwork.activities.rawArrayUnsafe[id2];
+                v = virtualNetwork.activityDescriptions.rawArrayUnsafe[id2];
                 int num2;
                 int rawOrdinal3;
                 UnifiedRel unifiedRel2;
                 ValueTuple<int, int> item2;
                 // This switch must stay identical to the one for id1; if the two differ, the
                 // comparison is no longer consistent and the sort order is undefined.
-                switch (v.actKind >> 24)
+                switch (v._word >> 24)
                 {
                     case 0:
-                        num2 = (v.actKind & 0xFFFFFF) * 1;
+                        num2 = (v._word & 0xFFFFFF) * 1;
                         item2 = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num2], 4);
                         break;
                     case 1:
-                        rawOrdinal3 = (v.actKind & 0xFFFFFF) * 1;
+                        rawOrdinal3 = (v._word & 0xFFFFFF) * 1;
                         unifiedRel2 = unifiedRels.rawArrayUnsafe[rawOrdinal3];
-                        num2 = unifiedRel2.fromRawOrdinal;
+                        num2 = unifiedRel2.succActId;
                         item2 = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num2], 3);
                         break;
                     case 2:
-                        num2 = (v.actKind & 0xFFFFFF) * 1;
+                        num2 = (v._word & 0xFFFFFF) * 1;
                         item2 = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num2], 0);
                         break;
                     case 3:
-                        num2 = (v.actKind & 0xFFFFFF) * 1;
+                        num2 = (v._word & 0xFFFFFF) * 1;
                         item2 = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num2], 1);
                         break;
                     case 4:
-                        num2 = (v.actKind & 0xFFFFFF) * 1;
+                        num2 = (v._word & 0xFFFFFF) * 1;
                         item2 = new ValueTuple<int, int>(topoOrdinals.rawArrayUnsafe[num2], 2);
                         break;
                     default:
@@ -331,6 +332,34 @@ namespace Da
             public double invNumPeriods;
 
             public int periodId;
+
+            [DebuggerNonUserCode]
+            internal ReportPeriodProgress(FSharpFunc<int, Unit> reportPercent, Dictionary<int, double> fractionCompleteByPeriod, double invNumPeriods, int periodId)
+            {
+                this.reportPercent = reportPercent;
+                this.fractionCompleteByPeriod = fractionCompleteByPeriod;
+                this.invNumPeriods = invNumPeriods;
+                this.periodId = periodId;
+            }
+
+            /// <summary>
+            /// Records the period's fraction and reports the mean of all periods' fractions as a
+            /// percent. Periods may report from several threads, so the table is locked.
+            /// </summary>
+            public override Unit Invoke(double fraction)
+            {
+                double total = 0.0;
+                lock (fractionCompleteByPeriod)
+                {
+                    fractionCompleteByPeriod[periodId] = fraction;
+                    foreach (double f in fractionCompleteByPeriod.Values)
+                    {
+                        total += f;
+                    }
+                }
+                reportPercent.Invoke((int)(total * invNumPeriods * 100.0));
+                return null;
+            }
         }
 
         /// <summary>
@@ -348,7 +377,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.earlyStart;
+                return snapshot.wbsNodeName;
             }
 
             internal static readonly GetEarlyStart Instance = new GetEarlyStart();
@@ -364,7 +393,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<UnifiedCalendarVersion> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.calendar;
+                return snapshot.calendarVersion;
             }
 
             internal static readonly GetCalendar Instance = new GetCalendar();
@@ -380,7 +409,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<bool> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.isStarted;
+                return snapshot.activityExists;
             }
 
             internal static readonly GetIsStarted Instance = new GetIsStarted();
@@ -396,7 +425,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.early_StartDate;
+                return snapshot.activityCalendarId;
             }
 
             internal static readonly GetEarlyStartDate Instance = new GetEarlyStartDate();
@@ -412,7 +441,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<Drarotro.ActivityType> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.actType;
+                return snapshot.activityType;
             }
 
             internal static readonly GetActType Instance = new GetActType();
@@ -428,7 +457,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<Drarotro.ActivityConstraint> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.primaryConstraint;
+                return snapshot.activityConstraint;
             }
 
             internal static readonly GetPrimaryConstraint Instance = new GetPrimaryConstraint();
@@ -444,7 +473,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.primaryConstraintDate;
+                return snapshot.activityCalculationConstraint;
             }
 
             internal static readonly GetPrimaryConstraintDate Instance = new GetPrimaryConstraintDate();
@@ -460,7 +489,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.early_FinishDate;
+                return snapshot.activityXerFinishes;
             }
 
             internal static readonly GetEarlyFinishDate Instance = new GetEarlyFinishDate();
@@ -476,7 +505,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.actFinishDateMax;
+                return snapshot.activityActualFinish;
             }
 
             internal static readonly GetActFinishDateMax Instance = new GetActFinishDateMax();
@@ -492,7 +521,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.totalFloat;
+                return snapshot.activityWbsNode;
             }
 
             internal static readonly GetTotalFloat Instance = new GetTotalFloat();
@@ -508,7 +537,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.freeFloat;
+                return snapshot.activityName;
             }
 
             internal static readonly GetFreeFloat Instance = new GetFreeFloat();
@@ -524,7 +553,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<bool> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.isLongest;
+                return snapshot.relationshipExists;
             }
 
             internal static readonly GetIsLongest Instance = new GetIsLongest();
@@ -540,7 +569,7 @@ namespace Da
 
             public override UtilFs.Collections.TypedIndexArray<int> Invoke(ScheduleSnapshot snapshot)
             {
-                return snapshot.eetf;
+                return snapshot.relationshipLag;
             }
 
             internal static readonly GetEetf Instance = new GetEetf();
@@ -596,7 +625,7 @@ namespace Da
 
             public override Customization.CustomizedDiff Invoke(Customization.CustomizedDiff diff)
             {
-                int earlyFinish_Pre = diff.earlyFinish_Pre;
+                int periodId = diff.periodId;
                 ScheduleSnapshot pre = diff.pre;
                 ScheduleSnapshot post = diff.post;
                 ScheduleStructure.Structure mapping = diff.mapping;
@@ -607,12 +636,12 @@ namespace Da
                 ActivityIrregularStartEvent[] remainingIrregularStartEvents = diff.remainingIrregularStartEvents;
                 ActivityIrregularFinishEvent[] remainingIrregularFinishEvents = diff.remainingIrregularFinishEvents;
                 List<int> list = new List<int>();
-                // diff.pre.snapshotId must be a valid index into the cached snapshots.
-                ScheduleSnapshot snapshot = dataset.cachedDataset.snapshots.rawArrayUnsafe[diff.pre.snapshotId];
+                // diff.pre.projectId must be a valid index into the unified snapshots.
+                ScheduleSnapshot snapshot = dataset.unified.snapshots.rawArrayUnsafe[diff.pre.projectId];
                 int num = 0;
                 // An empty early_FinishDate gives n = -1, so the loop is skipped and the list
                 // stays empty.
-                int n = snapshot.early_FinishDate.rawArrayUnsafe.Length - 1;
+                int n = snapshot.activityXerFinishes.rawArrayUnsafe.Length - 1;
                 if (n >= num)
                 {
                     int num2;
@@ -622,7 +651,7 @@ namespace Da
                         // int.MaxValue is used as a marker for "no date". An activity counts as
                         // unfinished when it has an early finish date but no actual finish date.
                         // Activities that have no early finish date at all are left out.
-                        if (snapshot.early_FinishDate.rawArrayUnsafe[num2] < int.MaxValue && snapshot.actFinishDateMax.rawArrayUnsafe[num2] == int.MaxValue)
+                        if (snapshot.activityXerFinishes.rawArrayUnsafe[num2] < int.MaxValue && snapshot.activityActualFinish.rawArrayUnsafe[num2] == int.MaxValue)
                         {
                             list.Add(num2);
                         }
@@ -632,7 +661,7 @@ namespace Da
                 }
                 // The new diff uses the collected indices, in ascending order, in place of the
                 // original unfinished-activity list.
-                return new Customization.CustomizedDiff(earlyFinish_Pre, pre, post, mapping, activityStartedEvents, activityFinishedEvents, irregularStartEvents, irregularFinishEvents, remainingIrregularStartEvents, remainingIrregularFinishEvents, list.ToArray(), diff.edgStartRemainingDelayMax, diff.edgFinishRemainingDelayMax, diff.scale);
+                return new Customization.CustomizedDiff(periodId, pre, post, mapping, activityStartedEvents, activityFinishedEvents, irregularStartEvents, irregularFinishEvents, remainingIrregularStartEvents, remainingIrregularFinishEvents, list.ToArray(), diff.durations, diff.zeroRemainingDurationActIdSetHash, diff.addedActivityRelationships);
             }
         }
 
@@ -652,7 +681,7 @@ namespace Da
 
             public override int[] Invoke(ScheduleStructure.Structure structure)
             {
-                int num = virtualNetwork.activities.rawArrayUnsafe.Length;
+                int num = virtualNetwork.activityDescriptions.rawArrayUnsafe.Length;
                 // An array length is never negative, so this guard does not throw here.
                 if (num < 0)
                 {
@@ -696,6 +725,89 @@ namespace Da
                 this.dataset = dataset;
                 this.virtualNetwork = virtualNetwork;
                 this.virtualActivityTopoOrders = virtualActivityTopoOrders;
+            }
+
+            /// <summary>
+            /// The virtual activities and relationships present in the snapshot: an activity or
+            /// lag where its activity or relationship exists, a constraint where the activity has
+            /// a dated one, an external start or resume where the activity has one. A relationship
+            /// is present where both ends are and its unified relationship exists; one from a
+            /// constraint only on the side (FS start, FF finish) that the constraint bears. The
+            /// predecessor and successor runs follow the structure's virtual activity order.
+            /// </summary>
+            public override VirtualNetworkSnapshot Invoke(ScheduleSnapshot snapshot)
+            {
+                ScheduleStructure.Structure structure = dataset.structuresByProject.rawArrayUnsafe[snapshot.projectId];
+                int[] order = virtualActivityTopoOrders.rawArrayUnsafe[System.Array.IndexOf(dataset.structures.rawArrayUnsafe, structure)];
+                VirtualActivityDesc[] descs = virtualNetwork.activityDescriptions.rawArrayUnsafe;
+                bool[] actExists = snapshot.activityExists.rawArrayUnsafe;
+                bool[] relExists = snapshot.relationshipExists.rawArrayUnsafe;
+                int[] constraints = snapshot.activityCalculationConstraint.rawArrayUnsafe;
+                int constraintCode(int act) => actExists[act] ? constraints[act] & 7 : 0;
+                bool[] present = new bool[descs.Length];
+                for (int v = 0; v < descs.Length; v++)
+                {
+                    int x = descs[v]._word & 0xFFFFFF;
+                    present[v] = (descs[v]._word >> 24) switch
+                    {
+                        0 => actExists[x],
+                        1 => relExists[x],
+                        2 => constraintCode(x) is >= 1 and <= 4,
+                        3 => actExists[x] && snapshot.activityExternalEarlyStarts.ContainsKey(x),
+                        4 => actExists[x] && snapshot.activitySuspendResume.ContainsKey(x),
+                        _ => throw new Exception("impossible"),
+                    };
+                }
+                // Bits from the top: relationship type (26-27), a mandatory constraint's own link
+                // (25), a logic link into an activity whose mandatory constraint overrides it (24),
+                // then the activity at the other end.
+                int word(VirtualRel rel, int relatedAct)
+                {
+                    int succ = descs[rel.succActId]._word;
+                    bool isMandatory = succ >> 24 == 0 && constraintCode(succ & 0xFFFFFF) is 1 or 2;
+                    bool fromConstraint = rel.globalId < 0 && descs[rel.predActId]._word >> 24 == 2;
+                    return ((int)rel.relType << 26) | (isMandatory && fromConstraint ? 1 << 25 : 0) | (isMandatory && rel.globalId >= 0 ? 1 << 24 : 0) | relatedAct;
+                }
+                int[] activityIds = ArrayModule.Filter(FuncConvert.FromFunc<int, bool>(v => present[v]), order);
+                var predRels = new List<VirtualRelationship>();
+                var predHandles = new RelsHandle[descs.Length];
+                var succsOf = new List<VirtualRelationship>[descs.Length];
+                foreach (int v in activityIds)
+                {
+                    int offset = predRels.Count;
+                    RelsHandle handle = virtualNetwork.predHandles.rawArrayUnsafe[v];
+                    for (int i = handle.offset; i < handle.offset + handle.count; i++)
+                    {
+                        VirtualRel rel = virtualNetwork.predRels.rawArrayUnsafe[i];
+                        if (!present[rel.predActId] || (rel.globalId >= 0 ? !relExists[rel.globalId]
+                            : descs[rel.predActId]._word >> 24 == 2 && rel.relType != (constraintCode(v) is 1 or 3 ? Drarotro.RelationshipType.FS : Drarotro.RelationshipType.FF)))
+                        {
+                            continue;
+                        }
+                        predRels.Add(new VirtualRelationship(word(rel, rel.predActId), rel.id));
+                        (succsOf[rel.predActId] ??= new List<VirtualRelationship>()).Add(new VirtualRelationship(word(rel, v), rel.id));
+                    }
+                    predHandles[v] = new RelsHandle(offset, predRels.Count - offset);
+                }
+                var succRels = new List<VirtualRelationship>();
+                var succHandles = new RelsHandle[descs.Length];
+                foreach (int v in activityIds)
+                {
+                    succHandles[v] = new RelsHandle(succRels.Count, succsOf[v]?.Count ?? 0);
+                    if (succsOf[v] != null)
+                    {
+                        succRels.AddRange(succsOf[v]);
+                    }
+                }
+                return new VirtualNetworkSnapshot
+                {
+                    succRels = succRels.ToArray(),
+                    succRelHandles = new UtilFs.Collections.TypedIndexArray<RelsHandle>(succHandles),
+                    predRels = predRels.ToArray(),
+                    predRelHandles = new UtilFs.Collections.TypedIndexArray<RelsHandle>(predHandles),
+                    network = virtualNetwork,
+                    activityIds = activityIds,
+                };
             }
         }
     }

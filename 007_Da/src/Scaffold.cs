@@ -14,23 +14,6 @@ namespace Da
     {
         // ---- unify area
         internal static Tuple<Types.ScheduleSnapshot, TypedIndexArray<int>> fhg(ScheduleCaching.LoadedDataset dataset, TypedIndexArray<Types.UnifiedCalendar> globalCalendars, TypedIndexArray<Types.UnifiedCalendarVersion> versions, Dictionary<int, TypedIndexArray<int>> wbsScheduleIdToGlobalIdByProject, Drarotro.Helpers.AutoIncrementDictionary<string> wbsNodeNames, Types.UnifiedWbs globalWbs, Drarotro.Helpers.AutoIncrementDictionary<(int, string)> activityNames, Dictionary<string, int> globalActIdByActCode, Dictionary<(int, int, Drarotro.RelationshipType), int> globalRelIdByGlobalActIds, int numActivities, int numRelationships, Dictionary<(string, Types.UnifiedCalendarType), int> calendarIdsByNameAndType, int idx, Types.ProjectInfoSDA projectInfo, Drarotro.Schedule schedule) => throw new NotImplementedException();
-
-        // ---- customization area (DelayCalculation.6.cs)
-        internal sealed class ReportPeriodProgress : FSharpFunc<double, Unit>
-        {
-            internal ReportPeriodProgress(FSharpFunc<int, Unit> reportPercent, Dictionary<int, double> fractionCompleteByPeriod, double invNumPeriods, int periodId) { }
-
-            public override Unit Invoke(double fraction) => throw new NotImplementedException();
-        }
-    }
-
-    public static partial class Customization
-    {
-        public sealed class CustomizedDiff
-        {
-            internal int gkt;
-            internal Types.ScheduleSnapshot gku;
-        }
     }
 
     // ---- simulation area (Simulation.cs, ScheduleInputsOutputsCache)
@@ -62,12 +45,6 @@ namespace Da
         public partial class ScheduleInputsOutputsCache
         {
             internal void writeDebug() => throw new NotImplementedException();
-
-            internal ScheduleInputs<Types.UnifiedCalendarVersion> createScheduleInputs(CustomizedDataset dataset, int snapshotIdx) => throw new NotImplementedException();
-
-            internal void rewindScheduleInputs<T>(CustomizedDataset dataset, int periodId, ScheduleInputs<T> inputs) => throw new NotImplementedException();
-
-            internal static void calculateWbsOutputs<T, TNearCritical>(ScheduleInputs<T> inputs, ScheduleCalculationOutputs outputs, Types.UnifiedWbs wbs, TNearCritical nearCriticalMax, WbsOutputs wbsOutputs) => throw new NotImplementedException();
         }
 
         public partial class CachedScheduleInputs { public void Dispose() => throw new NotImplementedException(); }

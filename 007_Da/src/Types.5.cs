@@ -242,6 +242,11 @@ public static partial class Types {
 
     internal readonly int word;
     internal readonly int idValue;
+
+    public VirtualRelationship(int word, int id) {
+      this.word = word;
+      this.idValue = id;
+    }
   }
 
   [Serializable]
