@@ -609,8 +609,8 @@ namespace Da
 
         /// <summary>
         /// Replaces the unfinished-activity list of a diff and copies every other field unchanged.
-        /// The unfinished activities are taken from the cached copy of the pre snapshot, not from
-        /// diff.pre itself.
+        /// The unfinished activities are taken from the unified (uncustomized) pre snapshot, not
+        /// from diff.pre itself.
         /// </summary>
         [Serializable]
         internal sealed class WithUnfinishedActivities : FSharpFunc<Customization.CustomizedDiff, Customization.CustomizedDiff>
@@ -639,7 +639,7 @@ namespace Da
                 // diff.pre.projectId must be a valid index into the unified snapshots.
                 ScheduleSnapshot snapshot = dataset.unified.snapshots.rawArrayUnsafe[diff.pre.projectId];
                 int num = 0;
-                // An empty early_FinishDate gives n = -1, so the loop is skipped and the list
+                // An empty activityXerFinishes gives n = -1, so the loop is skipped and the list
                 // stays empty.
                 int n = snapshot.activityXerFinishes.rawArrayUnsafe.Length - 1;
                 if (n >= num)
