@@ -72,9 +72,6 @@ namespace Da
             public override int Invoke(IReadOnlyList<Types.UnifiedRel> rels) => throw new NotImplementedException();
         }
 
-        // ---- unify area
-        internal static Tuple<Types.ScheduleSnapshot, TypedIndexArray<int>> fhg(ScheduleCaching.LoadedDataset dataset, TypedIndexArray<Types.UnifiedCalendar> globalCalendars, TypedIndexArray<Types.UnifiedCalendarVersion> versions, Dictionary<int, TypedIndexArray<int>> wbsScheduleIdToGlobalIdByProject, Drarotro.Helpers.AutoIncrementDictionary<string> wbsNodeNames, Types.UnifiedWbs globalWbs, Drarotro.Helpers.AutoIncrementDictionary<(int, string)> activityNames, Dictionary<string, int> globalActIdByActCode, Dictionary<(int, int, Drarotro.RelationshipType), int> globalRelIdByGlobalActIds, int numActivities, int numRelationships, Dictionary<(string, Types.UnifiedCalendarType), int> calendarIdsByNameAndType, int idx, Types.ProjectInfoSDA projectInfo, Drarotro.Schedule schedule) => throw new NotImplementedException();
-
         // ---- customization area (DelayCalculation.6.cs)
         internal sealed class ReportPeriodProgress : FSharpFunc<double, Unit>
         {
