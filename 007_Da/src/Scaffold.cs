@@ -12,8 +12,6 @@ namespace Da
 {
     public static partial class DelayCalculation
     {
-        // ---- unify area
-        internal static Tuple<Types.ScheduleSnapshot, TypedIndexArray<int>> fhg(ScheduleCaching.LoadedDataset dataset, TypedIndexArray<Types.UnifiedCalendar> globalCalendars, TypedIndexArray<Types.UnifiedCalendarVersion> versions, Dictionary<int, TypedIndexArray<int>> wbsScheduleIdToGlobalIdByProject, Drarotro.Helpers.AutoIncrementDictionary<string> wbsNodeNames, Types.UnifiedWbs globalWbs, Drarotro.Helpers.AutoIncrementDictionary<(int, string)> activityNames, Dictionary<string, int> globalActIdByActCode, Dictionary<(int, int, Drarotro.RelationshipType), int> globalRelIdByGlobalActIds, int numActivities, int numRelationships, Dictionary<(string, Types.UnifiedCalendarType), int> calendarIdsByNameAndType, int idx, Types.ProjectInfoSDA projectInfo, Drarotro.Schedule schedule) => throw new NotImplementedException();
 
         // ---- customization area (DelayCalculation.6.cs)
         internal sealed class ReportPeriodProgress : FSharpFunc<double, Unit>

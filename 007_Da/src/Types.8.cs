@@ -92,7 +92,7 @@ namespace Da
         /// <summary>
         /// Every calendar of the unified schedule: the calendars by name and type, their versions,
         /// and the processed calendar of each version (indexed by the version's processedId).
-        /// dummyCalendarId is the version that virtual activities (constraints, lags) are scheduled
+        /// dummyCalendarId is the calendar that virtual activities (constraints, lags) are scheduled
         /// on: an internal calendar that works every minute.
         /// </summary>
         [Serializable]

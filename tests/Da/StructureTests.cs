@@ -19,7 +19,7 @@ public class StructureTests
 	static ScheduleCaching.StructureAnalyzedDataset Analyze(params string[] files)
 	{
 		using var folder = new DaFolder();
-		var unified = HandUnified.Unify(folder.Load(files));
+		var unified = DelayCalculation.unifyDataset(System.Threading.CancellationToken.None, folder.Load(files));
 		var diffed = DelayCalculation.diffDataset(false, unified);
 		return DelayCalculation.analyzeStructureOfDataset(CancellationToken.None, FuncConvert.FromAction<int>(_ => { }), diffed);
 	}
