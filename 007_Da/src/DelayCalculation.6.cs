@@ -780,7 +780,7 @@ namespace Da
                     {
                         VirtualRel rel = virtualNetwork.predRels.rawArrayUnsafe[i];
                         if (!present[rel.predActId] || (rel.globalId >= 0 ? !relExists[rel.globalId]
-                            : descs[rel.predActId]._word >> 24 == 2 && rel.relType != (constraintCode(v) is 1 or 3 ? Drarotro.RelationshipType.FS : Drarotro.RelationshipType.FF)))
+                            : descs[rel.predActId]._word >> 24 == 2 && rel.relType != (constraintCode(descs[v]._word & 0xFFFFFF) is 1 or 3 ? Drarotro.RelationshipType.FS : Drarotro.RelationshipType.FF)))
                         {
                             continue;
                         }

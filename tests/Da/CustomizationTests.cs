@@ -22,9 +22,14 @@ public class CustomizationTests
 	{
 		using var folder = new DaFolder();
 		var loaded = folder.Load("update1.xer", "update2.xer", "update3.xer");
+		return (loaded, Customize(loaded, percents));
+	}
+
+	static ScheduleCaching.CustomizedDataset Customize(ScheduleCaching.LoadedDataset loaded, List<int> percents = null)
+	{
 		var diffed = DelayCalculation.diffDataset(false, DelayCalculation.unifyDataset(CancellationToken.None, loaded));
 		var analyzed = DelayCalculation.analyzeStructureOfDataset(CancellationToken.None, FuncConvert.FromAction<int>(_ => { }), diffed);
-		return (loaded, DelayCalculation.customizeDataset(CancellationToken.None, FuncConvert.FromAction<int>(p => percents?.Add(p)), analyzed));
+		return DelayCalculation.customizeDataset(CancellationToken.None, FuncConvert.FromAction<int>(p => percents?.Add(p)), analyzed);
 	}
 
 	/// <summary>The updates customized once, for the tests that only read them.</summary>
@@ -131,5 +136,40 @@ public class CustomizationTests
 			snapshots[2].GetPredecessors(a1080).ToArray().Select(r => (Label(d, r.RelatedActId), r.RelType)).OrderBy(p => p.Item1));
 		Assert.Equal(new[] { ("A1070", global::Drarotro.RelationshipType.FS), ("lag A1060>A1080", global::Drarotro.RelationshipType.FF) },
 			snapshots[0].GetPredecessors(a1080).ToArray().Select(r => (Label(d, r.RelatedActId), r.RelType)).OrderBy(p => p.Item1));
+	}
+
+	[Fact]
+	public void ConstraintExternalStartAndResumeActivitiesJoinOnlyTheSnapshotsThatHaveThem()
+	{
+		using var folder = new DaFolder();
+		// Update 2 gives A1090 a Mandatory Finish on Fri 9 Feb 16:00, A1050 an external early start
+		// and A1040 a suspension.
+		var d = Customize(UnifyTests.LoadEdited(folder,
+			("early_end_date\n", "early_end_date\tcstr_type\tcstr_date\texternal_early_start_date\tsuspend_date\tresume_date\n"),
+			("Handover\t0\t0\t\t\t2024-02-05 16:00\t2024-02-05 16:00", "Handover\t0\t0\t\t\t2024-02-05 16:00\t2024-02-05 16:00\tCS_MANDFIN\t2024-02-09 16:00"),
+			("2024-01-17 08:00\t2024-01-25 16:00", "2024-01-17 08:00\t2024-01-25 16:00\t\t\t2024-01-18 08:00"),
+			("2024-01-15 08:00\t2024-01-16 16:00", "2024-01-15 08:00\t2024-01-16 16:00\t\t\t\t2024-01-12 16:00\t2024-01-15 08:00")));
+		var descs = d.unified.schedule.virtualNetwork.activityDescriptions.rawArrayUnsafe;
+		int virtualOf(Types.VirtualActivityType type, string code) => System.Array.FindIndex(descs, v => v.Type == type && v.AsActivity == Act(d, code));
+		var (constraint, external, resume) = (virtualOf(Types.VirtualActivityType.Constraint, "A1090"),
+			virtualOf(Types.VirtualActivityType.ExternalStart, "A1050"), virtualOf(Types.VirtualActivityType.Resume, "A1040"));
+
+		Assert.All(new[] { constraint, external, resume }, v =>
+			Assert.Equal(new[] { false, true, false }, d.virtualNetworkSnapshots.rawArrayUnsafe.Select(s => s.activityIds.Contains(v))));
+		// The mandatory finish's own link (FF) is its active hard constraint; it overrides the
+		// logic links from A1070 and A1080.
+		var preds = d.virtualNetworkSnapshots[1].GetPredecessors(Act(d, "A1090")).ToArray();
+		Assert.Equal(new[] { (constraint, global::Drarotro.RelationshipType.FF, true, false) },
+			preds.Where(r => r.RelatedActId == constraint).Select(r => (r.RelatedActId, r.RelType, r.IsActiveHardConstraint, r.IsOverridenByConstraint)));
+		Assert.Equal(new[] { (false, true), (false, true) }, preds.Where(r => r.RelatedActId != constraint).Select(r => (r.IsActiveHardConstraint, r.IsOverridenByConstraint)));
+
+		// The inputs flag the suspension (1), the external early start (2) and the constraint (4);
+		// the forward pass holds the handover at its mandatory finish.
+		var inputs = new ScheduleCaching.ScheduleInputsOutputsCache().createScheduleInputs(d, 1);
+		int flags(string code) => inputs.activities[Act(d, code)].hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt;
+		Assert.Equal((1, 2, 4), (flags("A1040"), flags("A1050"), flags("A1090")));
+		var outputs = global::Drarotro.Scheduling.Engine.createScheduleOutputs(inputs.activities.rawArrayUnsafe.Length, inputs.lags.rawArrayUnsafe.Length);
+		global::Drarotro.Scheduling.Engine.forwardPass(inputs, outputs.buffers, outputs.forwardPass, false);
+		Assert.Equal(At(39, 16), outputs.forwardPass.actRemEarlyFinishes[Act(d, "A1090")]);
 	}
 }

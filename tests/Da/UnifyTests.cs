@@ -32,7 +32,7 @@ public class UnifyTests
 	}
 
 	/// <summary>The three updates, update 2 edited by the (old, new) text pairs.</summary>
-	static ScheduleCaching.LoadedDataset LoadEdited(DaFolder folder, params (string, string)[] edits)
+	internal static ScheduleCaching.LoadedDataset LoadEdited(DaFolder folder, params (string, string)[] edits)
 	{
 		var text = File.ReadAllText(DaFolder.Xer("update2.xer"));
 		foreach (var (old, edited) in edits)
