@@ -12,7 +12,7 @@ public static partial class DatasetManagement
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 [DebuggerDisplay("{__DebugDisplay(),nq}")]
 [CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.SumType)]
-public partial class Msg : System.IEquatable<Msg>, System.Collections.IStructuralEquatable
+public partial class Msg
 {
     /// <summary>
     /// The raw case number is hidden from the debugger. Tag exposes the same value, and

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
-using ClosedXML.Excel;
 using Da.Shared;
 using Drarotro;
 using UtilFs;
@@ -21,7 +20,7 @@ public static partial class DatasetManagement
     {
         // The encoding chosen in the project model is passed explicitly to every parse, so all
         // added files are read with the same encoding.
-        var encoding = FSharpValueOption<Encoding>.NewValueSome(Types.encodings[projectModel.SelectedEncoding].encoding);
+        var encoding = FSharpValueOption<Encoding>.NewValueSome(Types.encodings[projectModel.encodingIdx].encoding);
         // Parsing runs on the thread pool so the UI thread stays responsive; results are keyed by
         // the caller-supplied snapshot id, so duplicate ids in xerFiles collapse to one entry.
         var parseResults =
@@ -31,7 +30,7 @@ public static partial class DatasetManagement
 
         // A mutable F# reference lets node processing hand out new snapshot ids, and the final
         // value is stored in the new model as its CurrentSnapshotId.
-        var currentId = new FSharpRef<int>(projectModel.CurrentSnapshotId);
+        var currentId = new FSharpRef<int>(projectModel.nextNodeId);
         var snapshotsToRemove = new List<int>();
         var errorsToRemove = new List<int>();
         var snapshots = new List<Tuple<int, Tuple<string, string>>>();
@@ -52,13 +51,13 @@ public static partial class DatasetManagement
                 FSharpRef<int> currentId)
         {
             var openedNodes =
-                projectModel.Nodes.Select(
-                    x => openSnapshotsNode(projectModel, parseResults, snapshotsToRemove, errorsToRemove, snapshots, openedSnapshots, toProcess, currentId, x)).ToArray();
+                projectModel.rootNodes.Select(
+                    x => drb(projectModel, parseResults, snapshotsToRemove, errorsToRemove, snapshots, openedSnapshots, toProcess, currentId, x)).ToArray();
 
             // Ids that the node pass marked for removal are dropped from the pending removal set,
             // so they are not removed a second time later.
             var snapshotsToRemove_ =
-                SetModule.Filter(FuncConvert.FromFunc<int, bool>(x => snapshotsToRemove.Contains(x) == false), projectModel.SnapshotsToRemove);
+                SetModule.Filter(FuncConvert.FromFunc<int, bool>(x => snapshotsToRemove.Contains(x) == false), projectModel.inactiveNodes);
 
             // The existing snapshot map is first stripped of ids that were removed or had errors,
             // then newly opened snapshots are added; Map.Add replaces an entry whose id already
@@ -66,13 +65,13 @@ public static partial class DatasetManagement
             var snapshotsMap =
                 snapshots
                     .Aggregate(
-                        MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((id, _) => snapshotsToRemove.Contains(id) == false && errorsToRemove.Contains(id) == false), projectModel.SnapshotsMap),
+                        MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((id, _) => snapshotsToRemove.Contains(id) == false && errorsToRemove.Contains(id) == false), projectModel.storageErrors),
                         (map, x) => {
                             var (id, value) = x; return map.Add(id, value); });
 
             // Parse errors are filtered by the same two lists, so an id that was reopened or
             // removed no longer shows an old error.
-            var errorsMap = MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((id, _) => snapshotsToRemove.Contains(id) == false && errorsToRemove.Contains(id) == false), projectModel.ParseErrors);
+            var errorsMap = MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((id, _) => snapshotsToRemove.Contains(id) == false && errorsToRemove.Contains(id) == false), projectModel.dataErrors);
 
             // Statistics are computed from the rebuilt nodes and maps, never from the previous
             // model's values.
@@ -80,32 +79,32 @@ public static partial class DatasetManagement
 
             var model =
                 new OpenProjectModel(
-                    projectModel.DatabaseMetadata,
+                    projectModel.database,
                     openedNodes,
                     snapshotsToRemove_,
                     currentId.contents,
-                    projectModel.ShowAdvancedStatistics,
+                    projectModel.alignActivities,
                     snapshotsMap,
                     errorsMap,
-                    projectModel.DetailsChecked,
-                    projectModel.DetailsChecked ? projectModel.DetailsWbsCode : nodeStats.WbsCode,
-                    projectModel.SelectedSnapshots,
-                    projectModel.SelectedDurationUnits,
-                    projectModel.SelectedFloatUnits,
+                    projectModel.hasNameBeenEdited,
+                    projectModel.hasNameBeenEdited ? projectModel.analysisSetName : nodeStats.nameSuggestion,
+                    projectModel.isBusy,
+                    projectModel.isQuickLoadRequested,
+                    projectModel.processingMessage,
                     nodeStats,
-                    projectModel.FloatLwd,
-                    projectModel.TotalFloatLwd,
-                    projectModel.FreeFloatLwd,
-                    projectModel.HoursPerDay,
-                    projectModel.HoursPerWeek,
-                    projectModel.HoursPerMonth,
-                    projectModel.HoursPerYear,
-                    projectModel.HighFloatThreshold,
-                    projectModel.HighDurationThreshold,
-                    projectModel.LagThreshold,
-                    projectModel.CriticalPathThreshold,
-                    projectModel.SelectedEncoding,
-                    projectModel.SelectedScoreOption);
+                    projectModel.storedDatasets,
+                    projectModel.selectedStoredDatasetIdx,
+                    projectModel.storedDatasetsListBoxController,
+                    projectModel.storedDatasetsSearchProvider,
+                    projectModel.loadedDataset,
+                    projectModel.unalignedActivitiesItems,
+                    projectModel.rdaConversionItems,
+                    projectModel.exportXerCatalogVM,
+                    projectModel.xerCatalogEncodingIdx,
+                    projectModel.scheduleMergeVM,
+                    projectModel.scheduleMergeEncodingIdx,
+                    projectModel.encodingIdx,
+                    projectModel.defaultEncodingIdx);
 
             return model;
         }
@@ -131,7 +130,7 @@ public static partial class DatasetManagement
     /// <summary>
     /// Passing null leaves the dialog without an owner window.
     /// </summary>
-    public static FSharpOption<string[]> openXerFileDialog() => showOpenXerFileDialog(null);
+    public static FSharpOption<string[]> openXerFileDialog() => drc(null);
 
     public static FSharpOption<string> openDatabaseDialog() => showOpenDatabaseDialog(null);
 }

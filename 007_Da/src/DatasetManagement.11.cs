@@ -1,4 +1,3 @@
-#nullable enable
 
 using System;
 using System.IO;
@@ -14,7 +13,6 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using UtilFs;
-using static Da.Shared.Global;
 
 namespace Da {
     public static partial class DatasetManagement {
@@ -251,11 +249,11 @@ namespace Da {
                         // Collects the separator positions of the path that lie after the matched
                         // folder's own trailing separator, so only the folder levels beneath it
                         // are considered.
-                        DatasetManagement.drf(this.sepIndicesBuffer, this.path, openedFolder.dtg.Length - 1, false);
+                        DatasetManagement.fillSepIndices(this.sepIndicesBuffer, this.path, openedFolder.normalizedPath.Length - 1, false);
                         // Starts at -1 and is filled in with the id of the file node found or
                         // created inside the folder.
                         FSharpRef<int> newNodeId = new FSharpRef<int>(-1);
-                        OpenedFolder node = DatasetManagement.drh(this.nextNodeId, newNodeId, openedFolder, this.path, this.sepIndicesBuffer, 0);
+                        OpenedFolder node = DatasetManagement.addXerFileToFolder(this.nextNodeId, newNodeId, openedFolder, this.path, this.sepIndicesBuffer, 0);
                         int contents;
                         IOpenedDatasetNode[] rootNodes2;
                         // The same folder object coming back means the file was already present,
@@ -274,13 +272,13 @@ namespace Da {
                         OpenedXerFile openedXerFile = (OpenedXerFile)foundNode;
                         // The file is already open at top level, so its existing id is reused and
                         // the list is left as it is.
-                        return new Tuple<int, IOpenedDatasetNode[]>(openedXerFile.dtb, rootNodes);
+                        return new Tuple<int, IOpenedDatasetNode[]>(openedXerFile.nodeId, rootNodes);
                     }
                 }
                 // No match: a new file node is created and inserted in sorted order so the
                 // top-level list stays ordered.
-                OpenedXerFile openedXerFile2 = DatasetManagement.dre(this.nextNodeId, this.path, this.path);
-                return new Tuple<int, IOpenedDatasetNode[]>(openedXerFile2.dtb, DatasetManagement.insertIntoOrderedArray<IOpenedDatasetNode>(DatasetManagement.NodeComparerC.Instance, openedXerFile2, rootNodes));
+                OpenedXerFile openedXerFile2 = DatasetManagement.createXerFileNode(this.nextNodeId, this.path, this.path);
+                return new Tuple<int, IOpenedDatasetNode[]>(openedXerFile2.nodeId, DatasetManagement.insertIntoOrderedArray<IOpenedDatasetNode>(DatasetManagement.NodeComparerC.Instance.Invoke, openedXerFile2, rootNodes));
             }
         }
 
@@ -300,11 +298,11 @@ namespace Da {
             public override bool Invoke(IOpenedDatasetNode node) {
                 if (node is OpenedFolder) {
                     OpenedFolder openedFolder = (OpenedFolder)node;
-                    return this.path.StartsWith(openedFolder.dtg);
+                    return this.path.StartsWith(openedFolder.normalizedPath);
                 }
                 if (node is OpenedXerFile) {
                     OpenedXerFile openedXerFile = (OpenedXerFile)node;
-                    return string.Equals(this.path, openedXerFile.dtc);
+                    return string.Equals(this.path, openedXerFile.path);
                 }
                 return false;
             }
@@ -372,14 +370,14 @@ namespace Da {
                     OpenedFolder openedFolder = (OpenedFolder)rootNodes[index];
                     // The folder is already open at top level, so its id is returned and nothing
                     // changes.
-                    if (string.Equals(openedFolder.dtg, normalizedPath))
-                        return new Tuple<int, IOpenedDatasetNode[]>(openedFolder.dtf, rootNodes);
+                    if (string.Equals(openedFolder.normalizedPath, normalizedPath))
+                        return new Tuple<int, IOpenedDatasetNode[]>(openedFolder.nodeId, rootNodes);
                     // The final argument differs from the file case, so the normalized folder
                     // path's own separators are collected for creating folder levels down to the
                     // folder itself.
-                    DatasetManagement.drf(this.sepIndicesBuffer, normalizedPath, openedFolder.dtg.Length - 1, true);
+                    DatasetManagement.fillSepIndices(this.sepIndicesBuffer, normalizedPath, openedFolder.normalizedPath.Length - 1, true);
                     FSharpRef<int> newNodeId = new FSharpRef<int>(-1);
-                    OpenedFolder node = DatasetManagement.drj(this.nextNodeId, newNodeId, openedFolder, normalizedPath, this.sepIndicesBuffer, 0);
+                    OpenedFolder node = DatasetManagement.addFolderToFolder(this.nextNodeId, newNodeId, openedFolder, normalizedPath, this.sepIndicesBuffer, 0);
                     int contents;
                     IOpenedDatasetNode[] rootNodes2;
                     // Same object back means the folder already existed deeper in the tree; the
@@ -405,11 +403,11 @@ namespace Da {
                 // The stored full path is normalized while the display name is the original path
                 // with a trailing separator trimmed.
                 OpenedFolder newFolder = new OpenedFolder(folderNodeId, normalizedPath, Path.TrimEndingDirectorySeparator(this.path), children);
-                int newFolderId = newFolder.dtf;
+                int newFolderId = newFolder.nodeId;
                 // Removes the entries that were moved under the new folder, so no node appears
                 // both at top level and inside it.
-                IOpenedDatasetNode[] rootNodes3 = ArrayModule.Filter<IOpenedDatasetNode>(new aln(this.movedNodeIds), rootNodes);
-                return new Tuple<int, IOpenedDatasetNode[]>(newFolderId, DatasetManagement.insertIntoOrderedArray<IOpenedDatasetNode>(DatasetManagement.alo.dvs, newFolder, rootNodes3));
+                IOpenedDatasetNode[] rootNodes3 = ArrayModule.Filter<IOpenedDatasetNode>(FuncConvert.FromFunc<IOpenedDatasetNode, bool>(node => !this.movedNodeIds.Contains(node.Id)), rootNodes);
+                return new Tuple<int, IOpenedDatasetNode[]>(newFolderId, DatasetManagement.insertIntoOrderedArray<IOpenedDatasetNode>(DatasetManagement.NodeComparerD.Instance.Invoke, newFolder, rootNodes3));
             }
         }
 
@@ -429,7 +427,7 @@ namespace Da {
             public override bool Invoke(IOpenedDatasetNode node) {
                 OpenedFolder? openedFolder = node as OpenedFolder;
                 if (openedFolder != null) {
-                    return this.normalizedPath.StartsWith(openedFolder.dtg);
+                    return this.normalizedPath.StartsWith(openedFolder.normalizedPath);
                 }
                 return false;
             }

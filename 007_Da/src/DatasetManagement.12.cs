@@ -74,46 +74,6 @@ public static partial class DatasetManagement
 
 	static bool hasId(int id, IOpenedDatasetNode node) => node.Id == id;
 
-	static FSharpValueOption<IOpenedDatasetNode> removeFromTree(int id, HashSet<int> removedIds, IOpenedDatasetNode node)
-	{
-		if (node is OpenedFolder folder)
-		{
-			if (folder.Id == id)
-			{
-				markRemoved(removedIds, node);
-				return FSharpValueOption<IOpenedDatasetNode>.ValueNone;
-			}
-			var children = UtilFs.Collections.Array.choosev(FuncConvert.FromFunc<IOpenedDatasetNode, FSharpValueOption<IOpenedDatasetNode>>(child => removeFromTree(id, removedIds, child)), folder.Children);
-			// A folder left with no children is dropped too, and its id is recorded as removed, so
-			// removal can empty whole ancestor chains.
-			if (children.Length == 0)
-			{
-				removedIds.Add(folder.Id);
-				return FSharpValueOption<IOpenedDatasetNode>.ValueNone;
-			}
-			return FSharpValueOption<IOpenedDatasetNode>.NewValueSome(new OpenedFolder(folder.Id, folder.FullPath, folder.Name, children));
-		}
-		if (node is OpenedXerFile xerFile)
-		{
-			if (xerFile.Id == id)
-			{
-				markRemoved(removedIds, node);
-				return FSharpValueOption<IOpenedDatasetNode>.ValueNone;
-			}
-			// An id that is not a node may be a snapshot of this file; only that snapshot is
-			// removed and the file stays.
-			var snapshotIndex = System.Array.FindIndex(xerFile.Snapshots, snap => snap.Id == id);
-			if (snapshotIndex >= 0)
-			{
-				removedIds.Add(id);
-				return FSharpValueOption<IOpenedDatasetNode>.NewValueSome(new OpenedXerFile(xerFile.Id, xerFile.FullPath, xerFile.Name, removeAt(snapshotIndex, xerFile.Snapshots)));
-			}
-			return FSharpValueOption<IOpenedDatasetNode>.NewValueSome(node);
-		}
-		// The tree holds only folders and schedule files, so any other node type means a broken
-		// invariant.
-		throw new Exception("impossible");
-	}
 
 	static int[] keepNotRemoved(HashSet<int> removedIds, IEnumerable<int> ids) =>
 		ids.Where(id => !removedIds.Contains(id)).ToArray();

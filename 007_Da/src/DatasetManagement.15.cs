@@ -8,7 +8,6 @@ public static partial class DatasetManagement {
     /// Each Is property compares Tag with one fixed number, so every case must keep its own value;
     /// LoadDatasetFailed is 22 and NoOp is 39.
     /// </summary>
-    public int Tag => _tag;
     public bool IsUpdateAnalysisSetEncodingIdx => _tag == 18;
     /// <summary>
     /// Cases without fields return the same stored instance on every call, so no new object is

@@ -9,9 +9,10 @@ using Da.Shared;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Types;
+using static Da.Types;
 using UtilFs.Collections;
-using static ScheduleCaching;
+using static Da.ScheduleCaching;
+using ApplicationContext = Da.Types.ApplicationContext;
 
 namespace Da{
 public static partial class DatasetManagement
@@ -104,7 +105,7 @@ public static partial class DatasetManagement
     public override int Invoke(OpenedSnapshot snapshot)
     {
       // Returns the snapshot's id unchanged.
-      return snapshot.id;
+      return snapshot.nodeId;
     }
     internal static readonly SnapshotIdOf Instance = new SnapshotIdOf();
   }
@@ -129,10 +130,10 @@ public static partial class DatasetManagement
       {
         return Msg.NewShowUnalignedActivitiesDialog(storedDataset, name, loadedDataset, unalignedActivities);
       }
-      // This is reached only when no snapshot has unaligned activities. Any loaded snapshot routes
-      // through the conversion dialog, so DatasetLoaded is sent directly only when loadedSnapshots
-      // is empty.
-      if (loadedDataset.loadedSnapshots.Length > 0)
+      // This is reached only when no snapshot has unaligned activities. A schedule with unconverted
+      // resource-dependent activities routes through the conversion dialog, so DatasetLoaded is
+      // sent directly only when there is none.
+      if (loadedDataset.schedulesWithUnconvertedRdas.Length > 0)
       {
         return Msg.NewShowRdaConversionDialog(storedDataset, name, loadedDataset);
       }
@@ -209,7 +210,7 @@ public static partial class DatasetManagement
     {
       // Load failure errors are merged into the model before the async update runs. The update
       // therefore sees the merged errors, not the model as it was passed in.
-      return updateOpenDatasetErrorsAsync(mergeDataErrors(loadFailureInfo.errors, model));
+      return updateOpenDatasetErrorsAsync(loadFailureInfo.problemsByProject, mergeDataErrors(loadFailureInfo.problemsByProject, model));
     }
   }
 
@@ -259,7 +260,7 @@ public static partial class DatasetManagement
       TypedIndexArray<SnapshotToLoad> snapshotsToLoad = loadedDataset.snapshotsToLoad;
       // Only the snapshot index is used, and the second tuple item is ignored. The index must lie
       // within the dataset's snapshotsToLoad, or the lookup fails.
-      return snapshotsToLoad.rawArrayUnsafe[snapshotIndex].dataDateNodeId;
+      return snapshotsToLoad.rawArrayUnsafe[snapshotIndex].snapshotNodeId;
     }
   }
 
@@ -312,76 +313,6 @@ public static partial class DatasetManagement
     }
   }
 
-  [Serializable]
-  internal sealed class StartObfuscation : FSharpFunc<Unit, FSharpAsync<Tuple<string, int>>>
-  {
-    public string[] files;
-    public string outputDir;
-    [DebuggerNonUserCode]
-    internal StartObfuscation(string[] files, string outputDir)
-    {
-      this.files = files;
-      this.outputDir = outputDir;
-    }
-    public override FSharpAsync<Tuple<string, int>> Invoke(Unit x)
-    {
-      // The anonymising work is wrapped in an async, so failures reach the error message handler
-      // instead of the caller.
-      return runObfuscationAsync(runObfuscation(files, outputDir, x));
-    }
-  }
-
-  [Serializable]
-  internal sealed class ObfuscationErrorMsg : FSharpFunc<Exception, Msg>
-  {
-    [DebuggerNonUserCode]
-    internal ObfuscationErrorMsg()
-    {
-    }
-    public override Msg Invoke(Exception exn)
-    {
-      // An exception while anonymising files is reported through ErrorOccurred, and no completion
-      // message is sent.
-      return Msg.NewExternal(ExternalMsg.NewErrorOccurred(exn));
-    }
-    internal static readonly ObfuscationErrorMsg Instance = new ObfuscationErrorMsg();
-  }
-
-  [Serializable]
-  [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-  [CompilerGenerated]
-  [CompilationMapping(SourceConstructFlags.Closure)]
-  internal sealed class ObfuscateFilesWork
-  {
-    public string[] files;
-    public string outputDir;
-    public ObfuscateFilesWork(string[] files, string outputDir)
-    {
-      this.files = files;
-      this.outputDir = outputDir;
-    }
-    internal Tuple<string, int> Invoke()
-    {
-      // Pairs the output directory with the anonymising call's int result, so the completion
-      // message can carry both.
-      return new Tuple<string, int>(outputDir, obfuscateFiles(outputDir, files));
-    }
-  }
-
-  [Serializable]
-  internal sealed class ObfuscationCompletedMsg : FSharpFunc<Tuple<string, int>, Msg>
-  {
-    [DebuggerNonUserCode]
-    internal ObfuscationCompletedMsg()
-    {
-    }
-    public override Msg Invoke(Tuple<string, int> tupledArg)
-    {
-      return Msg.NewObfuscateDatasetCompleted(tupledArg.Item1, tupledArg.Item2);
-    }
-    internal static readonly ObfuscationCompletedMsg Instance = new ObfuscationCompletedMsg();
-  }
-
   /// <summary>
   /// Row functions receive the state and the model paired with one snapshot. TState is passed
   /// through but never read.
@@ -396,7 +327,7 @@ public static partial class DatasetManagement
     public override int Invoke(Tuple<Tuple<TState, OpenProjectModel>, OpenedSnapshot> tupledArg)
     {
       OpenedSnapshot snapshot = tupledArg.Item2;
-      return snapshot.id;
+      return snapshot.nodeId;
     }
     internal static readonly SnapshotRowId<TState> Instance = new SnapshotRowId<TState>();
   }
@@ -413,9 +344,8 @@ public static partial class DatasetManagement
       Tuple<TState, OpenProjectModel> context = tupledArg.Item1;
       OpenedSnapshot snapshot = tupledArg.Item2;
       OpenProjectModel model = context.Item2;
-      // Being included in the dataset is tracked separately from being active. A snapshot can be
-      // in one set without the other.
-      return model.datasets.includedSnapshots.Contains(snapshot.id);
+      // A snapshot can be removed when its own storage error says it is gone.
+      return model.nodeStats.removableNodes.Contains(snapshot.nodeId);
     }
     internal static readonly SnapshotRowIsIncluded<TState> Instance = new SnapshotRowIsIncluded<TState>();
   }
@@ -432,9 +362,9 @@ public static partial class DatasetManagement
       Tuple<TState, OpenProjectModel> context = tupledArg.Item1;
       OpenedSnapshot snapshot = tupledArg.Item2;
       OpenProjectModel model = context.Item2;
-      // The set is inverted here: a snapshot is inactive when its id is absent from
-      // activeSnapshots.
-      return !model.activeSnapshots.Contains(snapshot.id);
+      // The set is inverted here: a snapshot is included when its id is absent from the
+      // excluded nodes.
+      return !model.inactiveNodes.Contains(snapshot.nodeId);
     }
     internal static readonly SnapshotRowIsInactive<TState> Instance = new SnapshotRowIsInactive<TState>();
   }
@@ -453,7 +383,7 @@ public static partial class DatasetManagement
     public override Msg Invoke(bool isIncluded, Tuple<Tuple<TState, OpenProjectModel>, OpenedSnapshot> tupledArg)
     {
       OpenedSnapshot snapshot = tupledArg.Item2;
-      return Msg.NewSetSnapshotIsActive(snapshot.id, isIncluded);
+      return Msg.NewSetSnapshotIsActive(snapshot.nodeId, isIncluded);
     }
     internal static readonly SetSnapshotRowActive<TState> Instance = new SetSnapshotRowActive<TState>();
   }
@@ -470,8 +400,8 @@ public static partial class DatasetManagement
       Tuple<TState, OpenProjectModel> context = tupledArg.Item1;
       OpenedSnapshot snapshot = tupledArg.Item2;
       OpenProjectModel model = context.Item2;
-      // A snapshot is flagged as new only while its id remains in the dataset's newSnapshots set.
-      return model.datasets.newSnapshots.Contains(snapshot.id);
+      // A snapshot is flagged while another included snapshot has the same data date.
+      return model.nodeStats.snapshotsWithDuplicateDataDates.Contains(snapshot.nodeId);
     }
     internal static readonly SnapshotRowIsNew<TState> Instance = new SnapshotRowIsNew<TState>();
   }
@@ -486,7 +416,7 @@ public static partial class DatasetManagement
     public override ProjectInfoSDA Invoke(Tuple<Tuple<TState, OpenProjectModel>, OpenedSnapshot> tupledArg)
     {
       OpenedSnapshot snapshot = tupledArg.Item2;
-      return snapshot.project;
+      return snapshot.projectInfo;
     }
     internal static readonly SnapshotRowProject<TState> Instance = new SnapshotRowProject<TState>();
   }
@@ -503,11 +433,11 @@ public static partial class DatasetManagement
       Tuple<TState, OpenProjectModel> context = tupledArg.Item1;
       OpenedSnapshot snapshot = tupledArg.Item2;
       OpenProjectModel model = context.Item2;
-      FSharpOption<Tuple<string, string>> current = model.userFacingSnapshotLabelsAndDescriptions.TryFind(snapshot.id);
-      // Both the current and the historic maps are searched by snapshot id. The label comes from a
-      // single pair, so it always matches the description chosen below. An id found in neither map
-      // gives no label.
-      FSharpOption<Tuple<string, string>> labelAndDescription = UtilFs.Option.orElse(model.possiblyInvalidHistoricUserFacingSnapshotLabelsAndDescriptions.TryFind(snapshot.id), current);
+      FSharpOption<Tuple<string, string>> current = model.storageErrors.TryFind(snapshot.nodeId);
+      // The storage errors, then the data errors, are searched by snapshot id. The title comes from
+      // a single pair, so it always matches the detail chosen below. An id found in neither map
+      // gives no error.
+      FSharpOption<Tuple<string, string>> labelAndDescription = UtilFs.Option.orElse(model.dataErrors.TryFind(snapshot.nodeId), current);
       if (labelAndDescription != null)
       {
         Tuple<string, string> value = labelAndDescription.Value;
@@ -530,10 +460,10 @@ public static partial class DatasetManagement
       Tuple<TState, OpenProjectModel> context = tupledArg.Item1;
       OpenedSnapshot snapshot = tupledArg.Item2;
       OpenProjectModel model = context.Item2;
-      FSharpOption<Tuple<string, string>> current = model.userFacingSnapshotLabelsAndDescriptions.TryFind(snapshot.id);
-      // This lookup matches the label row's, so the description always comes from the same pair as
-      // the label. An id in neither map gives no description.
-      FSharpOption<Tuple<string, string>> labelAndDescription = UtilFs.Option.orElse(model.possiblyInvalidHistoricUserFacingSnapshotLabelsAndDescriptions.TryFind(snapshot.id), current);
+      FSharpOption<Tuple<string, string>> current = model.storageErrors.TryFind(snapshot.nodeId);
+      // This lookup matches the title row's, so the detail always comes from the same pair as the
+      // title. An id in neither map gives no detail.
+      FSharpOption<Tuple<string, string>> labelAndDescription = UtilFs.Option.orElse(model.dataErrors.TryFind(snapshot.nodeId), current);
       if (labelAndDescription != null)
       {
         Tuple<string, string> value = labelAndDescription.Value;
@@ -582,6 +512,13 @@ public static partial class DatasetManagement
     internal NodeRowFilter()
     {
     }
+    public override bool Invoke(Tuple<Tuple<TState, OpenProjectModel>, IOpenedDatasetNode> tupledArg)
+    {
+      // Removable nodes are those the node counts marked: roots, gone files and folders, and
+      // folders whose every child can go.
+      return tupledArg.Item1.Item2.nodeStats.removableNodes.Contains(tupledArg.Item2.Id);
+    }
+    internal static readonly NodeRowFilter<TState> Instance = new NodeRowFilter<TState>();
   }
 }
 }

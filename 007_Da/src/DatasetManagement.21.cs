@@ -24,8 +24,8 @@ namespace Da
             {
                 // Ordering is by accessed time, then file path. AccessedDateTime.Value throws if
                 // the time is missing.
-                var tuple1 = new ValueTuple<DateTime, string>(snapshot1.AccessedDateTime.Value, snapshot1.FilePath);
-                var tuple2 = new ValueTuple<DateTime, string>(snapshot2.AccessedDateTime.Value, snapshot2.FilePath);
+                var tuple1 = new ValueTuple<DateTime, string>(snapshot1.dataDate.Value, snapshot1.projectId);
+                var tuple2 = new ValueTuple<DateTime, string>(snapshot2.dataDate.Value, snapshot2.projectId);
 
                 return LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(tuple1, tuple2);
             }
@@ -34,8 +34,8 @@ namespace Da
             internal static int compareProjectInfoWithSerializedSnapshot(Types.ProjectInfoSDA projectInfo,
                                                                          SerializedSnapshot snapshot)
             {
-                var tuple1 = new ValueTuple<DateTime, string>(projectInfo.XerFileLastWriteTimeUtc, projectInfo.XerFilePath);
-                var tuple2 = new ValueTuple<DateTime, string>(snapshot.AccessedDateTime.Value, snapshot.FilePath);
+                var tuple1 = new ValueTuple<DateTime, string>(projectInfo.DataDate, projectInfo.ProjectId);
+                var tuple2 = new ValueTuple<DateTime, string>(snapshot.dataDate.Value, snapshot.projectId);
 
                 return LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(tuple1, tuple2);
             }
@@ -80,13 +80,13 @@ namespace Da
 
                         // A stored code page that is not in the known table rejects the dataset
                         // instead of silently falling back to the default.
-                        var encodingIdxOption = deserializedDatasetInfo.CodePage.HasValue ?
-                            Types.tryGetEncodingIdxByCodePage(deserializedDatasetInfo.CodePage.Value) :
+                        var encodingIdxOption = deserializedDatasetInfo.encodingCodePage.HasValue ?
+                            Types.tryGetEncodingIdxByCodePage(deserializedDatasetInfo.encodingCodePage.Value) :
                             FSharpValueOption<int>.NewValueSome(appDefaultEncodingIdx); // no code page -> pick default code page
 
                         if (encodingIdxOption.IsNone)
                         {
-                            Log.Warning("code page {codePage} not found in serialized dataset", (deserializedDatasetInfo.CodePage));
+                            Serilog.Log.Warning("code page {codePage} not found in serialized dataset", (deserializedDatasetInfo.encodingCodePage));
 
                             continue;
                         }
@@ -95,15 +95,15 @@ namespace Da
 
                         storedDatasets.Add(
                             new StoredDataset(
-                                deserializedDatasetInfo.DatasetGuid.Value,
-                                Interlocked.Increment(ref dsNodeCounter),
+                                deserializedDatasetInfo.id.Value,
+                                ++nextDatasetId,
                                 datasetPath,
                                 encodingIdx,
-                                deserializedDatasetInfo.CodePageSort,
-                                deserializedDatasetInfo.DateTimeStamp.Value,
-                                deserializedDatasetInfo.AccessedDateTime.Value,
-                                deserializedDatasetInfo.Schedule1Measures ?? new Tuple<int, int, int>(0, 0, 0),
-                                deserializedDatasetInfo.Schedule2Measures ?? new Tuple<int, int, int>(0, 0, 0)));
+                                deserializedDatasetInfo.name,
+                                deserializedDatasetInfo.firstLoad.Value,
+                                deserializedDatasetInfo.lastLoad.Value,
+                                deserializedDatasetInfo.createdVersion ?? new Tuple<int, int, int>(0, 0, 0),
+                                deserializedDatasetInfo.migratedVersion ?? new Tuple<int, int, int>(0, 0, 0)));
                     }
                     catch (Exception)
                     {
@@ -135,17 +135,17 @@ namespace Da
                 // Hash fields are folded in reverse declaration order, each step being 0x9E3779B9
                 // (as signed -1640531527) plus the field hash plus (hash << 6) + (hash >> 2);
                 // reordering the steps changes every resulting hash value.
-                hash = -1640531527 + (hashMeasures(@this.Schedule2Measures) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (hashMeasures(@this.Schedule1Measures) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.AccessedDateTime) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.DateTimeStamp) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.CodePage) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (hashMeasures(@this.migratedVersion) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (hashMeasures(@this.createdVersion) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.lastLoad) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.firstLoad) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.encodingCodePage) + ((hash << 6) + (hash >> 2)));
 
-                var codePageSort = @this.CodePageSort;
+                var codePageSort = @this.name;
                 var codePageSortHash = codePageSort == null ? 0 : codePageSort.GetHashCode();
                 hash = -1640531527 + (codePageSortHash + ((hash << 6) + (hash >> 2)));
 
-                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.DatasetGuid) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, @this.id) + ((hash << 6) + (hash >> 2)));
                 return hash;
             }
 
@@ -170,11 +170,11 @@ namespace Da
                     -1,
                     xerFilePath,
                     fileEncoding,
-                    serializedSnapshot.FilePath,
-                    serializedSnapshot.EncodingCodePage,
+                    serializedSnapshot.projectId,
+                    serializedSnapshot.projectName,
                     FSharpValueOption<int>.ValueNone,
-                    serializedSnapshot.AccessedDateTime.Value,
-                    FSharpValueOption<DateTime>.NewValueSome(serializedSnapshot.AccessedDateTime.Value),
+                    serializedSnapshot.dataDate.Value,
+                    FSharpValueOption<DateTime>.NewValueSome(serializedSnapshot.dataDate.Value),
                     FSharpValueOption<DateTime>.ValueNone,
                     FSharpValueOption<DateTime>.ValueNone,
                     FSharpValueOption<DateTime>.ValueNone,
@@ -207,7 +207,7 @@ namespace Da
                             var serializedSnapshot = serialized[num];
                             // Inactive serialized snapshots with no opened counterpart are dropped
                             // instead of being created.
-                            if (serializedSnapshot.Active.Value)
+                            if (serializedSnapshot.isActive.Value)
                             {
                                 // Handles come from the shared counter so every new snapshot gets
                                 // an id not used elsewhere in this merge pass.
@@ -216,13 +216,13 @@ namespace Da
                                 var openedSnapshot = new OpenedSnapshot(
                                     handle,
                                     createProjectInfoSDAFromSerializedSnapshot(fileEncoding, xerFilePath, serializedSnapshot),
-                                    ValueOptionUtils.OfNullable(serializedSnapshot.Start),
-                                    ValueOptionUtils.OfNullable(serializedSnapshot.StoredDateTime));
+                                    ValueOptionUtils.OfNullable(serializedSnapshot.lastSuccessfulLoadTime),
+                                    ValueOptionUtils.OfNullable(serializedSnapshot.rdaConversionTime));
 
                                 mergeBuffer.Add(openedSnapshot);
                                 // New snapshots are reported as missing so their contents can be
                                 // loaded later.
-                                missingSnapshotIds.Add(openedSnapshot.ProjectVersionHandle);
+                                missingSnapshotIds.Add(openedSnapshot.nodeId);
                             }
                         }
                         idx2 = serialized.Length;
@@ -241,7 +241,7 @@ namespace Da
                         var serializedSnapshot = serialized[idx2];
                         // Ordering is by (last write time, path) on the opened side and (accessed
                         // time, path) on the serialized side; equal means the same snapshot.
-                        var comparison = compareProjectInfoWithSerializedSnapshot(openedSnapshot.ProjectInfo, serializedSnapshot);
+                        var comparison = compareProjectInfoWithSerializedSnapshot(openedSnapshot.projectInfo, serializedSnapshot);
                         if (comparison < 0)
                         {
                             mergeBuffer.Add(openedSnapshot);
@@ -251,19 +251,19 @@ namespace Da
                         {
                             // Values already held on the opened snapshot win; serialized ones only
                             // fill gaps.
-                            var start = openedSnapshot.Start.IsNone
-                                ? ValueOptionUtils.OfNullable(serializedSnapshot.Start)
-                                : openedSnapshot.Start;
-                            var storedDateTime = openedSnapshot.StoredDateTime.IsNone
-                                ? ValueOptionUtils.OfNullable(serializedSnapshot.StoredDateTime)
-                                : openedSnapshot.StoredDateTime;
-                            mergeBuffer.Add(new OpenedSnapshot(openedSnapshot.ProjectVersionHandle, openedSnapshot.ProjectInfo, start, storedDateTime));
+                            var start = openedSnapshot.lastSuccessfulLoadTime.IsNone
+                                ? ValueOptionUtils.OfNullable(serializedSnapshot.lastSuccessfulLoadTime)
+                                : openedSnapshot.lastSuccessfulLoadTime;
+                            var storedDateTime = openedSnapshot.rdaConversionTime.IsNone
+                                ? ValueOptionUtils.OfNullable(serializedSnapshot.rdaConversionTime)
+                                : openedSnapshot.rdaConversionTime;
+                            mergeBuffer.Add(new OpenedSnapshot(openedSnapshot.nodeId, openedSnapshot.projectInfo, start, storedDateTime));
                             // The opened snapshot keeps its handle and stays in the result even
                             // when the saved state marks it inactive; only the inactive set
                             // records that.
-                            if (!serializedSnapshot.Active.Value)
+                            if (!serializedSnapshot.isActive.Value)
                             {
-                                inactiveIds.Add(openedSnapshot.ProjectVersionHandle);
+                                inactiveIds.Add(openedSnapshot.nodeId);
                             }
                             idx1 = idx1 + 1;
                             idx2 = idx2 + 1;
@@ -272,18 +272,18 @@ namespace Da
                         {
                             // A serialized entry sorting before the current opened one has no
                             // opened match.
-                            if (serializedSnapshot.Active.Value)
+                            if (serializedSnapshot.isActive.Value)
                             {
                                 var handle = nextNodeId.contents;
                                 nextNodeId.contents = nextNodeId.contents + 1;
                                 var newSnapshot = new OpenedSnapshot(
                                     handle,
                                     createProjectInfoSDAFromSerializedSnapshot(fileEncoding, xerFilePath, serializedSnapshot),
-                                    ValueOptionUtils.OfNullable(serializedSnapshot.Start),
-                                    ValueOptionUtils.OfNullable(serializedSnapshot.StoredDateTime));
+                                    ValueOptionUtils.OfNullable(serializedSnapshot.lastSuccessfulLoadTime),
+                                    ValueOptionUtils.OfNullable(serializedSnapshot.rdaConversionTime));
 
                                 mergeBuffer.Add(newSnapshot);
-                                missingSnapshotIds.Add(newSnapshot.ProjectVersionHandle);
+                                missingSnapshotIds.Add(newSnapshot.nodeId);
                             }
                             idx2 = idx2 + 1;
                         }
@@ -303,11 +303,11 @@ namespace Da
                 if (node is OpenedFolder)
                 {
                     var folder = ((OpenedFolder)node);
-                    if (serializedInactiveFolderPaths.Contains(folder.PathId))
+                    if (serializedInactiveFolderPaths.Contains(folder.normalizedPath))
                     {
-                        inactiveIds.Add(folder.VersionId);
+                        inactiveIds.Add(folder.nodeId);
                     }
-                    var childNodes = folder.ChildNodes;
+                    var childNodes = folder.children;
                     if (childNodes == null)
                     {
                         // Parameter name "array" matches the ArgumentNullException thrown by the
@@ -319,32 +319,32 @@ namespace Da
                     {
                         mergedChildNodes[num] = mergeSerializedIntoNode(projectModel, serializedInactiveFolderPaths, serializedXerFilesLookup, missingSnapshotIds, fileEncoding, inactiveIds, mergeBuffer, nextNodeId, childNodes[num]);
                     }
-                    return new OpenedFolder(folder.VersionId, folder.PathId, folder.Name, mergedChildNodes);
+                    return new OpenedFolder(folder.nodeId, folder.normalizedPath, folder.displayPath, mergedChildNodes);
                 }
                 if (node is OpenedXerFile)
                 {
                     var openedXerFile = ((OpenedXerFile)node);
                     // Files with a server-side catalog entry are returned unchanged and keep their
                     // lookup entry.
-                    if (projectModel.serverSideProjectInfoCatalog.ContainsKey(openedXerFile.XerFilePathVersionId))
+                    if (projectModel.storageErrors.ContainsKey(openedXerFile.nodeId))
                     {
                         return node;
                     }
-                    if (serializedXerFilesLookup.TryGetValue(openedXerFile.XerFilePath, out var entry))
+                    if (serializedXerFilesLookup.TryGetValue(openedXerFile.path, out var entry))
                     {
                         var array = entry.Item2;
                         // Removal means a file path appearing twice in the tree is merged only
                         // once.
-                        serializedXerFilesLookup.Remove(openedXerFile.XerFilePath);
+                        serializedXerFilesLookup.Remove(openedXerFile.path);
                         if (!entry.Item1)
                         {
-                            inactiveIds.Add(openedXerFile.XerFilePathVersionId);
+                            inactiveIds.Add(openedXerFile.nodeId);
                         }
                         // Sorts the serialized array in place, mutating the array stored in the
                         // lookup entry, to meet mergeSnapshots' ordering precondition.
                         ArrayModule.SortInPlaceWith(FuncConvert.FromFunc<SerializedSnapshot, SerializedSnapshot, int>(compareSerializedSnapshots), array);
-                        var mergedSnapshots = mergeSnapshots(missingSnapshotIds, fileEncoding, inactiveIds, mergeBuffer, nextNodeId, openedXerFile.XerFilePath, openedXerFile.ChildNodes, array);
-                        return new OpenedXerFile(openedXerFile.XerFilePathVersionId, openedXerFile.XerFilePath, openedXerFile.Name, mergedSnapshots);
+                        var mergedSnapshots = mergeSnapshots(missingSnapshotIds, fileEncoding, inactiveIds, mergeBuffer, nextNodeId, openedXerFile.path, openedXerFile.snapshots, array);
+                        return new OpenedXerFile(openedXerFile.nodeId, openedXerFile.path, openedXerFile.displayPath, mergedSnapshots);
                     }
                     return node;
                 }
@@ -362,11 +362,11 @@ namespace Da
                 if (node is OpenedFolder)
                 {
                     var folder = ((OpenedFolder)node);
-                    if (serializedInactiveFolderPaths.Contains(folder.PathId))
+                    if (serializedInactiveFolderPaths.Contains(folder.normalizedPath))
                     {
-                        inactiveIds.Add(folder.VersionId);
+                        inactiveIds.Add(folder.nodeId);
                     }
-                    var nodeArr = folder.ChildNodes;
+                    var nodeArr = folder.children;
                     for (var num = 0; num < nodeArr.Length; num++)
                     {
                         markInactiveNodes(serializedInactiveFolderPaths, serializedXerFilesLookup, inactiveIds, nodeArr[num]);
@@ -376,9 +376,9 @@ namespace Da
                 if (node is OpenedXerFile)
                 {
                     var openedXerFile = ((OpenedXerFile)node);
-                    if (serializedXerFilesLookup.TryGetValue(openedXerFile.XerFilePath, out var entry) && !entry.Item1)
+                    if (serializedXerFilesLookup.TryGetValue(openedXerFile.path, out var entry) && !entry.Item1)
                     {
-                        inactiveIds.Add(openedXerFile.XerFilePathVersionId);
+                        inactiveIds.Add(openedXerFile.nodeId);
                     }
                     return;
                 }
@@ -398,13 +398,13 @@ namespace Da
                     // A root folder's own inactive state is not collected.
                     if (isRoot)
                     {
-                        rootFolders.Add(folder.PathId);
+                        rootFolders.Add(folder.normalizedPath);
                     }
-                    else if (openProjectModel.inactiveProjectVersionIds.Contains(folder.VersionId))
+                    else if (openProjectModel.inactiveNodes.Contains(folder.nodeId))
                     {
-                        inactiveNestedFolders.Add(folder.PathId);
+                        inactiveNestedFolders.Add(folder.normalizedPath);
                     }
-                    var childNodes = folder.ChildNodes;
+                    var childNodes = folder.children;
                     for (var num = 0; num < childNodes.Length; num++)
                     {
                         collectInfoAboutOpenedNodesRecursively(openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders, childNodes[num], false);
@@ -414,7 +414,7 @@ namespace Da
                 if (node is OpenedXerFile)
                 {
                     var openedXerFile = ((OpenedXerFile)node);
-                    var snapshots = openedXerFile.ChildNodes;
+                    var snapshots = openedXerFile.snapshots;
                     if (snapshots == null)
                     {
                         throw new ArgumentNullException("array");
@@ -424,22 +424,22 @@ namespace Da
                     {
                         var snapshot = snapshots[num];
                         // A snapshot is active unless its handle is in the model's inactive set.
-                        var isActive = !openProjectModel.inactiveProjectVersionIds.Contains(snapshot.ProjectVersionHandle);
+                        var isActive = !openProjectModel.inactiveNodes.Contains(snapshot.nodeId);
                         arr[num] = new SerializedSnapshot(
-                            snapshot.ProjectInfo.XerFilePath,
-                            snapshot.ProjectInfo.EncodingCodePage,
-                            new DateTime?(snapshot.ProjectInfo.XerFileLastWriteTimeUtc),
+                            snapshot.projectInfo.ProjectId,
+                            snapshot.projectInfo.ProjectName,
+                            new DateTime?(snapshot.projectInfo.DataDate),
                             new bool?(isActive),
-                            ValueOptionUtils.ToNullable(snapshot.Start),
-                            ValueOptionUtils.ToNullable(snapshot.StoredDateTime));
+                            ValueOptionUtils.ToNullable(snapshot.lastSuccessfulLoadTime),
+                            ValueOptionUtils.ToNullable(snapshot.rdaConversionTime));
                     }
                     if (isRoot)
                     {
-                        rootXerFiles.Add((openedXerFile.XerFilePath, arr));
+                        rootXerFiles.Add((openedXerFile.path, arr));
                         return;
                     }
-                    var isFileActive = !openProjectModel.inactiveProjectVersionIds.Contains(openedXerFile.XerFilePathVersionId);
-                    nestedXerFiles.Add((openedXerFile.XerFilePath, new bool?(isFileActive), arr));
+                    var isFileActive = !openProjectModel.inactiveNodes.Contains(openedXerFile.nodeId);
+                    nestedXerFiles.Add((openedXerFile.path, new bool?(isFileActive), arr));
                     return;
                 }
                 throw new Exception("impossible");

@@ -7,11 +7,11 @@ namespace Da;
 public static partial class DatasetManagement {
     public static void saveDatasetIfNeeded(Model newModel) {
         // With no dataset open, duo is None, which is null here, so nothing is saved.
-        if (newModel.duo is not FSharpOption<int> duo) return;
+        if (newModel.selectedStoredDatasetIdx is not FSharpOption<int> duo) return;
         var id = duo.Value;
-        var dataset = newModel.dun[id];
+        var dataset = newModel.storedDatasets[id];
         saveDatasetDebouncer.TryExecute(async ct => {
-          await saveDataset(newModel, dataset);
+          await Persistence.saveDataset(dataset, newModel);
           return null;
         }, dataset.dtp);
     }

@@ -20,8 +20,8 @@ namespace Da
     NodeStats obj,
     Microsoft.FSharp.Core.Unit unitVar) {
             int a;
-            var arg0 = @this.dtk;
-            var arg1 = obj.dtk;
+            var arg0 = @this.numActiveNodesWithStorageErrors;
+            var arg1 = obj.numActiveNodesWithStorageErrors;
             a = ((arg0 > arg1) ? 1 : 0) - ((arg0 < arg1) ? 1 : 0);
             int b;
             if (a < 0)
@@ -36,8 +36,8 @@ namespace Da
                 }
                 else
                 {
-                    var arg0_1 = @this.dtl;
-                    var arg1_1 = obj.dtl;
+                    var arg0_1 = @this.numActiveSnapshotsWithDataErrors;
+                    var arg1_1 = obj.numActiveSnapshotsWithDataErrors;
                     b = ((arg0_1 > arg1_1) ? 1 : 0) - ((arg0_1 < arg1_1) ? 1 : 0);
                     if (b < 0)
                     {
@@ -51,7 +51,7 @@ namespace Da
                         }
                         else
                         {
-                            int a_1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, @this.dtm, obj.dtm);
+                            int a_1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, @this.snapshotsWithDuplicateDataDates, obj.snapshotsWithDuplicateDataDates);
                             if (a_1 < 0)
                             {
                                 return a_1;
@@ -64,7 +64,7 @@ namespace Da
                                 }
                                 else
                                 {
-                                    int a_2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, @this.dtn, obj.dtn);
+                                    int a_2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, @this.removableNodes, obj.removableNodes);
                                     if (a_2 < 0)
                                     {
                                         return a_2;
@@ -77,7 +77,7 @@ namespace Da
                                         }
                                         else
                                         {
-                                            return string.CompareOrdinal(@this.dto, obj.dto);
+                                            return string.CompareOrdinal(@this.nameSuggestion, obj.nameSuggestion);
                                         }
                                     }
                                 }
@@ -93,31 +93,31 @@ namespace Da
         /// rather than the generic comparer.
         /// </summary>
         internal static int dqk(System.Collections.IComparer comp, NodeStats @this, NodeStats objTemp, global::Microsoft.FSharp.Core.Unit unitVar) {
-            int a = ((@this.dtk > objTemp.dtk) ? 1 : 0) - ((@this.dtk < objTemp.dtk) ? 1 : 0);
+            int a = ((@this.numActiveNodesWithStorageErrors > objTemp.numActiveNodesWithStorageErrors) ? 1 : 0) - ((@this.numActiveNodesWithStorageErrors < objTemp.numActiveNodesWithStorageErrors) ? 1 : 0);
             if (a != 0)
             {
                 return a;
             }
 
-            int b = ((@this.dtl > objTemp.dtl) ? 1 : 0) - ((@this.dtl < objTemp.dtl) ? 1 : 0);
+            int b = ((@this.numActiveSnapshotsWithDataErrors > objTemp.numActiveSnapshotsWithDataErrors) ? 1 : 0) - ((@this.numActiveSnapshotsWithDataErrors < objTemp.numActiveSnapshotsWithDataErrors) ? 1 : 0);
             if (b != 0)
             {
                 return b;
             }
 
-            int c = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(comp, @this.dtm, objTemp.dtm);
+            int c = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(comp, @this.snapshotsWithDuplicateDataDates, objTemp.snapshotsWithDuplicateDataDates);
             if (c != 0)
             {
                 return c;
             }
 
-            int d = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(comp, @this.dtn, objTemp.dtn);
+            int d = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<global::Microsoft.FSharp.Collections.FSharpSet<int>>(comp, @this.removableNodes, objTemp.removableNodes);
             if (d != 0)
             {
                 return d;
             }
 
-            return string.CompareOrdinal(@this.dto, objTemp.dto);
+            return string.CompareOrdinal(@this.nameSuggestion, objTemp.nameSuggestion);
         }
 
         /// <summary>
@@ -330,7 +330,7 @@ namespace Da
         /// </summary>
         internal static bool dqs(OpenProjectModel @this, OpenProjectModel obj, System.Collections.IEqualityComparer comp, Unit unitVar)
         {
-            return @this.dus.Equals(obj.dus, comp) && @this.dut.Equals(obj.dut, comp) && @this.duu.Equals(obj.duu, comp) && @this.duv == obj.duv && @this.duw.Equals(obj.duw, comp) && @this.dux == obj.dux && @this.duy == obj.duy && @this.duz == obj.duz;
+            return @this.unalignedActivitiesItems.Equals(obj.unalignedActivitiesItems, comp) && @this.rdaConversionItems.Equals(obj.rdaConversionItems, comp) && @this.exportXerCatalogVM.Equals(obj.exportXerCatalogVM, comp) && @this.xerCatalogEncodingIdx == obj.xerCatalogEncodingIdx && @this.scheduleMergeVM.Equals(obj.scheduleMergeVM, comp) && @this.scheduleMergeEncodingIdx == obj.scheduleMergeEncodingIdx && @this.encodingIdx == obj.encodingIdx && @this.defaultEncodingIdx == obj.defaultEncodingIdx;
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace Da
     FSharpRef<int> numActiveSnapshotsWithDataErrors,
     bool isRoot,
     IOpenedDatasetNode node) {
-            Microsoft.FSharp.Core.FSharpFunc<bool, Microsoft.FSharp.Core.FSharpFunc<IOpenedDatasetNode, bool>> next = new ake<TStorageError, TDataError>(inactiveIds, storageErrors, dataErrors, activeIdsByDataDate, snapshotNames, removableNodes, numActiveSnapshots, numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors);
+            Microsoft.FSharp.Core.FSharpFunc<bool, Microsoft.FSharp.Core.FSharpFunc<IOpenedDatasetNode, bool>> next = FuncConvert.FromFunc<bool, IOpenedDatasetNode, bool>((isRootNode, child) => dqv(inactiveIds, storageErrors, dataErrors, activeIdsByDataDate, snapshotNames, removableNodes, numActiveSnapshots, numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors, isRootNode, child));
 
             bool removable;
 
@@ -396,13 +396,13 @@ namespace Da
             {
                 var folder = (Da.DatasetManagement.OpenedFolder)node;
 
-                if (inactiveIds.Contains(folder.dtf))
+                if (inactiveIds.Contains(folder.nodeId))
                 {
                     // An inactive node is removable only at the root.
                     removable = isRoot;
                 }
                 else
-                if (storageErrors.ContainsKey(folder.dtf))
+                if (storageErrors.ContainsKey(folder.nodeId))
                 {
                     // A storage error on the folder itself makes it removable without visiting its
                     // children.
@@ -418,14 +418,14 @@ namespace Da
                     // end, child ids enter removableNodes ahead of their folder's id.
                     var numActiveDescendants =
                         Microsoft.FSharp.Collections.SeqModule.Length(
-                            Microsoft.FSharp.Collections.SeqModule.Filter(akf.dvf,
-                                Microsoft.FSharp.Collections.SeqModule.Map(next.Invoke(false), folder.dti)));
+                            Microsoft.FSharp.Collections.SeqModule.Filter(FuncConvert.FromFunc<bool, bool>(isRemovable => isRemovable),
+                                Microsoft.FSharp.Collections.SeqModule.Map(next.Invoke(false), folder.children)));
 
 
                     // The folder is removable when it is a root, has no children, or has two or
                     // more children that all pass akf.dvf. Example: a non-root folder with 3
                     // children, all passing, is removable. With a single passing child it is not.
-                    removable = !isRoot && folder.dti.Length != 0 && (folder.dti.Length <= 1 || numActiveDescendants != folder.dti.Length) ? false : true;
+                    removable = !isRoot && folder.children.Length != 0 && (folder.children.Length <= 1 || numActiveDescendants != folder.children.Length) ? false : true;
                 }
             }
             else
@@ -433,12 +433,12 @@ namespace Da
             {
                 var xerFile = (Da.DatasetManagement.OpenedXerFile)node;
 
-                if (inactiveIds.Contains(xerFile.dtb))
+                if (inactiveIds.Contains(xerFile.nodeId))
                 {
                     removable = isRoot;
                 }
                 else
-                if (storageErrors.ContainsKey(xerFile.dtb))
+                if (storageErrors.ContainsKey(xerFile.nodeId))
                 {
                     numActiveNodesWithStorageErrors.contents++;
 
@@ -448,28 +448,28 @@ namespace Da
                 {
                     // Only active snapshots are counted. A snapshot with both a storage and a data
                     // error counts only under storage errors.
-                    foreach (var snapshot in xerFile.dte)
+                    foreach (var snapshot in xerFile.snapshots)
                     {
-                        if (inactiveIds.Contains(snapshot.dsx))
+                        if (inactiveIds.Contains(snapshot.nodeId))
                         {
                         }
                         else
                         {
-                            snapshotNames.Add(snapshot.dsy.grs);
+                            snapshotNames.Add(snapshot.projectInfo.grs);
 
                             // Several snapshots may share a data date; the multi-value dictionary
                             // keeps every id under that date.
-                            activeIdsByDataDate.Add(snapshot.dsy.gru, snapshot.dsx);
+                            activeIdsByDataDate.Add(snapshot.projectInfo.gru, snapshot.nodeId);
 
                             numActiveSnapshots.contents++;
 
-                            if (storageErrors.ContainsKey(snapshot.dsx))
+                            if (storageErrors.ContainsKey(snapshot.nodeId))
                             {
-                                removableNodes.Add(snapshot.dsx);
+                                removableNodes.Add(snapshot.nodeId);
 
                                 numActiveNodesWithStorageErrors.contents++;
                             }
-                            else if (dataErrors.ContainsKey(snapshot.dsx))
+                            else if (dataErrors.ContainsKey(snapshot.nodeId))
                             {
                                 numActiveSnapshotsWithDataErrors.contents++;
                             }
@@ -559,7 +559,7 @@ namespace Da
 
                         mergeBuffer.Add(existingSnapshot);
 
-                        storageErrorsToAdd.Add(Tuple.Create(existingSnapshot.dsx, snapshotNotFoundMsgs));
+                        storageErrorsToAdd.Add(Tuple.Create(existingSnapshot.nodeId, snapshotNotFoundMsgs));
                     }
 
                     i = existing.Length;
@@ -569,13 +569,13 @@ namespace Da
                     var existingSnapshot = existing[i];
                     var newSnapshot = fresh[j];
 
-                    int c = compareProjectInfos(existingSnapshot.dsy, newSnapshot);
+                    int c = compareProjectInfos(existingSnapshot.projectInfo, newSnapshot);
 
                     if (c < 0)
                     {
                         mergeBuffer.Add(existingSnapshot);
 
-                        storageErrorsToAdd.Add(Tuple.Create(existingSnapshot.dsx, snapshotNotFoundMsgs));
+                        storageErrorsToAdd.Add(Tuple.Create(existingSnapshot.nodeId, snapshotNotFoundMsgs));
 
                         i = i + 1;
                     }
@@ -584,17 +584,17 @@ namespace Da
                         // A match keeps the old id and the dsz and dta values, but takes the
                         // freshly read project info.
                         mergeBuffer.Add(new OpenedSnapshot(
-                            existingSnapshot.dsx,
+                            existingSnapshot.nodeId,
                             newSnapshot,
-                            existingSnapshot.dsz,
-                            existingSnapshot.dta));
+                            existingSnapshot.lastSuccessfulLoadTime,
+                            existingSnapshot.rdaConversionTime));
 
                         // Only ids that actually hold an error in duf or dug are queued for
                         // clearing.
-                        if (projectModel.duf.ContainsKey(existingSnapshot.dsx) ||
-                            projectModel.dug.ContainsKey(existingSnapshot.dsx))
+                        if (projectModel.storageErrors.ContainsKey(existingSnapshot.nodeId) ||
+                            projectModel.dataErrors.ContainsKey(existingSnapshot.nodeId))
                         {
-                            errorsToRemove.Add(existingSnapshot.dsx);
+                            errorsToRemove.Add(existingSnapshot.nodeId);
                         }
                         else
                         { }
@@ -698,16 +698,16 @@ namespace Da
 
             Tuple<string, string> tuple = Tuple.Create(errorTitle, errorMessage);
 
-            storageErrorsToAdd.Add(Tuple.Create(xerFile.dtb, tuple));
+            storageErrorsToAdd.Add(Tuple.Create(xerFile.nodeId, tuple));
 
-            foreach (var snapshot in xerFile.dte)
+            foreach (var snapshot in xerFile.snapshots)
             {
-                snapshotsToRemove.Add(snapshot.dsx);
+                snapshotsToRemove.Add(snapshot.nodeId);
             }
 
             // A file that already has no snapshots is returned as the same reference, so it does
             // not count as changed.
-            return xerFile.dte.Length != 0 ? new DatasetManagement.OpenedXerFile(xerFile.dtb, xerFile.dtc, xerFile.dtd, Array.Empty<DatasetManagement.OpenedSnapshot>()) : node;
+            return xerFile.snapshots.Length != 0 ? new DatasetManagement.OpenedXerFile(xerFile.nodeId, xerFile.path, xerFile.displayPath, Array.Empty<DatasetManagement.OpenedSnapshot>()) : node;
         }
 
         /// <summary>
@@ -728,7 +728,7 @@ namespace Da
             var xerFile = (Da.DatasetManagement.OpenedXerFile)node;
 
             var matchValue = UtilFs.General.__neced109b72586d28fcac4bd5<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>>(parseResults,
-              xerFile.dtb);
+              xerFile.nodeId);
 
             if (matchValue.IsNone)
             {
@@ -761,22 +761,22 @@ namespace Da
 
                     Tuple<string, string> errorTuple = Tuple.Create(errorTitle, errorMessage);
 
-                    storageErrorsToAdd.Add(Tuple.Create(xerFile.dtb, errorTuple));
+                    storageErrorsToAdd.Add(Tuple.Create(xerFile.nodeId, errorTuple));
 
-                    foreach (var snapshot in xerFile.dte)
+                    foreach (var snapshot in xerFile.snapshots)
                     {
-                        snapshotsToRemove.Add(snapshot.dsx);
+                        snapshotsToRemove.Add(snapshot.nodeId);
                     }
 
                     // A file that already has no snapshots is returned as the same reference, so
                     // it does not count as changed.
-                    return xerFile.dte.Length != 0 ? new DatasetManagement.OpenedXerFile(xerFile.dtb, xerFile.dtc, xerFile.dtd, Array.Empty<DatasetManagement.OpenedSnapshot>()) : node;
+                    return xerFile.snapshots.Length != 0 ? new DatasetManagement.OpenedXerFile(xerFile.nodeId, xerFile.path, xerFile.displayPath, Array.Empty<DatasetManagement.OpenedSnapshot>()) : node;
                 }
                 else
                 {
                     var fileProjects = matchValue.Value.ResultValue;
 
-                    var projectInfosMissingDataDates = UtilFs.Collections.Array.choosev<Drarotro.ProjectInfo, Drarotro.ProjectInfo>(akq.dvk, fileProjects.normalProjects);
+                    var projectInfosMissingDataDates = UtilFs.Collections.Array.choosev<Drarotro.ProjectInfo, Drarotro.ProjectInfo>(FuncConvert.FromFunc<Drarotro.ProjectInfo, FSharpValueOption<Drarotro.ProjectInfo>>(p => p.DataDate.IsNone ? FSharpValueOption<Drarotro.ProjectInfo>.NewValueSome(p) : FSharpValueOption<Drarotro.ProjectInfo>.ValueNone), fileProjects.normalProjects);
 
                     // One project without a data date fails the whole file, and none of its
                     // snapshots are merged.
@@ -790,27 +790,27 @@ namespace Da
 
                         Types.ProjectInfoSDA[] array = Array.ConvertAll(
                             projectInfos,
-                            p => Helpers.convertToProjectInfoSDA(fileProjects, p));
+                            p => withFileEncoding(Types.encodings[projectModel.encodingIdx].encoding, Helpers.convertToProjectInfoSDA(fileProjects, p)));
 
-                        if (projectModel.duf.ContainsKey(xerFile.dtb) ||
-                            projectModel.dug.ContainsKey(xerFile.dtb))
+                        if (projectModel.storageErrors.ContainsKey(xerFile.nodeId) ||
+                            projectModel.dataErrors.ContainsKey(xerFile.nodeId))
                         {
                             // The file's own error is queued before dqw queues its snapshots'
                             // errors.
-                            errorsToRemove.Add(xerFile.dtb);
+                            errorsToRemove.Add(xerFile.nodeId);
                         }
                         else
                         { }
 
                         // dqw requires fresh to be sorted. This sort must order project infos the
                         // same way compareProjectInfos does, or matches are missed.
-                        Microsoft.FSharp.Collections.ArrayModule.SortInPlaceWith<Types.ProjectInfoSDA>(akr.dvl, array);
+                        Microsoft.FSharp.Collections.ArrayModule.SortInPlaceWith<Types.ProjectInfoSDA>(FuncConvert.FromFunc<Types.ProjectInfoSDA, Types.ProjectInfoSDA, int>(compareProjectInfos), array);
 
                         return new DatasetManagement.OpenedXerFile(
-                            xerFile.dtb,
-                            xerFile.dtc,
-                            xerFile.dtd,
-                            dqw(projectModel, errorsToRemove, storageErrorsToAdd, mergeBuffer, nextNodeId, xerFile.dte, array));
+                            xerFile.nodeId,
+                            xerFile.path,
+                            xerFile.displayPath,
+                            dqw(projectModel, errorsToRemove, storageErrorsToAdd, mergeBuffer, nextNodeId, xerFile.snapshots, array));
                     }
                 }
             }
@@ -838,9 +838,9 @@ namespace Da
                 bool flag = false;
 
                 // Every child pushes exactly one node, and nested calls pop everything they push
-                // before returning. So after the loop, the top folder.dti.Length entries are this
+                // before returning. So after the loop, the top folder.children.Length entries are this
                 // folder's new children, in order.
-                foreach (var n in folder.dti)
+                foreach (var n in folder.children)
                 {
                     var newN = drb(projectModel, parseResults, snapshotsToRemove, errorsToRemove, storageErrorsToAdd, mergeBuffer, tempNodeStack, nextNodeId, n);
 
@@ -853,12 +853,12 @@ namespace Da
 
                 if (flag)
                 {
-                    return new DatasetManagement.OpenedFolder(folder.dtf, folder.dtg, folder.dth, dqx(tempNodeStack, folder.dti.Length));
+                    return new DatasetManagement.OpenedFolder(folder.nodeId, folder.normalizedPath, folder.displayPath, dqx(tempNodeStack, folder.children.Length));
                 }
 
                 // The children are still popped so the shared stack stays balanced for the parent
                 // level.
-                dqy(tempNodeStack, folder.dti.Length);
+                dqy(tempNodeStack, folder.children.Length);
                 return node;
             }
             else

@@ -7,7 +7,7 @@ using Da.Shared;
 using Elmish;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using ScheduleCaching;
+using static Da.ScheduleCaching;
 
 using DatasetCmd = Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpFunc<Da.DatasetManagement.Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>;
 
@@ -46,12 +46,12 @@ public static partial class DatasetManagement
         {
             var start = sepIndices[startSepNum] + 1;
             var folderName = path.AsSpan().Slice(start, sepIndices[startSepNum + 1] - start);
-            var existingIndex = tryFindIndexOfFolderWithDisplayPath(folderName, folder.Children);
+            var existingIndex = tryFindIndexOfFolderWithDisplayPath(folderName, folder.children);
 
             if (existingIndex is not null)
             {
                 var index = existingIndex.Value;
-                var subfolder = (OpenedFolder)folder.Children[index];
+                var subfolder = (OpenedFolder)folder.children[index];
                 var updatedSubfolder = addXerFileToFolder(
                     nextNodeId, fileNodeId, subfolder, path, sepIndices, startSepNum + 1);
 
@@ -64,9 +64,9 @@ public static partial class DatasetManagement
 
                 // The children array is copied rather than mutated, so models that still hold the
                 // old folder keep seeing the old tree.
-                var children = ArrayModule.Copy(folder.Children);
+                var children = ArrayModule.Copy(folder.children);
                 children[index] = updatedSubfolder;
-                return new OpenedFolder(folder.NodeId, folder.Path, folder.DisplayPath, children);
+                return new OpenedFolder(folder.nodeId, folder.normalizedPath, folder.displayPath, children);
             }
 
             // No folder for the next segment exists yet, so the file node is created first and
@@ -75,41 +75,40 @@ public static partial class DatasetManagement
                 nextNodeId, path, path.Substring(sepIndices[sepIndices.Count - 1] + 1));
             // fileNodeId is an out-channel. It reports the id of the file node, whether that node
             // is new or already present, so the caller can select it.
-            fileNodeId.Value = newXerFile.NodeId;
+            fileNodeId.Value = newXerFile.nodeId;
             var wrapped = wrapInFolders(nextNodeId, path, sepIndices, startSepNum, newXerFile);
 
             return new OpenedFolder(
-                folder.NodeId, folder.Path, folder.DisplayPath,
-                insertIntoOrderedArray(compareNodes, wrapped, folder.Children));
+                folder.nodeId, folder.normalizedPath, folder.displayPath,
+                insertIntoOrderedArray(compareOpenedDatasetNodes, wrapped, folder.children));
         }
 
         var fileName = path.AsSpan().Slice(sepIndices[startSepNum] + 1);
-        var existingXerFile = tryPickXerFileWithDisplayPath(fileName, folder.Children);
+        var existingXerFile = tryPickXerFileWithDisplayPath(fileName, folder.children);
 
         // Adding a file that is already present changes nothing and hands back its existing id. No
         // duplicate node is created and no id is consumed.
         if (existingXerFile is not null)
         {
-            fileNodeId.Value = existingXerFile.Value.NodeId;
+            fileNodeId.Value = existingXerFile.nodeId;
             return folder;
         }
 
         // createXerFileNode is given nextNodeId, so each new node takes the next id from the
         // shared counter.
         var xerFile = createXerFileNode(nextNodeId, path, fileName.ToString());
-        fileNodeId.Value = xerFile.NodeId;
+        fileNodeId.Value = xerFile.nodeId;
 
-        // insertIntoOrderedArray with compareNodes keeps the children in display order. A plain
+        // insertIntoOrderedArray with compareOpenedDatasetNodes keeps the children in display order. A plain
         // append would break that ordering.
         return new OpenedFolder(
-            folder.NodeId, folder.Path, folder.DisplayPath,
-            insertIntoOrderedArray<IOpenedDatasetNode>(compareNodes, xerFile, folder.Children));
+            folder.nodeId, folder.normalizedPath, folder.displayPath,
+            insertIntoOrderedArray<IOpenedDatasetNode>(compareOpenedDatasetNodes, xerFile, folder.children));
     }
 
     internal static FSharpFunc<IOpenedDatasetNode[], Tuple<int, IOpenedDatasetNode[]>> addXerFileToNodes(
         List<int> sepIndicesBuffer, FSharpRef<int> nextNodeId, string path) =>
-        FSharpFunc<IOpenedDatasetNode[], Tuple<int, IOpenedDatasetNode[]>>.FromConverter(
-            nodes => addXerFile(sepIndicesBuffer, nextNodeId, path, nodes));
+        new AddXerFileToRootNodes(sepIndicesBuffer, nextNodeId, path);
 
     internal static OpenedFolder addFolderToFolder(
         FSharpRef<int> nextNodeId, FSharpRef<int> folderNodeId, OpenedFolder folder,
@@ -119,12 +118,12 @@ public static partial class DatasetManagement
         {
             var start = sepIndices[startSepNum] + 1;
             var folderName = normalizedPath.AsSpan().Slice(start, sepIndices[startSepNum + 1] - start);
-            var existingIndex = tryFindIndexOfFolderWithDisplayPath(folderName, folder.Children);
+            var existingIndex = tryFindIndexOfFolderWithDisplayPath(folderName, folder.children);
 
             if (existingIndex is not null)
             {
                 var index = existingIndex.Value;
-                var subfolder = (OpenedFolder)folder.Children[index];
+                var subfolder = (OpenedFolder)folder.children[index];
                 var updatedSubfolder = addFolderToFolder(
                     nextNodeId, folderNodeId, subfolder, normalizedPath, sepIndices, startSepNum + 1);
 
@@ -132,9 +131,9 @@ public static partial class DatasetManagement
                         UtilFs.General.isSameObject<OpenedFolder>(), subfolder, updatedSubfolder))
                     return folder;
 
-                var children = ArrayModule.Copy(folder.Children);
+                var children = ArrayModule.Copy(folder.children);
                 children[index] = updatedSubfolder;
-                return new OpenedFolder(folder.NodeId, folder.Path, folder.DisplayPath, children);
+                return new OpenedFolder(folder.nodeId, folder.normalizedPath, folder.displayPath, children);
             }
 
             // The new folder's display name runs from just after the last separator to the end of
@@ -148,12 +147,12 @@ public static partial class DatasetManagement
                 newNodeId, normalizedPath,
                 normalizedPath.Substring(lastSepIdx + 1, normalizedPath.Length - lastSepIdx - 1),
                 Array.Empty<IOpenedDatasetNode>());
-            folderNodeId.Value = newFolder.NodeId;
+            folderNodeId.Value = newFolder.nodeId;
             var wrapped = wrapInFolders(nextNodeId, normalizedPath, sepIndices, startSepNum, newFolder);
 
             return new OpenedFolder(
-                folder.NodeId, folder.Path, folder.DisplayPath,
-                insertIntoOrderedArray(compareNodes, wrapped, folder.Children));
+                folder.nodeId, folder.normalizedPath, folder.displayPath,
+                insertIntoOrderedArray(compareOpenedDatasetNodes, wrapped, folder.children));
         }
 
         var nameStart = sepIndices[startSepNum] + 1;
@@ -163,26 +162,25 @@ public static partial class DatasetManagement
 
         // Here folderNodeId receives the id of the containing folder, not the matching child,
         // unlike the file branch, which reports the existing file's own id.
-        if (tryPickFolderWithDisplayPath(name, folder.Children) is not null)
+        if (tryPickFolderWithDisplayPath(name, folder.children) is not null)
         {
-            folderNodeId.Value = folder.NodeId;
+            folderNodeId.Value = folder.nodeId;
             return folder;
         }
 
         var nodeId = nextNodeId.Value;
         nextNodeId.Value = nextNodeId.Value + 1;
         var addedFolder = new OpenedFolder(nodeId, normalizedPath, name.ToString(), Array.Empty<IOpenedDatasetNode>());
-        folderNodeId.Value = addedFolder.NodeId;
+        folderNodeId.Value = addedFolder.nodeId;
 
         return new OpenedFolder(
-            folder.NodeId, folder.Path, folder.DisplayPath,
-            insertIntoOrderedArray<IOpenedDatasetNode>(compareNodes, addedFolder, folder.Children));
+            folder.nodeId, folder.normalizedPath, folder.displayPath,
+            insertIntoOrderedArray<IOpenedDatasetNode>(compareOpenedDatasetNodes, addedFolder, folder.children));
     }
 
     internal static FSharpFunc<IOpenedDatasetNode[], Tuple<int, IOpenedDatasetNode[]>> addFolderToNodes(
         HashSet<int> movedNodeIds, List<int> sepIndicesBuffer, FSharpRef<int> nextNodeId, string path) =>
-        FSharpFunc<IOpenedDatasetNode[], Tuple<int, IOpenedDatasetNode[]>>.FromConverter(
-            nodes => addFolder(movedNodeIds, sepIndicesBuffer, nextNodeId, path, nodes));
+        new AddFolderToRootNodes(movedNodeIds, sepIndicesBuffer, nextNodeId, path);
 
     internal static Task<string[]> getFilesAsync(string path) =>
         Task.Run(() => getFiles(path));
@@ -196,14 +194,14 @@ public static partial class DatasetManagement
         switch (node)
         {
             case OpenedFolder folder:
-                removedIds.Add(folder.NodeId);
-                foreach (var child in folder.Children)
+                removedIds.Add(folder.nodeId);
+                foreach (var child in folder.children)
                     collectNodeIds(removedIds, child);
                 return;
             case OpenedXerFile xerFile:
-                removedIds.Add(xerFile.NodeId);
-                foreach (var snapshot in xerFile.Snapshots)
-                    removedIds.Add(snapshot.NodeId);
+                removedIds.Add(xerFile.nodeId);
+                foreach (var snapshot in xerFile.snapshots)
+                    removedIds.Add(snapshot.nodeId);
                 return;
             default:
                 // The tree holds only folders and schedule files. Any other node type is treated
@@ -217,12 +215,12 @@ public static partial class DatasetManagement
         switch (node)
         {
             case OpenedFolder folder:
-                foreach (var child in folder.Children)
+                foreach (var child in folder.children)
                     collectSnapshotNodeIds(snapshots, child);
                 return;
             case OpenedXerFile xerFile:
-                foreach (var snapshot in xerFile.Snapshots)
-                    snapshots.Add(snapshot.NodeId);
+                foreach (var snapshot in xerFile.snapshots)
+                    snapshots.Add(snapshot.nodeId);
                 return;
             default:
                 throw new Exception("impossible");
@@ -234,11 +232,11 @@ public static partial class DatasetManagement
         switch (node)
         {
             case OpenedFolder folder:
-                foreach (var child in folder.Children)
+                foreach (var child in folder.children)
                     collectXersToRefresh(xersToRefresh, child);
                 return;
             case OpenedXerFile xerFile:
-                xersToRefresh.Add(new Tuple<int, string>(xerFile.NodeId, xerFile.Path));
+                xersToRefresh.Add(new Tuple<int, string>(xerFile.nodeId, xerFile.path));
                 return;
             default:
                 throw new Exception("impossible");
@@ -255,20 +253,20 @@ public static partial class DatasetManagement
         switch (node)
         {
             case OpenedFolder folder:
-                if (projectModel.ExcludedNodeIds.Contains(folder.NodeId))
+                if (projectModel.inactiveNodes.Contains(folder.nodeId))
                     return;
-                foreach (var child in folder.Children)
+                foreach (var child in folder.children)
                     collectSnapshotsToLoad(projectModel, output, child);
                 return;
             case OpenedXerFile xerFile:
-                if (projectModel.ExcludedNodeIds.Contains(xerFile.NodeId))
+                if (projectModel.inactiveNodes.Contains(xerFile.nodeId))
                     return;
-                foreach (var snapshot in xerFile.Snapshots)
+                foreach (var snapshot in xerFile.snapshots)
                 {
-                    if (projectModel.ExcludedNodeIds.Contains(snapshot.NodeId))
+                    if (projectModel.inactiveNodes.Contains(snapshot.nodeId))
                         continue;
                     output.Add(new SnapshotToLoad(
-                        xerFile.NodeId, snapshot.NodeId, snapshot.Key, snapshot.RdaConversionTime.IsSome));
+                        xerFile.nodeId, snapshot.nodeId, snapshot.projectInfo, snapshot.rdaConversionTime.IsSome));
                 }
                 return;
             default:
@@ -282,15 +280,15 @@ public static partial class DatasetManagement
         switch (node)
         {
             case OpenedFolder folder:
-                if (projectModel.ExcludedNodeIds.Contains(folder.NodeId))
+                if (projectModel.inactiveNodes.Contains(folder.nodeId))
                     return;
-                foreach (var child in folder.Children)
+                foreach (var child in folder.children)
                     collectXerPathsToLoad(projectModel, output, child);
                 return;
             case OpenedXerFile xerFile:
-                if (projectModel.ExcludedNodeIds.Contains(xerFile.NodeId))
+                if (projectModel.inactiveNodes.Contains(xerFile.nodeId))
                     return;
-                output.Add(xerFile.Path);
+                output.Add(xerFile.path);
                 return;
             default:
                 throw new Exception("impossible");
@@ -304,20 +302,20 @@ public static partial class DatasetManagement
         {
             case OpenedFolder folder:
                 return new OpenedFolder(
-                    folder.NodeId, folder.Path, folder.DisplayPath,
-                    Array.ConvertAll(folder.Children,
+                    folder.nodeId, folder.normalizedPath, folder.displayPath,
+                    Array.ConvertAll(folder.children,
                         child => withRdaConversionTime(snapshotNodeIds, rdaConversionTime, child)));
             case OpenedXerFile xerFile:
                 // A file with none of the targeted snapshots is returned unchanged, which keeps
                 // its identity. Folders, however, are always rebuilt.
-                if (!xerFile.Snapshots.Any(snapshot => snapshotNodeIds.Contains(snapshot.NodeId)))
+                if (!xerFile.snapshots.Any(snapshot => snapshotNodeIds.Contains(snapshot.nodeId)))
                     return xerFile;
                 return new OpenedXerFile(
-                    xerFile.NodeId, xerFile.Path, xerFile.DisplayPath,
-                    Array.ConvertAll(xerFile.Snapshots,
-                        snapshot => snapshotNodeIds.Contains(snapshot.NodeId)
+                    xerFile.nodeId, xerFile.path, xerFile.displayPath,
+                    Array.ConvertAll(xerFile.snapshots,
+                        snapshot => snapshotNodeIds.Contains(snapshot.nodeId)
                             ? new OpenedSnapshot(
-                                snapshot.NodeId, snapshot.Key, snapshot.LastSuccessfulLoadTime, rdaConversionTime)
+                                snapshot.nodeId, snapshot.projectInfo, snapshot.lastSuccessfulLoadTime, rdaConversionTime)
                             : snapshot));
             default:
                 throw new Exception("impossible");
@@ -335,18 +333,18 @@ public static partial class DatasetManagement
         {
             case OpenedFolder folder:
                 return new OpenedFolder(
-                    folder.NodeId, folder.Path, folder.DisplayPath,
-                    Array.ConvertAll(folder.Children,
+                    folder.nodeId, folder.normalizedPath, folder.displayPath,
+                    Array.ConvertAll(folder.children,
                         child => withLastSuccessfulLoadTime(snapshotNodeIds, lastSuccessfulLoadTime, child)));
             case OpenedXerFile xerFile:
-                if (!xerFile.Snapshots.Any(snapshot => snapshotNodeIds.Contains(snapshot.NodeId)))
+                if (!xerFile.snapshots.Any(snapshot => snapshotNodeIds.Contains(snapshot.nodeId)))
                     return xerFile;
                 return new OpenedXerFile(
-                    xerFile.NodeId, xerFile.Path, xerFile.DisplayPath,
-                    Array.ConvertAll(xerFile.Snapshots,
-                        snapshot => snapshotNodeIds.Contains(snapshot.NodeId)
+                    xerFile.nodeId, xerFile.path, xerFile.displayPath,
+                    Array.ConvertAll(xerFile.snapshots,
+                        snapshot => snapshotNodeIds.Contains(snapshot.nodeId)
                             ? new OpenedSnapshot(
-                                snapshot.NodeId, snapshot.Key, lastSuccessfulLoadTime, snapshot.RdaConversionTime)
+                                snapshot.nodeId, snapshot.projectInfo, lastSuccessfulLoadTime, snapshot.rdaConversionTime)
                             : snapshot));
             default:
                 throw new Exception("impossible");
@@ -358,15 +356,15 @@ public static partial class DatasetManagement
         switch (node)
         {
             case OpenedFolder folder:
-                foreach (var child in folder.Children)
+                foreach (var child in folder.children)
                     collectNeverLoadedSnapshots(output, child);
                 return;
             case OpenedXerFile xerFile:
-                foreach (var snapshot in xerFile.Snapshots)
+                foreach (var snapshot in xerFile.snapshots)
                 {
                     // A snapshot counts as never loaded only when it has no successful load time.
                     // Failed attempts leave it None.
-                    if (snapshot.LastSuccessfulLoadTime.IsNone)
+                    if (snapshot.lastSuccessfulLoadTime.IsNone)
                         output.Add(snapshot);
                 }
                 return;
@@ -388,46 +386,46 @@ public static partial class DatasetManagement
         var dialogModel = completed.Item.Value;
         // The list box is filled from StoredDatasets on the returned model. The call mutates that
         // model's list rather than building a new one.
-        dialogModel.StoredDatasetsListBox.AddRange(dialogModel.StoredDatasets.Select(toSuperListBoxItem));
+        dialogModel.storedDatasetsListBoxController.AddRange(dialogModel.storedDatasets.Select(toSuperListBoxItem));
 
         // With no LoadDialog set there is nothing to close, so the returned model is accepted as
         // it is.
-        if (dialogModel.LoadDialog is null)
+        if (dialogModel.processingMessage is null)
             return new Tuple<OpenProjectModel, DatasetCmd>(dialogModel, DatasetCmd.Empty);
 
         // Copies the model with the two flags set to false and the dialog cleared. Every other
         // field carries over in constructor order, so field order here must match the constructor.
         var closedDialogModel = new OpenProjectModel(
-            dialogModel.Root,
-            dialogModel.NextNodeId,
-            dialogModel.ExcludedNodeIds,
-            dialogModel.SelectedNodeId,
-            dialogModel.ExpandedNodeIds,
-            dialogModel.LoadedDatasets,
-            dialogModel.Snapshots,
-            dialogModel.DatasetsFolder,
-            dialogModel.IsBusy,
+            dialogModel.database,
+            dialogModel.rootNodes,
+            dialogModel.inactiveNodes,
+            dialogModel.nextNodeId,
+            dialogModel.alignActivities,
+            dialogModel.storageErrors,
+            dialogModel.dataErrors,
+            dialogModel.hasNameBeenEdited,
+            dialogModel.analysisSetName,
             false,
             false,
             null,
-            dialogModel.LastRefreshTime,
-            dialogModel.StoredDatasets,
-            dialogModel.SelectedStoredDataset,
-            dialogModel.StoredDatasetsListBox,
-            dialogModel.Filter,
-            dialogModel.SortOrder,
-            dialogModel.StatusMessage,
-            dialogModel.Errors,
-            dialogModel.Warnings,
-            dialogModel.DatasetsWithSameId,
-            dialogModel.WatchedFolder,
-            dialogModel.LastWatchEvent,
-            dialogModel.PendingRefreshes,
-            dialogModel.Settings);
+            dialogModel.nodeStats,
+            dialogModel.storedDatasets,
+            dialogModel.selectedStoredDatasetIdx,
+            dialogModel.storedDatasetsListBoxController,
+            dialogModel.storedDatasetsSearchProvider,
+            dialogModel.loadedDataset,
+            dialogModel.unalignedActivitiesItems,
+            dialogModel.rdaConversionItems,
+            dialogModel.exportXerCatalogVM,
+            dialogModel.xerCatalogEncodingIdx,
+            dialogModel.scheduleMergeVM,
+            dialogModel.scheduleMergeEncodingIdx,
+            dialogModel.encodingIdx,
+            dialogModel.defaultEncodingIdx);
 
         // A load is queued only when the dialog asked for it. The command runs after this update,
         // once the dialog is already closed in the model.
-        var commands = dialogModel.LoadAfterDialogCloses
+        var commands = dialogModel.isQuickLoadRequested
             ? Cmd.OfFunc.result(Msg.LoadDataset)
             : DatasetCmd.Empty;
 

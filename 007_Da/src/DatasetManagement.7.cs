@@ -33,13 +33,13 @@ namespace Da
                 // A successful load arrives as WorkspaceLoaded, and any exception arrives as
                 // WorkspaceLoadError.
                 FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> command = OfAsync.either<Unit, OpenProjectModel, Msg>(
-                      FuncConvert.FromFunc<Unit, FSharpAsync<OpenProjectModel>>((_) => FSharpAsync.AwaitTask(WorkspaceManagement.dsq(model.dua, paths, null)))
+                      FuncConvert.FromFunc<Unit, FSharpAsync<OpenProjectModel>>((_) => FSharpAsync.AwaitTask(addFilesAndFolders(paths, model)))
                     , null
-                    , FuncConvert.FromFunc<OpenProjectModel, Msg>((loaded) => Msg.NewWorkspaceLoaded(loaded))
-                    , FuncConvert.FromFunc<Exception, Msg>((error) => Msg.NewWorkspaceLoadError(error)));
+                    , FuncConvert.FromFunc<OpenProjectModel, Msg>((loaded) => Msg.NewOperationCompleted(loaded, true))
+                    , FuncConvert.FromFunc<Exception, Msg>((error) => Msg.NewExternal(ExternalMsg.NewErrorOccurred(error))));
                 string message = $"Processing {paths.Length} file(s)/folder(s)...";
                 return new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                      new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, model.duj, model.duk, FSharpOption<string>.Some(message), model.dum, model.dun, model.duo, model.dup, model.duq, model.dur, model.dus, model.dut, model.duu, model.duv, model.duw, model.dux, model.duy, model.duz)
+                      new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, model.isBusy, model.isQuickLoadRequested, FSharpOption<string>.Some(message), model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, model.loadedDataset, model.unalignedActivitiesItems, model.rdaConversionItems, model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, model.defaultEncodingIdx)
                     , command);
             }
             else
@@ -58,13 +58,13 @@ namespace Da
             , Unit unitVar)
         {
             int encodingIndex;
-            FSharpValueOption<XerCatalog.ExportXerCatalogVM> exportCatalog = model.duu;
-            FSharpValueOption<ScheduleMergeVM> scheduleMerge = model.duw;
+            FSharpValueOption<System.ComponentModel.INotifyPropertyChanged> exportCatalog = model.exportXerCatalogVM;
+            FSharpValueOption<System.ComponentModel.INotifyPropertyChanged> scheduleMerge = model.scheduleMergeVM;
             if (exportCatalog.IsNone)
             {
                 // With no export catalog open, the merge dialog's index (dux) is used if it is
                 // open, otherwise duy.
-                encodingIndex = scheduleMerge.IsSome ? model.dux : model.duy;
+                encodingIndex = scheduleMerge.IsSome ? model.scheduleMergeEncodingIdx : model.encodingIdx;
             }
             else if (scheduleMerge.IsSome)
             {
@@ -72,13 +72,13 @@ namespace Da
             }
             else
             {
-                encodingIndex = (model.duv);
+                encodingIndex = (model.xerCatalogEncodingIdx);
             }
             // The encoding's code page is persisted as decimal text, not its index into
             // Types.encodings, so the setting still works if that table is reordered.
-            Database.tryWriteGlobalSetting(model.dua, UserDefaultEncodingCodePageSetting, Types.encodings[encodingIndex].gwt.CodePage.ToString());
+            Database.tryWriteGlobalSetting(model.database, UserDefaultEncodingCodePageSetting, Types.encodings[encodingIndex].gwt.CodePage.ToString());
             return new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                  new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, model.duj, model.duk, model.dul, model.dum, model.dun, model.duo, model.dup, model.duq, model.dur, model.dus, model.dut, model.duu, model.duv, model.duw, model.dux, model.duy, encodingIndex)
+                  new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, model.isBusy, model.isQuickLoadRequested, model.processingMessage, model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, model.loadedDataset, model.unalignedActivitiesItems, model.rdaConversionItems, model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, encodingIndex)
                     , FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
 
@@ -107,9 +107,9 @@ namespace Da
                 {
                     // entry.Key indexes fqu and fqw in parallel, and the values index that
                     // schedule's activities.
-                    Types.ProjectInfoSDA proj = dataset.fqu.rawArrayUnsafe[entry.Key];
+                    Types.ProjectInfoSDA proj = dataset.projectInfos.rawArrayUnsafe[entry.Key];
                     list.Add(new Controls.SuperListBoxItem(list.Count, new Tuple<int, string, string>(unalignedCount, proj.grr, proj.grs), (int?)null, 0, false, false, false, false, false));
-                    Drarotro.Schedule schedule = dataset.fqw.rawArrayUnsafe[entry.Key];
+                    Drarotro.Schedule schedule = dataset.schedules.rawArrayUnsafe[entry.Key];
                     int index = 0;
                     int num = 0;
                     StringBuilder additionalInfoSb = new StringBuilder();
@@ -171,7 +171,7 @@ namespace Da
             // Keeps the dataset in dur so the next step can continue it, puts the list in dus, and
             // clears duj and the status text.
             return new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                  new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, false, model.duk, null, model.dum, model.dun, model.duo, model.dup, model.duq, FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.NewValueSome(new Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>(storedDataset, datasetName, dataset)), FSharpValueOption<Controls.SuperListBoxItem[]>.NewValueSome(list.ToArray()), model.dut, model.duu, model.duv, model.duw, model.dux, model.duy, model.duz)
+                  new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, false, model.isQuickLoadRequested, null, model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.NewValueSome(new Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>(storedDataset, datasetName, dataset)), FSharpValueOption<Controls.SuperListBoxItem[]>.NewValueSome(list.ToArray()), model.rdaConversionItems, model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, model.defaultEncodingIdx)
                 , FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
 
@@ -188,8 +188,8 @@ namespace Da
             Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset> dataset = matchValue.Item;
             ScheduleCaching.LoadedDataset loadedDataset = dataset.Item3;
             return new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                  new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, model.duj, model.duk, model.dul, model.dum, model.dun, model.duo, model.dup, model.duq, model.dur, FSharpValueOption<Controls.SuperListBoxItem[]>.ValueNone, model.dut, model.duu, model.duv, model.duw, model.dux, model.duy, model.duz)
-                , OfFunc.result<Msg>(loadedDataset.fqy.Length > 0
+                  new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, model.isBusy, model.isQuickLoadRequested, model.processingMessage, model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, model.loadedDataset, FSharpValueOption<Controls.SuperListBoxItem[]>.ValueNone, model.rdaConversionItems, model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, model.defaultEncodingIdx)
+                , OfFunc.result<Msg>(loadedDataset.schedulesWithUnconvertedRdas.Length > 0
                 ? Msg.NewShowRdaConversionDialog(dataset.Item1, dataset.Item2, dataset.Item3)
                 : Msg.NewExternal(ExternalMsg.NewDatasetLoaded(dataset.Item1, dataset.Item2, dataset.Item3))));
         }
@@ -209,13 +209,13 @@ namespace Da
             ScheduleCaching.LoadedDataset dataset = dialogMsg.item3;
             string datasetName = dialogMsg._datasetName;
             List<Controls.SuperListBoxItem> list = new List<Controls.SuperListBoxItem>();
-            foreach (ValueTuple<int, int> rdaToAdd in dataset.fqy)
+            foreach (ValueTuple<int, int> rdaToAdd in dataset.schedulesWithUnconvertedRdas)
             {
                 int projectIndex = rdaToAdd.Item1;
                 int additionalRdaCount = rdaToAdd.Item2;
-                Types.ProjectInfoSDA project = dataset.fqu.rawArrayUnsafe[projectIndex];
+                Types.ProjectInfoSDA project = dataset.projectInfos.rawArrayUnsafe[projectIndex];
                 list.Add(new Controls.SuperListBoxItem(list.Count, new Tuple<int, string, string>(additionalRdaCount, project.grr, project.grs), (int?)null, 0, false, false, false, false, false));
-                Drarotro.Schedule schedule = dataset.fqw.rawArrayUnsafe[projectIndex];
+                Drarotro.Schedule schedule = dataset.schedules.rawArrayUnsafe[projectIndex];
                 int index = 0;
                 int num = 0;
                 while (index < schedule.Activities.rawArrayUnsafe.Length && num < 10)
@@ -238,55 +238,8 @@ namespace Da
                 }
             }
             return new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                  new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, false, model.duk, null, model.dum, model.dun, model.duo, model.dup, model.duq, FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.NewValueSome(new Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>(storedDataset, datasetName, dataset)), model.dus, FSharpValueOption<Controls.SuperListBoxItem[]>.NewValueSome(list.ToArray()), model.duu, model.duv, model.duw, model.dux, model.duy, model.duz)
+                  new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, false, model.isQuickLoadRequested, null, model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.NewValueSome(new Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>(storedDataset, datasetName, dataset)), model.unalignedActivitiesItems, FSharpValueOption<Controls.SuperListBoxItem[]>.NewValueSome(list.ToArray()), model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, model.defaultEncodingIdx)
                 , FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
-        }
-
-        /// <summary>
-        /// Runs the anonymizing pass on a thread-pool thread so the UI thread stays free. The
-        /// tuple's first item comes back as the output folder and the second as the count of failed
-        /// files; dst reads them that way.
-        /// </summary>
-        internal static Task<Tuple<string, int>> dsq(
-              string[] files
-            , string outputDir
-            , Unit unitVar0) => Task.Run<Tuple<string, int>>(() => obfuscateFiles(files, outputDir));
-
-        /// <summary>
-        /// Anonymizes every selected file into one folder beside the first file. Any failure while
-        /// working out or creating that folder shows a message box and returns the model unchanged,
-        /// with no command.
-        /// </summary>
-        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dss(
-              OpenProjectModel model
-            , string[] files
-            , Unit unitVar)
-        {
-            Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> result;
-            try
-            {
-                string outputDir = Path.Combine(Path.GetDirectoryName(files[0]), "SDA Obfuscated Files");
-                // Creating the folder here, before the async work starts, means the worker always
-                // writes into a folder that exists. CreateDirectory does nothing if the folder is
-                // already there.
-                DirectoryInfo directoryInfo = Directory.CreateDirectory(outputDir);
-                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> command = OfAsync.either<Unit, Tuple<string, int>, Msg>(
-                      FuncConvert.FromFunc<Unit, FSharpAsync<Tuple<string, int>>>((_) => FSharpAsync.AwaitTask(dsq(files, outputDir, null)))
-                    , null
-                    , FuncConvert.FromFunc<Tuple<string, int>, Msg>((completed) => Msg.NewObfuscateDatasetCompleted(completed.Item1, completed.Item2))
-                    , FuncConvert.FromFunc<Exception, Msg>((error) => Msg.NewObfuscateDatasetError(error)));
-                string message = $"Obfuscating {files.Length} file(s) to folder \"{outputDir}\"...";
-                result = new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                      new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, model.duj, model.duk, FSharpOption<string>.Some(message), model.dum, model.dun, model.duo, model.dup, model.duq, model.dur, model.dus, model.dut, model.duu, model.duv, model.duw, model.dux, model.duy, model.duz)
-                    , command);
-            }
-            catch (Exception)
-            {
-                _ = MessageBox.Show("Could not access or create the obfuscation output folder in the parent folder of .xer file \"" + files[0] + "\".");
-                result = new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
-            }
-
-            return result;
         }
 
         /// <summary>
@@ -303,7 +256,7 @@ namespace Da
             int filesWithError = completedMsg._filesWithError;
             if (filesWithError > 0)
             {
-                _ = MessageBox.Show($"{filesWithError} of the files could not be obfuscated; see obfuscation-log.txt in the output folder for details");
+                _ = System.Windows.MessageBox.Show($"{filesWithError} of the files could not be obfuscated; see obfuscation-log.txt in the output folder for details");
             }
 
             try
@@ -317,7 +270,7 @@ namespace Da
             }
 
             return new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                  new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, false, model.duk, null, model.dum, model.dun, model.duo, model.dup, model.duq, model.dur, model.dus, model.dut, model.duu, model.duv, model.duw, model.dux, model.duy, model.duz)
+                  new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, false, model.isQuickLoadRequested, null, model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, model.loadedDataset, model.unalignedActivitiesItems, model.rdaConversionItems, model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, model.defaultEncodingIdx)
                 , FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
     }

@@ -5,7 +5,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 using Da.Shared;
-using Types;
+using static Da.Types;
 using Elmish;
 using MsgCmd = Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpFunc<Da.DatasetManagement.Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>;
 
@@ -212,7 +212,7 @@ public static partial class DatasetManagement
 
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed partial class NodeStats : IEquatable<NodeStats>, IStructuralEquatable, IComparable<NodeStats>, IComparable, IStructuralComparable
+    public sealed partial class NodeStats
     {
         /// <summary>
         /// Backing fields are internal so that code in this assembly can fill them; the public
@@ -263,7 +263,7 @@ public static partial class DatasetManagement
         }
 
         // When dul is null, the carried model is adopted as is and nothing further is scheduled.
-        if (m.dul is null)
+        if (m.processingMessage is null)
         {
             return Tuple.Create(m, MsgCmd.Empty)
                 ;
@@ -273,12 +273,12 @@ public static partial class DatasetManagement
         // false and null. Because dul becomes null, a repeat of this message on the new model
         // takes the early return above.
         OpenProjectModel model2 = new OpenProjectModel(
-            m.dua, m.dub, m.duc, m.dud, m.due, m.duf, m.dug, m.duh, m.dui,
+            m.database, m.rootNodes, m.inactiveNodes, m.nextNodeId, m.alignActivities, m.storageErrors, m.dataErrors, m.hasNameBeenEdited, m.analysisSetName,
             false, false, null,
-            m.dum, m.dun, m.duo, m.dup, m.duq, m.dur, m.dus, m.dut, m.duu, m.duv, m.duw, m.dux, m.duy, m.duz);
+            m.nodeStats, m.storedDatasets, m.selectedStoredDatasetIdx, m.storedDatasetsListBoxController, m.storedDatasetsSearchProvider, m.loadedDataset, m.unalignedActivitiesItems, m.rdaConversionItems, m.exportXerCatalogVM, m.xerCatalogEncodingIdx, m.scheduleMergeVM, m.scheduleMergeEncodingIdx, m.encodingIdx, m.defaultEncodingIdx);
         // duk is read from m before the reset, so a LoadDataset is queued only if it was set on
         // the incoming model.
-        return m.duk
+        return m.isQuickLoadRequested
             ? Tuple.Create(model2, Cmd.OfFunc.result(Msg.LoadDataset))
                 : Tuple.Create(model2, MsgCmd.Empty);
     }
@@ -286,5 +286,5 @@ public static partial class DatasetManagement
     /// <summary>
     /// Only code page 1252 counts; any other code page returns false.
     /// </summary>
-    static bool IsWindows1252(FileEncoding enc) => enc.gwt.CodePage == 1252;
+    internal static bool IsWindows1252(FileEncoding enc) => enc.gwt.CodePage == 1252;
 }

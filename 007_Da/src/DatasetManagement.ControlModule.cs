@@ -10,7 +10,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Da.Cs;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
@@ -58,7 +57,7 @@ namespace Da
             supportedFileEncodingsLclw1 = encodingsLclw;
             // If no encoding matches isNilUsEncoding, FindIndex throws, and the type initializer
             // fails with it.
-            k_nilUsIndex = ArrayModule.FindIndex(DatasetManagement.isNilUsEncoding, Da.Types.encodings);
+            k_nilUsIndex = ArrayModule.FindIndex(FuncConvert.FromFunc<Da.Types.FileEncoding, bool>(DatasetManagement.IsWindows1252), Da.Types.encodings);
             // Placeholder stats for a set that has not been saved yet: zero counts, empty sets and
             // the "[New Analysis Set]" label.
             nilNodeStats = new DatasetManagement.NodeStats(0, 0, 0, SetModule.Empty<int>(), SetModule.Empty<int>(), "[New Analysis Set]");
@@ -68,7 +67,7 @@ namespace Da
             dirSepChar = Path.DirectorySeparatorChar;
             // delimiterChar stays writable, but k_fna keeps the character read here even if
             // delimiterChar is reassigned later.
-            delimiterChar = DatasetManagement.delimitersClipNot;
+            delimiterChar = DatasetManagement.defaultDollarSignReplacement;
             k_fna = delimiterChar.ToString();
             // Both separators are listed so that paths using either form split correctly. On
             // Windows this means '\' and '/'.
@@ -88,36 +87,6 @@ namespace Da
 
     public static partial class DatasetManagement
     {
-        public partial class BrowseInputDirCommand : ICommand
-        {
-            internal ScheduleMergeVM vm;
-            internal FSharpEvent<EventHandler, EventArgs> ev;
-        }
-
-        public partial class BrowseOutputDirCommand : ICommand
-        {
-            internal ScheduleMergeVM vm;
-            internal FSharpEvent<EventHandler, EventArgs> ev;
-        }
-
-        public partial class ProceedCommand : ICommand
-        {
-            internal ScheduleMergeVM vm;
-            internal FSharpEvent<EventHandler, EventArgs> ev;
-        }
-
-        public partial class CancelCommand : ICommand
-        {
-            internal ScheduleMergeVM vm;
-            internal FSharpEvent<EventHandler, EventArgs> ev;
-        }
-
-        public partial class OpenExcelCommand : ICommand
-        {
-            internal ScheduleMergeVM vm;
-            internal FSharpEvent<EventHandler, EventArgs> ev;
-        }
-
         public static partial class Persistence
         {
             public static async Task saveJsonLastDatasetAsync(StoredDataset storedDataset, OpenProjectModel openProjectModel)
@@ -125,28 +94,12 @@ namespace Da
                 var rootFolders = new List<string>();
                 var rootXerFiles = new List<(string, SerializedSnapshot[])>();
                 var nestedXerFiles = new List<(string, bool?, SerializedSnapshot[])>();
-                // Copies the inactive folders so the saved array no longer tracks later edits to
-                // the model's collection.
-                var inactiveNestedFolders = new List<string>(openProjectModel.inactiveFolders);
-                foreach (var rootFolder in openProjectModel.rootFolders)
-                    rootFolders.Add(rootFolder.OfPrefolder());
-                foreach (var rootXer in openProjectModel.xerUiRoot.VxerfileKids)
-                {
-                    // Each root file is awaited in turn, so the saved order matches the order of
-                    // VxerfileKids. A failure in any file aborts the whole save before anything is
-                    // written.
-                    var (fullPath, _, snaps) = await openProjectModel.xerUiRoot.XerfileTupleAsync(rootXer);
-                    rootXerFiles.Add((fullPath, snaps));
-                }
-                foreach (var nestedXer in openProjectModel.fileKidsVM.VxerfileKids)
-                {
-                    var (fullPath, _, snaps) = await openProjectModel.fileKidsVM.XerfileTupleAsync(nestedXer);
-                    nestedXerFiles.Add((fullPath, null, snaps));
-                }
-                // Only the root schedule files keep a folder-level tuple. Nested files are stored
-                // with a null flag, so whatever flag XerfileTupleAsync returned for them is not
-                // persisted.
-                var serializedDataset = new SerializedDataset(new Guid?(storedDataset.dtp), rootFolders.ToArray(), rootXerFiles.ToArray(), nestedXerFiles.ToArray(), openProjectModel.due, inactiveNestedFolders.ToArray());
+                var inactiveNestedFolders = new List<string>();
+                // Root files and folders are kept by path; nested files keep whether they are
+                // included, and excluded nested folders are listed.
+                foreach (var node in openProjectModel.rootNodes)
+                    collectInfoAboutOpenedNodesRecursively(openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders, node, true);
+                var serializedDataset = new SerializedDataset(new Guid?(storedDataset.dtp), rootFolders.ToArray(), rootXerFiles.ToArray(), nestedXerFiles.ToArray(), openProjectModel.alignActivities, inactiveNestedFolders.ToArray());
                 await Task.Run(() =>
                 {
                     // create the dataset folder if it doesn't exist yet

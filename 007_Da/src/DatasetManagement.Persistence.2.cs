@@ -29,36 +29,36 @@ public sealed partial class SerializedDataset : global::System.IEquatable<global
 		{
 			// A record is incomplete when the value at ebo is absent or the path array at ebp is
 			// null; either makes it unusable for restoring a project.
-			if (!this.ebo.HasValue || this.ebp == null)
+			if (!this._id.HasValue || this._rootFolders == null)
 			{
 				return true;
 			}
 			// A single null path among otherwise valid ones still rejects the whole record, so a
 			// restore never receives a null path.
-			if (global::System.Array.Exists(this.ebp, path => path == null))
+			if (global::System.Array.Exists(this._rootFolders, path => path == null))
 			{
 				return true;
 			}
 			// Each entry in ebq needs a non-null path, and every nested snapshot must itself be
 			// complete. The check recurses into SerializedSnapshot.IsMissingData, so one bad
 			// snapshot fails the whole dataset.
-			if (this.ebq == null || global::System.Array.Exists(this.ebq, entry => entry.Item1 == null || global::System.Array.Exists(entry.Item2, snapshot => snapshot.IsMissingData)))
+			if (this._rootXerFiles == null || global::System.Array.Exists(this._rootXerFiles, entry => entry.Item1 == null || global::System.Array.Exists(entry.Item2, snapshot => snapshot.IsMissingData)))
 			{
 				return true;
 			}
 			// Entries in ebr carry three parts. The path must be non-null, the middle value must
 			// be present, and every snapshot must be complete.
-			if (this.ebr == null || global::System.Array.Exists(this.ebr, entry => entry.Item1 == null || !entry.Item2.HasValue || global::System.Array.Exists(entry.Item3, snapshot => snapshot.IsMissingData)))
+			if (this._nestedXerFiles == null || global::System.Array.Exists(this._nestedXerFiles, entry => entry.Item1 == null || !entry.Item2.HasValue || global::System.Array.Exists(entry.Item3, snapshot => snapshot.IsMissingData)))
 			{
 				return true;
 			}
-			if (this.ebt == null)
+			if (this._inactiveNestedFolders == null)
 			{
 				return true;
 			}
 			// The last check mirrors the one on ebp. A null array or any null element in ebt marks
 			// the record as incomplete.
-			return global::System.Array.Exists(this.ebt, path => path == null);
+			return global::System.Array.Exists(this._inactiveNestedFolders, path => path == null);
 		}
 	}
 
@@ -73,17 +73,17 @@ public sealed partial class SerializedDataset : global::System.IEquatable<global
 			{
 				// Fields are compared with F# structural equality, so arrays are compared element
 				// by element rather than by reference. ebs alone uses the == operator.
-				if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.ebo, obj.ebo))
+				if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this._id, obj._id))
 				{
-					if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.ebp, obj.ebp))
+					if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this._rootFolders, obj._rootFolders))
 					{
-						if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.ebq, obj.ebq))
+						if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this._rootXerFiles, obj._rootXerFiles))
 						{
-							if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.ebr, obj.ebr))
+							if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this._nestedXerFiles, obj._nestedXerFiles))
 							{
-								if (this.ebs == obj.ebs)
+								if (this._alignActivities == obj._alignActivities)
 								{
-									return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.ebt, obj.ebt);
+									return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this._inactiveNestedFolders, obj._inactiveNestedFolders);
 								}
 								return false;
 							}
@@ -115,42 +115,6 @@ public sealed partial class SerializedDataset : global::System.IEquatable<global
 }
 
 
-[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-[global::System.Runtime.CompilerServices.SpecialName]
-[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Closure)]
-internal partial struct OpenProjectStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine, global::Microsoft.FSharp.Core.CompilerServices.IResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>>
-{
-	public global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel> Data;
-
-	public int ResumptionPoint;
-
-	public global::Da.Types.ApplicationContext appCtx;
-
-	public global::Da.DatasetManagement.OpenProjectModel model;
-
-	public global::System.Runtime.CompilerServices.TaskAwaiter<global::Da.DatasetManagement.StoredDataset[]> awaiter;
-
-	int global::Microsoft.FSharp.Core.CompilerServices.IResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>>.ResumptionPoint
-	{
-		get
-		{
-			return ResumptionPoint;
-		}
-	}
-
-	global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel> global::Microsoft.FSharp.Core.CompilerServices.IResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>>.Data
-	{
-		get
-		{
-			return Data;
-		}
-		set
-		{
-			Data = value;
-		}
-	}
-}
-
 [global::System.Serializable]
 [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
 [global::System.Runtime.CompilerServices.SpecialName]
@@ -165,12 +129,12 @@ internal sealed class LoadStoredDatasetsClosure
 	}
 
 	/// <summary>
-	/// This reads every stored dataset through appCtx.grm. Ordering is applied separately by
+	/// This reads every stored dataset through appCtx.dataDir. Ordering is applied separately by
 	/// StoredDatasetNewestFirstComparer.
 	/// </summary>
 	internal global::Da.DatasetManagement.StoredDataset[] Invoke()
 	{
-		return global::Da.DatasetManagement.Persistence.loadAllStoredDatasets(this.appCtx.grm);
+		return global::Da.DatasetManagement.Persistence.loadAllStoredDatasets(this.appCtx.dataDir);
 	}
 }
 
@@ -194,57 +158,6 @@ internal sealed class StoredDatasetNewestFirstComparer : global::Microsoft.FShar
 	internal static readonly global::Da.DatasetManagement.Persistence.StoredDatasetNewestFirstComparer Instance = new global::Da.DatasetManagement.Persistence.StoredDatasetNewestFirstComparer();
 }
 
-[global::System.Serializable]
-[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-[global::System.Runtime.CompilerServices.SpecialName]
-[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Closure)]
-internal sealed class OpenProjectTaskCode
-{
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> generator;
-
-    public OpenProjectTaskCode(global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> generator)
-    {
-        this.generator = generator;
-    }
-
-    internal bool Invoke(ref global::Microsoft.FSharp.Core.CompilerServices.ResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>> sm)
-    {
-        return generator.Invoke(null).Invoke(ref sm);
-    }
-}
-
-[global::System.Serializable]
-internal sealed class LoadStoredDatasetCode : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>>
-{
-    public int storedDatasetIdx;
-
-    public global::Da.DatasetManagement.OpenProjectModel openProjectModel;
-
-    [global::System.Diagnostics.DebuggerNonUserCode]
-    internal LoadStoredDatasetCode(int storedDatasetIdx, global::Da.DatasetManagement.OpenProjectModel openProjectModel)
-    {
-        this.storedDatasetIdx = storedDatasetIdx;
-        this.openProjectModel = openProjectModel;
-    }
-
-    /// <summary>
-    /// This is the first step of opening a stored dataset. It reads the file off the UI thread,
-    /// then hands the result to RestoreSerializedDatasetCode once the read completes.
-    /// </summary>
-    public override global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel> Invoke(global::Microsoft.FSharp.Core.Unit unitVar)
-    {
-        // storedDatasetIdx indexes into dun on the model captured when this step was built. The
-        // index must therefore still be valid for that array, or this line throws.
-        global::Da.DatasetManagement.StoredDataset storedDataset = this.openProjectModel.dun[this.storedDatasetIdx];
-        // Task.Run keeps the disk read and JSON parsing off the calling thread. If the read
-        // throws, including the "bad serialization" rejection, the task faults and the await
-        // rethrows the error.
-        global::System.Threading.Tasks.Task<global::Da.DatasetManagement.Persistence.SerializedDataset> task = global::System.Threading.Tasks.Task.Run<global::Da.DatasetManagement.Persistence.SerializedDataset>(new global::Da.DatasetManagement.Persistence.ReadSerializedDatasetClosure(storedDataset).Invoke);
-        global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.Persistence.SerializedDataset, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> continuation = new global::Da.DatasetManagement.Persistence.RestoreSerializedDatasetCode(this.storedDatasetIdx, this.openProjectModel, storedDataset);
-        return new global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>(new global::Da.DatasetManagement.Persistence.AwaitSerializedDatasetCode(task, continuation).Invoke);
-    }
-}
 
 [global::System.Serializable]
 [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
@@ -277,51 +190,6 @@ internal sealed class ReadSerializedDatasetClosure
 	}
 }
 
-[global::System.Serializable]
-internal sealed class RestoreSerializedDatasetCode : global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.Persistence.SerializedDataset, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>>
-{
-    public int storedDatasetIdx;
-
-    public global::Da.DatasetManagement.OpenProjectModel openProjectModel;
-
-    public global::Da.DatasetManagement.StoredDataset storedDataset;
-
-    [global::System.Diagnostics.DebuggerNonUserCode]
-    internal RestoreSerializedDatasetCode(int storedDatasetIdx, global::Da.DatasetManagement.OpenProjectModel openProjectModel, global::Da.DatasetManagement.StoredDataset storedDataset)
-    {
-        this.storedDatasetIdx = storedDatasetIdx;
-        this.openProjectModel = openProjectModel;
-        this.storedDataset = storedDataset;
-    }
-
-    public override global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel> Invoke(global::Da.DatasetManagement.Persistence.SerializedDataset serializedDataset)
-    {
-        // Folder paths come from ebp and file paths come from the first item of each ebq entry.
-        // Each path is tagged with its PathType so addFilesAndFolders does not need to probe the
-        // disk to classify it.
-        string[] ebp = serializedDataset.ebp;
-        global::System.Collections.Generic.IEnumerable<(string, global::Da.DatasetManagement.PathType)> folderEntries = global::Microsoft.FSharp.Collections.SeqModule.Map(global::Da.DatasetManagement.Persistence.ToFolderPathEntry.Instance, ebp);
-        global::Da.DatasetManagement.Persistence.ToFilePathEntry toFilePathEntry = global::Da.DatasetManagement.Persistence.ToFilePathEntry.Instance;
-        global::System.Collections.Generic.IEnumerable<(string, global::Da.DatasetManagement.PathType)> fileEntries = global::Microsoft.FSharp.Collections.SeqModule.Map(toFilePathEntry, global::Microsoft.FSharp.Collections.SeqModule.Map(global::Da.DatasetManagement.Persistence.XerFileLookupPath.Instance, serializedDataset.ebq));
-        global::Da.DatasetManagement.OpenProjectModel openProjectModel = this.openProjectModel;
-        // The model is rebuilt with storedDataset.dts in place of its original value in that
-        // position, and only then cleared. The project is therefore reset under the stored label,
-        // and every other field is carried over unchanged.
-        global::Da.DatasetManagement.OpenProjectModel clearedModel = global::Da.DatasetManagement.clearDataset(new global::Da.DatasetManagement.OpenProjectModel(openProjectModel.dua, openProjectModel.dub, openProjectModel.duc, openProjectModel.dud, openProjectModel.due, openProjectModel.duf, openProjectModel.dug, openProjectModel.duh, openProjectModel.dui, openProjectModel.duj, openProjectModel.duk, openProjectModel.dul, openProjectModel.dum, openProjectModel.dun, openProjectModel.duo, openProjectModel.dup, openProjectModel.duq, openProjectModel.dur, openProjectModel.dus, openProjectModel.dut, openProjectModel.duu, openProjectModel.duv, openProjectModel.duw, openProjectModel.dux, this.storedDataset.dts, openProjectModel.duz));
-        // Folders are collected before files, so addFilesAndFolders receives every folder entry
-        // ahead of every file entry. Changing this order changes the order in which paths are
-        // added.
-        global::Microsoft.FSharp.Core.CompilerServices.ArrayCollector<(string, global::Da.DatasetManagement.PathType)> collector = default(global::Microsoft.FSharp.Core.CompilerServices.ArrayCollector<(string, global::Da.DatasetManagement.PathType)>);
-        collector.AddMany(folderEntries);
-        // The re-adding runs against the cleared model, not the original, so paths from the
-        // previously open project do not survive the restore.
-        global::System.Threading.Tasks.Task<global::Da.DatasetManagement.OpenProjectModel> task = global::Da.DatasetManagement.addFilesAndFolders(collector.AddManyAndClose(fileEntries), clearedModel);
-        // The serialized dataset is passed on so the final step can use the remaining recorded
-        // data after the files are added.
-        global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.OpenProjectModel, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> continuation = new global::Da.DatasetManagement.Persistence.FinishStoredDatasetCode(this.storedDatasetIdx, this.storedDataset, serializedDataset);
-        return new global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>(new global::Da.DatasetManagement.Persistence.AwaitOpenProjectModelCode(task, continuation).Invoke);
-    }
-}
 
 [global::System.Serializable]
 internal sealed class ToFolderPathEntry : global::Microsoft.FSharp.Core.FSharpFunc<string, (string, global::Da.DatasetManagement.PathType)>
@@ -375,73 +243,6 @@ internal sealed class ToFilePathEntry : global::Microsoft.FSharp.Core.FSharpFunc
 	internal static readonly global::Da.DatasetManagement.Persistence.ToFilePathEntry Instance = new global::Da.DatasetManagement.Persistence.ToFilePathEntry();
 }
 
-[global::System.Serializable]
-internal sealed partial class FinishStoredDatasetCode : global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.OpenProjectModel, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>>
-{
-    public int storedDatasetIdx;
-
-    public global::Da.DatasetManagement.StoredDataset storedDataset;
-
-    public global::Da.DatasetManagement.Persistence.SerializedDataset serializedDataset;
-
-    [global::System.Diagnostics.DebuggerNonUserCode]
-    internal FinishStoredDatasetCode(int storedDatasetIdx, global::Da.DatasetManagement.StoredDataset storedDataset, global::Da.DatasetManagement.Persistence.SerializedDataset serializedDataset)
-    {
-        this.storedDatasetIdx = storedDatasetIdx;
-        this.storedDataset = storedDataset;
-        this.serializedDataset = serializedDataset;
-    }
-}
-
-[global::System.Serializable]
-[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-[global::System.Runtime.CompilerServices.SpecialName]
-[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Closure)]
-internal sealed class AwaitOpenProjectModelCode
-{
-	[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-	public global::System.Threading.Tasks.Task<global::Da.DatasetManagement.OpenProjectModel> task;
-
-	[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-	public global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.OpenProjectModel, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> continuation;
-
-	public AwaitOpenProjectModelCode(global::System.Threading.Tasks.Task<global::Da.DatasetManagement.OpenProjectModel> task, global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.OpenProjectModel, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> continuation)
-	{
-		this.task = task;
-		this.continuation = continuation;
-	}
-
-	internal bool Invoke(ref global::Microsoft.FSharp.Core.CompilerServices.ResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>> sm)
-	{
-		// Both await steps delegate to the F# task builder's await helper. It either continues
-		// immediately or suspends the state machine until the task completes.
-		return global::Microsoft.FSharp.Control.TaskBuilderExtensions.HighPriority.__n42f5c17c0795311728964aa3(ref sm, this.task, this.continuation);
-	}
-}
-
-[global::System.Serializable]
-[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-[global::System.Runtime.CompilerServices.SpecialName]
-[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Closure)]
-internal sealed class AwaitSerializedDatasetCode
-{
-	[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-	public global::System.Threading.Tasks.Task<global::Da.DatasetManagement.Persistence.SerializedDataset> task;
-
-	[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-	public global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.Persistence.SerializedDataset, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> continuation;
-
-	public AwaitSerializedDatasetCode(global::System.Threading.Tasks.Task<global::Da.DatasetManagement.Persistence.SerializedDataset> task, global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.Persistence.SerializedDataset, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>> continuation)
-	{
-		this.task = task;
-		this.continuation = continuation;
-	}
-
-	internal bool Invoke(ref global::Microsoft.FSharp.Core.CompilerServices.ResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>> sm)
-	{
-		return global::Microsoft.FSharp.Control.TaskBuilderExtensions.HighPriority.__n42f5c17c0795311728964aa3(ref sm, this.task, this.continuation);
-	}
-}
 
 [global::System.Serializable]
 internal sealed class NormalizeFolderPath : global::Microsoft.FSharp.Core.FSharpFunc<string, string>
@@ -522,19 +323,6 @@ internal sealed class XerFileLookupEntryFlag : global::Microsoft.FSharp.Core.FSh
 	internal static readonly global::Da.DatasetManagement.Persistence.XerFileLookupEntryFlag Instance = new global::Da.DatasetManagement.Persistence.XerFileLookupEntryFlag();
 }
 
-[global::System.Serializable]
-internal sealed partial class RestoreStoredDatasetLookupsCode : global::Microsoft.FSharp.Core.FSharpFunc<global::Da.DatasetManagement.OpenProjectModel, global::Microsoft.FSharp.Core.CompilerServices.ResumableCode<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Da.DatasetManagement.OpenProjectModel>, global::Da.DatasetManagement.OpenProjectModel>>
-{
-    public int storedDatasetIdx;
-
-    public global::Da.DatasetManagement.StoredDataset storedDataset;
-
-    public global::System.Collections.Generic.HashSet<string> serializedInactiveFolderPaths;
-
-    public global::System.Collections.Generic.Dictionary<string, (bool, global::Da.DatasetManagement.Persistence.SerializedSnapshot[])> serializedXerFilesLookup;
-
-    public global::System.Collections.Generic.HashSet<int> inactiveIds;
-}
 }
 }
 }

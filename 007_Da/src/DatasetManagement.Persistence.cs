@@ -116,13 +116,13 @@ namespace Da
         public override string ToString()
         {
           // "%+A" prints every field by name using F# structured formatting.
-          return PrintfModule.PrintFormatToString<FSharpFunc<SerializedDatasetInfo, string>>(new PrintfFormat<FSharpFunc<SerializedDatasetInfo, string>, Unit, string, string, SerializedDatasetInfo>("%+A")).Invoke(this);
+          return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<SerializedDatasetInfo, string>>(new PrintfFormat<FSharpFunc<SerializedDatasetInfo, string>, Unit, string, string, SerializedDatasetInfo>("%+A")).Invoke(this);
         }
         public int GetHashCode(IEqualityComparer comp)
         {
           // The hash is delegated to Persistence.HashSerializedDatasetInfo. Equal records must get
           // equal hashes, or they will be missed by dictionaries and sets.
-          if (this != null) return Persistence.HashSerializedDatasetInfo(comp, this, null);
+          if (this != null) return Persistence.hashSerializedDatasetInfo(comp, this, null);
           else return 0;
         }
         public sealed override int GetHashCode()
@@ -322,7 +322,7 @@ namespace Da
         }
         public override string ToString()
         {
-          return PrintfModule.PrintFormatToString<FSharpFunc<SerializedSnapshot, string>>(new PrintfFormat<FSharpFunc<SerializedSnapshot, string>, Unit, string, string, SerializedSnapshot>("%+A")).Invoke(this);
+          return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<SerializedSnapshot, string>>(new PrintfFormat<FSharpFunc<SerializedSnapshot, string>, Unit, string, string, SerializedSnapshot>("%+A")).Invoke(this);
         }
         public int GetHashCode(IEqualityComparer comp)
         {
@@ -542,7 +542,7 @@ namespace Da
         {
           // The text includes every folder, file and snapshot, so it grows with the size of the
           // dataset.
-          return PrintfModule.PrintFormatToString<FSharpFunc<SerializedDataset, string>>(new PrintfFormat<FSharpFunc<SerializedDataset, string>, Unit, string, string, SerializedDataset>("%+A")).Invoke(this);
+          return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<SerializedDataset, string>>(new PrintfFormat<FSharpFunc<SerializedDataset, string>, Unit, string, string, SerializedDataset>("%+A")).Invoke(this);
         }
         public int GetHashCode(IEqualityComparer comp)
         {

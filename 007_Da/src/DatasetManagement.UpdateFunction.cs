@@ -8,7 +8,6 @@ using Elmish;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Drarotro.Cs;
 
 namespace Da;
 
@@ -27,11 +26,11 @@ public static partial class DatasetManagement
 
         switch (msg.Tag)
         {
-            case Msg.Tags.Init:
+            case 0: // LoadDialog
                 {
-                    // Dataset ids restart from 0, and only the two save debouncers are cleared
+                    // Dataset numbers restart from 0, and only the two save debouncers are cleared
                     // here. The status text says loading, but busy is not set, so other messages
-                    // are still handled while initSchedules runs.
+                    // are still handled while the stored sets are read.
                     nextDatasetId = 0;
                     saveStoredDatasetDebouncer.ClearIdle();
                     saveDatasetDebouncer.ClearIdle();
@@ -41,27 +40,27 @@ public static partial class DatasetManagement
                     // reloadPending. Keep the order of this call.
                     return Tuple.Create(
                         new OpenProjectModel(
-                            model.dbMetadata,
-                            model.useHoursForDateTimeDisplay,
-                            model.useCalendarDisplayTimeZone,
-                            model.pageTypeViewPairs,
-                            model.shouldAlignActivities,
-                            model.storedDatasetCache,
-                            model.info,
-                            model.isOpen,
+                            model.database,
+                            model.rootNodes,
+                            model.inactiveNodes,
+                            model.nextNodeId,
+                            model.alignActivities,
+                            model.storageErrors,
+                            model.dataErrors,
+                            model.hasNameBeenEdited,
                             model.analysisSetName,
                             model.isBusy,
-                            model.reloadPending,
+                            model.isQuickLoadRequested,
                             FSharpOption<string>.Some("Loading analysis sets..."),
-                            model.storedDatasetItems,
+                            model.nodeStats,
                             model.storedDatasets,
-                            model.selectedStoredDatasetItemIdx,
-                            model.datasetTabControlVM,
-                            model.storedDatasetTreeViewVM,
-                            model.dataset,
-                            model.datasetView,
-                            model.snapshotView,
-                            model.xerCatalogVM,
+                            model.selectedStoredDatasetIdx,
+                            model.storedDatasetsListBoxController,
+                            model.storedDatasetsSearchProvider,
+                            model.loadedDataset,
+                            model.unalignedActivitiesItems,
+                            model.rdaConversionItems,
+                            model.exportXerCatalogVM,
                             model.xerCatalogEncodingIdx,
                             model.scheduleMergeVM,
                             model.scheduleMergeEncodingIdx,
@@ -69,29 +68,18 @@ public static partial class DatasetManagement
                             model.defaultEncodingIdx
                             ),
                         Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, FSharpOption<OpenProjectModel>, Msg>(
-                            FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<FSharpOption<OpenProjectModel>>>(_ => initSchedules(appCtx, model)),
+                            FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<FSharpOption<OpenProjectModel>>>(_ => FSharpAsync.AwaitTask(loadDatasetsDebouncer.TryExecute(token => loadStoredDatasets(appCtx, model)))),
                             null,
-                            FuncConvert.FromFunc<FSharpOption<OpenProjectModel>, Msg>(res => Msg.NewLoadAnalysisSetCompleted(res)),
-                            FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))
+                            FuncConvert.FromFunc<FSharpOption<OpenProjectModel>, Msg>(res => Msg.NewLoadDialogCompletedOrCanceled(res)),
+                            FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))
                             ));
                 }
 
-            case Msg.Tags.LoadAnalysisSetCompleted:
-                return loadAnalysisSetCompleted(msg, model, null);
+            case 1: // LoadDialogCompletedOrCanceled
+                return updateOnLoadDialogCompletedOrCanceled(msg, model);
 
-            case Msg.Tags.Close:
+            case 2: // CancelDialog
                 {
-                    // Each open tool is asked to close first. If either declines, the whole close
-                    // is abandoned and the model is returned unchanged, before any debouncer is
-                    // cancelled.
-                    if (model.xerCatalogVM.IsSome)
-                        if (!model.xerCatalogVM.Item.TryClose())
-                            return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-
-                    if (model.scheduleMergeVM.IsSome)
-                        if (!model.scheduleMergeVM.Item.TryClose())
-                            return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-
                     // Queued loads and opens are cancelled outright. Saves are not cancelled; they
                     // are waited for below, so a write queued just before closing is not dropped.
                     loadDatasetsDebouncer.Cancel();
@@ -115,27 +103,27 @@ public static partial class DatasetManagement
                         // message is dispatched instead of CloseDialog, so the dialog stays open.
                         return Tuple.Create(
                             new OpenProjectModel(
-                                model.dbMetadata,
-                                model.useHoursForDateTimeDisplay,
-                                model.useCalendarDisplayTimeZone,
-                                model.pageTypeViewPairs,
-                                model.shouldAlignActivities,
-                                model.storedDatasetCache,
-                                model.info,
-                                model.isOpen,
+                                model.database,
+                                model.rootNodes,
+                                model.inactiveNodes,
+                                model.nextNodeId,
+                                model.alignActivities,
+                                model.storageErrors,
+                                model.dataErrors,
+                                model.hasNameBeenEdited,
                                 model.analysisSetName,
                                 true,
-                                model.reloadPending,
+                                model.isQuickLoadRequested,
                                 FSharpOption<string>.Some("Saving analysis sets..."),
-                                model.storedDatasetItems,
+                                model.nodeStats,
                                 model.storedDatasets,
-                                model.selectedStoredDatasetItemIdx,
-                                model.datasetTabControlVM,
-                                model.storedDatasetTreeViewVM,
-                                model.dataset,
-                                model.datasetView,
-                                model.snapshotView,
-                                model.xerCatalogVM,
+                                model.selectedStoredDatasetIdx,
+                                model.storedDatasetsListBoxController,
+                                model.storedDatasetsSearchProvider,
+                                model.loadedDataset,
+                                model.unalignedActivitiesItems,
+                                model.rdaConversionItems,
+                                model.exportXerCatalogVM,
                                 model.xerCatalogEncodingIdx,
                                 model.scheduleMergeVM,
                                 model.scheduleMergeEncodingIdx,
@@ -145,36 +133,36 @@ public static partial class DatasetManagement
                                     FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<Microsoft.FSharp.Core.Unit>>(_ => FSharpAsync.AwaitTask(Task.WhenAll(saveStoredDatasetTask, saveDatasetTask))),
                                     null,
                                     FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, Msg>(_ => Msg.NewExternal(ExternalMsg.CloseDialog)),
-                                    FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                                    FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
                     }
                 }
 
             // The model is left unchanged while the dialog is open. The chosen files go to
             // BrowseForFilesCompleted.
-            case Msg.Tags.BrowseForFiles:
+            case 3: // BrowseForFiles
                 return Tuple.Create(
                     model,
                     Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, FSharpOption<string[]>, Msg>(
                         FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<FSharpOption<string[]>>>(_ => browseForFiles()),
                         null,
                         FuncConvert.FromFunc<FSharpOption<string[]>, Msg>(items => Msg.NewBrowseForFilesCompleted(items)),
-                        FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                        FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
 
             // The model is left unchanged while the dialog is open. The chosen folder, or None,
             // goes to BrowseForFolderCompleted.
-            case Msg.Tags.BrowseForFolder:
+            case 4: // BrowseForFolder
                 return Tuple.Create(
                     model,
                     Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, FSharpOption<string>, Msg>(
                         FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<FSharpOption<string>>>(_ => browseForFolder()),
                         null,
                         FuncConvert.FromFunc<FSharpOption<string>, Msg>(item => Msg.NewBrowseForFolderCompleted(item)),
-                        FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                        FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
 
-            case Msg.Tags.BrowseForFilesCompleted:
-                return browseForFilesCompleted(msg, model, null);
+            case 5: // BrowseForFilesCompleted
+                return dsc(msg, model, null);
 
-            case Msg.Tags.BrowseForFolderCompleted:
+            case 6: // BrowseForFolderCompleted
                 {
                     // In C#, a None FSharpOption is null, so null here means no folder was chosen.
                     var folderOption = ((Msg.BrowseForFolderCompleted)msg).Item;
@@ -189,44 +177,44 @@ public static partial class DatasetManagement
                         // model in OperationCompleted, and true there persists the set's files.
                         return Tuple.Create(
                             new OpenProjectModel(
-                                model.dbMetadata,
-                                model.useHoursForDateTimeDisplay,
-                                model.useCalendarDisplayTimeZone,
-                                model.pageTypeViewPairs,
-                                model.shouldAlignActivities,
-                                model.storedDatasetCache,
-                                model.info,
-                                model.isOpen,
+                                model.database,
+                                model.rootNodes,
+                                model.inactiveNodes,
+                                model.nextNodeId,
+                                model.alignActivities,
+                                model.storageErrors,
+                                model.dataErrors,
+                                model.hasNameBeenEdited,
                                 model.analysisSetName,
                                 model.isBusy,
-                                model.reloadPending,
+                                model.isQuickLoadRequested,
                                 FSharpOption<string>.Some("Processing folder..."),
-                                model.storedDatasetItems,
+                                model.nodeStats,
                                 model.storedDatasets,
-                                model.selectedStoredDatasetItemIdx,
-                                model.datasetTabControlVM,
-                                model.storedDatasetTreeViewVM,
-                                model.dataset,
-                                model.datasetView,
-                                model.snapshotView,
-                                model.xerCatalogVM,
+                                model.selectedStoredDatasetIdx,
+                                model.storedDatasetsListBoxController,
+                                model.storedDatasetsSearchProvider,
+                                model.loadedDataset,
+                                model.unalignedActivitiesItems,
+                                model.rdaConversionItems,
+                                model.exportXerCatalogVM,
                                 model.xerCatalogEncodingIdx,
                                 model.scheduleMergeVM,
                                 model.scheduleMergeEncodingIdx,
                                 model.encodingIdx,
                                 model.defaultEncodingIdx),
                                 Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, OpenProjectModel, Msg>(
-                                    FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<OpenProjectModel>>(_ => processFiles(model, items)),
+                                    FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<OpenProjectModel>>(_ => FSharpAsync.AwaitTask(addFilesAndFolders(items, model))),
                                     null,
                                     FuncConvert.FromFunc<OpenProjectModel, Msg>(res => Msg.NewOperationCompleted(res, true)),
-                                    FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                                    FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
                     }
 
                     // No folder was chosen, so nothing changes.
                     return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.DropFiles:
+            case 7: // DropFiles
                 {
                     var files = ((Msg.DropFiles)msg).Item;
                     // Dropped paths may be files or folders. Each is tagged Unknown and
@@ -236,43 +224,43 @@ public static partial class DatasetManagement
                     var items = files.Select(path => (path, PathType.Unknown)).ToArray();
                     return Tuple.Create(
                         new OpenProjectModel(
-                            model.dbMetadata,
-                            model.useHoursForDateTimeDisplay,
-                            model.useCalendarDisplayTimeZone,
-                            model.pageTypeViewPairs,
-                            model.shouldAlignActivities,
-                            model.storedDatasetCache,
-                            model.info,
-                            model.isOpen,
+                            model.database,
+                            model.rootNodes,
+                            model.inactiveNodes,
+                            model.nextNodeId,
+                            model.alignActivities,
+                            model.storageErrors,
+                            model.dataErrors,
+                            model.hasNameBeenEdited,
                             model.analysisSetName,
                             model.isBusy,
-                            model.reloadPending,
+                            model.isQuickLoadRequested,
                             FSharpOption<string>.Some($"Processing {items.Length} file(s)/folder(s)..."),
-                            model.storedDatasetItems,
+                            model.nodeStats,
                             model.storedDatasets,
-                            model.selectedStoredDatasetItemIdx,
-                            model.datasetTabControlVM,
-                            model.storedDatasetTreeViewVM,
-                            model.dataset,
-                            model.datasetView,
-                            model.snapshotView,
-                            model.xerCatalogVM,
+                            model.selectedStoredDatasetIdx,
+                            model.storedDatasetsListBoxController,
+                            model.storedDatasetsSearchProvider,
+                            model.loadedDataset,
+                            model.unalignedActivitiesItems,
+                            model.rdaConversionItems,
+                            model.exportXerCatalogVM,
                             model.xerCatalogEncodingIdx,
                             model.scheduleMergeVM,
                             model.scheduleMergeEncodingIdx,
                             model.encodingIdx,
                             model.defaultEncodingIdx),
                         Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, OpenProjectModel, Msg>(
-                            FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<OpenProjectModel>>(_ => processFiles(model, items)),
+                            FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<OpenProjectModel>>(_ => FSharpAsync.AwaitTask(addFilesAndFolders(items, model))),
                             null,
                             FuncConvert.FromFunc<OpenProjectModel, Msg>(res => Msg.NewOperationCompleted(res, true)),
-                            FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                            FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
                 }
 
             // The node and snapshot toggles below all follow one pattern. The change is applied to
             // the model and persisted through saveDatasetIfNeeded before returning, and no command
             // is issued.
-            case Msg.Tags.RemoveNode:
+            case 8: // RemoveNode
                 {
                     var id = ((Msg.RemoveNode)msg).Item;
                     var newModel = removeNode(id, model);
@@ -280,7 +268,7 @@ public static partial class DatasetManagement
                     return Tuple.Create(newModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.SetNodeIsActive:
+            case 9: // SetNodeIsActive
                 {
                     var setNode = (Msg.SetNodeIsActive)msg;
                     var isActive = setNode.Item2;
@@ -290,7 +278,7 @@ public static partial class DatasetManagement
                     return Tuple.Create(newModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.SetSnapshotIsActive:
+            case 10: // SetSnapshotIsActive
                 {
                     var setSnapshot = (Msg.SetSnapshotIsActive)msg;
                     var active = setSnapshot.Item2;
@@ -300,7 +288,7 @@ public static partial class DatasetManagement
                     return Tuple.Create(newModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.SetAllSnapshotsAreActive:
+            case 11: // SetAllSnapshotsAreActive
                 {
                     var active = ((Msg.SetAllSnapshotsAreActive)msg).Item;
                     var newModel = setAllSnapshotsAreActive(active, model);
@@ -308,7 +296,7 @@ public static partial class DatasetManagement
                     return Tuple.Create(newModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.NewAnalysisSet:
+            case 12: // OpenNewDataset
                 {
                     // The queued open is cancelled so that it does not run after the reset below
                     // and fill the new, empty set.
@@ -318,27 +306,27 @@ public static partial class DatasetManagement
                     // encoding returns to the default. clearDataset then drops the loaded data.
                     // The stored list and the selection index are passed through unchanged.
                     return Tuple.Create(clearDataset(new OpenProjectModel(
-                                                            model.dbMetadata,
-                                                            model.useHoursForDateTimeDisplay,
-                                                            model.useCalendarDisplayTimeZone,
-                                                            model.pageTypeViewPairs,
-                                                            model.shouldAlignActivities,
-                                                            model.storedDatasetCache,
-                                                            model.info,
+                                                            model.database,
+                                                            model.rootNodes,
+                                                            model.inactiveNodes,
+                                                            model.nextNodeId,
+                                                            model.alignActivities,
+                                                            model.storageErrors,
+                                                            model.dataErrors,
                                                             false,
                                                             "",
                                                             model.isBusy,
-                                                            model.reloadPending,
+                                                            model.isQuickLoadRequested,
                                                             null,
-                                                            model.storedDatasetItems,
+                                                            model.nodeStats,
                                                             model.storedDatasets,
-                                                            model.selectedStoredDatasetItemIdx,
-                                                            model.datasetTabControlVM,
-                                                            model.storedDatasetTreeViewVM,
-                                                            model.dataset,
-                                                            model.datasetView,
-                                                            model.snapshotView,
-                                                            model.xerCatalogVM,
+                                                            model.selectedStoredDatasetIdx,
+                                                            model.storedDatasetsListBoxController,
+                                                            model.storedDatasetsSearchProvider,
+                                                            model.loadedDataset,
+                                                            model.unalignedActivitiesItems,
+                                                            model.rdaConversionItems,
+                                                            model.exportXerCatalogVM,
                                                             model.xerCatalogEncodingIdx,
                                                             model.scheduleMergeVM,
                                                             model.scheduleMergeEncodingIdx,
@@ -347,46 +335,46 @@ public static partial class DatasetManagement
                                         FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.OpenStoredDataset:
+            case 13: // OpenStoredDataset
                 {
                     var id = ((Msg.OpenStoredDataset)msg).id;
                     // ArrayModule.FindIndex throws KeyNotFoundException when no stored set has
                     // this id, so the id must come from the current list.
-                    var index = ArrayModule.FindIndex(FuncConvert.FromFunc<StoredDataset, bool>(x => x.id == id), model.storedDatasets);
+                    var index = ArrayModule.FindIndex(FuncConvert.FromFunc<StoredDataset, bool>(x => x.datasetNumber == id), model.storedDatasets);
 
-                    // openAnalysisSet receives the model from before this message, and the index
+                    // The open receives the model from before this message, and the index
                     // is passed separately. It does not depend on the selection set below.
                     var openCmd = Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, FSharpOption<OpenProjectModel>, Msg>(
-                        FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<FSharpOption<OpenProjectModel>>>(_ => openAnalysisSet(model, index)),
+                        FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<FSharpOption<OpenProjectModel>>>(_ => FSharpAsync.AwaitTask(openStoredDatasetDebouncer.TryExecute(token => Persistence.loadStoredDataset(index, token, model)))),
                         null,
-                        FuncConvert.FromFunc<FSharpOption<OpenProjectModel>, Msg>(res => Msg.NewLoadAnalysisSetCompleted(res)),
-                        FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString())));
+                        FuncConvert.FromFunc<FSharpOption<OpenProjectModel>, Msg>(res => Msg.NewOperationCompletedOrCanceled(res)),
+                        FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e))));
 
                     // Opening resets reloadPending to false, makes this set the selection, and
                     // takes the working name from the stored entry.
                     return Tuple.Create(
                         new OpenProjectModel(
-                            model.dbMetadata,
-                            model.useHoursForDateTimeDisplay,
-                            model.useCalendarDisplayTimeZone,
-                            model.pageTypeViewPairs,
-                            model.shouldAlignActivities,
-                            model.storedDatasetCache,
-                            model.info,
-                            model.isOpen,
+                            model.database,
+                            model.rootNodes,
+                            model.inactiveNodes,
+                            model.nextNodeId,
+                            model.alignActivities,
+                            model.storageErrors,
+                            model.dataErrors,
+                            model.hasNameBeenEdited,
                             model.storedDatasets[index].name,
                             model.isBusy,
                             false,
                             FSharpOption<string>.Some("Opening dataset..."),
-                            model.storedDatasetItems,
+                            model.nodeStats,
                             model.storedDatasets,
                             FSharpOption<int>.Some(index),
-                            model.datasetTabControlVM,
-                            model.storedDatasetTreeViewVM,
-                            model.dataset,
-                            model.datasetView,
-                            model.snapshotView,
-                            model.xerCatalogVM,
+                            model.storedDatasetsListBoxController,
+                            model.storedDatasetsSearchProvider,
+                            model.loadedDataset,
+                            model.unalignedActivitiesItems,
+                            model.rdaConversionItems,
+                            model.exportXerCatalogVM,
                             model.xerCatalogEncodingIdx,
                             model.scheduleMergeVM,
                             model.scheduleMergeEncodingIdx,
@@ -395,39 +383,39 @@ public static partial class DatasetManagement
                         openCmd);
                 }
 
-            case Msg.Tags.StoredDatasetSelectionChanged:
+            case 14: // RequestQuickLoad
                 {
                     // With no stored set selected there is nothing to load, and the message is
                     // ignored.
-                    if (model.selectedStoredDatasetItemIdx != null)
+                    if (model.selectedStoredDatasetIdx != null)
                     {
                         // While any status text is shown, no load is started. reloadPending is set
                         // to true instead and everything else is kept.
-                        if (model.statusText != null)
+                        if (model.processingMessage != null)
                         {
                             return Tuple.Create(
                                 new OpenProjectModel(
-                                    model.dbMetadata,
-                                    model.useHoursForDateTimeDisplay,
-                                    model.useCalendarDisplayTimeZone,
-                                    model.pageTypeViewPairs,
-                                    model.shouldAlignActivities,
-                                    model.storedDatasetCache,
-                                    model.info,
-                                    model.isOpen,
+                                    model.database,
+                                    model.rootNodes,
+                                    model.inactiveNodes,
+                                    model.nextNodeId,
+                                    model.alignActivities,
+                                    model.storageErrors,
+                                    model.dataErrors,
+                                    model.hasNameBeenEdited,
                                     model.analysisSetName,
                                     model.isBusy,
                                     true,
-                                    model.statusText,
-                                    model.storedDatasetItems,
+                                    model.processingMessage,
+                                    model.nodeStats,
                                     model.storedDatasets,
-                                    model.selectedStoredDatasetItemIdx,
-                                    model.datasetTabControlVM,
-                                    model.storedDatasetTreeViewVM,
-                                    model.dataset,
-                                    model.datasetView,
-                                    model.snapshotView,
-                                    model.xerCatalogVM,
+                                    model.selectedStoredDatasetIdx,
+                                    model.storedDatasetsListBoxController,
+                                    model.storedDatasetsSearchProvider,
+                                    model.loadedDataset,
+                                    model.unalignedActivitiesItems,
+                                    model.rdaConversionItems,
+                                    model.exportXerCatalogVM,
                                     model.xerCatalogEncodingIdx,
                                     model.scheduleMergeVM,
                                     model.scheduleMergeEncodingIdx,
@@ -443,98 +431,91 @@ public static partial class DatasetManagement
                     return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.RemoveStoredDataset:
+            case 15: // RemoveStoredDataset
                 {
                     // The index must be in range of storedDatasets, or the lookup throws.
                     var index = ((Msg.RemoveStoredDataset)msg).Item;
                     var item = model.storedDatasets[index];
                     var text = $"Are you sure you want to remove the '{item.name}' analysis set, including all settings and customizations?";
-                    // MessageBox.Show blocks until the user answers, so this update does not
+                    // The message box blocks until the user answers, so this update does not
                     // return and the UI waits on the box.
-                    var res = MessageBox.Show(text,
-                                              "Remove Analysis Set",
-                                              MessageBoxButton.OKCancel,
-                                              MessageBoxImage.Warning);
+                    var res = confirmRemoveStoredDataset(text);
 
                     // Only OK removes the set. Cancel, or closing the box, leaves everything
                     // unchanged. On OK, busy is set, and removeAnalysisSet hands back the index
                     // that RemoveStoredDatasetCompleted then applies.
-                    if (res == MessageBoxResult.OK)
+                    if (res)
                         return Tuple.Create(new OpenProjectModel(
-                                                model.dbMetadata,
-                                                model.useHoursForDateTimeDisplay,
-                                                model.useCalendarDisplayTimeZone,
-                                                model.pageTypeViewPairs,
-                                                model.shouldAlignActivities,
-                                                model.storedDatasetCache,
-                                                model.info,
-                                                model.isOpen,
+                                                model.database,
+                                                model.rootNodes,
+                                                model.inactiveNodes,
+                                                model.nextNodeId,
+                                                model.alignActivities,
+                                                model.storageErrors,
+                                                model.dataErrors,
+                                                model.hasNameBeenEdited,
                                                 model.analysisSetName,
                                                 true,
-                                                model.reloadPending,
+                                                model.isQuickLoadRequested,
                                                 FSharpOption<string>.Some("Removing dataset..."),
-                                                model.storedDatasetItems,
+                                                model.nodeStats,
                                                 model.storedDatasets,
-                                                model.selectedStoredDatasetItemIdx,
-                                                model.datasetTabControlVM,
-                                                model.storedDatasetTreeViewVM,
-                                                model.dataset,
-                                                model.datasetView,
-                                                model.snapshotView,
-                                                model.xerCatalogVM,
+                                                model.selectedStoredDatasetIdx,
+                                                model.storedDatasetsListBoxController,
+                                                model.storedDatasetsSearchProvider,
+                                                model.loadedDataset,
+                                                model.unalignedActivitiesItems,
+                                                model.rdaConversionItems,
+                                                model.exportXerCatalogVM,
                                                 model.xerCatalogEncodingIdx,
                                                 model.scheduleMergeVM,
                                                 model.scheduleMergeEncodingIdx,
                                                 model.encodingIdx,
                                                 model.defaultEncodingIdx),
                                             Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, int, Msg>(
-                                                FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<int>>(_ => removeAnalysisSet(appCtx, model, index)),
+                                                FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<int>>(_ => FSharpAsync.AwaitTask(removeAnalysisSet(model, index))),
                                                 null,
                                                 FuncConvert.FromFunc<int, Msg>(removedIndex => Msg.NewRemoveStoredDatasetCompleted(removedIndex)),
-                                                FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                                                FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
                     else
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.RemoveStoredDatasetCompleted:
+            case 16: // RemoveStoredDatasetCompleted
                 {
                     // The index was taken from the list as it was when removal was confirmed, and
                     // it is applied to the current list. The busy flag set on confirmation is what
                     // stops other messages from reshaping storedDatasets in between, because the
                     // guard at the top lets through only messages accepted by isBusyMsg.
                     var index = ((Msg.RemoveStoredDatasetCompleted)msg).Item;
-                    // Read the entry before removeAt. Its uid is needed to drop the matching tab,
-                    // and after removal the same index names a different set or is out of range.
-                    var removed = model.storedDatasets[index];
                     var datasets = removeAt(index, model.storedDatasets);
-                    model.storedDatasetTreeViewVM.UpdateStoredDatasets(datasets);
-                    model.datasetTabControlVM.Remove(removed.uid);
+                    showStoredDatasets(model, datasets);
 
                     // The selection is cleared rather than kept because every index after the
                     // removed one shifts down by one. For example, removing index 1 from [A, B, C]
                     // leaves C at index 1, so a kept Some(1) would point at C.
                     return Tuple.Create(new OpenProjectModel(
-                                            model.dbMetadata,
-                                            model.useHoursForDateTimeDisplay,
-                                            model.useCalendarDisplayTimeZone,
-                                            model.pageTypeViewPairs,
-                                            model.shouldAlignActivities,
-                                            model.storedDatasetCache,
-                                            model.info,
-                                            model.isOpen,
+                                            model.database,
+                                            model.rootNodes,
+                                            model.inactiveNodes,
+                                            model.nextNodeId,
+                                            model.alignActivities,
+                                            model.storageErrors,
+                                            model.dataErrors,
+                                            model.hasNameBeenEdited,
                                             model.analysisSetName,
                                             false,
-                                            model.reloadPending,
+                                            model.isQuickLoadRequested,
                                             null,
-                                            model.storedDatasetItems,
+                                            model.nodeStats,
                                             datasets,
                                             null,
-                                            model.datasetTabControlVM,
-                                            model.storedDatasetTreeViewVM,
-                                            model.dataset,
-                                            model.datasetView,
-                                            model.snapshotView,
-                                            model.xerCatalogVM,
+                                            model.storedDatasetsListBoxController,
+                                            model.storedDatasetsSearchProvider,
+                                            model.loadedDataset,
+                                            model.unalignedActivitiesItems,
+                                            model.rdaConversionItems,
+                                            model.exportXerCatalogVM,
                                             model.xerCatalogEncodingIdx,
                                             model.scheduleMergeVM,
                                             model.scheduleMergeEncodingIdx,
@@ -543,49 +524,48 @@ public static partial class DatasetManagement
                                         FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.UpdateAnalysisSetName:
+            case 17: // UpdateAnalysisSetName
                 {
                     var name = ((Msg.UpdateAnalysisSetName)msg).Item;
                     // With a stored set selected, the rename is saved through the debouncer, shown
                     // in the tree and tab at once, and applied to the working name.
-                    if (model.selectedStoredDatasetItemIdx != null)
+                    if (model.selectedStoredDatasetIdx != null)
                     {
-                        var index = model.selectedStoredDatasetItemIdx.Value;
+                        var index = model.selectedStoredDatasetIdx.Value;
                         var item = model.storedDatasets[index];
-                        var newItem = new StoredDataset(item.id, item.uid, item.path, item.encodingIdx, name, item.description, item.created, item.modified, item.settings);
+                        var newItem = new StoredDataset(item.id, item.datasetNumber, item.path, item.encodingIdx, name, item.firstLoad, item.lastLoad, item.createdVersion, item.migratedVersion);
 
                         // The save is keyed by the set's id and not awaited. Close waits for it
                         // before the dialog goes away.
-                        var cachedItem = saveStoredDatasetDebouncer.TryExecute(token => saveStoredDataset(newItem), newItem.id);
+                        var cachedItem = saveStoredDatasetDebouncer.TryExecute(token => Persistence.saveStoredDataset(newItem), newItem.id);
                         var newDatasets = ArrayModule.Copy(model.storedDatasets); // so we can show the change right away
                         newDatasets[index] = newItem;
-                        // The tree and tab VMs take the new array and item through direct calls;
-                        // the returned model does not reach them here.
-                        model.storedDatasetTreeViewVM.UpdateStoredDatasets(newDatasets);
-                        model.datasetTabControlVM.UpdateDataContext(newItem.uid, newItem);
+                        // The list and its search take the new array through a direct call; the
+                        // returned model does not reach them here.
+                        showStoredDatasets(model, newDatasets);
 
                         return Tuple.Create(new OpenProjectModel(
-                                                model.dbMetadata,
-                                                model.useHoursForDateTimeDisplay,
-                                                model.useCalendarDisplayTimeZone,
-                                                model.pageTypeViewPairs,
-                                                model.shouldAlignActivities,
-                                                model.storedDatasetCache,
-                                                model.info,
-                                                model.isOpen,
+                                                model.database,
+                                                model.rootNodes,
+                                                model.inactiveNodes,
+                                                model.nextNodeId,
+                                                model.alignActivities,
+                                                model.storageErrors,
+                                                model.dataErrors,
+                                                model.hasNameBeenEdited,
                                                 name,
                                                 model.isBusy,
-                                                model.reloadPending,
-                                                model.statusText,
-                                                model.storedDatasetItems,
+                                                model.isQuickLoadRequested,
+                                                model.processingMessage,
+                                                model.nodeStats,
                                                 newDatasets,
-                                                model.selectedStoredDatasetItemIdx,
-                                                model.datasetTabControlVM,
-                                                model.storedDatasetTreeViewVM,
-                                                model.dataset,
-                                                model.datasetView,
-                                                model.snapshotView,
-                                                model.xerCatalogVM,
+                                                model.selectedStoredDatasetIdx,
+                                                model.storedDatasetsListBoxController,
+                                                model.storedDatasetsSearchProvider,
+                                                model.loadedDataset,
+                                                model.unalignedActivitiesItems,
+                                                model.rdaConversionItems,
+                                                model.exportXerCatalogVM,
                                                 model.xerCatalogEncodingIdx,
                                                 model.scheduleMergeVM,
                                                 model.scheduleMergeEncodingIdx,
@@ -597,27 +577,27 @@ public static partial class DatasetManagement
                     // With no stored set selected, nothing is saved. The working name changes and
                     // isOpen is set to true.
                     return Tuple.Create(new OpenProjectModel(
-                                            model.dbMetadata,
-                                            model.useHoursForDateTimeDisplay,
-                                            model.useCalendarDisplayTimeZone,
-                                            model.pageTypeViewPairs,
-                                            model.shouldAlignActivities,
-                                            model.storedDatasetCache,
-                                            model.info,
+                                            model.database,
+                                            model.rootNodes,
+                                            model.inactiveNodes,
+                                            model.nextNodeId,
+                                            model.alignActivities,
+                                            model.storageErrors,
+                                            model.dataErrors,
                                             true,
                                             name,
                                             model.isBusy,
-                                            model.reloadPending,
-                                            model.statusText,
-                                            model.storedDatasetItems,
+                                            model.isQuickLoadRequested,
+                                            model.processingMessage,
+                                            model.nodeStats,
                                             model.storedDatasets,
-                                            model.selectedStoredDatasetItemIdx,
-                                            model.datasetTabControlVM,
-                                            model.storedDatasetTreeViewVM,
-                                            model.dataset,
-                                            model.datasetView,
-                                            model.snapshotView,
-                                            model.xerCatalogVM,
+                                            model.selectedStoredDatasetIdx,
+                                            model.storedDatasetsListBoxController,
+                                            model.storedDatasetsSearchProvider,
+                                            model.loadedDataset,
+                                            model.unalignedActivitiesItems,
+                                            model.rdaConversionItems,
+                                            model.exportXerCatalogVM,
                                             model.xerCatalogEncodingIdx,
                                             model.scheduleMergeVM,
                                             model.scheduleMergeEncodingIdx,
@@ -626,138 +606,61 @@ public static partial class DatasetManagement
                                         FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.UpdateAnalysisSetEncodingIdx:
+            case 18: // UpdateAnalysisSetEncodingIdx
                 {
                     var encodingIdx = ((Msg.UpdateAnalysisSetEncodingIdx)msg).Item;
 
                     // Which encoding this message changes depends on what is open: the export
                     // catalog alone, the merge tool alone, or neither, in which case it is the
                     // analysis set's own encoding.
-                    if (model.xerCatalogVM.IsSome && model.scheduleMergeVM.IsNone)
-                    {
-                        var xerCatalogVM = model.xerCatalogVM.Item;
-                        xerCatalogVM.EncodingIdx = encodingIdx;
-                        // The global setting holds the encoding's code page as a decimal string,
-                        // not the index into Types.encodings. encodingIdx must be a valid index
-                        // into Types.encodings. If it is not, this line throws after the VM's
-                        // EncodingIdx has already been set and before the model is updated.
-                        Database.tryWriteGlobalSetting(model.dbMetadata, XerCatalogEncodingCodePageSetting, Types.encodings[encodingIdx].encoding.CodePage.ToString());
-                        return Tuple.Create(new OpenProjectModel(
-                                                model.dbMetadata,
-                                                model.useHoursForDateTimeDisplay,
-                                                model.useCalendarDisplayTimeZone,
-                                                model.pageTypeViewPairs,
-                                                model.shouldAlignActivities,
-                                                model.storedDatasetCache,
-                                                model.info,
-                                                model.isOpen,
-                                                model.analysisSetName,
-                                                model.isBusy,
-                                                model.reloadPending,
-                                                model.statusText,
-                                                model.storedDatasetItems,
-                                                model.storedDatasets,
-                                                model.selectedStoredDatasetItemIdx,
-                                                model.datasetTabControlVM,
-                                                model.storedDatasetTreeViewVM,
-                                                model.dataset,
-                                                model.datasetView,
-                                                model.snapshotView,
-                                                model.xerCatalogVM,
-                                                encodingIdx,
-                                                model.scheduleMergeVM,
-                                                model.scheduleMergeEncodingIdx,
-                                                model.encodingIdx,
-                                                model.defaultEncodingIdx),
-                                            FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-                    }
-
-                    if (model.xerCatalogVM.IsNone && model.scheduleMergeVM.IsSome)
-                    {
-                        var xerMergeVM = model.scheduleMergeVM.Item;
-                        xerMergeVM.EncodingIdx = encodingIdx;
-                        // Same rule as for the catalog: the code page is stored, not the index,
-                        // and an invalid index throws after the VM has already been changed.
-                        Database.tryWriteGlobalSetting(model.dbMetadata, ScheduleMergeEncodingCodePageSetting, Types.encodings[encodingIdx].encoding.CodePage.ToString());
-                        return Tuple.Create(new OpenProjectModel(
-                                                model.dbMetadata,
-                                                model.useHoursForDateTimeDisplay,
-                                                model.useCalendarDisplayTimeZone,
-                                                model.pageTypeViewPairs,
-                                                model.shouldAlignActivities,
-                                                model.storedDatasetCache,
-                                                model.info,
-                                                model.isOpen,
-                                                model.analysisSetName,
-                                                model.isBusy,
-                                                model.reloadPending,
-                                                model.statusText,
-                                                model.storedDatasetItems,
-                                                model.storedDatasets,
-                                                model.selectedStoredDatasetItemIdx,
-                                                model.datasetTabControlVM,
-                                                model.storedDatasetTreeViewVM,
-                                                model.dataset,
-                                                model.datasetView,
-                                                model.snapshotView,
-                                                model.xerCatalogVM,
-                                                model.xerCatalogEncodingIdx,
-                                                model.scheduleMergeVM,
-                                                encodingIdx,
-                                                model.encodingIdx,
-                                                model.defaultEncodingIdx),
-                                            FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-                    }
-
-                    if (model.xerCatalogVM.IsNone && model.scheduleMergeVM.IsNone)
+                    if (model.exportXerCatalogVM.IsNone && model.scheduleMergeVM.IsNone)
                     {
                         OpenProjectModel updatedModel;
                         // With no stored set selected there is nothing to persist. Only the
                         // working encoding changes, and the files are still refreshed.
-                        if (model.selectedStoredDatasetItemIdx != null)
+                        if (model.selectedStoredDatasetIdx != null)
                         {
-                            var index = model.selectedStoredDatasetItemIdx.Value;
+                            var index = model.selectedStoredDatasetIdx.Value;
                             var item = model.storedDatasets[index];
                             // This is a positional copy of the stored set with only the encoding
                             // replaced. The argument order must match the StoredDataset
                             // constructor exactly, because several neighbouring parameters share a
                             // type.
-                            var newItem = new StoredDataset(item.id, item.uid, item.path, encodingIdx, item.name, item.description, item.created, item.modified, item.settings);
+                            var newItem = new StoredDataset(item.id, item.datasetNumber, item.path, encodingIdx, item.name, item.firstLoad, item.lastLoad, item.createdVersion, item.migratedVersion);
 
                             // The save runs through the debouncer keyed by the set's id and is not
                             // awaited here. Close waits on the debouncer's Processing task before
                             // the dialog goes away.
-                            var cachedItem = saveStoredDatasetDebouncer.TryExecute(token => saveStoredDataset(newItem), newItem.id);
+                            var cachedItem = saveStoredDatasetDebouncer.TryExecute(token => Persistence.saveStoredDataset(newItem), newItem.id);
 
                             var newDatasets = ArrayModule.Copy(model.storedDatasets); // so we can show the change right away
                             newDatasets[index] = newItem;
-                            // The tree and tab VMs receive the new array and item through direct
-                            // calls. Any path that replaces a stored set has to make the same two
-                            // calls to keep the tree and tabs in step with storedDatasets.
-                            model.storedDatasetTreeViewVM.UpdateStoredDatasets(newDatasets);
-                            model.datasetTabControlVM.UpdateDataContext(newItem.uid, newItem);
+                            // The list and its search receive the new array through a direct call.
+                            // Any path that replaces a stored set has to make the same call to keep
+                            // them in step with storedDatasets.
+                            showStoredDatasets(model, newDatasets);
                             updatedModel = new OpenProjectModel(
-                                model.dbMetadata,
-                                model.useHoursForDateTimeDisplay,
-                                model.useCalendarDisplayTimeZone,
-                                model.pageTypeViewPairs,
-                                model.shouldAlignActivities,
-                                model.storedDatasetCache,
-                                model.info,
-                                model.isOpen,
+                                model.database,
+                                model.rootNodes,
+                                model.inactiveNodes,
+                                model.nextNodeId,
+                                model.alignActivities,
+                                model.storageErrors,
+                                model.dataErrors,
+                                model.hasNameBeenEdited,
                                 model.analysisSetName,
                                 model.isBusy,
-                                model.reloadPending,
-                                model.statusText,
-                                model.storedDatasetItems,
+                                model.isQuickLoadRequested,
+                                model.processingMessage,
+                                model.nodeStats,
                                 newDatasets,
-                                model.selectedStoredDatasetItemIdx,
-                                model.datasetTabControlVM,
-                                model.storedDatasetTreeViewVM,
-                                model.dataset,
-                                model.datasetView,
-                                model.snapshotView,
-                                model.xerCatalogVM,
+                                model.selectedStoredDatasetIdx,
+                                model.storedDatasetsListBoxController,
+                                model.storedDatasetsSearchProvider,
+                                model.loadedDataset,
+                                model.unalignedActivitiesItems,
+                                model.rdaConversionItems,
+                                model.exportXerCatalogVM,
                                 model.xerCatalogEncodingIdx,
                                 model.scheduleMergeVM,
                                 model.scheduleMergeEncodingIdx,
@@ -774,27 +677,27 @@ public static partial class DatasetManagement
                         // encoding rather than the old one. Only the status text changes; busy is
                         // not set.
                         var refreshingModel = new OpenProjectModel(
-                            updatedModel.dbMetadata,
-                            updatedModel.useHoursForDateTimeDisplay,
-                            updatedModel.useCalendarDisplayTimeZone,
-                            updatedModel.pageTypeViewPairs,
-                            updatedModel.shouldAlignActivities,
-                            updatedModel.storedDatasetCache,
-                            updatedModel.info,
-                            updatedModel.isOpen,
+                            updatedModel.database,
+                            updatedModel.rootNodes,
+                            updatedModel.inactiveNodes,
+                            updatedModel.nextNodeId,
+                            updatedModel.alignActivities,
+                            updatedModel.storageErrors,
+                            updatedModel.dataErrors,
+                            updatedModel.hasNameBeenEdited,
                             updatedModel.analysisSetName,
                             updatedModel.isBusy,
-                            updatedModel.reloadPending,
+                            updatedModel.isQuickLoadRequested,
                             FSharpOption<string>.Some("Refreshing file(s)..."),
-                            updatedModel.storedDatasetItems,
+                            updatedModel.nodeStats,
                             updatedModel.storedDatasets,
-                            updatedModel.selectedStoredDatasetItemIdx,
-                            updatedModel.datasetTabControlVM,
-                            updatedModel.storedDatasetTreeViewVM,
-                            updatedModel.dataset,
-                            updatedModel.datasetView,
-                            updatedModel.snapshotView,
-                            updatedModel.xerCatalogVM,
+                            updatedModel.selectedStoredDatasetIdx,
+                            updatedModel.storedDatasetsListBoxController,
+                            updatedModel.storedDatasetsSearchProvider,
+                            updatedModel.loadedDataset,
+                            updatedModel.unalignedActivitiesItems,
+                            updatedModel.rdaConversionItems,
+                            updatedModel.exportXerCatalogVM,
                             updatedModel.xerCatalogEncodingIdx,
                             updatedModel.scheduleMergeVM,
                             updatedModel.scheduleMergeEncodingIdx,
@@ -803,55 +706,58 @@ public static partial class DatasetManagement
 
                         return Tuple.Create(refreshingModel,
                                             Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, OpenProjectModel, Msg>(
-                                                FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<OpenProjectModel>>(_ => refreshAnalysisSetFiles(refreshingModel)),
+                                                FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<OpenProjectModel>>(_ => FSharpAsync.AwaitTask(refreshAllXers(refreshingModel))),
                                                 null,
                                                 FuncConvert.FromFunc<OpenProjectModel, Msg>(res => Msg.NewOperationCompleted(res, true)),
-                                                FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                                                FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
                     }
 
-                    // Reached only when the catalog and the merge tool are both open at once. The
-                    // three branches above cover the other three combinations.
+                    // Reached only while a side tool's window is open: DatasetManagement.SideTools.cs
+                    // holds the branches that change the tools' encodings.
                     throw new Exception("impossible");
                 }
 
-            case Msg.Tags.ReimportAnalysisSet:
-                return reimportAnalysisSet(model, null);
+            case 19: // MakeCurrentEncodingDefault
+                return dsj(model, null);
 
-            case Msg.Tags.LoadDataset:
+            case 20: // LoadDataset
                 {
                     // Busy is set, so the guard holds back other messages until the read returns.
                     // The status shows the count; for example, four snapshots give "Loading 4
                     // snapshot(s)...". A successful read goes to LoadDatasetSucceeded, a reported
-                    // failure to LoadDatasetFailed, and an exception to the internal failure log.
+                    // failure to LoadDatasetFailed, and an exception to ErrorOccurred.
                     var snapshotsToLoad = getSnapshotsToLoad(model);
-                    var opCmd = Helpers.Cmd.OfTaskResult<ScheduleCaching.LoadedDataset, ScheduleCaching.LoadFailureInfo, Msg>(
+                    // With no included snapshot there is nothing to load, and nothing happens.
+                    if (snapshotsToLoad.Length == 0)
+                        return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
+                    var opCmd = Cmd.OfTask.either<Microsoft.FSharp.Core.Unit, FSharpResult<ScheduleCaching.LoadedDataset, ScheduleCaching.LoadFailureInfo>, Msg>(
                                     FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, Task<FSharpResult<ScheduleCaching.LoadedDataset, ScheduleCaching.LoadFailureInfo>>>(_ => Database.cachedReadFiles(appCtx, snapshotsToLoad)),
-                                    FuncConvert.FromFunc<ScheduleCaching.LoadedDataset, Msg>(res => Msg.NewLoadDatasetSucceeded(res)),
-                                    FuncConvert.FromFunc<ScheduleCaching.LoadFailureInfo, Msg>(info => Msg.NewLoadDatasetFailed(info)),
-                                    FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString())));
+                                    null,
+                                    FuncConvert.FromFunc<FSharpResult<ScheduleCaching.LoadedDataset, ScheduleCaching.LoadFailureInfo>, Msg>(res => res.IsOk ? LoadSucceededMsg.Instance.Invoke(res.ResultValue) : LoadFailedMsg.Instance.Invoke(res.ErrorValue)),
+                                    LoadErrorMsg.Instance);
 
                     return Tuple.Create(new OpenProjectModel(
-                                            model.dbMetadata,
-                                            model.useHoursForDateTimeDisplay,
-                                            model.useCalendarDisplayTimeZone,
-                                            model.pageTypeViewPairs,
-                                            model.shouldAlignActivities,
-                                            model.storedDatasetCache,
-                                            model.info,
-                                            model.isOpen,
+                                            model.database,
+                                            model.rootNodes,
+                                            model.inactiveNodes,
+                                            model.nextNodeId,
+                                            model.alignActivities,
+                                            model.storageErrors,
+                                            model.dataErrors,
+                                            model.hasNameBeenEdited,
                                             model.analysisSetName,
                                             true,
-                                            model.reloadPending,
+                                            model.isQuickLoadRequested,
                                             FSharpOption<string>.Some($"Loading {snapshotsToLoad.Length} snapshot(s)..."),
-                                            model.storedDatasetItems,
+                                            model.nodeStats,
                                             model.storedDatasets,
-                                            model.selectedStoredDatasetItemIdx,
-                                            model.datasetTabControlVM,
-                                            model.storedDatasetTreeViewVM,
-                                            model.dataset,
-                                            model.datasetView,
-                                            model.snapshotView,
-                                            model.xerCatalogVM,
+                                            model.selectedStoredDatasetIdx,
+                                            model.storedDatasetsListBoxController,
+                                            model.storedDatasetsSearchProvider,
+                                            model.loadedDataset,
+                                            model.unalignedActivitiesItems,
+                                            model.rdaConversionItems,
+                                            model.exportXerCatalogVM,
                                             model.xerCatalogEncodingIdx,
                                             model.scheduleMergeVM,
                                             model.scheduleMergeEncodingIdx,
@@ -860,90 +766,91 @@ public static partial class DatasetManagement
                                         opCmd);
                 }
 
-            case Msg.Tags.LoadDatasetSucceeded:
+            case 21: // LoadDatasetSucceeded
                 {
                     // The model is returned unchanged, so it stays busy through this second step.
-                    // loadDataset produces the stored set, a string, the loaded data and a
-                    // Dictionary<int, int[]>, all passed on to LoadDatasetCompleted.
+                    // Storing the set gives the stored set, its name, the loaded data and each
+                    // schedule's unaligned activities, which DatasetStoredMsg routes on.
                     var ldset = ((Msg.LoadDatasetSucceeded)msg).Item;
                     return Tuple.Create(
                                 model,
                                 Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset, Dictionary<int, int[]>>, Msg>(
-                                    FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset, Dictionary<int, int[]>>>>(_ => loadDataset(appCtx, model, ldset)),
+                                    new StoreLoadedDataset(appCtx, model, ldset),
                                     null,
-                                    FuncConvert.FromFunc<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset, Dictionary<int, int[]>>, Msg>(res => Msg.NewLoadDatasetCompleted(res)),
-                                    FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                                    DatasetStoredMsg.Instance,
+                                    StoreErrorMsg.Instance));
                 }
 
-            case Msg.Tags.LoadDatasetFailed:
+            case 22: // LoadDatasetFailed
                 {
                     // Busy is cleared but the status text is kept, so other messages are handled
-                    // while the cache cleanup runs. When the cleanup finishes, OperationCompleted
-                    // clears the status. false means the set's files are not saved afterwards.
+                    // while the failures are merged into the snapshots' errors and the files of
+                    // missing ones read again. When that finishes, OperationCompleted clears the
+                    // status.
                     var info = ((Msg.LoadDatasetFailed)msg).Item;
                     return Tuple.Create(
                         new OpenProjectModel(
-                            model.dbMetadata,
-                            model.useHoursForDateTimeDisplay,
-                            model.useCalendarDisplayTimeZone,
-                            model.pageTypeViewPairs,
-                            model.shouldAlignActivities,
-                            model.storedDatasetCache,
-                            model.info,
-                            model.isOpen,
+                            model.database,
+                            model.rootNodes,
+                            model.inactiveNodes,
+                            model.nextNodeId,
+                            model.alignActivities,
+                            model.storageErrors,
+                            model.dataErrors,
+                            model.hasNameBeenEdited,
                             model.analysisSetName,
                             false,
-                            model.reloadPending,
-                            model.statusText,
-                            model.storedDatasetItems,
+                            model.isQuickLoadRequested,
+                            model.processingMessage,
+                            model.nodeStats,
                             model.storedDatasets,
-                            model.selectedStoredDatasetItemIdx,
-                            model.datasetTabControlVM,
-                            model.storedDatasetTreeViewVM,
-                            model.dataset,
-                            model.datasetView,
-                            model.snapshotView,
-                            model.xerCatalogVM,
+                            model.selectedStoredDatasetIdx,
+                            model.storedDatasetsListBoxController,
+                            model.storedDatasetsSearchProvider,
+                            model.loadedDataset,
+                            model.unalignedActivitiesItems,
+                            model.rdaConversionItems,
+                            model.exportXerCatalogVM,
                             model.xerCatalogEncodingIdx,
                             model.scheduleMergeVM,
                             model.scheduleMergeEncodingIdx,
                             model.encodingIdx,
                             model.defaultEncodingIdx),
                         Cmd.OfAsync.either<Microsoft.FSharp.Core.Unit, OpenProjectModel, Msg>(
-                            FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, FSharpAsync<OpenProjectModel>>(_ => clearOutdatedAnalysisSetCaches(model, info)),
+                            new MergeLoadErrors(model, info),
                             null,
-                            FuncConvert.FromFunc<OpenProjectModel, Msg>(res => Msg.NewOperationCompleted(res, false)),
-                            FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewLogInternalUpdateFailed(e.ToString()))));
+                            OperationCompletedMsg.Instance,
+                            MergeErrorMsg.Instance));
                 }
 
-            case Msg.Tags.LoadDatasetCompleted:
-                return loadDatasetCompleted(msg, model, null);
+            case 23: // ShowUnalignedActivitiesDialog
+                return dsn(msg, model, null);
 
-            case Msg.Tags.SetShouldAlignActivities:
+            case 24: // SetShouldAlignActivities
                 {
                     var shouldAlign = ((Msg.SetShouldAlignActivities)msg).shouldAlign;
                     return Tuple.Create(new OpenProjectModel(
-                                            model.dbMetadata,
-                                            model.useHoursForDateTimeDisplay,
-                                            model.useCalendarDisplayTimeZone,
-                                            model.pageTypeViewPairs,
+                                            model.database,
+                                            model.rootNodes,
+                                            model.inactiveNodes,
+                                            model.nextNodeId,
                                             shouldAlign,
-                                            model.storedDatasetCache,
-                                            model.info,
-                                            model.isOpen,
+                                            model.storageErrors,
+                                            model.dataErrors,
+                                            model.hasNameBeenEdited,
                                             model.analysisSetName,
                                             model.isBusy,
-                                            model.reloadPending,
-                                            model.statusText,
-                                            model.storedDatasetItems,
+                                            model.isQuickLoadRequested,
+                                            model.processingMessage,
+                                            model.nodeStats,
                                             model.storedDatasets,
-                                            model.selectedStoredDatasetItemIdx,
-                                            model.datasetTabControlVM,
-                                            model.storedDatasetTreeViewVM,
-                                            model.dataset,
-                                            model.datasetView,
-                                            model.snapshotView,
-                                            model.xerCatalogVM,
+                                            model.selectedStoredDatasetIdx,
+                                            model.storedDatasetsListBoxController,
+                                            model.storedDatasetsSearchProvider,
+                                            model.loadedDataset,
+                                            model.unalignedActivitiesItems,
+                                            model.rdaConversionItems,
+                                            model.exportXerCatalogVM,
                                             model.xerCatalogEncodingIdx,
                                             model.scheduleMergeVM,
                                             model.scheduleMergeEncodingIdx,
@@ -952,32 +859,32 @@ public static partial class DatasetManagement
                                         FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            // Clears the loaded dataset and its dataset view but keeps the snapshot view.
-            // ClearSelectedSnapshotView below does the reverse for the two views, and both drop
-            // the dataset.
-            case Msg.Tags.ClearSelectedView:
+            // Clears the pending load and the unaligned-activities list but keeps the RDA list.
+            // CancelRdaConversion below does the reverse for the two lists, and both drop the
+            // pending load.
+            case 25: // CancelUnalignedActivities
                 return Tuple.Create(new OpenProjectModel(
-                                        model.dbMetadata,
-                                        model.useHoursForDateTimeDisplay,
-                                        model.useCalendarDisplayTimeZone,
-                                        model.pageTypeViewPairs,
-                                        model.shouldAlignActivities,
-                                        model.storedDatasetCache,
-                                        model.info,
-                                        model.isOpen,
+                                        model.database,
+                                        model.rootNodes,
+                                        model.inactiveNodes,
+                                        model.nextNodeId,
+                                        model.alignActivities,
+                                        model.storageErrors,
+                                        model.dataErrors,
+                                        model.hasNameBeenEdited,
                                         model.analysisSetName,
                                         model.isBusy,
-                                        model.reloadPending,
-                                        model.statusText,
-                                        model.storedDatasetItems,
+                                        model.isQuickLoadRequested,
+                                        model.processingMessage,
+                                        model.nodeStats,
                                         model.storedDatasets,
-                                        model.selectedStoredDatasetItemIdx,
-                                        model.datasetTabControlVM,
-                                        model.storedDatasetTreeViewVM,
+                                        model.selectedStoredDatasetIdx,
+                                        model.storedDatasetsListBoxController,
+                                        model.storedDatasetsSearchProvider,
                                         FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.ValueNone,
                                         FSharpValueOption<Controls.SuperListBoxItem[]>.ValueNone,
-                                        model.snapshotView,
-                                        model.xerCatalogVM,
+                                        model.rdaConversionItems,
+                                        model.exportXerCatalogVM,
                                         model.xerCatalogEncodingIdx,
                                         model.scheduleMergeVM,
                                         model.scheduleMergeEncodingIdx,
@@ -985,42 +892,35 @@ public static partial class DatasetManagement
                                         model.defaultEncodingIdx),
                                     FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
 
-            case Msg.Tags.RefreshDatasetView:
-                {
-                    // Valid only with a loaded dataset. A sender must check that first, because
-                    // the branch below throws.
-                    if (model.dataset.IsSome)
-                        return refreshDatasetView(model, model.dataset, null);
+            case 26: // SubmitUnalignedActivities
+                return submitUnalignedActivities(model);
 
-                    throw new Exception("impossible");
-                }
+            case 27: // ShowRdaConversionDialog
+                return dsp(msg, model, null);
 
-            case Msg.Tags.ClearLoadDataset:
-                return clearLoadDataset(msg, model, null);
-
-            case Msg.Tags.ClearSelectedSnapshotView:
+            case 28: // CancelRdaConversion
                 return Tuple.Create(new OpenProjectModel(
-                                        model.dbMetadata,
-                                        model.useHoursForDateTimeDisplay,
-                                        model.useCalendarDisplayTimeZone,
-                                        model.pageTypeViewPairs,
-                                        model.shouldAlignActivities,
-                                        model.storedDatasetCache,
-                                        model.info,
-                                        model.isOpen,
+                                        model.database,
+                                        model.rootNodes,
+                                        model.inactiveNodes,
+                                        model.nextNodeId,
+                                        model.alignActivities,
+                                        model.storageErrors,
+                                        model.dataErrors,
+                                        model.hasNameBeenEdited,
                                         model.analysisSetName,
                                         model.isBusy,
-                                        model.reloadPending,
-                                        model.statusText,
-                                        model.storedDatasetItems,
+                                        model.isQuickLoadRequested,
+                                        model.processingMessage,
+                                        model.nodeStats,
                                         model.storedDatasets,
-                                        model.selectedStoredDatasetItemIdx,
-                                        model.datasetTabControlVM,
-                                        model.storedDatasetTreeViewVM,
+                                        model.selectedStoredDatasetIdx,
+                                        model.storedDatasetsListBoxController,
+                                        model.storedDatasetsSearchProvider,
                                         FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.ValueNone,
-                                        model.datasetView,
+                                        model.unalignedActivitiesItems,
                                         FSharpValueOption<Controls.SuperListBoxItem[]>.ValueNone,
-                                        model.xerCatalogVM,
+                                        model.exportXerCatalogVM,
                                         model.xerCatalogEncodingIdx,
                                         model.scheduleMergeVM,
                                         model.scheduleMergeEncodingIdx,
@@ -1028,190 +928,41 @@ public static partial class DatasetManagement
                                         model.defaultEncodingIdx),
                                     FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
 
-            case Msg.Tags.SetReportToolbarConvertToUtc:
+            case 29: // SubmitRdaConversion
                 {
-                    // Every snapshot of the loaded dataset gets the current UTC time as its
-                    // conversion time. DatasetLoaded is then sent again to the outer program with
-                    // the same three parts.
-                    if (model.dataset.IsSome)
+                    // Every snapshot of the loaded dataset whose schedule has unconverted
+                    // resource-dependent activities gets the current UTC time as its conversion
+                    // time, kept in the stored set. DatasetLoaded then goes to the outer program
+                    // with those schedules converted.
+                    if (model.loadedDataset.IsSome)
                     {
-                        var item = model.dataset.Item;
+                        var item = model.loadedDataset.Item;
                         var ldset = item.Item3;
-                        var ids = new HashSet<int>(ldset.snapshots.Select(x => x.Item1));
-                        return Tuple.Create(setRdaConversionTimes(ids, FSharpValueOption<DateTime>.NewValueSome(DateTime.UtcNow), model),
-                                            Cmd.OfFunc.result(Msg.NewExternal(ExternalMsg.NewDatasetLoaded(item.Item1, item.Item2, item.Item3))));
+                        var ids = new HashSet<int>(ArrayModule.Map(new DataDateNodeIdOf(ldset), ldset.schedulesWithUnconvertedRdas));
+                        var converted = setRdaConversionTimes(ids, FSharpValueOption<DateTime>.NewValueSome(DateTime.UtcNow), model);
+                        saveDatasetDebouncer.TryExecute(token => Persistence.saveDataset(item.Item1, converted), item.Item1.id);
+                        return Tuple.Create(withoutPendingLoad(converted),
+                                            Cmd.OfFunc.result(Msg.NewExternal(ExternalMsg.NewDatasetLoaded(item.Item1, item.Item2, withConvertedRdas(ldset)))));
                     }
 
                     // Throws when no dataset is loaded.
                     throw new Exception("impossible");
                 }
 
-            case Msg.Tags.OpenXerCatalog:
-                {
-                    // A new catalog VM is built each time, starting from the stored catalog
-                    // encoding.
-                    var xerCatalogVM = new XerCatalog.ExportXerCatalogVM(model.xerCatalogEncodingIdx);
-                    // The tool's own close request is routed back through update as
-                    // CloseXerCatalog, so closing from inside the tool gets the same TryExit
-                    // check. The handler keeps the dispatch given to this call.
-                    xerCatalogVM.CloseRequested += _ => dispatch.Invoke(Msg.CloseXerCatalog);
-                    return Tuple.Create(new OpenProjectModel(
-                                            model.dbMetadata,
-                                            model.useHoursForDateTimeDisplay,
-                                            model.useCalendarDisplayTimeZone,
-                                            model.pageTypeViewPairs,
-                                            model.shouldAlignActivities,
-                                            model.storedDatasetCache,
-                                            model.info,
-                                            model.isOpen,
-                                            model.analysisSetName,
-                                            model.isBusy,
-                                            model.reloadPending,
-                                            model.statusText,
-                                            model.storedDatasetItems,
-                                            model.storedDatasets,
-                                            model.selectedStoredDatasetItemIdx,
-                                            model.datasetTabControlVM,
-                                            model.storedDatasetTreeViewVM,
-                                            model.dataset,
-                                            model.datasetView,
-                                            model.snapshotView,
-                                            FSharpValueOption<XerCatalog.ExportXerCatalogVM>.NewValueSome(xerCatalogVM),
-                                            model.xerCatalogEncodingIdx,
-                                            model.scheduleMergeVM,
-                                            model.scheduleMergeEncodingIdx,
-                                            model.encodingIdx,
-                                            model.defaultEncodingIdx),
-                                        FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-                }
+            // The XER catalog, schedule merge and obfuscation windows come with the side tools
+            // (DatasetManagement.SideTools.cs and .Obfuscation.cs hold their handlers); until then
+            // the dialog offers none of them and these change nothing.
+            case 30: // ShowExportXerCatalogDialog
+            case 31: // CloseExportXerCatalogDialog
+            case 32: // ShowScheduleMergeDialog
+            case 33: // CloseScheduleMergeDialog
+            case 34: // ObfuscateDataset
+                return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
 
-            case Msg.Tags.CloseXerCatalog:
-                {
-                    // With no catalog open, closing counts as done. If TryExit declines, the model
-                    // is returned unchanged and the tool stays open.
-                    var canClose = model.xerCatalogVM.IsSome ? model.xerCatalogVM.Item.TryExit() : true;
-                    if (canClose)
-                        return Tuple.Create(new OpenProjectModel(
-                                                model.dbMetadata,
-                                                model.useHoursForDateTimeDisplay,
-                                                model.useCalendarDisplayTimeZone,
-                                                model.pageTypeViewPairs,
-                                                model.shouldAlignActivities,
-                                                model.storedDatasetCache,
-                                                model.info,
-                                                model.isOpen,
-                                                model.analysisSetName,
-                                                model.isBusy,
-                                                model.reloadPending,
-                                                model.statusText,
-                                                model.storedDatasetItems,
-                                                model.storedDatasets,
-                                                model.selectedStoredDatasetItemIdx,
-                                                model.datasetTabControlVM,
-                                                model.storedDatasetTreeViewVM,
-                                                model.dataset,
-                                                model.datasetView,
-                                                model.snapshotView,
-                                                FSharpValueOption<XerCatalog.ExportXerCatalogVM>.ValueNone,
-                                                model.xerCatalogEncodingIdx,
-                                                model.scheduleMergeVM,
-                                                model.scheduleMergeEncodingIdx,
-                                                model.encodingIdx,
-                                                model.defaultEncodingIdx),
-                                            FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
+            case 35: // ObfuscateDatasetCompleted
+                return dst(msg, model, null);
 
-                    return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-                }
-
-            case Msg.Tags.OpenScheduleMerge:
-                {
-                    // A new merge VM is built each time, starting from the stored merge encoding.
-                    // Its close request comes back as CloseScheduleMerge.
-                    var scheduleMergeVM = new ScheduleMergeVM(model.scheduleMergeEncodingIdx);
-                    scheduleMergeVM.CloseRequested += _ => dispatch.Invoke(Msg.CloseScheduleMerge);
-                    return Tuple.Create(new OpenProjectModel(
-                                            model.dbMetadata,
-                                            model.useHoursForDateTimeDisplay,
-                                            model.useCalendarDisplayTimeZone,
-                                            model.pageTypeViewPairs,
-                                            model.shouldAlignActivities,
-                                            model.storedDatasetCache,
-                                            model.info,
-                                            model.isOpen,
-                                            model.analysisSetName,
-                                            model.isBusy,
-                                            model.reloadPending,
-                                            model.statusText,
-                                            model.storedDatasetItems,
-                                            model.storedDatasets,
-                                            model.selectedStoredDatasetItemIdx,
-                                            model.datasetTabControlVM,
-                                            model.storedDatasetTreeViewVM,
-                                            model.dataset,
-                                            model.datasetView,
-                                            model.snapshotView,
-                                            model.xerCatalogVM,
-                                            model.xerCatalogEncodingIdx,
-                                            FSharpValueOption<ScheduleMergeVM>.NewValueSome(scheduleMergeVM),
-                                            model.scheduleMergeEncodingIdx,
-                                            model.encodingIdx,
-                                            model.defaultEncodingIdx),
-                                        FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-                }
-
-            case Msg.Tags.CloseScheduleMerge:
-                {
-                    // With no merge tool open, closing counts as done. If TryExit declines, the
-                    // tool stays open and the model is unchanged.
-                    var canClose = model.scheduleMergeVM.IsSome ? model.scheduleMergeVM.Item.TryExit() : true;
-                    if (canClose)
-                        return Tuple.Create(new OpenProjectModel(
-                                                model.dbMetadata,
-                                                model.useHoursForDateTimeDisplay,
-                                                model.useCalendarDisplayTimeZone,
-                                                model.pageTypeViewPairs,
-                                                model.shouldAlignActivities,
-                                                model.storedDatasetCache,
-                                                model.info,
-                                                model.isOpen,
-                                                model.analysisSetName,
-                                                model.isBusy,
-                                                model.reloadPending,
-                                                model.statusText,
-                                                model.storedDatasetItems,
-                                                model.storedDatasets,
-                                                model.selectedStoredDatasetItemIdx,
-                                                model.datasetTabControlVM,
-                                                model.storedDatasetTreeViewVM,
-                                                model.dataset,
-                                                model.datasetView,
-                                                model.snapshotView,
-                                                model.xerCatalogVM,
-                                                model.xerCatalogEncodingIdx,
-                                                FSharpValueOption<ScheduleMergeVM>.ValueNone,
-                                                model.scheduleMergeEncodingIdx,
-                                                model.encodingIdx,
-                                                model.defaultEncodingIdx),
-                                            FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-
-                    return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-                }
-
-            case Msg.Tags.RefreshFiles:
-                {
-                    // With no active file paths there is nothing to refresh, and the model is
-                    // returned unchanged.
-                    var paths = getActiveFilePaths(model);
-                    if (paths.Length > 0)
-                        return refreshFiles(model, paths, null);
-
-                    return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
-                }
-
-            case Msg.Tags.OpenView:
-                return openView(msg, model, null);
-
-            case Msg.Tags.OperationCompleted:
+            case 36: // OperationCompleted
                 {
                     // The model carried by this message was built by the background operation from
                     // the model as it stood when that operation started, and it replaces the
@@ -1228,29 +979,29 @@ public static partial class DatasetManagement
                     // A result that still carries status text has its busy flag and status cleared
                     // together. A result with no status text is returned as it is, so its busy
                     // flag stays whatever the operation left in it.
-                    if (newModel.statusText != null)
+                    if (newModel.processingMessage != null)
                         return Tuple.Create(new OpenProjectModel(
-                                                newModel.dbMetadata,
-                                                newModel.useHoursForDateTimeDisplay,
-                                                newModel.useCalendarDisplayTimeZone,
-                                                newModel.pageTypeViewPairs,
-                                                newModel.shouldAlignActivities,
-                                                newModel.storedDatasetCache,
-                                                newModel.info,
-                                                newModel.isOpen,
+                                                newModel.database,
+                                                newModel.rootNodes,
+                                                newModel.inactiveNodes,
+                                                newModel.nextNodeId,
+                                                newModel.alignActivities,
+                                                newModel.storageErrors,
+                                                newModel.dataErrors,
+                                                newModel.hasNameBeenEdited,
                                                 newModel.analysisSetName,
                                                 false,
-                                                newModel.reloadPending,
+                                                newModel.isQuickLoadRequested,
                                                 null,
-                                                newModel.storedDatasetItems,
+                                                newModel.nodeStats,
                                                 newModel.storedDatasets,
-                                                newModel.selectedStoredDatasetItemIdx,
-                                                newModel.datasetTabControlVM,
-                                                newModel.storedDatasetTreeViewVM,
-                                                newModel.dataset,
-                                                newModel.datasetView,
-                                                newModel.snapshotView,
-                                                newModel.xerCatalogVM,
+                                                newModel.selectedStoredDatasetIdx,
+                                                newModel.storedDatasetsListBoxController,
+                                                newModel.storedDatasetsSearchProvider,
+                                                newModel.loadedDataset,
+                                                newModel.unalignedActivitiesItems,
+                                                newModel.rdaConversionItems,
+                                                newModel.exportXerCatalogVM,
                                                 newModel.xerCatalogEncodingIdx,
                                                 newModel.scheduleMergeVM,
                                                 newModel.scheduleMergeEncodingIdx,
@@ -1261,13 +1012,13 @@ public static partial class DatasetManagement
                     return Tuple.Create(newModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
                 }
 
-            case Msg.Tags.LogInternalUpdateFailed:
-                return logInternalUpdateFailed(msg, model, null);
+            case 37: // OperationCompletedOrCanceled
+                return UpdateOnOperationCompletedOrCanceled(msg, model, null);
 
-            case Msg.Tags.ToggleReportToolbarConversion:
-                // This message must be handled by an outer update function; reaching this branch
-                // throws.
-                throw new Exception("should never handled by this update function");
+            // External messages go to the program, which handles them before calling this update.
+            case 38: // External
+            case 39: // NoOp
+                return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
 
             default:
                 // Any message not listed above is ignored, and the model is returned unchanged.

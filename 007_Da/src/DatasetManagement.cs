@@ -19,9 +19,9 @@ namespace Da
 
         public const string ScheduleMergeEncodingCodePageSetting = "schedule merge encoding code page";
 
-        public static ListCollectionView encodingsWithGrouping { get; }
+        public static ListCollectionView encodingsWithGrouping => ControlModule.supportedFileEncodingsLclw1;
 
-        internal static ListCollectionView encodingsView { get; }
+        internal static ListCollectionView encodingsView => ControlModule.encodingsLclw;
 
         public static int appDefaultEncodingIdx { get; }
 
@@ -98,7 +98,7 @@ namespace Da
             {
                 if (nodes[idx] is OpenedFolder folder)
                 {
-                    if (folder.dth.AsSpan().Equals(displayPath, StringComparison.OrdinalIgnoreCase))
+                    if (folder.displayPath.AsSpan().Equals(displayPath, StringComparison.OrdinalIgnoreCase))
                         result = idx;
                 }
                 idx = idx + 1;
@@ -122,7 +122,7 @@ namespace Da
             {
                 if (nodes[idx] is OpenedFolder folder)
                 {
-                    if (folder.dth.AsSpan().Equals(displayPath, StringComparison.OrdinalIgnoreCase))
+                    if (folder.displayPath.AsSpan().Equals(displayPath, StringComparison.OrdinalIgnoreCase))
                         result = folder;
                 }
                 idx = idx + 1;
@@ -143,7 +143,7 @@ namespace Da
             {
                 if (nodes[idx] is OpenedXerFile xerFile)
                 {
-                    if (xerFile.dtd.AsSpan().Equals(displayPath, StringComparison.OrdinalIgnoreCase))
+                    if (xerFile.displayPath.AsSpan().Equals(displayPath, StringComparison.OrdinalIgnoreCase))
                         result = xerFile;
                 }
                 idx = idx + 1;
@@ -172,7 +172,7 @@ namespace Da
             if (node1 is OpenedFolder folder1)
             {
                 // Folders are ordered among themselves by ordinal-culture CompareTo on dth.
-                if (node2 is OpenedFolder folder2) return folder1.dth.CompareTo(folder2.dth);
+                if (node2 is OpenedFolder folder2) return folder1.displayPath.CompareTo(folder2.displayPath);
                 // A folder always sorts after an xer file, so xer files come first at this level.
                 if (node2 is OpenedXerFile) return 1;
                 // Any other node kind is treated as equal to a folder, so insertIntoOrderedArray
@@ -181,7 +181,7 @@ namespace Da
             }
             if (node1 is OpenedXerFile xerFile1)
             {
-                if (node2 is OpenedXerFile xerFile2) return xerFile1.dtd.CompareTo(xerFile2.dtd);
+                if (node2 is OpenedXerFile xerFile2) return xerFile1.displayPath.CompareTo(xerFile2.displayPath);
                 // Returns -1, which mirrors the folder case and keeps the comparison
                 // antisymmetric.
                 if (node2 is OpenedFolder) return -1;
@@ -199,8 +199,8 @@ namespace Da
         {
             // Only root-level snapshots are checked. Returns null when no snapshot has the ID.
             return rootNodes
-                .Select(node => node is OpenedSnapshot snapshot && snapshot.xer_id == id ? snapshot : null)
-                .FirstOrDefault(snapshot => snapshot != null);
+                .SelectMany(node => node is OpenedXerFile xerFile ? xerFile.snapshots : Array.Empty<OpenedSnapshot>())
+                .FirstOrDefault(snapshot => snapshot.projectInfo.XerId == id);
         }
 
         /// <summary>
@@ -211,19 +211,19 @@ namespace Da
         /// </summary>
         internal static NodeStats getNodeStats<TStorageError, TDataError>(IOpenedDatasetNode[] roots, FSharpSet<int> inactiveIds, FSharpMap<int, TStorageError> storageErrors, FSharpMap<int, TDataError> dataErrors)
         {
-            int inactiveCount = 0;
-            int errorCount = 0;
-            int warningCount = 0;
+            var inactiveCount = new FSharpRef<int>(0);
+            var errorCount = new FSharpRef<int>(0);
+            var warningCount = new FSharpRef<int>(0);
             var datesModifiedDescByIds = new MultiValueDictionary<DateTime, int>();
             var filePaths = new List<string>();
             var ids = new List<int>();
             // The true argument marks these as root-level nodes for the recursive count.
             for (int idx = 0; idx < roots.Length; idx++)
-                countErrorsAndWarningsInNode(inactiveIds, storageErrors, dataErrors, datesModifiedDescByIds, filePaths, ids, ref inactiveCount, ref errorCount, ref warningCount, true, roots[idx]);
+                dqv(inactiveIds, storageErrors, dataErrors, datesModifiedDescByIds, filePaths, ids, inactiveCount, errorCount, warningCount, true, roots[idx]);
             // The set is built from the values grouped by date. An FSharpSet is sorted by ID, so
             // the date order is not kept in the set.
-            var datasetIdsByDateModifiedDesc = new FSharpSet<int>(datesModifiedDescByIds.SelectMany(pair => pair.Value));
-            string folderPathPrefix = getCommonPrefix(filePaths);
+            var datasetIdsByDateModifiedDesc = new FSharpSet<int>(datesModifiedDescByIds.Where(pair => pair.Value.Count > 1).SelectMany(pair => pair.Value));
+            string folderPathPrefix = filePaths.Count == 0 ? "" : dqu(filePaths, null);
             string folderOfProjectFilesPath = "";
             // An empty common prefix, for example with no files or no shared start, leaves
             // folderOfProjectFilesPath empty.
@@ -244,20 +244,20 @@ namespace Da
             // placeholder when there is none.
             string analysisSetName =
                 folderOfProjectFilesPath != null && folderOfProjectFilesPath.Length == 0
-                    ? filePaths.FirstOrDefault(path => path.Contains(separator)) ?? "[New Analysis Set]"
+                    ? filePaths.FirstOrDefault(path => path.Contains(directorySeparatorString)) ?? "[New Analysis Set]"
                     : folderOfProjectFilesPath;
-            return new NodeStats(inactiveCount, errorCount, warningCount, datasetIdsByDateModifiedDesc, new FSharpSet<int>(ids), analysisSetName);
+            return new NodeStats(inactiveCount.contents, errorCount.contents, warningCount.contents, datasetIdsByDateModifiedDesc, new FSharpSet<int>(ids), analysisSetName);
         }
 
         public static Tuple<string, string> snapshotNotFoundMsgs { get; } =
             Tuple.Create(
-                $"The chosen {elementFullName(XerIndex.snapshot)} was not found. The most likely reasons are one of the following. 1. It was opened from an xer file, but has since been deleted or moved. 2. It was opened from the main dataset browser tree view, but has been deleted. 3. It was opened by importing an Analysis Set, but has been deleted.",
-                $"The saved .ras file will be opened using the information already in the associated Analysis Set, but any {elementFullName(XerIndex.snapshot)} functionality that accesses the associated Analysis Set and/or the associated .pmxml source schedule will not be usable. It is recommended that the user opens the source schedule first and regenerates the project from within {mySplitProgramName}.");
+                "Snapshot not found",
+                "This snapshot has been removed since the file was first imported. If this is acceptable, remove it by clicking the [remove snapshot] link.");
 
         public static Tuple<string, string> fileNotFoundMsgs { get; } =
             Tuple.Create(
-                $"The chosen {elementFullName(XerIndex.xer)} was not found. The most likely reasons are one of the following. 1. It was opened from the main dataset browser tree view, but has been deleted. 2. It was opened from a folder imported into the main dataset browser tree view, but has been deleted or moved. 3. It was opened by importing an Analysis Set, but has been deleted. 4. It was opened by importing an Analysis Set, but the file path has been since changed, possible reasons for which are given above.",
-                $"The saved .ras file will be opened using the information already in the associated Analysis Set, but any {elementFullName(XerIndex.snapshot)} functionality that accesses the associated Analysis Set and/or the associated .pmxml source schedule will not be usable. It is recommended that the user opens the source schedule first and regenerates the project from within {mySplitProgramName}.");
+                "File not found (or inaccessible)",
+                "This file has been removed since it was first imported. If this is acceptable, remove it by clicking the [remove] link.");
 
         public static Tuple<string, string> folderNotFoundMsgs { get; }
 
@@ -288,76 +288,62 @@ namespace Da
             IOpenedDatasetNode[] nodes;
             // A root-level match is removed directly. Otherwise the else branch filters the array
             // instead.
-            int idx = Array.FindIndex(projectModel.dub, node => node.Id == id);
+            int idx = Array.FindIndex(projectModel.rootNodes, node => node.Id == id);
             if (idx >= 0)
             {
                 // Collects the IDs of the removed node and all its descendants, so their disabled
                 // flags and error entries are dropped below.
-                addDatasetIds(deletedDatasetIds, projectModel.dub[idx]);
-                nodes = removeAt(idx, projectModel.dub);
+                collectNodeIds(deletedDatasetIds, projectModel.rootNodes[idx]);
+                nodes = removeAt(idx, projectModel.rootNodes);
             }
             else
             {
-                // In this branch, every surviving node's IDs are added to deletedDatasetIds, and
-                // it is that set which filters the disabled IDs and error maps.
+                // A nested node or snapshot is taken out of its root's subtree; the ids removed
+                // with it filter the disabled IDs and error maps.
                 nodes = UtilFs.Collections.Array.choosev(
-                    FuncConvert.FromFunc<IOpenedDatasetNode, FSharpValueOption<IOpenedDatasetNode>>(node =>
-                    {
-                        if (node.Id == id) return FSharpValueOption<IOpenedDatasetNode>.None;
-                        addDatasetIds(deletedDatasetIds, node);
-                        return FSharpValueOption<IOpenedDatasetNode>.NewValueSome(node);
-                    }),
-                    projectModel.dub);
+                    FuncConvert.FromFunc<IOpenedDatasetNode, FSharpValueOption<IOpenedDatasetNode>>(node => removeFromTree(id, deletedDatasetIds, node)),
+                    projectModel.rootNodes);
             }
-            var newDisabledDatasetIds = SetModule.Filter(FuncConvert.FromFunc<int, bool>(datasetId => !deletedDatasetIds.Contains(datasetId)), projectModel.duc);
-            var storageErrors = MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((datasetId, _) => !deletedDatasetIds.Contains(datasetId)), projectModel.duf);
-            var dataErrors = MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((datasetId, _) => !deletedDatasetIds.Contains(datasetId)), projectModel.dug);
+            var newDisabledDatasetIds = SetModule.Filter(FuncConvert.FromFunc<int, bool>(datasetId => !deletedDatasetIds.Contains(datasetId)), projectModel.inactiveNodes);
+            var storageErrors = MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((datasetId, _) => !deletedDatasetIds.Contains(datasetId)), projectModel.storageErrors);
+            var dataErrors = MapModule.Filter(FuncConvert.FromFunc<int, Tuple<string, string>, bool>((datasetId, _) => !deletedDatasetIds.Contains(datasetId)), projectModel.dataErrors);
             // Stats are recomputed from the filtered collections so that the counts match the
             // remaining nodes.
             var nodeStats = getNodeStats(nodes, newDisabledDatasetIds, storageErrors, dataErrors);
             return new OpenProjectModel(
-                projectModel.dua, nodes, newDisabledDatasetIds, projectModel.dud, projectModel.due, storageErrors, dataErrors,
-                projectModel.duh, projectModel.duh ? projectModel.dui : nodeStats.dto,
-                projectModel.duj, projectModel.duk, projectModel.dul, nodeStats, projectModel.dun,
-                projectModel.duo, projectModel.dup, projectModel.duq, projectModel.dur,
-                projectModel.dus, projectModel.dut, projectModel.duu, projectModel.duv,
-                projectModel.duw, projectModel.dux, projectModel.duy, projectModel.duz);
+                projectModel.database, nodes, newDisabledDatasetIds, projectModel.nextNodeId, projectModel.alignActivities, storageErrors, dataErrors,
+                projectModel.hasNameBeenEdited, projectModel.hasNameBeenEdited ? projectModel.analysisSetName : nodeStats.nameSuggestion,
+                projectModel.isBusy, projectModel.isQuickLoadRequested, projectModel.processingMessage, nodeStats, projectModel.storedDatasets,
+                projectModel.selectedStoredDatasetIdx, projectModel.storedDatasetsListBoxController, projectModel.storedDatasetsSearchProvider, projectModel.loadedDataset,
+                projectModel.unalignedActivitiesItems, projectModel.rdaConversionItems, projectModel.exportXerCatalogVM, projectModel.xerCatalogEncodingIdx,
+                projectModel.scheduleMergeVM, projectModel.scheduleMergeEncodingIdx, projectModel.encodingIdx, projectModel.defaultEncodingIdx);
         }
 
         public static OpenProjectModel setAllSnapshotsAreActive(bool areActive, OpenProjectModel projectModel)
         {
             var disabledSnapshotIds = new List<int>();
             // Walks every root so that nested snapshots are collected as well.
-            foreach (var node in projectModel.dub) addDisabledSnapshots(disabledSnapshotIds, node);
+            foreach (var node in projectModel.rootNodes) collectSnapshotNodeIds(disabledSnapshotIds, node);
             // Activating clears every disabled ID, including ones that are not snapshots.
             // Deactivating replaces the set with only the collected snapshot IDs.
             var newDisabledDatasetIds = areActive ? SetModule.Empty<int>() : new FSharpSet<int>(disabledSnapshotIds);
-            var nodeStats = getNodeStats(projectModel.dub, newDisabledDatasetIds, projectModel.duf, projectModel.dug);
+            var nodeStats = getNodeStats(projectModel.rootNodes, newDisabledDatasetIds, projectModel.storageErrors, projectModel.dataErrors);
             return new OpenProjectModel(
-                projectModel.dua, projectModel.dub, newDisabledDatasetIds, projectModel.dud, projectModel.due,
-                projectModel.duf, projectModel.dug, projectModel.duh,
-                projectModel.duh ? projectModel.dui : nodeStats.dto,
-                projectModel.duj, projectModel.duk, projectModel.dul, nodeStats, projectModel.dun,
-                projectModel.duo, projectModel.dup, projectModel.duq, projectModel.dur,
-                projectModel.dus, projectModel.dut, projectModel.duu, projectModel.duv,
-                projectModel.duw, projectModel.dux, projectModel.duy, projectModel.duz);
+                projectModel.database, projectModel.rootNodes, newDisabledDatasetIds, projectModel.nextNodeId, projectModel.alignActivities,
+                projectModel.storageErrors, projectModel.dataErrors, projectModel.hasNameBeenEdited,
+                projectModel.hasNameBeenEdited ? projectModel.analysisSetName : nodeStats.nameSuggestion,
+                projectModel.isBusy, projectModel.isQuickLoadRequested, projectModel.processingMessage, nodeStats, projectModel.storedDatasets,
+                projectModel.selectedStoredDatasetIdx, projectModel.storedDatasetsListBoxController, projectModel.storedDatasetsSearchProvider, projectModel.loadedDataset,
+                projectModel.unalignedActivitiesItems, projectModel.rdaConversionItems, projectModel.exportXerCatalogVM, projectModel.xerCatalogEncodingIdx,
+                projectModel.scheduleMergeVM, projectModel.scheduleMergeEncodingIdx, projectModel.encodingIdx, projectModel.defaultEncodingIdx);
         }
 
         public static async Task<OpenProjectModel> refreshAllXers(OpenProjectModel projectModel)
         {
-            // This call isn't at the end because nothing returned is needed to get the result that is returned from the blocks
-            // below.
-            projectModel.duw?.Dispose();
-            var xerFiles =
-                projectModel.dub
-                    .OfType<OpenedXerFile>()
-                    .Select(xerFile => Tuple.Create(xerFile.dtg.Id, xerFile.dtg.Path))
-                    .ToArray();
-            var result = await refreshXerFiles(xerFiles, projectModel);
-            // A fresh token source replaces the one disposed above, so later operations have a
-            // live, uncancelled source.
-            result.duw = new CancellationTokenSource();
-            return result;
+            // Every file of the tree is read again, with the model's encoding.
+            var xerFiles = new List<Tuple<int, string>>();
+            foreach (var node in projectModel.rootNodes) collectXersToRefresh(xerFiles, node);
+            return await openXerFiles(xerFiles, projectModel);
         }
     }
 }
