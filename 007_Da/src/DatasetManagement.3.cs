@@ -6,7 +6,7 @@ namespace Da;
 
 public static partial class DatasetManagement {
     public static void saveDatasetIfNeeded(Model newModel) {
-        // With no dataset open, duo is None, which is null here, so nothing is saved.
+        // With no dataset open, selectedStoredDatasetIdx is None, which is null here, so nothing is saved.
         if (newModel.selectedStoredDatasetIdx is not FSharpOption<int> duo) return;
         var id = duo.Value;
         var dataset = newModel.storedDatasets[id];

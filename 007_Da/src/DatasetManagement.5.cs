@@ -11,9 +11,9 @@ namespace Da
     public static partial class DatasetManagement
     {
         /// <summary>
-        /// Orders NodeStats by dtk, dtl, dtm, dtn, then dto by ordinal comparison; dqk must keep
+        /// Orders NodeStats by numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors, snapshotsWithDuplicateDataDates, removableNodes, then nameSuggestion by ordinal comparison; dqk must keep
         /// the same field order. Each (x &gt; y) - (x &lt; y) yields only -1, 0 or 1 and cannot
-        /// overflow the way a subtraction could. Example: dtk 5 against 3 gives 1.
+        /// overflow the way a subtraction could. Example: numActiveNodesWithStorageErrors 5 against 3 gives 1.
         /// </summary>
         internal static int dqj(
     NodeStats @this,
@@ -532,7 +532,7 @@ namespace Da
                 if (i == existing.Length)
                 {
                     // Once existing is exhausted, every remaining fresh snapshot is new. Each
-                    // takes the next id and has no dsz or dta value.
+                    // takes the next id and has no lastSuccessfulLoadTime or rdaConversionTime value.
                     for (int j2 = j; j2 < fresh.Length; j2++)
                     {
                         var newSnapshot = fresh[j2];
@@ -581,7 +581,7 @@ namespace Da
                     }
                     else if (c == 0)
                     {
-                        // A match keeps the old id and the dsz and dta values, but takes the
+                        // A match keeps the old id and the lastSuccessfulLoadTime and rdaConversionTime values, but takes the
                         // freshly read project info.
                         mergeBuffer.Add(new OpenedSnapshot(
                             existingSnapshot.nodeId,
@@ -589,7 +589,7 @@ namespace Da
                             existingSnapshot.lastSuccessfulLoadTime,
                             existingSnapshot.rdaConversionTime));
 
-                        // Only ids that actually hold an error in duf or dug are queued for
+                        // Only ids that actually hold an error in storageErrors or dataErrors are queued for
                         // clearing.
                         if (projectModel.storageErrors.ContainsKey(existingSnapshot.nodeId) ||
                             projectModel.dataErrors.ContainsKey(existingSnapshot.nodeId))

@@ -62,8 +62,8 @@ namespace Da
             FSharpValueOption<System.ComponentModel.INotifyPropertyChanged> scheduleMerge = model.scheduleMergeVM;
             if (exportCatalog.IsNone)
             {
-                // With no export catalog open, the merge dialog's index (dux) is used if it is
-                // open, otherwise duy.
+                // With no export catalog open, the merge dialog's index (scheduleMergeEncodingIdx) is used if it is
+                // open, otherwise encodingIdx.
                 encodingIndex = scheduleMerge.IsSome ? model.scheduleMergeEncodingIdx : model.encodingIdx;
             }
             else if (scheduleMerge.IsSome)
@@ -105,7 +105,7 @@ namespace Da
                 // Projects with an empty index array get no header.
                 if (unalignedCount != 0)
                 {
-                    // entry.Key indexes fqu and fqw in parallel, and the values index that
+                    // entry.Key indexes projectInfos and schedules in parallel, and the values index that
                     // schedule's activities.
                     Types.ProjectInfoSDA proj = dataset.projectInfos.rawArrayUnsafe[entry.Key];
                     list.Add(new Controls.SuperListBoxItem(list.Count, new Tuple<int, string, string>(unalignedCount, proj.grr, proj.grs), (int?)null, 0, false, false, false, false, false));
@@ -168,8 +168,8 @@ namespace Da
                 }
             }
 
-            // Keeps the dataset in dur so the next step can continue it, puts the list in dus, and
-            // clears duj and the status text.
+            // Keeps the dataset in loadedDataset so the next step can continue it, puts the list in unalignedActivitiesItems, and
+            // clears isBusy and the status text.
             return new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
                   new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, false, model.isQuickLoadRequested, null, model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.NewValueSome(new Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>(storedDataset, datasetName, dataset)), FSharpValueOption<Controls.SuperListBoxItem[]>.NewValueSome(list.ToArray()), model.rdaConversionItems, model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, model.defaultEncodingIdx)
                 , FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
@@ -177,7 +177,7 @@ namespace Da
 
         /// <summary>
         /// Expects matchValue to be ValueSome; Item on ValueNone throws. Closes the
-        /// unaligned-activity list. If any project still needs resource-dependent conversion (fqy
+        /// unaligned-activity list. If any project still needs resource-dependent conversion (schedulesWithUnconvertedRdas
         /// non-empty), that dialog comes next. Otherwise the dataset is reported as loaded.
         /// </summary>
         internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dso(
@@ -195,9 +195,9 @@ namespace Da
         }
 
         /// <summary>
-        /// Builds the resource-dependent conversion list for each fqy entry. The header holds the
+        /// Builds the resource-dependent conversion list for each schedulesWithUnconvertedRdas entry. The header holds the
         /// count still to add. Rows are the first 10 ResourceDependent activities found by scanning
-        /// from the start of the schedule. The list goes in dut, and dur keeps the dataset.
+        /// from the start of the schedule. The list goes in rdaConversionItems, and loadedDataset keeps the dataset.
         /// </summary>
         internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dsp(
               Msg msg
@@ -244,7 +244,7 @@ namespace Da
 
         /// <summary>
         /// Reports how many files failed, pointing to the log in the output folder, then opens the
-        /// folder and clears the busy flag (duj) and the status.
+        /// folder and clears the busy flag (isBusy) and the status.
         /// </summary>
         internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dst(
               Msg msg

@@ -262,23 +262,24 @@ public static partial class DatasetManagement
             ;
         }
 
-        // When dul is null, the carried model is adopted as is and nothing further is scheduled.
-        if (m.processingMessage is null)
+        // When neither model shows a processing message, the carried model is adopted as is and
+        // nothing further is scheduled.
+        if (m.processingMessage is null && model.processingMessage is null)
         {
             return Tuple.Create(m, MsgCmd.Empty)
                 ;
         }
 
-        // Copies every field of m except the three between dui and dum, which are reset to false,
-        // false and null. Because dul becomes null, a repeat of this message on the new model
-        // takes the early return above.
+        // Copies every field of m except isBusy, isQuickLoadRequested and processingMessage,
+        // which are reset to false, false and null. Because the message becomes null, a repeat
+        // of this message on the new model takes the early return above.
         OpenProjectModel model2 = new OpenProjectModel(
             m.database, m.rootNodes, m.inactiveNodes, m.nextNodeId, m.alignActivities, m.storageErrors, m.dataErrors, m.hasNameBeenEdited, m.analysisSetName,
             false, false, null,
             m.nodeStats, m.storedDatasets, m.selectedStoredDatasetIdx, m.storedDatasetsListBoxController, m.storedDatasetsSearchProvider, m.loadedDataset, m.unalignedActivitiesItems, m.rdaConversionItems, m.exportXerCatalogVM, m.xerCatalogEncodingIdx, m.scheduleMergeVM, m.scheduleMergeEncodingIdx, m.encodingIdx, m.defaultEncodingIdx);
-        // duk is read from m before the reset, so a LoadDataset is queued only if it was set on
-        // the incoming model.
-        return m.isQuickLoadRequested
+        // The quick-load flag is read before the reset, from the incoming model or from the
+        // current one, where a request made while the operation ran is kept.
+        return m.isQuickLoadRequested || model.isQuickLoadRequested
             ? Tuple.Create(model2, Cmd.OfFunc.result(Msg.LoadDataset))
                 : Tuple.Create(model2, MsgCmd.Empty);
     }

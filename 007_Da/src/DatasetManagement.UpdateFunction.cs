@@ -304,7 +304,8 @@ public static partial class DatasetManagement
                     // The new set starts unnamed and not open, with no status text.
                     // defaultEncodingIdx is passed for both encoding fields, so the working
                     // encoding returns to the default. clearDataset then drops the loaded data.
-                    // The stored list and the selection index are passed through unchanged.
+                    // The stored list is passed through unchanged; no stored set is selected, so
+                    // the new set's edits are not saved into the one open before.
                     return Tuple.Create(clearDataset(new OpenProjectModel(
                                                             model.database,
                                                             model.rootNodes,
@@ -320,7 +321,7 @@ public static partial class DatasetManagement
                                                             null,
                                                             model.nodeStats,
                                                             model.storedDatasets,
-                                                            model.selectedStoredDatasetIdx,
+                                                            null,
                                                             model.storedDatasetsListBoxController,
                                                             model.storedDatasetsSearchProvider,
                                                             model.loadedDataset,

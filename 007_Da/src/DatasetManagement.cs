@@ -138,7 +138,7 @@ namespace Da
         {
             int idx = 0;
             OpenedXerFile result = null;
-            // Matches on the xer file's dtd, while folder lookups match on dth.
+            // Matches on the xer file's displayPath, while folder lookups match on displayPath.
             while (idx < nodes.Length && result == null)
             {
                 if (nodes[idx] is OpenedXerFile xerFile)
@@ -171,7 +171,7 @@ namespace Da
         {
             if (node1 is OpenedFolder folder1)
             {
-                // Folders are ordered among themselves by ordinal-culture CompareTo on dth.
+                // Folders are ordered among themselves by ordinal-culture CompareTo on displayPath.
                 if (node2 is OpenedFolder folder2) return folder1.displayPath.CompareTo(folder2.displayPath);
                 // A folder always sorts after an xer file, so xer files come first at this level.
                 if (node2 is OpenedXerFile) return 1;
