@@ -37,7 +37,7 @@ public static partial class DatasetManagement
                     // OpenProjectModel takes all 26 fields positionally, and every branch below
                     // rebuilds it field by field. Adjacent fields of the same type swap without a
                     // compile error, for example encodingIdx and defaultEncodingIdx, or isBusy and
-                    // reloadPending. Keep the order of this call.
+                    // isQuickLoadRequested. Keep the order of this call.
                     return Tuple.Create(
                         new OpenProjectModel(
                             model.database,
@@ -170,9 +170,9 @@ public static partial class DatasetManagement
                     {
                         var folder = folderOption.Value;
                         // The folder becomes one item of unknown type, the same shape as dropped
-                        // paths, so processFiles handles both alike.
+                        // paths, so addFilesAndFolders handles both alike.
                         var items = new (string, PathType)[] { (folder, PathType.Unknown) };
-                        // Only the status text is set; busy is not. processFiles receives the
+                        // Only the status text is set; busy is not. addFilesAndFolders receives the
                         // model from before the status was set. Its result replaces the current
                         // model in OperationCompleted, and true there persists the set's files.
                         return Tuple.Create(
@@ -218,7 +218,7 @@ public static partial class DatasetManagement
                 {
                     var files = ((Msg.DropFiles)msg).Item;
                     // Dropped paths may be files or folders. Each is tagged Unknown and
-                    // processFiles sorts it out. The status shows the count; for example, three
+                    // addFilesAndFolders sorts it out. The status shows the count; for example, three
                     // paths give "Processing 3 file(s)/folder(s)...". An empty drop still starts
                     // processing, with a count of 0.
                     var items = files.Select(path => (path, PathType.Unknown)).ToArray();
@@ -351,7 +351,7 @@ public static partial class DatasetManagement
                         FuncConvert.FromFunc<FSharpOption<OpenProjectModel>, Msg>(res => Msg.NewOperationCompletedOrCanceled(res)),
                         FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e))));
 
-                    // Opening resets reloadPending to false, makes this set the selection, and
+                    // Opening resets isQuickLoadRequested to false, makes this set the selection, and
                     // takes the working name from the stored entry.
                     return Tuple.Create(
                         new OpenProjectModel(
@@ -390,7 +390,7 @@ public static partial class DatasetManagement
                     // ignored.
                     if (model.selectedStoredDatasetIdx != null)
                     {
-                        // While any status text is shown, no load is started. reloadPending is set
+                        // While any status text is shown, no load is started. isQuickLoadRequested is set
                         // to true instead and everything else is kept.
                         if (model.processingMessage != null)
                         {
@@ -529,7 +529,7 @@ public static partial class DatasetManagement
                 {
                     var name = ((Msg.UpdateAnalysisSetName)msg).Item;
                     // With a stored set selected, the rename is saved through the debouncer, shown
-                    // in the tree and tab at once, and applied to the working name.
+                    // in the list at once, and applied to the working name.
                     if (model.selectedStoredDatasetIdx != null)
                     {
                         var index = model.selectedStoredDatasetIdx.Value;
@@ -576,7 +576,7 @@ public static partial class DatasetManagement
                     }
 
                     // With no stored set selected, nothing is saved. The working name changes and
-                    // isOpen is set to true.
+                    // hasNameBeenEdited is set to true.
                     return Tuple.Create(new OpenProjectModel(
                                             model.database,
                                             model.rootNodes,

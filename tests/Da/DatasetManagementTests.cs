@@ -32,6 +32,9 @@ public class DatasetManagementTests
 		Assert.Equal(new[] { 8, 15, 22 }, DaysToLoad(dialog.Model));
 		Assert.Equal(3, dialog.Model.nodeStats.numActiveSnapshots);
 		Assert.Null(dialog.Model.processingMessage);
+		// Until the user names the set, it takes the name the projects share.
+		Assert.Equal(dialog.Snapshot("update1.xer").projectInfo.ProjectName, dialog.Model.analysisSetName);
+		Assert.False(dialog.Model.hasNameBeenEdited);
 
 		// The same file again is the same node.
 		var ids = dialog.XerFiles().Select(f => f.nodeId).ToArray();
@@ -112,6 +115,15 @@ public class DatasetManagementTests
 	}
 
 	[Fact]
+	public void CancellingClosesTheDialogOnceTheSavesAreDone()
+	{
+		using var folder = new DaFolder();
+		using var dialog = new DialogDriver(folder);
+		dialog.Send(Msg.CancelDialog);
+		Assert.True(Assert.IsType<Msg.External>(dialog.RunUntil(38)).Item.IsCloseDialog);
+	}
+
+	[Fact]
 	public void AnEmptySelectionIsNotLoaded()
 	{
 		using var folder = new DaFolder();
@@ -164,6 +176,30 @@ public class DatasetManagementTests
 		Assert.Empty(reopened.Model.rootNodes);
 		Assert.Null(reopened.Model.selectedStoredDatasetIdx);
 		Assert.Equal("[New Analysis Set]", reopened.Model.analysisSetName);
+	}
+
+	[Fact]
+	public void RenamingAnOpenedSetIsKeptOnceTheDialogCloses()
+	{
+		using var folder = new DaFolder();
+		using (var dialog = new DialogDriver(folder))
+		{
+			dialog.AddFiles("update1.xer", "update2.xer");
+			dialog.Send(Msg.LoadDataset);
+			dialog.RunUntil(38);
+		}
+		using (var reopened = new DialogDriver(folder))
+		{
+			reopened.SendAndRun(Msg.LoadDialog, 1);
+			reopened.SendAndRun(Msg.NewOpenStoredDataset(reopened.Model.storedDatasets[0].datasetNumber), 37);
+			reopened.Send(Msg.NewUpdateAnalysisSetName("Renamed"));
+			Assert.Equal("Renamed", reopened.Model.storedDatasets[0].name);
+			reopened.Send(Msg.CancelDialog);
+			reopened.RunUntil(38);
+		}
+		using var third = new DialogDriver(folder);
+		third.SendAndRun(Msg.LoadDialog, 1);
+		Assert.Equal("Renamed", Assert.Single(third.Model.storedDatasets).name);
 	}
 
 	[Fact]
