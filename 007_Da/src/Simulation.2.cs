@@ -37,7 +37,7 @@ namespace Da
 				foreach (var (actId, totalWorkingMin) in actDailyTotalWorkingMin)
 				{
 					if (totalWorkingMin <= 0) continue;
-					var act = scheduleInputs.activities.rawArrayUnsafe[actId];
+					ref var act = ref scheduleInputs.activities.rawArrayUnsafe[actId];
 					var maybeOosProgress = UtilG.tryGetValueV(actDailyOutOfSequenceProgress, actId);
 					var oosProgress = maybeOosProgress.IsSome ? maybeOosProgress.Value : 0;
 					// A day is marked as the last progress only when all of its working minutes
@@ -231,6 +231,92 @@ namespace Da
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// The transitions that came before the last calculation had them: a start before its
+		/// remaining early start, a finish before its remaining early finish, less the
+		/// out-of-sequence progress of the day that the schedule has not taken in yet. Each comes
+		/// with the date the schedule had.
+		/// </summary>
+		internal static void collectEarlyActivities(PriScheduling.ScheduleInputs<UnifiedCalendarVersion> scheduleInputs, PriScheduling.ForwardPassOutput forwardPassOutput, Dictionary<int, int> actDailyOutOfSequenceProgress,
+			List<int> startingActivities, List<int> finishingActivities, HashSet<(int, int)> startingEarlyActivities, HashSet<(int, int)> finishingEarlyActivities, int intervalFinish, Unit unitVar)
+		{
+			foreach (var actId in startingActivities)
+			{
+				var normalStart = forwardPassOutput.actRemEarlyStarts.rawArrayUnsafe[actId];
+				if (normalStart > intervalFinish) startingEarlyActivities.Add((actId, normalStart));
+			}
+			foreach (var actId in finishingActivities)
+			{
+				var normalFinish = forwardPassOutput.actRemEarlyFinishes.rawArrayUnsafe[actId];
+				var oosProgress = UtilG.tryGetValueV(actDailyOutOfSequenceProgress, actId);
+				if (oosProgress.IsSome && normalFinish < int.MaxValue)
+				{
+					var cal = scheduleInputs.calendars.rawArrayUnsafe[scheduleInputs.activities.rawArrayUnsafe[actId].calendarId];
+					normalFinish = Math.Max(intervalFinish, cal.ToRealTimeFinish(cal.ToWorkingTime(normalFinish) - oosProgress.Value));
+				}
+				if (normalFinish > intervalFinish) finishingEarlyActivities.Add((actId, normalFinish));
+			}
+		}
+
+		internal static void updateMaxProjectFinish(FSharpRef<int> maxProjectFinish, PriScheduling.ForwardPassOutput forwardPassOutput) =>
+			maxProjectFinish.contents = Math.Max(maxProjectFinish.contents, forwardPassOutput.projectFinish);
+
+		/// <summary>An existing unfinished activity whose start or finish drives a critical date.</summary>
+		static bool isDriving(PriScheduling.ScheduleInputs<UnifiedCalendarVersion> scheduleInputs, PriScheduling.BackwardPassOutput backwardPassOutput, int actId)
+		{
+			var act = scheduleInputs.activities.rawArrayUnsafe[actId];
+			return (act.exists_activityConstraint & int.MinValue) != 0 && act.actualFinishR == int.MaxValue && backwardPassOutput.actWeakCriticality.rawArrayUnsafe[actId].isDriving;
+		}
+
+		/// <summary>The driving paths: the driving activities, in id order.</summary>
+		internal static int[] getDrivingPaths(PriScheduling.ScheduleInputs<UnifiedCalendarVersion> scheduleInputs, PriScheduling.BackwardPassOutput backwardPassOutput) =>
+			Enumerable.Range(0, scheduleInputs.activities.rawArrayUnsafe.Length).Where(a => isDriving(scheduleInputs, backwardPassOutput, a)).ToArray();
+
+		internal static bool areDrivingPathsEquivalent(PriScheduling.BackwardPassOutput backwardPassOutputA, PriScheduling.BackwardPassOutput backwardPassOutputB, PriScheduling.ScheduleInputs<UnifiedCalendarVersion> scheduleInputs)
+		{
+			for (var a = 0; a < scheduleInputs.activities.rawArrayUnsafe.Length; a++)
+			{
+				if (isDriving(scheduleInputs, backwardPassOutputA, a) != isDriving(scheduleInputs, backwardPassOutputB, a)) return false;
+			}
+			return true;
+		}
+
+		/// <summary>The id of the recorded paths equal to newPaths, if any.</summary>
+		internal static FSharpValueOption<int> tryGetCachedDrivingPathsId(List<int[]> drivingPaths, int[] newPaths, PriScheduling.ScheduleInputs<UnifiedCalendarVersion> scheduleInputs)
+		{
+			var id = drivingPaths.FindIndex(paths => paths.AsSpan().SequenceEqual(newPaths));
+			return id < 0 ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(id);
+		}
+
+		/// <summary>Paths drivingPathsId from event first to event last; a negative event is the timeline's start.</summary>
+		internal static DrivingPathsInterval createDrivingPathsInterval(int drivingPathsId, int first, int last) =>
+			new DrivingPathsInterval(drivingPathsId,
+				first < 0 ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(first),
+				last < 0 ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(last));
+
+		/// <summary>
+		/// An activity that runs from intervalFinish: its remaining duration may not fall below the
+		/// next update's before it finishes (the stall), unless it has none to run down. Unless the
+		/// progress mode consumes a minute per working minute, its change toward the next update's
+		/// is spread over its working time up to its reported finish, or the period's last working
+		/// minute: a decrease, or under AllChanges any change (an increase is taken at once).
+		/// Without a spread (no working time left, an increase under DecreasesOnly) it consumes a
+		/// minute per working minute.
+		/// </summary>
+		internal static void InitializeOutOfSeqActProgress(SimulationParameters parameters, Customization.CustomizedDiff diff, int periodFinish, PriScheduling.ScheduleInputs<UnifiedCalendarVersion> scheduleInputs,
+			Dictionary<int, int> normalFinishesByAct, Dictionary<int, int> actMinRemainingBeforeStall, UtilC.TypedIndexArray<int> lastFinishMinInPeriodByCalId, Dictionary<int, ActProgressInfo> actProgressInfos, int intervalFinish, int actId)
+		{
+			var act = scheduleInputs.activities.rawArrayUnsafe[actId];
+			var minRemaining = diff.durations.effectiveActRemainingDurations.rawArrayUnsafe[actId];
+			if (act.rd > 0 || !diff.zeroRemainingDurationActIdSetHash.Contains(actId)) actMinRemainingBeforeStall[actId] = minRemaining;
+			var mode = parameters.ActivityProgressMode.Tag;
+			if (mode == ActivityProgressMode.Tags.DecreasesOnlyCappedToWorkingTime || (mode == ActivityProgressMode.Tags.DecreasesOnly && minRemaining > act.rd)) return;
+			var endMin = normalFinishesByAct.TryGetValue(actId, out var finish) ? finish : lastFinishMinInPeriodByCalId.rawArrayUnsafe[act.calendarId];
+			var window = scheduleInputs.calendars.rawArrayUnsafe[act.calendarId].GetWorkingMinutesBetween(intervalFinish, Math.Min(endMin, periodFinish));
+			if (window <= 0) return;
+			actProgressInfos[actId] = new ActProgressInfo { durationRate = (double)(act.rd - minRemaining) / window, endMin = endMin, initialDuration = act.rd };
 		}
 	}
 }

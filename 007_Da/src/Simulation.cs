@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Drarotro.Scheduling;
@@ -227,7 +228,7 @@ namespace Da
                 {
                     foreach (var iAct in by.actIds)
                     {
-                        var ai = scheduleInputs.activities.rawArrayUnsafe[iAct];
+                        ref var ai = ref scheduleInputs.activities.rawArrayUnsafe[iAct];
                         var cal = scheduleInputs.calendars.rawArrayUnsafe[ai.calendarId];
                         // The window is clipped at the current event, so an entry still in
                         // progress only consumes time up to now. For example, with from 100, to
@@ -253,7 +254,7 @@ namespace Da
             {
                 if (b.iEv <= iEv)
                 {
-                    var ai = scheduleInputs.activities.rawArrayUnsafe[b.toAct];
+                    ref var ai = ref scheduleInputs.activities.rawArrayUnsafe[b.toAct];
                     var a = ai.rd - b.minutes;
                     ai.rd = a;
                     // Bit 32 is set only when the remaining duration reaches exactly zero through
@@ -276,7 +277,7 @@ namespace Da
             {
                 if (sb.instant < iEv)
                 {
-                    var ai = scheduleInputs.activities.rawArrayUnsafe[sb.activity];
+                    ref var ai = ref scheduleInputs.activities.rawArrayUnsafe[sb.activity];
                     ai.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt = (byte)(ai.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt & 223U);
                 }
                 else
@@ -307,7 +308,7 @@ namespace Da
 
                 foreach (var iaf_ in iaf)
                 {
-                    var act = activities.rawArrayUnsafe[iaf_.actual.activity];
+                    ref var act = ref activities.rawArrayUnsafe[iaf_.actual.activity];
                     // Int32.MaxValue marks an activity that has not started. A finish with no
                     // recorded start takes its start at the finish instant.
                     if (act.actualStartR == Int32.MaxValue)
@@ -364,7 +365,7 @@ namespace Da
                         if (iAvailableAfter <= iEv)
                         {
                             var iAct = afc.activity;
-                            var act = activities.rawArrayUnsafe[iAct];
+                            ref var act = ref activities.rawArrayUnsafe[iAct];
                             if (act.actualStartR == Int32.MaxValue)
                             {
                                 // there was an instantaneous switchback period
@@ -386,7 +387,7 @@ namespace Da
                         if (iAvailableAfter <= iEv)
                         {
                             var iAct = afc.activity;
-                            var act = activities.rawArrayUnsafe[iAct];
+                            ref var act = ref activities.rawArrayUnsafe[iAct];
                             if (act.actualStartR == Int32.MaxValue)
                             {
                                 // there was an instantaneous switchback period
@@ -525,7 +526,7 @@ namespace Da
             var newConstraint = constraintChanged.newActivityConstraint;
             var latestConstraintDate_mustCalcPhysPcOnFin = constraintChanged.latestConstraintDate_mustCalcPhysPcOnFin;
 
-            var ai = schedule.activities.rawArrayUnsafe[iAct];
+            ref var ai = ref schedule.activities.rawArrayUnsafe[iAct];
 
             // The low three bits of exists_activityConstraint select the constraint type. A value
             // of 5 is tested as the old as-late-as-possible state.
@@ -590,7 +591,7 @@ namespace Da
             if (newSuspendDate.IsNone && newResumeDate.IsNone)
             {
                 schedule.activitySuspendResumeDates.Remove(iAct);
-                var ai = schedule.activities.rawArrayUnsafe[iAct];
+                ref var ai = ref schedule.activities.rawArrayUnsafe[iAct];
                 ai.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt = (byte)(ai.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt & 254u);
             }
             else
@@ -600,8 +601,96 @@ namespace Da
                     newSuspendDate.IsNone ? Int32.MinValue : newSuspendDate.Item,
                     newResumeDate.IsNone ? Int32.MinValue : newResumeDate.Item
                 );
-                var ai = schedule.activities.rawArrayUnsafe[iAct];
+                ref var ai = ref schedule.activities.rawArrayUnsafe[iAct];
                 ai.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt = (byte)(ai.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt | 1u);
+            }
+        }
+
+        /// <summary>Replays a revision onto the inputs: a constraint change or new suspend and resume dates.</summary>
+        internal static void applySyntheticEvent(
+            Types.UnifiedSchedule<ProcessedCalendar> unifiedSchedule,
+            TypedIndexArray<Types.ScheduleSnapshot> snapshots,
+            TypedIndexArray<ScheduleStructure.Structure> structures,
+            ScheduleInputs<Types.UnifiedCalendarVersion> scheduleInputs,
+            SyntheticEvent @event)
+        {
+            if (@event.Tag == SyntheticEvent.Tags.ConstraintChanged)
+            {
+                applyConstraintChanged(structures, scheduleInputs, @event, null);
+            }
+            else
+            {
+                applySuspendResumeChanged(scheduleInputs, @event, null);
+            }
+        }
+
+        /// <summary>
+        /// Sets the actual dates of irregular actuals as the playback sets those before the
+        /// period: a start; a finish with no remaining duration, which also starts an activity
+        /// that has no start.
+        /// </summary>
+        internal static void applyIrregularActuals(Simulation.IrregularActuals actuals, ActivityInputs[] activities)
+        {
+            foreach (var start in actuals.irregularActualStarts)
+            {
+                activities[start.actual.activity].actualStartR = start.actual.instant;
+            }
+            foreach (var finish in actuals.irregularActualFinishes)
+            {
+                ref var act = ref activities[finish.actual.activity];
+                if (act.actualStartR == Int32.MaxValue)
+                {
+                    act.actualStartR = finish.actual.instant;
+                }
+                act.actualFinishR = finish.actual.instant;
+                act.rd = 0;
+                act.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt &= 0xdf;
+            }
+        }
+
+        /// <summary>The irregular actuals that lie after the period, set as a group at its end.</summary>
+        internal static void applyGroupedActuals(Simulation.DiffSimulation simulation, TypedIndexArray<ActivityInputs> activities, Unit unitVar)
+        {
+            var grouped = simulation.streamedIrregularActuals.rawArrayUnsafe[simulation.groupedActualsHereInclusiveLowerBound].detail;
+            applyIrregularActuals(grouped is Simulation.SimulationEventDetail.IrregularActuals g ? g.Item : throw new Exception("impossible"), activities.rawArrayUnsafe);
+        }
+
+        /// <summary>
+        /// The physical percent complete of each existing activity while the period runs: the
+        /// period start's, moved toward the next update's as far as the activity's remaining
+        /// duration has moved toward the next update's (all the way once it finished).
+        /// </summary>
+        internal static void calculatePhysicalPercentCompletes_ancient(
+            ScheduleInputs<Types.UnifiedCalendarVersion> scheduleInputs, Simulation.DiffSimulation simulation, TypedIndexArray<ActivityInputs> activities, Unit unitVar)
+        {
+            var (pre, post) = (simulation.giy.pre, simulation.giy.post);
+            var pcs = scheduleInputs.activityPhysicalPercentCompletes.rawArrayUnsafe;
+            var effective = simulation.giy.durations.effectiveActRemainingDurations.rawArrayUnsafe;
+            for (var a = 0; a < pcs.Length; a++)
+            {
+                var act = activities.rawArrayUnsafe[a];
+                if ((act.exists_activityConstraint & int.MinValue) == 0 || !post.activityExists.rawArrayUnsafe[a])
+                {
+                    continue;
+                }
+                var rdBefore = pre.activityRemainingDuration.rawArrayUnsafe[a];
+                var moved = act.actualFinishR < int.MaxValue ? 1.0
+                    : rdBefore == effective[a] ? 0.0 : Math.Clamp((double)(rdBefore - act.rd) / (rdBefore - effective[a]), 0.0, 1.0);
+                var pcBefore = pre.activityPhysicalPercentComplete.rawArrayUnsafe[a];
+                pcs[a] = pcBefore + moved * (post.activityPhysicalPercentComplete.rawArrayUnsafe[a] - pcBefore);
+            }
+        }
+
+        /// <summary>As calculatePhysicalPercentCompletes_ancient, with the next update's for the activities of the grouped actuals.</summary>
+        internal static void calculatePhysicalPercentCompletes(
+            ScheduleInputs<Types.UnifiedCalendarVersion> scheduleInputs, Simulation.DiffSimulation simulation, TypedIndexArray<ActivityInputs> activities, Unit unitVar)
+        {
+            calculatePhysicalPercentCompletes_ancient(scheduleInputs, simulation, activities, unitVar);
+            var grouped = ((Simulation.SimulationEventDetail.IrregularActuals)simulation.streamedIrregularActuals.rawArrayUnsafe[simulation.groupedActualsHereInclusiveLowerBound].detail).Item;
+            var postPcs = simulation.giy.post.activityPhysicalPercentComplete.rawArrayUnsafe;
+            foreach (var a in grouped.irregularActualStarts.Select(s => s.actual.activity).Concat(grouped.irregularActualFinishes.Select(f => f.actual.activity)))
+            {
+                scheduleInputs.activityPhysicalPercentCompletes.rawArrayUnsafe[a] = postPcs[a];
             }
         }
     }

@@ -165,7 +165,7 @@ public class CustomizationTests
 
 		// The inputs flag the suspension (1), the external early start (2) and the constraint (4);
 		// the forward pass holds the handover at its mandatory finish.
-		var inputs = new ScheduleCaching.ScheduleInputsOutputsCache().createScheduleInputs(d, 1);
+		var inputs = new ScheduleCaching.ScheduleInputsOutputsCache(d.unified.schedule, 1, 1, 1).createScheduleInputs(d, 1);
 		int flags(string code) => inputs.activities[Act(d, code)].hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt;
 		Assert.Equal((1, 2, 4), (flags("A1040"), flags("A1050"), flags("A1090")));
 		var outputs = global::Drarotro.Scheduling.Engine.createScheduleOutputs(inputs.activities.rawArrayUnsafe.Length, inputs.lags.rawArrayUnsafe.Length);

@@ -13,7 +13,7 @@ namespace Tests.Da;
 /// </summary>
 public class ScheduleInputsTests
 {
-	static readonly ScheduleCaching.ScheduleInputsOutputsCache Cache = new();
+	static readonly ScheduleCaching.ScheduleInputsOutputsCache Cache = new(Updates.Value.customized.unified.schedule, 1, 1, 1);
 
 	static ScheduleCalculationOutputs Calculate(ScheduleInputs<Types.UnifiedCalendarVersion> inputs)
 	{
