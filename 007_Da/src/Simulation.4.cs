@@ -228,9 +228,11 @@ public static partial class Simulation
             for (var tPrev = dd0; ;)
             {
                 token.ThrowIfCancellationRequested();
-                // What holds the target finish at the data date: driving activities late to start or stalled.
-                var held = Enumerable.Range(0, acts.Length).Where(a => isDriving(inputs, bwdA.contents, a)
-                    && (acts[a].actualStartR == int.MaxValue ? fwd.actRemEarlyStarts.rawArrayUnsafe[a] <= tPrev : acts[a].rd <= minRemaining(a))).ToArray();
+                // What holds the target finish at the data date: driving activities stalled, or late
+                // to start (their logic let them start before it, yet they start at its next minute).
+                var held = Enumerable.Range(0, acts.Length).Where(a => isDriving(inputs, bwdA.contents, a) && (acts[a].actualStartR == int.MaxValue
+                    ? fwd.actLogicalEarlyStarts.rawArrayUnsafe[a] < tPrev && fwd.actRemEarlyStarts.rawArrayUnsafe[a] <= calendarOf(a).ToRealTimeStart(calendarOf(a).ToWorkingTime(tPrev))
+                    : acts[a].rd <= minRemaining(a))).ToArray();
                 var t = Math.Min(dd1, (tPrev / 1440 + 1) * 1440);
                 if (next < reported.Count) t = Math.Min(t, reported[next].date);
                 consumers.Clear();
