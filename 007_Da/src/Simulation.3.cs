@@ -584,7 +584,6 @@ namespace Da
             }
 
             public Customization.CustomizedDiff diff => giy;
-            public SimulationParameters parameters => giz;
             /// <summary>Every event of the simulation, in time order.</summary>
             public TypedIndexArray<SimulationEvent> streamedIrregularActuals { get; }
             public TypedIndexArray<int[]> drivingPaths { get; }
@@ -600,15 +599,11 @@ namespace Da
             public Dictionary<int, int> expectedRemainingLagMinutesByActivityIndex { get; }
             public TypedIndexArray<int> snapshotIndexByEvent { get; }
             public TypedIndexArray<int> calendarVersionByEvent { get; }
-            public int revisionsEventIndex => gjn;
             public int irregular_actuals_index { get; }
             public int sdaRangeStartInclusive { get; }
             public int sdaRangeEndExclusive { get; }
             public int groupedActualsHereInclusiveLowerBound { get; }
             public int durations_adjustments_index { get; }
-            public int targetFinishBeforeRevisions => gjt;
-            public int targetFinishAfterRevisions => gju;
-            public int nextTargetFinish => gjv;
             public int activityPhysicalPercentCompletesHereInclusiveLowerBound { get; }
             public int activityPhysicalPercentCompletesHereInclusiveGrouped { get; }
             public int eventTimelineStartIndexInclusive { get; }

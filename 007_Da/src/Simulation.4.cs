@@ -222,7 +222,7 @@ public static partial class Simulation
             var (starting, finishing) = (new List<int>(), new List<int>());
             var (startingEarly, finishingEarly) = (new HashSet<(int, int)>(), new HashSet<(int, int)>());
             var (earlyActuals, outOfBandProgresses, recoveryBuffer) = (new List<EarlyActual>(), new List<OutOfBandActivityProgress>(), new List<(int, int, bool)>());
-            var consumers = new List<int>();
+            var (consumers, consuming) = (new List<int>(), new bool[acts.Length]);
             var fwd = outputs.forwardPass;
             var next = 0;
             for (var tPrev = dd0; ;)
@@ -234,21 +234,29 @@ public static partial class Simulation
                     ? fwd.actLogicalEarlyStarts.rawArrayUnsafe[a] < tPrev && fwd.actRemEarlyStarts.rawArrayUnsafe[a] <= calendarOf(a).ToRealTimeStart(calendarOf(a).ToWorkingTime(tPrev))
                     : acts[a].rd <= minRemaining(a))).ToArray();
                 var t = Math.Min(dd1, (tPrev / 1440 + 1) * 1440);
+                var due = next < reported.Count && reported[next].date == tPrev;
                 if (next < reported.Count) t = Math.Min(t, reported[next].date);
-                consumers.Clear();
                 foreach (var a in synthetic)
                 {
-                    if (exists(a) && acts[a].actualStartR == int.MaxValue) t = Math.Min(t, Math.Max(tPrev, fwd.actRemEarlyStarts.rawArrayUnsafe[a]));
+                    // A synthetic actual comes when the schedule has it: a start at the remaining early start, a finish once nothing remains.
+                    var at = !exists(a) ? int.MaxValue : acts[a].actualStartR == int.MaxValue ? Math.Max(tPrev, fwd.actRemEarlyStarts.rawArrayUnsafe[a])
+                        : running(a) && acts[a].rd == 0 ? tPrev : int.MaxValue;
+                    (t, due) = (Math.Min(t, at), due || at == tPrev);
                 }
+                consumers.Clear();
+                System.Array.Clear(consuming);
                 for (var a = 0; a < acts.Length; a++)
                 {
-                    // Held back by logic under retained logic, a running activity's progress is out of sequence.
-                    if (!running(a) || progressInfos.ContainsKey(a) || (!inputs.useProgressOverride && fwd.actRemEarlyStarts.rawArrayUnsafe[a] > tPrev) || acts[a].rd <= minRemaining(a)) continue;
-                    consumers.Add(a);
+                    // Held back by logic (its remaining work starts after the data date's next
+                    // working minute) under retained logic, a running activity's progress is out of sequence.
                     var cal = calendarOf(a);
+                    if (!running(a) || progressInfos.ContainsKey(a) || acts[a].rd <= minRemaining(a)
+                        || (!inputs.useProgressOverride && fwd.actRemEarlyStarts.rawArrayUnsafe[a] > cal.ToRealTimeStart(cal.ToWorkingTime(tPrev)))) continue;
+                    consumers.Add(a);
+                    consuming[a] = true;
                     t = Math.Min(t, cal.ToRealTimeFinish(cal.ToWorkingTime(tPrev) + acts[a].rd - minRemaining(a)));
                 }
-                if (t < tPrev || (t == tPrev && (next == reported.Count || reported[next].date != t) && !synthetic.Any(a => exists(a) && acts[a].actualStartR == int.MaxValue)))
+                if (t < tPrev || (t == tPrev && !due))
                 {
                     throw new HungSimulation($"the simulation of period {diff.periodId} stands at {tPrev}");
                 }
@@ -261,7 +269,7 @@ public static partial class Simulation
                     {
                         if (!running(a)) continue;
                         var minutes = calendarOf(a).GetWorkingMinutesBetween(tPrev, t);
-                        var outOfSequence = !progressInfos.ContainsKey(a) && !consumers.Contains(a) && acts[a].rd > minRemaining(a);
+                        var outOfSequence = !progressInfos.ContainsKey(a) && !consuming[a] && acts[a].rd > minRemaining(a);
                         if (minutes > 0 && (acts[a].hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt & 32) != 0)
                         {
                             // Still running into working time: its finish no longer stands on the day's last minute.

@@ -295,6 +295,36 @@ public class SimulationTests
 	}
 
 	[Fact]
+	public void UnderRetainedLogicProgressWhileLogicHoldsTheRemainingWorkIsOutOfSequence()
+	{
+		// Update 2 schedules progress with actual dates (no progress override); update 3 has A1050
+		// start Tue 16 Jan 08:00, while A1040 runs until 16:00.
+		using var folder = new DaFolder();
+		string edited(string file, string old, string edit)
+		{
+			var path = System.IO.Path.Combine(folder.Dir, file);
+			System.IO.File.WriteAllText(path, System.IO.File.ReadAllText(DaFolder.Xer(file)).Replace(old, edit));
+			return path;
+		}
+		var loaded = DelayCalculation.loadDataset(folder.Context(), CancellationToken.None, DaFolder.Snapshots(DaFolder.Xer("update1.xer"),
+			edited("update2.xer", "\tN\tY\tY\trcal_Predecessor", "\tN\tN\tY\trcal_Predecessor"),
+			edited("update3.xer", "A1050\tFoundations\t32\t56\t2024-01-17 08:00", "A1050\tFoundations\t32\t56\t2024-01-16 08:00"))).ResultValue;
+		var (d, sims) = Simulate(loaded, Parameters());
+		var (s, a1050) = (sims[1], Act(d, "A1050"));
+
+		// The early start moves nothing; the day's 480 minutes, all out of sequence, come off at
+		// its end and take three days off the handover; from A1040's finish A1050 runs in
+		// sequence to its 32 h left (Thu 18 Jan 16:00) and then holds the handover a day.
+		Assert.Equal(new[] { (Detail.Tags.Recovery, At(15, 8), 0), (Detail.Tags.Recovery, At(16, 0), -4320), (Detail.Tags.EngineEvent, At(19, 0), 4320) },
+			Events(s).Where(e => e.detail.Tag is Detail.Tags.Recovery or Detail.Tags.EngineEvent).Select(e => (e.detail.Tag, e.end_instant, e.amount)));
+		var early = ((Detail.Recovery)Events(s)[2].detail).Item.earlyActuals.Single();
+		Assert.Equal((a1050, At(16, 8), false), (early.activity, early.normalDate, early.affectsTasks));
+		Assert.Equal(new[] { (At(16, 0), a1050, (short)480, true) }, s.outOfBandDurationConsumptions.Select(c => (c.iEv, c.toAct, c.minutes, c.becauseWarrantedFinishDate)));
+		Assert.Equal(new[] { At(15, 16), At(16, 0), At(17, 0) }, s.durationConsumptionSchedule.Where(c => c.actIds.Contains(a1050)).Select(c => c.fromInstantInclusive));
+		Assert.Equal(At(17, 16), s.durationConsumptionSchedule.Last().toInstantExclusive);
+	}
+
+	[Fact]
 	public void UnderAllChangesARunningActivitysChangeIsSpreadOverItsWorkingTimeUpToItsFinish()
 	{
 		var (d, sims) = Simulate(Updates.Value.loaded, Parameters(ActivityProgressMode.AllChanges));
