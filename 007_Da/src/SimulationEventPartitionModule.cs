@@ -7,8 +7,8 @@ namespace Da;
 public static class SimulationEventPartitionModule
 {
 	/// <summary>
-	/// Exposed to F# as a module value, read as zero.
+	/// Exposed to F# as a module value, read as zero: the instant 0 with no events.
 	/// </summary>
 	[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-	public static SimulationEventPartition zero => h.bsb.gch;
+	public static SimulationEventPartition zero { get; } = new SimulationEventPartition(0, 0, 0, -1);
 }

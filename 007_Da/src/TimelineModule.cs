@@ -28,18 +28,18 @@ namespace Da
                 finishDateParts.Add(new Shared.TextFragment(startDt.ToString("ddd, "), Shared.TextFragmentEmphasis.Medium));
                 finishDateParts.Add(new Shared.TextFragment(startDt.ToString("d-MMM "), Shared.TextFragmentEmphasis.Strong));
                 finishDateParts.Add(new Shared.TextFragment("until ", Shared.TextFragmentEmphasis.None));
-                fragments = finishDateParts.AddManyAndClose(Helpers.getNiceDateTimeFragments(finishDt));
+                fragments = finishDateParts.AddManyAndClose(Shared.Helpers.getNiceDateTimeFragments(finishDt));
                 return (new TimelineNodeDescription(fragments, null, fragments), TimelineEventDurationType.IrregularRegular);
               }
             } else if (finishDtIsDayAligned)
             {
-              // A day-aligned finish on the start's own calendar date means the span runs to the
-              // next midnight. It would be a zero span only if start equalled finish, which
+              // A day-aligned finish that closes the start's own calendar date means the span runs
+              // to the next midnight. It would be a zero span only if start equalled finish, which
               // describeEventSpan filters out first.
-              if ((DateTime.Equals(finishDt.Date, startDt.Date)))
+              if ((DateTime.Equals(finishDt.AddDays(-1.0).Date, startDt.Date)))
               {
                 ArrayCollector<TextFragment> startDateParts = new ArrayCollector<TextFragment>();
-                startDateParts.AddMany(Helpers.getNiceDateTimeFragments(startDt));
+                startDateParts.AddMany(Shared.Helpers.getNiceDateTimeFragments(startDt));
                 startDateParts.Add(new TextFragment(" through end of day", TextFragmentEmphasis.None));
                 fragments = startDateParts.Close();
                 return (new TimelineNodeDescription(fragments, null, fragments), TimelineEventDurationType.Regular);
@@ -49,7 +49,7 @@ namespace Da
                 // the last day covered.
                 DateTime finishDt2 = finishDt.AddDays(-1.0);
                 ArrayCollector<TextFragment> startDateParts = new ArrayCollector<TextFragment>();
-                startDateParts.AddMany(Helpers.getNiceDateTimeFragments(startDt));
+                startDateParts.AddMany(Shared.Helpers.getNiceDateTimeFragments(startDt));
                 startDateParts.Add(new TextFragment(" through ", TextFragmentEmphasis.None));
                 startDateParts.Add(new TextFragment(finishDt2.ToString("ddd, "), TextFragmentEmphasis.Medium));
                 startDateParts.Add(new TextFragment(finishDt2.ToString("d-MMM"), TextFragmentEmphasis.Strong));
@@ -65,9 +65,9 @@ namespace Da
               } else
               {
                 ArrayCollector<TextFragment> finishDateParts = new ArrayCollector<TextFragment>();
-                finishDateParts.AddMany(Helpers.getNiceDateTimeFragments(startDt));
+                finishDateParts.AddMany(Shared.Helpers.getNiceDateTimeFragments(startDt));
                 finishDateParts.Add(new TextFragment(" until ", TextFragmentEmphasis.None));
-                fragments = finishDateParts.AddManyAndClose(Helpers.getNiceDateTimeFragments(finishDt));
+                fragments = finishDateParts.AddManyAndClose(Shared.Helpers.getNiceDateTimeFragments(finishDt));
                 return (new TimelineNodeDescription(fragments, null, fragments), TimelineEventDurationType.IrregularRegular);
               }
             }
@@ -96,7 +96,7 @@ namespace Da
               } else
               {
                 ArrayCollector<TextFragment> finishDateParts = new ArrayCollector<TextFragment>();
-                fragments = Helpers.getNiceDateTimeFragments(startDt);
+                fragments = Shared.Helpers.getNiceDateTimeFragments(startDt);
                 finishDateParts.AddMany(fragments);
                 finishDateParts.Add(new Shared.TextFragment(" \u2006through end of week", Shared.TextFragmentEmphasis.None));
                 return (new TimelineNodeDescription(fragments, null, finishDateParts.Close()), TimelineEventDurationType.IrregularRegular);
@@ -130,7 +130,7 @@ namespace Da
             // None.
             if ((event_.Start_Minute == event_.Finish_Minute))
             {
-              fragments = Helpers.getNiceDateTimeFragments(startDt);
+              fragments = Shared.Helpers.getNiceDateTimeFragments(startDt);
               return (new TimelineNodeDescription(fragments, null, fragments), TimelineEventDurationType.None);
             } else
             {
@@ -152,7 +152,7 @@ namespace Da
               } else if (startIsWeekStart)
               {
                 // The start is a week start but the finish is not.
-                return fyb(event_, startDt, finishDt, finishIsMidnight);
+                return describeDaySpan(event_, startDt, finishDt, startDtIsDayAligned: true, finishDtIsDayAligned: finishIsMidnight, finishDtIsWeekAligned: false);
               } else
               {
                 return describeDaySpan(event_, startDt, finishDt, startDtIsDayAligned: startIsMidnight, finishDtIsDayAligned: finishIsMidnight, finishDtIsWeekAligned: finishIsWeekStart);
@@ -223,32 +223,33 @@ namespace Da
             int endIdx_inclusive = partition.Event_idx_end;
             for (int idx = partition.Event_idx_start; idx <= endIdx_inclusive; idx = idx + 1)
             {
-              Simulation.SimulationEvent ev = simulation.progressEvents.rawArrayUnsafe[idx];
+              Simulation.SimulationEvent ev = simulation.streamedIrregularActuals.rawArrayUnsafe[idx];
               int remaining;
-              switch (ev.Kind.Tag)
+              switch (ev.detail.Tag)
               {
                 case 3:
                   int afterPull_start = partition.Start_Minute;
-                  int pr_start = ev.Start;
+                  int pr_start = ev.go_instant;
                   int overlapStart;
                   if (afterPull_start < pr_start)
                     overlapStart = pr_start;
                   else
                     overlapStart = afterPull_start;
                   int afterPull_finish = partition.Finish_Minute;
-                  int pr_finish = ev.Finish;
+                  int pr_finish = ev.end_instant;
                   int overlapFinish;
                   if (afterPull_finish < pr_finish)
                     overlapFinish = afterPull_finish;
                   else
                     overlapFinish = pr_finish;
-                  // Length of the intersection of the event's range with the partition's minute
-                  // range. Example: partition 100..200 and event 150..300 give 200 - 150 = 50.
-                  // Ranges that do not meet would give a negative length.
-                  int timeLength = overlapFinish - overlapStart;
-                  // Only the sign of Amount is used for this kind; the magnitude comes from the
-                  // overlap. An Amount of -7 with a 50-minute overlap counts as -50.
-                  remaining = Math.Sign(ev.Amount) * timeLength;
+                  // An engine event moves the target finish as its span runs, so the partition
+                  // takes the share of its amount that its overlap with the event's span holds:
+                  // partition 100..200 and event 150..300 moving it 300 give 300 * 50 / 150 = 100.
+                  // The shares are differences of running totals, so an event's shares over
+                  // adjoining partitions add up to its amount exactly.
+                  int eventLength = pr_finish - pr_start;
+                  remaining = eventLength == 0 ? ev.amount
+                    : (int)((long)ev.amount * (overlapFinish - pr_start) / eventLength - (long)ev.amount * (overlapStart - pr_start) / eventLength);
                   break;
                 case 4:
                 case 5:
@@ -258,7 +259,7 @@ namespace Da
                   // aborts the whole computation.
                   throw new Exception("impossible");
                 default:
-                  remaining = ev.Amount;
+                  remaining = ev.amount;
                   break;
               }
               // Zero counts as an add. Negative values accumulate as a positive pull total, so the
@@ -277,18 +278,18 @@ namespace Da
             List<TimelineNode> childNodes = new List<TimelineNode>();
             // Tag 1 is labelled Future; every other tag is labelled Past.
             string direction = actuals.dir.Tag == 1 ? "Future" : "Past";
-            TextFragment[] groupFragments = new TextFragment[] {new Shared.TextFragment(direction + " Actual Date Adjustments", Shared.TextFragmentEmphasis.Medium), new Shared.TextFragment($" ({actuals.istartInstants.Length + actuals.ifinishInstants.Length})", Shared.TextFragmentEmphasis.None)};
+            TextFragment[] groupFragments = new TextFragment[] {new Shared.TextFragment(direction + " Actual Date Adjustments", Shared.TextFragmentEmphasis.Medium), new Shared.TextFragment($" ({actuals.irregularActualStarts.Length + actuals.irregularActualFinishes.Length})", Shared.TextFragmentEmphasis.None)};
             // The group's count is the starts plus the finishes. Subgroups are added only when
             // their list is non-empty, so the group can have zero, one or two children.
-            ImproperProgressActualsProps eventProps = new ImproperProgressActualsProps(timelineEventIdx, periodId, actuals.dir, actuals.istartInstants.Length + actuals.ifinishInstants.Length, new TimelineNodeDescription(groupFragments, null, groupFragments), partition, stats, TimelineModule.fym(stats));
+            ImproperProgressActualsProps eventProps = new ImproperProgressActualsProps(timelineEventIdx, periodId, actuals.dir, actuals.irregularActualStarts.Length + actuals.irregularActualFinishes.Length, new TimelineNodeDescription(groupFragments, null, groupFragments), partition, stats, TimelineModule.fym(stats));
             // timelineNodeId is a shared counter. Each node takes the next value, so calls must
             // not interleave, and ids follow creation order.
             timelineNodeId.contents = timelineNodeId.contents + 1;
             TimelineNode groupNode = new TimelineNode(timelineNodeId.contents, TimelineNodeType.NewImproperProgressActualsEvent(eventProps), FSharpValueOption<TimelineNode>.NewValueSome(parentNode), siblingIdx, childNodes);
-            if (actuals.istartInstants.Length > 0)
+            if (actuals.irregularActualStarts.Length > 0)
             {
               List<TimelineNode> subgroupChildNodes = new List<TimelineNode>();
-              TextFragment[] subgroupFragments = new TextFragment[] {new Shared.TextFragment("Actual Starts", Shared.TextFragmentEmphasis.Medium), new Shared.TextFragment($" ({actuals.istartInstants.Length})", Shared.TextFragmentEmphasis.None)};
+              TextFragment[] subgroupFragments = new TextFragment[] {new Shared.TextFragment("Actual Starts", Shared.TextFragmentEmphasis.Medium), new Shared.TextFragment($" ({actuals.irregularActualStarts.Length})", Shared.TextFragmentEmphasis.None)};
               // Each subgroup uses two ids: one for the node itself and the next for its props.
               // That next id is never assigned to a node.
               timelineNodeId.contents = timelineNodeId.contents + 1;
@@ -296,56 +297,44 @@ namespace Da
               timelineNodeId.contents = timelineNodeId.contents + 1;
               // The sibling index is childNodes.Count taken before the Add below. This is why the
               // Add must stay after construction, so the index matches the final position.
-              TimelineNode subgroupNode = new TimelineNode(subgroupNodeId, TimelineNodeType.NewImproperProgressActualsGroup(new ImproperProgressActualsGroupProps(timelineNodeId.contents, periodId, actuals.dir, true, actuals.istartInstants.Length, new TimelineNodeDescription(subgroupFragments, null, subgroupFragments))), FSharpValueOption<TimelineNode>.NewValueSome(groupNode), childNodes.Count, subgroupChildNodes);
-              Simulation.IrregularActualStart[] pact = actuals.istartInstants;
+              TimelineNode subgroupNode = new TimelineNode(subgroupNodeId, TimelineNodeType.NewImproperProgressActualsGroup(new ImproperProgressActualsGroupProps(timelineNodeId.contents, periodId, actuals.dir, true, actuals.irregularActualStarts.Length, new TimelineNodeDescription(subgroupFragments, null, subgroupFragments))), FSharpValueOption<TimelineNode>.NewValueSome(groupNode), childNodes.Count, subgroupChildNodes);
+              Simulation.IrregularActualStart[] pact = actuals.irregularActualStarts;
               int pati = 0;
               while (pati < pact.Length)
               {
                 Simulation.IrregularActualStart iact = pact[pati];
                 bool iisStart = true;
-                int itaskId = iact.op.taskId;
-                int iopStartInstant = iact.op.opStartInstant;
-                int iopFinishInstant = iact.op.opFinishInstant;
-                int iprevTaskId = iact.op.prevTaskId;
-                string itaskCode = unifiedSchedule.tasks.code_by_id.rawArrayUnsafe[iact.op.taskId];
-                // The task name is looked up through the before-period snapshot's id-to-index map,
-                // whereas the code is looked up directly by id. The task must therefore exist in
-                // the earlier snapshot.
-                string itaskName = unifiedSchedule.tasks.name_by_idx.rawArrayUnsafe[periodBeforeSnapshot.task_idx_by_id.rawArrayUnsafe[iact.op.taskId]];
-                int iactualInstant = iact.actualInstant;
-                int idurationBefore = iact.durationBefore;
-                int idurationAfter = iact.durationAfter;
-                ImproperProgressActualProps actProps = new ImproperProgressActualProps(iisStart, itaskId, iopStartInstant, iopFinishInstant, iprevTaskId, itaskCode, itaskName, iactualInstant, idurationBefore, idurationAfter);
+                int itaskId = iact.actual.activity;
+                string itaskCode = unifiedSchedule.network.activityCodes.rawArrayUnsafe[itaskId];
+                // The task name is looked up through the before-period snapshot's name of the
+                // activity, whereas the code is looked up directly by id. The task must therefore
+                // exist in the earlier snapshot.
+                string itaskName = unifiedSchedule.network.activityNames.rawArrayUnsafe[periodBeforeSnapshot.activityName.rawArrayUnsafe[itaskId]];
+                ImproperProgressActualProps actProps = new ImproperProgressActualProps(iisStart, itaskId, iact.actual.instant, periodBeforeSnapshot.activityActualStart.rawArrayUnsafe[itaskId], itaskCode, itaskName);
                 timelineNodeId.contents = timelineNodeId.contents + 1;
                 subgroupChildNodes.Add(new TimelineNode(timelineNodeId.contents, TimelineNodeType.NewImproperProgressActual(actProps), FSharpValueOption<TimelineNode>.NewValueSome(subgroupNode), subgroupChildNodes.Count, emptyReadOnlyList));
                 pati = pati + 1;
               }
               childNodes.Add(subgroupNode);
             }
-            if (actuals.ifinishInstants.Length > 0)
+            if (actuals.irregularActualFinishes.Length > 0)
             {
               List<TimelineNode> subgroupChildNodes = new List<TimelineNode>();
-              TextFragment[] subgroupFragments = new TextFragment[] {new Shared.TextFragment("Actual Finishes", Shared.TextFragmentEmphasis.Medium), new Shared.TextFragment($" ({actuals.ifinishInstants.Length})", Shared.TextFragmentEmphasis.None)};
+              TextFragment[] subgroupFragments = new TextFragment[] {new Shared.TextFragment("Actual Finishes", Shared.TextFragmentEmphasis.Medium), new Shared.TextFragment($" ({actuals.irregularActualFinishes.Length})", Shared.TextFragmentEmphasis.None)};
               timelineNodeId.contents = timelineNodeId.contents + 1;
               int subgroupNodeId = timelineNodeId.contents;
               timelineNodeId.contents = timelineNodeId.contents + 1;
-              TimelineNode subgroupNode = new TimelineNode(subgroupNodeId, TimelineNodeType.NewImproperProgressActualsGroup(new ImproperProgressActualsGroupProps(timelineNodeId.contents, periodId, actuals.dir, false, actuals.ifinishInstants.Length, new TimelineNodeDescription(subgroupFragments, null, subgroupFragments))), FSharpValueOption<TimelineNode>.NewValueSome(groupNode), childNodes.Count, subgroupChildNodes);
-              Simulation.IrregularActualFinish[] iact = actuals.ifinishInstants;
+              TimelineNode subgroupNode = new TimelineNode(subgroupNodeId, TimelineNodeType.NewImproperProgressActualsGroup(new ImproperProgressActualsGroupProps(timelineNodeId.contents, periodId, actuals.dir, false, actuals.irregularActualFinishes.Length, new TimelineNodeDescription(subgroupFragments, null, subgroupFragments))), FSharpValueOption<TimelineNode>.NewValueSome(groupNode), childNodes.Count, subgroupChildNodes);
+              Simulation.IrregularActualFinish[] iact = actuals.irregularActualFinishes;
               int iacti = 0;
               while (iacti < iact.Length)
               {
                 Simulation.IrregularActualFinish iact2 = iact[iacti];
                 bool iisStart_ = false;
-                int itaskId_ = iact2.op.taskId;
-                int iopStartInstant_ = iact2.op.opStartInstant;
-                int iopFinishInstant_ = iact2.op.opFinishInstant;
-                int iprevTaskId_ = iact2.op.prevTaskId;
-                string itaskCode_ = unifiedSchedule.tasks.code_by_id.rawArrayUnsafe[iact2.op.taskId];
-                string itaskName_ = unifiedSchedule.tasks.name_by_idx.rawArrayUnsafe[periodBeforeSnapshot.task_idx_by_id.rawArrayUnsafe[iact2.op.taskId]];
-                int iactualInstant_ = iact2.actualInstant;
-                int idurationBefore_ = iact2.durationBefore;
-                int idurationAfter_ = iact2.durationAfter;
-                ImproperProgressActualProps actProps = new ImproperProgressActualProps(iisStart_, itaskId_, iopStartInstant_, iopFinishInstant_, iprevTaskId_, itaskCode_, itaskName_, iactualInstant_, idurationBefore_, idurationAfter_);
+                int itaskId_ = iact2.actual.activity;
+                string itaskCode_ = unifiedSchedule.network.activityCodes.rawArrayUnsafe[itaskId_];
+                string itaskName_ = unifiedSchedule.network.activityNames.rawArrayUnsafe[periodBeforeSnapshot.activityName.rawArrayUnsafe[itaskId_]];
+                ImproperProgressActualProps actProps = new ImproperProgressActualProps(iisStart_, itaskId_, iact2.actual.instant, periodBeforeSnapshot.activityActualFinish.rawArrayUnsafe[itaskId_], itaskCode_, itaskName_);
                 timelineNodeId.contents = timelineNodeId.contents + 1;
                 subgroupChildNodes.Add(new TimelineNode(timelineNodeId.contents, TimelineNodeType.NewImproperProgressActual(actProps), FSharpValueOption<TimelineNode>.NewValueSome(subgroupNode), subgroupChildNodes.Count, emptyReadOnlyList));
                 iacti = iacti + 1;
@@ -375,10 +364,7 @@ namespace Da
             while (numOperators < operators.Length)
             {
               Simulation.DurationAdjustment adjustment = operators[numOperators];
-              int taskId = adjustment.taskId;
-              int taskSideIdx = adjustment.taskSideIdx;
-              int index = adjustment.index;
-              DurationAdjustmentProps adjustmentProps = new DurationAdjustmentProps(taskId, taskSideIdx, index, unifiedSchedule.tasks.code_by_id.rawArrayUnsafe[adjustment.taskId], unifiedSchedule.tasks.name_by_idx.rawArrayUnsafe[periodBeforeSnapshot.task_idx_by_id.rawArrayUnsafe[adjustment.taskId]], adjustment.durationBefore, adjustment.durationAfter, adjustment.newDuration);
+              DurationAdjustmentProps adjustmentProps = new DurationAdjustmentProps(adjustment.activity, adjustment.durationBefore, adjustment.newRemainingDuration, unifiedSchedule.network.activityCodes.rawArrayUnsafe[adjustment.activity], unifiedSchedule.network.activityNames.rawArrayUnsafe[periodBeforeSnapshot.activityName.rawArrayUnsafe[adjustment.activity]]);
               timelineNodeId.contents = timelineNodeId.contents + 1;
               // childNodes.Count is read before the Add, so each child's sibling index equals its
               // position in the list.
