@@ -21,7 +21,7 @@ public class SimulationTests
 {
 	static readonly FSharpFunc<int, Unit> Ignore = FuncConvert.FromAction<int>(_ => { });
 
-	static Simulation.SimulationParameters Parameters(ActivityProgressMode mode = null, bool irregular = false, bool synthetic = false) =>
+	internal static Simulation.SimulationParameters Parameters(ActivityProgressMode mode = null, bool irregular = false, bool synthetic = false) =>
 		new(Engine.BackwardPassTarget.ProjectFinish, 0, mode ?? ActivityProgressMode.DecreasesOnlyCappedToWorkingTime, irregular, synthetic);
 
 	/// <summary>Load (done), unify, diff, structure, customize and simulate, as the program runs them.</summary>
@@ -32,9 +32,9 @@ public class SimulationTests
 		return (d, Simulation.simulateDataset(CancellationToken.None, Ignore, parameters, d).rawArrayUnsafe);
 	}
 
-	static readonly Lazy<(ScheduleCaching.CustomizedDataset d, Simulation.DiffSimulation[] sims)> Simulated = new(() => Simulate(Updates.Value.loaded, Parameters()));
+	internal static readonly Lazy<(ScheduleCaching.CustomizedDataset d, Simulation.DiffSimulation[] sims)> Simulated = new(() => Simulate(Updates.Value.loaded, Parameters()));
 
-	static (ScheduleCaching.CustomizedDataset d, Simulation.DiffSimulation[] sims) SimulateEdited(Simulation.SimulationParameters parameters, params (string, string)[] edits)
+	internal static (ScheduleCaching.CustomizedDataset d, Simulation.DiffSimulation[] sims) SimulateEdited(Simulation.SimulationParameters parameters, params (string, string)[] edits)
 	{
 		using var folder = new DaFolder();
 		return Simulate(UnifyTests.LoadEdited(folder, edits), parameters);
@@ -200,7 +200,7 @@ public class SimulationTests
 
 	// Update 2 moves A1010's finish (Wed 3 Jan) to Thu 4 Jan, before the period, and A1030's
 	// (Fri 5 Jan) to Tue 16 Jan, after it.
-	static readonly (string, string)[] IrregularFinishes = {
+	internal static readonly (string, string)[] IrregularFinishes = {
 		("A1010\tSite survey\t0\t24\t2024-01-01 08:00\t2024-01-03 16:00", "A1010\tSite survey\t0\t24\t2024-01-01 08:00\t2024-01-04 16:00"),
 		("A1030\tMobilize\t0\t16\t2024-01-04 08:00\t2024-01-05 16:00", "A1030\tMobilize\t0\t16\t2024-01-04 08:00\t2024-01-16 16:00") };
 
