@@ -54,12 +54,14 @@ namespace Drarotro
         internal sealed class XerTable
         {
             internal readonly string name;
+            internal readonly string[] fields;
             internal readonly Dictionary<string, int> fieldIndexes;
             internal readonly List<string[]> rows;
 
             internal XerTable(string name, string[] fields)
             {
                 this.name = name;
+                this.fields = fields;
                 this.fieldIndexes = new Dictionary<string, int>(StringComparer.Ordinal);
                 for (int i = 0; i < fields.Length; i++)
                     this.fieldIndexes[fields[i]] = i;
@@ -116,10 +118,36 @@ namespace Drarotro
         /// </summary>
         internal static Dictionary<string, XerTable> readTables(TextReader reader, HashSet<string> tableNames, CancellationToken token)
         {
+            var tables = new Dictionary<string, XerTable>(StringComparer.Ordinal);
+            string header;
+            foreach (XerTable table in readTableList(reader, tableNames.Contains, token, out header))
+                tables[table.name] = table;
+            return tables;
+        }
+
+        /// <summary>A row of a kept table comes before the table's field names.</summary>
+        internal sealed class RowBeforeFieldsException : FormatException
+        {
+            internal readonly string table;
+
+            internal RowBeforeFieldsException(string table, int lineNumber)
+                : base(string.Format("Line {0}: a row comes before the field names of its table", lineNumber))
+            {
+                this.table = table;
+            }
+        }
+
+        /// <summary>
+        /// The tables of an .xer file that keep (by name) selects, in file order, and the ERMHDR
+        /// line. Throws InvalidDataException when the text is not an .xer file.
+        /// </summary>
+        internal static List<XerTable> readTableList(TextReader reader, Predicate<string> keep, CancellationToken token, out string header)
+        {
             string line = reader.ReadLine();
             if (line == null || !line.StartsWith("ERMHDR", StringComparison.Ordinal))
                 throw new InvalidDataException("Not an .xer file: the ERMHDR header line is missing");
-            var tables = new Dictionary<string, XerTable>(StringComparer.Ordinal);
+            header = line;
+            var tables = new List<XerTable>();
             string tableName = null;
             XerTable table = null;
             int lineNumber = 1;
@@ -132,8 +160,8 @@ namespace Drarotro
                 {
                     if (table != null)
                         table.rows.Add(line.Substring(3).Split('\t'));
-                    else if (tableName == null || tableNames.Contains(tableName))
-                        throw new InvalidDataException(string.Format("Line {0}: a row comes before the field names of its table", lineNumber));
+                    else if (tableName == null || keep(tableName))
+                        throw new RowBeforeFieldsException(tableName, lineNumber);
                 }
                 else if (line.StartsWith("%T\t", StringComparison.Ordinal))
                 {
@@ -144,10 +172,10 @@ namespace Drarotro
                 {
                     if (tableName == null)
                         throw new InvalidDataException(string.Format("Line {0}: field names come before any table", lineNumber));
-                    if (tableNames.Contains(tableName))
+                    if (keep(tableName))
                     {
                         table = new XerTable(tableName, line.Substring(3).Split('\t'));
-                        tables[tableName] = table;
+                        tables.Add(table);
                     }
                 }
                 else if (line.StartsWith("%E", StringComparison.Ordinal))
