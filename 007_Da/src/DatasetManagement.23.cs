@@ -89,8 +89,8 @@ public static partial class DatasetManagement
             SuperListBoxController storedDatasetsListBoxController, StoredDatasetsSearchProvider storedDatasetsSearchProvider,
             FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>> loadedDataset,
             FSharpValueOption<SuperListBoxItem[]> unalignedActivitiesItems, FSharpValueOption<SuperListBoxItem[]> rdaConversionItems,
-            FSharpValueOption<INotifyPropertyChanged> exportXerCatalogVM, int xerCatalogEncodingIdx,
-            FSharpValueOption<INotifyPropertyChanged> scheduleMergeVM, int scheduleMergeEncodingIdx, int encodingIdx, int defaultEncodingIdx)
+            FSharpValueOption<XerCatalog.ExportXerCatalogVM> exportXerCatalogVM, int xerCatalogEncodingIdx,
+            FSharpValueOption<ScheduleMergeVM> scheduleMergeVM, int scheduleMergeEncodingIdx, int encodingIdx, int defaultEncodingIdx)
         {
             _database = database;
             _rootNodes = rootNodes;
@@ -124,9 +124,9 @@ public static partial class DatasetManagement
         [CompilationMapping(SourceConstructFlags.Field, 17)] public FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>> loadedDataset => _loadedDataset;
         [CompilationMapping(SourceConstructFlags.Field, 18)] public FSharpValueOption<SuperListBoxItem[]> unalignedActivitiesItems => _unalignedActivitiesItems;
         [CompilationMapping(SourceConstructFlags.Field, 19)] public FSharpValueOption<SuperListBoxItem[]> rdaConversionItems => _rdaConversionItems;
-        [CompilationMapping(SourceConstructFlags.Field, 20)] public FSharpValueOption<INotifyPropertyChanged> exportXerCatalogVM => _exportXerCatalogVM;
+        [CompilationMapping(SourceConstructFlags.Field, 20)] public FSharpValueOption<XerCatalog.ExportXerCatalogVM> exportXerCatalogVM => _exportXerCatalogVM;
         [CompilationMapping(SourceConstructFlags.Field, 21)] public int xerCatalogEncodingIdx => _xerCatalogEncodingIdx;
-        [CompilationMapping(SourceConstructFlags.Field, 22)] public FSharpValueOption<INotifyPropertyChanged> scheduleMergeVM => _scheduleMergeVM;
+        [CompilationMapping(SourceConstructFlags.Field, 22)] public FSharpValueOption<ScheduleMergeVM> scheduleMergeVM => _scheduleMergeVM;
         [CompilationMapping(SourceConstructFlags.Field, 23)] public int scheduleMergeEncodingIdx => _scheduleMergeEncodingIdx;
         /// <summary>The index in Types.encodings that the analysis set's files are read with.</summary>
         [CompilationMapping(SourceConstructFlags.Field, 24)] public int encodingIdx => _encodingIdx;
@@ -207,8 +207,8 @@ public static partial class DatasetManagement
             Array.Empty<StoredDataset>(), null, new SuperListBoxController(), new StoredDatasetsSearchProvider(Array.Empty<StoredDataset>()),
             FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>>.ValueNone,
             FSharpValueOption<SuperListBoxItem[]>.ValueNone, FSharpValueOption<SuperListBoxItem[]>.ValueNone,
-            FSharpValueOption<INotifyPropertyChanged>.ValueNone, readEncodingSetting(database, XerCatalogEncodingCodePageSetting),
-            FSharpValueOption<INotifyPropertyChanged>.ValueNone, readEncodingSetting(database, ScheduleMergeEncodingCodePageSetting),
+            FSharpValueOption<XerCatalog.ExportXerCatalogVM>.ValueNone, readEncodingSetting(database, XerCatalogEncodingCodePageSetting),
+            FSharpValueOption<ScheduleMergeVM>.ValueNone, readEncodingSetting(database, ScheduleMergeEncodingCodePageSetting),
             encodingIdx, encodingIdx);
     }
 

@@ -37,4 +37,18 @@ public static partial class DatasetManagement
     internal static bool confirmRemoveStoredDataset(string text) =>
         System.Windows.MessageBox.Show(text, "Remove Analysis Set", System.Windows.MessageBoxButton.OKCancel,
             System.Windows.MessageBoxImage.Warning) == System.Windows.MessageBoxResult.OK;
+
+    /// <summary>Lets the user pick a folder, starting in the given one when it exists; None when cancelled.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal static FSharpOption<string> chooseFolder(string title, string initialFolder)
+    {
+        var dialog = new Microsoft.Win32.OpenFolderDialog { Title = title };
+        if (!string.IsNullOrEmpty(initialFolder) && System.IO.Directory.Exists(initialFolder))
+            dialog.InitialDirectory = initialFolder;
+        return dialog.ShowDialog() == true ? FSharpOption<string>.Some(dialog.FolderName) : null;
+    }
+
+    /// <summary>Shows a message the user acknowledges.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal static void showMessage(string text) => System.Windows.MessageBox.Show(text);
 }

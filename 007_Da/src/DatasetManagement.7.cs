@@ -58,8 +58,8 @@ namespace Da
             , Unit unitVar)
         {
             int encodingIndex;
-            FSharpValueOption<System.ComponentModel.INotifyPropertyChanged> exportCatalog = model.exportXerCatalogVM;
-            FSharpValueOption<System.ComponentModel.INotifyPropertyChanged> scheduleMerge = model.scheduleMergeVM;
+            FSharpValueOption<XerCatalog.ExportXerCatalogVM> exportCatalog = model.exportXerCatalogVM;
+            FSharpValueOption<ScheduleMergeVM> scheduleMerge = model.scheduleMergeVM;
             if (exportCatalog.IsNone)
             {
                 // With no export catalog open, the merge dialog's index (scheduleMergeEncodingIdx) is used if it is
@@ -256,7 +256,7 @@ namespace Da
             int filesWithError = completedMsg._filesWithError;
             if (filesWithError > 0)
             {
-                _ = System.Windows.MessageBox.Show($"{filesWithError} of the files could not be obfuscated; see obfuscation-log.txt in the output folder for details");
+                showMessage($"{filesWithError} of the files could not be obfuscated; see obfuscation-log.txt in the output folder for details");
             }
 
             try

@@ -80,7 +80,7 @@ public static partial class DatasetManagement {
         internal FSharpValueOption<SuperListBoxItem[]> _rdaConversionItems;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal FSharpValueOption<INotifyPropertyChanged> _exportXerCatalogVM;
+        internal FSharpValueOption<XerCatalog.ExportXerCatalogVM> _exportXerCatalogVM;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal int _xerCatalogEncodingIdx;
@@ -90,7 +90,7 @@ public static partial class DatasetManagement {
         /// reads, in the same layout as the export catalog pair above.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal FSharpValueOption<INotifyPropertyChanged> _scheduleMergeVM;
+        internal FSharpValueOption<ScheduleMergeVM> _scheduleMergeVM;
         
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal int _scheduleMergeEncodingIdx;

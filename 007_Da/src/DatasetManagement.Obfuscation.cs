@@ -370,6 +370,23 @@ namespace Da
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             internal ByteStringSet _wbsName;
 
+            // The fields under their short generated names, as the other piece of the record reads them.
+            internal ByteStringSet dvz => _calendarName;
+            internal ByteStringSet dwa => _taskCode;
+            internal ByteStringSet dwb => _taskName;
+            internal ByteStringSet dwc => _wbsShortName;
+            internal ByteStringSet dwd => _wbsName;
+
+            /// <summary>Adds a scan's name fields to the five sets.</summary>
+            internal void SetFields(CirFields<string> fields)
+            {
+                addAll(_calendarName, fields.calendarNames);
+                addAll(_taskCode, fields.taskCodes);
+                addAll(_taskName, fields.taskNames);
+                addAll(_wbsShortName, fields.wbsShortNames);
+                addAll(_wbsName, fields.wbsNames);
+            }
+
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public ByteStringSet calendarName
             {
@@ -494,7 +511,7 @@ namespace Da
     var sw = Stopwatch.StartNew();
     try {
       var obfuscateOutputs = files.AsParallel().Select(file => {
-	var res = ObfuscationByteStringsSet.buildCreate();
+	var res = ObfuscationByteStringsSet.Create();
 	// The scan needs an output path, but its file is not kept; a random name avoids clashes
 	// between files scanned in parallel.
 	var tempPath = outputFolder + Path.DirectorySeparatorChar + Path.GetRandomFileName();
@@ -508,7 +525,7 @@ namespace Da
 		return FSharpResult<Unit, ObfuscateScheduleError>.NewOk(null);
 	    }
 
-	    return null;
+	    throw new ArgumentOutOfRangeException(nameof(fields));
 	  });
 	// The scan output is deleted whatever the result, so only the gathered set survives this pass.
 	File.Delete(tempPath);
@@ -563,7 +580,7 @@ namespace Da
 	    string.Format(
 	      "{0}-{1:D4}.xer", Path.GetFileNameWithoutExtension(file),
 	      outputIndex);
-	  var r = XerObfuscator.obfuscateSchedule(mergedSet, file, outputPath);
+	  var r = XerObfuscator.obfuscateSchedule(CancellationToken.None, mergedSet.calendarName, mergedSet.taskCode, mergedSet.taskName, mergedSet.wbsShortName, mergedSet.wbsName, file, outputPath);
 	  return (file, outputPath, r);
 	}).ToArray();
 	for (var i = 0; i < obfuscations.Length; i++) {
@@ -614,7 +631,7 @@ namespace Da
         internal static Task<Tuple<string, int>> dsq(
               string[] files
             , string outputDir
-            , Unit unitVar0) => Task.Run<Tuple<string, int>>(() => obfuscateFiles(files, outputDir));
+            , Unit unitVar0) => Task.Run<Tuple<string, int>>(new ObfuscateFilesWork(files, outputDir).Invoke);
 
         /// <summary>
         /// Anonymizes every selected file into one folder beside the first file. Any failure while
@@ -638,15 +655,15 @@ namespace Da
                       FuncConvert.FromFunc<Unit, FSharpAsync<Tuple<string, int>>>((_) => FSharpAsync.AwaitTask(dsq(files, outputDir, null)))
                     , null
                     , FuncConvert.FromFunc<Tuple<string, int>, Msg>((completed) => Msg.NewObfuscateDatasetCompleted(completed.Item1, completed.Item2))
-                    , FuncConvert.FromFunc<Exception, Msg>((error) => Msg.NewObfuscateDatasetError(error)));
+                    , FuncConvert.FromFunc<Exception, Msg>((error) => Msg.NewExternal(ExternalMsg.NewErrorOccurred(error))));
                 string message = $"Obfuscating {files.Length} file(s) to folder \"{outputDir}\"...";
                 result = new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-                      new OpenProjectModel(model.dua, model.dub, model.duc, model.dud, model.due, model.duf, model.dug, model.duh, model.dui, model.duj, model.duk, FSharpOption<string>.Some(message), model.dum, model.dun, model.duo, model.dup, model.duq, model.dur, model.dus, model.dut, model.duu, model.duv, model.duw, model.dux, model.duy, model.duz)
+                      new OpenProjectModel(model.database, model.rootNodes, model.inactiveNodes, model.nextNodeId, model.alignActivities, model.storageErrors, model.dataErrors, model.hasNameBeenEdited, model.analysisSetName, model.isBusy, model.isQuickLoadRequested, FSharpOption<string>.Some(message), model.nodeStats, model.storedDatasets, model.selectedStoredDatasetIdx, model.storedDatasetsListBoxController, model.storedDatasetsSearchProvider, model.loadedDataset, model.unalignedActivitiesItems, model.rdaConversionItems, model.exportXerCatalogVM, model.xerCatalogEncodingIdx, model.scheduleMergeVM, model.scheduleMergeEncodingIdx, model.encodingIdx, model.defaultEncodingIdx)
                     , command);
             }
             catch (Exception)
             {
-                _ = MessageBox.Show("Could not access or create the obfuscation output folder in the parent folder of .xer file \"" + files[0] + "\".");
+                showMessage("Could not access or create the obfuscation output folder in the parent folder of .xer file \"" + files[0] + "\".");
                 result = new Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             }
 
@@ -669,7 +686,7 @@ namespace Da
     {
       // The anonymising work is wrapped in an async, so failures reach the error message handler
       // instead of the caller.
-      return runObfuscationAsync(runObfuscation(files, outputDir, x));
+      return FSharpAsync.AwaitTask(dsq(files, outputDir, x));
     }
   }
 

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using System.Windows.Input;
+using Da.Streams;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 

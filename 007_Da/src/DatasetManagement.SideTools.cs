@@ -23,7 +23,7 @@ public static partial class DatasetManagement
                     // The tool's own close request is routed back through update as
                     // CloseXerCatalog, so closing from inside the tool gets the same TryExit
                     // check. The handler keeps the dispatch given to this call.
-                    xerCatalogVM.CloseRequested += _ => dispatch.Invoke(Msg.CloseXerCatalog);
+                    xerCatalogVM.CloseRequested += new CloseExportXerCatalogHandler(dispatch).Invoke;
                     return Tuple.Create(new OpenProjectModel(
                                             model.database,
                                             model.rootNodes,
@@ -97,7 +97,7 @@ public static partial class DatasetManagement
                     // A new merge VM is built each time, starting from the stored merge encoding.
                     // Its close request comes back as CloseScheduleMerge.
                     var scheduleMergeVM = new ScheduleMergeVM(model.scheduleMergeEncodingIdx);
-                    scheduleMergeVM.CloseRequested += _ => dispatch.Invoke(Msg.CloseScheduleMerge);
+                    scheduleMergeVM.CloseRequested += new CloseScheduleMergeHandler(dispatch).Invoke;
                     return Tuple.Create(new OpenProjectModel(
                                             model.database,
                                             model.rootNodes,
@@ -260,7 +260,8 @@ public static partial class DatasetManagement
                         if (!model.scheduleMergeVM.Item.TryClose())
                             return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
 
-                    break;
+                    // null: every open tool let go, and the dialog's own close goes on.
+                    return null;
                 }
         }
         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);

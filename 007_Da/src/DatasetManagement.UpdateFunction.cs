@@ -80,6 +80,11 @@ public static partial class DatasetManagement
 
             case 2: // CancelDialog
                 {
+                    // An open side tool that is still working keeps the dialog open.
+                    var declinedByTool = updateSideTools(dispatch, msg, model);
+                    if (declinedByTool != null)
+                        return declinedByTool;
+
                     // Queued loads and opens are cancelled outright. Saves are not cancelled; they
                     // are waited for below, so a write queued just before closing is not dropped.
                     loadDatasetsDebouncer.Cancel();
@@ -713,9 +718,9 @@ public static partial class DatasetManagement
                                                 FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
                     }
 
-                    // Reached only while a side tool's window is open: DatasetManagement.SideTools.cs
-                    // holds the branches that change the tools' encodings.
-                    throw new Exception("impossible");
+                    // A side tool's window is open: DatasetManagement.SideTools.cs holds the
+                    // branches that change the tools' encodings.
+                    return updateSideTools(dispatch, msg, model);
                 }
 
             case 19: // MakeCurrentEncodingDefault
@@ -950,15 +955,21 @@ public static partial class DatasetManagement
                     throw new Exception("impossible");
                 }
 
-            // The XER catalog, schedule merge and obfuscation windows come with the side tools
-            // (DatasetManagement.SideTools.cs and .Obfuscation.cs hold their handlers); until then
-            // the dialog offers none of them and these change nothing.
+            // The XER catalog and schedule merge windows (DatasetManagement.SideTools.cs).
             case 30: // ShowExportXerCatalogDialog
             case 31: // CloseExportXerCatalogDialog
             case 32: // ShowScheduleMergeDialog
             case 33: // CloseScheduleMergeDialog
+                return updateSideTools(dispatch, msg, model);
+
             case 34: // ObfuscateDataset
-                return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
+                {
+                    // Anonymised copies of the set's included .xer files (DatasetManagement.Obfuscation.cs).
+                    var files = getActiveFilePaths(model);
+                    if (files.Length == 0)
+                        return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>.Empty);
+                    return dss(model, files, null);
+                }
 
             case 35: // ObfuscateDatasetCompleted
                 return dst(msg, model, null);

@@ -9,6 +9,7 @@ using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using UtilFs;
 using UtilFs.Collections;
+using ValueOption = UtilFs.ValueOption;
 using XerParsingHelpers = Drarotro.XerParsingHelpers;
 using CatalogActivity2 = Drarotro.XerCatalogParser.CatalogActivity2;
 

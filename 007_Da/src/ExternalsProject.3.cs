@@ -99,7 +99,7 @@ public static partial class ExternalsProject
         {
             switch (e)
             {
-            case ErrorMessageException errorMessageException:
+            case XerCatalog.ErrorMessageException errorMessageException:
                 Console.WriteLine(errorMessageException.Data0);
 
                 break;
@@ -215,52 +215,52 @@ public static partial class ExternalsProject
     internal static int hashPoolProject(IEqualityComparer comp, PoolProject project, Unit unitVar)
     {
         var hash = 0;
-        hash = -1640531527 + ((project.deleteSession ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-        hash = -1640531527 + (project.poolIndex + ((hash << 6) + (hash >> 2)));
-        hash = -1640531527 + (project.projectReviewReport.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-        hash = -1640531527 + ((project.hasIsManagementReserve ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + ((project.isInLineage ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (project.linkId + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (project.successor.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + ((project.isInactive ? 1 : 0) + ((hash << 6) + (hash >> 2)));
         hash = -1640531527 + (LanguagePrimitives.HashCompare
-            .GenericHashWithComparerIntrinsic(comp, project.externalRelationships) + ((hash << 6) + (hash >> 2)));
+            .GenericHashWithComparerIntrinsic(comp, project.externalRels) + ((hash << 6) + (hash >> 2)));
         hash = -1640531527 + (LanguagePrimitives.HashCompare
-            .GenericHashWithComparerIntrinsic(comp, project.activityLookup) + ((hash << 6) + (hash >> 2)));
+            .GenericHashWithComparerIntrinsic(comp, project.activities) + ((hash << 6) + (hash >> 2)));
         hash = -1640531527 + (LanguagePrimitives.HashCompare
                                   .GenericHashWithComparerIntrinsic(
-                                      comp, project.possibleRootActivities) + ((hash << 6) + (hash >> 2)));
-        hash = -1640531527 + (project.importDate.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                                      comp, project.nameIndices) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (project.plannedStart.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
         hash = -1640531527 + (LanguagePrimitives.HashCompare
-            .GenericHashWithComparerIntrinsic(comp, project.ExportDate) + ((hash << 6) + (hash >> 2)));
-        hash = -1640531527 + (project.projectInfo.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-        hash = -1640531527 + (project.poolProjectId + ((hash << 6) + (hash >> 2)));
+            .GenericHashWithComparerIntrinsic(comp, project.snapshotDate) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (comp.GetHashCode(project.project) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (project.poolIdx + ((hash << 6) + (hash >> 2)));
         return hash;
     }
 
     /// <summary>
-    /// Compares a subset of the fields that are hashed above; projectInfo, ExportDate and the pool
+    /// Compares a subset of the fields that are hashed above; project, snapshotDate and the pool
     /// project id are not compared here.
     /// </summary>
     internal static bool equalsPoolProject(PoolProject project, PoolProject obj, IEqualityComparer comp, Unit unitVar)
     {
-        var valueOption = project.importDate;
-        var option = obj.importDate;
+        var valueOption = project.plannedStart;
+        var option = obj.plannedStart;
         if (valueOption.Equals(option, comp))
         {
             if (LanguagePrimitives.HashCompare
-                    .GenericEqualityWithComparerIntrinsic(comp, project.possibleRootActivities, obj.possibleRootActivities))
+                    .GenericEqualityWithComparerIntrinsic(comp, project.nameIndices, obj.nameIndices))
             {
-                if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, project.activityLookup, obj.activityLookup))
+                if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, project.activities, obj.activities))
                 {
                     if (LanguagePrimitives.HashCompare
-                            .GenericEqualityWithComparerIntrinsic(comp, project.externalRelationships, obj.externalRelationships))
+                            .GenericEqualityWithComparerIntrinsic(comp, project.externalRels, obj.externalRels))
                     {
-                        if (project.hasIsManagementReserve == obj.hasIsManagementReserve)
+                        if (project.isInactive == obj.isInactive)
                         {
-                            var option2 = project.projectReviewReport;
-                            var option3 = obj.projectReviewReport;
+                            var option2 = project.successor;
+                            var option3 = obj.successor;
                             if (option2.Equals(option3, comp))
                             {
-                                if (project.poolIndex == obj.poolIndex)
+                                if (project.linkId == obj.linkId)
                                 {
-                                    return project.deleteSession == obj.deleteSession;
+                                    return project.isInLineage == obj.isInLineage;
                                 }
                                 return false;
                             }
@@ -341,7 +341,7 @@ public static partial class ExternalsProject
     /// Writes one header cell at (row, col) and advances col, so consecutive calls fill a header
     /// row from left to right.
     /// </summary>
-    private static void setHeaderContents<T>(ExcelWorksheet ws, FSharpRef<int> row, FSharpRef<int> col, T label,
+    private static void cellHeader<T>(ExcelWorksheet ws, FSharpRef<int> row, FSharpRef<int> col, T label,
             Color labelColor, Color fillColor)
     {
         ExcelRangeBase excelRangeBase = ws.Cells[row.contents, col.contents];

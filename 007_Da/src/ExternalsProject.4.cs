@@ -4,6 +4,8 @@ using System.Linq;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using static Drarotro.XerCatalogParser;
+using MergeMetadata = Da.ExternalsProject.MergeInfo<int[], int[], int[], System.Collections.Generic.List<int>>;
+using ParsedCatalog = Da.ExternalsProject.FileParseResult<int, Microsoft.FSharp.Core.FSharpResult<Drarotro.XerCatalogParser.FileCatalog2, Drarotro.XerCatalogParser.ParseFileCatalogError>, int>;
 
 namespace Da;
 
@@ -19,7 +21,7 @@ public static partial class ExternalsProject
         ActivityStrings[] upperHalf = sets[(sets.Length / 2)..];
         // The upper half gets the CPUs left after the lower half's numCpus / 2. For example, 5
         // CPUs split as 2 below and 3 here, and with 1 CPU the lower half gets 0.
-        return MergeActivityStrings(mergeMetadata, upperHalf, numCpus - numCpus / 2);
+        return mergeSortActivityStrings(mergeMetadata, upperHalf, numCpus - numCpus / 2);
     }
 
     private static bool IsParseFailure(ParsedCatalog parsed) => parsed.result.IsError;

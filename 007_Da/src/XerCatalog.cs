@@ -159,7 +159,7 @@ namespace Da
 		/// This is the view model for the wizard. Step numbers drive ProceedButtonText, CanProceed
 		/// and the visibility of the steps, and updateStep raises all of them together.
 		/// </summary>
-		public class ExportXerCatalogVM : INotifyPropertyChanged
+		public partial class ExportXerCatalogVM : INotifyPropertyChanged
 		{
 			internal int encodingIdx;
 			internal FSharpEvent<PropertyChangedEventHandler, PropertyChangedEventArgs> ev;

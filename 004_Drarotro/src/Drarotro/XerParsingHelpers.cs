@@ -35,6 +35,9 @@ namespace Drarotro
             public bool HasError => state == 2;
 
             public DateTime DateTime => dateTime;
+
+            public bool Equals(object obj, System.Collections.IEqualityComparer comp) =>
+                obj is ParsedDateTime other && state == other.state && dateTime == other.dateTime;
         }
 
         internal static readonly string[] dateFormats = { "yyyy-MM-dd HH:mm", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd" };
