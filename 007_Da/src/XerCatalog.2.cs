@@ -334,7 +334,7 @@ namespace Da
         }
 
         /// <summary>
-        /// Writes the catalog workbook: a row a project of each file (external stubs only when
+        /// Writes the catalog workbook: a row a project of each file, by path (external stubs only when
         /// asked for), with its file (and folder, when any file lies in a subfolder of the
         /// folder), project ID and name and data date, then each chosen activity's date (a start
         /// milestone's start, any other activity's finish; actual dates in bold). A file that
@@ -385,7 +385,8 @@ namespace Da
                 headerCells.Style.Fill.BackgroundColor.SetColor(Color.FromArgb(217, 217, 217));
                 ws.Cells[nameRow, firstActivityCol, nameRow, col - 1].Style.Font.Bold = false;
                 int row = nameRow + 1;
-                for (int i = 0; i < results.Length; i++)
+                // Files in name order, whatever order the folder listed them in.
+                foreach (int i in Enumerable.Range(0, results.Length).OrderBy(i => results[i].Item1, StringComparer.OrdinalIgnoreCase))
                 {
                     token.ThrowIfCancellationRequested();
                     (string path, FSharpResult<FileCatalog, TError> parsed) = results[i];

@@ -14,7 +14,7 @@ namespace Controls
     /// <summary>
     /// Interaction logic for SuperGridBox.xaml
     /// </summary>
-    public partial class SuperGridBox : UserControl
+    public partial class SuperGridBox : UserControl, ISuperGridBoxView
     {
         private Dictionary<int, DataTemplate> headerTemplatesLookup = new Dictionary<int, DataTemplate>();
 

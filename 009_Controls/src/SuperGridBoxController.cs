@@ -3,6 +3,18 @@ using System.Collections.Generic;
 namespace Controls;
 
 /// <summary>
+/// The link from a grid controller to the SuperGridBox that shows it. Kept free of WPF types so
+/// the controller works without a window.
+/// </summary>
+internal interface ISuperGridBoxView
+{
+    ISuperGridBoxDataSource? DataSource { set; }
+    void AddColumns(IEnumerable<SuperGridBoxColumn> columns);
+    void ClearColumns();
+    void Refresh();
+}
+
+/// <summary>
 /// The view-model side of a SuperGridBox. It keeps the columns and the data source, so they can
 /// be set before a grid shows the controller, and hands them to each grid that takes it.
 /// </summary>
@@ -10,7 +22,7 @@ public class SuperGridBoxController
 {
     private readonly List<SuperGridBoxColumn> columns = new List<SuperGridBoxColumn>();
     private ISuperGridBoxDataSource? dataSource;
-    private SuperGridBox? gridBox;
+    private ISuperGridBoxView? gridBox;
 
     public SuperListBoxController Rows { get; } = new SuperListBoxController();
 
@@ -20,7 +32,7 @@ public class SuperGridBoxController
     /// </summary>
     public SuperGridBox? GridBox
     {
-        get { return gridBox; }
+        get { return (SuperGridBox?)gridBox; }
         set
         {
             gridBox = value;
