@@ -718,7 +718,7 @@ namespace Da
                         cell.Style.Font.Color.SetColor(Color.FromArgb(5, 99, 193));
                     }
                 }
-                exportMissingExternals(missing, package.Workbook.Worksheets.Add("Missing Externals"));
+                exportMissingExternals(useAutoFit, missing, package.Workbook.Worksheets.Add("Missing Externals"));
                 try
                 {
                     package.SaveAs(new FileInfo(path));

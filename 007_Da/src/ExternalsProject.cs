@@ -133,7 +133,7 @@ namespace Da
             col = originalY;
         }
 
-        public static void exportMissingExternals(MissingExternal<DateTime, int, string, string>[] missingExternals, OfficeOpenXml.ExcelWorksheet ws)
+        public static void exportMissingExternals(bool useAutoFit, MissingExternal<DateTime, int, string, string>[] missingExternals, OfficeOpenXml.ExcelWorksheet ws)
         {
             int row = 1;
             // Column 1 stays empty as a narrow margin; it is set to width 4 after the loop.
@@ -183,18 +183,20 @@ namespace Da
             // After the loop col equals originalY again, so col - 1 is the margin column.
             ws.Column(col - 1).Width = 4;
             var projColumn = ws.Column(col++);
-            projColumn.AutoFit();
             // AutoFit width is padded by 10 percent but capped at 30 so long IDs cannot stretch
-            // the sheet.
-            projColumn.Width = Math.Min(30, projColumn.Width * 1.1);
+            // the sheet; without AutoFit (it measures text with GDI+) the column takes the cap.
+            if (useAutoFit)
+                projColumn.AutoFit();
+            projColumn.Width = useAutoFit ? Math.Min(30, projColumn.Width * 1.1) : 30;
             ws.Column(col).Width = 13;
             // The range runs to row, one past the last data row, which is empty.
             ws.Cells[firstRowContent, col, row, col].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
             col++;
             var col3 = ws.Column(col++);
-            col3.AutoFit();
             // Names may be long, so this cap is higher at 90.
-            col3.Width = Math.Min(90, col3.Width * 1.1);
+            if (useAutoFit)
+                col3.AutoFit();
+            col3.Width = useAutoFit ? Math.Min(90, col3.Width * 1.1) : 90;
             ws.Column(col++).Width = 14;
 
             // Freezes the header row so it stays visible while scrolling.
