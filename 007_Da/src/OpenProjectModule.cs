@@ -60,8 +60,10 @@ public static partial class OpenProjectModule
             Binding.oneWayOpt<Tuple<a, OpenProjectModel>, string, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => m.Item2.processingMessage)).Invoke("ProcessingMessage"),
             Binding.oneWay<Tuple<a, OpenProjectModel>, System.Windows.Data.ListCollectionView, Msg>(
                 FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => encodingsWithGrouping)).Invoke("EncodingsWithGrouping"),
+            // While a side tool is open, the encoding is the tool's (update stores it as the tool's).
             Binding.twoWay<Tuple<a, OpenProjectModel>, int, Msg>(
-                FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => m.Item2.encodingIdx),
+                FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => m.Item2.exportXerCatalogVM.IsSome ? m.Item2.xerCatalogEncodingIdx
+                    : m.Item2.scheduleMergeVM.IsSome ? m.Item2.scheduleMergeEncodingIdx : m.Item2.encodingIdx),
                 FuncConvert.FromFunc((int idx, Tuple<a, OpenProjectModel> m) => Msg.NewUpdateAnalysisSetEncodingIdx(idx))).Invoke("EncodingIdx"),
             Binding.cmd<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => Msg.MakeCurrentEncodingDefault)).Invoke("MakeCurrentEncodingDefault"),
             Binding.cmd<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => Msg.BrowseForFiles)).Invoke("BrowseForFiles"),
@@ -91,5 +93,19 @@ public static partial class OpenProjectModule
             Binding.oneWay<Tuple<a, OpenProjectModel>, bool, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => m.Item2.rdaConversionItems.IsSome)).Invoke("InRdaConversion"),
             Binding.cmd<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => Msg.SubmitRdaConversion)).Invoke("RdaConvert"),
             Binding.cmd<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => Msg.CancelRdaConversion)).Invoke("CancelRdaConvert"),
+            // The side tools: one tool window at a time, each with its view model (Da.Views binds
+            // its window to it); obfuscation of the set's included files.
+            Binding.cmdParamIf<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((object p, Tuple<a, OpenProjectModel> m) =>
+                msgIf(canEdit(m.Item2) && m.Item2.exportXerCatalogVM.IsNone && m.Item2.scheduleMergeVM.IsNone, Msg.ShowExportXerCatalogDialog))).Invoke("ShowExportXerCatalogDialog"),
+            Binding.cmdParamIf<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((object p, Tuple<a, OpenProjectModel> m) =>
+                msgIf(canEdit(m.Item2) && m.Item2.exportXerCatalogVM.IsNone && m.Item2.scheduleMergeVM.IsNone, Msg.ShowScheduleMergeDialog))).Invoke("ShowScheduleMergeDialog"),
+            Binding.cmd<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => Msg.CloseExportXerCatalogDialog)).Invoke("CloseExportXerCatalogDialog"),
+            Binding.cmd<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => Msg.CloseScheduleMergeDialog)).Invoke("CloseScheduleMergeDialog"),
+            Binding.oneWayOpt<Tuple<a, OpenProjectModel>, XerCatalog.ExportXerCatalogVM, Msg>(
+                FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => m.Item2.exportXerCatalogVM)).Invoke("ExportXerCatalogVM"),
+            Binding.oneWayOpt<Tuple<a, OpenProjectModel>, ScheduleMergeVM, Msg>(
+                FuncConvert.FromFunc((Tuple<a, OpenProjectModel> m) => m.Item2.scheduleMergeVM)).Invoke("ScheduleMergeVM"),
+            Binding.cmdParamIf<Tuple<a, OpenProjectModel>, Msg>(FuncConvert.FromFunc((object p, Tuple<a, OpenProjectModel> m) =>
+                msgIf(canEdit(m.Item2) && m.Item2.nodeStats.numActiveSnapshots > 0, Msg.ObfuscateDataset))).Invoke("ObfuscateDataset"),
         });
 }
