@@ -90,6 +90,25 @@ public class ScheduleMergeTests
 	}
 
 	[Fact]
+	public void Files_are_read_and_written_in_the_chosen_encoding()
+	{
+		using var folder = new ToolFolder();
+		string input = folder.Sub("in");
+		var ansi = global::Da.Types.encodings[0].encoding;
+		Assert.Equal(1252, ansi.CodePage);
+		foreach (string file in new[] { "update1.xer", "update2.xer" })
+			File.WriteAllText(Path.Combine(input, file), File.ReadAllText(Data(file)).Replace("Excavation", "Excavación"), ansi);
+		string output = Path.Combine(folder.Dir, "out");
+		ScheduleMerge.mergeSchedules(CancellationToken.None, output, input, ScheduleMerge.ScheduleMergeOutputMode.SingleFile, ScheduleMerge.ScheduleMergeMode.Auto, ansi);
+		string merged = ScheduleMerge.singleFileOutputPath(output);
+		byte[] bytes = File.ReadAllBytes(merged);
+		Assert.Equal(2, Enumerable.Range(0, bytes.Length).Count(i => bytes[i] == 0xF3));
+		var encoding = Microsoft.FSharp.Core.FSharpValueOption<Encoding>.NewValueSome(ansi);
+		var projects = XerParser.ParseProjectInfos(encoding, merged).ResultValue.normalProjects;
+		Assert.All(projects, p => Assert.Contains(XerParser.ParseSchedule(CancellationToken.None, encoding, XerParser.Options.Default, p).ResultValue.Schedule.Activities.rawArrayUnsafe, a => a.Name == "Excavación"));
+	}
+
+	[Fact]
 	public void Manual_mode_keeps_the_ids_so_one_project_stands_for_both_updates()
 	{
 		using var folder = new ToolFolder();
