@@ -348,7 +348,14 @@ namespace Da.Streams
                     throw new XerCatalog.ErrorMessageException(read.ErrorValue.Tag == XerOutput.ExportScheduleError.Tags.FileInvalidFormat
                         ? "Merge failed: \"" + path + "\" is not a valid .xer file."
                         : "Merge failed: \"" + path + "\" could not be read.");
-                files.Add(new InputFile(path, read.ResultValue.Item1, read.ResultValue.Item2));
+                try
+                {
+                    files.Add(new InputFile(path, read.ResultValue.Item1, read.ResultValue.Item2));
+                }
+                catch (FormatException)
+                {
+                    throw new XerCatalog.ErrorMessageException("Merge failed: \"" + path + "\" is not a valid .xer file.");
+                }
             }
             try
             {

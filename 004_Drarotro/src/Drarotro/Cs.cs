@@ -12,8 +12,6 @@ namespace Drarotro.Cs
     {
         internal readonly Dictionary<Tuple<string, string>, int> counts = new Dictionary<Tuple<string, string>, int>();
 
-        public int Count => counts.Count;
-
         /// <summary>Counts the pair once more (once a project that has it).</summary>
         public void Add(string activityId, string name)
         {

@@ -78,16 +78,14 @@ namespace Drarotro
         [CompilationMapping(SourceConstructFlags.RecordType)]
         public sealed class CatalogProject
         {
-            public readonly int xerId;
             public readonly string projectId;
             public readonly string projectName;
             public readonly ParsedDateTime dataDate;
             public readonly bool isExternalStub;
             public readonly CatalogActivity[] activities;
 
-            public CatalogProject(int xerId, string projectId, string projectName, ParsedDateTime dataDate, bool isExternalStub, CatalogActivity[] activities)
+            public CatalogProject(string projectId, string projectName, ParsedDateTime dataDate, bool isExternalStub, CatalogActivity[] activities)
             {
-                this.xerId = xerId;
                 this.projectId = projectId;
                 this.projectName = projectName;
                 this.dataDate = dataDate;
@@ -358,7 +356,7 @@ namespace Drarotro
                     string project = projects.get(row, "proj_id");
                     List<CatalogActivity> list;
                     string name;
-                    result.Add(new CatalogProject(XerParser.requiredInt(projects, row, "proj_id"), projects.get(row, "proj_short_name"),
+                    result.Add(new CatalogProject(projects.get(row, "proj_short_name"),
                         names.TryGetValue(project, out name) ? name : "", XerParsingHelpers.parseDateTime(projects.get(row, "last_recalc_date")),
                         projects.get(row, "export_flag") == "N", found.TryGetValue(project, out list) ? list.ToArray() : Array.Empty<CatalogActivity>()));
                 }

@@ -95,7 +95,7 @@ namespace Drarotro
         internal static FSharpResult<Unit, ExportScheduleError> error(ExportScheduleError e) => FSharpResult<Unit, ExportScheduleError>.NewError(e);
 
         /// <summary>The ERMHDR line of a file written from scratch, dated with the export day.</summary>
-        public static string standardHeader(DateTime exportDate) =>
+        internal static string standardHeader(DateTime exportDate) =>
             "ERMHDR\t19.12\t" + exportDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "\tProject\t\t\t\tProject Management\tUSD";
 
         internal static string date(FSharpValueOption<DateTime> value) =>
