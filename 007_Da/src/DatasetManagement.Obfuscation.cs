@@ -1,5 +1,5 @@
 // The obfuscation tool of the open-schedules dialog, taken out of DatasetManagement.2, .7, .13, .14
-// and .18: it needs Drarotro.XerObfuscator and ByteStringSet, which the side-tools issue writes.
+// and .18, over Drarotro.XerObfuscator and ByteStringSet.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // The schedule merge tool of the open-schedules dialog, taken out of DatasetManagement.9 and
-// DatasetManagement.ControlModule: its run needs Streams.ScheduleMerge, which the side-tools issue writes.
+// DatasetManagement.ControlModule; its run is Streams.ScheduleMerge.mergeSchedules.
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

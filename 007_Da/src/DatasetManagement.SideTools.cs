@@ -1,7 +1,6 @@
 // The side tools' part of DatasetManagement.update (the XER catalog and schedule merge windows
-// and their encodings), taken out of DatasetManagement.UpdateFunction: the tools' view models need
-// the side-tools issue (XerCatalog.cs, Streams.ScheduleMerge), until which the dialog's model keeps
-// those windows as INotifyPropertyChanged.
+// and their encodings), taken out of DatasetManagement.UpdateFunction, whose tags 2, 18 and 30-33
+// come here.
 using System;
 using Elmish;
 using Microsoft.FSharp.Collections;
