@@ -19,6 +19,16 @@ namespace Da
                 p.IsExternalStub, false,
                 fileProjects.normalProjects.Concat(fileProjects.externalStubProjects).ToDictionary(q => q.XerId));
 
+        /// <summary>A relationship type as P6 abbreviates it: FS, SS, FF or SF.</summary>
+        public static string printRelTypeAbbrev(RelationshipType relType) => relType switch
+        {
+            RelationshipType.FS => "FS",
+            RelationshipType.SS => "SS",
+            RelationshipType.FF => "FF",
+            RelationshipType.SF => "SF",
+            _ => throw new System.Exception("impossible"),
+        };
+
         /// <summary>The .xer reader's record of the project, to parse its schedule with.</summary>
         public static ProjectInfo convertToProjectInfo(Types.ProjectInfoSDA info) =>
             new ProjectInfo(info.XerId, info.ContainingFile, info.ProjectId, info.ProjectName, info.RootWbsXerId, info.RawDataDate,

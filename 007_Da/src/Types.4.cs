@@ -231,6 +231,7 @@ namespace Da
             /// Top 8 bits for Type, bottom 24 bits for ID.
             /// </summary>
             public int _word { get; }
+            internal int gtm => _word;
 
             public int CompareTo(VirtualActivityDesc obj)
             {

@@ -112,6 +112,12 @@ namespace UtilFs.Collections
             index >= 0 && index < array.Length ? FSharpValueOption<T>.NewValueSome(array[index]) : FSharpValueOption<T>.ValueNone;
     }
 
+    public static partial class TIArray
+    {
+        /// <summary>A new array with the same elements (a shallow copy).</summary>
+        public static TypedIndexArray<T> copy<T>(TypedIndexArray<T> array) => new TypedIndexArray<T>((T[])array.rawArrayUnsafe.Clone());
+    }
+
     public static partial class Seq
     {
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using UtilFs;
 using UtilFs.Collections;
 
@@ -27,11 +27,11 @@ namespace Da.Arrows
             // bits (shifted right by 24) select the kind of virtual activity, 0 to 4. Example:
             // activityType 0x01000005 is kind 1 with raw index 5.
             const int rawIndexMask = 16777215;
-            var network = unifiedSchedule.Network;
-            var activities = new ActivityInputs[network.NumberOfActivities];
-            var logicalEarlyStarts = new TypedIndexArray<int>(new int[network.NumberOfActivities]);
-            var remEarlyStarts = new TypedIndexArray<int>(new int[network.NumberOfActivities]);
-            var remEarlyFinishes = new TypedIndexArray<int>(new int[network.NumberOfActivities]);
+            var network = unifiedSchedule.virtualNetwork;
+            var activities = new ActivityInputs[network.numActivities];
+            var logicalEarlyStarts = new TypedIndexArray<int>(new int[network.numActivities]);
+            var remEarlyStarts = new TypedIndexArray<int>(new int[network.numActivities]);
+            var remEarlyFinishes = new TypedIndexArray<int>(new int[network.numActivities]);
             // Placeholder row for virtual activities that carry no dates: no id, zero durations,
             // and int.MaxValue actual start and finish, which this code reads as "no actual date".
             var model = new ActivityInputs(-1, 0, 0, 0, 0, 0, int.MaxValue, int.MaxValue, (byte)0);
@@ -42,15 +42,15 @@ namespace Da.Arrows
             var actLogicalEarlyStarts = outputs.forwardPass.actLogicalEarlyStarts;
             var actRemEarlyStarts = outputs.forwardPass.actRemEarlyStarts;
             var actRemEarlyFinishes = outputs.forwardPass.actRemEarlyFinishes;
-            var vActs = network.Activities;
+            var vActs = network.activityDescriptions;
             for (var u = 0; u < vActs.rawArrayUnsafe.Length; ++u)
             {
                 var vAct = vActs.rawArrayUnsafe[u];
-                var rawIndex = vAct.activityType & rawIndexMask;
+                var rawIndex = vAct._word & rawIndexMask;
                 Tuple<ActivityInputs, int, int, int> patternInput_467;
                 // Kind 0 is a real activity, 1 a relationship lag, 2 a constraint, 3 an external
                 // early start and 4 a resume date. Any other kind throws.
-                switch (vAct.activityType >> 24)
+                switch (vAct._word >> 24)
                 {
                     case 0:
                     {
@@ -147,22 +147,23 @@ namespace Da.Arrows
                             }
                             case LagCalendarMode.PredecessorCalendarMode:
                             {
+                                // This mode is the successor's calendar (the engine's getLagCalendar).
                                 var ucrpred = inputs.activities.rawArrayUnsafe[
-                                    unifiedSchedule.RelationshipData.Rels.rawArrayUnsafe[rawRel].predecessorActivity].calendarId;
+                                    unifiedSchedule.network.unifiedRels.rawArrayUnsafe[rawRel].succActId].calendarId;
                                 ucrprelIndex = ucrpred;
                                 ucrprel = inputs.calendars.rawArrayUnsafe[ucrpred];
                                 break;
                             }
                             case LagCalendarMode.StandardCalendarMode:
                             {
-                                ucrprelIndex = unifiedSchedule.ExtraData.scheduleCalDummyIndex;
+                                ucrprelIndex = unifiedSchedule.calendars.dummyCalendarId;
                                 ucrprel = inputs.calendar24hr;
                                 break;
                             }
                             case LagCalendarMode.DefaultCalendarMode:
                             {
-                                ucrprelIndex = inputs.defaultCalendarId.Value;
-                                ucrprel = inputs.calendars.rawArrayUnsafe[inputs.defaultCalendarId.Value];
+                                ucrprelIndex = inputs.projectDefaultCalId.Value;
+                                ucrprel = inputs.calendars.rawArrayUnsafe[inputs.projectDefaultCalId.Value];
                                 break;
                             }
                             default:
@@ -452,7 +453,7 @@ namespace Da.Arrows
                             date = Math.Min(constraintDate, inputs.dataDate);
                         else
                             date = constraintDate;
-                        patternInput_467 = flo<a, b, c, string>(unifiedSchedule, inputs, prev, model, u, date, itemString);
+                        patternInput_467 = buildConstraintInputs<a, b, c, string>(unifiedSchedule, inputs, prev, model, u, date, itemString);
                         break;
                     }
                     case 3:
@@ -461,7 +462,7 @@ namespace Da.Arrows
                             inputs.activityExternalEarlyStarts, rawIndex);
                         // If no external early start is found, date 0 is used.
                         var date = externalEarlyStart.IsSome ? externalEarlyStart.Value.Date : 0;
-                        patternInput_467 = flo<a, b, c, string>(unifiedSchedule, inputs, prev, model, u, date,
+                        patternInput_467 = buildConstraintInputs<a, b, c, string>(unifiedSchedule, inputs, prev, model, u, date,
                             $"vAct for external early start on act {rawIndex}");
                         break;
                     }
@@ -473,7 +474,7 @@ namespace Da.Arrows
                         var date = suspendResume.IsSome && suspendResume.Value.Item2 != int.MinValue
                             ? suspendResume.Value.Item2
                             : 0;
-                        patternInput_467 = flo<a, b, c, string>(unifiedSchedule, inputs, prev, model, u, date,
+                        patternInput_467 = buildConstraintInputs<a, b, c, string>(unifiedSchedule, inputs, prev, model, u, date,
                             $"vAct for resume date on act {rawIndex}");
                         break;
                     }
@@ -489,30 +490,30 @@ namespace Da.Arrows
 
             var forwardOutputs = new VirtualForwardPassOutputs(outputs.forwardPass.projectFinish, logicalEarlyStarts,
                 remEarlyStarts, remEarlyFinishes);
-            var segmentDatesReviewCasesIsDriving = new TypedIndexArray<bool>(new bool[network.NumberOfRels]);
-            var rels = network.Rels;
+            var segmentDatesReviewCasesIsDriving = new TypedIndexArray<bool>(new bool[network.numRelationships]);
+            var rels = network.predRels;
             for (var r = 0; r < rels.rawArrayUnsafe.Length; ++r)
             {
                 var vrel = rels.rawArrayUnsafe[r];
                 // A virtual relationship with a raw relationship index takes its driving flag from
                 // the backward pass. Negative values mark relationships that start at a
                 // constraint, external-start or resume virtual activity.
-                if (vrel.rawRel >= 0)
+                if (vrel.globalId >= 0)
                 {
                     segmentDatesReviewCasesIsDriving.rawArrayUnsafe[r] =
-                        outputs.backwardPass.relIsDriving.rawArrayUnsafe[vrel.rawRel];
+                        outputs.backwardPass.relIsDriving.rawArrayUnsafe[vrel.globalId];
                 }
                 else
                 {
-                    var vAct = network.Activities.rawArrayUnsafe[vrel.vActIndex];
-                    var rawAct = vAct.activityType & rawIndexMask;
+                    var vAct = network.activityDescriptions.rawArrayUnsafe[vrel.succActId];
+                    var rawAct = vAct._word & rawIndexMask;
                     var act = inputs.activities.rawArrayUnsafe[rawAct];
                     var scheduleCal = inputs.calendars.rawArrayUnsafe[act.calendarId];
-                    var vpred = network.Activities.rawArrayUnsafe[vrel.predVActIndex];
+                    var vpred = network.activityDescriptions.rawArrayUnsafe[vrel.predActId];
                     bool rhs;
                     // The predecessor's kind minus 2 maps constraint, external early start and
                     // resume to 0, 1 and 2. A lag or real activity here throws.
-                    switch ((vpred.activityType >> 24) - 2)
+                    switch ((vpred._word >> 24) - 2)
                     {
                         case 0:
                         {

@@ -141,11 +141,11 @@ public static partial class Core
     /// </summary>
     internal static string describeActArrow<a>(ProgressArrows arrows, Types.UnifiedSchedule<a> unifiedSchedule, ArrowId arrowId, Unit unitVar)
     {
-        ActivityProgressArrow activityProgressArrow = arrows.fmh.rawArrayUnsafe[arrowId.item];
+        ActivityProgressArrow activityProgressArrow = arrows.activityArrows.rawArrayUnsafe[arrowId.item];
 
-        // The top 4 bits of flu select the category. Codes 0-2 read as "start" and 3-5 as "dur",
+        // The top 4 bits of _word select the category. Codes 0-2 read as "start" and 3-5 as "dur",
         // and any other code gives an empty category.
-        string category = (activityProgressArrow.flu >> 28) switch
+        string category = (activityProgressArrow._word >> 28) switch
         {
             0 => "start",
             1 => "start",
@@ -156,8 +156,8 @@ public static partial class Core
             _ => "",
         };
 
-        // The low 22 bits of flu index the virtual activity descriptors.
-        Types.VirtualActivityDesc virtualActivityDesc = unifiedSchedule.guo.gtu.rawArrayUnsafe[activityProgressArrow.flu & 4194303];
+        // The low 22 bits of _word index the virtual activity descriptors.
+        Types.VirtualActivityDesc virtualActivityDesc = unifiedSchedule.guo.gtu.rawArrayUnsafe[activityProgressArrow._word & 4194303];
         // gtm packs a kind in its top 8 bits and an index in its low 24 bits. For example,
         // 0x01000005 is kind 1 with index 5. The index is read differently for each kind.
         int index = virtualActivityDesc.gtm & 16777215;
@@ -175,7 +175,7 @@ public static partial class Core
 
                     object[] printfArgs = new object[4];
                     printfArgs[0] = nativeActCodes.rawArrayUnsafe[unifiedRel.gtj];
-                    printfArgs[1] = Helpers.printRelTypeAbbrev(unifiedRel.gtl);
+                    printfArgs[1] = Da.Helpers.printRelTypeAbbrev(unifiedRel.gtl);
                     printfArgs[2] = nativeActCodes.rawArrayUnsafe[unifiedRel.gtk];
                     printfArgs[3] = category;
 
@@ -200,11 +200,11 @@ public static partial class Core
     /// </summary>
     internal static string describeRelArrow<a>(ProgressArrows arrows, Types.UnifiedSchedule<a> unifiedSchedule, ArrowId arrowId, Unit unitVar)
     {
-        RelationshipProgressArrow relationshipProgressArrow = arrows.fmi.rawArrayUnsafe[arrowId.item];
+        RelationshipProgressArrow relationshipProgressArrow = arrows.relationshipArrows.rawArrayUnsafe[arrowId.item];
 
         // Relationship arrows only have the "start" codes 0-2. Any other code in the top 4 bits
         // gives an empty category.
-        string category = (relationshipProgressArrow.fly >> 28) switch
+        string category = (relationshipProgressArrow._word >> 28) switch
         {
             0 => "start",
             1 => "start",
@@ -212,15 +212,15 @@ public static partial class Core
             _ => "",
         };
 
-        // The low 22 bits of fly index the virtual relationships.
-        Types.VirtualRel virtualRel = unifiedSchedule.guo.gtx.rawArrayUnsafe[relationshipProgressArrow.fly & 4194303];
+        // The low 22 bits of _word index the virtual relationships.
+        Types.VirtualRel virtualRel = unifiedSchedule.guo.gtx.rawArrayUnsafe[relationshipProgressArrow._word & 4194303];
         TypedIndexArray<Types.VirtualActivityDesc> virtualActivityDescs = unifiedSchedule.guo.gtu;
         TypedIndexArray<string> nativeActCodes = unifiedSchedule.gun.gui;
         TypedIndexArray<Types.UnifiedRel> unifiedRels = unifiedSchedule.gun.guc;
 
-        // gtp is the from end of the virtual relationship and gtq the to end. Each is described by
-        // its own kind.
-        Types.VirtualActivityDesc virtualActivityDesc = virtualActivityDescs.rawArrayUnsafe[virtualRel.gtp];
+        // predActId is the from end of the virtual relationship and succActId the to end. Each is
+        // described by its own kind.
+        Types.VirtualActivityDesc virtualActivityDesc = virtualActivityDescs.rawArrayUnsafe[virtualRel.predActId];
         int index = virtualActivityDesc.gtm & 16777215;
         string fromText;
         switch (virtualActivityDesc.gtm >> 24)
@@ -247,7 +247,7 @@ public static partial class Core
         }
 
         // The descriptor and index are reused for the to end after the from text is built.
-        virtualActivityDesc = virtualActivityDescs.rawArrayUnsafe[virtualRel.gtq];
+        virtualActivityDesc = virtualActivityDescs.rawArrayUnsafe[virtualRel.succActId];
         index = virtualActivityDesc.gtm & 16777215;
         string toText;
         switch (virtualActivityDesc.gtm >> 24)
@@ -273,7 +273,7 @@ public static partial class Core
 
         object[] printfArgs = new object[4];
         printfArgs[0] = fromText;
-        printfArgs[1] = Helpers.printRelTypeAbbrev(virtualRel.gtr);
+        printfArgs[1] = Da.Helpers.printRelTypeAbbrev(virtualRel.relType);
         printfArgs[2] = toText;
         printfArgs[3] = category;
         return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, string, string, string>>("%P()->%P()->%P() %P()", printfArgs, null));
@@ -739,10 +739,10 @@ public static partial class Core
     public readonly partial struct Offset : IEquatable<Offset>, IStructuralEquatable, IComparable<Offset>, IComparable, IStructuralComparable
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal readonly int xOffset;
+        internal readonly int fls;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal readonly int yOffset;
+        internal readonly int flt;
     }
 
 }

@@ -291,6 +291,13 @@ namespace Da.Arrows
 
             internal Dictionary<int, ActivityProgressArrows> activityLookup;
 
+            public ProgressArrowsLookup(Dictionary<int, ActivityProgressArrows> activityLookup, Dictionary<int, RelationshipProgressArrows> relationshipLookup) =>
+                (this.activityLookup, this.relationshipLookup) = (activityLookup, relationshipLookup);
+
+            public Dictionary<int, ActivityProgressArrows> ActivityLookup => activityLookup;
+
+            public Dictionary<int, RelationshipProgressArrows> RelationshipLookup => relationshipLookup;
+
             /// <summary>
             /// Returns ValueNone when the activity id has no entry. A missing id is not an error.
             /// </summary>

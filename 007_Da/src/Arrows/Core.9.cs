@@ -13,15 +13,15 @@ namespace Da.Arrows
         {
             public int GetTargetFinish(FSharpValueOption<int> targetActivity)
             {
-                // When no target activity is given, the stored fnq value is returned instead of a
-                // per-activity lookup.
-                if (targetActivity.IsValueNone) return fnq;
+                // When no target activity is given, the stored projectFinish is returned instead of
+                // a per-activity lookup.
+                if (targetActivity.IsValueNone) return projectFinish;
                 int idx = targetActivity.Item;
-                int early = fnw.rawArrayUnsafe[idx];
-                // int.MaxValue in fnw marks an unset value for this activity, so the value from
-                // fnt at the same index is used instead.
+                int early = actualFinishes.rawArrayUnsafe[idx];
+                // int.MaxValue in actualFinishes marks an unset value for this activity, so the value
+                // from remEarlyFinishes at the same index is used instead.
                 if (early < int.MaxValue) return early;
-                return fnt.rawArrayUnsafe[idx];
+                return remEarlyFinishes.rawArrayUnsafe[idx];
             }
 
             /// <summary>
@@ -30,25 +30,25 @@ namespace Da.Arrows
             /// </summary>
             public void CopyTo(BasicAnalysisSchedulingOutputs outputs)
             {
-                // fnq is a plain value and is assigned directly, while each array field is copied
-                // element by element into the target's own storage.
-                outputs.fnq = fnq;
-                Temporary.Instance__CopyTo<int>(fnr, outputs.fnr);
-                Temporary.Instance__CopyTo<int>(fns, outputs.fns);
-                Temporary.Instance__CopyTo<int>(fnt, outputs.fnt);
-                Temporary.Instance__CopyTo<int>(fnu, outputs.fnu);
-                Temporary.Instance__CopyTo<int>(fnv, outputs.fnv);
-                Temporary.Instance__CopyTo<int>(fnw, outputs.fnw);
-                Temporary.Instance__CopyTo<ScheduledActivitySegments>(fnx, outputs.fnx);
-                Temporary.Instance__CopyTo<RelDrivingStatusForwardPass>(fny, outputs.fny);
-                Temporary.Instance__CopyTo<int>(fnz, outputs.fnz);
-                Temporary.Instance__CopyTo<RelDrivingStatusBackwardPass>(fod, outputs.fod);
-                Temporary.Instance__CopyTo<ActLongestPathStatus>(foe, outputs.foe);
-                Temporary.Instance__CopyTo<bool>(fof, outputs.fof);
-                Temporary.Instance__CopyTo<bool>(fog, outputs.fog);
-                Temporary.Instance__CopyTo<bool>(foh, outputs.foh);
-                Temporary.Instance__CopyTo<ScheduleProgressArrow>(fob, outputs.fob);
-                Temporary.Instance__CopyTo<ScheduleProgressArrow>(foc, outputs.foc);
+                // projectFinish is a plain value and is assigned directly, while each array field is
+                // copied element by element into the target's own storage.
+                outputs.projectFinish = projectFinish;
+                Temporary.Instance__CopyTo<int>(logicalStarts, outputs.logicalStarts);
+                Temporary.Instance__CopyTo<int>(remEarlyStarts, outputs.remEarlyStarts);
+                Temporary.Instance__CopyTo<int>(remEarlyFinishes, outputs.remEarlyFinishes);
+                Temporary.Instance__CopyTo<int>(remDurations, outputs.remDurations);
+                Temporary.Instance__CopyTo<int>(actualStarts, outputs.actualStarts);
+                Temporary.Instance__CopyTo<int>(actualFinishes, outputs.actualFinishes);
+                Temporary.Instance__CopyTo<ScheduledActivitySegments>(activitySegments, outputs.activitySegments);
+                Temporary.Instance__CopyTo<RelDrivingStatusForwardPass>(relDrivingStatesForwardPass, outputs.relDrivingStatesForwardPass);
+                Temporary.Instance__CopyTo<int>(relCandidateStartDates, outputs.relCandidateStartDates);
+                Temporary.Instance__CopyTo<RelDrivingStatusBackwardPass>(relDrivingStatusesBackwardPass, outputs.relDrivingStatusesBackwardPass);
+                Temporary.Instance__CopyTo<ActLongestPathStatus>(actLongestPathStatuses, outputs.actLongestPathStatuses);
+                Temporary.Instance__CopyTo<bool>(backwardPassDrivesTarget, outputs.backwardPassDrivesTarget);
+                Temporary.Instance__CopyTo<bool>(backwardPassInDirectMode, outputs.backwardPassInDirectMode);
+                Temporary.Instance__CopyTo<bool>(backwardPassOutput, outputs.backwardPassOutput);
+                Temporary.Instance__CopyTo<ScheduleProgressArrow>(actArrows, outputs.actArrows);
+                Temporary.Instance__CopyTo<ScheduleProgressArrow>(relArrows, outputs.relArrows);
             }
 
             public void ReturnToPool()
@@ -93,6 +93,8 @@ namespace Da.Arrows
             /// This counter is static, so it is shared by every report instance.
             /// </summary>
             internal static int nextId = 0;
+            /// <summary>The starting capacity of the lists a report's rows are gathered in.</summary>
+            internal static int initialCapacity;
             internal ActivityRowDetailInfo[]? activityRowDetailBuf;
             internal ReadOnlyMemory<ActivityRowDetailInfo> activityRowDetailValue;
             /// <summary>
@@ -100,7 +102,7 @@ namespace Da.Arrows
             /// report.
             /// </summary>
             internal object lockObj = new object();
-            internal int refCount = 0;
+            internal int refCount = 1;
             internal bool disposed = false;
 
             public BasicAnalysis analysis => analysisValue;
@@ -111,12 +113,49 @@ namespace Da.Arrows
             public ReadOnlyMemory<PathInfo> pathRowDetail => pathRowDetailValue;
             public ReadOnlyMemory<Arrow> arrows => arrowsValue;
             public ArrowsAnalysisPeriodReportStats stats => statsValue;
+
+            /// <summary>One more holder of the report (its maker is the first); each calls Release once.</summary>
+            public BasicAnalysisPeriodReport AddRef()
+            {
+                lock (lockObj)
+                {
+                    if (disposed) throw new ObjectDisposedException(nameof(BasicAnalysisPeriodReport));
+                    refCount++;
+                }
+                return this;
+            }
+
+            /// <summary>
+            /// One holder less. The last hands the report's row buffers, and the schedules and path
+            /// buffers its analysis rented, back to the analysis's pool.
+            /// </summary>
+            public void Release()
+            {
+                lock (lockObj)
+                {
+                    if (disposed || --refCount > 0) return;
+                    disposed = true;
+                }
+                var pool = analysisValue.pool;
+                if (primaryGanttRowsBuf != null) pool.TryReturn(primaryGanttRowsBuf);
+                if (pathRowDetailBuf != null) pool.TryReturn(pathRowDetailBuf);
+                if (ganttRowDirectoryBuf != null) pool.TryReturn(ganttRowDirectoryBuf);
+                if (arrowsBuf != null) pool.TryReturn(arrowsBuf);
+                if (activityRowDetailBuf != null) pool.TryReturn(activityRowDetailBuf);
+                analysisValue.scheduledForwardPass.TryReturnToPool();
+                analysisValue.scheduledActualVsRem.TryReturnToPool();
+                pool.TryReturnActIdArray(analysisValue.pathActIdsBuf);
+                pool.TryReturnRelIdArray(analysisValue.pathRelIdsBuf);
+                pool.TryReturnArrowIdArray(analysisValue.pathArrowIdsBuf);
+            }
         }
 
         [Serializable]
         public class VirtualActivities
         {
             internal ActivityInputs[] activities;
+
+            public VirtualActivities(ActivityInputs[] activities) => this.activities = activities;
             /// <summary>
             /// The indexer reads straight from the array, so an out-of-range index throws.
             /// </summary>

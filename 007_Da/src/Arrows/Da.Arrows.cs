@@ -2,8 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.FSharp.Core;
-using Drarotro.Scheduling.Calendars;
-using Drarotro.Scheduling.Engine;
+using Drarotro.Scheduling;
+using static Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Engine;
 using UtilFs.Collections;
 using Da.Shared;
 
@@ -270,6 +271,14 @@ namespace Da.Arrows
             internal TypedIndexArray<int> actRemEarlyFinishes;
             internal TypedIndexArray<int> actLogicalEarlyStarts;
             internal int projectFinish;
+
+            public VirtualForwardPassOutputs(int projectFinish, TypedIndexArray<int> actLogicalEarlyStarts, TypedIndexArray<int> actRemEarlyStarts, TypedIndexArray<int> actRemEarlyFinishes) =>
+                (this.projectFinish, this.actLogicalEarlyStarts, this.actRemEarlyStarts, this.actRemEarlyFinishes) = (projectFinish, actLogicalEarlyStarts, actRemEarlyStarts, actRemEarlyFinishes);
+
+            public TypedIndexArray<int> ActRemEarlyStarts => actRemEarlyStarts;
+            public TypedIndexArray<int> ActRemEarlyFinishes => actRemEarlyFinishes;
+            public TypedIndexArray<int> ActLogicalEarlyStarts => actLogicalEarlyStarts;
+            public int ProjectFinish => projectFinish;
         }
 
         /// <summary>
@@ -319,6 +328,25 @@ namespace Da.Arrows
             internal TypedIndexArray<int> lags;
             internal bool isProgressOverride;
             internal bool ignoreRetainedLogicForStartToStart;
+
+            public VirtualScheduleInputsOutputs(int dataDate, Types.VirtualNetworkSnapshot network, VirtualActivities activities, TypedIndexArray<ProcessedCalendar> calendars,
+                TypedIndexArray<int> lags, VirtualForwardPassOutputs forwardPassOutputs, VirtualBackwardPassOutputs backwardPassOutputs, bool isProgressOverride,
+                bool ignoreRetainedLogicForStartToStart)
+            {
+                (this.dataDate, this.network, this.activities, this.calendars, this.lags) = (dataDate, network, activities, calendars, lags);
+                (this.forwardPassOutputs, this.backwardPassOutputs) = (forwardPassOutputs, backwardPassOutputs);
+                (this.isProgressOverride, this.ignoreRetainedLogicForStartToStart) = (isProgressOverride, ignoreRetainedLogicForStartToStart);
+            }
+
+            // The names the basic analysis (002) reads.
+            public int DataDate => dataDate;
+            public Types.VirtualNetworkSnapshot Network => network;
+            public ActivityInputs[] Activities => activities.activities;
+            public TypedIndexArray<ProcessedCalendar> Calendars => calendars;
+            public TypedIndexArray<int> Lags => lags;
+            public VirtualForwardPassOutputs ForwardPass => forwardPassOutputs;
+            public VirtualBackwardPassOutputs BackwardPass => backwardPassOutputs;
+            public bool IsProgressOverride => isProgressOverride;
         }
 
         /// <summary>
@@ -328,13 +356,17 @@ namespace Da.Arrows
         public class VirtualBackwardPassOutputs
         {
             internal TypedIndexArray<bool> relIsDriving;
+
+            public VirtualBackwardPassOutputs(TypedIndexArray<bool> relIsDriving) => this.relIsDriving = relIsDriving;
+
+            public TypedIndexArray<bool> RelIsDriving => relIsDriving;
         }
 
         /// <summary>
         /// Pools the arrays and outputs an analysis needs; every Rent should be paired with a
         /// Return so HasOutstandingRents can report leaks.
         /// </summary>
-        public interface IBasicAnalysisPool : UtilFsCandidates.IArrayPool<Arrow>, UtilFsCandidates.IArrayPool<PathInfo>, UtilFsCandidates.IArrayPool<ActivityRowDetailInfo>, UtilFsCandidates.IArrayPool<int>, UtilFsCandidates.IArrayPool<GanttRowDirectoryInfo>
+        public interface IBasicAnalysisPool : global::UtilFsCandidates.IArrayPool<Arrow>, global::UtilFsCandidates.IArrayPool<PathInfo>, global::UtilFsCandidates.IArrayPool<ActivityRowDetailInfo>, global::UtilFsCandidates.IArrayPool<int>, global::UtilFsCandidates.IArrayPool<GanttRowDirectoryInfo>
         {
             /// <summary>
             /// Rents made after this call belong to the new generation until it is committed or
@@ -370,29 +402,39 @@ namespace Da.Arrows
         }
 
         /// <summary>
-        /// Result of analyzing one period; refCount, disposed and lockObj coordinate shared
-        /// ownership of pooled buffers.
+        /// Result of analyzing one period (002's analyzeProgress): the arrows, the schedule at the
+        /// period start and with the progress (both rented from the pool) with their target
+        /// finishes, the sweep direction, the impact of each arrow and the driving paths, whose
+        /// activities, relationships and arrows lie in the three rented buffers.
         /// </summary>
         [Serializable]
         public class BasicAnalysis
         {
-            internal FSharpValueOption<int> minRelLag;
-            internal TypedIndexArray<ArrowImpact> actArrowImpacts;
             internal IBasicAnalysisPool pool;
+            internal ProgressArrows progressArrows;
+            internal BasicAnalysisSchedulingOutputs scheduledForwardPass;
+            internal int originalTargetFinish;
+            internal BasicAnalysisSchedulingOutputs scheduledActualVsRem;
+            internal int targetFinish;
+            internal bool forwardSweep;
+            internal FSharpValueOption<int> virtTargetFinish;
+            internal TypedIndexArray<ArrowImpact> actArrowImpacts;
+            internal TypedIndexArray<ArrowImpact> relArrowImpacts;
             internal BasicAnalysisPath[] pathsForBackPaths;
+            internal int[] pathActIdsBuf;
             internal int[] pathRelIdsBuf;
             internal ArrowId[] pathArrowIdsBuf;
-            internal int[] pathActIdsBuf;
-            internal bool isFirstPeriod;
-            internal int firstPeriodIdx;
-            internal BasicAnalysisSchedulingOutputs fSchedulingOutputs;
-            internal int sd_progressRelIdxStart;
-            internal BasicAnalysisSchedulingOutputs sd_schedulingOutputs;
-            internal ProgressArrows progressArrows;
-            internal TypedIndexArray<ArrowImpact> relArrowImpacts;
-            internal object lockObj;
-            internal int refCount;
-            internal bool disposed;
+
+            public BasicAnalysis(IBasicAnalysisPool pool, ProgressArrows progressArrows, BasicAnalysisSchedulingOutputs scheduledForwardPass, int originalTargetFinish,
+                BasicAnalysisSchedulingOutputs scheduledActualVsRem, int targetFinish, bool forwardSweep, FSharpValueOption<int> virtTargetFinish,
+                TypedIndexArray<ArrowImpact> actArrowImpacts, TypedIndexArray<ArrowImpact> relArrowImpacts, BasicAnalysisPath[] pathsForBackPaths,
+                int[] pathActIdsBuf, int[] pathRelIdsBuf, ArrowId[] pathArrowIdsBuf)
+            {
+                (this.pool, this.progressArrows, this.scheduledForwardPass, this.originalTargetFinish) = (pool, progressArrows, scheduledForwardPass, originalTargetFinish);
+                (this.scheduledActualVsRem, this.targetFinish, this.forwardSweep, this.virtTargetFinish) = (scheduledActualVsRem, targetFinish, forwardSweep, virtTargetFinish);
+                (this.actArrowImpacts, this.relArrowImpacts, this.pathsForBackPaths) = (actArrowImpacts, relArrowImpacts, pathsForBackPaths);
+                (this.pathActIdsBuf, this.pathRelIdsBuf, this.pathArrowIdsBuf) = (pathActIdsBuf, pathRelIdsBuf, pathArrowIdsBuf);
+            }
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace h.w.Arrows
             Da.Arrows.Core.BasicAnalysisPeriodReport.nextId = 0;
             Da.Arrows.Core.BasicAnalysisPeriodReport.initialCapacity = 13;
             // Single shared comparer instance, reused for sorting arrows.
-            baposComparer = new Da.Arrows.Core.BasicAnalysisArrowComparer();
+            baposComparer = new Da.Arrows.Core.ArrowComparer();
         }
     }
 }
