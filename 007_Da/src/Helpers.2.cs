@@ -1,22 +1,9 @@
 using System.Threading;
-using Drarotro;
 
 namespace Da
 {
     public static partial class Helpers
     {
-        /// <summary>FS, SS, FF or SF.</summary>
-        public static string printRelTypeAbbrev(RelationshipType relType)
-        {
-            switch (relType)
-            {
-                case RelationshipType.SS: return "SS";
-                case RelationshipType.FF: return "FF";
-                case RelationshipType.SF: return "SF";
-                default: return "FS";
-            }
-        }
-
         /// <summary>
         /// One cancellable piece of work at a time: a new session cancels the one before, and the
         /// current one can be cancelled from elsewhere (a Cancel button, a closing window).
