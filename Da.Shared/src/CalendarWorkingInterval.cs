@@ -2,7 +2,7 @@ using System;
 
 namespace Da.Shared
 {
-    /// <summary>A stretch of working time [start, finish) of a calendar, in minutes from the dataset's base date.</summary>
+    /// <summary>A span of instants [start, finish) that a calendar works.</summary>
     [Serializable]
     public readonly struct CalendarWorkingInterval
     {
