@@ -150,6 +150,22 @@ public static partial class TimelineModule
             new TimelineAggregation.TimelineIntervalsAndInstants(instants.ToArray(), intervals.ToArray()), new TypedIndexArray<ReadOnlyMemory<CalendarWorkingInterval>>(workingByPeriod));
     }
 
+    /// <summary>
+    /// Adds an item per node to the list box, in tree order: the node's id, the node as data
+    /// context, its parent's item as parent and its kind's tag as row template.
+    /// </summary>
+    internal static void addToListBox(Controls.SuperListBoxController listBox, Timeline timeline)
+    {
+        var items = new List<Controls.SuperListBoxItem>();
+        void add(TimelineNode node)
+        {
+            items.Add(new Controls.SuperListBoxItem(node.cge, node, node.cgg.IsSome ? node.cgg.Value.cge : null, node.cgf.Tag));
+            foreach (var child in node.cgi) add(child);
+        }
+        foreach (var root in timeline.periodRoots.rawArrayUnsafe) add(root);
+        listBox.AddRange(items);
+    }
+
     static void addById(Dictionary<int, TimelineNode> nodesById, TimelineNode node)
     {
         nodesById.Add(node.cge, node);

@@ -78,6 +78,20 @@ public class TimelineTests
 	}
 
 	[Fact]
+	public void TheListBoxShowsEveryNodeInTreeOrder()
+	{
+		var timeline = Build(TimelinePartitionScheme.Weekly).timeline;
+		var listBox = new global::Controls.SuperListBoxController();
+		TimelineModule.addToListBox(listBox, timeline);
+
+		var ids = new System.Collections.Generic.List<int>();
+		listBox.CollectOrderedIds(ids);
+		System.Collections.Generic.IEnumerable<int> treeOrder(TimelineNode node) => node.Children.SelectMany(treeOrder).Prepend(node.Id);
+		Assert.Equal(timeline.periodRoots.rawArrayUnsafe.SelectMany(treeOrder), ids);
+		Assert.Equal(timeline.nodesById.Count, ids.Count);
+	}
+
+	[Fact]
 	public void TheSchemeCutsAPeriodAtEachMidnightAtEachSundayMidnightOrWhereSomethingHappens()
 	{
 		// Daily: Mon from 08:00, six whole days, Mon until 08:00.
