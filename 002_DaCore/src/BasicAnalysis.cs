@@ -9,7 +9,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using static Da.Arrows.Core;
 using ActivityTypeModule = global::Drarotro.ActivityType;
 
@@ -256,7 +256,7 @@ namespace Da.Core {
       var halfStepActs = halfStepInputsOutputs.Activities;
       var halfStepCals = halfStepInputsOutputs.Calendars;
       var virtualNetwork = halfStepInputsOutputs.Network;
-      var activityDescriptions = halfStepInputsOutputs.Network.GlobalNetwork.activityDescriptions;
+      var activityDescriptions = halfStepInputsOutputs.Network.network.activityDescriptions;
       var halfStepLags = halfStepInputsOutputs.Lags;
 
       // Logical and remaining dates for the period-start side; only the first four items are used
@@ -290,7 +290,7 @@ namespace Da.Core {
       static bool isFinishMilestone(ActivityInputs act) =>
         (ActivityTypeModule)(act.predsOffset_activityType & 0x7) == ActivityTypeModule.FinishMilestone;
 
-      foreach (var actId in halfStepInputsOutputs.Network.ActivityIds) {
+      foreach (var actId in halfStepInputsOutputs.Network.activityIds) {
         var halfStepAct = halfStepActs[actId];
         var afterDesc = activityDescriptions.rawArrayUnsafe[actId];
         var halfStepBits = halfStepAct.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt;
@@ -334,7 +334,7 @@ namespace Da.Core {
         // An arrow is marked Dissolved only when the activity is dissolved (bit 128) in both
         // snapshots.
         var virtFlags = (startBits & 128) != 0 && (halfStepBits & 128) != 0
-          ? ProgressArrowFlags.Dissolved
+          ? ProgressArrowFlags.IsVirtualSynthetic
           : default(ProgressArrowFlags);
 
         var startRemDuration = startAct.rd;
@@ -384,10 +384,10 @@ namespace Da.Core {
           // The offset arrow goes from the date logic allows to the scheduled remaining start, and
           // is drawn only when they differ and bit 64 is not set.
           if (offsetStartDate != startRemStart && (halfStepBits & 64) == 0) {
-            var offsetArrowType = startAct.actualStartR < Int32.MaxValue ? ProgressArrowType.RemainingStart : ProgressArrowType.EarlyStart;
+            var offsetArrowType = startAct.actualStartR < Int32.MaxValue ? ProgressArrowType.RemStart : ProgressArrowType.Start;
             pastSyntheticStartOffsetArrowId =
               addArrow(actId, offsetArrowType, offsetStartDate, startRemStart, halfStepCal,
-                       ProgressArrowFlags.Synthetic | ProgressArrowFlags.StartOffset | virtFlags);
+                       ProgressArrowFlags.IsSynthetic | ProgressArrowFlags.IsIrregularActual | virtFlags);
           }
         }
 
@@ -411,10 +411,10 @@ namespace Da.Core {
                   // it is marked Synthetic.
                   if (halfStepRemStart != shiftedLogicalStart) {
                     if (isNegativeLag) {
-                      addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepRemStart, halfStepCal, virtFlags);
+                      addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepRemStart, halfStepCal, virtFlags);
                     } else if (shiftedLogicalStart >= halfStepDataDate) {
-                      addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepRemStart, halfStepCal,
-                               ProgressArrowFlags.Synthetic | virtFlags);
+                      addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepRemStart, halfStepCal,
+                               ProgressArrowFlags.IsSynthetic | virtFlags);
                     } else {
                       var dataDateWT = halfStepCal.ToWorkingTime(halfStepDataDate);
                       int splitDate;
@@ -425,14 +425,14 @@ namespace Da.Core {
                         splitDate = halfStepDataDate;
                       else
                         splitDate = Math.Min(halfStepRemStart, halfStepCal.ToRealTimeStart(dataDateWT));
-                      addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, splitDate, halfStepCal, virtFlags);
+                      addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, splitDate, halfStepCal, virtFlags);
                       if (splitDate < halfStepRemStart) {
-                        addArrow(actId, ProgressArrowType.EarlyStart, splitDate, halfStepRemStart, halfStepCal,
-                                 ProgressArrowFlags.Synthetic | virtFlags);
+                        addArrow(actId, ProgressArrowType.Start, splitDate, halfStepRemStart, halfStepCal,
+                                 ProgressArrowFlags.IsSynthetic | virtFlags);
                       }
                     }
                   }
-                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.EarlyFinish,
+                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.Dur,
                                  startRemStart, startActFinish, halfStepRemStart, halfStepFinish, default(ProgressArrowFlags));
                   break;
                 }
@@ -443,8 +443,8 @@ namespace Da.Core {
                     // If the actual start falls before the period-start data date, the move lies
                     // wholly in the past and is marked Past.
                     if (halfStepStart < startDataDate) {
-                      addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepStart, halfStepCal,
-                               ProgressArrowFlags.Past | virtFlags);
+                      addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepStart, halfStepCal,
+                               ProgressArrowFlags.IsPast | virtFlags);
                     } else {
                       // Item1 reports whether relationship arrows were overlaid on the start and
                       // Item2 whether they were overlaid on the finish; Int32.MaxValue for a date
@@ -464,15 +464,15 @@ namespace Da.Core {
                           else
                             x2 = halfStepCal.ToRealTimeStart(logicalStartWT);
                           if (shiftedLogicalStart > x2) {
-                            addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, x2, halfStepCal, virtFlags);
+                            addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, x2, halfStepCal, virtFlags);
                           }
                         }
                       } else {
-                        addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepStart, halfStepCal, virtFlags);
+                        addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepStart, halfStepCal, virtFlags);
                       }
                     }
                   }
-                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.EarlyFinish,
+                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.Dur,
                                  startRemStart, startActFinish, halfStepStart, halfStepFinish, default(ProgressArrowFlags));
                   break;
                 }
@@ -488,24 +488,24 @@ namespace Da.Core {
                   // here, unlike the other branches, which clip it to no later.
                   var actualStart = Math.Max(startDataDate, startAct.actualStartR);
                   addArrow(actId, ProgressArrowType.ActualStart, actualStart, halfStepRemStart, halfStepCal,
-                           ProgressArrowFlags.Past | virtFlags);
+                           ProgressArrowFlags.IsPast | virtFlags);
                   if (halfStepRemStart != shiftedLogicalStart) {
                     if (isNegativeLag) {
-                      addArrow(actId, ProgressArrowType.RemainingStart, shiftedLogicalStart, halfStepRemStart, halfStepCal, virtFlags);
+                      addArrow(actId, ProgressArrowType.RemStart, shiftedLogicalStart, halfStepRemStart, halfStepCal, virtFlags);
                     } else if (shiftedLogicalStart >= halfStepDataDate) {
-                      addArrow(actId, ProgressArrowType.RemainingStart, shiftedLogicalStart, halfStepRemStart, halfStepCal,
-                               ProgressArrowFlags.Synthetic | virtFlags);
+                      addArrow(actId, ProgressArrowType.RemStart, shiftedLogicalStart, halfStepRemStart, halfStepCal,
+                               ProgressArrowFlags.IsSynthetic | virtFlags);
                     } else {
                       var dataDateStart = halfStepCal.ToRealTimeStart(halfStepCal.ToWorkingTime(halfStepDataDate));
                       var splitDate = Math.Min(halfStepRemStart, dataDateStart);
-                      addArrow(actId, ProgressArrowType.RemainingStart, shiftedLogicalStart, splitDate, halfStepCal, virtFlags);
+                      addArrow(actId, ProgressArrowType.RemStart, shiftedLogicalStart, splitDate, halfStepCal, virtFlags);
                       if (splitDate < halfStepRemStart) {
-                        addArrow(actId, ProgressArrowType.RemainingStart, splitDate, halfStepRemStart, halfStepCal,
-                                 ProgressArrowFlags.Synthetic | virtFlags);
+                        addArrow(actId, ProgressArrowType.RemStart, splitDate, halfStepRemStart, halfStepCal,
+                                 ProgressArrowFlags.IsSynthetic | virtFlags);
                       }
                     }
                   }
-                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemainingFinish,
+                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemDur,
                                  startRemStart, startActFinish, halfStepRemStart, halfStepFinish, default(ProgressArrowFlags));
                   break;
                 }
@@ -516,7 +516,7 @@ namespace Da.Core {
                   var actualStart = Math.Min(startDataDate, startAct.actualStartR);
                   if (halfStepStart != actualStart) {
                     addArrow(actId, ProgressArrowType.ActualStart, actualStart, halfStepStart, halfStepCal,
-                             ProgressArrowFlags.Past | virtFlags);
+                             ProgressArrowFlags.IsPast | virtFlags);
                   }
                   Tuple<bool, bool> overlaid;
                   // If the activity started inside the period, the start is overlaid with Offset
@@ -525,13 +525,13 @@ namespace Da.Core {
                   if (startsAfterStartDataDate)
                     overlaid = makeOverlayArrowsWithOppositeGranularity(relationshipArrows, relArrowsDict, halfStepActs, virtualNetwork,
                                                                         halfStepCandidateStarts, actId, halfStepAct, halfStepCal, virtFlags,
-                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.Offset,
-                                                                        halfStepRemStart, ProgressArrowFlags.Synthetic | ProgressArrowFlags.Mixed);
+                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.IsContingentOnStartMode,
+                                                                        halfStepRemStart, ProgressArrowFlags.IsSynthetic | ProgressArrowFlags.IsContingentOnRemStartMode);
                   else
                     overlaid = makeOverlayArrowsWithOppositeGranularity(relationshipArrows, relArrowsDict, halfStepActs, virtualNetwork,
                                                                         halfStepCandidateStarts, actId, halfStepAct, halfStepCal, virtFlags,
                                                                         startRemDuration, Int32.MaxValue, default(ProgressArrowFlags),
-                                                                        halfStepRemStart, ProgressArrowFlags.Synthetic);
+                                                                        halfStepRemStart, ProgressArrowFlags.IsSynthetic);
                   var startOverlaid = overlaid.Item1;
                   var finishOverlaid = overlaid.Item2;
                   ProgressArrowFlags flags;
@@ -542,17 +542,17 @@ namespace Da.Core {
                       if (startOverlaid) {
                         if (pastSyntheticStartOffsetArrowId >= 0) {
                           var x2 = halfStepCal.ToRealTimeStart(halfStepCal.ToWorkingTime(halfStepLogicalStart));
-                          addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, x2, halfStepCal,
-                                   ProgressArrowFlags.Offset | virtFlags);
+                          addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, x2, halfStepCal,
+                                   ProgressArrowFlags.IsContingentOnStartMode | virtFlags);
                         }
                       } else {
-                        addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepStart, halfStepCal,
-                                 ProgressArrowFlags.Offset | virtFlags);
+                        addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepStart, halfStepCal,
+                                 ProgressArrowFlags.IsContingentOnStartMode | virtFlags);
                       }
                     }
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.EarlyFinish,
-                                   startRemStart, startActFinish, halfStepStart, halfStepFinish, ProgressArrowFlags.Offset);
-                    flags = ProgressArrowFlags.Mixed;
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.Dur,
+                                   startRemStart, startActFinish, halfStepStart, halfStepFinish, ProgressArrowFlags.IsContingentOnStartMode);
+                    flags = ProgressArrowFlags.IsContingentOnRemStartMode;
                   } else {
                     flags = default(ProgressArrowFlags);
                   }
@@ -561,13 +561,13 @@ namespace Da.Core {
                   // drawn.
                   if (shiftedLogicalStart >= halfStepDataDate) {
                     if (halfStepRemStart != shiftedLogicalStart && !finishOverlaid) {
-                      addArrow(actId, ProgressArrowType.RemainingStart, shiftedLogicalStart, halfStepRemStart, halfStepCal,
-                               flags | ProgressArrowFlags.Synthetic | virtFlags);
+                      addArrow(actId, ProgressArrowType.RemStart, shiftedLogicalStart, halfStepRemStart, halfStepCal,
+                               flags | ProgressArrowFlags.IsSynthetic | virtFlags);
                     }
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemainingFinish,
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemDur,
                                    startRemStart, startActFinish, halfStepRemStart, halfStepFinish, flags);
                   } else {
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemainingFinish,
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemDur,
                                    startRemStart, startActFinish, shiftedLogicalStart, halfStepFinish, flags);
                   }
                   break;
@@ -577,27 +577,27 @@ namespace Da.Core {
                   var actualStart = Math.Min(startDataDate, startAct.actualStartR);
                   if (halfStepStart != actualStart) {
                     addArrow(actId, ProgressArrowType.ActualStart, actualStart, halfStepStart, halfStepCal,
-                             ProgressArrowFlags.Past | virtFlags);
+                             ProgressArrowFlags.IsPast | virtFlags);
                   }
                   // If the activity finished before the period-start data date, everything
                   // happened in the past, so one Past arrow is added and the overlay logic is
                   // skipped.
                   if (halfStepFinish < startDataDate) {
-                    addArrow(actId, ProgressArrowType.RemainingStart, shiftedLogicalStart, halfStepFinish, halfStepCal,
-                             ProgressArrowFlags.Past | virtFlags);
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemainingFinish,
+                    addArrow(actId, ProgressArrowType.RemStart, shiftedLogicalStart, halfStepFinish, halfStepCal,
+                             ProgressArrowFlags.IsPast | virtFlags);
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemDur,
                                    startRemStart, startActFinish, halfStepFinish, halfStepFinish, default(ProgressArrowFlags));
                     break;
                   }
                   // This line runs only after the early exit above, where halfStepFinish is at
                   // least startDataDate, so pastFlags is always empty here.
-                  var pastFlags = halfStepFinish < startDataDate ? ProgressArrowFlags.Past : default(ProgressArrowFlags);
+                  var pastFlags = halfStepFinish < startDataDate ? ProgressArrowFlags.IsPast : default(ProgressArrowFlags);
                   Tuple<bool, bool> overlaid;
                   if (startsAfterStartDataDate)
                     overlaid = makeOverlayArrowsWithOppositeGranularity(relationshipArrows, relArrowsDict, halfStepActs, virtualNetwork,
                                                                         halfStepCandidateStarts, actId, halfStepAct, halfStepCal, virtFlags,
-                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.Offset,
-                                                                        halfStepFinish, ProgressArrowFlags.Mixed | pastFlags);
+                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.IsContingentOnStartMode,
+                                                                        halfStepFinish, ProgressArrowFlags.IsContingentOnRemStartMode | pastFlags);
                   else
                     overlaid = makeOverlayArrowsWithOppositeGranularity(relationshipArrows, relArrowsDict, halfStepActs, virtualNetwork,
                                                                         halfStepCandidateStarts, actId, halfStepAct, halfStepCal, virtFlags,
@@ -611,17 +611,17 @@ namespace Da.Core {
                       if (startOverlaid) {
                         if (pastSyntheticStartOffsetArrowId >= 0) {
                           var x2 = halfStepCal.ToRealTimeStart(halfStepCal.ToWorkingTime(halfStepLogicalStart));
-                          addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, x2, halfStepCal,
-                                   ProgressArrowFlags.Offset | virtFlags);
+                          addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, x2, halfStepCal,
+                                   ProgressArrowFlags.IsContingentOnStartMode | virtFlags);
                         }
                       } else {
-                        addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepStart, halfStepCal,
-                                 ProgressArrowFlags.Offset | virtFlags);
+                        addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepStart, halfStepCal,
+                                 ProgressArrowFlags.IsContingentOnStartMode | virtFlags);
                       }
                     }
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.EarlyFinish,
-                                   startRemStart, startActFinish, halfStepStart, halfStepFinish, ProgressArrowFlags.Offset);
-                    flags = ProgressArrowFlags.Mixed;
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.Dur,
+                                   startRemStart, startActFinish, halfStepStart, halfStepFinish, ProgressArrowFlags.IsContingentOnStartMode);
+                    flags = ProgressArrowFlags.IsContingentOnRemStartMode;
                   } else {
                     flags = default(ProgressArrowFlags);
                   }
@@ -632,15 +632,15 @@ namespace Da.Core {
                     if (finishOverlaid) {
                       if (pastSyntheticStartOffsetArrowId >= 0) {
                         var x2 = halfStepCal.ToRealTimeStart(halfStepCal.ToWorkingTime(halfStepLogicalStart));
-                        addArrow(actId, ProgressArrowType.RemainingStart, shiftedLogicalStart, x2, halfStepCal, flags | virtFlags);
+                        addArrow(actId, ProgressArrowType.RemStart, shiftedLogicalStart, x2, halfStepCal, flags | virtFlags);
                       }
                     } else {
-                      addArrow(actId, ProgressArrowType.RemainingStart, shiftedLogicalStart, halfStepFinish, halfStepCal, flags | virtFlags);
+                      addArrow(actId, ProgressArrowType.RemStart, shiftedLogicalStart, halfStepFinish, halfStepCal, flags | virtFlags);
                     }
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemainingFinish,
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemDur,
                                    startRemStart, startActFinish, halfStepFinish, halfStepFinish, flags);
                   } else {
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemainingFinish,
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemDur,
                                    startRemStart, startActFinish, Math.Max(shiftedLogicalStart, halfStepStart), halfStepFinish, flags);
                   }
                   break;
@@ -655,15 +655,15 @@ namespace Da.Core {
               case ActivityStatus.NotStarted: {
                   var actualStart = Math.Min(startDataDate, startAct.actualStartR);
                   addArrow(actId, ProgressArrowType.ActualStart, actualStart, halfStepRemStart, halfStepCal,
-                           ProgressArrowFlags.Past | virtFlags);
+                           ProgressArrowFlags.IsPast | virtFlags);
                   // Returns at once if the half-step activity has finished; the remaining start is
                   // drawn from the data date or logical start, whichever is later.
                   addRemainingStartArrow(activityArrows, halfStepDataDate, halfStepRemStarts, actId, halfStepAct, halfStepCal,
-                                         virtFlags, halfStepLogicalStart, ProgressArrowType.EarlyStart,
-                                         ProgressArrowFlags.Synthetic | ProgressArrowFlags.Offset);
+                                         virtFlags, halfStepLogicalStart, ProgressArrowType.Start,
+                                         ProgressArrowFlags.IsSynthetic | ProgressArrowFlags.IsContingentOnStartMode);
                   // Before start and before finish are both the period-start finish, so the before
                   // duration is zero and the whole half-step duration shows as finish movement.
-                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.EarlyFinish,
+                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.Dur,
                                  startActFinish, startActFinish, halfStepRemStart, halfStepFinish, default(ProgressArrowFlags));
                   break;
                 }
@@ -672,35 +672,35 @@ namespace Da.Core {
                   var actualStart = Math.Min(startDataDate, startAct.actualStartR);
                   if (halfStepStart != actualStart) {
                     addArrow(actId, ProgressArrowType.ActualStart, actualStart, halfStepStart, halfStepCal,
-                             ProgressArrowFlags.Past | virtFlags);
+                             ProgressArrowFlags.IsPast | virtFlags);
                   }
                   Tuple<bool, bool> overlaid;
                   if (startsAfterStartDataDate)
                     overlaid = makeOverlayArrowsWithOppositeGranularity(relationshipArrows, relArrowsDict, halfStepActs, virtualNetwork,
                                                                         halfStepCandidateStarts, actId, halfStepAct, halfStepCal, virtFlags,
-                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.Offset,
+                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.IsContingentOnStartMode,
                                                                         Int32.MaxValue, default(ProgressArrowFlags));
                   else
                     overlaid = new Tuple<bool, bool>(false, false);
                   if (startsAfterStartDataDate) {
                     if (halfStepStart != shiftedLogicalStart && !overlaid.Item1) {
-                      addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepStart, halfStepCal,
-                               ProgressArrowFlags.Offset | virtFlags);
+                      addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepStart, halfStepCal,
+                               ProgressArrowFlags.IsContingentOnStartMode | virtFlags);
                     }
-                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.EarlyFinish,
-                                   startActStart, startActFinish, halfStepStart, halfStepFinish, ProgressArrowFlags.Offset);
+                    addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.Dur,
+                                   startActStart, startActFinish, halfStepStart, halfStepFinish, ProgressArrowFlags.IsContingentOnStartMode);
                   }
                   // The remaining start is measured from the old actual finish, because a reopened
                   // activity continues from where it finished.
-                  addArrow(actId, ProgressArrowType.RemainingStart, startActFinish, halfStepRemStart, halfStepCal,
-                           ProgressArrowFlags.Past | ProgressArrowFlags.Mixed | virtFlags);
+                  addArrow(actId, ProgressArrowType.RemStart, startActFinish, halfStepRemStart, halfStepCal,
+                           ProgressArrowFlags.IsPast | ProgressArrowFlags.IsContingentOnRemStartMode | virtFlags);
                   addRemainingStartArrow(activityArrows, halfStepDataDate, halfStepRemStarts, actId, halfStepAct, halfStepCal,
-                                         virtFlags, halfStepLogicalStart, ProgressArrowType.RemainingStart,
-                                         ProgressArrowFlags.Synthetic | ProgressArrowFlags.Mixed);
+                                         virtFlags, halfStepLogicalStart, ProgressArrowType.RemStart,
+                                         ProgressArrowFlags.IsSynthetic | ProgressArrowFlags.IsContingentOnRemStartMode);
                   // A zero before duration starting at the remaining start makes the whole
                   // remaining duration count as finish movement.
-                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemainingFinish,
-                                 halfStepRemStart, halfStepRemStart, halfStepRemStart, halfStepFinish, ProgressArrowFlags.Mixed);
+                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.RemDur,
+                                 halfStepRemStart, halfStepRemStart, halfStepRemStart, halfStepFinish, ProgressArrowFlags.IsContingentOnRemStartMode);
                   break;
                 }
               // finished -> finished
@@ -708,21 +708,21 @@ namespace Da.Core {
                   var actualStart = Math.Min(startDataDate, startAct.actualStartR);
                   if (halfStepStart != actualStart) {
                     addArrow(actId, ProgressArrowType.ActualStart, actualStart, halfStepStart, halfStepCal,
-                             ProgressArrowFlags.Past | virtFlags);
+                             ProgressArrowFlags.IsPast | virtFlags);
                   }
                   Tuple<bool, bool> overlaid;
                   if (startsAfterStartDataDate)
                     overlaid = makeOverlayArrowsWithOppositeGranularity(relationshipArrows, relArrowsDict, halfStepActs, virtualNetwork,
                                                                         halfStepCandidateStarts, actId, halfStepAct, halfStepCal, virtFlags,
-                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.Offset,
+                                                                        startRemDuration, halfStepStart, ProgressArrowFlags.IsContingentOnStartMode,
                                                                         Int32.MaxValue, default(ProgressArrowFlags));
                   else
                     overlaid = new Tuple<bool, bool>(false, false);
                   if (startsAfterStartDataDate && halfStepStart != shiftedLogicalStart && !overlaid.Item1) {
-                    addArrow(actId, ProgressArrowType.EarlyStart, shiftedLogicalStart, halfStepStart, halfStepCal,
-                             ProgressArrowFlags.Offset | virtFlags);
+                    addArrow(actId, ProgressArrowType.Start, shiftedLogicalStart, halfStepStart, halfStepCal,
+                             ProgressArrowFlags.IsContingentOnStartMode | virtFlags);
                   }
-                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.ActualFinish,
+                  addFinishArrow(activityArrows, actId, halfStepAct, halfStepCal, virtFlags, ProgressArrowType.ActualDur,
                                  startActStart, startActFinish, halfStepStart, halfStepFinish, default(ProgressArrowFlags));
                   break;
                 }
@@ -801,7 +801,7 @@ namespace Da.Core {
             // target.
             up = isIncluded ? arrSegments.extentStart : arrow.x2;
             break;
-          case ProgressArrowType.RemainingStart:
+          case ProgressArrowType.RemStart:
             if (isActualizedArrow) {
               var lower = Math.Max(arrSegments.extentStart, arrow.x1);
               down = lower;
@@ -828,7 +828,7 @@ namespace Da.Core {
               up = WT == calendar.ToWorkingTime(arrow.x2) ? arrow.x2 : calendar.ToRealTimeStart(WT);
             }
             break;
-          case ProgressArrowType.EarlyStart:
+          case ProgressArrowType.Start:
             if (isActualizedArrow && !isRight) {
               if (isIncluded) {
                 var logicalDate = logicalStarts.rawArrayUnsafe[actId];
@@ -856,9 +856,9 @@ namespace Da.Core {
               up = WT == calendar.ToWorkingTime(arrow.x2) ? arrow.x2 : calendar.ToRealTimeStartForPotentialNegative(WT);
             }
             break;
-          case ProgressArrowType.ActualFinish:
-          case ProgressArrowType.RemainingFinish:
-          case ProgressArrowType.EarlyFinish:
+          case ProgressArrowType.ActualDur:
+          case ProgressArrowType.RemDur:
+          case ProgressArrowType.Dur:
             if (isIncluded) {
               var extentFinish = arrSegments.extentFinish;
               // Working time is clamped at zero so an offset larger than the finish cannot give a
@@ -886,7 +886,7 @@ namespace Da.Core {
           impact = span(down, up);
         } else {
           switch (arrowType) {
-            case ProgressArrowType.RemainingStart:
+            case ProgressArrowType.RemStart:
               if (isActualizedArrow && isIncluded) {
                 var logicalDate = logicalStarts.rawArrayUnsafe[actId];
                 // The impact of an actualized remaining-start arrow begins at its logical start,
@@ -896,7 +896,7 @@ namespace Da.Core {
                 impact = span(down, up);
               }
               break;
-            case ProgressArrowType.EarlyStart:
+            case ProgressArrowType.Start:
               if (isRight) {
                 impact = new IntCoordinateInterval(down, up);
               } else {
@@ -923,9 +923,9 @@ namespace Da.Core {
                   impact = span(down, up);
               }
               break;
-            case ProgressArrowType.ActualFinish:
-            case ProgressArrowType.RemainingFinish:
-            case ProgressArrowType.EarlyFinish: {
+            case ProgressArrowType.ActualDur:
+            case ProgressArrowType.RemDur:
+            case ProgressArrowType.Dur: {
                 var logicalDate = logicalStarts.rawArrayUnsafe[actId];
                 // A finish arrow's impact starts at the logical start, clamped into the arrow, so
                 // the part caused by logic is left out.
@@ -953,7 +953,7 @@ namespace Da.Core {
 
       var relationshipArrows = arrows.relationshipArrows;
       var relArrows = outputs.relArrows;
-      var predRels = afterInputsOutputs.Network.GlobalNetwork.predRels;
+      var predRels = afterInputsOutputs.Network.network.predRels;
       var relCandidateStartDates = outputs.relCandidateStartDates;
       var beforeDataDate = beforeInputsOutputs.DataDate;
       for (var arrowIdx = 0; arrowIdx < relationshipArrows.rawArrayUnsafe.Length; arrowIdx++) {
@@ -972,7 +972,7 @@ namespace Da.Core {
         int down;
         int up;
         switch (arrowType) {
-          case ProgressArrowType.RemainingStart: {
+          case ProgressArrowType.RemStart: {
               var startDate = logicalStarts.rawArrayUnsafe[succId];
               var segmentStart = firstSegmentRightStart(arrSegments);
               if (isIncluded) {
@@ -995,7 +995,7 @@ namespace Da.Core {
               }
               break;
             }
-          case ProgressArrowType.EarlyStart:
+          case ProgressArrowType.Start:
             if (isIncluded) {
               var startDate = logicalStarts.rawArrayUnsafe[succId];
               // A negative logical start is treated as 0 so it is never converted through the
@@ -1029,7 +1029,7 @@ namespace Da.Core {
         } else if (getArrowCategory(arrowType).Equals(ProgressArrowCategory.Start) && !isRight) {
           switch (arrowType) {
             case ProgressArrowType.ActualStart:
-            case ProgressArrowType.EarlyStart: {
+            case ProgressArrowType.Start: {
                 // A negative candidate start means there is no candidate, so the plain span is
                 // used.
                 if (candidateStart < 0) {
@@ -1058,7 +1058,7 @@ namespace Da.Core {
                   impact = span(down, up);
                 break;
               }
-            case ProgressArrowType.RemainingStart: {
+            case ProgressArrowType.RemStart: {
                 if (candidateStart < 0) {
                   impact = span(down, up);
                   break;
@@ -1136,7 +1136,7 @@ namespace Da.Core {
     /// </summary>
     public static string getVirtActLabel<a>(Types.UnifiedSchedule<a> unifiedSchedule, Types.VirtualNetworkSnapshot virtualNetwork, int actId) {
       var network = unifiedSchedule.network;
-      var desc = virtualNetwork.GlobalNetwork.activityDescriptions.rawArrayUnsafe[actId];
+      var desc = virtualNetwork.network.activityDescriptions.rawArrayUnsafe[actId];
       // The low 24 bits index the source item and the high byte gives the kind: 0 activity, 1 lag
       // relationship, 2 constraint, 3 external, 4 resume.
       var idx = desc._word & 0xFFFFFF;
@@ -1164,7 +1164,7 @@ namespace Da.Core {
     /// Returns the display label of the successor of a virtual relationship.
     /// </summary>
     public static string getSuccActLabel<a>(Types.UnifiedSchedule<a> unifiedSchedule, Types.VirtualNetworkSnapshot virtualNetwork, int relId) {
-      var rel = virtualNetwork.GlobalNetwork.predRels.rawArrayUnsafe[relId];
+      var rel = virtualNetwork.network.predRels.rawArrayUnsafe[relId];
       return getVirtActLabel(unifiedSchedule, virtualNetwork, rel.succActId);
     }
 
@@ -1187,7 +1187,7 @@ namespace Da.Core {
       FSharpValueOption<int> virtTargetFinish;
       if (backwardPassTarget is Engine.BackwardPassTarget.Activity activityTarget) {
         virtTargetFinish = FSharpValueOption<int>.NewValueSome(
-          halfStepInputsOutputs.Network.GlobalNetwork.activityVirtualIds.rawArrayUnsafe[activityTarget.Item]);
+          halfStepInputsOutputs.Network.network.activityVirtualIds.rawArrayUnsafe[activityTarget.Item]);
       } else {
         virtTargetFinish = FSharpValueOption<int>.ValueNone;
       }
@@ -1254,12 +1254,12 @@ namespace Da.Core {
       for (var i = 0; i < drivingRels.rawArrayUnsafe.Length; i++) {
         if (drivingRels.rawArrayUnsafe[i]) {
           relDrivingStatusesForwardPass.rawArrayUnsafe[i] =
-            new RelDrivingStatusForwardPass(RelDrivingStateForwardPass.DrivingIndeterminateRem,
-                                            RelDrivingStateForwardPass.DrivingIndeterminateRem);
+            new RelDrivingStatusForwardPass(RelDrivingStateForwardPass.DrivingRetained,
+                                            RelDrivingStateForwardPass.DrivingRetained);
         } else {
           relDrivingStatusesForwardPass.rawArrayUnsafe[i] =
-            new RelDrivingStatusForwardPass(RelDrivingStateForwardPass.Undetermined,
-                                            RelDrivingStateForwardPass.Undetermined);
+            new RelDrivingStatusForwardPass(RelDrivingStateForwardPass.NotDriving,
+                                            RelDrivingStateForwardPass.NotDriving);
         }
       }
 
@@ -1290,9 +1290,9 @@ namespace Da.Core {
       var activityArrowImpacts = new UtilFs.Collections.TypedIndexArray<ArrowImpact>(ArrayModule.Create(numActArrows, unkAi));
       var relationshipArrowImpacts = new UtilFs.Collections.TypedIndexArray<ArrowImpact>(ArrayModule.Create(numRelArrows, unkAi));
       var actLatestDrivenTargetFinish = new UtilFs.Collections.TypedIndexArray<ActDrivenTargetFinish>(ArrayModule.Create(
-        halfStepInputsOutputs.Network.GlobalNetwork.numActivities, new ActDrivenTargetFinish(Int32.MinValue, Int32.MinValue)));
+        halfStepInputsOutputs.Network.network.numActivities, new ActDrivenTargetFinish(Int32.MinValue, Int32.MinValue)));
       var relLatestDrivenTargetFinish = new UtilFs.Collections.TypedIndexArray<int>(ArrayModule.Create(
-        halfStepInputsOutputs.Network.GlobalNetwork.numRelationships, Int32.MinValue));
+        halfStepInputsOutputs.Network.network.numRelationships, Int32.MinValue));
       // If progress delayed or kept the target finish, impacts are measured forward (delay mode);
       // if it gained time, they are measured backward.
       var forwardSweep = originalTargetFinish <= targetFinish;
@@ -2026,7 +2026,7 @@ namespace Da.Core {
         var x1WT = cal.ToWorkingTime(arrow.x1);
         var x2WT = cal.ToWorkingTime(arrow.x2);
         var arrowType = (ProgressArrowType)(byte)(arrow._word >> 28);
-        var wasActualizedBefore = arrowType == ProgressArrowType.ActualStart || arrowType == ProgressArrowType.ActualFinish;
+        var wasActualizedBefore = arrowType == ProgressArrowType.ActualStart || arrowType == ProgressArrowType.ActualDur;
         // The offset is the working-time length x2WT − x1WT, which is negative for left arrows.
         return new ProcessedArrow(isActive, wasActualizedBefore, arrow.x1, x1WT, arrow.x2, x2WT, x2WT - x1WT);
       }
@@ -2124,9 +2124,9 @@ namespace Da.Core {
       public override bool Equals(object obj) => obj is TryVisitPredResult other && Equals(other);
     }
 
-    public partial class BasicAnalysisPool : UtilFsCandidates.IArrayPool<Da.Shared.Arrow>, UtilFsCandidates.IArrayPool<PathInfo>,
-                                             UtilFsCandidates.IArrayPool<ActivityRowDetailInfo>, UtilFsCandidates.IArrayPool<int>,
-                                             UtilFsCandidates.IArrayPool<GanttRowDirectoryInfo>, IBasicAnalysisPool {
+    public partial class BasicAnalysisPool : global::UtilFsCandidates.IArrayPool<Da.Shared.Arrow>, global::UtilFsCandidates.IArrayPool<PathInfo>,
+                                             global::UtilFsCandidates.IArrayPool<ActivityRowDetailInfo>, global::UtilFsCandidates.IArrayPool<int>,
+                                             global::UtilFsCandidates.IArrayPool<GanttRowDirectoryInfo>, IBasicAnalysisPool {
       internal int numRels;
       internal int numActs;
       internal object lockObj;

@@ -47,11 +47,26 @@ namespace Da.Shared
     }
 
     /// <summary>
-    /// A driving path's row in a period report (pooled with the report's other rows); its fields
-    /// come with the report's compilation.
+    /// A driving path's row in a period report (pooled with the report's other rows): the path,
+    /// the target finish its arrows drive, how many activity rows follow it and how many of its
+    /// arrows are impactful and near impactful.
     /// </summary>
     [Serializable]
     public readonly struct PathInfo
     {
+        public PathInfo(int pathIdx, int drivenTargetFinish, int numActivityRows, int numImpactfulArrows, int numNearImpactfulArrows)
+        {
+            this.pathIdx = pathIdx;
+            this.drivenTargetFinish = drivenTargetFinish;
+            this.numActivityRows = numActivityRows;
+            this.numImpactfulArrows = numImpactfulArrows;
+            this.numNearImpactfulArrows = numNearImpactfulArrows;
+        }
+
+        public int pathIdx { get; }
+        public int drivenTargetFinish { get; }
+        public int numActivityRows { get; }
+        public int numImpactfulArrows { get; }
+        public int numNearImpactfulArrows { get; }
     }
 }

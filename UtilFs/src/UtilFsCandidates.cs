@@ -5,5 +5,7 @@ namespace UtilFsCandidates
     /// </summary>
     public interface IArrayPool<T>
     {
+        /// <summary>An array of at least minimumLength items, the pool's until returned.</summary>
+        T[] Rent(int minimumLength);
     }
 }

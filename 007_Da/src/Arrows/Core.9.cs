@@ -11,6 +11,25 @@ namespace Da.Arrows
     {
         public partial class BasicAnalysisSchedulingOutputs
         {
+            /// <summary>
+            /// The arrays of one schedule of a virtual network of numActs activities and numRels
+            /// relationships with numActArrows and numRelArrows arrows, rented from pool. The
+            /// backward pass marks the activities that drive the target (backwardPassDrivesTarget),
+            /// those reached through direct driving only (backwardPassInDirectMode) and the
+            /// relationships that drive it (backwardPassOutput).
+            /// </summary>
+            public BasicAnalysisSchedulingOutputs(IBasicAnalysisPool pool, int numActs, int numRels, int numActArrows, int numRelArrows)
+            {
+                static TypedIndexArray<T> create<T>(int length) => new(new T[length]);
+                this.pool = pool;
+                (logicalStarts, remEarlyStarts, remEarlyFinishes, remDurations) = (create<int>(numActs), create<int>(numActs), create<int>(numActs), create<int>(numActs));
+                (actualStarts, actualFinishes, activitySegments) = (create<int>(numActs), create<int>(numActs), create<ScheduledActivitySegments>(numActs));
+                (relDrivingStatesForwardPass, relCandidateStartDates) = (create<RelDrivingStatusForwardPass>(numRels), create<int>(numRels));
+                (actArrows, relArrows) = (create<ScheduleProgressArrow>(numActArrows), create<ScheduleProgressArrow>(numRelArrows));
+                (relDrivingStatusesBackwardPass, actLongestPathStatuses) = (create<RelDrivingStatusBackwardPass>(numRels), create<ActLongestPathStatus>(numActs));
+                (backwardPassDrivesTarget, backwardPassInDirectMode, backwardPassOutput) = (create<bool>(numActs), create<bool>(numActs), create<bool>(numRels));
+            }
+
             public int GetTargetFinish(FSharpValueOption<int> targetActivity)
             {
                 // When no target activity is given, the stored projectFinish is returned instead of
