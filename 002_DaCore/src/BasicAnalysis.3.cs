@@ -92,11 +92,12 @@ namespace Da.Core {
 
     /// <summary>
     /// Whether the arrow drives the target in the impact schedule, and the target finish it
-    /// drives there: forward from the arrow's activity (a relationship arrow's: its successor,
-    /// the relationship driving) along the relationships the backward pass found driving
-    /// (backwardPassOutput), to the target activity or one finishing at the project finish. The
-    /// activities and relationships on the way keep the latest target finish an arrow drives
-    /// through them (an activity's start side only for start arrows).
+    /// drives there: forward from the arrow (from its activity's start for a start arrow, its
+    /// finish for a duration arrow; from a driving relationship into its successor) along the
+    /// relationships the backward pass found driving (backwardPassOutput), to the target activity
+    /// or one finishing at the project finish. The activities and relationships on the way keep
+    /// the latest target finish an arrow drives through them (an activity's start only where the
+    /// walk moved it whole).
     /// </summary>
     internal static FSharpValueOption<Tuple<int>> recordArrowDrivingInfo(
       Types.VirtualNetworkSnapshot network, FSharpValueOption<int> targetActivityId, TypedIndexArray<int> remEarlyFinishes,
@@ -118,32 +119,34 @@ namespace Da.Core {
         return finish < Int32.MaxValue ? finish : remEarlyFinishes.rawArrayUnsafe[actId];
       }
 
-      bool isStartArrow;
+      // The walk moves activities whole, or only their finish (a duration arrow's, one reached
+      // through its FF or SF predecessor), which reaches only the successors it leaves: FS, FF.
+      // The stack and the visited set hold activity * 2 + 1 for whole, + 0 for the finish only.
       if (arrowId.IsRelArrow) {
         var relId = arrows.relationshipArrows.rawArrayUnsafe[arrowId.Item].relId;
         if (!relDrives[relId])
           return FSharpValueOption<Tuple<int>>.ValueNone;
+        var rel = network.network.predRels.rawArrayUnsafe[relId];
         visitedRels.Add(relId);
-        sourceActs.Add(network.network.predRels.rawArrayUnsafe[relId].succActId);
-        isStartArrow = true;
+        sourceActs.Add(rel.succActId);
+        actStack.Push(rel.succActId * 2 + (toStart(rel.relType) ? 1 : 0));
       } else {
         var arrow = arrows.activityArrows.rawArrayUnsafe[arrowId.Item];
         sourceActs.Add(arrow.actId);
-        isStartArrow = arrow.Category.Equals(ProgressArrowCategory.Start);
+        actStack.Push(arrow.actId * 2 + (arrow.Category.Equals(ProgressArrowCategory.Start) ? 1 : 0));
       }
-      foreach (var actId in sourceActs)
-        actStack.Push(actId);
       while (actStack.Count > 0) {
-        var actId = actStack.Pop();
-        if (!visitedActs.Add(actId))
+        var visit = actStack.Pop();
+        if (!visitedActs.Add(visit))
           continue;
+        var actId = visit >> 1;
         var isTarget = targetActivityId.IsSome ? actId == targetActivityId.Item : finishOf(actId) == projectFinish;
         if (isTarget && visitedActs2.Add(actId))
           drivenProjectFinishActs.Add(actId);
         foreach (var succ in network.GetSuccessors(actId)) {
-          if (relDrives[succ.Id]) {
+          if (relDrives[succ.Id] && ((visit & 1) == 1 || fromFinish(succ.RelType))) {
             visitedRels.Add(succ.Id);
-            actStack.Push(succ.RelatedActId);
+            actStack.Push(succ.RelatedActId * 2 + (toStart(succ.RelType) ? 1 : 0));
           }
         }
       }
@@ -151,10 +154,10 @@ namespace Da.Core {
         return FSharpValueOption<Tuple<int>>.ValueNone;
 
       var drivenTargetFinish = targetActivityId.IsSome ? finishOf(targetActivityId.Item) : projectFinish;
-      foreach (var actId in visitedActs) {
-        var latest = actLatestDrivenTargetFinish.rawArrayUnsafe[actId];
-        var start = isStartArrow || !sourceActs.Contains(actId) ? Math.Max(latest.start, drivenTargetFinish) : latest.start;
-        actLatestDrivenTargetFinish.rawArrayUnsafe[actId] = new ActDrivenTargetFinish(start, Math.Max(latest.finish, drivenTargetFinish));
+      foreach (var visit in visitedActs) {
+        var latest = actLatestDrivenTargetFinish.rawArrayUnsafe[visit >> 1];
+        actLatestDrivenTargetFinish.rawArrayUnsafe[visit >> 1] = new ActDrivenTargetFinish(
+          (visit & 1) == 1 ? Math.Max(latest.start, drivenTargetFinish) : latest.start, Math.Max(latest.finish, drivenTargetFinish));
       }
       foreach (var relId in visitedRels)
         relLatestDrivenTargetFinish.rawArrayUnsafe[relId] = Math.Max(relLatestDrivenTargetFinish.rawArrayUnsafe[relId], drivenTargetFinish);

@@ -331,7 +331,7 @@ namespace Da.Core {
         else
           startActFinish = startRemFinishes.rawArrayUnsafe[actId];
 
-        // An arrow is marked Dissolved only when the activity is dissolved (bit 128) in both
+        // An arrow is marked IsVirtualSynthetic only when the activity has bit 128 in both
         // snapshots.
         var virtFlags = (startBits & 128) != 0 && (halfStepBits & 128) != 0
           ? ProgressArrowFlags.IsVirtualSynthetic
@@ -519,9 +519,9 @@ namespace Da.Core {
                              ProgressArrowFlags.IsPast | virtFlags);
                   }
                   Tuple<bool, bool> overlaid;
-                  // If the activity started inside the period, the start is overlaid with Offset
-                  // flags and the remaining part is marked Mixed; otherwise only the remaining
-                  // start gets an overlay.
+                  // If the activity started inside the period, the start is overlaid with
+                  // start-mode flags and the remaining part with rem-start-mode ones; otherwise
+                  // only the remaining start gets an overlay.
                   if (startsAfterStartDataDate)
                     overlaid = makeOverlayArrowsWithOppositeGranularity(relationshipArrows, relArrowsDict, halfStepActs, virtualNetwork,
                                                                         halfStepCandidateStarts, actId, halfStepAct, halfStepCal, virtFlags,
@@ -535,7 +535,7 @@ namespace Da.Core {
                   var startOverlaid = overlaid.Item1;
                   var finishOverlaid = overlaid.Item2;
                   ProgressArrowFlags flags;
-                  // An activity that started inside the period gets Offset early arrows plus Mixed
+                  // An activity that started inside the period gets start-mode early arrows plus rem-start-mode
                   // remaining arrows, so both the start and the remainder are shown.
                   if (startsAfterStartDataDate) {
                     if (halfStepStart != shiftedLogicalStart) {
@@ -1249,7 +1249,7 @@ namespace Da.Core {
 
       var drivingRels = periodStartInputsOutputs.BackwardPass.RelIsDriving;
       var relDrivingStatusesForwardPass = scheduledForwardPass.relDrivingStatesForwardPass;
-      // Relationships that drove at period start are set to DrivingIndeterminateRem, so the
+      // Relationships that drove at period start are set to DrivingRetained, so the
       // baseline backward pass keeps them.
       for (var i = 0; i < drivingRels.rawArrayUnsafe.Length; i++) {
         if (drivingRels.rawArrayUnsafe[i]) {
