@@ -15,9 +15,10 @@ namespace Da.Core {
 
     #region Arrow impacts and driving paths
 
+    /// <summary>The flags come in the reverse order of the fields.</summary>
     internal partial class ArrowFilter {
-      internal ArrowFilter(HashSet<int> connectedActArrows, HashSet<int> connectedRelArrows, bool includeConnectedRights,
-                           bool includeParallelRights, bool includeConnectedLefts, bool includeParallelLefts) {
+      internal ArrowFilter(HashSet<int> connectedActArrows, HashSet<int> connectedRelArrows, bool includeConnectedLefts,
+                           bool includeConnectedRights, bool includeParallelLefts, bool includeParallelRights) {
         (this.connectedActArrows, this.connectedRelArrows) = (connectedActArrows, connectedRelArrows);
         (this.includeConnectedRights, this.includeParallelRights) = (includeConnectedRights, includeParallelRights);
         (this.includeConnectedLefts, this.includeParallelLefts) = (includeConnectedLefts, includeParallelLefts);

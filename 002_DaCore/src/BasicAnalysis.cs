@@ -1300,8 +1300,9 @@ namespace Da.Core {
       var connectedRelArrows = new HashSet<int>();
       ArrowFilter allConnectedFilter;
       if (forwardSweep) {
-        // Delay mode includes connected rights and all parallel arrows; recovery mode includes
-        // connected lefts only, plus parallel lefts.
+        // Delay mode schedules an arrow with its connected arrows and the parallel rights, the
+        // parallel gains left out; recovery mode leaves the arrow and its connected arrows out and
+        // keeps the parallel ones, so the arrow is placed again with the full filter.
         allConnectedFilter = new ArrowFilter(connectedActArrows, connectedRelArrows, true, true, false, true) { ExcludedArrows = excludedArrows };
       } else {
         allConnectedFilter = new ArrowFilter(connectedActArrows, connectedRelArrows, false, false, true, true) { ExcludedArrows = excludedArrows };

@@ -30,12 +30,10 @@ public class BasicAnalysisTests
 	static Simulation.SimulationParameters Parameters() =>
 		new(Engine.BackwardPassTarget.ProjectFinish, 0, ActivityProgressMode.DecreasesOnlyCappedToWorkingTime, false, false);
 
-	static readonly Lazy<Core.SimulatedDataset> Simulated = new(() =>
-	{
-		var d = Updates.Value.customized;
-		var sims = Simulation.simulateDataset(CancellationToken.None, Ignore, Parameters(), d);
-		return Core.simulatedDatasetOf(CancellationToken.None, new ScheduleCaching.ScheduleInputsOutputsCache(d.unified.schedule, 2, 2, 2), Parameters(), d, sims, TimeSpan.Zero);
-	});
+	static Core.SimulatedDataset Simulate(ScheduleCaching.CustomizedDataset d) => Core.simulatedDatasetOf(CancellationToken.None,
+		new ScheduleCaching.ScheduleInputsOutputsCache(d.unified.schedule, 2, 2, 2), Parameters(), d, Simulation.simulateDataset(CancellationToken.None, Ignore, Parameters(), d), TimeSpan.Zero);
+
+	static readonly Lazy<Core.SimulatedDataset> Simulated = new(() => Simulate(Updates.Value.customized));
 
 	static readonly Core.IBasicAnalyzer Analyzer = BA.getService();
 
@@ -181,17 +179,57 @@ public class BasicAnalysisTests
 	}
 
 	[Fact]
-	public void AGainUpstreamOfADelayIsLeftOutOfTheDelaysImpact()
+	public void ADelaysImpactKeepsTheGainsOnItsWayAndLeavesOutTheOthers()
 	{
-		// A1040 a day shorter ends Mon 15 Jan, so A1050's 56 h end Wed 24: in the schedule its
-		// arrow lies a day earlier; its impact is measured without the gain before it.
+		// A1040 a day shorter ends Mon 15 Jan; the handover comes Mon 5 Feb.
 		var analysis = Analyze(Pool(), With(("A1040", Core.ProgressArrowType.Dur, At(15, 16), At(14, 16), -480)));
 
 		Assert.Equal(At(35, 16), analysis.targetFinish);
+		// The gain lies before A1050's two days: they are weighed with it, where the schedule has them.
+		var grown = analysis.actArrowImpacts[1];
+		Assert.Equal((true, At(21, 16), At(23, 16)), (grown.impactfulness.IsImpactful, grown.interval.Start, grown.interval.Finish));
 		Assert.Equal((At(21, 16), At(23, 16)), (analysis.scheduledActualVsRem.actArrows[1].x1, analysis.scheduledActualVsRem.actArrows[1].x2));
-		Assert.Equal((true, At(22, 16), At(24, 16)), (analysis.actArrowImpacts[1].impactfulness.IsImpactful, analysis.actArrowImpacts[1].interval.Start, analysis.actArrowImpacts[1].interval.Finish));
-		// A1020's day comes before the gain, which does not reach back to it.
-		Assert.Equal((At(8, 16), At(9, 16)), (analysis.actArrowImpacts[0].interval.Start, analysis.actArrowImpacts[0].interval.Finish));
+		// It lies after A1020's day, which is weighed without it: the path's delays drive Tue 6 Feb.
+		Assert.Equal(At(36, 16), Assert.Single(analysis.pathsForBackPaths).drivenTargetFinish);
+	}
+
+	[Fact]
+	public void AStartAheadOfItsLogicGetsARelationshipArrowThatIsTheGainOfAPeriodThatGained()
+	{
+		// In update 2 A1050 started Fri 12 Jan, before A1040 finished, with its 40 h left: it ends
+		// Fri 19, and the handover comes Wed 31 Jan, a day early.
+		using var folder = new DaFolder();
+		var loaded = UnifyTests.LoadEdited(folder, ("1405	1201	1320	901	0	TT_Task	TK_NotStart	A1050	Foundations	56	56			2024-01-17 08:00	2024-01-25 16:00",
+			"1405	1201	1320	901	20	TT_Task	TK_Active	A1050	Foundations	40	40	2024-01-12 08:00		2024-01-15 08:00	2024-01-19 16:00"));
+		var diffed = DelayCalculation.diffDataset(false, DelayCalculation.unifyDataset(CancellationToken.None, loaded));
+		var d = Simulate(DelayCalculation.customizeDataset(CancellationToken.None, Ignore, DelayCalculation.analyzeStructureOfDataset(CancellationToken.None, Ignore, diffed)));
+		var (start, half) = (d.virtualInputsAndOutputs[0].periodStart, d.virtualInputsAndOutputs[0].halfStep);
+		var network = d.unified.schedule.network;
+		var arrows = Analyzer.DetermineProgressArrows(start, half);
+
+		// A1040 was to finish Tue 16 Jan 16:00: A1050 ran three working days ahead of it, on the
+		// relationship rather than on A1050's own start. A1050 took six days, a day more than 40 h.
+		var rel = Assert.Single(arrows.relationshipArrows.rawArrayUnsafe);
+		var vrel = d.unified.schedule.virtualNetwork.predRels[rel.relId];
+		Assert.Equal(("A1040", "A1050", Core.ProgressArrowType.Start, At(15, 16), At(11, 8), -1440),
+			(network.activityCodes[vrel.predActId], network.activityCodes[vrel.succActId], rel.arrowType, rel.x1, rel.x2, rel.workingTimeOffset));
+		Assert.Equal(new[] { ("A1020", Core.ProgressArrowType.RemDur), ("A1050", Core.ProgressArrowType.Dur) },
+			arrows.activityArrows.rawArrayUnsafe.Select(a => (network.activityCodes[a.actId], a.arrowType)));
+
+		var pool = Analyzer.GetDataSetPool(d.unified.schedule.virtualNetwork.numActivities, d.unified.schedule.virtualNetwork.numRelationships);
+		var analysis = Analyzer.Analyze(pool, 0, d.unified.schedule, Engine.BackwardPassTarget.ProjectFinish, start, half, arrows, new HashSet<Core.ArrowId>());
+		Assert.Equal((At(31, 16), At(30, 16), false), (analysis.originalTargetFinish, analysis.targetFinish, analysis.forwardSweep));
+		// Without the gain, and A1020's day before it, the handover would be Fri 2 Feb, after the
+		// planned Thu 1 Feb: the gain is impactful; the delays are not weighed in a period that gained.
+		Assert.True(analysis.relArrowImpacts[0].impactfulness.IsImpactful);
+		Assert.All(analysis.actArrowImpacts.rawArrayUnsafe, i => Assert.True(i.impactfulness.IsNonImpactful));
+		Assert.Equal(At(32, 16), Assert.Single(analysis.pathsForBackPaths).drivenTargetFinish);
+
+		// Left out, the relationship holds A1050 to A1040's finish: it resumes Wed 17 Jan.
+		var outputs = pool.RentOutputs(2, 1);
+		Analyzer.Schedule(Engine.BackwardPassTarget.ProjectFinish, start, half, arrows, new HashSet<Core.ArrowId> { Core.ArrowId.NewRelArrow(0) }, analysis, outputs);
+		var a1050 = network.activityCodeToId["A1050"];
+		Assert.Equal((int.MaxValue, At(16, 8), At(23, 16), At(35, 16)), (outputs.actualStarts[a1050], outputs.remEarlyStarts[a1050], outputs.remEarlyFinishes[a1050], outputs.projectFinish));
 	}
 
 	[Fact]
