@@ -318,7 +318,7 @@ namespace Da.Core {
         }
         var finish = getAfterFinish(beforeAct, cal, finishAnchor, duration, 0, ends[3]);
 
-        var dates = getActualizedDates(afterInputsOutputs, afterDataDate, actId, act, cal, new FSharpRef<int>(logicalStart),
+        var dates = getActualizedDates(afterInputsOutputs, afterDataDate, actId, act, cal, new FSharpRef<int>(logic),
                                        new FSharpRef<int>(logicalFinish), start, remStart > afterDataDate ? remStart : Int32.MaxValue,
                                        finish, beforeDataDate);
         var segments = dates.Item6;
@@ -337,7 +337,9 @@ namespace Da.Core {
         var kind = status == ActivityStatus.NotStarted ? RelDrivingStateForwardPass.DrivingDirect
           : status == ActivityStatus.Started ? RelDrivingStateForwardPass.DrivingRetained : RelDrivingStateForwardPass.NotDriving;
         var held = status == ActivityStatus.NotStarted ? start : remStart;
-        var logicHolds = kind != RelDrivingStateForwardPass.NotDriving && logic != Int32.MinValue && logic >= beforeDataDate && held >= logicAnchor;
+        // The data date holds it where its logic lies in an earlier working minute.
+        var logicHolds = kind != RelDrivingStateForwardPass.NotDriving && logic != Int32.MinValue &&
+                         cal.ToWorkingTime(logic) >= cal.ToWorkingTime(beforeDataDate) && held >= logicAnchor;
         foreach (var pred in preds) {
           var candidate = candidates[pred.Id];
           var relType = correctRelTypeForPredType(typeOf(afterActs[pred.RelatedActId]), pred.RelType, actType);
