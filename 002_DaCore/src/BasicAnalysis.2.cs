@@ -44,7 +44,8 @@ namespace Da.Core {
     /// its FS and SS (start) or FF and SF (finish) predecessors allow, a milestone taking the later
     /// of the two for both, and the start no later than its remaining duration before the logical
     /// finish for an activity unfinished; its remaining start and finish as inputsOutputs
-    /// schedules them; and
+    /// schedules them, a lag activity whose lag is nought here (no dates of its own) at its logic
+    /// as the arrows round it; and
     /// for every relationship the date its predecessor hands on (its candidate start): the
     /// predecessor's finish (FS, FF) or start (SS, SF), a lead's start either way. An actual date
     /// is clipped to the data date, and one the predecessor already had in startActs is taken
@@ -56,8 +57,8 @@ namespace Da.Core {
                                     VirtualScheduleInputsOutputs inputsOutputs) {
       var network = inputsOutputs.Network;
       var acts = inputsOutputs.Activities;
-      var remStarts = inputsOutputs.ForwardPass.ActRemEarlyStarts;
-      var remFinishes = inputsOutputs.ForwardPass.ActRemEarlyFinishes;
+      var remStarts = TIArray.copy(inputsOutputs.ForwardPass.ActRemEarlyStarts);
+      var remFinishes = TIArray.copy(inputsOutputs.ForwardPass.ActRemEarlyFinishes);
       var logicalStarts = filled(acts.Length, Int32.MinValue);
       var logicalFinishes = filled(acts.Length, Int32.MinValue);
       var candidateStarts = filled(network.network.numRelationships, Int32.MinValue);
@@ -93,6 +94,12 @@ namespace Da.Core {
         }
         logicalStarts.rawArrayUnsafe[actId] = logicalStart;
         logicalFinishes.rawArrayUnsafe[actId] = logicalFinish;
+        // A lag of nought here has no dates of its own: it lies where its logic puts it.
+        if (remStarts.rawArrayUnsafe[actId] == Int32.MinValue && acts[actId].actualStartR == Int32.MaxValue) {
+          var cal = inputsOutputs.Calendars.rawArrayUnsafe[acts[actId].calendarId];
+          remStarts.rawArrayUnsafe[actId] = remFinishes.rawArrayUnsafe[actId] =
+            getShiftedLogicalStart(null, startDataDate, acts[actId], cal, -1, Math.Max(logicalStart, logicalFinish));
+        }
       }
       return Tuple.Create(logicalStarts, logicalFinishes, remStarts, remFinishes, candidateStarts);
     }

@@ -233,6 +233,25 @@ public class BasicAnalysisTests
 	}
 
 	[Fact]
+	public void ALagOfNoughtInTheUpdateHandsOnItsPredecessorsDateAndDrawsNoArrow()
+	{
+		// Update 2 drops A1060->A1070's 16 h lag to nothing: in period 2 the lag activity has no
+		// dates of its own, and A1070 starts with A1060, Fri 26 Jan, as update 2 planned.
+		using var folder = new DaFolder();
+		var loaded = UnifyTests.LoadEdited(folder, ("1508	1407	1406	1201	1201	PR_SS	16", "1508	1407	1406	1201	1201	PR_SS	0"));
+		var diffed = DelayCalculation.diffDataset(false, DelayCalculation.unifyDataset(CancellationToken.None, loaded));
+		var d = Simulate(DelayCalculation.customizeDataset(CancellationToken.None, Ignore, DelayCalculation.analyzeStructureOfDataset(CancellationToken.None, Ignore, diffed)));
+		var (start, half) = (d.virtualInputsAndOutputs[1].periodStart, d.virtualInputsAndOutputs[1].halfStep);
+		var arrows = Analyzer.DetermineProgressArrows(start, half);
+
+		Assert.Empty(arrows.activityArrows.rawArrayUnsafe);
+		var pool = Analyzer.GetDataSetPool(d.unified.schedule.virtualNetwork.numActivities, d.unified.schedule.virtualNetwork.numRelationships);
+		var analysis = Analyzer.Analyze(pool, 1, d.unified.schedule, Engine.BackwardPassTarget.ProjectFinish, start, half, arrows, new HashSet<Core.ArrowId>());
+		Assert.Equal((At(35, 16), At(35, 16)), (analysis.originalTargetFinish, analysis.targetFinish));
+		Assert.Equal(At(25, 8), analysis.scheduledActualVsRem.remEarlyStarts[d.unified.schedule.network.activityCodeToId["A1070"]]);
+	}
+
+	[Fact]
 	public void ADelayToAFinishThatDrivesNothingHasNoImpact()
 	{
 		// A1060 half a day longer ends Mon 5 Feb 12:00; its FF lag to A1080 then ends Tue 6
