@@ -14,5 +14,9 @@ namespace Da.Shared
             new TextFragment(dt.ToString("d-MMM "), TextFragmentEmphasis.Strong),
             new TextFragment(getNiceTimeString(dt), TextFragmentEmphasis.None)
         };
+
+        /// <summary>A date as P6 shows it: "01-Feb-24", with the time where it is not midnight, "01-Feb-24 16:00".</summary>
+        public static string getP6DateOrDateTimeString(DateTime dt) =>
+            dt.TimeOfDay == TimeSpan.Zero ? dt.ToString("dd-MMM-yy") : dt.ToString("dd-MMM-yy HH:mm");
     }
 }

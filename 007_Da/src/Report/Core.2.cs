@@ -17,18 +17,18 @@ namespace Da.Report
         /// same array.
         /// </summary>
         internal static bool XerDateValidationErrorEquals( Core.XerDateValidationError @this, Core.XerDateValidationError obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
-          FSharpValueOption<global::System.DateTime> left = @this.ezp;
-          FSharpValueOption<global::System.DateTime> right = obj.ezp;
+          FSharpValueOption<global::System.DateTime> left = @this.projectFinishXerDate;
+          FSharpValueOption<global::System.DateTime> right = obj.projectFinishXerDate;
           if (left.Equals((object) right, comp)) {
-            if (@this.ezq == obj.ezq) {
-              if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<bwd<global::System.DateTime, string, string, global::System.DateTime>[]>(comp, @this.ezr, obj.ezr)) {
-                if (@this.ezs == obj.ezs) {
-                  left = @this.ezt;
-                  right = obj.ezt;
+            if (@this.projectFinishActualDate == obj.projectFinishActualDate) {
+              if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Core.MismatchingActivity[]>(comp, @this.firstMismatchingActivities, obj.firstMismatchingActivities)) {
+                if (@this.totalMismatchingActivities == obj.totalMismatchingActivities) {
+                  left = @this.targetFinishXerDate;
+                  right = obj.targetFinishXerDate;
                   if (left.Equals((object) right, comp)) {
-                    if (@this.ezu == obj.ezu) {
-                      if (@this.ezv == obj.ezv) {
-                        return @this.ezw == obj.ezw;
+                    if (@this.targetFinishActualDate == obj.targetFinishActualDate) {
+                      if (@this.wasRdaConversionPresent == obj.wasRdaConversionPresent) {
+                        return @this.wasActivityAlignmentPresent == obj.wasActivityAlignmentPresent;
                       }
                       else {
                         return false;
@@ -376,7 +376,7 @@ namespace Da.Report
         /// </summary>
         internal static int DrivingPathInfoCompare( Core.DrivingPathInfo @this, Core.DrivingPathInfo obj, global::Microsoft.FSharp.Core.Unit unitVar) { 
           global::System.Collections.IComparer comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-          int result = global::System.DateTime.Compare(@this.fbv, obj.fbv);
+          int result = global::System.DateTime.Compare(@this._finish, obj._finish);
           if (result < 0) {
             return result;
           }
@@ -386,8 +386,8 @@ namespace Da.Report
             }
             else {
               comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-              FSharpValueOption<int> left = @this.fbw;
-              FSharpValueOption<int> right = obj.fbw;
+              FSharpValueOption<int> left = @this._startIdx;
+              FSharpValueOption<int> right = obj._startIdx;
               int secondResult = left.CompareTo((object) right, comp);
               if (secondResult < 0) {
                 return secondResult;
@@ -398,8 +398,8 @@ namespace Da.Report
                 }
                 else {
                   comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-                  left = @this.fbx;
-                  right = obj.fbx;
+                  left = @this._finishIdx;
+                  right = obj._finishIdx;
                   int thirdResult = left.CompareTo((object) right, comp);
                   if (thirdResult < 0) {
                     return thirdResult;
@@ -410,8 +410,8 @@ namespace Da.Report
                     }
                     else {
                       comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-                      int leftValue = @this.fby;
-                      int rightValue = obj.fby;
+                      int leftValue = @this._startInstant;
+                      int rightValue = obj._startInstant;
                       // Same overflow-free -1/0/1 sign step as in PeriodValidationErrorsCompare.
                       int fourthResult = (
                         leftValue > rightValue ? 1 :
@@ -441,7 +441,7 @@ namespace Da.Report
         /// optional fields. Ties go to eyu instead of eys.
         /// </summary>
         internal static int DrivingPathInfoCompareWith( global::System.Collections.IComparer comp, Core.DrivingPathInfo @this, Core.DrivingPathInfo objTemp, global::Microsoft.FSharp.Core.Unit unitVar) { 
-          int result = global::System.DateTime.Compare(@this.fbv, objTemp.fbv);
+          int result = global::System.DateTime.Compare(@this._finish, objTemp._finish);
           if (result < 0) {
             return result;
           }
@@ -450,8 +450,8 @@ namespace Da.Report
               return result;
             }
             else {
-              FSharpValueOption<int> left = @this.fbw;
-              FSharpValueOption<int> right = objTemp.fbw;
+              FSharpValueOption<int> left = @this._startIdx;
+              FSharpValueOption<int> right = objTemp._startIdx;
               int secondResult = left.CompareTo((object) right, comp);
               if (secondResult < 0) {
                 return secondResult;
@@ -461,8 +461,8 @@ namespace Da.Report
                   return secondResult;
                 }
                 else {
-                  left = @this.fbx;
-                  right = objTemp.fbx;
+                  left = @this._finishIdx;
+                  right = objTemp._finishIdx;
                   int thirdResult = left.CompareTo((object) right, comp);
                   if (thirdResult < 0) {
                     return thirdResult;
@@ -472,8 +472,8 @@ namespace Da.Report
                       return thirdResult;
                     }
                     else {
-                      int leftValue = @this.fby;
-                      int rightValue = objTemp.fby;
+                      int leftValue = @this._startInstant;
+                      int rightValue = objTemp._startInstant;
                       int fourthResult = (
                         leftValue > rightValue ? 1 :
                         0) - (
@@ -504,24 +504,24 @@ namespace Da.Report
         internal static int DrivingPathInfoHash( global::System.Collections.IEqualityComparer comp, Core.DrivingPathInfo @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
           int hash = 0;
           hash = -1640531527 + ((
-            @this.fcd ? 1 :
+            @this._isPedantic ? 1 :
             0) + ((hash << 6) + (hash >> 2)));
           hash = -1640531527 + ((
-            @this.fcc ? 1 :
+            @this._orderDiffersFromPrevious ? 1 :
             0) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.DrivingPathActInfo[]>(comp, @this.fcb) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.DrivingPathActInfo[]>(comp, @this._acts) + ((hash << 6) + (hash >> 2)));
           hash = -1640531527 + ((
-            @this.fca ? 1 :
+            @this._useBeforeNames ? 1 :
             0) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (@this.fbz + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (@this.fby + ((hash << 6) + (hash >> 2)));
-          FSharpValueOption<int> optional = @this.fbx;
+          hash = -1640531527 + (@this._finishInstant + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this._startInstant + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<int> optional = @this._finishIdx;
           hash = -1640531527 + (optional.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          optional = @this.fbw;
+          optional = @this._startIdx;
           hash = -1640531527 + (optional.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, @this.fbv) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, @this.fbu) + ((hash << 6) + (hash >> 2)));
-          string text = @this.fbt;
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, @this._finish) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, @this._start) + ((hash << 6) + (hash >> 2)));
+          string text = @this._id;
           hash = -1640531527 + ((text == null ? 0 : text.GetHashCode()) + ((hash << 6) + (hash >> 2)));
           return hash;
         }
@@ -530,18 +530,18 @@ namespace Da.Report
         /// comp.
         /// </summary>
         internal static bool DrivingPathInfoEquals( Core.DrivingPathInfo @this, Core.DrivingPathInfo obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
-          global::Microsoft.FSharp.Core.FSharpValueOption<int> left = @this.fbw;
-          global::Microsoft.FSharp.Core.FSharpValueOption<int> right = obj.fbw;
+          global::Microsoft.FSharp.Core.FSharpValueOption<int> left = @this._startIdx;
+          global::Microsoft.FSharp.Core.FSharpValueOption<int> right = obj._startIdx;
           if (left.Equals((object) right, comp)) {
-            left = @this.fbx;
-            right = obj.fbx;
+            left = @this._finishIdx;
+            right = obj._finishIdx;
             if (left.Equals((object) right, comp)) {
-              if (@this.fby == obj.fby) {
-                if (@this.fbz == obj.fbz) {
-                  if (@this.fca == obj.fca) {
-                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Core.DrivingPathActInfo[]>(comp, @this.fcb, obj.fcb)) {
-                      if (@this.fcc == obj.fcc) {
-                        return @this.fcd == obj.fcd;
+              if (@this._startInstant == obj._startInstant) {
+                if (@this._finishInstant == obj._finishInstant) {
+                  if (@this._useBeforeNames == obj._useBeforeNames) {
+                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Core.DrivingPathActInfo[]>(comp, @this._acts, obj._acts)) {
+                      if (@this._orderDiffersFromPrevious == obj._orderDiffersFromPrevious) {
+                        return @this._isPedantic == obj._isPedantic;
                       }
                       else {
                         return false;
@@ -646,7 +646,7 @@ namespace Da.Report
         /// Fills the two caller-owned buffers and returns a copy. Both buffers are cleared first,
         /// so the same lists can be passed on every call.
         /// </summary>
-        internal static bus<string, string>[] PathCodesAndNames( Types.UnifiedNetwork network, Da.Shared.ScheduleCaching.CachedScheduleInputsAndOutputs inputsAndOutputs, global::System.Collections.Generic.Dictionary<int, global::System.Collections.Generic.List<int>> pathsSuccs, global::System.Collections.Generic.Dictionary<int, Core.NumPaths> numPaths, global::System.Collections.Generic.List<int> path, global::System.Collections.Generic.List<bus<string, string>> pathStrings, int actId, int pathIdx) { 
+        internal static PathFragment<string, string>[] PathCodesAndNames( Types.UnifiedNetwork network, Da.ScheduleCaching.CachedScheduleInputsAndOutputs inputsAndOutputs, global::System.Collections.Generic.Dictionary<int, global::System.Collections.Generic.List<int>> pathsSuccs, global::System.Collections.Generic.Dictionary<int, Core.NumPaths> numPaths, global::System.Collections.Generic.List<int> path, global::System.Collections.Generic.List<PathFragment<string, string>> pathStrings, int actId, int pathIdx) { 
           (path).Clear();
           FollowPath(pathsSuccs, numPaths, actId, pathIdx, path);
           (pathStrings).Clear();
@@ -658,7 +658,7 @@ namespace Da.Report
               // steps: activityNames maps the id to an index into guk.
               string code = ((network.gui).rawArrayUnsafe[(act)]);
               int nameIdx = inputsAndOutputs.inputs.activityNames.rawArrayUnsafe[act];
-              pathStrings.Add(new bus<string, string>(code, network.guk.rawArrayUnsafe[nameIdx]));
+              pathStrings.Add(new PathFragment<string, string>(code, network.guk.rawArrayUnsafe[nameIdx]));
 
             }
 
@@ -676,7 +676,7 @@ namespace Da.Report
         /// 8, the kept interval gets ValueSome 6 as its third argument, followed by intervals (7,
         /// 7) and (8, 8).
         /// </summary>
-        internal static Simulation.PostprocessedDrivingPathsInterval[] SplitLastIntervalAtRevisions( global::Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
+        internal static Simulation.PostprocessedDrivingPathsInterval[] SplitLastIntervalAtRevisions( Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
           Simulation.PostprocessedDrivingPathsInterval last = raw[raw.Length - 1];
           // Only the third argument changes, to gjn - 1, so this interval stops just before gjn.
           // Everything else is copied from last.
@@ -694,7 +694,7 @@ namespace Da.Report
         /// instead of stopping at gjn - 1, so no separate gjn interval is added. Needs a non-empty
         /// raw.
         /// </summary>
-        internal static Simulation.PostprocessedDrivingPathsInterval[] CloseLastIntervalAfterRevisions( global::Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
+        internal static Simulation.PostprocessedDrivingPathsInterval[] CloseLastIntervalAfterRevisions( Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
           Simulation.PostprocessedDrivingPathsInterval last = raw[raw.Length - 1];
           Simulation.PostprocessedDrivingPathsInterval closed = new Simulation.PostprocessedDrivingPathsInterval(last.gib, last.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn), last.gie, last.gif, last.gig, last.gih);
           Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.giy.gkv.gvh, simulation.giy.gkv.gvh, true, true);
@@ -705,7 +705,7 @@ namespace Da.Report
         /// Splits the second-to-last interval at gjn and keeps the last one as it is. Needs
         /// raw.Length &gt;= 2, or indexing throws.
         /// </summary>
-        internal static Simulation.PostprocessedDrivingPathsInterval[] SplitSecondLastInterval( global::Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, global::Microsoft.FSharp.Core.Unit unitVar) { 
+        internal static Simulation.PostprocessedDrivingPathsInterval[] SplitSecondLastInterval( Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, global::Microsoft.FSharp.Core.Unit unitVar) { 
           Simulation.PostprocessedDrivingPathsInterval secondLast = raw[raw.Length - 2];
           Simulation.PostprocessedDrivingPathsInterval beforeRevisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, secondLast.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn - 1), secondLast.gie, secondLast.gif, secondLast.gig, secondLast.gih);
           Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.giy.gkv.gvh, simulation.giy.gkv.gvh, true, true);
@@ -718,7 +718,7 @@ namespace Da.Report
         /// the target is a HashSet.
         /// </summary>
         internal static void FillUniqueToFirst<T>( T[] ids1, T[] ids2, global::System.Collections.Generic.HashSet<T> uniqueTo1) { 
-          UtilFs.Collections.__n7409ebe990114def53f57d73<T>(uniqueTo1, (System.Collections.Generic.IEnumerable<T>) ids1);
+          uniqueTo1.UnionWith(ids1);
           for (int i = 0; i < ids2.Length; i = i + 1) {
             // Removing an id that is not in the set does nothing.
             uniqueTo1.Remove(ids2[i]);
@@ -729,7 +729,7 @@ namespace Da.Report
         /// come out in any order.
         /// </summary>
         internal static int[] SortByBeforeOrdering( UtilFs.Collections.TypedIndexArray<int> beforeOrdering, int[] paths) { 
-          return Microsoft.FSharp.Collections.ArrayModule.SortBy<int, int>((Microsoft.FSharp.Core.FSharpFunc<int, int>) (new bir(beforeOrdering)), paths);
+          return Microsoft.FSharp.Collections.ArrayModule.SortBy<int, int>(FuncConvert.FromFunc<int, int>(p => beforeOrdering.rawArrayUnsafe[p]), paths);
         }
         /// <summary>
         /// Builds "d MMM 'yy to d MMM 'yy" as separate fragments so the year parts can be shown

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Microsoft.FSharp.Core;
-using Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using UtilFs.Collections;
 
 namespace Da.Report;
@@ -22,7 +22,7 @@ public static partial class Core
         if (!startMatchesPrevFinish)
         {
             // Reaching this line requires idx > 0, because it reads the previous period's summary.
-            var prev = partitioned.periods.summaries.rawArrayUnsafe[idx - 1].periodEndTargetFinish;
+            var prev = partitioned.simulated.simulations.rawArrayUnsafe[idx - 1].initialTargetFinish + ((TimelineNodeType.TimelinePeriod)partitioned.timeline.periodRoots.rawArrayUnsafe[idx - 1].NodeType).item.stats.net;
             // All cumulative values are minute offsets from baseDate.
             sb.AppendLine($"The calculated target finish date at the end of the previous period ({baseDate.AddMinutes(prev)}) does not match the calculated target finish date at the start of the current period ({baseDate.AddMinutes(cumStart)}).")
                 .AppendLine();
@@ -36,13 +36,13 @@ public static partial class Core
                 // xerCumStart must be Some whenever start dates mismatch, because Value is read
                 // without a check.
                 sb.Append($"Calculated target finish date at period start is {baseDate.AddMinutes(cumStart)}, which does not match xer date for activity '{actId}' of {baseDate.AddMinutes(xerCumStart.Value)}. ")
-                    .AppendLine($"Please verify that the .xer file ({sim.snapshots.preSnapshotWithTmpSched.sourceReport.fileName}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
+                    .AppendLine($"Please verify that the .xer file ({sim.diff.pre.xerProject.ContainingFile}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
                     .AppendLine();
             }
             else
             {
                 sb.Append($"Calculated project finish date at period start is {baseDate.AddMinutes(cumStart)}, which does not match xer date of {baseDate.AddMinutes(xerCumStart.Value)}. ")
-                    .AppendLine($"Please verify that the .xer file ({sim.snapshots.preSnapshotWithTmpSched.sourceReport.fileName}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
+                    .AppendLine($"Please verify that the .xer file ({sim.diff.pre.xerProject.ContainingFile}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
                     .AppendLine();
             }
         }
@@ -54,13 +54,13 @@ public static partial class Core
                 var actId = targetActivityIdString.Item;
                 // xerCumFinish must be Some whenever finish dates mismatch, for the same reason.
                 sb.Append($"Calculated target finish date at period finish is {baseDate.AddMinutes(cumFinish)}, which does not match xer date for activity '{actId}' of {baseDate.AddMinutes(xerCumFinish.Value)}. ")
-                    .AppendLine($"Please verify that the .xer file ({sim.snapshots.postSnapshotWithTmpSched.sourceReport.fileName}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
+                    .AppendLine($"Please verify that the .xer file ({sim.diff.post.xerProject.ContainingFile}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
                     .AppendLine();
             }
             else
             {
                 sb.Append($"Calculated project finish date at period finish is {baseDate.AddMinutes(cumFinish)}, which does not match xer date of {baseDate.AddMinutes(xerCumFinish.Value)}. ")
-                    .AppendLine($"Please verify that the .xer file ({sim.snapshots.postSnapshotWithTmpSched.sourceReport.fileName}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
+                    .AppendLine($"Please verify that the .xer file ({sim.diff.post.xerProject.ContainingFile}) has up-to-date dates (i.e. the schedule was recalculated before exporting).")
                     .AppendLine();
             }
         }
@@ -105,13 +105,13 @@ public static partial class Core
         // The walk starts only if the target is incomplete. Otherwise nothing is pushed and the
         // totals keep what the caller put in them. targetActivityId must be Some, or reading Item
         // throws.
-        if (snap.isIncomplete.rawArrayUnsafe[actId])
+        if ((snap.activityExists.rawArrayUnsafe[actId] && snap.activityActualFinish.rawArrayUnsafe[actId] == int.MaxValue))
         {
             stack.Push(actId);
         }
-        var isTraversable = snap.isTraversable;
-        var relsHandleByActId = unifiedSchedule.graphs.relsHandleByActId;
-        var unifiedSpan = unifiedSchedule.graphs.unified.rawArrayUnsafe.AsSpan();
+        var isTraversable = snap.activityExists;
+        var relsHandleByActId = unifiedSchedule.network.unifiedPredHandles;
+        var unifiedSpan = unifiedSchedule.network.unifiedPredRels.rawArrayUnsafe.AsSpan();
         while (stack.Count > 0)
         {
             var fromId = stack.Pop();
@@ -125,7 +125,7 @@ public static partial class Core
                 totalRemDur.contents = totalRemDur.contents + rem;
             }
             var handle = relsHandleByActId.rawArrayUnsafe[fromId];
-            var rels = unifiedSpan.Slice(handle.start, handle.length);
+            var rels = unifiedSpan.Slice(handle.offset, handle.count);
             for (int i = 0; i < rels.Length; i = i + 1)
             {
                 var rel = rels[i];
@@ -133,9 +133,9 @@ public static partial class Core
                 // Traversability is checked on predActId, but visited and the stack use
                 // predUnifiedActId. Each unified id is pushed at most once, even when several
                 // relationships lead to it.
-                if (isTraversable.rawArrayUnsafe[predId] && visited.Add(rel.predUnifiedActId))
+                if (isTraversable.rawArrayUnsafe[predId] && visited.Add(rel.predActId))
                 {
-                    stack.Push(rel.predUnifiedActId);
+                    stack.Push(rel.predActId);
                 }
             }
         }
@@ -147,23 +147,23 @@ public static partial class Core
         var actId = targetActivityId.Item;
         var visited = new HashSet<int>();
         var stack = new Stack<int>();
-        if (periodStartSnapshot.isIncomplete.rawArrayUnsafe[actId])
+        if ((periodStartSnapshot.activityExists.rawArrayUnsafe[actId] && periodStartSnapshot.activityActualFinish.rawArrayUnsafe[actId] == int.MaxValue))
         {
             stack.Push(actId);
         }
-        var isTraversable = periodStartSnapshot.isTraversable;
-        var relsHandleByActId = unifiedSchedule.graphs.relsHandleByActId;
-        var unifiedSpan = unifiedSchedule.graphs.unified.rawArrayUnsafe.AsSpan();
+        var isTraversable = periodStartSnapshot.activityExists;
+        var relsHandleByActId = unifiedSchedule.network.unifiedPredHandles;
+        var unifiedSpan = unifiedSchedule.network.unifiedPredRels.rawArrayUnsafe.AsSpan();
         while (stack.Count > 0)
         {
             var fromId = stack.Pop();
-            if (periodStartSnapshot.isIncomplete.rawArrayUnsafe[fromId])
+            if ((periodStartSnapshot.activityExists.rawArrayUnsafe[fromId] && periodStartSnapshot.activityActualFinish.rawArrayUnsafe[fromId] == int.MaxValue))
             {
                 // Every incomplete activity reached from period start is recorded here. Phase 2
                 // removes entries from this same set, so this phase must run first on it.
                 periodStartTraversedActivities.Add(fromId);
                 var inputs = halfStepInputsOutputs.inputs.activities.rawArrayUnsafe[fromId];
-                long rem = periodStartSnapshot.remainingDuration.rawArrayUnsafe[fromId];
+                long rem = periodStartSnapshot.activityRemainingDuration.rawArrayUnsafe[fromId];
                 long inputRem = inputs.remainingDuration;
                 // A snapshot remaining duration below the input adds the gap to progressIncreases.
                 // For example, 480 against an input of 600 adds 120. Equal values add nothing to
@@ -178,14 +178,14 @@ public static partial class Core
                 }
             }
             var handle = relsHandleByActId.rawArrayUnsafe[fromId];
-            var rels = unifiedSpan.Slice(handle.start, handle.length);
+            var rels = unifiedSpan.Slice(handle.offset, handle.count);
             for (int i = 0; i < rels.Length; i = i + 1)
             {
                 var rel = rels[i];
                 var predId = rel.predActId;
-                if (isTraversable.rawArrayUnsafe[predId] && visited.Add(rel.predUnifiedActId))
+                if (isTraversable.rawArrayUnsafe[predId] && visited.Add(rel.predActId))
                 {
-                    stack.Push(rel.predUnifiedActId);
+                    stack.Push(rel.predActId);
                 }
             }
         }
@@ -197,13 +197,13 @@ public static partial class Core
         var actId = targetActivityId.Item;
         var visited = new HashSet<int>();
         var stack = new Stack<int>();
-        if (periodFinishSnapshot.isIncomplete.rawArrayUnsafe[actId])
+        if ((periodFinishSnapshot.activityExists.rawArrayUnsafe[actId] && periodFinishSnapshot.activityActualFinish.rawArrayUnsafe[actId] == int.MaxValue))
         {
             stack.Push(actId);
         }
-        var isTraversable = periodFinishSnapshot.isTraversable;
-        var relsHandleByActId = unifiedSchedule.graphs.relsHandleByActId;
-        var unifiedSpan = unifiedSchedule.graphs.unified.rawArrayUnsafe.AsSpan();
+        var isTraversable = periodFinishSnapshot.activityExists;
+        var relsHandleByActId = unifiedSchedule.network.unifiedPredHandles;
+        var unifiedSpan = unifiedSchedule.network.unifiedPredRels.rawArrayUnsafe.AsSpan();
         while (stack.Count > 0)
         {
             var fromId = stack.Pop();
@@ -221,7 +221,7 @@ public static partial class Core
             {
                 removedFromUpstream = false;
             }
-            var isIncomplete = periodFinishSnapshot.isIncomplete.rawArrayUnsafe[fromId];
+            var isIncomplete = (periodFinishSnapshot.activityExists.rawArrayUnsafe[fromId] && periodFinishSnapshot.activityActualFinish.rawArrayUnsafe[fromId] == int.MaxValue);
             // Three cases. Reached at both start and finish: only the change in remaining duration
             // counts. Reached only at start: its whole input remaining duration is a decrease.
             // Incomplete only at finish: its whole finish remaining duration is an increase. For
@@ -229,7 +229,7 @@ public static partial class Core
             if (removedFromUpstream && isIncomplete)
             {
                 long inputRem = inputs.remainingDuration;
-                long rem = periodFinishSnapshot.remainingDuration.rawArrayUnsafe[fromId];
+                long rem = periodFinishSnapshot.activityRemainingDuration.rawArrayUnsafe[fromId];
                 if (inputRem < rem)
                 {
                     revisionIncreases.contents = revisionIncreases.contents + (rem - inputRem);
@@ -245,17 +245,17 @@ public static partial class Core
             }
             else if (isIncomplete)
             {
-                revisionIncreases.contents = revisionIncreases.contents + periodFinishSnapshot.remainingDuration.rawArrayUnsafe[fromId];
+                revisionIncreases.contents = revisionIncreases.contents + periodFinishSnapshot.activityRemainingDuration.rawArrayUnsafe[fromId];
             }
             var handle = relsHandleByActId.rawArrayUnsafe[fromId];
-            var rels = unifiedSpan.Slice(handle.start, handle.length);
+            var rels = unifiedSpan.Slice(handle.offset, handle.count);
             for (int i = 0; i < rels.Length; i = i + 1)
             {
                 var rel = rels[i];
                 var predId = rel.predActId;
-                if (isTraversable.rawArrayUnsafe[predId] && visited.Add(rel.predUnifiedActId))
+                if (isTraversable.rawArrayUnsafe[predId] && visited.Add(rel.predActId))
                 {
-                    stack.Push(rel.predUnifiedActId);
+                    stack.Push(rel.predActId);
                 }
             }
         }
@@ -266,7 +266,7 @@ public static partial class Core
     [Serializable]
     public sealed class XerDateValidationError : IEquatable<XerDateValidationError>, IStructuralEquatable, IComparable<XerDateValidationError>, IComparable, IStructuralComparable
     {
-        public XerDateValidationError(FSharpValueOption<DateTime> projectFinishXerDate, DateTime projectFinishActualDate, Tuple<DateTime, string, string, DateTime>[] firstMismatchingActivities, int totalMismatchingActivities, FSharpValueOption<DateTime> targetFinishXerDate, DateTime targetFinishActualDate, bool wasRdaConversionPresent, bool wasActivityAlignmentPresent)
+        public XerDateValidationError(FSharpValueOption<DateTime> projectFinishXerDate, DateTime projectFinishActualDate, MismatchingActivity[] firstMismatchingActivities, int totalMismatchingActivities, FSharpValueOption<DateTime> targetFinishXerDate, DateTime targetFinishActualDate, bool wasRdaConversionPresent, bool wasActivityAlignmentPresent)
         {
             this.projectFinishXerDate = projectFinishXerDate;
             this.projectFinishActualDate = projectFinishActualDate;
@@ -282,7 +282,7 @@ public static partial class Core
 
         public DateTime projectFinishActualDate { get; }
 
-        public Tuple<DateTime, string, string, DateTime>[] firstMismatchingActivities { get; }
+        public MismatchingActivity[] firstMismatchingActivities { get; }
 
         public int totalMismatchingActivities { get; }
 

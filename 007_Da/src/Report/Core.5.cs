@@ -549,7 +549,7 @@ namespace Da.Report
         return result;
       }
 
-      return CompareDrivingPathInfo(this, obj, null);
+      return DrivingPathInfoCompare(this, obj, null);
     }
 
     public int CompareTo(object obj)
@@ -582,12 +582,12 @@ namespace Da.Report
         return result;
       }
 
-      return CompareDrivingPathInfoWithComparer(comp, this, other, null);
+      return DrivingPathInfoCompareWith(comp, this, other, null);
     }
 
     public int GetHashCode(IEqualityComparer comp)
     {
-      return this == null ? 0 : HashDrivingPathInfo(comp, this, null);
+      return this == null ? 0 : DrivingPathInfoHash(comp, this, null);
     }
 
     public sealed override int GetHashCode()
@@ -603,7 +603,7 @@ namespace Da.Report
         this == null ?
           !((DrivingPathInfo)obj != null)
         :
-          (DrivingPathInfo)obj != null && string.Equals(_id, ((DrivingPathInfo)obj)._id) && DateTime.Equals(_start, ((DrivingPathInfo)obj)._start) && DateTime.Equals(_finish, ((DrivingPathInfo)obj)._finish) ? EqualsDrivingPathInfoWithComparer(this, (DrivingPathInfo)obj, comp, null) : false;
+          (DrivingPathInfo)obj != null && string.Equals(_id, ((DrivingPathInfo)obj)._id) && DateTime.Equals(_start, ((DrivingPathInfo)obj)._start) && DateTime.Equals(_finish, ((DrivingPathInfo)obj)._finish) ? DrivingPathInfoEquals(this, (DrivingPathInfo)obj, comp, null) : false;
     }
 
     public bool Equals(object obj, IEqualityComparer comp)
@@ -625,7 +625,7 @@ namespace Da.Report
         this == null ?
           !((DrivingPathInfo)obj != null)
         :
-          (DrivingPathInfo)obj != null && string.Equals(_id, ((DrivingPathInfo)obj)._id) ? EqualsDrivingPathInfo(this, (DrivingPathInfo)obj, null) : false;
+          (DrivingPathInfo)obj != null && string.Equals(_id, ((DrivingPathInfo)obj)._id) && DateTime.Equals(_start, ((DrivingPathInfo)obj)._start) && DateTime.Equals(_finish, ((DrivingPathInfo)obj)._finish) ? DrivingPathInfoEquals(this, (DrivingPathInfo)obj, LanguagePrimitives.GenericEqualityERComparer, null) : false;
     }
 
     public sealed override bool Equals(object obj)

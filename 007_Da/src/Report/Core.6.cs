@@ -5,7 +5,6 @@ using Microsoft.FSharp.Core;
 namespace Da.Report;
 
 public static partial class Core {
-    [Serializable]
     public readonly partial struct NumPaths :
         IEquatable<NumPaths>, IStructuralEquatable, IComparable<NumPaths>, IComparable, IStructuralComparable {
 

@@ -16,26 +16,26 @@ namespace Da.Report {
 			public bool Equals(PeriodData obj) {
 				if(this != null) {
 					if(obj != null) {
-						if(this.fck == obj.fck) {
-							if(this.fcl == obj.fcl) {
-								if(global::System.DateTime.Equals(this.fcm, obj.fcm)) {
-									if(global::System.DateTime.Equals(this.fcn, obj.fcn)) {
+						if(this._diffId == obj._diffId) {
+							if(this._periodNumber == obj._periodNumber) {
+								if(global::System.DateTime.Equals(this._periodStart, obj._periodStart)) {
+									if(global::System.DateTime.Equals(this._periodFinish, obj._periodFinish)) {
 										// F# structural equality compares the arrays element by
 										// element, not by reference. Two distinct arrays with
 										// equal contents match, and two null arrays match.
-										if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Shared.TextFragment[]>(this.fco, obj.fco)) {
+										if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Shared.TextFragment[]>(this._rangeFragments, obj._rangeFragments)) {
 											// ValueNone equals ValueNone, and two ValueSome values
 											// match only when their strings are equal.
-											if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Microsoft.FSharp.Core.FSharpValueOption<string>>(this.fcp, obj.fcp)) {
-												if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Microsoft.FSharp.Core.FSharpValueOption<string>>(this.fcq, obj.fcq)) {
-													global::Da.Shared.PushPullSummary summary = this.fcr;
-													if(summary.Equals(obj.fcr)) {
-														summary = this.fcs;
-														if(summary.Equals(obj.fcs)) {
-															summary = this.fct;
-															if(summary.Equals(obj.fct)) {
-																double left = this.fcu;
-																double right = obj.fcu;
+											if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Microsoft.FSharp.Core.FSharpValueOption<string>>(this._targetActivityId, obj._targetActivityId)) {
+												if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Microsoft.FSharp.Core.FSharpValueOption<string>>(this._nearCriticalThreshold, obj._nearCriticalThreshold)) {
+													global::Da.Shared.PushPullSummary summary = this._progressPushPullSummary;
+													if(summary.Equals(obj._progressPushPullSummary)) {
+														summary = this._revisionPushPullSummary;
+														if(summary.Equals(obj._revisionPushPullSummary)) {
+															summary = this._netPushPullSummary;
+															if(summary.Equals(obj._netPushPullSummary)) {
+																double left = this._pushPullSummaryScalar;
+																double right = obj._pushPullSummaryScalar;
 																bool firstEqual;
 																// Doubles are matched so that two NaN values count
 																// as equal while NaN against a number does not. A
@@ -53,8 +53,8 @@ namespace Da.Report {
 																	firstEqual = false;
 																}
 																if(firstEqual) {
-																	left = this.fcv;
-																	right = obj.fcv;
+																	left = this._progressImpactDays;
+																	right = obj._progressImpactDays;
 																	bool secondEqual;
 																	if(left == right) {
 																		secondEqual = true;
@@ -66,8 +66,8 @@ namespace Da.Report {
 																		secondEqual = false;
 																	}
 																	if(secondEqual) {
-																		left = this.fcw;
-																		right = obj.fcw;
+																		left = this._revisionImpactDays;
+																		right = obj._revisionImpactDays;
 																		bool thirdEqual;
 																		if(left == right) {
 																			thirdEqual = true;
@@ -79,8 +79,8 @@ namespace Da.Report {
 																			thirdEqual = false;
 																		}
 																		if(thirdEqual) {
-																			left = this.fcx;
-																			right = obj.fcx;
+																			left = this._netImpactDays;
+																			right = obj._netImpactDays;
 																			bool fourthEqual;
 																			if(left == right) {
 																				fourthEqual = true;
@@ -92,24 +92,24 @@ namespace Da.Report {
 																				fourthEqual = false;
 																			}
 																			if(fourthEqual) {
-																				if(global::System.DateTime.Equals(this.fcy, obj.fcy)) {
-																					if(global::System.DateTime.Equals(this.fcz, obj.fcz)) {
-																						if(global::System.DateTime.Equals(this.fda, obj.fda)) {
-																							if(this.fdb == obj.fdb) {
-																								if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.ProgressTableEntry[]>(this.fdc, obj.fdc)) {
+																				if(global::System.DateTime.Equals(this._targetFinishAtStart, obj._targetFinishAtStart)) {
+																					if(global::System.DateTime.Equals(this._targetFinishAtHalfStep, obj._targetFinishAtHalfStep)) {
+																						if(global::System.DateTime.Equals(this._targetFinishAtFinish, obj._targetFinishAtFinish)) {
+																							if(this._numScheduleRevisions == obj._numScheduleRevisions) {
+																								if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.ProgressTableEntry[]>(this._progressTableEntries, obj._progressTableEntries)) {
 																									// int arrays are also compared by length and
 																									// contents.
-																									if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int[]>(this.fdd, obj.fdd)) {
-																										if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.FullProgressTableEntry[]>(this.fde, obj.fde)) {
-																											if(this.fdf == obj.fdf) {
-																												if(this.fdg == obj.fdg) {
-																													if(this.fdh == obj.fdh) {
-																														if(this.fdi.Equals(obj.fdi)) {
-																															if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.DrivingPathInfo[]>(this.fdj, obj.fdj)) {
-																																if(this.fdk.Equals(obj.fdk)) {
+																									if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int[]>(this._progressTableActivities, obj._progressTableActivities)) {
+																										if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.FullProgressTableEntry[]>(this._fullProgressTableEntries, obj._fullProgressTableEntries)) {
+																											if(this._includesActualAdjustments == obj._includesActualAdjustments) {
+																												if(this._includesRemDurationIncreases == obj._includesRemDurationIncreases) {
+																													if(this._includesImpactsFromModeChanges == obj._includesImpactsFromModeChanges) {
+																														if(this._summaryDrivingPaths.Equals(obj._summaryDrivingPaths)) {
+																															if(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.DrivingPathInfo[]>(this._drivingPaths, obj._drivingPaths)) {
+																																if(this._impactChartData.Equals(obj._impactChartData)) {
 																																	// The last field decides the result once every
 																																	// earlier field matched.
-																																	return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.ReportDataVM>(this.fdl, obj.fdl);
+																																	return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Report.Core.ReportDataVM>(this._vm, obj._vm);
 																																}
 																																return false;
 																															}
@@ -712,7 +712,7 @@ namespace Da.Report {
 			public int GetHashCode(global::System.Collections.IEqualityComparer comp) {
 				if(this != null) {
 					// The hash is computed by eyz using the supplied comparer.
-					return global::Da.Report.Core.eyz(comp, this, null);
+					return global::Da.Report.Core.ReportDataHash(comp, this, null);
 				}
 				return 0;
 			}

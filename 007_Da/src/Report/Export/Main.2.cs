@@ -2,12 +2,13 @@ using System;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Microsoft.FSharp.Core;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
-using Drarotro.Scheduling.Engine;
+using static Drarotro.Scheduling.Engine;
+using Color = System.Drawing.Color;
 
 namespace Da.Report.Export;
 
@@ -25,7 +26,7 @@ public static partial class Main
         var r1fl3 = cell.RichText.Add(", data date = " + Helpers.getP6DateOrDateTimeString(partitioned.fqa.frd.gum.AddMinutes((double)dataDate)));
         var r1xref3 = cell.RichText.Add(PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, TXerFile>(" (from .xer file '%P()'),\n", new object[] { xerFile }, null)));
         bool targetListed = false;
-        var array = xerValidationErrors.ezr;
+        var array = xerValidationErrors.firstMismatchingActivities;
         if (array == null)
         {
             throw new ArgumentNullException("array");
@@ -36,20 +37,20 @@ public static partial class Main
         while (!targetListed && index < array.Length)
         {
             var mapping = array[index];
-            targetListed = string.Equals(mapping.id, reportData.fdm.fal.targetActivityId);
+            targetListed = string.Equals(mapping.id, reportData.overview.projectFinishChartData.targetActivityId);
             index++;
         }
         int discrepancyCount;
         if (targetListed)
         {
-            discrepancyCount = xerValidationErrors.ezr.Length;
+            discrepancyCount = xerValidationErrors.firstMismatchingActivities.Length;
         }
         else
         {
             // The target finish adds one to the count only when it is mismatched, is not the
             // project finish and is not already in ezr. This matches the condition that writes the
             // extra target row further down, so the heading count agrees with the rows below.
-            discrepancyCount = (xerValidationErrors.IsTargetFinishMismatch ? (reportData.fdm.fal.isProjectFinish ? 0 : 1) : 0) + xerValidationErrors.ezr.Length;
+            discrepancyCount = (xerValidationErrors.IsTargetFinishMismatch ? (reportData.overview.projectFinishChartData.isProjectFinish ? 0 : 1) : 0) + xerValidationErrors.firstMismatchingActivities.Length;
         }
         string tf;
         if (discrepancyCount == 1)
@@ -61,11 +62,11 @@ public static partial class Main
             // ezs is compared with the number of rows written. When it is larger, the list was cut
             // short. For example, with ezs = 10 and 4 rows the text is "10 activity finish
             // discrepancies (first 4 shown)".
-            if (discrepancyCount < xerValidationErrors.ezs)
+            if (discrepancyCount < xerValidationErrors.totalMismatchingActivities)
             {
                 string format = "%P() activity finish discrepancies (first %P() shown)";
                 object[] args = new object[2];
-                int totalCount = xerValidationErrors.ezs;
+                int totalCount = xerValidationErrors.totalMismatchingActivities;
                 string totalWord;
                 // Totals of one to three are spelled out and larger totals are written as digits,
                 // so 2 gives "two" and 12 gives "12".
@@ -97,7 +98,7 @@ public static partial class Main
             }
             else
             {
-                int totalCount = xerValidationErrors.ezs;
+                int totalCount = xerValidationErrors.totalMismatchingActivities;
                 string totalWord;
                 if (totalCount != 1)
                 {
@@ -124,7 +125,7 @@ public static partial class Main
                 string noun;
                 // The noun follows ezs rather than discrepancyCount, so it agrees with the total
                 // that is printed.
-                if (xerValidationErrors.ezs == 1)
+                if (xerValidationErrors.totalMismatchingActivities == 1)
                 {
                     noun = "discrepancy";
                 }
@@ -187,15 +188,15 @@ public static partial class Main
         if (xerValidationErrors.IsProjectFinishMismatch)
         {
             ws.SetValue(row.contents, 2, "Project Finish");
-            ws.SetValue(row.contents, 3, UtilFs.ValueOption.getOrElse<string>(string.Empty, Microsoft.FSharp.Core.ValueOption.Map<DateTime, string>(FuncConvert.FromFunc(new Func<DateTime, string>(Helpers.getP6DateOrDateTimeString)), xerValidationErrors.ezp)));
-            ws.SetValue(row.contents, 4, xerValidationErrors.ezq.ToString("dd-MMM-yy HH:mm"));
+            ws.SetValue(row.contents, 3, UtilFs.ValueOption.getOrElse<string>(string.Empty, Microsoft.FSharp.Core.ValueOption.Map<DateTime, string>(FuncConvert.FromFunc(new Func<DateTime, string>(Helpers.getP6DateOrDateTimeString)), xerValidationErrors.projectFinishXerDate)));
+            ws.SetValue(row.contents, 4, xerValidationErrors.projectFinishActualDate.ToString("dd-MMM-yy HH:mm"));
             row.contents++;
         }
         // This uses the same condition that added one to discrepancyCount, so the target row
         // appears exactly when it was counted.
-        if (!reportData.fdm.fal.isProjectFinish && xerValidationErrors.IsTargetFinishMismatch && !targetListed)
+        if (!reportData.overview.projectFinishChartData.isProjectFinish && xerValidationErrors.IsTargetFinishMismatch && !targetListed)
         {
-            string label = reportData.fdm.fal.targetActivityId + " Finish";
+            string label = reportData.overview.projectFinishChartData.targetActivityId + " Finish";
             int currentMax = maxLabelLength.contents;
             Size size = TextRenderer.MeasureText(label, textMeasurer.font);
             int labelWidth = size.Width;
@@ -203,11 +204,11 @@ public static partial class Main
             // reference. The caller can use it afterwards to size the label column.
             maxLabelLength.contents = ((currentMax >= labelWidth) ? currentMax : labelWidth);
             ws.SetValue(row.contents, 2, label);
-            ws.SetValue(row.contents, 3, UtilFs.ValueOption.getOrElse<string>(string.Empty, Microsoft.FSharp.Core.ValueOption.Map<DateTime, string>(FuncConvert.FromFunc(new Func<DateTime, string>(Helpers.getP6DateOrDateTimeString)), xerValidationErrors.ezt)));
-            ws.SetValue(row.contents, 4, xerValidationErrors.ezu.ToString("dd-MMM-yy HH:mm"));
+            ws.SetValue(row.contents, 3, UtilFs.ValueOption.getOrElse<string>(string.Empty, Microsoft.FSharp.Core.ValueOption.Map<DateTime, string>(FuncConvert.FromFunc(new Func<DateTime, string>(Helpers.getP6DateOrDateTimeString)), xerValidationErrors.targetFinishXerDate)));
+            ws.SetValue(row.contents, 4, xerValidationErrors.targetFinishActualDate.ToString("dd-MMM-yy HH:mm"));
             row.contents++;
         }
-        var array2 = xerValidationErrors.ezr;
+        var array2 = xerValidationErrors.firstMismatchingActivities;
         for (int i = 0; i < array2.Length; i++)
         {
             var mapping2 = array2[i];
@@ -249,7 +250,7 @@ public static partial class Main
         FSharpRef<int> col = new FSharpRef<int>(2);
         Color color = Color.FromArgb(224, 224, 224);
 
-        BackwardPassTarget analysisTarget = partitioned.fpw.fpq.git;
+        BackwardPassTarget analysisTarget = partitioned.simulated.simulationParameters.git;
         string targetText;
         // Any target other than an activity is reported as the project finish.
         if (analysisTarget is not BackwardPassTarget.Activity activity)
@@ -265,17 +266,17 @@ public static partial class Main
         }
         AddSettingRow(ws, color, row, col, "Analysis Target", targetText);
         // A threshold of zero or less produces no row at all.
-        if (partitioned.fpw.fpq.giu > 0)
+        if (partitioned.simulated.simulationParameters.giu > 0)
         {
             // giu is in minutes and is shown in hours with one decimal, so 90 becomes "1.5 hrs".
             AddSettingRow(ws, color, row, col, "Near-Critical Threshold", PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, double>("%0.1f%P() hrs", new object[]
             {
-                partitioned.fpw.fpq.giu / 60.0
+                partitioned.simulated.simulationParameters.giu / 60.0
             }, null)));
         }
         // Tag 0 means all changes and 1 means decreases only. Every other tag falls to the capped
         // variant.
-        int remainingDurationMode = partitioned.fpw.fpq.giv.Tag;
+        int remainingDurationMode = partitioned.simulated.simulationParameters.giv.Tag;
         string remainingDurationText;
         if (remainingDurationMode != 0)
         {
@@ -293,8 +294,8 @@ public static partial class Main
             remainingDurationText = "All RD changes";
         }
         AddSettingRow(ws, color, row, col, "Half Step: Remaining Durations", remainingDurationText);
-        AddSettingRow(ws, color, row, col, "Half Step: Actual Dates", (partitioned.fpw.fpq.giw ? "All actual date changes" : "\"Regular\" actual date changes only"));
-        AddSettingRow(ws, color, row, col, "Half Step: Deleted Activities", partitioned.fpw.fpq.gix ? "Create synthetic actuals" : "Do not create synthetic actuals");
+        AddSettingRow(ws, color, row, col, "Half Step: Actual Dates", (partitioned.simulated.simulationParameters.giw ? "All actual date changes" : "\"Regular\" actual date changes only"));
+        AddSettingRow(ws, color, row, col, "Half Step: Deleted Activities", partitioned.simulated.simulationParameters.gix ? "Create synthetic actuals" : "Do not create synthetic actuals");
         ExcelColumn excelColumn = ws.Column(col.contents++);
         excelColumn.Style.Indent = 1;
         // AutoFit runs before the header is written, so the header text does not affect the fitted

@@ -5,26 +5,23 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Da.Arrows;
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Framework.Core;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
 using OfficeOpenXml.Drawing.Vml;
 using OfficeOpenXml.Style;
-using ScheduleCaching;
-using Types;
+using static Da.ScheduleCaching;
+using static Da.Types;
 using UtilFs;
 using UtilFs.Collections;
-using static Da.Report.Core.Main;
+using static Da.Report.Core;
 using static Da.Report.Export.ReportUtils;
 using Microsoft.FSharp.Core;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 using static Microsoft.FSharp.Core.Operators;
 using System.Runtime.InteropServices;
-using Da.Report.Core;
-using Da.Shared.Import;
-using Da.Views;
 using Microsoft.FSharp.Collections;
 
 using w = System.Windows;
@@ -33,10 +30,7 @@ using sd = System.Drawing.Color;
 using sc = System.Collections;
 using conc = System.Collections.Concurrent;
 using System.Windows.Threading;
-using System.Windows.Media.TextFormatting;
-using DocumentFormat.OpenXml.Vml;
 using OfficeOpenXml.Utils;
-using ClosedXML;
 #nullable enable
 
 namespace Da.Report.Export;
@@ -98,10 +92,10 @@ public static partial class Main
             if (!(temp != null && temp.Length == 0)) {
                 var prefix_ = prefix.Value;
                 var str = $"{prefix_}"; 
-                var period_ = period.number;
+                var period_ = period.periodNumber;
                 // The start date uses the current culture's month abbreviation, so the same period
                 // can get different file names on machines with different cultures.
-                var startDate = period.startDate.ToString("dd-MMM-yy");
+                var startDate = period.periodStart.ToString("dd-MMM-yy");
                 switch (enableMacros){
                         case true:
                             tupledArg = [str, period_, startDate, ".xlsm"];
@@ -115,8 +109,8 @@ public static partial class Main
                 return $"{tupledArg[0]} - Period {tupledArg[1]} (Start DD = {tupledArg[2]}){tupledArg[3]}";
             }
         }
-         var period_1 = period.number;
-                var startDate_1 = period.startDate.ToString("dd-MMM-yy");
+         var period_1 = period.periodNumber;
+                var startDate_1 = period.periodStart.ToString("dd-MMM-yy");
                 switch (enableMacros){
                         case true:
                             tupledArg = [period_1, startDate_1, ".xlsm"];
@@ -142,11 +136,10 @@ public static partial class Main
            , FSharpValueOption<string> exportPrefix, ExportMode mode) {
         // EPPlus refuses to open or save packages until a license context is set, so this must run
         // before any workbook is built.
-        ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
 
         // The seed of 1 is a floor: with no intervals at all the scale stays 1.0.
         var maxNumScale =
-            reportData.projectFinish.finishData.intervalValues.Aggregate( 1, ( acc, i ) => General.max5( acc
+            reportData.overview.projectFinishChartData.finishData.intervalValues.Aggregate( 1, ( acc, i ) => General.max5( acc
              , i.curPositiveDelta.primary, i.curNegativeDelta.primary
              , i.curPositiveDelta.secondary, i.curNegativeDelta.secondary ) );
         
@@ -206,12 +199,12 @@ public static partial class Main
                 ,s.ElapsedMilliseconds
                 ,reason.Tag switch 
                 { 
-                    ExportError.Tags.CouldNotAcquireOutputDir              => "couldn't create output dir"
-                    ,ExportError.Tags.DirScanFailed           => "dir scan failed"
-                    ,ExportError.Tags.ProcessLock             => "process lock"
-                    ,ExportError.Tags.UnknownSaveAs           => "unknown save as"
-                    ,ExportError.Tags.SaveAsFailedNotAcceptM => "save as failed due to file extension not xlsm"
-                    ,ExportError.Tags.SaveAsFailedNotAcceptX => "save as failed due to file extension not xlsx"
+                    ExportError.Tags.CouldNotCreateDirectory              => "couldn't create output dir"
+                    ,ExportError.Tags.DirectoryOverwriteScanFailed           => "dir scan failed"
+                    ,ExportError.Tags.SaveAsFailedLockedByOtherProcess             => "process lock"
+                    ,ExportError.Tags.SaveAsFailedUnknown           => "unknown save as"
+                    ,ExportError.Tags.SaveAsFailedDueToExtensionNotXLSM => "save as failed due to file extension not xlsm"
+                    ,ExportError.Tags.SaveAsFailedDueToExtensionNotXLSX => "save as failed due to file extension not xlsx"
                     ,_ => "unkown"
                 });
         }
@@ -219,7 +212,7 @@ public static partial class Main
             Framework.Log.Information(
                 "report exported with {numDatasetPeriods} periods with {numDatasetActivities} in {reportExportTimeMs} ms"
                 ,partitioned.timeline.periodRoots.rawArrayUnsafe.Length
-                ,partitioned.dataset.schedule.activities.count, s.ElapsedMilliseconds);
+                ,partitioned.unified.schedule.network.numActivities, s.ElapsedMilliseconds);
         }
 
         // Cancellation is checked only after the export has run, so a cancelled token discards
@@ -252,7 +245,7 @@ public static partial class Main
 
         var shapeName          = name + "-link";
 
-        var shape = ws.Drawings.AddShape(shapeName,OfficeOpenXml.Drawing.eShapeStyle.Rect);
+        var shape = ws.Drawings.AddShape(shapeName,eShapeStyle.Rect);
         shape.EditAs = eEditAs.Absolute;
         shape.Border.Fill.Style = eFillStyle.NoFill;
         shape.Fill.Style = eFillStyle.SolidFill;
@@ -260,15 +253,15 @@ public static partial class Main
         // A fill with 100 transparency keeps the shape clickable across its whole area while
         // showing nothing behind the text.
         shape.Fill.Transparancy = 100;
-        shape.Font.Fill.Color =  d.FromArgb(0,0,0);
+        shape.Font.Color =  d.FromArgb(0,0,0);
         shape.Text = name;
         // The hyperlink target follows the sheet naming "P<number> - <label>", for example 'P3 -
         // Progress Impacts'!A1; it only resolves if a sheet with exactly that name exists.
         if( label.IsSome ) {
             var l = label.Value;
             shape.Font.UnderLine = eUnderLineType.Single;
-            shape.Hyperlink =
-                new ExcelHyperLink( $"'P{period.number} - {l}'!A1","");
+            setShapeHyperlink(ws, shape,
+                $"'P{period.periodNumber} - {l}'!A1");
         }
         shape.SetPosition(currentTop.contents + 4, 16);
         shape.SetSize(width-16-20,18);
@@ -302,7 +295,7 @@ public static partial class Main
             currentTop.contents += 6;
 
             var background = ws.Drawings.AddShape(name+"-border"
-                ,OfficeOpenXml.Drawing.eShapeStyle.Rect);
+                ,eShapeStyle.Rect);
             background.EditAs = eEditAs.Absolute;
 
             background.Border.Fill.Style = eFillStyle.NoFill;
@@ -314,7 +307,7 @@ public static partial class Main
             tableOfContentsGroupingBuf.Add( background );
 
             var background2 = ws.Drawings.AddShape(name+"-border-tri"
-            ,OfficeOpenXml.Drawing.eShapeStyle.RtTriangle);
+            ,eShapeStyle.RtTriangle);
 
             background2.EditAs  = eEditAs.Absolute;
             
@@ -334,7 +327,7 @@ public static partial class Main
             // The border's size is unknown until all links are placed, so only its position is set
             // here and its size is set at the end.
             var border = ws.Drawings.AddShape("currentSection-border"
-            ,OfficeOpenXml.Drawing.eShapeStyle.Rect);
+            ,eShapeStyle.Rect);
 
             border.EditAs  = eEditAs.Absolute;
            
@@ -350,13 +343,13 @@ public static partial class Main
             tableOfContentsGroupingBuf.Add( border );
 
             var header = ws.Drawings.AddShape(name + "-link"
-            ,OfficeOpenXml.Drawing.eShapeStyle.Rect);
+            ,eShapeStyle.Rect);
 
             header.EditAs  = eEditAs.Absolute;
 
             header.Border.Fill.Style = eFillStyle.NoFill;
             header.Fill.Style        = eFillStyle.NoFill;
-            header.Font.Fill.Color         =  d.FromArgb(68,68,68);
+            header.Font.Color         =  d.FromArgb(68,68,68);
             header.Text = name;
 
             
@@ -372,11 +365,11 @@ public static partial class Main
             // The link shapes already exist and are only moved and brought to the front; each is
             // added to the grouping buffer so it moves with the rest of the panel.
             foreach( var (hasCurrentChevron, link) in worksheetLinks ) {
-                link.BringToFront();
+                bringToFront(ws, link);
                 link.SetPosition(currentTop.contents + top, 32 );
                 tableOfContentsGroupingBuf.Add( link );
                 if( hasCurrentChevron ) {
-                    var square = ws.Drawings.AddShape("currentSheet-square" ,OfficeOpenXml.Drawing.eShapeStyle.Rect);
+                    var square = ws.Drawings.AddShape("currentSheet-square" ,eShapeStyle.Rect);
                     square.EditAs  = eEditAs.Absolute;
                     square.Border.Fill.Style = eFillStyle.NoFill;
                     square.Fill.Style        = eFillStyle.SolidFill;
@@ -477,7 +470,7 @@ public static partial class Main
                                 , label
                                 , list.Count
                                 , row.contents
-                                , col, periodData.number);
+                                , col, periodData.periodNumber);
                 return;
 
             default:

@@ -13,10 +13,11 @@ using OfficeOpenXml.Style;
 using UtilFs.Collections;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using Da.Shared;
 using Da.Cs;
-using static Core;
+using static Da.Report.Core;
+using Color = System.Drawing.Color;
 
 namespace Da.Report.Export
 {
@@ -644,7 +645,7 @@ namespace Da.Report.Export
             int nextAct = int.MaxValue;
 
             // per period, the index of the next event still to be consumed
-            var rowOffsets = new TypedIndexArray<int>(Array.ConvertAll(activityEventsByPeriod.rawArrayUnsafe, events => findFirstEventAtOrAfterAct(firstAct, events)));
+            var rowOffsets = new TypedIndexArray<int>(System.Array.ConvertAll(activityEventsByPeriod.rawArrayUnsafe, events => findFirstEventAtOrAfterAct(firstAct, events)));
 
             // initial pass - determine first act
             for (int period = 0; period <= lastPeriod; ++period)
@@ -725,21 +726,21 @@ namespace Da.Report.Export
         /// </summary>
         public static PrecomputedMetadata precomputeTableMetadata(Da.Arrows.Core.PartitionedDataset dataset, ReportData report, ScheduleCaching.ScheduleInputsOutputsCache inputsOutputsCache)
         {
-            var diffs = dataset.customization.diffs;
+            var diffs = dataset.customized.diffs;
             // The last diff's periodIndex is taken as the final period, so diffs must be ordered
             // by period.
-            var lastPeriod = diffs.rawArrayUnsafe[diffs.rawArrayUnsafe.Length - 1].periodIndex;
+            var lastPeriod = diffs.rawArrayUnsafe[diffs.rawArrayUnsafe.Length - 1].periodId;
 
             var eventsByPeriod = computeActivityAtCompleteDurationEventsForPeriodRange(dataset, report, inputsOutputsCache, 0, lastPeriod);
 
             var activityEventsByPeriod =
-                new TypedIndexArray<List<ActivityAtCompleteDurationEvents>>(new List<ActivityAtCompleteDurationEvents>[dataset.customization.diffs.rawArrayUnsafe.Length]);
+                new TypedIndexArray<List<ActivityAtCompleteDurationEvents>>(new List<ActivityAtCompleteDurationEvents>[dataset.customized.diffs.rawArrayUnsafe.Length]);
             foreach (var kvp in eventsByPeriod)
             {
                 activityEventsByPeriod.rawArrayUnsafe[kvp.Key] = kvp.Value;
             }
 
-            var activityCount = dataset.unified.schedule.activities.count;
+            var activityCount = dataset.unified.schedule.network.numActivities;
             var activityAtCompleteDurationEvents =
                 new TypedIndexArray<PeriodAtCompleteDurationEvents[]>(new PeriodAtCompleteDurationEvents[activityCount][]);
 
@@ -878,9 +879,7 @@ namespace Da.Report.Export
             tableDescription.Border.Fill.Style = eFillStyle.NoFill; // no border
             tableDescription.Fill.Style = eFillStyle.SolidFill;
             tableDescription.Fill.Color = Color.FromArgb(241, 241, 231); // pale yellow
-            tableDescription.TextBody.WrapText = eTextWrappingType.Square;
-            tableDescription.TextBody.LeftInsert = 15;
-            tableDescription.TextBody.RightInsert = 20;
+            ReportUtils.setBodyPr(ws, tableDescription, "square", 15, 20);
 
             var tbh = tableDescription.RichText.Add("Table Description\n\n");
             var members = new List<ExcelParagraph>();
@@ -903,10 +902,10 @@ namespace Da.Report.Export
 
             // Styling is applied after all runs are added, through the lists kept per kind of run.
             tbh.Bold = true;
-            tbh.Fill.Color = Color.FromArgb(84, 130, 53);
-            foreach (var prop in members) { prop.Fill.Color = Color.FromArgb(84, 130, 53); }
-            foreach (var prop in names) { prop.Bold = true; prop.Fill.Color = Color.FromArgb(84, 130, 53); }
-            foreach (var prop in descriptions) { prop.Fill.Color = Color.FromArgb(0, 0, 0); }
+            tbh.Color = Color.FromArgb(84, 130, 53);
+            foreach (var prop in members) { prop.Color = Color.FromArgb(84, 130, 53); }
+            foreach (var prop in names) { prop.Bold = true; prop.Color = Color.FromArgb(84, 130, 53); }
+            foreach (var prop in descriptions) { prop.Color = Color.FromArgb(0, 0, 0); }
             tableDescription.SetSize(width, height);
             // EPPlus positions are zero-based, so this places the box at row rowAfterTable + 3 and
             // at column firstCol.
@@ -930,7 +929,7 @@ namespace Da.Report.Export
         /// </summary>
         internal static void addTableTitle(PeriodData period, ExcelWorksheet ws, string title, int numRevs, int firstCol, int lastCol, int rowAfterTable, int legendHeight)
         {
-            var sectionTitle = $"Period {period.number} | {title}";
+            var sectionTitle = $"Period {period.periodNumber} | {title}";
             var sec =
                         ws.Cells[2, firstCol, 2, lastCol];
 
@@ -962,7 +961,7 @@ namespace Da.Report.Export
             // sheet), last (value, sheet). Absent parts are skipped, so the columns stay aligned.
             var ctr = col;
 
-            var adj = ActivityAtCompleteDurationEventSequence.getAdjacentEvents(period.index, eventType, actId, inputsOutputsPeriodStart, metadata);
+            var adj = ActivityAtCompleteDurationEventSequence.getAdjacentEvents(period.diffId, eventType, actId, inputsOutputsPeriodStart, metadata);
             if (adj.IsSome)
             {
                 var aj = adj.Item;
@@ -1034,7 +1033,7 @@ namespace Da.Report.Export
                 else { ctr += 2; }
 
                 // end
-                var lastEvent = ActivityAtCompleteDurationEventSequence.getLastEventAfter(period.index, eventType, actId, metadata);
+                var lastEvent = ActivityAtCompleteDurationEventSequence.getLastEventAfter(period.diffId, eventType, actId, metadata);
                 if (lastEvent.eventType != AtCompleteDurationEventType.None)
                 {
                     var cell = ws.Cells[row, ctr++];
@@ -1667,12 +1666,12 @@ namespace Da.Report.Export
             if (calId.IsSome)
             {
                 var calendar = partitioned.unified.schedule.calendars.items.rawArrayUnsafe[calId.Item];
-                if (calendar.showType)
+                if (calendar.sharesNameWithOtherCalType)
                 {
                     // Tag 0 gives empty brackets, and any tag other than 0, 2 and 3 is shown as
                     // global.
                     var typeLabel =
-                        calendar.calendarType.Tag switch
+                        calendar.calType.Tag switch
                         {
                             0 => "",
                             2 => "project",
@@ -1695,24 +1694,24 @@ namespace Da.Report.Export
             // With zero impact, the period dates are not mentioned.
             if (revisionImpact == 0)
             {
-                return $"In period {period.number}, there {(numRevisions == 1 ? "was" : "were")} {numRevisions.ToString("#,###")} schedule {(numRevisions == 1 ? "revision" : "revisions")}{disclaimer}, but {(numRevisions == 1 ? "it" : "they")} had no net impact on the {targetString}.";
+                return $"In period {period.periodNumber}, there {(numRevisions == 1 ? "was" : "were")} {numRevisions.ToString("#,###")} schedule {(numRevisions == 1 ? "revision" : "revisions")}{disclaimer}, but {(numRevisions == 1 ? "it" : "they")} had no net impact on the {targetString}.";
             }
 
             // The wording depends only on how period.start and period.finish compare, not on the
             // sign of revisionImpact.
             var asAResult =
-                $"As a result, the {targetString} {(DateTime.Compare(period.start, period.finish) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.start)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.finish)} at the end of the period.";
+                $"As a result, the {targetString} {(DateTime.Compare(period.targetFinishAtHalfStep, period.targetFinishAtFinish) < 0 ? "advanced" : "retreated")} from {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtHalfStep)} at the period half-step to {Da.Shared.Helpers.getP6DateOrDateTimeString(period.targetFinishAtFinish)} at the end of the period.";
 
             if (numRevisions == 1)
             {
                 return string.Concat(
-                    $"In period {period.number}, there was one schedule revision, which caused {impactString} days of net revision impact to the {targetString}.",
+                    $"In period {period.periodNumber}, there was one schedule revision, which caused {impactString} days of net revision impact to the {targetString}.",
                     "\n\n",
                     asAResult);
             }
 
             return string.Concat(
-                $"In period {period.number}, there were {numRevisions.ToString("#,###")} schedule revisions{disclaimer}, some or all of which contributed to {impactString} days of net revision impact to the {targetString}.",
+                $"In period {period.periodNumber}, there were {numRevisions.ToString("#,###")} schedule revisions{disclaimer}, some or all of which contributed to {impactString} days of net revision impact to the {targetString}.",
                 "\n\n",
                 asAResult);
         }
@@ -1739,7 +1738,7 @@ namespace Da.Report.Export
 
                 // The link is highlighted when the entry is for the table being hosted on this
                 // sheet.
-                ReportUtils.addSidebarLink(ws, label, firstColumnIndex - 5, rowAfterTable, lastColumnIndex - 1, hostTable.Equals(table, LanguagePrimitives.GenericEqualityComparer), sidebarTextBoxes, period.number);
+                ReportUtils.addSidebarLink(ws, label, firstColumnIndex - 5, rowAfterTable, lastColumnIndex - 1, hostTable.Equals(table, LanguagePrimitives.GenericEqualityComparer), sidebarTextBoxes, period.periodNumber);
                 return;
             }
 
