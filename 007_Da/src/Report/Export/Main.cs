@@ -422,7 +422,7 @@ public static partial class Main
           , List<ExcelRichText> fragmentStringPathNumRichTexts
           , List<ExcelRichText> fragmentStringActIdRichTexts
           , NumPaths totalNumFragments
-          , bus<string, string>[][] fragments) =>
+          , PathFragment<string, string>[][] fragments) =>
         
             writeAllRevisionsTableBuilderRow_(medGrayColor,medDarkGrayColor
                                             ,fragmentStringPathNumRichTexts
