@@ -126,6 +126,26 @@ public static partial class Database
         conn.Execute("UPDATE scenarios SET name = @name, description = @description WHERE id = @id;", new { id, name, description });
     }
 
+    public static void updateScenarioArrows(Types.DatabaseMetadata metadata, long id, byte[] encodedArrowIds)
+    {
+        using var conn = new SqliteConnection(metadata.connStrings.main);
+        conn.Execute("UPDATE scenarios SET encoded_arrow_ids = @encodedArrowIds WHERE id = @id;", new { id, encodedArrowIds });
+    }
+
+    public static void deleteScenario(Types.DatabaseMetadata metadata, long id)
+    {
+        using var conn = new SqliteConnection(metadata.connStrings.main);
+        conn.Execute("DELETE FROM scenarios WHERE id = @id;", new { id });
+    }
+
+    /// <summary>The id of the stored arrowset of this dataset period with the same encoding, if there is one.</summary>
+    public static FSharpValueOption<long> tryGetArrowset(Types.DatabaseMetadata metadata, Guid datasetId, DateTime periodStart,
+        DateTime periodFinish, int encodingVersion, byte[] encodedArrows)
+    {
+        using var conn = new SqliteConnection(metadata.connStrings.main);
+        return getArrowsetImpl(conn, metadata, datasetId, periodStart, periodFinish, encodingVersion, encodedArrows);
+    }
+
     /// <summary>
     /// The parse of this project from the file whose content gives cacheId, if one was stored.
     /// A stored parse that can't be read back counts as none.

@@ -9,7 +9,7 @@ using Microsoft.FSharp.Core;
 using Controls;
 using Da.Shared;
 using Da.Views;
-using Drarotro.Scheduling.Engine;
+using static Drarotro.Scheduling.Engine;
 using UtilFs.Collections;
 
 public static partial class View
@@ -54,11 +54,11 @@ public static partial class View
         /// </summary>
         internal void persistMetadata()
         {
-            (LazyIdAction action, long id) = dbId.Get(fke, fkf, excludedArrowData.excludedArrows);
+            (LazyIdAction action, long id) = dbId.Get(name, description, excludedArrowData.excludedArrows);
 
-            if (!action.IsCreate)
+            if (!action.IsCreated)
             {
-                Database.updateScenarioMetadata(dbId.database, id, fke, fkf);
+                Database.updateScenarioMetadata(dbId.database, id, name, description);
             }
         }
     }
@@ -216,19 +216,15 @@ public static partial class View
         /// start date, before any event has been applied.
         /// </summary>
         public Simulation.SimulationPtr BeforeSimPtr =>
-            new Simulation.SimulationPtr(simulation, FSharpValueOption<int>.ValueNone, simulation.Dates.Start.SimDate);
+            new Simulation.SimulationPtr(simulation, FSharpValueOption<int>.ValueNone, simulation.diff.pre.dataDate);
 
         public Simulation.SimulationPtr AfterSimPtr
         {
             get
             {
-                // The "after" pointer is the state at the last event, found at eventDatesEnd.
-                // rawArrayUnsafe is indexed directly, so eventDatesEnd must be a valid index into
-                // the events array. With no events this would read out of range.
-                TypedIndexArray<Simulation.SimulationEvent> events = simulation.events;
-                Simulation.SimulationEvent lastEvent = events.rawArrayUnsafe[simulation.eventDatesEnd];
-
-                return new Simulation.SimulationPtr(simulation, FSharpValueOption<int>.NewValueSome(lastEvent.DataIndex), lastEvent.SimDate);
+                // The "after" pointer is the half step: the next data date with the progress and
+                // the duration adjustments played, before the revision.
+                return new Simulation.SimulationPtr(simulation, FSharpValueOption<int>.NewValueSome(simulation.durations_adjustments_index), simulation.diff.post.dataDate);
             }
         }
 
@@ -265,12 +261,9 @@ public static partial class View
     [Serializable]
     public partial class ArrowsAnalysisPeriodVM : INotifyPropertyChanged
     {
-        internal UnsupportedArrowsAnalysisFeatures unsupportedFeatures;
         internal Core.IBasicAnalysisPool pool;
         internal int periodId;
-        internal LaneShadingProfile[] laneShadingProfiles;
         internal ScheduleCaching.ScheduleInputsOutputsCache inputsOutputsCache;
-        internal GanttController2 ganttController;
         internal SuperGridBoxController detailRowsController;
         internal Tuple<Core.ArrowDetailColumns, SuperGridBoxColumn>[] detailColumns;
         internal Core.IBasicAnalyzer basicAnalyzer;
@@ -284,12 +277,6 @@ public static partial class View
         internal HashSet<Core.ArrowId> currentReportForPathsExcludedArrows;
         internal Core.Lookahead currentLookahead;
         internal bool isSubdirectoryStale;
-        internal List<GanttControl2RowParams> currentSubdirectory;
-        /// <summary>
-        /// A second list swapped with currentSubdirectory when rebuilding rows, so the rebuild can
-        /// reuse storage instead of allocating a new list each time.
-        /// </summary>
-        internal List<GanttControl2RowParams> currentSubdirectorySwapBuffer;
         internal HashSet<int> subdirectoryLookup;
         internal HashSet<int> currentCollapsedPathNumbers;
         internal HashSet<int> tempPathRowIds;
@@ -365,14 +352,6 @@ public static partial class View
             }
         }
 
-        public UnsupportedArrowsAnalysisFeatures UnsupportedFeatures
-        {
-            get
-            {
-                return unsupportedFeatures;
-            }
-        }
-
         public int PeriodId
         {
             get
@@ -387,7 +366,7 @@ public static partial class View
             {
                 // This property and PeriodHalfStepDate read through simulationInfo with no null
                 // check, so they require a simulation to have been assigned first.
-                return simulationInfo.simulation.Dates.Start.SimDate;
+                return simulationInfo.simulation.diff.pre.dataDate;
             }
         }
 
@@ -395,7 +374,7 @@ public static partial class View
         {
             get
             {
-                return simulationInfo.simulation.Dates.StartHalfStep.SimDate;
+                return simulationInfo.simulation.diff.post.dataDate;
             }
         }
 
@@ -413,16 +392,6 @@ public static partial class View
             {
                 return isCurrentScenarioActive;
             }
-        }
-
-        public bool IsRowVisibleInGantt(int rowId)
-        {
-            return ganttController.IsRowVisible(rowId);
-        }
-
-        public bool IsRowInGantt(int rowId)
-        {
-            return ganttController.HasRow(rowId);
         }
 
         public bool IsViewportLocked

@@ -2,8 +2,8 @@ using Controls;
 using Da;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Drarotro.Scheduling.Calendars;
-using Drarotro.Scheduling.Engine;
+using static Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Engine;
 using UtilFs;
 using System;
 using System.Collections;
@@ -288,7 +288,7 @@ public static partial class View
                     {
                         throw new Exception("impossible");
                     }
-                    int listBoxId = action.item;
+                    int listBoxId = action.Item;
 
                     list.Add(new SuperListBoxItem(listBoxId, "", null, 0, false, false, false, false, false));
                 }
@@ -298,7 +298,7 @@ public static partial class View
                     ToggleArrowAction action = self.toggleArrow(Core.ArrowId.NewRelArrow(index * 1));
                     if (action.Tag == 1)
                         throw new Exception("impossible");
-                    int listBoxId = action.item;
+                    int listBoxId = action.Item;
 
                     list.Add(new SuperListBoxItem(listBoxId, "", (int?)null, 0, false, false, false, false, false));
                 }
@@ -333,7 +333,7 @@ public static partial class View
             // differs from lastAnalysisExcludedArrows. For example, excluded {a,b} against last
             // {b,c} gives {a,c}.
             this.excludedArrowData.arrowsToggledSinceLastAnalysis.Clear();
-            UtilFs.Collections.union<Core.ArrowId>(this.excludedArrowData.arrowsToggledSinceLastAnalysis, (IEnumerable<Core.ArrowId>)this.excludedArrowData.excludedArrows);
+            this.excludedArrowData.arrowsToggledSinceLastAnalysis.UnionWith(this.excludedArrowData.excludedArrows);
             this.excludedArrowData.arrowsToggledSinceLastAnalysis.SymmetricExceptWith((IEnumerable<Core.ArrowId>)lastAnalysisExcludedArrows);
             // Scheduling deferred by Reset while this scenario was inactive is caught up here.
             if (this.isSchedulingOutputsStale)
@@ -363,7 +363,7 @@ public static partial class View
             this.analysisReport.Release();
             this.analysisReport = unmodifiedAnalysisReport.AddRef();
             this.excludedArrowData.arrowsToggledSinceLastAnalysis.Clear();
-            UtilFs.Collections.union<Core.ArrowId>(this.excludedArrowData.arrowsToggledSinceLastAnalysis, (IEnumerable<Core.ArrowId>)this.excludedArrowData.excludedArrows);
+            this.excludedArrowData.arrowsToggledSinceLastAnalysis.UnionWith(this.excludedArrowData.excludedArrows);
             if (isActive)
             {
                 // With no exclusions, the unmodified outputs are already correct, and copying them
@@ -387,7 +387,7 @@ public static partial class View
             }
         }
 
-        public void UpdateAnalysis(
+        internal void analyze(
           int periodId,
           Core.VirtualScheduleInputsOutputs periodStart,
           Core.VirtualScheduleInputsOutputs halfStep,
@@ -417,6 +417,22 @@ public static partial class View
                 this.basicAnalyzer.Schedule(analysisTarget, periodStart, halfStep, this.arrows, excludedArrowData.excludedArrows, this.analysisReport.analysis, this.outputs);
                 this.isSchedulingOutputsStale = false;
             }
+        }
+
+        /// <summary>The scenario's analysis with its excluded arrows, and its schedule; the notification goes through the UI dispatcher.</summary>
+        public void UpdateAnalysis(
+          int periodId,
+          Core.VirtualScheduleInputsOutputs periodStart,
+          Core.VirtualScheduleInputsOutputs halfStep,
+          Core.BasicAnalysisPeriodReport unmodifiedReport,
+          BackwardPassTarget analysisTarget)
+        {
+            analyze(periodId, periodStart, halfStep, unmodifiedReport, analysisTarget);
+            postAnalysisRequiresUpdate();
+        }
+
+        void postAnalysisRequiresUpdate()
+        {
             // The notification is posted to the UI dispatcher. This lets the analysis itself run
             // on another thread while bindings still update on the UI thread.
             DispatcherOperation p = Application.Current.Dispatcher.InvokeAsync(() =>
@@ -572,15 +588,15 @@ public static partial class View
     {
         public FoundXBounds(IntCoordinateInterval xBounds, IntCoordinateInterval xBoundsCompact)
         {
-            this.fkb = xBounds;
-            this.fkc = xBoundsCompact;
+            this._firstBounds = xBounds;
+            this._secondBounds = xBoundsCompact;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public IntCoordinateInterval xBounds { [DebuggerNonUserCode] get => this.fkb; }
+        public IntCoordinateInterval xBounds { [DebuggerNonUserCode] get => this._firstBounds; }
 
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public IntCoordinateInterval xBoundsCompact { [DebuggerNonUserCode] get => this.fkc; }
+        public IntCoordinateInterval xBoundsCompact { [DebuggerNonUserCode] get => this._secondBounds; }
 
         public override string ToString()
         {
@@ -593,8 +609,8 @@ public static partial class View
             // Each field is folded into the running hash with the golden-ratio constant and shift
             // mixing. The field order here must stay fixed, or equal values could hash differently
             // across builds.
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IntCoordinateInterval>(comp, this.fkc) + ((hash << 6) + (hash >> 2)));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IntCoordinateInterval>(comp, this.fkb) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IntCoordinateInterval>(comp, this._secondBounds) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IntCoordinateInterval>(comp, this._firstBounds) + ((hash << 6) + (hash >> 2)));
             return hash;
         }
 
@@ -606,7 +622,7 @@ public static partial class View
         public bool Equals(View.FoundXBounds obj, IEqualityComparer comp)
         {
             // The compact bounds are compared only when the plain bounds are equal.
-            return !LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IntCoordinateInterval>(comp, this.fkb, obj.fkb) ? false : LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IntCoordinateInterval>(comp, this.fkc, obj.fkc);
+            return !LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IntCoordinateInterval>(comp, this._firstBounds, obj._firstBounds) ? false : LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IntCoordinateInterval>(comp, this._secondBounds, obj._secondBounds);
         }
 
         public bool Equals(object obj, IEqualityComparer comp)
@@ -624,7 +640,7 @@ public static partial class View
 
         public bool Equals(View.FoundXBounds obj)
         {
-            return !LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<IntCoordinateInterval>(this.fkb, obj.fkb) ? false : LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<IntCoordinateInterval>(this.fkc, obj.fkc);
+            return !LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<IntCoordinateInterval>(this._firstBounds, obj._firstBounds) ? false : LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<IntCoordinateInterval>(this._secondBounds, obj._secondBounds);
         }
 
         public override bool Equals(object obj)
@@ -640,7 +656,7 @@ public static partial class View
     /// This holds everything needed to create an arrowset row. The row id is fetched or created on
     /// first use only.
     /// </summary>
-    public class LazyArrowsetId
+    public partial class LazyArrowsetId
     {
         internal DateTime periodStart;
         internal DateTime periodFinish;

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Core;
-using Core;
+using static Da.Arrows.Core;
 using Controls;
 using UtilFs.Collections;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
@@ -490,7 +490,7 @@ namespace Da.Arrows
             }
         }
 
-        public sealed partial class ArrowsAnalysisResults : IEquatable<ArrowsAnalysisResults>, IStructuralEquatable
+        public sealed partial class ArrowsAnalysisResults : IEquatable<ArrowsAnalysisResults>
         {
             /// <summary>
             /// Two results are equal only when all three fields match, checked in order and
@@ -503,11 +503,11 @@ namespace Da.Arrows
                 {
                     if (obj != null)
                     {
-                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(fla, obj.fla))
+                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(analyzer, obj.analyzer))
                         {
-                            if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(flb, obj.flb))
+                            if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(pool, obj.pool))
                             {
-                                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(flc, obj.flc);
+                                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(periodResults, obj.periodResults);
                             }
                             return false;
                         }
@@ -544,36 +544,37 @@ namespace Da.Arrows
             SuperGridBoxColumn column;
             switch (col.Tag)
             {
-                case ArrowDetailColumns.Tags.Description:
+                case 1:
                     // Description gets the widest column at 200; the integer before each width
                     // differs per column and is passed straight to SuperGridBoxColumn, so keep
                     // each pair together when reordering cases.
                     column = new SuperGridBoxColumn(idx, "Description", null, null, 2, 200d);
                     break;
-                case ArrowDetailColumns.Tags.Arrow:
+                case 2:
                     column = new SuperGridBoxColumn(idx, "Arrow", null, null, 5, 120d);
                     break;
-                case ArrowDetailColumns.Tags.ArrowStart:
+                case 3:
                     column = new SuperGridBoxColumn(idx, "Arrow Start", null, null, 1, 118d);
                     break;
-                case ArrowDetailColumns.Tags.ArrowEnd:
+                case 4:
                     column = new SuperGridBoxColumn(idx, "Arrow End", null, null, 1, 118d);
                     break;
-                case ArrowDetailColumns.Tags.ArrowSize:
+                case 5:
                     column = new SuperGridBoxColumn(idx, "Arrow Size", null, null, 1, 90d);
                     break;
-                case ArrowDetailColumns.Tags.ImpactType:
+                case 6:
                     column = new SuperGridBoxColumn(idx, "Impact Type", null, null, 4, 150d);
                     break;
-                case ArrowDetailColumns.Tags.ImpactfulSize:
+                case 7:
                     column = new SuperGridBoxColumn(idx, "Impactful Size", null, null, 6, 90d);
                     break;
-                case ArrowDetailColumns.Tags.On:
+                case 0:
                 // Any tag not listed above falls through to the "On" column, so a new
                 // ArrowDetailColumns case added without its own branch silently renders as a
                 // narrow "On" column instead of failing.
                 default:
-                    column = new SuperGridBoxColumn(idx, "On", null, null, 3, 35d);
+                    // The On column's check boxes show the arrow's inclusion, white.
+                    column = new CheckBoxSuperGridBoxColumn(idx, "On", null, null, 3, 35d) { valueId = new Guid("bf0ca4da-b410-4a19-9f5c-0f4530e25abd"), color = (255, 255, 255) };
                     break;
             }
             return new Tuple<ArrowDetailColumns, SuperGridBoxColumn>(col, column);

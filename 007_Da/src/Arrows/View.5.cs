@@ -1,4 +1,4 @@
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.UtilFsCandidates;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
@@ -147,7 +147,7 @@ namespace Da.Arrows
             }
         }
 
-        public class DelegateCommand : System.Windows.Input.ICommand
+        public partial class DelegateCommand : System.Windows.Input.ICommand
         {
             internal FSharpFunc<object, bool> canExecute;
 
@@ -159,7 +159,7 @@ namespace Da.Arrows
             internal FSharpDelegateEvent<System.EventHandler> @event;
         }
 
-        public class LazyScenarioId
+        public partial class LazyScenarioId
         {
             internal bool isReadOnly;
 
@@ -175,7 +175,7 @@ namespace Da.Arrows
             internal FSharpValueOption<long> id;
         }
 
-        public class ScenarioExcludedArrowsData
+        public partial class ScenarioExcludedArrowsData
         {
             /// <summary>
             /// Only arrows toggled after the latest analysis are kept here, apart from the full

@@ -39,8 +39,8 @@ namespace Da.Arrows
             {
                 // The activity's outgoing arrows occupy a contiguous block of activityArrowOut,
                 // starting at firstActivityArrowOutIdx and holding activityArrowOutCount entries.
-                int i = actArrowsOpt.Value.firstActivityArrowOutIdx;
-                int upper = actArrowsOpt.Value.firstActivityArrowOutIdx + actArrowsOpt.Value.activityArrowOutCount - 1;
+                int i = actArrowsOpt.Value.startIdx;
+                int upper = actArrowsOpt.Value.startIdx + actArrowsOpt.Value.count - 1;
                 // With a count of zero, upper is one below i and the loop body never runs. The
                 // do/while needs this guard because it would otherwise run once.
                 if (upper >= i)
@@ -50,7 +50,7 @@ namespace Da.Arrows
                         // Only arrows with bit 24 set are classified. The top four bits (flags >>
                         // 28) then select case 1 (end) or case 2 (start), and any other value is
                         // ignored.
-                        uint flags = progressArrows.activityArrowOut.rawArrayUnsafe[i].flags;
+                        uint flags = (uint)progressArrows.activityArrows.rawArrayUnsafe[i]._word;
                         if ((flags & 16777216) != 0)
                         {
                             switch (flags >> 28)
@@ -88,16 +88,16 @@ namespace Da.Arrows
         public static bool doesActArrowMatchContingencyState(Core.ActivityProgressArrow arrow, ActivityContingencyState state)
         {
             // An arrow with bit 25 matches only while the activity has no start arrow.
-            if ((arrow.flags & 33554432) != 0)
-                return !state.containsActStart;
+            if ((arrow._word & 33554432) != 0)
+                return !state.hasIrregularStartArrow;
             // An arrow with bit 26 matches whenever a start arrow exists. Otherwise it matches
             // only if it also has bit 24 and containsActEndInactive is false.
-            if ((arrow.flags & 67108864) != 0)
+            if ((arrow._word & 67108864) != 0)
             {
-                if (state.containsActStart)
+                if (state.hasIrregularStartArrow)
                     return true;
-                if ((arrow.flags & 16777216) != 0)
-                    return !state.containsActEndInactive;
+                if ((arrow._word & 16777216) != 0)
+                    return !state.hasActiveIrregularRemStartArrow;
                 return false;
             }
             return true;
@@ -109,14 +109,14 @@ namespace Da.Arrows
         /// </summary>
         public static bool doesRelArrowMatchContingencyState(Core.RelationshipProgressArrow arrow, ActivityContingencyState state)
         {
-            if ((arrow.flags & 33554432) != 0)
-                return !state.containsActStart;
-            if ((arrow.flags & 67108864) != 0)
+            if ((arrow._word & 33554432) != 0)
+                return !state.hasIrregularStartArrow;
+            if ((arrow._word & 67108864) != 0)
             {
-                if (state.containsActStart)
+                if (state.hasIrregularStartArrow)
                     return true;
-                if ((arrow.flags & 16777216) != 0)
-                    return !state.containsActEndInactive;
+                if ((arrow._word & 16777216) != 0)
+                    return !state.hasActiveIrregularRemStartArrow;
                 return false;
             }
             return true;
@@ -135,13 +135,13 @@ namespace Da.Arrows
                 case 0:
                     return true;
                 case 2:
-                    if (state.containsActStart)
+                    if (state.hasIrregularStartArrow)
                         return true;
                     if (arrow.isIrregularActual)
-                        return !state.containsActEndInactive;
+                        return !state.hasActiveIrregularRemStartArrow;
                     return false;
                 default:
-                    return !state.containsActStart;
+                    return !state.hasIrregularStartArrow;
             }
         }
 
@@ -151,12 +151,12 @@ namespace Da.Arrows
           Types.ScheduleSnapshot snapshot)
         {
             Types.UnifiedNetwork network = unifiedSchedule.network;
-            string relTypeAbbrev = Helpers.printRelTypeAbbrev(network.allRelationships.rawArrayUnsafe[relId].relType);
-            int relLag = snapshot.relLags.rawArrayUnsafe[network.allRelationships.rawArrayUnsafe[relId].relId];
+            string relTypeAbbrev = Helpers.printRelTypeAbbrev(network.unifiedRels.rawArrayUnsafe[relId].relType);
+            int relLag = snapshot.relationshipLag.rawArrayUnsafe[network.unifiedRels.rawArrayUnsafe[relId].id];
             // The lag is converted to days with the calendar of the relationship's start activity,
             // not the end activity. A different calendar would change the printed number for the
             // same lag.
-            Drarotro.TimeConversionFactors timeConversionFactors = snapshot.calendarVersions.rawArrayUnsafe[snapshot.calendars.rawArrayUnsafe[network.allRelationships.rawArrayUnsafe[relId].startActId]].timeConversionFactors;
+            Drarotro.TimeConversionFactors timeConversionFactors = snapshot.calendarVersion.rawArrayUnsafe[snapshot.activityCalendarId.rawArrayUnsafe[network.unifiedRels.rawArrayUnsafe[relId].predActId]].conversionFactors;
             // The lag is divided by HoursPerDay * 60, so it is taken to be in minutes. For
             // example, 960 with an 8-hour day prints "+2d", and -480 prints "-1d". A negative lag
             // is negated before formatting so the explicit "-" prefix is not doubled.
@@ -171,14 +171,14 @@ namespace Da.Arrows
             // separately, so they must stay consistent with this format.
             string whole = PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, string, string, string>>("%P() ⮞ %P()%P() ⮞ %P()", new object[4]
             {
-                 network.activityIdLookups.rawArrayUnsafe[network.allRelationships.rawArrayUnsafe[relId].startActId],
+                 network.activityCodes.rawArrayUnsafe[network.unifiedRels.rawArrayUnsafe[relId].predActId],
                  relTypeAbbrev,
                  str,
-                 network.activityIdLookups.rawArrayUnsafe[network.allRelationships.rawArrayUnsafe[relId].endActId]
+                 network.activityCodes.rawArrayUnsafe[network.unifiedRels.rawArrayUnsafe[relId].succActId]
             }, null!));
-            string rawArrayUnsafe1 = network.activityIdLookups.rawArrayUnsafe[network.allRelationships.rawArrayUnsafe[relId].startActId];
+            string rawArrayUnsafe1 = network.activityCodes.rawArrayUnsafe[network.unifiedRels.rawArrayUnsafe[relId].predActId];
             string str1 = relTypeAbbrev + str;
-            string rawArrayUnsafe2 = network.activityIdLookups.rawArrayUnsafe[network.allRelationships.rawArrayUnsafe[relId].endActId];
+            string rawArrayUnsafe2 = network.activityCodes.rawArrayUnsafe[network.unifiedRels.rawArrayUnsafe[relId].succActId];
             return new LagDescription<string, string, string, string>(rawArrayUnsafe1, str1, rawArrayUnsafe2, whole);
         }
 
@@ -191,16 +191,12 @@ namespace Da.Arrows
             // actAndType packs two fields: the bits above 24 select the kind of virtual activity,
             // and the low 24 bits (mask 16777215) hold the index that each case looks up. For
             // example, (1 << 24) | 7 means a lag description for relationship 7.
-            switch (actDesc.actAndType >> 24)
+            switch (actDesc._word >> 24)
             {
                 case 0:
-                    TypedIndexArray<string> taskActivityIdLookups = network.taskActivityIdLookups;
-                    TypedIndexArray<int> fromActIdToTaskActId = snapshot.fromActIdToTaskActId;
-                    int num1 = actDesc.actAndType & 16777215;
-                    int taskActId = fromActIdToTaskActId.rawArrayUnsafe[num1];
-                    return taskActivityIdLookups.rawArrayUnsafe[taskActId];
+                    return network.activityCodes.rawArrayUnsafe[actDesc._word & 16777215];
                 case 1:
-                    return View.getVirtualActivityLagDescriptionAtSnapshot<a>(actDesc.actAndType & 16777215, unifiedSchedule, snapshot).Whole;
+                    return View.getVirtualActivityLagDescriptionAtSnapshot<a>(actDesc._word & 16777215, unifiedSchedule, snapshot).Whole;
                 case 2:
                     // The constraint text comes from the activity's constraint in this snapshot.
                     // An unknown kind above 4 throws.
@@ -208,7 +204,7 @@ namespace Da.Arrows
                 case 3:
                     {
                         string str1 = "ext. early start of ";
-                        FSharpValueOption<Drarotro.Scheduling.ExternalEarlyStartDate> earlyStartOpt = snapshot.externalEarlyStartDates.TryGet(actDesc.actAndType & 16777215);
+                        FSharpValueOption<Drarotro.Scheduling.ExternalEarlyStartDate> earlyStartOpt = snapshot.activityExternalEarlyStarts.TryGet(actDesc._word & 16777215);
                         string str2;
                         // When the activity has no external early start date, the text still reads
                         // "ext. early start of  for <id>", with no date.
@@ -219,7 +215,7 @@ namespace Da.Arrows
                             int date = externalEarlyStartDate.Date;
                             // Snapshot dates are minute offsets from unifiedTimelineStart. They
                             // are printed as day, month and two-digit year without a time.
-                            DateTime dateTime = unifiedSchedule.unifiedTimelineStart.AddMinutes(date);
+                            DateTime dateTime = unifiedSchedule.baseDate.AddMinutes(date);
                             string dateStr = dateTime.ToString("d-MMM-yy");
                             str2 = prefix + dateStr;
                         }
@@ -229,12 +225,12 @@ namespace Da.Arrows
                             str2 = prefix1 + "";
                         }
                         string str3 = " for ";
-                        return str2 + str3 + network.activityIdLookups.rawArrayUnsafe[actDesc.actAndType & 16777215];
+                        return str2 + str3 + network.activityCodes.rawArrayUnsafe[actDesc._word & 16777215];
                     }
                 case 4:
                     {
                         string str4 = "resume date of ";
-                        FSharpValueOption<ValueTuple<int, int>> resumeDateOpt = snapshot.resumeDates.TryGet(actDesc.actAndType & 16777215);
+                        FSharpValueOption<ValueTuple<int, int>> resumeDateOpt = snapshot.activitySuspendResume.TryGet(actDesc._word & 16777215);
                         string str5;
                         // Item2 equal to int.MinValue counts as no resume date. It prints the same
                         // text as a missing entry, with no date.
@@ -242,7 +238,7 @@ namespace Da.Arrows
                         {
                             string prefix = str4;
                             int valueAtStatus = resumeDateOpt.Item.Item2;
-                            DateTime dateTime = unifiedSchedule.unifiedTimelineStart.AddMinutes(valueAtStatus);
+                            DateTime dateTime = unifiedSchedule.baseDate.AddMinutes(valueAtStatus);
                             string dateStr = dateTime.ToString("d-MMM-yy");
                             str5 = prefix + dateStr;
                         }
@@ -252,7 +248,7 @@ namespace Da.Arrows
                             str5 = prefix2 + "";
                         }
                         string str6 = " for ";
-                        return str5 + str6 + network.activityIdLookups.rawArrayUnsafe[actDesc.actAndType & 16777215];
+                        return str5 + str6 + network.activityCodes.rawArrayUnsafe[actDesc._word & 16777215];
                     }
                 default:
                     throw new Exception("impossible");
@@ -262,9 +258,7 @@ namespace Da.Arrows
         public static ArrowsAnalysisViewState initReportForNewDataset(
           Types.DatabaseMetadata database,
           ScheduleCaching.ScheduleInputsOutputsCache inputsOutputsCache,
-          GanttController2 controller,
           global::Controls.SuperGridBoxController detailsController,
-          LaneShadingProfile[] laneShadingProfiles,
           Core.SimulatedDataset dataset,
           Guid datasetId,
           TypedIndexArray<LazyArrowsetId> arrowsetIds,
@@ -282,37 +276,8 @@ namespace Da.Arrows
                  Core.ArrowDetailColumns.ArrowSize,
                  Core.ArrowDetailColumns.ImpactType,
                  Core.ArrowDetailColumns.ImpactfulSize
-            }.Select<Core.ArrowDetailColumns, Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>>((x, i) =>
-            {
-                switch (x)
-                {
-                    case Core.ArrowDetailColumns.On:
-                        CheckBoxSuperGridBoxColumn analysisArrowsSelectedOn = ViewDescriptions.analysisArrowsSelectedOn;
-                        // The On column uses a fixed valueId and a white colour. Both are written
-                        // into the shared ViewDescriptions instance, so every call sets the same
-                        // values on that one object.
-                        analysisArrowsSelectedOn.valueId = new Guid("bf0ca4da-b410-4a19-9f5c-0f4530e25abd");
-                        analysisArrowsSelectedOn.color = new ValueTuple<int, int, int>(255, 255, 255);
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.On, analysisArrowsSelectedOn);
-                    case Core.ArrowDetailColumns.Description:
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.Description, ViewDescriptions.analRelArrowDescriptionCol);
-                    case Core.ArrowDetailColumns.Arrow:
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.Arrow, ViewDescriptions.analRelArrowArrowCol);
-                    case Core.ArrowDetailColumns.ArrowStart:
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.ArrowStart, ViewDescriptions.analRelArrowBoundEarlyCol);
-                    case Core.ArrowDetailColumns.ArrowEnd:
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.ArrowEnd, ViewDescriptions.analRelArrowBoundLateCol);
-                    case Core.ArrowDetailColumns.ArrowSize:
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.ArrowSize, ViewDescriptions.analRelArrowSizeCol);
-                    case Core.ArrowDetailColumns.ImpactType:
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.ImpactType, ViewDescriptions.analRelArrowImpactTypeCol);
-                    case Core.ArrowDetailColumns.ImpactfulSize:
-                        return new Tuple<Core.ArrowDetailColumns, global::Controls.SuperGridBoxColumn>(Core.ArrowDetailColumns.ImpactfulSize, ViewDescriptions.analRelArrowImpactfulSizeCol);
-                    default:
-                        throw new Exception("Unreachable");
-                }
-            }).ToArray();
-            TypedIndexArray<ArrowsAnalysisPeriodResults> periodAnalyses = analysisResults.periodAnalyses;
+            }.Select((x, i) => CreateDetailColumn(i, x)).ToArray();
+            TypedIndexArray<ArrowsAnalysisPeriodResults> periodAnalyses = analysisResults.periodResults;
             ArrowsAnalysisPeriodVM[] anonymousObjectArray;
             // This builds one view model per entry of periodAnalyses, in order. The position i is
             // also used to index dataset.periodInputsOutputs, dataset.simulations and arrowsetIds,
@@ -321,9 +286,7 @@ namespace Da.Arrows
                 .rawArrayUnsafe
                 .Select((result, i) => View.initPeriodForNewDataset(
                     inputsOutputsCache,
-                    controller,
                     detailsController,
-                    laneShadingProfiles,
                     dataset,
                     arrowsetIds,
                     analysisResults,
@@ -335,7 +298,7 @@ namespace Da.Arrows
 
             TypedIndexArray<ArrowsAnalysisPeriodVM> period = new TypedIndexArray<ArrowsAnalysisPeriodVM>(anonymousObjectArray);
 
-            return new View.ArrowsAnalysisViewState(new ArrowsAnalysisVM(analysisResults.methodSett, controller, detailsController, laneShadingProfiles, columns, period));
+            return new View.ArrowsAnalysisViewState(new ArrowsAnalysisVM(analysisResults.analyzer, detailsController, columns, period));
         }
 
         internal static FSharpValueOption<int> translateSelectedRow(View.ArrowsAnalysisPeriodVM @this, Core.BasicAnalysisPeriodReport newReport)
@@ -351,9 +314,7 @@ namespace Da.Arrows
 
         internal static View.ArrowsAnalysisPeriodVM initPeriodForNewDataset(
             ScheduleCaching.ScheduleInputsOutputsCache inputsOutputsCache,
-            GanttController2 controller,
             global::Controls.SuperGridBoxController detailsController,
-            LaneShadingProfile[] laneShadingProfiles,
             Core.SimulatedDataset dataset,
             TypedIndexArray<LazyArrowsetId> arrowsetIds,
             ArrowsAnalysisResults analysisResults,
@@ -362,20 +323,18 @@ namespace Da.Arrows
             ArrowsAnalysisPeriodResults results)
         {
             // idx must be valid for periodInputsOutputs, simulations and arrowsetIds alike.
-            Core.PeriodVirtualScheduleInputsOutputs periodInputsOutputs = dataset.periodInputsOutputs.rawArrayUnsafe[idx];
-            View.SimulationArrowsAnalysisInfo analysisInfo = new View.SimulationArrowsAnalysisInfo(dataset, dataset.simulations.rawArrayUnsafe[idx], periodInputsOutputs.fromVsHowVSimp, periodInputsOutputs.toVsHowVSimp, results.reportWithEqualDecompositionWeights, results.reportWithDistributedDecompositionWeights);
+            Core.PeriodVirtualScheduleInputsOutputs periodInputsOutputs = dataset.virtualInputsAndOutputs.rawArrayUnsafe[idx];
+            View.SimulationArrowsAnalysisInfo analysisInfo = new View.SimulationArrowsAnalysisInfo(dataset, dataset.simulations.rawArrayUnsafe[idx], periodInputsOutputs.periodStart, periodInputsOutputs.halfStep, results.report, results.report.analysis.scheduledActualVsRem);
             View.ArrowsAnalysisPeriodVM period;
             period = new View.ArrowsAnalysisPeriodVM(
                 idx,
-                analysisResults.dataset,
-                analysisResults.methodSett,
+                analysisResults.pool,
+                analysisResults.analyzer,
                 inputsOutputsCache,
-                controller,
                 detailsController,
-                laneShadingProfiles,
                 columns,
-                results.ourReport,
-                results.sureFireReport,
+                results.arrows,
+                results.scenarios,
                 arrowsetIds.rawArrayUnsafe[idx],
                 idx == 0,
                 analysisInfo
@@ -456,7 +415,7 @@ namespace Da.Arrows
         /// </summary>
         internal static string ActCalcDescriptionAtSnapshot(Types.VirtualActivityDesc actDesc, Types.ScheduleSnapshot snapshot, Unit unitVar)
         {
-            Drarotro.ActivityConstraint constraint = snapshot.activityConstraints.rawArrayUnsafe[actDesc.actAndType & 16777215];
+            Drarotro.ActivityConstraint constraint = snapshot.activityConstraint.rawArrayUnsafe[actDesc._word & 16777215];
             switch (constraint.Tag)
             {
                 case 1:
