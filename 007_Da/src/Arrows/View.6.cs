@@ -166,7 +166,6 @@ public static partial class View
             // Outputs are those of the unmodified analysis until the exclusions are scheduled.
             (isSchedulingOutputsStale, this.outputs) = (excludedArrowData.excludedArrows.Count > 0, outputs);
             persistMetadataCommand = new DelegateCommand(FuncConvert.FromFunc<object, bool>(_ => !isReadOnly), FuncConvert.FromAction<object>(_ => persistMetadata()));
-            defaultLabelManager.MarkLabelInUse(name);
         }
 
         /// <summary>The stored scenario keeps the arrows now excluded (it is stored now if it was not yet).</summary>
@@ -268,6 +267,7 @@ public static partial class View
             {
                 // Id 0 is a scenario kept from the analysis before that was not stored yet.
                 var id = s.id > 0 ? FSharpValueOption<long>.NewValueSome(s.id) : FSharpValueOption<long>.ValueNone;
+                scenarioDefaultLabelManager.MarkLabelInUse(s.name);
                 scenarios.Add(createScenario(id, s.name, s.description, s.isDefaultCreated, s.isReadOnly, decodeArrowIds(s.encodedArrowIds)));
             }
             if (scenarios.Count == 0)
