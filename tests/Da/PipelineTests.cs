@@ -181,4 +181,18 @@ public class PipelineTests
 		period.DeleteScenario();
 		Assert.Equal(new[] { ("Scenario 1", true) }, period.Scenarios.Select(s => (s.Name, s.IsDefaultCreated)));
 	}
+
+	[Fact]
+	public void AnUpdateThatTurnsALinkAroundIsAnalysedOnEachUpdatesOwnStructure()
+	{
+		// loop1 runs A2000 then A2010 (StructureTests), loop2 from 15 Jan the other way round:
+		// the period starts on loop1's order, finishing Thu 11 Jan, and ends on loop2's, Thu 18 Jan.
+		using var folder = new DaFolder();
+		var r = Run(folder, folder.Load("loop1.xer", "loop2.xer"));
+		var simulated = r.Item1.simulated;
+
+		Assert.Equal((At(10, 16), At(17, 16)), (simulated.virtualInputsAndOutputs[0].periodStart.ForwardPass.ProjectFinish, simulated.finalSnapshotVirtualInputsAndOutputs.ForwardPass.ProjectFinish));
+		Assert.Equal(new[] { 0, 1 }, r.Item1.analyzed.structures.rawArrayUnsafe.Select(s => s.iSnapFrom));
+		Assert.Equal(At(10, 16), r.Item3.periodResults[0].report.analysis.originalTargetFinish);
+	}
 }
