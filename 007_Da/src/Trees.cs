@@ -79,18 +79,21 @@ public static partial class Trees
 
     /// <summary>
     /// A relationship between two nodes: from the last activity of child, the predecessor, to the
-    /// first activity of parent, the successor. The root's edges have no relationship (-1).
+    /// first activity of parent, the successor. The root's edges have no relationship (-1). The
+    /// edges are numbered from 0 in the order they are made (the network draws edge id).
     /// </summary>
     [Serializable]
     public sealed class TreeEdge
     {
-        public TreeEdge(int relationship, TreeNode parent, TreeNode child)
+        public TreeEdge(int id, int relationship, TreeNode parent, TreeNode child)
         {
+            this.id = id;
             this.relationship = relationship;
             this.parent = parent;
             this.child = child;
         }
 
+        public int id { get; }
         public int relationship { get; }
         public TreeNode parent { get; }
         public TreeNode child { get; }
@@ -208,6 +211,7 @@ public static partial class Trees
             }
         }
 
+        var edges = 0;
         for (var key = 1; key < nodes.Count; key++)
         {
             var node = nodes[key];
@@ -216,14 +220,14 @@ public static partial class Trees
                 .OrderBy(rel => nodeByActivity[rel.succActId].key).ToArray();
             if (rels.Length == 0)
             {
-                var edge = new TreeEdge(-1, nodes[0], node);
+                var edge = new TreeEdge(edges++, -1, nodes[0], node);
                 nodes[0].children.Add(edge);
                 node.successors.Add(edge);
             }
             for (var i = 0; i < rels.Length; i++)
             {
                 var successor = nodeByActivity[rels[i].succActId];
-                var edge = new TreeEdge(rels[i].id, successor, node);
+                var edge = new TreeEdge(edges++, rels[i].id, successor, node);
                 (i == 0 ? successor.children : successor.crossPredecessors).Add(edge);
                 node.successors.Add(edge);
             }

@@ -290,6 +290,17 @@ namespace Da
 
         public partial class GlobalActivityView
         {
+            public GlobalActivityView(FSharpValueOption<int> id, string code, bool exists, string name, bool isMilestone, Da.Shared.Color color)
+            {
+                this.id = id;
+                this.code = code;
+                ev = new Microsoft.FSharp.Control.FSharpEvent<PropertyChangedEventHandler, PropertyChangedEventArgs>();
+                this.exists = exists;
+                this.name = name;
+                this.isMilestone = isMilestone;
+                this.color = color;
+            }
+
             public event PropertyChangedEventHandler PropertyChanged
             {
                 add => ev.Publish.AddHandler(value);

@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using UtilFs.Collections;
+
 namespace Da;
 
 /// <summary>The unified WBS as a tree.</summary>
@@ -23,5 +27,111 @@ public static partial class WbsTrees
             b = b.parent.Value;
         }
         return a;
+    }
+}
+
+public static partial class WbsTrees
+{
+    /// <summary>
+    /// What the network legend shows of a WBS node: its colour, name and expansion, and gpr, the
+    /// node whose colour its activities take in the WBS colour mode (the highest collapsed node
+    /// on its path from the root, else itself).
+    /// </summary>
+    [Serializable]
+    public sealed class WbsNodeVM
+    {
+        internal int gpr;
+        internal bool isExpanded;
+
+        public WbsNodeVM(int colorNodeId, bool isExpanded, Da.Shared.Color color, string name)
+        {
+            gpr = colorNodeId;
+            this.isExpanded = isExpanded;
+            this.color = color;
+            this.name = name;
+        }
+
+        public int colorNodeId => gpr;
+        public bool IsExpanded => isExpanded;
+        public Da.Shared.Color color { get; }
+        public string name { get; }
+    }
+
+    /// <summary>A node of the WBS tree in the network legend.</summary>
+    [Serializable]
+    public sealed class WbsNodeView
+    {
+        internal readonly string gpt;
+        internal readonly Types.UnifiedWbsNode gpu;
+        internal WbsNodeView[] gpv;
+        internal readonly WbsNodeVM gpw;
+
+        public WbsNodeView(string code, Types.UnifiedWbsNode node, WbsNodeView[] children, WbsNodeVM vm)
+        {
+            gpt = code;
+            gpu = node;
+            gpv = children;
+            gpw = vm;
+        }
+
+        public string code => gpt;
+        public Types.UnifiedWbsNode node => gpu;
+        public WbsNodeView[] children => gpv;
+        public WbsNodeVM vm => gpw;
+    }
+
+    /// <summary>
+    /// A view of each node of the unified WBS, by id: colours from the palette in tree order, the
+    /// roots expanded and every other node collapsed, so activities take the colour of their
+    /// node under the root.
+    /// </summary>
+    public static TypedIndexArray<WbsNodeView> createWbsNodeViews(Types.UnifiedWbs wbs)
+    {
+        var nodes = wbs.nodes.rawArrayUnsafe;
+        var views = new WbsNodeView[nodes.Length];
+        var order = 0;
+        void create(Types.UnifiedWbsNode node)
+        {
+            var color = Helpers.Colors.palette[order++ % Helpers.Colors.palette.Length];
+            views[node.id] = new WbsNodeView(node.shortCode, node, null, new WbsNodeVM(node.id, node.parent.IsNone, color, wbs.names.rawArrayUnsafe[node.name]));
+            foreach (var child in node.children)
+            {
+                create(child);
+            }
+            views[node.id].gpv = node.children.Select(c => views[c.id]).ToArray();
+        }
+        foreach (var root in nodes.Where(n => n.parent.IsNone))
+        {
+            create(root);
+        }
+        var result = new TypedIndexArray<WbsNodeView>(views);
+        foreach (var root in views.Where(v => v.node.parent.IsNone))
+        {
+            setColorNodes(root, root.node.id);
+        }
+        return result;
+    }
+
+    /// <summary>Points the node at colorNodeId, and those under it at the same while it or one above is closed, else each at itself.</summary>
+    static void setColorNodes(WbsNodeView view, int colorNodeId)
+    {
+        view.gpw.gpr = colorNodeId;
+        var under = colorNodeId != view.gpu.id || !view.gpw.isExpanded ? colorNodeId : -1;
+        foreach (var child in view.gpv)
+        {
+            setColorNodes(child, under < 0 ? child.node.id : under);
+        }
+    }
+
+    /// <summary>
+    /// Opens or closes the node: the nodes under it take its colour while it is closed, their
+    /// own (or their closed ancestor's) while it is open. The views change in place.
+    /// </summary>
+    public static TypedIndexArray<WbsNodeView> setIsExpanded(int id, bool isExpanded, TypedIndexArray<WbsNodeView> views)
+    {
+        var view = views.rawArrayUnsafe[id];
+        view.gpw.isExpanded = isExpanded;
+        setColorNodes(view, view.gpw.gpr);
+        return views;
     }
 }
