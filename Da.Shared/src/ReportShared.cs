@@ -164,3 +164,26 @@ namespace Da.Shared
         public override int GetHashCode() => HashCode.Combine(startBefore, finishBefore, startAfter, finishAfter);
     }
 }
+
+namespace Da.Shared
+{
+    /// <summary>An entry of the report screen's table of contents: the section index it opens and its label.</summary>
+    [Serializable]
+    public sealed class TocItem<TId, TLabel>
+    {
+        public TocItem(TId id, TLabel label)
+        {
+            this.id = id;
+            this.label = label;
+        }
+
+        public TId id { get; }
+        public TLabel label { get; }
+    }
+
+    /// <summary>How the report's timelines shade their lanes; the report screen hands the Gantt's profiles on.</summary>
+    [Serializable]
+    public sealed class LaneShadingProfile
+    {
+    }
+}

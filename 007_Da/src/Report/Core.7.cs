@@ -410,6 +410,9 @@ namespace Da.Report
                 && ReferenceEquals(fds, that.fds) && ReferenceEquals(fdt, that.fdt) && fdu == that.fdu && fdv == that.fdv;
 
             public override bool Equals(object obj) => Equals(obj as ReportData);
+
+            /// <summary>The report on another period: the period and the period combo box's selection.</summary>
+            public ReportData SetCurrentPeriod(int period) => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, period, period);
         }
 
         /// <summary>The rest of two driving paths' order after their finish indexes: finish instant, names, activities, flags.</summary>

@@ -148,7 +148,7 @@ public static partial class Core
 	{
 		get
 		{
-			return General._staticEmptyRangeValue;
+			return new TimescaleRange(DateTime.MinValue, DateTime.MinValue, null);
 		}
 	}
 
@@ -160,7 +160,7 @@ public static partial class Core
 	{
 		if (targetActivityId.IsNone)
 		{
-			int _acts = unifiedSchedule.Activities.Count;
+			int _acts = unifiedSchedule.network.numActivities;
 			for (int _i = 0; _i < _acts; _i++)
 			{
 				g.Invoke(_i);
@@ -176,16 +176,16 @@ public static partial class Core
 	/// </summary>
 	public static Tuple<ReportData, ActivityHistograms.ActivityHistogramsView> setCurrentPeriod(Da.Arrows.Core.SimulatedDataset dataset, LaneShadingProfile[] laneShadingProfiles, ReportData report, Da.Arrows.View.ArrowsAnalysisViewState arrowsAnalysisView, ActivityHistograms.ActivityHistogramsView histogramsView, int periodId)
 	{
-		PeriodData item = report._periods.rawArrayUnsafe[periodId];
-		report._currentReportViewState.StartDate = item.Start;
-		report._currentReportViewState.FinishDate = item.Finish;
+		PeriodData item = report.periods.rawArrayUnsafe[periodId];
+		report.vm.PeriodStart = item.periodStart;
+		report.vm.PeriodFinish = item.periodFinish;
 		// Resets the timeline zoom and pan to the full period when switching.
-		report._currentReportViewState.CurrentTransform = new ActivityTimelineTransform(0.0, 1.0, 0.0, 1.0);
+		report.vm.CurrentTransform = new ActivityTimelineTransform(0.0, 1.0, 0.0, 1.0);
 		Nullable<ValueTuple<DateTime, DateTime>> dailyNullable = null;
-		report._currentReportViewState.CurrentRange = new TimescaleRange(item.Start, item.Finish, dailyNullable);
+		report.vm.CurrentRange = new TimescaleRange(item.periodStart, item.periodFinish, dailyNullable);
 		// The arrows state is told whether its section is currently showing.
-		bool flag = report._reportSection == ReportSection.Arrows;
-		arrowsAnalysisView._underlyingState.SwitchToPeriod(periodId, flag);
+		bool flag = report.currentSection == ReportSection.Arrows;
+		arrowsAnalysisView.viewModel.SwitchToPeriod(periodId, flag);
 		// The returned report and histogram view both carry the new period and must replace the
 		// caller's copies.
 		return new Tuple<ReportData, ActivityHistograms.ActivityHistogramsView>(report.SetCurrentPeriod(periodId), ActivityHistograms.setPeriod(histogramsView, periodId));
@@ -209,7 +209,7 @@ public static partial class Core
 		list.Add(new SuperListBoxItem(5, new TocItem<int, string>(5, "Simulation"), new Nullable<int>(3), 0, false, false, false, false, false));
 		controller.Clear();
 		controller.AddRange(list);
-		// Project Overview starts selected. This matches a report whose _currentSectionIndex is 0,
+		// Project Overview starts selected. This matches a report whose currentTableOfContentsIndex is 0,
 		// since later switches reset only the previous index.
 		controller.UpdateTemplateId(0, 2);
 		// Opens period 0, so the report needs at least one period.
@@ -218,7 +218,7 @@ public static partial class Core
 
 	/// <summary>
 	/// Index values match the ids given to the table-of-contents items. Key 1 (Analysis Period) and
-	/// key 3 (Progress) in _selectedChildren remember the last child opened under them, so
+	/// key 3 (Progress) in lastSelectedSubsections remember the last child opened under them, so
 	/// reopening a parent returns to that child. Any index outside 0..7 throws.
 	/// </summary>
 	public static ReportData goToSectionWithIdx(Da.Arrows.Core.SimulatedDataset dataset, SuperListBoxController controller, LaneShadingProfile[] laneShadingProfiles, ReportData report, Da.Arrows.View.ArrowsAnalysisViewState arrowsAnalysisView, ActivityHistograms.ActivityHistogramsView histogramsView, int index)
@@ -231,12 +231,12 @@ public static partial class Core
 		case 0:
 			sectionIdx = 0;
 			section = ReportSection.Overview;
-			selectedChildren = report._selectedChildren;
+			selectedChildren = report.lastSelectedSubsections;
 			break;
 		case 1:
 		{
 			// With no remembered child, Analysis Period opens Overview (2).
-			FSharpValueOption<int> lastChild = UtilFs.General.tryFindValue<int, int>(report._selectedChildren, 1);
+			FSharpValueOption<int> lastChild = UtilFs.General.tryFindValue<int, int>(report.lastSelectedSubsections, 1);
 			// A remembered child can only be 2, 4, 5 or 7, because only those values are ever
 			// stored under key 1. Anything other than 4, 5 or 7 is treated as Progress.
 			sectionIdx = lastChild.IsSome ? lastChild.Value : 2;
@@ -255,45 +255,45 @@ public static partial class Core
 				section = ReportSection.Progress;
 				break;
 			}
-			selectedChildren = report._selectedChildren.Add(1, sectionIdx);
+			selectedChildren = report.lastSelectedSubsections.Add(1, sectionIdx);
 			break;
 		}
 		case 2:
 			sectionIdx = 2;
 			section = ReportSection.Progress;
-			selectedChildren = report._selectedChildren.Add(1, 2);
+			selectedChildren = report.lastSelectedSubsections.Add(1, 2);
 			break;
 		case 3:
 		{
-			FSharpValueOption<int> lastChild = UtilFs.General.tryFindValue<int, int>(report._selectedChildren, 3);
+			FSharpValueOption<int> lastChild = UtilFs.General.tryFindValue<int, int>(report.lastSelectedSubsections, 3);
 			sectionIdx = lastChild.IsSome ? lastChild.Value : 4;
 			section = sectionIdx == 5 ? ReportSection.Simulation : ReportSection.Arrows;
 			// Both ancestors are updated so that reopening Analysis Period later lands on the same
 			// leaf.
-			selectedChildren = report._selectedChildren.Add(1, sectionIdx).Add(3, sectionIdx);
+			selectedChildren = report.lastSelectedSubsections.Add(1, sectionIdx).Add(3, sectionIdx);
 			break;
 		}
 		case 4:
 			sectionIdx = 4;
 			section = ReportSection.Arrows;
-			selectedChildren = report._selectedChildren.Add(1, 4).Add(3, 4);
+			selectedChildren = report.lastSelectedSubsections.Add(1, 4).Add(3, 4);
 			break;
 		case 5:
 			sectionIdx = 5;
 			section = ReportSection.Simulation;
-			selectedChildren = report._selectedChildren.Add(1, 5).Add(3, 5);
+			selectedChildren = report.lastSelectedSubsections.Add(1, 5).Add(3, 5);
 			break;
 		case 6:
 			sectionIdx = 6;
 			section = ReportSection.Quickview;
 			// Project Overview (0) and Activity Time Series (6) have no parent, so nothing is
 			// remembered for them.
-			selectedChildren = report._selectedChildren;
+			selectedChildren = report.lastSelectedSubsections;
 			break;
 		case 7:
 			sectionIdx = 7;
 			section = ReportSection.AccelExpl;
-			selectedChildren = report._selectedChildren.Add(1, 7);
+			selectedChildren = report.lastSelectedSubsections.Add(1, 7);
 			break;
 		default:
 			throw new Exception("impossible");
@@ -302,11 +302,11 @@ public static partial class Core
 		// Arrows is already current.
 		if (sectionIdx == 4)
 		{
-			arrowsAnalysisView._underlyingState.OpenView();
+			arrowsAnalysisView.viewModel.OpenView();
 		}
 		// When the index is unchanged, the same report is returned, and any selectedChildren
 		// computed above are discarded.
-		int previousIdx = report._currentSectionIndex;
+		int previousIdx = report.currentTableOfContentsIndex;
 		if (sectionIdx != previousIdx)
 		{
 			// Template ids: 0 is a plain item, 2 is the selected item, 1 is a parent of nothing
@@ -338,7 +338,7 @@ public static partial class Core
 				controller.UpdateTemplateId(3, 3);
 				break;
 			}
-			return new ReportData(report._source, report._periods, sectionIdx, section, selectedChildren, report._currentPeriod, report._currentReportViewState, report._charts, report._export, report._paths);
+			return new ReportData(report.overview, report.periods, sectionIdx, section, selectedChildren, report.storedTimelineAdjustments, report.vm, report.exportVM, report.__currentPeriod, report.__currentPeriodComboBoxSelectedIndex);
 		}
 		return report;
 	}

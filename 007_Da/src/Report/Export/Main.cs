@@ -435,9 +435,9 @@ public static partial class Main
                                          ,d errorBorderRed
                                          , ExcelRange cell
                                          , string[] msg) {
-        // The comment author is passed as null; the lines of msg are joined with newlines into a
-        // single comment.
-        var comment = cell.AddComment( string.Join("\n", msg ), null ) ;
+        // The lines of msg are joined with newlines into a single comment. EPPlus 4.5.3.3 needs
+        // an author (a null or empty one throws).
+        var comment = cell.AddComment( string.Join("\n", msg ), "SDA" ) ;
         comment.AutoFit = true;
         comment.BackgroundColor = errorBackgroundRed;
         comment.LineColor = errorBorderRed;
