@@ -110,8 +110,9 @@ public static partial class Core
             var progressMinutes = signedWorkingMinutes(calendar, finishAtStart, finishAtHalfStep);
             var revisionMinutes = signedWorkingMinutes(calendar, finishAtHalfStep, finishAtFinish);
 
-            // Activities whose at complete duration changed by the half step; a delay counts where it
-            // lies on the half step's driving path, a gain where it lay on the period start's.
+            // Activities whose at complete duration changed by the half step; a gain counts where it
+            // lay on the period start's driving path, a delay also where it lies on the half step's
+            // (one that finished late is past the data date there, off any path).
             var (drivingAtStart, drivingAtHalfStep) = (drivingActivities(target, start), drivingActivities(target, half));
             var entries = new List<ProgressTableEntry>();
             var revisedActivities = 0;
@@ -130,7 +131,7 @@ public static partial class Core
                 actualAdjustments |= halfAct.actualStartR != finishAct.actualStartR || halfAct.actualFinishR != finishAct.actualFinishR;
                 if (before == after) continue;
                 remDurationIncreases |= halfAct.rd > start.Activities[act].rd;
-                var impactful = (after > before ? drivingAtHalfStep : drivingAtStart).Contains(act);
+                var impactful = drivingAtStart.Contains(act) || after > before && drivingAtHalfStep.Contains(act);
                 var actConv = diff.pre.calendarVersion.rawArrayUnsafe[diff.pre.activityCalendarId.rawArrayUnsafe[act]].conversionFactors;
                 var stats = new TimelineAggregation.ActivityProgressStats(act, before, after, impactful);
                 var timeline = new ActivityTimelineData(at(start.ForwardPass.ActRemEarlyStarts.rawArrayUnsafe[act]), at(finishOf(start, act)),
