@@ -48,6 +48,9 @@ public static partial class Main
         "    ThisWorkbook.Worksheets(label).Activate\r\n" +
         "End Sub\r\n";
 
+    /// <summary>The follow-link macro in a sheet's module (its workbook has the VBA project).</summary>
+    internal static void addFollowLinkMacro(ExcelWorksheet ws) => ws.CodeModule.Code = FollowLinkMacro;
+
     static ExcelWorksheet sheet(ExcelPackage package, string name)
     {
         var ws = package.Workbook.Worksheets.Add(name);
@@ -632,7 +635,7 @@ public static partial class Main
                 var ws = sheet(package, $"P{period.periodNumber} - {table.Label}");
                 var frame = writeRevisionTableFrame(ws, period, table, ids.Count, enableMacros);
                 writeRevisionTableRows(partitioned, reportData, metadata, workbookPaths, textMeasurer, pixelsPerCharacter, enableMacros, showNearCritical, period, schedules, ws, table, ids);
-                if (enableMacros && table != RevisionTable.Relationships) ws.CodeModule.Code = FollowLinkMacro;
+                if (enableMacros && table != RevisionTable.Relationships) addFollowLinkMacro(ws);
                 worksheetInfo.Add(table, Tuple.Create(ws, frame.Item1, frame.Item2, frame.Item3));
             }
             var longestPaths = sheet(package, $"P{period.periodNumber} - Longest Paths");

@@ -202,9 +202,9 @@ namespace Da.Report.Export
         {
             var part = typeof(ExcelDrawings).GetProperty("Part", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ws.Drawings);
             var targetMode = typeof(ExcelPackage).Assembly.GetType("OfficeOpenXml.Packaging.TargetMode");
-            var create = part.GetType().GetMethod("CreateRelationship", new[] { typeof(Uri), targetMode, typeof(string) });
+            var create = part.GetType().GetMethod("CreateRelationship", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(Uri), targetMode, typeof(string) }, null);
             var rel = create.Invoke(part, new[] { new Uri("#" + location, UriKind.Relative), Enum.Parse(targetMode, "External"), HyperlinkRelType });
-            var relId = (string)rel.GetType().GetProperty("Id").GetValue(rel);
+            var relId = (string)rel.GetType().GetProperty("Id", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(rel);
             var cNvPr = shapeNode(ws, shape).FirstChild.FirstChild;
             var click = ws.Drawings.DrawingXml.CreateElement("a", "hlinkClick", DrawingNs);
             click.SetAttribute("id", RelationshipsNs, relId);
