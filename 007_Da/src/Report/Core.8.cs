@@ -220,7 +220,8 @@ public static partial class Core
             readSetting(database, datasetId, ReportCumAccelChartSeriesMode, CurCumChartSeriesMode.Cumulative), readSetting(database, datasetId, ReportCumAccelChartXAxisMode, CurCumChartXAxisMode.DataDate),
             new ProjectRemDurChartData(dataDates, remaining),
             readSetting(database, datasetId, ReportProjectRemDurChartSeriesMode, CurCumChartSeriesMode.Current), readSetting(database, datasetId, ReportProjectRemDurChartXAxisMode, CurCumChartXAxisMode.DataDate),
-            snapshotCount, 0, 0, 0, 0,
+            snapshotCount, snapshots.Sum(s => s.migratedResourceDependentActivities?.Length ?? 0), snapshots.Count(s => s.migratedResourceDependentActivities?.Length > 0),
+            snapshots.Sum(s => s.alignedActivities?.Length ?? 0), snapshots.Count(s => s.alignedActivities?.Length > 0),
             validation.Select(v => v.periodStartXerDates).Append(validation[^1].periodFinishXerDates).Count(v => v.IsSome),
             validation.Count(v => v.numErrors > 0));
         return new ReportData(overview, new TypedIndexArray<PeriodData>(periods), 0, ReportSection.Overview, MapModule.Empty<int, int>(),
