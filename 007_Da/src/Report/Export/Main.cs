@@ -134,9 +134,6 @@ public static partial class Main
            , w.DpiScale dpiScale, ReportData reportData , int maxLongestPathFragments, bool enableMacros, bool includeProjectOverviewRevisions
            , bool includeProjectOverviewLPs, bool includeIntermediateLPs
            , FSharpValueOption<string> exportPrefix, ExportMode mode) {
-        // EPPlus refuses to open or save packages until a license context is set, so this must run
-        // before any workbook is built.
-
         // The seed of 1 is a floor: with no intervals at all the scale stays 1.0.
         var maxNumScale =
             reportData.overview.projectFinishChartData.finishData.intervalValues.Aggregate( 1, ( acc, i ) => General.max5( acc
