@@ -81,8 +81,9 @@ public static partial class TimelineModule
             (gbm, gbn, gbo, gbp, gbq, gbr) = (title, column1, column2, column3, column4, column5);
     }
 
-    /// <summary>The nodes collectProgressEventNodes found; its callers clear it.</summary>
-    internal static readonly List<TimelineNode> progressEventNodesBuf = new();
+    /// <summary>The nodes collectProgressEventNodes found, one buffer per thread (timelines are built on worker threads); its callers clear it.</summary>
+    [ThreadStatic] static List<TimelineNode> progressEventNodesBufOfThread;
+    internal static List<TimelineNode> progressEventNodesBuf => progressEventNodesBufOfThread ??= new();
 
     /// <summary>The length of a node's bar: the larger of how far it pushed and pulled the target finish.</summary>
     internal static int fym(TargetFinishStats stats) => Math.Max(stats.pushed + stats.revisionPushed, stats.pulled + stats.revisionPulled);
