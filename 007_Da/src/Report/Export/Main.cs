@@ -134,9 +134,6 @@ public static partial class Main
            , w.DpiScale dpiScale, ReportData reportData , int maxLongestPathFragments, bool enableMacros, bool includeProjectOverviewRevisions
            , bool includeProjectOverviewLPs, bool includeIntermediateLPs
            , FSharpValueOption<string> exportPrefix, ExportMode mode) {
-        // EPPlus refuses to open or save packages until a license context is set, so this must run
-        // before any workbook is built.
-
         // The seed of 1 is a floor: with no intervals at all the scale stays 1.0.
         var maxNumScale =
             reportData.overview.projectFinishChartData.finishData.intervalValues.Aggregate( 1, ( acc, i ) => General.max5( acc
@@ -435,9 +432,9 @@ public static partial class Main
                                          ,d errorBorderRed
                                          , ExcelRange cell
                                          , string[] msg) {
-        // The comment author is passed as null; the lines of msg are joined with newlines into a
-        // single comment.
-        var comment = cell.AddComment( string.Join("\n", msg ), null ) ;
+        // The lines of msg are joined with newlines into a single comment. EPPlus 4.5.3.3 needs
+        // an author (a null or empty one throws).
+        var comment = cell.AddComment( string.Join("\n", msg ), "SDA" ) ;
         comment.AutoFit = true;
         comment.BackgroundColor = errorBackgroundRed;
         comment.LineColor = errorBorderRed;
