@@ -636,6 +636,32 @@ namespace Da
         public int VisitedInstant => cgq;
     }
 
+    /// <summary>
+    /// A point of a timeline as the screens show it: the timeline (cgr), the period (cgs), the
+    /// period's event node (cgt, an index of its cgj) and the instant (cgu).
+    /// </summary>
+    [Serializable]
+    public sealed class TimelineEventPtr
+    {
+        internal readonly Timeline cgr;
+        internal readonly int cgs;
+        internal readonly int cgt;
+        internal readonly int cgu;
+
+        public TimelineEventPtr(Timeline timeline, int periodIdx, int eventNodeIdx, int instant)
+        {
+            cgr = timeline;
+            cgs = periodIdx;
+            cgt = eventNodeIdx;
+            cgu = instant;
+        }
+
+        public Timeline Timeline => cgr;
+        public int PeriodIdx => cgs;
+        public int EventNodeIdx => cgt;
+        public int Instant => cgu;
+    }
+
     public static partial class TimelineAggregation
     {
         /// <summary>

@@ -106,6 +106,22 @@ public static partial class TimelineModule
 
     internal static int getFinishInstant(TimelineNode node) => spanOf(node).Finish_Minute;
 
+    /// <summary>
+    /// The point a visited node stands for: its period, the node itself if it is one of the
+    /// period's event nodes, else the last of them begun at or before the instant (the first if
+    /// none), and the instant.
+    /// </summary>
+    public static TimelineEventPtr convertToEventPtr(TimelineNodePtr ptr)
+    {
+        var root = ptr.Node;
+        while (root.cgg.IsSome) root = root.cgg.Value;
+        var period = System.Array.IndexOf(ptr.timeline.periodRoots.rawArrayUnsafe, root);
+        var events = ptr.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[period].cgj.rawArrayUnsafe;
+        var idx = System.Array.IndexOf(events, ptr.Node);
+        if (idx < 0) idx = Math.Max(0, System.Array.FindLastIndex(events, e => getStartInstant(e) <= ptr.cgq));
+        return new TimelineEventPtr(ptr.timeline, period, idx, ptr.cgq);
+    }
+
     internal static bool containsInstantInclusive(int instant, TimelineNode node) => getStartInstant(node) <= instant && instant <= getFinishInstant(node);
 
     /// <summary>
