@@ -33,7 +33,7 @@ namespace Da
             return ListModule.Exists (FSharpFunc<string, bool>.FromConverter (name => string.Equals (arg, name, StringComparison.OrdinalIgnoreCase)), names);
         }
 
-        internal static FSharpList<string> helpFlags => tags.headlessHelpFlags;
+        internal static FSharpList<string> helpFlags => h.w.Headless.HelpFlags;
 
         internal static ParsedArgs parseArgs (string[] args)
         {
@@ -169,7 +169,7 @@ namespace Da
 
         internal static ScheduleCaching.SnapshotToLoad[] readSnapshots (FSharpList<string> xerPaths)
         {
-            FSharpValueOption<Encoding> encoding = FSharpValueOption<Encoding>.NewValueSome (Types.encodings[DatasetManagement.appDefaultEncodingIdx].Encoding);
+            FSharpValueOption<Encoding> encoding = FSharpValueOption<Encoding>.NewValueSome (Types.encodings[DatasetManagement.appDefaultEncodingIdx].encoding);
 
             // Paths are made absolute first and then compared by their upper-invariant form. So
             // "a.xer", ".\a.xer" and "A.XER" load once, which fits case-insensitive Windows paths.
@@ -257,11 +257,11 @@ namespace Da
             // order the arguments were given in. With exactly one element, the first and last are
             // the same snapshot.
             ScheduleCaching.SnapshotToLoad[] sorted = ArrayModule.SortBy (
-                FSharpFunc<ScheduleCaching.SnapshotToLoad, DateTime>.FromConverter (s => s.ProjectInfo.DataDate), snapshots);
+                FSharpFunc<ScheduleCaching.SnapshotToLoad, DateTime>.FromConverter (s => s.projectInfo.DataDate), snapshots);
 
-            string firstPath = sorted[0].ProjectInfo.FilePath;
+            string firstPath = sorted[0].projectInfo.ContainingFile;
             string firstName = Path.GetFileNameWithoutExtension (firstPath);
-            string lastName  = Path.GetFileNameWithoutExtension (sorted[sorted.Length - 1].ProjectInfo.FilePath);
+            string lastName  = Path.GetFileNameWithoutExtension (sorted[sorted.Length - 1].projectInfo.ContainingFile);
 
             // If the earliest and latest projects come from the same file, the name is used once
             // rather than as "a to a".
@@ -358,6 +358,242 @@ namespace Da
                 // directory never changes the exit code.
                 Log.Warning ("could not delete the headless working directory: {exceptionType}", ex.GetType ().Name);
             }
+        }
+
+        // ------ run
+
+        internal const string appName = "Belrovel Delay Analyzer";
+
+        internal const string appVersion = "0.86.0 [BETA]";
+
+        internal static string usage =>
+            string.Join (Environment.NewLine,
+                         "Usage: Da.App --analyze <schedule.xer> <schedule.xer>... [--out <report.xlsm|report.xlsx>]",
+                         "       Da.App --help",
+                         "",
+                         "Reads the .xer files (at least two projects with different data dates), analyses the delay",
+                         "between the updates and writes the report workbook.",
+                         "",
+                         "  --out, -o       the workbook to write: .xlsm (with macros) or .xlsx. By default",
+                         "                  \"<earliest> to <latest>.xlsm\" beside the earliest schedule.",
+                         "  --help, -h, /?  prints this help.",
+                         "",
+                         "Exit codes: 0 success, 1 invalid arguments, 2 no valid licence, 3 input error,",
+                         "4 analysis failed, 5 export failed, 6 unexpected error, 7 settings error.");
+
+        /// <summary>
+        /// A WinExe starts without a console; the parent's is attached so the output shows there.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport ("kernel32.dll")]
+        static extern bool AttachConsole (int processId);
+
+        /// <summary>
+        /// The licence check without a window: the stored licence is read (an expired subscription
+        /// renewed) and a flex licence verified online. Without a valid licence the run ends here.
+        /// </summary>
+        internal static void checkLicense (global::Framework.Core.BelrovelFolders folders)
+        {
+            global::Framework.Core.LicenseLoader loader = new global::Framework.Core.LicenseLoader (KeyLibrary.Products.SDA, appName, folders,
+                                                                                                new global::Framework.Core.BelrovelLicenseService (),
+                                                                                                new global::Framework.Core.FlexVerifier ());
+            global::Framework.Core.LicenseState state = loader.RenewIfExpiredAsync (loader.Load (Log.Logger), Log.Logger, CancellationToken.None).GetAwaiter ().GetResult ();
+
+            if (state.ActiveKey == null)
+            {
+                throw new HeadlessFailure (ExitCode.LicenseInvalid,
+                                           $"No valid licence ({state.Status}): start {appName} without arguments to install or renew one");
+            }
+
+            global::Framework.Core.FlexCheck check = loader.VerifyFlexAsync (state, global::Framework.Core.MachineIdentity.LoadOrCreate (folders), CancellationToken.None)
+                                                           .GetAwaiter ().GetResult ().Check;
+
+            if (check != global::Framework.Core.FlexCheck.NotFlex && check != global::Framework.Core.FlexCheck.Verified)
+            {
+                throw new HeadlessFailure (ExitCode.LicenseInvalid, $"The licence couldn't be verified online ({check})");
+            }
+        }
+
+        /// <summary>
+        /// Load, analysis (timed) and report of the snapshots, as the window runs them for a new
+        /// dataset, with the default analysis settings: towards the project finish, remaining
+        /// durations decreasing only (capped to working time), no near-critical threshold.
+        /// </summary>
+        internal static Tuple<Da.Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Da.Report.Core.ReportData, RunStats> analyze (
+            Types.ApplicationContext appCtx, Da.Arrows.Core.IBasicAnalyzer basicAnalyzer, Guid datasetId, ScheduleCaching.SnapshotToLoad[] snapshots)
+        {
+            FSharpResult<ScheduleCaching.LoadedDataset, ScheduleCaching.LoadFailureInfo> loaded = new DatasetLoad (snapshots, appCtx, CancellationToken.None).Invoke ();
+
+            if (loaded.IsError)
+            {
+                string[] problems = Array.ConvertAll (loaded.ErrorValue.problemsByProject, problem =>
+                {
+                    Tuple<string, string> description = DatasetManagement.describeLoadFailure (problem.Item2);
+                    string detail = string.IsNullOrEmpty (description.Item2) ? "" : ": " + description.Item2;
+                    return $"[{problem.Item1.projectInfo.ProjectId}] {problem.Item1.projectInfo.ProjectName} ({Path.GetFileName (problem.Item1.projectInfo.ContainingFile)}): {description.Item1}{detail}";
+                });
+                throw new HeadlessFailure (ExitCode.InputError, string.Concat ("Couldn't load the schedules:", Environment.NewLine, string.Join (Environment.NewLine, problems)));
+            }
+
+            Simulation.SimulationParameters simParams = new Simulation.SimulationParameters (Drarotro.Scheduling.Engine.BackwardPassTarget.ProjectFinish, 0,
+                                                                                             ActivityProgressMode.DecreasesOnlyCappedToWorkingTime, false, false);
+            System.Diagnostics.Stopwatch analysisTime = System.Diagnostics.Stopwatch.StartNew ();
+            var analysis = new AnalysisRun (basicAnalyzer, appCtx, CancellationToken.None, loaded.ResultValue, simParams, new Controls.SuperListBoxController (), new SilentProgress ()).Invoke ();
+            analysisTime.Stop ();
+
+            if (analysis.IsError)
+            {
+                throw new HeadlessFailure (ExitCode.AnalysisFailed, string.Concat ("The analysis failed: ", analysis.ErrorValue.Message));
+            }
+            if (!(analysis.ResultValue is Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Da.Arrows.View.ArrowsAnalysisResults>>.Complete complete))
+            {
+                throw new HeadlessFailure (ExitCode.AnalysisFailed, "The analysis was cancelled");
+            }
+
+            Da.Arrows.Core.PartitionedDataset partitioned = complete.Item.Item1;
+            Da.Report.Core.ReportData reportData = Da.Report.Core.compileReport (appCtx.database, complete.Item.Item2, datasetId, Array.Empty<int> (), snapshots.Length,
+                                                                                 FSharpValueOption<Da.Report.Core.ReportDataVM>.ValueNone, partitioned);
+            RunStats stats = new RunStats
+            {
+                XerFiles      = ArrayModule.Distinct (Array.ConvertAll (snapshots, s => s.xerNodeId)).Length,
+                Projects      = snapshots.Length,
+                Activities    = partitioned.unified.schedule.network.numActivities,
+                Relationships = partitioned.unified.schedule.network.numRelationships,
+                Periods       = reportData.periods.rawArrayUnsafe.Length,
+                AnalysisMs    = analysisTime.ElapsedMilliseconds
+            };
+            return new Tuple<Da.Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Da.Report.Core.ReportData, RunStats> (partitioned, complete.Item.Item2, reportData, stats);
+        }
+
+        /// <summary>
+        /// The context of the steps, without a window. Its constructor names the WPF Window type,
+        /// so it stands in a function of its own.
+        /// </summary>
+        internal static Types.ApplicationContext createContext (global::Framework.AppManager appManager, string dataDir, Types.DatabaseMetadata database)
+        {
+            return new Types.ApplicationContext (appManager, null, dataDir, database);
+        }
+
+        /// <summary>
+        /// The export (timed) names the WPF Dispatcher and DpiScale, so it stands in a function of its
+        /// own and no step before it loads a WPF type. Without a window the text is measured at 96
+        /// dpi and the dispatcher is this thread's. Returns the export's milliseconds.
+        /// </summary>
+        internal static long exportReport (string outputPath, bool enableMacros, Types.ApplicationContext appCtx, Guid datasetId,
+                                           Tuple<Da.Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Da.Report.Core.ReportData, RunStats> analysis)
+        {
+            System.Diagnostics.Stopwatch exportTime = System.Diagnostics.Stopwatch.StartNew ();
+            var result = new ReportExport (outputPath, enableMacros, appCtx, CancellationToken.None, datasetId, analysis.Item1, analysis.Item2, analysis.Item3,
+                                           Dispatcher.CurrentDispatcher, new DpiScale (1.0, 1.0), false).Invoke ();
+            exportTime.Stop ();
+
+            if (result.IsError)
+            {
+                throw new HeadlessFailure (ExitCode.ExportFailed, string.Concat ("Couldn't export the report: ", result.ErrorValue.Message));
+            }
+            if (!(result.ResultValue is Types.Cancellable<FSharpValueOption<Da.Report.Core.ExportError>>.Complete complete))
+            {
+                throw new HeadlessFailure (ExitCode.ExportFailed, "The export was cancelled");
+            }
+            if (complete.Item.IsSome)
+            {
+                string[] reasons = { "the folder couldn't be created", "the folder couldn't be scanned", "the file is open in another program", "the save failed",
+                                     "a workbook with macros must end in .xlsm", "a workbook without macros must end in .xlsx", "unknown error" };
+                throw new HeadlessFailure (ExitCode.ExportFailed, string.Concat ("Couldn't write ", outputPath, ": ", reasons[complete.Item.Value.Tag]));
+            }
+            return exportTime.ElapsedMilliseconds;
+        }
+
+        /// <summary>
+        /// The command line (isHeadless chose it): the arguments, the licence check, then in a working
+        /// folder of its own (removed at the end) the schedules, the output path, the load, the
+        /// analysis, the report and its export. A HeadlessFailure gives its exit code, anything else
+        /// UnexpectedError; the log session is closed on the way out.
+        /// </summary>
+        public static int run (string[] args)
+        {
+            if (OperatingSystem.IsWindows ())
+            {
+                AttachConsole (-1);
+            }
+
+            ParsedArgs parsed = parseArgs (args);
+
+            if (parsed.IsHelp)
+            {
+                Console.Out.WriteLine (usage);
+                return (int)ExitCode.Success;
+            }
+            if (parsed is ParsedArgs.Invalid invalid)
+            {
+                Console.Error.WriteLine (invalid.Item);
+                Console.Error.WriteLine ();
+                Console.Error.WriteLine (usage);
+                return (int)ExitCode.InvalidArguments;
+            }
+
+            Options options = ((ParsedArgs.Run)parsed).Item;
+            global::Framework.AppManager appManager = null;
+
+            try
+            {
+                checkLicense (global::Framework.Core.BelrovelFolders.ForCurrentUser (appName));
+                appManager = new global::Framework.AppManager (KeyLibrary.Products.SDA, appVersion, appName, "https://belrovel.com/support/get_license.php");
+
+                string workDir = Path.Combine (Path.GetTempPath (), "da-headless-" + Guid.NewGuid ().ToString ("N"));
+                try
+                {
+                    Directory.CreateDirectory (workDir);
+                    Types.DatabaseMetadata database = new Types.DatabaseMetadata (
+                        new Types.ConnectionStrings ("Data Source=" + Path.Combine (workDir, "main.db"), "Data Source=" + Path.Combine (workDir, "cache.db")),
+                        Path.Combine (workDir, "parsed"), Path.Combine (workDir, "simulations"));
+                    FSharpResult<Unit, Exception> migration = Database.createOrUpdateDatabases (database);
+
+                    if (migration.IsError)
+                    {
+                        throw new HeadlessFailure (ExitCode.SettingsError, string.Concat ("Couldn't create the working databases: ", migration.ErrorValue.Message));
+                    }
+
+                    ScheduleCaching.SnapshotToLoad[] snapshots = readSnapshots (options.xerPaths);
+                    Tuple<string, bool> output = resolveOutputPath (snapshots, options.outputPath);
+                    Types.ApplicationContext appCtx = createContext (appManager, workDir, database);
+                    Guid datasetId = Guid.NewGuid ();
+                    var analysis = analyze (appCtx, basicAnalyzer (), datasetId, snapshots);
+                    RunStats stats = analysis.Item4;
+                    stats.ExportMs = exportReport (output.Item1, output.Item2, appCtx, datasetId, analysis);
+
+                    Console.Out.WriteLine ($"{stats.Projects} projects from {stats.XerFiles} .xer files: {stats.Activities} activities, {stats.Relationships} relationships, {stats.Periods} periods");
+                    Console.Out.WriteLine ($"Analysis {stats.AnalysisMs} ms, export {stats.ExportMs} ms");
+                    Console.Out.WriteLine (string.Concat ("Report written to ", output.Item1));
+                    return (int)ExitCode.Success;
+                }
+                finally
+                {
+                    tryDeleteDirectory (workDir);
+                }
+            }
+            catch (HeadlessFailure failure)
+            {
+                Console.Error.WriteLine (failure.Data1);
+                return (int)failure.Data0;
+            }
+            catch (Exception ex)
+            {
+                Log.Error (ex, "the headless run failed");
+                Console.Error.WriteLine (string.Concat ("Unexpected error: ", ex.Message));
+                return (int)ExitCode.UnexpectedError;
+            }
+            finally
+            {
+                appManager?.Close ().GetAwaiter ().GetResult ();
+            }
+        }
+
+        /// <summary>
+        /// The analysis service is Da.Core's, which references this assembly: it is found by name.
+        /// </summary>
+        internal static Da.Arrows.Core.IBasicAnalyzer basicAnalyzer ()
+        {
+            return (Da.Arrows.Core.IBasicAnalyzer)Type.GetType ("Da.Core.BasicAnalysis, Da.Core", true).GetMethod ("getService").Invoke (null, null);
         }
 
         // ------ types
@@ -653,6 +889,7 @@ namespace Da
         }
 
         [Serializable]
+        [CompilationMapping (SourceConstructFlags.Exception)]
         internal class HeadlessFailure : Exception, IStructuralEquatable
         {
             internal ExitCode data0;
@@ -687,8 +924,10 @@ namespace Da
                 info.AddValue ("Data1@", data1);
             }
 
+            [CompilationMapping (SourceConstructFlags.Field, 0)]
             internal ExitCode Data0 => data0;
 
+            [CompilationMapping (SourceConstructFlags.Field, 1)]
             internal string Data1 => data1;
 
             /// <summary>
@@ -916,7 +1155,7 @@ namespace Da
                     // The progress callback ignores its value. The argument 3 and the three false
                     // flags are passed through to the export unchanged.
                     fSharpResult = FSharpResult<Types.Cancellable<FSharpValueOption<Da.Report.Core.ExportError>>, Exception>.NewOk(Da.Report.Export.Main.export(dispatcher, token,
-                                                                                                                  FSharpFunc<int, Unit>.FromConverter (_ => null), appCtx.Settings,
+                                                                                                                  FSharpFunc<int, Unit>.FromConverter (_ => null), appCtx.database,
                                                                                                                   datasetId, partitioned,
                                                                                                                   showNearCritical, inputsOutputsCache,
                                                                                                                   dpiScale, reportData, 3, enableMacros,
