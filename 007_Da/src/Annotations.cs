@@ -14,7 +14,7 @@ namespace Da
 			/// </summary>
 			internal static void CollectPredecessorIdPairs(UtilFs.Collections.TypedIndexArray<Drarotro.Scheduling.RelationshipInputs> predRelationships, Da.Shared.NetworkRenderInputs networkRendering, Trees.TreeNode treeNode, System.Collections.Generic.List<Da.Shared.VertexEdgeIdPair> predecessorIdPairs, Microsoft.FSharp.Core.Unit unitVar)
 			{
-				System.Collections.Generic.List<Trees.TreeEdge> edges = treeNode.goj;
+				System.Collections.Generic.List<Trees.TreeEdge> edges = treeNode.children;
 				System.Collections.Generic.List<Trees.TreeEdge>.Enumerator enumerator = edges.GetEnumerator();
 
 				try
@@ -22,8 +22,8 @@ namespace Da
 					while (enumerator.MoveNext())
 					{
 						Trees.TreeEdge edge = enumerator.Current;
-						int vertexId = edge.gog.goh;
-						int relId = edge.goe;
+						int vertexId = edge.child.key;
+						int relId = edge.relationship;
 						// relId indexes predRelationships without a bounds guard beyond the
 						// array's own, so every edge's goe must be a valid relationship index.
 						Drarotro.Scheduling.RelationshipInputs relationship = predRelationships.rawArrayUnsafe[relId];
@@ -33,7 +33,7 @@ namespace Da
 						// counts as set.
 						if ((relationship.exists_ignored_hasLag_unused_isFinal_relType_id & int.MinValue) != 0 && networkRendering.VertexData[vertexId].style != Da.Shared.VertexStyle.RedundantRelationship)
 						{
-							predecessorIdPairs.Add(new Da.Shared.VertexEdgeIdPair(vertexId, new System.Nullable<int>(edge.god)));
+							predecessorIdPairs.Add(new Da.Shared.VertexEdgeIdPair(vertexId, new System.Nullable<int>(edge.id)));
 						}
 					}
 				}
@@ -44,7 +44,7 @@ namespace Da
 
 				// The second pass repeats the same filter on gok; keeping the two blocks identical
 				// keeps both edge lists highlighted the same way.
-				edges = treeNode.gok;
+				edges = treeNode.crossPredecessors;
 				enumerator = edges.GetEnumerator();
 
 				try
@@ -52,13 +52,13 @@ namespace Da
 					while (enumerator.MoveNext())
 					{
 						Trees.TreeEdge edge = enumerator.Current;
-						int vertexId = edge.gog.goh;
-						int relId = edge.goe;
+						int vertexId = edge.child.key;
+						int relId = edge.relationship;
 						Drarotro.Scheduling.RelationshipInputs relationship = predRelationships.rawArrayUnsafe[relId];
 
 						if ((relationship.exists_ignored_hasLag_unused_isFinal_relType_id & int.MinValue) != 0 && networkRendering.VertexData[vertexId].style != Da.Shared.VertexStyle.RedundantRelationship)
 						{
-							predecessorIdPairs.Add(new Da.Shared.VertexEdgeIdPair(vertexId, new System.Nullable<int>(edge.god)));
+							predecessorIdPairs.Add(new Da.Shared.VertexEdgeIdPair(vertexId, new System.Nullable<int>(edge.id)));
 						}
 					}
 				}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.FSharp.Core;
 using Drarotro.Scheduling;
 using UtilFs.Collections;
-using static Da.Shared;
+using Da.Shared;
 using static Da.Shared.VertexViewModel;
 
 namespace Da
@@ -25,7 +25,7 @@ namespace Da
             {
                 var chain = ((Trees.NodeType.SimpleChain)nodeType).Item;
                 if (chain == null) throw new ArgumentNullException("array");
-                var act = new ActivityViewModel[chain.Length];
+                var act = new Da.Shared.ActivityViewModel[chain.Length];
                 for (int i = 0; i < act.Length; ++i)
                 {
                     var link = chain[i];
@@ -79,14 +79,14 @@ namespace Da
                     {
                         edgeStyle = (OverlayEdgeStyle.Suppressed);
                     }
-                    act[i] = eir(model, baseDate, globalNetwork, inputs,
+                    act[i] = CreateActivityViewModel(model, baseDate, globalNetwork, inputs,
                         earlyStarts, earlyFinishes, actRemStarts, actRemFinishes,
                         glow, edgeStyle, link.gob);
                 }
                 // The views are built in chain order and then reversed, so the chain view lists
                 // the links in the opposite order.
-                Array.Reverse(act);
-                return NewActivityChainViewModel(new ActivityChainViewModel(act));
+                System.Array.Reverse(act);
+                return NewActivityChainViewModel(new Da.Shared.ActivityChainViewModel(act));
             }
 
             /// <summary>Collects the successor vertex and edge id pair of a tree edge.</summary>
@@ -109,31 +109,31 @@ namespace Da
                 /// <summary>
                 /// Skips an edge whose relationship has the sign bit clear. Otherwise it records
                 /// the target vertex with the edge id, unless that vertex is a Summary. An edge
-                /// with a negative id records visual.gmz.goz.goh with no edge id.
+                /// with a negative id records the root's vertex with no edge id.
                 /// </summary>
                 public override Unit Invoke(Trees.TreeEdge parentEdge)
                 {
                     // A negative goe means the edge has no relationship to check.
-                    if (parentEdge.goe >= 0)
+                    if (parentEdge.relationship >= 0)
                     {
-                        var rel = predRelationships.rawArrayUnsafe[parentEdge.goe];
+                        var rel = predRelationships.rawArrayUnsafe[parentEdge.relationship];
                         if ((rel.exists_ignored_hasLag_unused_isFinal_relType_id & int.MinValue) == 0)
                         {
                             return null;
                         }
                     }
-                    if (parentEdge.god >= 0)
+                    if (parentEdge.id >= 0)
                     {
-                        var vertexId = parentEdge.gof.goh;
+                        var vertexId = parentEdge.parent.key;
                         if (networkRendering.VertexData[vertexId].style != VertexStyle.Summary)
                         {
-                            successorIdPairs.Add(new VertexEdgeIdPair(vertexId, parentEdge.god));
+                            successorIdPairs.Add(new VertexEdgeIdPair(vertexId, parentEdge.id));
                         }
                         // A Summary target still ends the call here, so it never reaches the
                         // fallback pair below.
                         return null;
                     }
-                    successorIdPairs.Add(new VertexEdgeIdPair(visual.gmz.goz.goh, null));
+                    successorIdPairs.Add(new VertexEdgeIdPair(visual.gmz.treeNodeByKeyIndex.rawArrayUnsafe[0].key, null));
                     return null;
                 }
             }
