@@ -82,7 +82,7 @@ public static partial class Gantt
   /// </summary>
   [Serializable]
   [CompilationMapping(SourceConstructFlags.RecordType)]
-  public sealed class GanttWbsActivityUnificationTree : IEquatable<GanttWbsActivityUnificationTree>, IStructuralEquatable
+  public sealed partial class GanttWbsActivityUnificationTree : IEquatable<GanttWbsActivityUnificationTree>, IStructuralEquatable
   {
     [CompilationMapping(SourceConstructFlags.Field, 0)]
     public TypedIndexArray<ActivityOrWbsNode> rowDirectory { get; }

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
@@ -156,7 +156,7 @@ namespace Da
 
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class GanttDataRepository : IGanttDataRepository
+    public partial class GanttDataRepository : IGanttDataRepository
     {
       internal GanttWbsActivityUnificationTree wbsUnificationTree;
       internal TypedIndexArray<List<CriticalInterval>> wbsDrivingPathRenderBuffers;
@@ -182,12 +182,12 @@ namespace Da
         if (isUsingWbs)
         {
           // rowId must be a valid node index in the unification tree.
-          ActivityOrWbsNode activityOrWbsNode = wbsUnificationTree.nodes.rawArrayUnsafe[rowId];
+          ActivityOrWbsNode activityOrWbsNode = wbsUnificationTree.rowDirectory.rawArrayUnsafe[rowId];
           // In the unified tree an activityIdx of int.MinValue marks a pure WBS node; any other
           // value is an activity placed under WBS node wbsIdx, so its row keeps both indexes.
-          return activityOrWbsNode.activityIdx == int.MinValue
-            ? GanttRowData.NewWbsRow(activityOrWbsNode.wbsIdx)
-            : GanttRowData.NewActivityRow(activityOrWbsNode.activityIdx, FSharpValueOption<int>.NewValueSome(activityOrWbsNode.wbsIdx));
+          return activityOrWbsNode.actId == int.MinValue
+            ? GanttRowData.NewWbsRow(activityOrWbsNode.wbsNode)
+            : GanttRowData.NewActivityRow(activityOrWbsNode.actId, FSharpValueOption<int>.NewValueSome(activityOrWbsNode.wbsNode));
         }
         // Without a WBS tree, rows map one-to-one to activities: row 7 becomes ActivityRow(7,
         // ValueNone).
@@ -206,7 +206,7 @@ namespace Da
       /// <summary>
       /// The function is stateless, so the single shared Instance serves every call.
       /// </summary>
-      public override string Invoke(Types.UnifiedWbsNode n) => n.name;
+      public override string Invoke(Types.UnifiedWbsNode n) => n.shortCode;
 
       internal static readonly WbsNodeNameFunc Instance = new WbsNodeNameFunc();
     }

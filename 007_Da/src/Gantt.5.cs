@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Microsoft.FSharp.Core;
-using ScheduleCaching;
-using Simulation;
-using Types;
+using static Da.ScheduleCaching;
+using static Da.Simulation;
+using static Da.Types;
 
 namespace Da
 {
@@ -113,7 +113,7 @@ namespace Da
 
             public RelationshipsTableManager(Controls.SuperGridBoxController relsControlElemSource, Views.GanttSlimController ganttSlimElemSource, bool isUsingWbs, bool showPreds, Func<ScheduleInputsOutputsCache> getter_inputsOutputsCache)
             {
-                wbsUnificationTree = GanttWbsActivityUnificationTree.wbsUnificationTree;
+                wbsUnificationTree = GanttWbsActivityUnificationTree.empty;
                 inputsOutputsCache = getter_inputsOutputsCache();
                 ganttSlimController = ganttSlimElemSource;
                 controller = relsControlElemSource;
@@ -158,15 +158,15 @@ namespace Da
                     throw new Exception("can't call this before setting dataset");
 
                 var dataset = partitionedDataset.Value;
-                var relsTbSettings = dataset.inputs.structure.unifiedNetwork;
+                var relsTbSettings = dataset.unified.schedule.network;
                 // Orderings come only from the first partition and are indexed by activity id, so
                 // every linked activity id must be within that array.
-                var orderings = dataset.outputs.partitions.rawArrayUnsafe[0].ordinals;
+                var orderings = dataset.analyzed.structures.rawArrayUnsafe[0].topoOrdinals;
                 if (isShowingPreds)
                 {
                     // preds table
-                    var predsRange = relsTbSettings.predHandles.rawArrayUnsafe[actId];
-                    var predsSpan = relsTbSettings.predRels.rawArrayUnsafe.AsSpan(predsRange.start, predsRange.count);
+                    var predsRange = relsTbSettings.unifiedPredHandles.rawArrayUnsafe[actId];
+                    var predsSpan = relsTbSettings.unifiedPredRels.rawArrayUnsafe.AsSpan(predsRange.offset, predsRange.count);
                     for (int i = 0; i < predsSpan.Length; i++)
                     {
                         var rel = predsSpan[i];
@@ -182,7 +182,7 @@ namespace Da
                         // id; later rows of the same activity store its bitwise complement (~x =
                         // -x-1), so ordinal 0 becomes -1 and never collides with a header id. Row
                         // id int.MinValue is reserved for the empty add row.
-                        var groupHeaderIdOrNegRowNo = actIdGrouper.Add(rel.predActId) ? rel.ordinal : ~rel.ordinal;
+                        var groupHeaderIdOrNegRowNo = actIdGrouper.Add(rel.predActId) ? rel.id : ~rel.id;
                         controllerRowsBuf.Add(new Controls.SuperListBoxItem(groupHeaderIdOrNegRowNo, ""));
                     }
                     // add the empty row for adding new preds
@@ -193,8 +193,8 @@ namespace Da
                     // succs table
                     // add the empty row for adding new succs
                     controllerRowsBuf.Add(new Controls.SuperListBoxItem(int.MinValue, ""));
-                    var succsRange = relsTbSettings.succHandles.rawArrayUnsafe[actId];
-                    var succsSpan = relsTbSettings.succRels.AsSpan(succsRange.start, succsRange.count);
+                    var succsRange = relsTbSettings.unifiedSuccHandles.rawArrayUnsafe[actId];
+                    var succsSpan = relsTbSettings.unifiedSuccRels.AsSpan(succsRange.offset, succsRange.count);
                     for (int i = 0; i < succsSpan.Length; i++)
                     {
                         var rel = succsSpan[i];
@@ -205,7 +205,7 @@ namespace Da
                     relsSortBuf.Sort((rel1, rel2) => (orderings.rawArrayUnsafe[rel1.succActId], rel1.succActId, rel1.relType).CompareTo((orderings.rawArrayUnsafe[rel2.succActId], rel2.succActId, rel2.relType)));
                     foreach (var rel in relsSortBuf)
                     {
-                        var groupHeaderIdOrNegRowNo = actIdGrouper.Add(rel.succActId) ? rel.ordinal : ~rel.ordinal;
+                        var groupHeaderIdOrNegRowNo = actIdGrouper.Add(rel.succActId) ? rel.id : ~rel.id;
                         controllerRowsBuf.Add(new Controls.SuperListBoxItem(groupHeaderIdOrNegRowNo, ""));
                     }
                 }
@@ -224,9 +224,9 @@ namespace Da
                 {
                     var dataset = partitionedDataset.Value;
                     var actId = currentActId.Value;
-                    var wbsOrds = wbsUnificationTree.actIdToWbsOrdLookup;
-                    var actIdToLookupIndex = wbsUnificationTree.fromActIdToSuccCountAndStartIndex;
-                    var relfmt = dataset.inputs.structure.unifiedNetwork.rels;
+                    var wbsOrds = wbsUnificationTree.flattenedActivityRowIds;
+                    var actIdToLookupIndex = wbsUnificationTree.activityRowSegments;
+                    var relfmt = dataset.unified.schedule.network.unifiedRels;
 
                     intBuffer.Clear();
                     intBuffer2.Clear();

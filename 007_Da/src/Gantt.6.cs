@@ -186,7 +186,7 @@ public static partial class Gantt
     [RequireQualifiedAccess]
     [DebuggerDisplay("{__DebugDisplay(),nq}")]
     [CompilationMapping(SourceConstructFlags.SumType)]
-    public sealed class BuiltInActivityFilter : IEquatable<BuiltInActivityFilter>, System.Collections.IStructuralEquatable, IComparable<BuiltInActivityFilter>, IComparable, System.Collections.IStructuralComparable
+    public sealed partial class BuiltInActivityFilter : IEquatable<BuiltInActivityFilter>, System.Collections.IStructuralEquatable, IComparable<BuiltInActivityFilter>, IComparable, System.Collections.IStructuralComparable
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal readonly int _tag;

@@ -18,10 +18,10 @@ namespace Da
                 else if ((object)obj == null) return false;
                 else
                 {
-                    // Comparer-driven equality compares dnq and dnv through the supplied comparer
+                    // Comparer-driven equality compares sortField and activeFilters through the supplied comparer
                     // and the four bool fields directly. Every field must match, so a field added
                     // to the type must also be added here and in the IEquatable overload below.
-                    return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Da.Shared.ActivitySortField>(comp, this.dnq, obj.dnq) && (this.dnr == obj.dnr) && (this.dns == obj.dns) && (this.dnt == obj.dnt) && (this.dnu == obj.dnu) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Da.Gantt.ReadOnlyHashSet<global::Da.Gantt.BuiltInActivityFilter>>(comp, this.dnv, obj.dnv);
+                    return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Da.Shared.ActivitySortField>(comp, this.sortField, obj.sortField) && (this.sortAscending == obj.sortAscending) && (this.groupByWbs == obj.groupByWbs) && (this.enableFiltering == obj.enableFiltering) && (this.mustMatchAllFilters == obj.mustMatchAllFilters) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Da.Gantt.ReadOnlyHashSet<global::Da.Gantt.BuiltInActivityFilter>>(comp, this.activeFilters, obj.activeFilters);
                 }
             }
 
@@ -35,11 +35,11 @@ namespace Da
             {
                 get
                 {
-                    // True unless all three hold: dns is true, dnq equals
-                    // ActivitySortField.ActivityId, and dnr is true. With dns = true, dnq =
-                    // ActivityId and dnr = true the inner conjunction is true, so the result is
+                    // True unless all three hold: groupByWbs is true, sortField equals
+                    // ActivitySortField.ActivityId, and sortAscending is true. With groupByWbs = true, sortField =
+                    // ActivityId and sortAscending = true the inner conjunction is true, so the result is
                     // false. Changing any one of the three makes the result true.
-                    return (this.dns && (this.dnq.Equals(global::Da.Shared.ActivitySortField.ActivityId, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer) && this.dnr)) == false;
+                    return (this.groupByWbs && (this.sortField.Equals(global::Da.Shared.ActivitySortField.ActivityId, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer) && this.sortAscending)) == false;
                 }
             }
 
@@ -49,10 +49,10 @@ namespace Da
                 else if ((object)obj == null) return false;
                 else
                 {
-                    // This overload compares dnq with its own Equals and dnv with F#
+                    // This overload compares sortField with its own Equals and activeFilters with F#
                     // equivalence-relation equality, not a supplied comparer. It can therefore
                     // disagree with the comparer overload when the comparer has different rules.
-                    return this.dnq.Equals(obj.dnq) && (this.dnr == obj.dnr) && (this.dns == obj.dns) && (this.dnt == obj.dnt) && (this.dnu == obj.dnu) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Gantt.ReadOnlyHashSet<global::Da.Gantt.BuiltInActivityFilter>>(this.dnv, obj.dnv);
+                    return this.sortField.Equals(obj.sortField) && (this.sortAscending == obj.sortAscending) && (this.groupByWbs == obj.groupByWbs) && (this.enableFiltering == obj.enableFiltering) && (this.mustMatchAllFilters == obj.mustMatchAllFilters) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Da.Gantt.ReadOnlyHashSet<global::Da.Gantt.BuiltInActivityFilter>>(this.activeFilters, obj.activeFilters);
                 }
             }
 
@@ -73,7 +73,7 @@ namespace Da
         [global::System.Runtime.InteropServices.StructLayoutAttribute(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
         [global::System.Diagnostics.DebuggerDisplayAttribute("{__DebugDisplay(),nq}")]
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.SumType)]
-        public class ExportError : System.IEquatable<global::Da.Gantt.ExportError>, System.Collections.IStructuralEquatable
+        public partial class ExportError : System.IEquatable<global::Da.Gantt.ExportError>, System.Collections.IStructuralEquatable
         {
             [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             internal readonly int _tag;

@@ -14,7 +14,7 @@ public static partial class Gantt
 {
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-    public sealed partial class GanttViewState : IEquatable<GanttViewState>, IStructuralEquatable {
+    public sealed partial class GanttViewState {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal readonly bool _lockFilterSortGroup;
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]

@@ -6,15 +6,15 @@ namespace Da
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Windows.Input;
-    using Arrows.Core;
-    using Customization;
+    using static Da.Arrows.Core;
+    using static Da.Customization;
     using Da.Shared;
     using Da.Views;
     using Elmish;
     using Microsoft.FSharp.Control;
     using Microsoft.FSharp.Core;
-    using Serialization;
     using UtilFs;
+    using static Da.Serialization;
     using static ScheduleCaching;
 
     public static partial class Gantt
@@ -357,14 +357,14 @@ namespace Da
             }
 
             public override FSharpOption<ExportError> Invoke(FSharpValueOption<ExportError> _arg1)
-                => ValueOption.toOption<ExportError>(_arg1);
+                => UtilFs.ValueOption.toOption<ExportError>(_arg1);
 
             internal static readonly ExportResultToOption Instance = new ExportResultToOption();
         }
 
         /// <summary>
-        /// Maps an export error to an int code. Canceled gives 1 and SystemError gives 4. Every
-        /// other tag, listed or not, gives 0.
+        /// Maps an export error to an int code. Unknown gives 4. Every other tag, listed or not,
+        /// gives 0.
         /// </summary>
         [Serializable]
         internal sealed class ExportErrorToCode : FSharpFunc<ExportError, int>
@@ -378,16 +378,14 @@ namespace Da
             {
                 switch (err.Tag)
                 {
-                    // These two tags only break out of the switch, so they fall to the final
-                    // return of 0.
-                    case ExportError.Tags.DrarotroError:
-                    case ExportError.Tags.FileError:
+                    // These tags only break out of the switch, so they fall to the final return
+                    // of 0.
+                    case ExportError.Tags.CouldNotCreateDirectory:
+                    case ExportError.Tags.DirectoryOverwriteScanFailed:
+                    case ExportError.Tags.ScheduleExportFailed:
                         break;
 
-                    case ExportError.Tags.Canceled:
-                        return 1;
-
-                    case ExportError.Tags.SystemError: return 4;
+                    case ExportError.Tags.Unknown: return 4;
                 }
 
                 return 0;
@@ -413,7 +411,7 @@ namespace Da
         /// panel.
         /// </summary>
         [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
-        public class ScheduleDetailsManager
+        public partial class ScheduleDetailsManager
         {
             internal ScheduleInputsOutputsCache inputsOutputsCache;
 
@@ -436,7 +434,7 @@ namespace Da
         /// Same layout as ScheduleDetailsManager, but for the selected activity.
         /// </summary>
         [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
-        public class SelectedActivityDetailsManager
+        public partial class SelectedActivityDetailsManager
         {
             internal ScheduleInputsOutputsCache inputsOutputsCache;
 
@@ -455,7 +453,7 @@ namespace Da
         /// Unlike the other two managers, this one keeps no trends field, only current values.
         /// </summary>
         [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
-        public class SelectedWbsNodeDetailsManager
+        public partial class SelectedWbsNodeDetailsManager
         {
             internal ScheduleInputsOutputsCache inputsOutputsCache;
 

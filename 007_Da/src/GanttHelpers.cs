@@ -4,20 +4,14 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using Da.Arrows.Core;
-using System.Windows.Controls;
+using static Da.Arrows.Core;
 using Da.Views;
 using UtilFs;
 using Da.Shared;
-using System.Windows;
 using Controls;
-using Drarotro.Core;
-using Simulation;
+using static Da.Simulation;
 using Drarotro.Scheduling;
-using Gantt;
-using static Gantt.GanttReader;
 using System.Collections;
-using Newtonsoft.Json.Linq;
 
 namespace Da
 {
@@ -48,7 +42,7 @@ namespace Da
         public const string GanttLastExportContainedHalfStep = "gantt export halfstep";
 
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static ActivitySortField[] orderedSortFields => GanttReader.orderedSortFields;
+        public static ActivitySortField[] orderedSortFields => Internal.Gantt.DefaultSortFields;
 
         /// <summary>Get the activity ID from the row ID.  The activity ID may be ValueNone if
         ///          the row ID happens to correspond to a WBS node (i.e. no activity ID exists).</summary>
@@ -68,10 +62,10 @@ namespace Da
             {
                 // rawArrayUnsafe is indexed directly, so rowId must be a valid index into the
                 // unified row array.
-                ActivityOrWbsNode n = wbsUnificationTree.dnf.rawArrayUnsafe[rowId];
+                ActivityOrWbsNode n = wbsUnificationTree.rowDirectory.rawArrayUnsafe[rowId];
                 // int.MinValue in dna marks a WBS node row that has no activity, so it maps to
                 // ValueNone rather than to an activity ID.
-                return (n.dna == int.MinValue) ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(n.dna);
+                return (n.actId == int.MinValue) ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(n.actId);
             }
             else
             {
@@ -93,7 +87,7 @@ namespace Da
             var repository = (GanttDataRepository)sessionParams.repository;
             if (repository.isUsingWbs)
             {
-                var rows = wbsUnificationTree.dnf;
+                var rows = wbsUnificationTree.rowDirectory;
 
                 ActivityInputs activity = scheduleInputs.activities.rawArrayUnsafe[actId];
 
@@ -107,7 +101,7 @@ namespace Da
                     rowIndex = UtilFs.Option.toValueOption(
                         Microsoft.FSharp.Collections.ArrayModule.TryFindIndex(
                             FSharpFunc<ActivityOrWbsNode, bool>.FromConverter(
-                                node => node.dna == actId && node.dmz == wbsNodeId),
+                                node => node.actId == actId && node.wbsNode == wbsNodeId),
                             rows.rawArrayUnsafe));
                 }
                 else
@@ -115,13 +109,13 @@ namespace Da
                     rowIndex = UtilFs.Option.toValueOption(
                         Microsoft.FSharp.Collections.ArrayModule.TryFindIndex(
                             FSharpFunc<ActivityOrWbsNode, bool>.FromConverter(
-                                node => node.dna == actId),
+                                node => node.actId == actId),
                             rows.rawArrayUnsafe));
                 }
 
                 // The identity map leaves the found index unchanged; when grouping by WBS the row
                 // ID is the position in the unified row array.
-                return ValueOption.Map(FSharpFunc<int, int>.FromConverter(i => i), rowIndex);
+                return Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<int, int>.FromConverter(i => i), rowIndex);
             }
             else
             {
@@ -146,7 +140,7 @@ namespace Da
         {
             // Request processing is resumed on every call, even when there is no timeline event
             // and so nothing is updated.
-            viewState.dog.StartProcessingRequests();
+            viewState.structureProcessor.StartProcessingRequests();
 
             if (timelineEvtPtr.IsNone)
             {
@@ -157,25 +151,25 @@ namespace Da
                 // The timeline pointer is converted to a simulation pointer once, and the
                 // repository and each view component are updated with the same pointer so they
                 // show the same point in the schedule.
-                var simEventPtr = TimelineModule.convertToSimPtr(partitioned.fpw.fpr, timelineEvtPtr.Value);
+                var simEventPtr = TimelineModule.convertToSimPtr(partitioned.simulated.simulations, timelineEvtPtr.Value);
                 // Value is read without a HasValue check, so this path requires an active session.
                 var repository = (GanttDataRepository)controller.SessionParams.Value.repository;
                 repository.UpdateData(partitioned, simEventPtr);
-                viewState.doh.UpdateDataset(partitioned, simEventPtr);
-                viewState.doi.UpdateDataset(partitioned, simEventPtr);
-                viewState.doj.UpdateDataset(partitioned, simEventPtr);
-                viewState.dok.UpdateDataset(partitioned, simEventPtr);
-                viewState.dol.UpdateDataset(partitioned, simEventPtr);
+                viewState.selectedActivityDetailsManager.UpdateDataset(partitioned, simEventPtr);
+                viewState.predsTableManager.UpdateDataset(partitioned, simEventPtr);
+                viewState.succsTableManager.UpdateDataset(partitioned, simEventPtr);
+                viewState.selectedWbsNodeDetailsManager.UpdateDataset(partitioned, simEventPtr);
+                viewState.scheduleDetailsManager.UpdateDataset(partitioned, simEventPtr);
 
                 return viewState;
             }
         }
 
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static Queue<List<CriticalInterval>> updateGanttMergeQueue => GanttReader.updateGanttMergeQueue;
+        public static Queue<List<CriticalInterval>> updateGanttMergeQueue => Internal.Gantt.CriticalIntervalQueue;
 
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static HashSet<object> updateGanttBorrowedBuffers => GanttReader.updateGanttBorrowedBuffers;
+        public static HashSet<object> updateGanttBorrowedBuffers => Internal.Gantt.TrackedObjects;
 
         //Generalized row selection that discards selection offset mode when appropriate
         public static GanttViewState selectRow(
@@ -190,7 +184,7 @@ namespace Da
         {
             // Re-selecting the current row, or clearing an empty selection, returns the state
             // unchanged and skips the controller call.
-            if (viewState.dov.Equals(rowId))
+            if (viewState.selectedRow.Equals(rowId))
             {
                 return viewState;
             }
@@ -208,34 +202,34 @@ namespace Da
                 var repository = (GanttDataRepository)ganttController.SessionParams.Value.repository;
                 if (repository.isUsingWbs)
                 {
-                    var rows = viewState.dom.dnf;
+                    var rows = viewState.wbsActivityUnificationTree.rowDirectory;
                     ActivityOrWbsNode n = rows.rawArrayUnsafe[r];
                     // Activity rows record both the row and the activity and clear the WBS node
                     // selection. WBS node rows do the reverse: the selected activity is cleared
                     // and the node is refreshed and recorded.
-                    if (n.dna != int.MinValue)
+                    if (n.actId != int.MinValue)
                     {
-                        selectActivity(inputsOutputsCache, partitioned, simEventPtr, viewState, ganttSlimController, n.dna);
+                        selectActivity(inputsOutputsCache, partitioned, simEventPtr, viewState, ganttSlimController, n.actId);
 
-                        viewState = new GanttViewState(viewState.doe, viewState.dof, viewState.dog, viewState.doh, viewState.doi, viewState.doj, viewState.dok, viewState.dol, viewState.dom, 
-                        viewState.don, viewState.doo, viewState.dop, viewState.doq, viewState.dor, viewState.dos, viewState.dot, viewState.dou, FSharpValueOption<int>.NewValueSome((int)r), 
-                        FSharpValueOption<int>.NewValueSome(n.dna), viewState.dox, FSharpValueOption<int>.ValueNone, viewState.doz);
+                        viewState = new GanttViewState(viewState.lockFilterSortGroup, viewState.filterGroupSortOptions, viewState.structureProcessor, viewState.selectedActivityDetailsManager, viewState.predsTableManager, viewState.succsTableManager, viewState.selectedWbsNodeDetailsManager, viewState.scheduleDetailsManager, viewState.wbsActivityUnificationTree, 
+                        viewState.wbsDrivingPathBufferPool, viewState.wbsDrivingPathRenderBuffers, viewState.showHistoryAnnotations, viewState.showExceptionLines, viewState.expandAllCommand, viewState.collapseAllCommand, viewState.collapsedWbsRowIds, viewState.exportVM, FSharpValueOption<int>.NewValueSome((int)r), 
+                        FSharpValueOption<int>.NewValueSome(n.actId), viewState.selectedActivitySubView, FSharpValueOption<int>.ValueNone, viewState.laneShadingProfiles);
                     }
                     else
                     {
-                        viewState.dok.RefreshCurrentInfo(n.dmz);
+                        viewState.selectedWbsNodeDetailsManager.RefreshCurrentInfo(n.wbsNode);
 
-                        viewState = new GanttViewState(viewState.doe, viewState.dof, viewState.dog, viewState.doh, viewState.doi, viewState.doj, viewState.dok, viewState.dol, viewState.dom, 
-                        viewState.don, viewState.doo, viewState.dop, viewState.doq, viewState.dor, viewState.dos, viewState.dot, viewState.dou, FSharpValueOption<int>.NewValueSome((int)r), 
-                        FSharpValueOption<int>.ValueNone, viewState.dox, FSharpValueOption<int>.NewValueSome(n.dmz), viewState.doz);
+                        viewState = new GanttViewState(viewState.lockFilterSortGroup, viewState.filterGroupSortOptions, viewState.structureProcessor, viewState.selectedActivityDetailsManager, viewState.predsTableManager, viewState.succsTableManager, viewState.selectedWbsNodeDetailsManager, viewState.scheduleDetailsManager, viewState.wbsActivityUnificationTree, 
+                        viewState.wbsDrivingPathBufferPool, viewState.wbsDrivingPathRenderBuffers, viewState.showHistoryAnnotations, viewState.showExceptionLines, viewState.expandAllCommand, viewState.collapseAllCommand, viewState.collapsedWbsRowIds, viewState.exportVM, FSharpValueOption<int>.NewValueSome((int)r), 
+                        FSharpValueOption<int>.ValueNone, viewState.selectedActivitySubView, FSharpValueOption<int>.NewValueSome(n.wbsNode), viewState.laneShadingProfiles);
                     }
                 } else {
                     int actId = (int)r;
                     selectActivity(inputsOutputsCache, partitioned, simEventPtr, viewState, ganttSlimController, actId);
 
-                    viewState = new GanttViewState(viewState.doe, viewState.dof, viewState.dog, viewState.doh, viewState.doi, viewState.doj, viewState.dok, viewState.dol, viewState.dom, 
-                    viewState.don, viewState.doo, viewState.dop, viewState.doq, viewState.dor, viewState.dos, viewState.dot, viewState.dou, FSharpValueOption<int>.NewValueSome((int)r), 
-                    FSharpValueOption<int>.NewValueSome(actId), viewState.dox, FSharpValueOption<int>.ValueNone, viewState.doz);
+                    viewState = new GanttViewState(viewState.lockFilterSortGroup, viewState.filterGroupSortOptions, viewState.structureProcessor, viewState.selectedActivityDetailsManager, viewState.predsTableManager, viewState.succsTableManager, viewState.selectedWbsNodeDetailsManager, viewState.scheduleDetailsManager, viewState.wbsActivityUnificationTree, 
+                    viewState.wbsDrivingPathBufferPool, viewState.wbsDrivingPathRenderBuffers, viewState.showHistoryAnnotations, viewState.showExceptionLines, viewState.expandAllCommand, viewState.collapseAllCommand, viewState.collapsedWbsRowIds, viewState.exportVM, FSharpValueOption<int>.NewValueSome((int)r), 
+                    FSharpValueOption<int>.NewValueSome(actId), viewState.selectedActivitySubView, FSharpValueOption<int>.ValueNone, viewState.laneShadingProfiles);
                 }
 
                 // The controller is told about the selection only after the state has been
@@ -252,9 +246,9 @@ namespace Da
                 int? valueOrNull = null;
                 ganttController.SelectRow(valueOrNull, SuperListBoxSelectionOffsetMode.Keep, false);
 
-                return new GanttViewState(viewState.doe, viewState.dof, viewState.dog, viewState.doh, viewState.doi, viewState.doj, viewState.dok, viewState.dol, viewState.dom, 
-                viewState.don, viewState.doo, viewState.dop, viewState.doq, viewState.dor, viewState.dos, viewState.dot, viewState.dou, FSharpValueOption<int>.ValueNone /*selectedRowId*/, 
-                FSharpValueOption<int>.ValueNone /*selectedActIdOpt*/, viewState.dox, FSharpValueOption<int>.ValueNone, viewState.doz);
+                return new GanttViewState(viewState.lockFilterSortGroup, viewState.filterGroupSortOptions, viewState.structureProcessor, viewState.selectedActivityDetailsManager, viewState.predsTableManager, viewState.succsTableManager, viewState.selectedWbsNodeDetailsManager, viewState.scheduleDetailsManager, viewState.wbsActivityUnificationTree, 
+                viewState.wbsDrivingPathBufferPool, viewState.wbsDrivingPathRenderBuffers, viewState.showHistoryAnnotations, viewState.showExceptionLines, viewState.expandAllCommand, viewState.collapseAllCommand, viewState.collapsedWbsRowIds, viewState.exportVM, FSharpValueOption<int>.ValueNone /*selectedRowId*/, 
+                FSharpValueOption<int>.ValueNone /*selectedActIdOpt*/, viewState.selectedActivitySubView, FSharpValueOption<int>.ValueNone, viewState.laneShadingProfiles);
             }
         }
 
@@ -267,9 +261,9 @@ namespace Da
             GanttSlimController ganttSlimController)
         {
             // Without a current selection there is no row to move from.
-            if (viewState.dov.IsSome)
+            if (viewState.selectedRow.IsSome)
             {
-                int row = viewState.dov.Value;
+                int row = viewState.selectedRow.Value;
 
                 // At most two following rows are taken. One row means the target is the last
                 // selectable row, so the list also scrolls to the bottom. Zero rows means nothing
@@ -308,9 +302,9 @@ namespace Da
             GanttController ganttController,
             GanttSlimController ganttSlimController)
         {            
-            if (viewState.dov.IsSome)
+            if (viewState.selectedRow.IsSome)
             {
-                int row = viewState.dov.Value;
+                int row = viewState.selectedRow.Value;
 
                 // This mirrors moving down: one remaining row above means the target is the first
                 // selectable row, so the list scrolls to the top as well.
@@ -346,44 +340,44 @@ namespace Da
             // This requires an active session. The result of the attempt is not used, so a pending
             // update that cannot be applied is dropped silently here.
             var repository = (GanttDataRepository)controller.SessionParams.Value.repository;
-            bool applied = viewState.dog.TryApplyPendingUpdate(viewState, controller, repository, schedule, true);
+            bool applied = viewState.structureProcessor.TryApplyPendingUpdate(viewState, controller, repository, schedule, true);
         }
 
         public static GanttViewState setFilterIsActive(Types.DatabaseMetadata database, Guid datasetId, 
             PartitionedDataset partitioned, TimelineEventPtr timelineEvtPtr, 
             BuiltInActivityFilter filter, bool isActive, GanttViewState viewState)
         {
-            FilterGroupSortOptions sortOptions = viewState.dof;
+            FilterGroupSortOptions sortOptions = viewState.filterGroupSortOptions;
             ReadOnlyHashSet<BuiltInActivityFilter> updatedBuiltInFilters;
             if (isActive)
             {
-                updatedBuiltInFilters = sortOptions.dnv.Add(filter); 
+                updatedBuiltInFilters = sortOptions.activeFilters.Add(filter); 
             }
             else
             {
-                updatedBuiltInFilters = sortOptions.dnv.Remove(filter);
+                updatedBuiltInFilters = sortOptions.activeFilters.Remove(filter);
             }
-            sortOptions = new FilterGroupSortOptions(sortOptions.dnq, sortOptions.dnr, sortOptions.dns, sortOptions.dnt, sortOptions.dnu, updatedBuiltInFilters);
+            sortOptions = new FilterGroupSortOptions(sortOptions.sortField, sortOptions.sortAscending, sortOptions.groupByWbs, sortOptions.enableFiltering, sortOptions.mustMatchAllFilters, updatedBuiltInFilters);
 
-            SimulationPtr simEventPtr = TimelineModule.convertToSimPtr(partitioned.fpw.fpr, timelineEvtPtr);
+            SimulationPtr simEventPtr = TimelineModule.convertToSimPtr(partitioned.simulated.simulations, timelineEvtPtr);
             var request = new StructureRequest(true, partitioned, simEventPtr, sortOptions);
             // The request is queued before the setting is written and before the new state is
             // returned; the filter options in the returned state are the same ones the request was
             // built from.
-            viewState.dog.SubmitRequest(request);
+            viewState.structureProcessor.SubmitRequest(request);
 
             string key;
             // Each built-in filter tag maps to exactly one setting key; a new filter tag would
             // need its own case here, otherwise it would be saved under the complete-filter key.
             switch (filter.Tag)
             {
-                case BuiltInActivityFilter.Tags.CriticalAny:
+                case BuiltInActivityFilter.Tags.DrivingPath:
                     key = GanttBuiltInFilterDrivingPathSetting;
                     break;
-                case BuiltInActivityFilter.Tags.CriticalInPeriod:
+                case BuiltInActivityFilter.Tags.DrivingPathFromPeriod:
                     key = GanttBuiltInFilterDrivingPathPeriodSetting;
                     break;
-                case BuiltInActivityFilter.Tags.CriticalInAllPeriods:
+                case BuiltInActivityFilter.Tags.DrivingPathFromAllPeriods:
                     key = GanttBuiltInFilterDrivingPathAllPeriodsSetting;
                     break;
                 case BuiltInActivityFilter.Tags.Critical:
@@ -410,7 +404,7 @@ namespace Da
             // including Complete, falls through to the complete-filter key.
             Database.tryWriteDatasetSetting(database, datasetId, key, isActive.ToString().ToLower());
 
-            return new GanttViewState(viewState.doe, sortOptions, viewState.dog, viewState.doh, viewState.doi, viewState.doj, viewState.dok, viewState.dol, viewState.dom, viewState.don, viewState.doo, viewState.dop, viewState.doq, viewState.dor, viewState.dos, viewState.dot, viewState.dou, viewState.dov, viewState.dow, viewState.dox, viewState.doy, viewState.doz);
+            return new GanttViewState(viewState.lockFilterSortGroup, sortOptions, viewState.structureProcessor, viewState.selectedActivityDetailsManager, viewState.predsTableManager, viewState.succsTableManager, viewState.selectedWbsNodeDetailsManager, viewState.scheduleDetailsManager, viewState.wbsActivityUnificationTree, viewState.wbsDrivingPathBufferPool, viewState.wbsDrivingPathRenderBuffers, viewState.showHistoryAnnotations, viewState.showExceptionLines, viewState.expandAllCommand, viewState.collapseAllCommand, viewState.collapsedWbsRowIds, viewState.exportVM, viewState.selectedRow, viewState.selectedActivity, viewState.selectedActivitySubView, viewState.selectedWbsNode, viewState.laneShadingProfiles);
         }
 
         public static string getStartOfPeriodExportFileName(int periodNum, DateTime dataDate)

@@ -1,20 +1,19 @@
 namespace Da
 {
 
-    using OpenXmlDocument = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument;
 
     using System;
     using System.ComponentModel;
     using Microsoft.FSharp.Core;
     using UtilFs.Collections;
     using Drarotro.Scheduling;
-    using Drarotro.Scheduling.Calendars;
+    using static Drarotro.Scheduling.Calendars;
 
     using ST = System.Threading;
     using STT = System.Threading.Tasks;
     using STC = System.Threading.Channels;
     using System.Collections.Generic;
-    using Da.Arrows.Core;
+    using static Da.Arrows.Core;
 
 
     public static partial class Gantt
@@ -195,12 +194,12 @@ namespace Da
                             ExportError err = exportError.Item;
                             switch (err.Tag)
                             {
-                                case ExportError.Tags.DirectoryCreationFailed:
+                                case ExportError.Tags.CouldNotCreateDirectory:
                                     this.ResultMessage =
                                         "Export failed: the output directory could not be created; please try creating the directory manually.";
                                     break;
 
-                                case ExportError.Tags.ScanDirectoryFailed:
+                                case ExportError.Tags.DirectoryOverwriteScanFailed:
                                     this.ResultMessage =
                                         "Export failed: an error occurred when attempting to scan the output directory for pre-existing files.";
                                     break;
@@ -208,25 +207,25 @@ namespace Da
                                 case ExportError.Tags.ScheduleExportFailed:
                                     // Only schedule export failures carry a nested error, which
                                     // selects a more specific message.
-                                    ExportScheduleError exportScheduleError = ((ExportError.ScheduleExportFailed)err).Item;
+                                    Drarotro.XerOutput.ExportScheduleError exportScheduleError = ((ExportError.ScheduleExportFailed)err).Item;
                                     switch (exportScheduleError.Tag)
                                     {
-                                        case ExportScheduleError.Tags.FileNotFound:
+                                        case Drarotro.XerOutput.ExportScheduleError.Tags.FileNotFound:
                                             this.ResultMessage =
                                                 "Export failed: one or more of the original .xer files could not be found (have they been moved since opening the dataset?)";
                                             break;
 
-                                        case ExportScheduleError.Tags.FileOpenFailed:
+                                        case Drarotro.XerOutput.ExportScheduleError.Tags.FileOpenFailed:
                                             this.ResultMessage =
                                                 "Export failed: one or more of the original .xer files could not be opened";
                                             break;
 
-                                        case ExportScheduleError.Tags.FileCreationFailed:
+                                        case Drarotro.XerOutput.ExportScheduleError.Tags.FileCreationFailed:
                                             this.ResultMessage =
                                                 "Export failed: one or more of the exported files could not be created (is the export directory protected?)";
                                             break;
 
-                                        case ExportScheduleError.Tags.FileInvalidFormat:
+                                        case Drarotro.XerOutput.ExportScheduleError.Tags.FileInvalidFormat:
                                             this.ResultMessage =
                                                 "Export failed: one or more of the original .xer files has an invalid format";
                                             break;
@@ -485,7 +484,7 @@ namespace Da
                     // An activity passes only if it is driving and also has a constraint type set.
                     this.boolFilterBuffer[start] =
                         weakCks.rawArrayUnsafe[start * 1].isDriving
-                        && actInputs.rawArrayUnsafe[start * 1].constraintType.isSome;
+                        && actInputs.rawArrayUnsafe[start * 1].constraintType.IsSome;
                 }
 
                 // Each bool is one byte holding 0 or 1, so the span reads as one 0/1 flag per
@@ -502,7 +501,7 @@ namespace Da
             {
                 // The buffer is reused between calls, so flags from a previous filter must be
                 // cleared first. An empty set leaves every activity filtered out.
-                Array.Clear(this.boolFilterBuffer);
+                System.Array.Clear(this.boolFilterBuffer);
 
                 foreach(int entityIndexInPart in set)
                 {
@@ -522,7 +521,7 @@ namespace Da
 
                 // Exactly the buffer length is copied, so no clearing is needed. The source array
                 // must be at least that long, or Array.Copy throws ArgumentException.
-                Array.Copy(arr.rawArrayUnsafe, this.boolFilterBuffer, this.boolFilterBuffer.Length);
+                System.Array.Copy(arr.rawArrayUnsafe, this.boolFilterBuffer, this.boolFilterBuffer.Length);
 
                 return System.Runtime.InteropServices.MemoryMarshal.Cast<bool, byte>(this.boolFilterBuffer.AsSpan());
             }
