@@ -86,7 +86,7 @@ namespace Da
                         // GenericHashWithComparerIntrinsic hands the hashing to F# generic hashing
                         // with comp. This suits values that may be records, unions, arrays or
                         // other types without a comparer-taking GetHashCode overload.
-                        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::ScheduleCaching.ScheduleInputsOutputsCache>(comp, datasetInitialized.item4) + ((num << 6) + (num >> 2)));
+                        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Da.ScheduleCaching.ScheduleInputsOutputsCache>(comp, datasetInitialized.item4) + ((num << 6) + (num >> 2)));
                         // The cast to object before the null test keeps the check a plain
                         // reference comparison, so any equality operator defined on that type is
                         // bypassed. A null item3 adds 0.

@@ -2,8 +2,8 @@ using System;
 using Controls;
 using Microsoft.FSharp.Core;
 using Da.Shared;
-using Da.Arrows.View;
-using Da.Arrows.Core;
+using static Da.Arrows.View;
+using static Da.Arrows.Core;
 
 namespace Da
 {

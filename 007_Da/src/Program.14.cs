@@ -1,8 +1,8 @@
 namespace Da;
 
 using Controls;
-using Da.Arrows.Core;
-using Da.Arrows.View;
+using static Da.Arrows.Core;
+using static Da.Arrows.View;
 using Da.Shared;
 using Da.Views;
 using Microsoft.FSharp.Core;
@@ -12,49 +12,60 @@ using System.Collections.Generic;
 public static partial class Program {
     public partial class Msg {
         public class ReanalysisCompletedAfterTargetChanged : Msg {
-            public PartitionedDataset Item1;
-            public ArrowsAnalysisResults Item2;
+            internal readonly PartitionedDataset item1;
+            internal readonly ArrowsAnalysisResults item2;
+            internal ReanalysisCompletedAfterTargetChanged(PartitionedDataset item1, ArrowsAnalysisResults item2) : base(76) { this.item1 = item1; this.item2 = item2; }
         }
         public class ReanalysisCompletedAfterNearCriticalEdit : Msg {
-            public PartitionedDataset Item1;
-            public ArrowsAnalysisResults Item2;
+            internal readonly PartitionedDataset item1;
+            internal readonly ArrowsAnalysisResults item2;
+            internal ReanalysisCompletedAfterNearCriticalEdit(PartitionedDataset item1, ArrowsAnalysisResults item2) : base(77) { this.item1 = item1; this.item2 = item2; }
         }
         public class ReanalysisCompletedAfterAnalysisSettingsUpdated : Msg {
-            public PartitionedDataset Item1;
-            public ArrowsAnalysisResults Item2;
+            internal readonly PartitionedDataset item1;
+            internal readonly ArrowsAnalysisResults item2;
+            internal ReanalysisCompletedAfterAnalysisSettingsUpdated(PartitionedDataset item1, ArrowsAnalysisResults item2) : base(78) { this.item1 = item1; this.item2 = item2; }
         }
         public class SelectNetworkNode : Msg {
-            public NodeClickType Item1;
-            public int Item2;
+            internal readonly NodeClickType item1;
+            internal readonly int item2;
+            internal SelectNetworkNode(NodeClickType item1, int item2) : base(79) { this.item1 = item1; this.item2 = item2; }
         }
         public class SetAnnotationPages : Msg {
-            public AnnotationPage[] Item;
+            internal readonly AnnotationPage[] item;
+            internal SetAnnotationPages(AnnotationPage[] item) : base(80) { this.item = item; }
         }
         public class GoToNetworkActivity : Msg {
-            public FSharpValueOption<int> Item;
+            internal readonly FSharpValueOption<int> item;
+            internal GoToNetworkActivity(FSharpValueOption<int> item) : base(83) { this.item = item; }
         }
         public class GoToGanttActivity : Msg {
-            public FSharpValueOption<int> Item1;
-            public ActivityFocusBehavior focusBehvaior;
+            internal readonly FSharpValueOption<int> item1;
+            internal readonly ActivityFocusBehavior _focusBehvaior;
+            internal GoToGanttActivity(FSharpValueOption<int> item1, ActivityFocusBehavior _focusBehvaior) : base(84) { this.item1 = item1; this._focusBehvaior = _focusBehvaior; }
         }
         public class ChangeRevisionSortKey : Msg {
-            public SyntheticEventKind Item1;
-            public int keyNumber;
-            public RevisionKey Item3;
+            internal readonly SyntheticEventKind item1;
+            internal readonly int _keyNumber;
+            internal readonly RevisionKey item3;
+            internal ChangeRevisionSortKey(SyntheticEventKind item1, int _keyNumber, RevisionKey item3) : base(85) { this.item1 = item1; this._keyNumber = _keyNumber; this.item3 = item3; }
         }
         public class ChangeRevisionSortKeyDirection : Msg {
-            public SyntheticEventKind Item1;
-            public int keyNumber;
-            public RevisionKeyDirection Item3;
+            internal readonly SyntheticEventKind item1;
+            internal readonly int _keyNumber;
+            internal readonly RevisionKeyDirection item3;
+            internal ChangeRevisionSortKeyDirection(SyntheticEventKind item1, int _keyNumber, RevisionKeyDirection item3) : base(86) { this.item1 = item1; this._keyNumber = _keyNumber; this.item3 = item3; }
         }
         public class ErrorOccurred : Msg {
-            public Exception Item;
+            internal readonly Exception item;
+            internal ErrorOccurred(Exception item) : base(91) { this.item = item; }
         }
         /// <summary>
         /// Bundles several messages into one so they can be dispatched together.
         /// </summary>
         public class CompoundMsg : Msg {
-            public IEnumerable<Msg> Item;
+            internal readonly IEnumerable<Msg> item;
+            internal CompoundMsg(IEnumerable<Msg> item) : base(92) { this.item = item; }
         }
     }
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
-using Da.Arrows.Core;
 using Da.Shared;
 using Da.UtilFsCandidates;
 using Microsoft.FSharp.Collections;
@@ -36,118 +35,34 @@ namespace Da
             TimelinePartitionScheme.Compressed, TimelinePartitionScheme.Daily, TimelinePartitionScheme.Weekly
         };
 
-        internal static readonly RevisionKey[] networkRevisedKeys =
-        {
-            RevisionKey.FloatBefore, RevisionKey.FloatAfter,
-            RevisionKey.NumAddedActivities, RevisionKey.NumRemovedActivities,
-            RevisionKey.NumAddedRelationships, RevisionKey.NumRemovedRelationships
-        };
-
-        /// <summary>
-        /// Label arrays are built during static initialization, which runs in textual order, so
-        /// each key array must stay declared above its label array. Otherwise Select runs on a null
-        /// array and type initialization fails.
-        /// </summary>
-        internal static readonly string[] networkRevisedLabels =
-            networkRevisedKeys.Select(Helpers.getRevisionKeyLabel).ToArray();
-
-        internal static readonly RevisionKey[] calendarDefinitionRevisedKeys =
-        {
-            RevisionKey.NumActivitiesOnCalendarAfter
-        };
-
-        internal static readonly string[] calendarDefinitionRevisedLabels =
-            calendarDefinitionRevisedKeys.Select(Helpers.getRevisionKeyLabel).ToArray();
-
-        internal static readonly RevisionKey[] forecastDurationChangedKeys =
-        {
-            RevisionKey.FloatBefore, RevisionKey.FloatAfter,
-            RevisionKey.Delta, RevisionKey.DeltaAbsValue, RevisionKey.ActivityId
-        };
-
-        internal static readonly string[] forecastDurationChangedLabels =
-            forecastDurationChangedKeys.Select(Helpers.getRevisionKeyLabel).ToArray();
-
-        internal static readonly RevisionKey[] activityBeforeAfterFloatKeys =
-        {
-            RevisionKey.FloatBefore, RevisionKey.FloatAfter, RevisionKey.ActivityId
-        };
-
-        internal static readonly string[] activityBeforeAfterFloatLabels =
-            activityBeforeAfterFloatKeys.Select(Helpers.getRevisionKeyLabel).ToArray();
-
-        internal static readonly RevisionKey[] lagChangedKeys =
-        {
-            RevisionKey.FloatBefore, RevisionKey.FloatAfter, RevisionKey.Delta, RevisionKey.DeltaAbsValue
-        };
-
-        internal static readonly string[] lagChangedLabels =
-            lagChangedKeys.Select(Helpers.getRevisionKeyLabel).ToArray();
-
         /// <summary>
         /// This is a separate instance from emptyAnnotationPage, even though both are built from an
         /// empty array.
         /// </summary>
         internal static readonly AnnotationPage defaultAnnotationPage = new AnnotationPage(Array.Empty<int>());
 
-        internal static readonly List<Lookahead> lookaheadList = new List<Lookahead>();
-
-        internal static readonly Dictionary<Lookahead, string> lookaheadLabelMap = new Dictionary<Lookahead, string>();
-
-        internal static readonly Dictionary<Lookahead, int> lookaheadIndexMap = new Dictionary<Lookahead, int>();
-
-        internal static readonly Lookahead[] allLookaheads = SimpleUnionCaseReflection.AllCases<Lookahead>();
-
-        internal static readonly Dictionary<Lookahead, string> lookaheadLabels;
-
-        internal static readonly Dictionary<Lookahead, int> lookaheadIndices;
-
-        internal static readonly Lookahead[] lookaheadOrder;
-
-        internal static int counter;
-
-        /// <summary>
-        /// Field initializers run before this body, so allLookaheads and the three collections are
-        /// already populated when registration begins.
-        /// </summary>
-        static Program()
-        {
-            for (int i = 0; i < allLookaheads.Length; i++)
-            {
-                registerLookahead(i, allLookaheads[i]);
-            }
-
-            // This and lookaheadLabels alias the same dictionary instances that registration
-            // fills, not copies.
-            lookaheadIndices = lookaheadIndexMap;
-            // ToArray takes a copy, so anything added to lookaheadList after this point is missing
-            // from lookaheadOrder.
-            lookaheadOrder = lookaheadList.ToArray();
-            lookaheadLabels = lookaheadLabelMap;
-        }
-
         internal static FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> getDataset(Model m)
         {
-            return m.Dataset;
+            return m.dataset;
         }
 
         internal static bool isModalVisible(Model m)
         {
-            return !m.Modal.Equals(ModalDisplay.NoModal);
+            return !m.modalDisplay.Equals(ModalDisplay.NoModal);
         }
 
         internal static bool hasModalContent(Model m)
         {
             // The export and options dialogs also count as modals, but they have no simple message
             // or progress content.
-            return m.Modal.IsSimpleMessage || m.Modal.IsCalculating;
+            return m.modalDisplay.IsSimpleMessage || m.modalDisplay.IsCalculationProgress;
         }
 
         internal static FSharpValueOption<string> getSimpleMessage(Model m)
         {
-            if (m.Modal.IsSimpleMessage)
+            if (m.modalDisplay.IsSimpleMessage)
             {
-                var message = (ModalDisplay.SimpleMessage)m.Modal;
+                var message = (ModalDisplay.SimpleMessage)m.modalDisplay;
                 return FSharpValueOption<string>.NewValueSome(message.Item);
             }
             return FSharpValueOption<string>.ValueNone;
@@ -157,42 +72,42 @@ namespace Da
         {
             // Progress is exposed only while the Calculating modal is shown, even though the model
             // holds a progress value at other times.
-            if (m.Modal.IsCalculating)
+            if (m.modalDisplay.IsCalculationProgress)
             {
-                return FSharpValueOption<CalculationProgressVM>.NewValueSome(m.CalculationProgress);
+                return FSharpValueOption<CalculationProgressVM>.NewValueSome(m.calculationProgress);
             }
             return FSharpValueOption<CalculationProgressVM>.ValueNone;
         }
 
         internal static bool isReportExportVisible(Model m)
         {
-            return m.Modal.Equals(ModalDisplay.ReportExport);
+            return m.modalDisplay.Equals(ModalDisplay.ReportExport);
         }
 
         internal static bool isGanttExportVisible(Model m)
         {
-            return m.Modal.Equals(ModalDisplay.GanttExport);
+            return m.modalDisplay.Equals(ModalDisplay.GanttExport);
         }
 
         internal static bool isAnalysisOptionsVisible(Model m)
         {
-            return m.Modal.Equals(ModalDisplay.AnalysisOptions);
+            return m.modalDisplay.Equals(ModalDisplay.AnalysisOptions);
         }
 
         internal static Msg cancelCalculation(Model m)
         {
             // Cancellation is requested as a side effect, and the NoOp result leaves the model for
             // later messages to update.
-            m.Calculator.TryCancelCurrentSession();
+            m.cancellation.TryCancelCurrentSession();
             return Msg.NoOp;
         }
 
         internal static bool isIdle(Model m)
         {
-            if (m.Modal.Equals(ModalDisplay.NoModal))
+            if (m.modalDisplay.Equals(ModalDisplay.NoModal))
             {
                 // The app is idle only when no modal is open and loading is idle.
-                return m.LoadState.IsIdle;
+                return m.datasetManagement.IsNone;
             }
             return false;
         }
@@ -211,7 +126,7 @@ namespace Da
         {
             // Exit requests made while busy are dropped rather than queued, so the user has to ask
             // again.
-            if (m.IsBusy)
+            if (m.modalDisplay.IsCalculationProgress)
             {
                 return Msg.NoOp;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Management;
 using Microsoft.Data.Sqlite;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
@@ -10,9 +9,7 @@ using FI = System.IO.FileInfo;
 using DI = System.IO.DirectoryInfo;
 using Da.Shared; // For F# types
 using Da.Views; // For Loading
-using FP = Framework.Persistency;
 using FC = Framework.Core;
-using Extensions = UtilFs.Extensions;
 
 namespace Da
 {

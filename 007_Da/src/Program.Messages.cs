@@ -3,7 +3,6 @@ using Controls;
 using Da.Shared;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using static Da.Shared.IndependentUtilities;
 namespace Da;
 public static partial class Program
 {

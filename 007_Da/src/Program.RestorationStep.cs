@@ -4,7 +4,7 @@ namespace Da
 using System;
 using System.Collections;
 using Microsoft.FSharp.Core;
-using Drarotro.Scheduling.Engine;
+using static Drarotro.Scheduling.Engine;
 
 	public static partial class Program
 	{
@@ -14,6 +14,8 @@ using Drarotro.Scheduling.Engine;
 			/// Cases without data share one instance each, so every NoRestoration,
 			/// RestoreNearCriticalMax and RestoreAnalysisSettings is the same object.
 			/// </summary>
+			internal readonly int _tag;
+
 			internal static readonly RestorationStep _unique_NoRestoration = new RestorationStep(0);
 			internal static readonly RestorationStep _unique_RestoreNearCriticalMax = new RestorationStep(3);
 			internal static readonly RestorationStep _unique_RestoreAnalysisSettings = new RestorationStep(4);
