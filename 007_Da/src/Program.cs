@@ -20,7 +20,7 @@ namespace Da
             // This stops late async results, exports and dialog messages from changing state or
             // opening windows while the save runs. Only Exit sets the flag, so the save and
             // ShutDown always finish.
-            if (model.FIsClosing)
+            if (model.clg)
             {
                 switch (msg)
                 {
@@ -78,7 +78,7 @@ namespace Da
                         // order must match the constructor. For example, FScreen is 19th,
                         // FDatasetManagement 21st, FIsClosing 22nd and FLatestVersion last. A
                         // later detection overwrites an earlier version.
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, FSharpValueOption<string>.NewValueSome(version)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, FSharpValueOption<string>.NewValueSome(version)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsGoToReleaseNotes:
                     {
@@ -129,7 +129,7 @@ namespace Da
                             return Tuple.Create(model, Cmd.OfFunc.result(Msg.Exit));
                         }
                         // This shouldn't happen, but nothing can be done if we're already opening a dataset
-                        if (model.FDatasetManagement.IsSome)
+                        if (model.clf.IsSome)
                         {
                             return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                         }
@@ -138,7 +138,7 @@ namespace Da
                         // DatasetManagement.update and not inline here.
                         var datasetManagement = FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(DatasetManagement.emptyOpenProjectModel(appCtx.GlobalDatabase));
                         var cmd = Cmd.OfFunc.result(Msg.NewDatasetManagement(DatasetManagement.Msg.LoadDialog));
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, datasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), cmd);
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, datasetManagement, model.clg, model.clh, model.cli, model.clj), cmd);
                     }
                 case Msg.DatasetManagement opdMsg:
                     {
@@ -146,11 +146,11 @@ namespace Da
                         // Dialog messages that arrive after the dialog model was cleared are
                         // dropped. For example, a command still pending when an External message
                         // closed the dialog is ignored.
-                        if (model.FDatasetManagement.IsNone)
+                        if (model.clf.IsNone)
                         {
                             return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                         }
-                        var progress = model.FDatasetManagement.Item;
+                        var progress = model.clf.Item;
                         // Every External message ends the dialog session. All three branches below
                         // return FDatasetManagement as ValueNone, which lets a later OpenDataset
                         // pass its guard again.
@@ -179,7 +179,7 @@ namespace Da
                                         // Progress<T> captures the current synchronization context
                                         // when it is built, so reports are posted back to the UI
                                         // thread.
-                                        var progressReporter = new Progress<DelayCalculation.CalculationProgress>(p => model.FDatasetManagement.Item.OpenProjectView.OnProgressReported(p));
+                                        var progressReporter = new Progress<DelayCalculation.CalculationProgress>(p => model.clf.Item.OpenProjectView.OnProgressReported(p));
                                         // The async work takes a unit argument, passed as null.
                                         // Success maps to the message built by onDatasetAnalyzed.
                                         // Any exception becomes ErrorOccurred, so a failed
@@ -193,19 +193,19 @@ namespace Da
                                         // and datasetName; a dataset "Tower B" ends the title with
                                         // "♢  Tower B". The CalculationProgress modal stays up
                                         // until a later message replaces it.
-                                        return Tuple.Create(new Model("Belrovel Delay Analyzer " + "0.86.0 [BETA]" + "  ♢  " + datasetName, model.FPaneStates, model.FGanttColumns, ModalDisplay.CalculationProgress, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), cmd);
+                                        return Tuple.Create(new Model("Belrovel Delay Analyzer " + "0.86.0 [BETA]" + "  ♢  " + datasetName, model.ckm, model.ckn, ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), cmd);
                                     }
                                 // A dialog error closes the dialog first, then reports through
                                 // ErrorOccurred so it shows the same message box as other errors.
                                 case DatasetManagement.ExternalMsg.ErrorOccurred eo:
                                     {
                                         var error = eo.item;
-                                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), Cmd.OfFunc.result(Msg.NewErrorOccurred(error)));
+                                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), Cmd.OfFunc.result(Msg.NewErrorOccurred(error)));
                                     }
                                 // Any other external outcome just closes the dialog without a
                                 // command.
                                 default:
-                                    return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                                    return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                             }
                         }
                         else
@@ -216,7 +216,7 @@ namespace Da
                             var result = DatasetManagement.update(appCtx, ignoreEvent, datasetMsg, progress);
                             var outModel = result.Item1;
                             var cmd = result.Item2;
-                            return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(outModel), model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), Cmd.map(FuncConvert.FromFunc<DatasetManagement.Msg, Msg>(m2 => Msg.NewDatasetManagement(m2)), cmd));
+                            return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(outModel), model.clg, model.clh, model.cli, model.clj), Cmd.map(FuncConvert.FromFunc<DatasetManagement.Msg, Msg>(m2 => Msg.NewDatasetManagement(m2)), cmd));
                         }
                     }
                 case var m when m.IsSetState:
@@ -250,7 +250,7 @@ namespace Da
                     {
                         var screen = ss.item;
                         // Switching screens is not guarded by a dataset and changes only FScreen.
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, screen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, screen, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.GoToReportSectionIdx g1:
                     {
@@ -340,7 +340,7 @@ namespace Da
                     {
                         // Closing a modal only resets FShowingSimpleMessage to NoModal; the same
                         // reset happens on DismissMessage and LogsSent.
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, ModalDisplay.NoModal, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsOpenNewDataset:
                     {
@@ -359,7 +359,7 @@ namespace Da
                     {
                         // Cancellation acts on the shared FCancellation object itself, so the
                         // model is returned unchanged. It is not guarded by ifDatasetExists.
-                        model.FCancellation.TryCancelCurrentSession();
+                        model.clh.TryCancelCurrentSession();
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsGantt_BeginEditDates:
@@ -454,7 +454,7 @@ namespace Da
                         /// It's intentional that we don't call the Gantt model update function for this. The gantt model is
                         /// responsible for keeping track of its progress bar, and any export cancellation should be passed from
                         /// the window to preferably avoid needing to worry about the state of Cancun Operations per tab.
-                        model.FCancellation.TryCancelCurrentSession();
+                        model.clh.TryCancelCurrentSession();
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsOpenChangeGroup:
@@ -523,7 +523,7 @@ namespace Da
                     }
                 case var m when m.IsDismissMessage:
                     {
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, ModalDisplay.NoModal, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsApplyAnalysisSettings:
                     {
@@ -538,7 +538,7 @@ namespace Da
                         // setting key. The model then takes the full paneStates carried in the
                         // message, so both parts must describe the same change.
                         Database.tryWriteGlobalSetting(appCtx.GlobalDatabase, setting, Serialization.ScreenPaneState.serialize(state));
-                        return Tuple.Create(new Model(model.FTitle, paneStates, model.FGanttColumns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.ckl, paneStates, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.UpdateGanttColumns gc:
                     {
@@ -546,7 +546,7 @@ namespace Da
                         // "gantt columns" is the stored setting name. Changing this string writes
                         // the layout under a different key.
                         Database.tryWriteGlobalSetting(appCtx.GlobalDatabase, "gantt columns", Serialization.GanttColumns.serialize(columns));
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, columns, model.FShowingSimpleMessage, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.ckl, model.ckm, columns, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.ReanalysisCompletedAfterTargetChanged rc:
                     {
@@ -598,18 +598,18 @@ namespace Da
                     {
                         // A "Sending Logs" modal stays up while sendLogs runs. The int result is
                         // discarded, and LogsSent clears the modal.
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, ModalDisplay.NewSimpleMessage("Sending Logs"), model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), Cmd.OfAsync.perform<Unit, int, Msg>(sendLogs(appCtx), null, FuncConvert.FromFunc<int, Msg>(_ => Msg.LogsSent)));
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NewSimpleMessage("Sending Logs"), model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), Cmd.OfAsync.perform<Unit, int, Msg>(sendLogs(appCtx), null, FuncConvert.FromFunc<int, Msg>(_ => Msg.LogsSent)));
                     }
                 case var m when m.IsLogsSent:
                     {
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, ModalDisplay.NoModal, model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, model.FIsClosing, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 // Exit sets FIsClosing (the 22nd constructor argument) to true and shows "Saving".
                 // ShutDown is dispatched only after saveBeforeExit completes. From here on, the
                 // guard at the top of update ignores every other message.
                 case var m when m.IsExit:
                     {
-                        return Tuple.Create(new Model(model.FTitle, model.FPaneStates, model.FGanttColumns, ModalDisplay.NewSimpleMessage("Saving"), model.FGanttSelectedAct, model.FGanttPreferences, model.FPeriodCalendarDate, model.FSnetPreferences, model.FActivityPage, model.FReportSection, model.FProjectFinishChartPreferences, model.FCumAccelChartPreferences, model.FProjectRemainingDurationChartPreferences, model.FAnnotationPage, model.FNetworkPage, model.FComparisonOptions, model.FChangeGroupsTable, model.FRevisionComparisonTable, model.FScreen, model.FFindActivityPreferences, model.FDatasetManagement, true, model.FCancellation, model.FGlobalSettings, model.FLatestVersion), Cmd.OfAsync.perform<Unit, Unit, Msg>(saveBeforeExit(appCtx), null, FuncConvert.FromFunc<Unit, Msg>(_ => Msg.ShutDown)));
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NewSimpleMessage("Saving"), model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, true, model.clh, model.cli, model.clj), Cmd.OfAsync.perform<Unit, Unit, Msg>(saveBeforeExit(appCtx), null, FuncConvert.FromFunc<Unit, Msg>(_ => Msg.ShutDown)));
                     }
                 case var m when m.IsShutDown:
                     {
