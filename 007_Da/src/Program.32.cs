@@ -143,10 +143,10 @@ namespace Da
         internal static FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> subscriptions(
             FSharpFunc<FSharpFunc<Msg, Unit>, Unit> subToExternalMsgs, Model m)
         {
-            // The model is ignored, so the external-message subscription stays active in every
-            // state.
-            return FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Cons(
-                subToExternalMsgs, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            // The external messages, and the selections of the timeline, the Gantt, the arrows
+            // screen's Gantt and its details grid (the model's controllers stay for the run).
+            return ListModule.OfArray(new[] { subToExternalMsgs,
+                setChangedEvents(m.timelineController, m.ganttController, m.reportSimpleAnalysisGanttController, m.arrowsDetailsController) });
         }
 
         internal static void onLoopError(string msg, Exception ex)
