@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Da.Shared;
@@ -213,6 +215,37 @@ namespace Da
             public T ganttViewState => eif;
             public ScheduleElementViews elementViews => eig;
             public ActivityFindState activityFind => eih;
+        }
+
+        /// <summary>
+        /// The model of a dataset just analysed: the analysis settings it ran with (the near-critical
+        /// threshold in hours), the timeline at the start of the first period, the histograms and
+        /// the report on period 1 with its table of contents filled, the network gray with activity
+        /// IDs and delay annotations on, the element views (dates coloured up to the latest finish
+        /// of the simulations) and the find bar off.
+        /// </summary>
+        public static DatasetModel<T> createDatasetModel<T>(Types.DatabaseMetadata database, Guid datasetId, string name, Simulation.SimulationParameters simParams,
+            ElementHandle targetHandle, ScheduleCaching.ScheduleInputsOutputsCache cache, Arrows.Core.PartitionedDataset partitioned, Arrows.View.ArrowsAnalysisViewState arrowsAnalysis,
+            T ganttViewState, TimelineModule.RevisionSortKeys revisionSortKeys, Controls.SuperListBoxController tableOfContents, LaneShadingProfile[] laneShadingProfiles)
+        {
+            var schedule = partitioned.unified.schedule;
+            var settings = new SimulationSettings(simParams.backwardPassTarget, targetHandle, false, simParams.giu / 60.0, simParams.ActivityProgressMode,
+                simParams.TreatIrregularActualsAsProgress, simParams.UseSyntheticActuals,
+                new SimulationSettingsVM(simParams.ActivityProgressMode, simParams.TreatIrregularActualsAsProgress, simParams.UseSyntheticActuals));
+            var root = partitioned.timeline.periodRoots.rawArrayUnsafe[0];
+            var start = TimelineModule.getStartInstant(root);
+            var simulations = partitioned.simulated.simulations.rawArrayUnsafe;
+            var timeline = new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.timeline, root.cge, start)),
+                schedule.baseDate.AddMinutes(start), schedule.baseDate.AddMinutes(simulations[0].initialTargetFinish), revisionSortKeys, TimelineNodeDetailsModule.emptyTimelineDetails);
+            var report = Report.Core.compileReport(database, cache, datasetId, Array.Empty<int>(), partitioned.unified.snapshots.rawArrayUnsafe.Length,
+                FSharpValueOption<Report.Core.ReportDataVM>.ValueNone, partitioned);
+            var (reportData, histograms) = Report.Core.initTableOfContents(partitioned.simulated, tableOfContents, laneShadingProfiles, arrowsAnalysis,
+                new Report.ActivityHistograms.ActivityHistogramsView(0), report);
+            var network = new NetworkViewState(false, ColorsMode.NoColors, LabelsMode.ActCodeOnly, new AnnotationState(true, Guid.NewGuid(), new AnnotationPage[0], -1, new Dictionary<int, int>()),
+                new Da.Views.NetworkViewController(), new Dictionary<ValueTuple<int, int>, string>(), new Dictionary<ValueTuple<int, int, int>, string>());
+            var views = createScheduleElementViews(schedule, partitioned.unified.snapshots, schedule.baseDate.AddMinutes(simulations.Max(s => s.maxProjectFinish)));
+            return new DatasetModel<T>(datasetId, name, settings, schedule, partitioned, timeline, cache, histograms, reportData, arrowsAnalysis, network, ganttViewState, views,
+                new ActivityFindState(false, false, FSharpValueOption<ActivityToFind>.ValueNone));
         }
     }
 }

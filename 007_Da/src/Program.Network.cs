@@ -14,6 +14,23 @@ namespace Da;
 /// <summary>The network's colour and label modes.</summary>
 public static partial class Program
 {
+        /// <summary>
+        /// The network at a point of a period: the visual structure of the structure the period
+        /// runs on, its vertices coloured and labelled by the network screen's modes from the
+        /// schedule at that point; none where the structure has no tree (a large network).
+        /// </summary>
+        public static FSharpValueOption<ScheduleStructure.VisualStructure> renderNetwork<T>(Annotations.DatasetModel<T> dataset, Simulation.SimulationPtr simPtr)
+        {
+            var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
+            if (visual.IsSome)
+            {
+                using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
+                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs);
+                updateVertexLabels(dataset.ehx, dataset.eie, visual.Value, inputsOutputs);
+            }
+            return visual;
+        }
+
         public static void updateVertexColors<TResult>(
             Types.UnifiedSchedule<TResult> unifiedSchedule, Annotations.NetworkViewState networkState,
             Annotations.ScheduleElementViews views, ScheduleStructure.VisualStructure visualStructure,

@@ -32,7 +32,7 @@ public class PipelineTests
 			datasetId == null ? FSharpValueOption<string>.ValueNone : FSharpValueOption<string>.NewValueSome(datasetId), new global::Controls.SuperListBoxController(),
 			scheme ?? TimelinePartitionScheme.Weekly, previous == null ? FSharpValueOption<View.ArrowsAnalysisViewState>.ValueNone : FSharpValueOption<View.ArrowsAnalysisViewState>.NewValueSome(previous), loaded);
 
-	static Result Run(DaFolder folder, ScheduleCaching.LoadedDataset loaded, TimelinePartitionScheme scheme = null, string datasetId = null, View.ArrowsAnalysisViewState previous = null) =>
+	internal static Result Run(DaFolder folder, ScheduleCaching.LoadedDataset loaded, TimelinePartitionScheme scheme = null, string datasetId = null, View.ArrowsAnalysisViewState previous = null) =>
 		Assert.IsType<Types.Cancellable<Result>.Complete>(Pipeline(folder, loaded, scheme, datasetId: datasetId, previous: previous)).Item;
 
 	static readonly Lazy<Result> Weekly = new(() =>
@@ -43,10 +43,10 @@ public class PipelineTests
 
 	static string Code(Result r, int act) => r.Item1.unified.schedule.network.activityCodes[act];
 
-	static readonly Guid DatasetId = new("6d1c2f3e-0a4b-4c5d-8e9f-102132435465");
+	internal static readonly Guid DatasetId = new("6d1c2f3e-0a4b-4c5d-8e9f-102132435465");
 
 	/// <summary>The view state of a run, its arrowsets stored under the dataset of folder.</summary>
-	static View.ArrowsAnalysisViewState ViewState(DaFolder folder, Result r)
+	internal static View.ArrowsAnalysisViewState ViewState(DaFolder folder, Result r, global::Controls.SuperGridBoxController details = null)
 	{
 		var schedule = r.Item1.unified.schedule;
 		var ids = r.Item3.periodResults.rawArrayUnsafe.Select((p, i) =>
@@ -55,7 +55,7 @@ public class PipelineTests
 			return new View.LazyArrowsetId(schedule.baseDate.AddMinutes(diff.pre.dataDate), schedule.baseDate.AddMinutes(diff.post.dataDate),
 				Core.encodeArrowset(schedule, p.arrows), DatasetId, folder.Metadata, p.arrows);
 		}).ToArray();
-		return View.initReportForNewDataset(folder.Metadata, r.Item2, null, r.Item1.simulated, DatasetId, new UtilFs.Collections.TypedIndexArray<View.LazyArrowsetId>(ids), r.Item3);
+		return View.initReportForNewDataset(folder.Metadata, r.Item2, details, r.Item1.simulated, DatasetId, new UtilFs.Collections.TypedIndexArray<View.LazyArrowsetId>(ids), r.Item3);
 	}
 
 	[Fact]

@@ -300,6 +300,10 @@ public static partial class View
             ev.Trigger(this, new PropertyChangedEventArgs("RequestNameTextBoxSelected"));
         }
 
+        /// <summary>The current scenario analysed again without its excluded arrows.</summary>
+        public void UpdateAnalysis() =>
+            CurrentScenarioOrNull?.UpdateAnalysis(periodId, PeriodStart, HalfStep, simulationInfo.report, currentReportForPathsAnalysisTarget);
+
         public void OpenScenarioDialog()
         {
             requestDialogOpen = true;

@@ -345,6 +345,21 @@ namespace Da.Arrows
             return period;
         }
 
+        /// <summary>
+        /// UpdateAnalysis (tag 6) waits for the analysis: the current period's scenario is analysed
+        /// on a worker thread. Any other message is processed at once.
+        /// </summary>
+        public static System.Threading.Tasks.Task processExternalMessageAsync(View.ArrowsAnalysisViewState viewState, View.ExternalMessage msg)
+        {
+            if (msg.Tag != 6)
+            {
+                processExternalMessage(viewState, msg);
+                return System.Threading.Tasks.Task.CompletedTask;
+            }
+            var period = viewState.viewModel.PeriodVM;
+            return System.Threading.Tasks.Task.Run(period.UpdateAnalysis);
+        }
+
         public static void processExternalMessage(
           View.ArrowsAnalysisViewState viewState,
           View.ExternalMessage msg)

@@ -413,6 +413,9 @@ namespace Da.Report
 
             /// <summary>The report on another period: the period and the period combo box's selection.</summary>
             public ReportData SetCurrentPeriod(int period) => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, period, period);
+
+            /// <summary>The period combo boxes select the current period again (after a chart drilldown cleared them).</summary>
+            public ReportData RefreshComboBoxIndex() => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, fdu, fdu);
         }
 
         /// <summary>The rest of two driving paths' order after their finish indexes: finish instant, names, activities, flags.</summary>

@@ -60,9 +60,10 @@ public static partial class Core
     static int signedWorkingMinutes(ProcessedCalendar calendar, int from, int to) =>
         from <= to ? calendar.GetWorkingMinutesBetween(from, to) : -calendar.GetWorkingMinutesBetween(to, from);
 
-    static T readSetting<T>(Types.DatabaseMetadata database, Guid datasetId, string key, T fallback) where T : struct, Enum
+    /// <summary>A chart mode as the user last chose it (a global setting, as the update*Mode functions write it).</summary>
+    static T readSetting<T>(Types.DatabaseMetadata database, string key, T fallback) where T : struct, Enum
     {
-        var stored = Database.tryReadDatasetSetting(database, datasetId, key);
+        var stored = Database.tryReadGlobalSetting(database, key);
         return stored.IsSome && Enum.TryParse<T>(stored.Value, out var mode) ? mode : fallback;
     }
 
@@ -212,14 +213,14 @@ public static partial class Core
         var targetFinishes = simulated.virtualInputsAndOutputs.rawArrayUnsafe.Select(v => at(targetFinishOf(target, v.periodStart)))
             .Append(at(targetFinishOf(target, simulated.finalSnapshotVirtualInputsAndOutputs))).ToArray();
         var finishChart = new ProjectFinishChartData(targetActivity.IsSome ? targetActivity.Value : "", target is not BackwardPassTarget.Activity, dataDates, targetFinishes, new ProjectFinishSeries(intervals));
-        var seriesMode = readSetting(database, datasetId, ReportProjectFinishChartSeriesMode, CurCumChartSeriesMode.Current);
-        var axisMode = readSetting(database, datasetId, ReportProjectFinishChartXAxisMode, CurCumChartXAxisMode.DataDate);
+        var seriesMode = readSetting(database, ReportProjectFinishChartSeriesMode, CurCumChartSeriesMode.Current);
+        var axisMode = readSetting(database, ReportProjectFinishChartXAxisMode, CurCumChartXAxisMode.DataDate);
         var overview = new ProjectOverviewData(snapshots[0].xerProject.ProjectName, new TypedIndexArray<PeriodValidationErrors>(validation),
             finishChart, seriesMode, axisMode,
             new CumAccelerationChartData(progressUp, progressDown, revisionUp, revisionDown),
-            readSetting(database, datasetId, ReportCumAccelChartSeriesMode, CurCumChartSeriesMode.Cumulative), readSetting(database, datasetId, ReportCumAccelChartXAxisMode, CurCumChartXAxisMode.DataDate),
+            readSetting(database, ReportCumAccelChartSeriesMode, CurCumChartSeriesMode.Cumulative), readSetting(database, ReportCumAccelChartXAxisMode, CurCumChartXAxisMode.DataDate),
             new ProjectRemDurChartData(dataDates, remaining),
-            readSetting(database, datasetId, ReportProjectRemDurChartSeriesMode, CurCumChartSeriesMode.Current), readSetting(database, datasetId, ReportProjectRemDurChartXAxisMode, CurCumChartXAxisMode.DataDate),
+            readSetting(database, ReportProjectRemDurChartSeriesMode, CurCumChartSeriesMode.Current), readSetting(database, ReportProjectRemDurChartXAxisMode, CurCumChartXAxisMode.DataDate),
             snapshotCount, snapshots.Sum(s => s.migratedResourceDependentActivities?.Length ?? 0), snapshots.Count(s => s.migratedResourceDependentActivities?.Length > 0),
             snapshots.Sum(s => s.alignedActivities?.Length ?? 0), snapshots.Count(s => s.alignedActivities?.Length > 0),
             validation.Select(v => v.periodStartXerDates).Append(validation[^1].periodFinishXerDates).Count(v => v.IsSome),
