@@ -27,6 +27,7 @@ public static partial class Program
                 using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
                 updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs);
                 updateVertexLabels(dataset.ehx, dataset.eie, visual.Value, inputsOutputs);
+                visual.Value.networkRenderInputs.NotifyChanged();
             }
             return visual;
         }
