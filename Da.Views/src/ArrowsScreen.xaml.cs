@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Da.Views
+{
+    public partial class ArrowsScreen : UserControl
+    {
+        public ArrowsScreen()
+        {
+            InitializeComponent();
+        }
+    }
+}

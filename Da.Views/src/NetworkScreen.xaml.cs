@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Da.Views
+{
+    public partial class NetworkScreen : UserControl
+    {
+        public NetworkScreen()
+        {
+            InitializeComponent();
+        }
+    }
+}

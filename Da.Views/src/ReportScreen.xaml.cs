@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Da.Views
+{
+    public partial class ReportScreen : UserControl
+    {
+        public ReportScreen()
+        {
+            InitializeComponent();
+        }
+    }
+}
