@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Controls;
@@ -8,6 +10,7 @@ using Elmish;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
+using UtilFs.Collections;
 
 namespace Da;
 
@@ -80,4 +83,71 @@ public static partial class Program
 
     /// <summary>The open-schedules dialog's dispatch while its update runs inside the main loop's: nothing.</summary>
     internal static readonly FSharpFunc<DatasetManagement.Msg, Unit> ignoreEvent = FuncConvert.FromAction<DatasetManagement.Msg>(msg => { });
+
+    /// <summary>The title of the window showing the dataset of the given name.</summary>
+    internal static string datasetTitle(string datasetName) => appName + " " + appVersion + "  \u2662  " + datasetName;
+
+    /// <summary>
+    /// The revision lists' order before the user picks one: the largest impact first, then by
+    /// activity id.
+    /// </summary>
+    internal static TimelineModule.RevisionSortKeys defaultRevisionSortKeys
+    {
+        get
+        {
+            var (first, then) = ((RevisionKey.DeltaAbsValue, RevisionKeyDirection.Descending), (RevisionKey.ActivityId, RevisionKeyDirection.Ascending));
+            return new TimelineModule.RevisionSortKeys(first, then, then, first, then, first, then, first, then, first, then, first, then, first, then,
+                first, then, first, then, first, then, first, then, first, then, first, then, first, then, then);
+        }
+    }
+
+    /// <summary>
+    /// The analysis's result as the loop's message: the dataset analysed (with the time since the
+    /// analysis started), or, cancelled, the window's title before the load put back.
+    /// </summary>
+    internal static FSharpFunc<Types.Cancellable<Tuple<Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Arrows.View.ArrowsAnalysisResults>>, Msg> onDatasetAnalyzed(
+        Model model, DatasetManagement.StoredDataset storedDataset, ScheduleCaching.LoadedDataset loadedDataset, string datasetName)
+    {
+        var started = Stopwatch.StartNew();
+        return FuncConvert.FromFunc<Types.Cancellable<Tuple<Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Arrows.View.ArrowsAnalysisResults>>, Msg>(result =>
+            result is Types.Cancellable<Tuple<Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Arrows.View.ArrowsAnalysisResults>>.Complete complete
+                ? Msg.NewDatasetInitialized(started.Elapsed, storedDataset.id, datasetName, complete.Item.Item2, complete.Item.Item3, complete.Item.Item1)
+                : Msg.NewCancelDatasetProcessing(RestorationStep.NewRestorePrevTitle(model.windowTitle)));
+    }
+
+    /// <summary>
+    /// The analysed dataset shown (DatasetInitialized): the arrows screen's periods with their
+    /// stored arrowsets, the Gantt over the window's controllers (its structure, expand and
+    /// collapse requests coming back as messages) at the timeline's first point, the report with
+    /// the histograms and table of contents, the network, the element views and the find bar
+    /// (Annotations.createDatasetModel); the modal closed and the set's name in the title.
+    /// </summary>
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> datasetInitialized(Types.ApplicationContext appCtx, Model model, TimeSpan elapsed, Guid datasetId,
+        string datasetName, ScheduleCaching.ScheduleInputsOutputsCache cache, Arrows.View.ArrowsAnalysisResults arrowsResults, Arrows.Core.PartitionedDataset partitioned)
+    {
+        Framework.Log.Information("dataset {name} analysed in {elapsed}", datasetName, elapsed);
+        var database = appCtx.database;
+        var schedule = partitioned.unified.schedule;
+        var arrowsetIds = arrowsResults.periodResults.rawArrayUnsafe.Select((period, i) =>
+        {
+            var diff = partitioned.simulated.simulations.rawArrayUnsafe[i].diff;
+            return new Arrows.View.LazyArrowsetId(schedule.baseDate.AddMinutes(diff.pre.dataDate), schedule.baseDate.AddMinutes(diff.post.dataDate),
+                Arrows.Core.encodeArrowset(schedule, period.arrows), datasetId, database, period.arrows);
+        }).ToArray();
+        var arrows = Arrows.View.initReportForNewDataset(database, cache, model.arrowsDetailsController, partitioned.simulated, datasetId,
+            new TypedIndexArray<Arrows.View.LazyArrowsetId>(arrowsetIds), arrowsResults);
+        FSharpFunc<Unit, Unit> dispatch(Msg msg) => FuncConvert.FromAction<Unit>(u => dispatchMsgEvent(msg));
+        var gantt = Gantt.init(database, datasetId, partitioned, cache, model.ganttController, model.ganttSlimController, model.ganttPredecessorsController,
+            model.ganttSuccessorsController, model.ganttScheduleDetailsController, model.ganttSelectedActivityDetailsController, model.ganttSelectedWbsNodeDetailsController,
+            dispatch(Msg.UpdateGanttStructure), dispatch(Msg.GanttExpandAll), dispatch(Msg.GanttCollapseAll));
+        var simParams = partitioned.simulated.simulationParameters;
+        var targetHandle = simParams.backwardPassTarget is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target
+            ? new ElementHandle(1, target.Item) : emptyElementHandle;
+        var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
+            defaultRevisionSortKeys, model.reportTableOfContentsController, gantt.laneShadingProfiles);
+        Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
+        return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset),
+            model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf,
+            model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+    }
 }
