@@ -1,10 +1,10 @@
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,7 @@ namespace Da
         timelinePeriodProps = ((TimelineNodeType.TimelinePeriod)root).item;
       else
         throw new Exception("impossible");
-      TypedIndexArray<Customization.CustomizedDiff> sequence = partitioned.fpx.frw;
+      TypedIndexArray<Customization.CustomizedDiff> sequence = partitioned.fpx.diffs;
       int index = sequence.rawArrayUnsafe.Length - 1;
       // The last customized diff has no following period, so it gets -1 as the next period number.
       // Otherwise the next period is periodNum + 1. This assumes the diff array is non-empty, or
@@ -48,7 +48,7 @@ namespace Da
       int num7 = timelinePeriodProps.cdj.ccw - timelinePeriodProps.cdj.ccy;
       double num8 = (double)num7 / 1440.0;
       DateTime nextDate = baseDate.AddMinutes((double)simulation.gjv);
-      string reason = obj.ced;
+      string reason = string.Concat(obj.description.longText.Select(f => f.text));
       return new ScheduleRevisedEventDetails(periodNum, nextPeriodNum, beforeDate, afterDate, projectFinishIsTarget, prevDate, num5, currDate, num8, nextDate, num, reason);
     }
 
@@ -78,15 +78,9 @@ namespace Da
         origDate = null;
       else
         origDate = baseDate.AddMinutes((double) obj.cfb);
-      DateTime? finishDate;
-      if (obj.cfc == int.MaxValue)
-        finishDate = null;
-      else
-        finishDate = baseDate.AddMinutes((double) obj.cfc);
-      // The callout text shows the new date and the finish date. The original date appears only in
-      // the returned details.
-      string str2 = newDate.HasValue ? newDate.Value.ToString() : "N/A";
-      string str4 = finishDate.HasValue ? finishDate.Value.ToString() : "N/A";
+      // The callout text shows the original date and the new one.
+      string str2 = origDate.HasValue ? origDate.Value.ToString() : "N/A";
+      string str4 = newDate.HasValue ? newDate.Value.ToString() : "N/A";
       string message = "Actual %P(): %P() → %P()";
       object[] prms = new object[3];
       prms[0] = obj.cey ? "Start" : "Finish";
@@ -96,9 +90,9 @@ namespace Da
       // A callout is built only when geometry is present. The activity index must be a key of the
       // lookup, or the indexer throws.
       GeometryCalloutData geometryCalloutData = activityGeometryLookup.IsValueSome
-        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.cez].gow, calloutBarScalar, activityDataContext.eeg, addendum)
+        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.cez].gow, calloutBarScalar, activityDataContext.activityView, addendum)
         : GeometryCalloutDataModule.empty;
-      return new ImproperProgressActualDetails((object) activityDataContext, inGroup, obj.cey, newDate, origDate, finishDate, geometryCalloutData);
+      return new ImproperProgressActualDetails((object) activityDataContext, inGroup, obj.cey, newDate, origDate, geometryCalloutData);
     }
 
     internal static ITimelineNodeDetails edm(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, ScheduleInputs<Types.UnifiedCalendarVersion> inputs, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Unit unitVar)
@@ -126,7 +120,7 @@ namespace Da
         num3.ToString("0.#")
       }, null));
       GeometryCalloutData geometryCalloutData = activityGeometryLookup.IsValueSome
-        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.cfq].gow, calloutBarScalar, activityDataContext.eeg, addendum)
+        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.cfq].gow, calloutBarScalar, activityDataContext.activityView, addendum)
         : GeometryCalloutDataModule.empty;
       return new DurationAdjustmentDetails((object) activityDataContext, num1, num2, num3, num4, geometryCalloutData);
     }
@@ -141,44 +135,44 @@ namespace Da
       switch (kind.Tag)
       {
         case 1:
-          ValueTuple<int, int, int, int> tuple2 = SeqModule.Reduce<ValueTuple<int, int, int, int>>(TimelineDetails.axe.efb, SeqModule.Map<TimelineNode, ValueTuple<int, int, int, int>>(TimelineDetails.axd.efa, node.cgi));
+          ValueTuple<int, int, int, int> tuple2 = SeqModule.Reduce<ValueTuple<int, int, int, int>>(AddStructureChangeCounts1.Instance, SeqModule.Map<TimelineNode, ValueTuple<int, int, int, int>>(StructureChangeCountsOfChild1.Instance, node.cgi));
           return new NetworkRevisedWithInversionGroupDetails(periodNum, tuple2.Item1, tuple2.Item2, tuple2.Item3, tuple2.Item4);
         case 2:
-          return new CalendarDefinitionRevisedGroupDetails(obj.cga);
+          return new CalendarDefinitionRevisedGroupDetails(obj.count);
         case 3:
-          return new CalendarAssignmentRevisedGroupDetails(obj.cga);
+          return new CalendarAssignmentRevisedGroupDetails(obj.count);
         case 4:
-          return new ActivityTypeRevisedGroupDetails(obj.cga);
+          return new ActivityTypeRevisedGroupDetails(obj.count);
         case 5:
-          return new ConstraintRevisedGroupDetails(obj.cga);
+          return new ConstraintRevisedGroupDetails(obj.count);
         case 6:
-          return new ActualStartRevisedGroupDetails(obj.cga);
+          return new ActualStartRevisedGroupDetails(obj.count);
         case 7:
-          return new ActualFinishRevisedGroupDetails(obj.cga);
+          return new ActualFinishRevisedGroupDetails(obj.count);
         case 8:
-          return new RemainingDurationRevisedGroupDetails(obj.cga);
+          return new RemainingDurationRevisedGroupDetails(obj.count);
         case 9:
-          return new SuspendResumeRevisedGroupDetails(obj.cga);
+          return new SuspendResumeRevisedGroupDetails(obj.count);
         case 10:
-          return new WbsAssignmentRevisedGroupDetails(obj.cga);
+          return new WbsAssignmentRevisedGroupDetails(obj.count);
         case 11:
-          return new ActivityNameRevisedGroupDetails(obj.cga);
+          return new ActivityNameRevisedGroupDetails(obj.count);
         case 12:
           // Only the external early start kind also takes a value from the diff itself.
-          return new ExternalEarlyStartRevisedGroupDetails(obj.cga, diff.gkv.gwh);
+          return new ExternalEarlyStartRevisedGroupDetails(obj.count, !diff.gkv.ignoreExternalRelationships);
         case 13:
-          return new ExternalPredecessorModifiedGroupDetails(obj.cga);
+          return new ExternalPredecessorModifiedGroupDetails(obj.count);
         case 14:
-          return new LagRevisedGroupDetails(obj.cga);
+          return new LagRevisedGroupDetails(obj.count);
         case 15:
-          return new WbsNodeAddedOrRemovedGroupDetails(obj.cga);
+          return new WbsNodeAddedOrRemovedGroupDetails(obj.count);
         case 16:
-          return new WbsNodeNameRevisedGroupDetails(obj.cga);
+          return new WbsNodeNameRevisedGroupDetails(obj.count);
         case 17:
-          return new SchedulingOptionChangedGroupDetails(obj.cga);
+          return new SchedulingOptionChangedGroupDetails(obj.count);
         default:
-          ValueTuple<int, int, int, int> tuple1 = SeqModule.Reduce<ValueTuple<int, int, int, int>>(TimelineDetails.axc.eez, SeqModule.Map<TimelineNode, ValueTuple<int, int, int, int>>(TimelineDetails.axb.eey, node.cgi));
-          return new NetworkRevisedGroupDetails(periodNum, tuple1.Item1, tuple1.Item2, tuple1.Item3, tuple1.Item4, obj.cga);
+          ValueTuple<int, int, int, int> tuple1 = SeqModule.Reduce<ValueTuple<int, int, int, int>>(AddStructureChangeCounts2.Instance, SeqModule.Map<TimelineNode, ValueTuple<int, int, int, int>>(StructureChangeCountsOfChild2.Instance, node.cgi));
+          return new NetworkRevisedGroupDetails(periodNum, tuple1.Item1, tuple1.Item2, tuple1.Item3, tuple1.Item4, obj.count);
       }
     }
   }

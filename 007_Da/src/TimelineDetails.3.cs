@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using UtilFs.Collections;
-using Annotations;
-using Da.Arrows.Core;
+using static Da.Annotations;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Drarotro;
 using Drarotro.Scheduling;
-using Types;
+using static Da.Types;
 
 namespace Da {
   public static partial class TimelineDetails {

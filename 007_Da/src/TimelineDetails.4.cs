@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
-using Annotations;
-using Da.Arrows.Core;
+using static Da.Annotations;
+using static Da.Arrows.Core;
 using Da.Shared;
 
 namespace Da {
@@ -18,10 +18,10 @@ namespace Da {
             // The before and after indices point into separate calendar-version arrays, one from
             // each side of the diff. Each unified version then maps to a processed calendar in the
             // same dataset.
-            Types.UnifiedCalendarVersion unifiedVersionBefore = diff.before.calendarVersions.rawArrayUnsafe[calendarEvent.beforeCalendarVersionIdx]; // we pop out these two calendars
-            Types.UnifiedCalendarVersion unifiedVersionAfter = diff.after.calendarVersions.rawArrayUnsafe[calendarEvent.afterCalendarVersionIdx];  // and show them side-by-side
-            Drarotro.Calendar before = partitioned.dataset.schedule.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionBefore.processedCalendarIdx].SourceCalendar;
-            Drarotro.Calendar after = partitioned.dataset.schedule.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionAfter.processedCalendarIdx].SourceCalendar;
+            Types.UnifiedCalendarVersion unifiedVersionBefore = partitioned.fqa.frd.calendars.versions.rawArrayUnsafe[calendarEvent.beforeCalendarVersionIdx]; // we pop out these two calendars
+            Types.UnifiedCalendarVersion unifiedVersionAfter = partitioned.fqa.frd.calendars.versions.rawArrayUnsafe[calendarEvent.afterCalendarVersionIdx];  // and show them side-by-side
+            Drarotro.Calendar before = partitioned.fqa.frd.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionBefore.processedId].SourceCalendar;
+            Drarotro.Calendar after = partitioned.fqa.frd.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionAfter.processedId].SourceCalendar;
 
             List<Controls.SuperListBoxItem> items = new List<Controls.SuperListBoxItem>();
 
@@ -29,11 +29,11 @@ namespace Da {
 
             NetworkRevisionDetailActivityDataContext newRevisionDetailDataContext
                 = new NetworkRevisionDetailActivityDataContext(
-                    views.activities.GetActivityView(FSharpValueOption<int>.NewValueSome(calendarEvent.activityIdx)),
+                    views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(calendarEvent.activityIdx)),
                     Shared.IconMode.Null, Drarotro.RelationshipType.StartFinish);
             CalendarAssigmentRevisedRootNodeDataContext calendarReassignmentDataContext
                 = new CalendarAssigmentRevisedRootNodeDataContext(
-                    newRevisionDetailDataContext, unifiedVersionBefore.calendarName, unifiedVersionAfter.calendarName);
+                    newRevisionDetailDataContext, unifiedVersionBefore.calName, unifiedVersionAfter.calName);
             // The root goes in first, at index 0. Child items refer to their parent by this list
             // index.
             int rootItemIdx = items.Count;
@@ -225,13 +225,13 @@ namespace Da {
             items[exceptionsItemIdx] = new Controls.SuperListBoxItem(exceptionsItemIdx, exceptionsDataContext, rootItemIdx, 3, false, false, false, changedExceptions == 0, false);
             #endregion
 
-            string idealDescriptorComment = "Assigned Calendar: " + calendarReassignmentDataContext.BeforeCalendarName + " → " + calendarReassignmentDataContext.AfterCalendarName;
-            return new Da.Shared.CalendarAssignmentRevisedDetails(calendarReassignmentDataContext.Activity, calendarReassignmentDataContext.BeforeCalendarName, calendarReassignmentDataContext.AfterCalendarName,
+            string idealDescriptorComment = "Assigned Calendar: " + calendarReassignmentDataContext.beforeCalendarName + " → " + calendarReassignmentDataContext.afterCalendarName;
+            return new Da.Shared.CalendarAssignmentRevisedDetails(calendarReassignmentDataContext.activityView, calendarReassignmentDataContext.beforeCalendarName, calendarReassignmentDataContext.afterCalendarName,
                 addedWorkingDays, removedWorkingDays, changedWorkingDays, addedExceptionIdxs.Count, removedExceptionIdxs.Count, updatedExceptions, items,
                 activityGeometryLookup.IsNone
                     ? Da.Shared.GeometryCalloutDataModule.empty
                     : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[calendarEvent.activityIdx].geometry, calloutBarScalar,
-                        newRevisionDetailDataContext.ActivityId, idealDescriptorComment));
+                        newRevisionDetailDataContext.activityView, idealDescriptorComment));
         }
 
         internal static Da.Shared.ITimelineNodeDetails edt(Annotations.ScheduleElementViews views, Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, DateTime baseDate, DateTime beforeDate, DateTime afterDate, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar) {
@@ -240,13 +240,13 @@ namespace Da {
             ActualFinishImproperlyChangedEvent finishEvent = eventTuple.@event;
             NetworkRevisionDetailActivityDataContext revisionDetailDataContext
                 = new NetworkRevisionDetailActivityDataContext(
-                    views.activities.GetActivityView(FSharpValueOption<int>.NewValueSome(finishEvent.activityIdx)),
+                    views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(finishEvent.activityIdx)),
                     Shared.IconMode.Null, Drarotro.RelationshipType.StartFinish);
             Da.Shared.ActualDateImproperlyChangedDescription actualDateImproperlyChangedDescription
                 = new Da.Shared.ActualDateImproperlyChangedDescription(
                     false,
-                    ValueOption.ToNullable(ValueOption.Map(FSharpFunc<int, DateTime>.FromConverter(i => baseDate.AddDays(i)), finishEvent.beforeFinishDay)),
-                    ValueOption.ToNullable(ValueOption.Map(FSharpFunc<int, DateTime>.FromConverter(i => baseDate.AddDays(i)), finishEvent.afterFinishDay)),
+                    ValueOption.ToNullable(ValueOption.Map(FSharpFunc<int, DateTime>.FromConverter(i => baseDate.AddMinutes(i)), finishEvent.beforeFinishDay)),
+                    ValueOption.ToNullable(ValueOption.Map(FSharpFunc<int, DateTime>.FromConverter(i => baseDate.AddMinutes(i)), finishEvent.afterFinishDay)),
                     beforeDate, afterDate);
             // Each side falls back to "N/A" independently, so a finish that was cleared reads as
             // "date → N/A".
@@ -257,7 +257,7 @@ namespace Da {
                 activityGeometryLookup.IsNone
                     ? Da.Shared.GeometryCalloutDataModule.empty
                     : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[finishEvent.activityIdx].geometry, calloutBarScalar,
-                        revisionDetailDataContext.ActivityId, idealDescriptorComment));
+                        revisionDetailDataContext.activityView, idealDescriptorComment));
         }
     }
 }

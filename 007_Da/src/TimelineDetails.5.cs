@@ -1,9 +1,9 @@
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Calendars;
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +11,7 @@ namespace Da;
 
 public static partial class TimelineDetails
 {
+#if REVISION_KINDS_NOT_IN_TIMELINE
 	/// <summary>
 	/// Builds the remaining-duration record; matchValue must be an
 	/// AnnotatedForecastDurationChanged, or the cast throws InvalidCastException.
@@ -31,7 +32,7 @@ public static partial class TimelineDetails
 		int remainingDuration = diff.first.durationChange.rawArrayUnsafe[activityIndex];
 		// Negative when the remaining duration shrank relative to the event's previous duration.
 		int deltaPrevious = remainingDuration - matched.@event.previousDurationMinutes;
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.activities.GetActivityView(FSharpValueOption<int>.NewValueSome(activityIndex)), IconMode.End, RelationshipType.FinishStart);
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(activityIndex)), IconMode.End, RelationshipType.FinishStart);
 		double previousHours = matched.@event.previousDurationMinutes / 60.0;
 		double previousWorkDays = matched.@event.previousDurationMinutes / minutesPerDay;
 		double forecastHours = matched.@event.forecastDurationMinutes / 60.0;
@@ -51,7 +52,7 @@ public static partial class TimelineDetails
 		{
 			// The lookup is indexed by activity index; an activity missing from a present lookup
 			// throws KeyNotFoundException.
-			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[activityIndex].geometry, calloutBarScalar, activityCallout.renderingData, durationText);
+			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[activityIndex].geometry, calloutBarScalar, activityCallout.activityView, durationText);
 		}
 		else
 		{
@@ -59,6 +60,7 @@ public static partial class TimelineDetails
 		}
 		return new RemainingDurationRevisedDetails(anyPredecessorChanged, anySuccessorChanged, periodNum, beforeDate, afterDate, remainingDuration / 60.0, remainingDuration / minutesPerDay, previousHours, previousWorkDays, forecastHours, forecastWorkDays, matched.@event.originalDurationMinutes / 60.0, matched.@event.originalDurationMinutes / minutesPerDay, deltaPrevious / 60.0, deltaPrevious / minutesPerDay, activityCallout, calloutData);
 	}
+#endif
 
 	/// <summary>
 	/// Builds the suspend/resume record; throws if neither the suspend nor the resume date changed.
@@ -69,11 +71,11 @@ public static partial class TimelineDetails
 		var matched = dActivityMatch.item;
 		// Day offsets count from baseDate and are truncated to midnight, so any time of day on
 		// baseDate is dropped; an absent offset gives null.
-		DateTime? toDate(FSharpValueOption<int> day) => day.IsSome ? DateOnly.FromDateTime(baseDate.AddDays(day.Item)).ToDateTime(TimeOnly.MinValue) : (DateTime?)null;
+		DateTime? toDate(FSharpValueOption<int> day) => day.IsSome ? DateOnly.FromDateTime(baseDate.AddMinutes(day.Item)).ToDateTime(TimeOnly.MinValue) : (DateTime?)null;
 		// An absent date prints as "N/A" rather than an empty string, so the arrow text still
 		// reads in both directions.
 		string toText(FSharpValueOption<int> day) => day.IsSome ? toDate(day).Value.ToShortDateString() : "N/A";
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.activities.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
 		string activityInfo;
 		FSharpValueOption<string> fsharpValueOption;
 		if (matched.@event.previousSuspendDate.Equals(matched.@event.currentSuspendDate))
@@ -129,7 +131,7 @@ public static partial class TimelineDetails
 		GeometryCalloutData calloutData;
 		if (activityGeometryLookup.IsSome)
 		{
-			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[matched.@event.activityOid].geometry, calloutBarScalar, activityCallout.renderingData, activityInfo);
+			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[matched.@event.activityOid].geometry, calloutBarScalar, activityCallout.activityView, activityInfo);
 		}
 		else
 		{
@@ -138,6 +140,7 @@ public static partial class TimelineDetails
 		return new SuspendResumeRevisedDetails(activityCallout, suspendDate, suspendDateAfter, resumeDate, resumeDateAfter, calloutData);
 	}
 
+#if REVISION_KINDS_NOT_IN_TIMELINE
 	/// <summary>
 	/// Builds the external-predecessor record for an added, modified or removed relationship.
 	/// </summary>
@@ -145,8 +148,8 @@ public static partial class TimelineDetails
 	{
 		var dActivityMatch = ((AnnotatedSyntheticEvent.AnnotatedActivityExternalPredecessorModified)matchValue);
 		var matched = dActivityMatch.item;
-		DateTime? toDate(FSharpValueOption<int> day) => day.IsSome ? DateOnly.FromDateTime(baseDate.AddDays(day.Item)).ToDateTime(TimeOnly.MinValue) : (DateTime?)null;
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.activities.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
+		DateTime? toDate(FSharpValueOption<int> day) => day.IsSome ? DateOnly.FromDateTime(baseDate.AddMinutes(day.Item)).ToDateTime(TimeOnly.MinValue) : (DateTime?)null;
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
 		var source = matched.@event.changeDetails;
 		(ExternalRelationshipDetails, ExternalRelationshipDetails, string) tuple;
 		// Added has no before value and removed has no after value; the null on that side is what
@@ -207,7 +210,7 @@ public static partial class TimelineDetails
 		GeometryCalloutData calloutData;
 		if (activityGeometryLookup.IsSome)
 		{
-			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[matched.@event.activityOid].geometry, calloutBarScalar, activityCallout.renderingData, item4);
+			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[matched.@event.activityOid].geometry, calloutBarScalar, activityCallout.activityView, item4);
 		}
 		else
 		{
@@ -215,6 +218,7 @@ public static partial class TimelineDetails
 		}
 		return new ExternalPredecessorModifiedDetails(activityCallout, beforeExtRelDetails, afterExtRelDetails, forecastDateBefore, forecastDateAfter, isResolved, calloutData);
 	}
+#endif
 
 	/// <summary>
 	/// Builds the WBS reassignment record with the names before and after on each diff side.
@@ -223,27 +227,27 @@ public static partial class TimelineDetails
 	{
 		var dActivityMatch = ((AnnotatedSyntheticEvent.AnnotatedActivityWbsNodeChanged)matchValue);
 		var matched = dActivityMatch.item;
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.activities.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
 		// fromId and toId index the unified WBS array directly and must be in range.
-		Types.UnifiedWbsNode originalWbs = partitioned.objectModel.unified.unifiedWbs.DataSet.rawArrayUnsafe[matched.@event.fromId];
-		Types.UnifiedWbsNode assignedWbs = partitioned.objectModel.unified.unifiedWbs.DataSet.rawArrayUnsafe[matched.@event.toId];
+		Types.UnifiedWbsNode originalWbs = partitioned.fqa.frd.wbs.nodes.rawArrayUnsafe[matched.@event.fromId];
+		Types.UnifiedWbsNode assignedWbs = partitioned.fqa.frd.wbs.nodes.rawArrayUnsafe[matched.@event.toId];
 		// The callout text uses the per-side WBS strings from the diff, not the node names, so it
 		// matches beforeWbsName and afterWbsName below.
 		string activityInfo = String.Concat(
 			"WBS: ",
-			partitioned.objectModel.unified.unifiedWbs.Strings.rawArrayUnsafe[diff.first.wbs.rawArrayUnsafe[originalWbs.flatCachedIndex]],
+			partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gku.wbsNodeName.rawArrayUnsafe[originalWbs.id]],
 			" → ",
-			partitioned.objectModel.unified.unifiedWbs.Strings.rawArrayUnsafe[diff.second.wbs.rawArrayUnsafe[assignedWbs.flatCachedIndex]]);
+			partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gkv.wbsNodeName.rawArrayUnsafe[assignedWbs.id]]);
 		// Each side keeps both the node's own name and the name looked up through the diff side,
 		// since the two may differ.
-		string originalWbsName = originalWbs.name;
-		string beforeWbsName = partitioned.objectModel.unified.unifiedWbs.Strings.rawArrayUnsafe[diff.first.wbs.rawArrayUnsafe[originalWbs.flatCachedIndex]];
-		string assignedWbsName = assignedWbs.name;
-		string afterWbsName = partitioned.objectModel.unified.unifiedWbs.Strings.rawArrayUnsafe[diff.second.wbs.rawArrayUnsafe[assignedWbs.flatCachedIndex]];
+		string originalWbsName = originalWbs.fullCode;
+		string beforeWbsName = partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gku.wbsNodeName.rawArrayUnsafe[originalWbs.id]];
+		string assignedWbsName = assignedWbs.fullCode;
+		string afterWbsName = partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gkv.wbsNodeName.rawArrayUnsafe[assignedWbs.id]];
 		GeometryCalloutData calloutData;
 		if (activityGeometryLookup.IsSome)
 		{
-			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[matched.@event.activityOid].geometry, calloutBarScalar, activityCallout.renderingData, activityInfo);
+			calloutData = getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Item[matched.@event.activityOid].geometry, calloutBarScalar, activityCallout.activityView, activityInfo);
 		}
 		else
 		{

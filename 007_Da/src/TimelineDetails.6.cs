@@ -8,10 +8,10 @@ public static partial class TimelineDetails
     /// collapsed relationship has been folded into. The caller must pass a visualStructure that has
     /// a value.
     /// </summary>
-    internal static Da.Shared.GeometryCalloutData getLagCalloutData(System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, bxc<int, int, global::LagChangedEvent> props, global::Drarotro.RelationshipType relType, TimelineDetails.NetworkRevisionDetailActivityDataContext predView, TimelineDetails.NetworkRevisionDetailActivityDataContext succView, double beforeLagHours, double beforeLagWorkDays, double afterLagHours, double afterLagWorkDays, Microsoft.FSharp.Core.Unit unitVar)
+    internal static Da.Shared.GeometryCalloutData getLagCalloutData(System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, bxc<int, int, LagChangedEvent> props, Drarotro.RelationshipType relType, TimelineDetails.NetworkRevisionDetailActivityDataContext predView, TimelineDetails.NetworkRevisionDetailActivityDataContext succView, double beforeLagHours, double beforeLagWorkDays, double afterLagHours, double afterLagWorkDays, Microsoft.FSharp.Core.Unit unitVar)
     {
         var structure = visualStructure.Item;
-        var relationshipGeometry = structure.gmz.gpb[props.@event.cam];
+        var relationshipGeometry = structure.gnc[props.@event.cam];
         int geometryId;
         Da.Shared.GeometryType geometryType;
         System.Windows.Point position;
@@ -42,8 +42,8 @@ public static partial class TimelineDetails
         var lagText = string.Concat(
             "Lag: ", beforeLagWorkDays.ToString("0.#"), " wd (", beforeLagHours.ToString("0.#"), " h) → ",
             afterLagWorkDays.ToString("0.#"), " wd (", afterLagHours.ToString("0.#"), " h)");
-        var codes = string.Concat(predView.eeg.code, " ⮞ ", Helpers.printRelTypeAbbrev(relType), " ⮞ ", succView.eeg.code);
-        var names = string.Concat(predView.eeg.name, " ⮞ ", succView.eeg.name);
+        var codes = string.Concat(predView.activityView.code, " ⮞ ", Helpers.printRelTypeAbbrev(relType), " ⮞ ", succView.activityView.code);
+        var names = string.Concat(predView.activityView.name, " ⮞ ", succView.activityView.name);
         var subannotation = new Da.Shared.GeometrySubannotation(codes,
             names,
             default(Da.Shared.GeometrySubannotationIcon),
@@ -52,14 +52,14 @@ public static partial class TimelineDetails
         return new Da.Shared.GeometryCalloutData(rendering.Id, annotationSetId, node.cge, calloutBarScalar, new Da.Shared.GeometryAnnotation[] { annotation });
     }
 
-    internal static Da.Shared.ITimelineNodeDetails getLagRevisedDetails(global::Annotations.ScheduleElementViews views, global::Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, global::AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar)
+    internal static Da.Shared.ITimelineNodeDetails getLagRevisedDetails(Annotations.ScheduleElementViews views, Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar)
     {
-        var lagChange = ((global::AnnotatedSyntheticEvent.AnnotatedLagChanged)matchValue).item;
+        var lagChange = ((AnnotatedSyntheticEvent.AnnotatedLagChanged)matchValue).item;
         // The calendar is looked up through the predecessor activity (can), not the successor
         // (cao).
         var calendarId = inputs.activities.rawArrayUnsafe[lagChange.@event.can].calendarId;
         var factors = inputs.calendars.rawArrayUnsafe[calendarId].SourceCalendar.ConversionFactors;
-        var relType = partitioned.fqa.frd.gun.guc.rawArrayUnsafe[lagChange.@event.cam].gtl;
+        var relType = partitioned.fqa.frd.network.unifiedRels.rawArrayUnsafe[lagChange.@event.cam].relType;
 
         // The predecessor uses the default icon mode and relationship type. Only the successor row
         // carries the Successor icon and the relationship type, so the pair reads as pred → type →
@@ -88,6 +88,7 @@ public static partial class TimelineDetails
         return new Da.Shared.LagRevisedDetails(beforeLagHours, beforeLagWorkDays, afterLagHours, afterLagWorkDays, predView, succView, callout);
     }
 
+#if REVISION_KINDS_NOT_IN_TIMELINE
     /// <summary>
     /// Returns "[none]" when no calendar is given. Calendars flagged with gso get a scope suffix in
     /// brackets, and all others show their bare name.
@@ -125,55 +126,58 @@ public static partial class TimelineDetails
 
         return "[none]";
     }
+#endif
 
     /// <summary>
     /// Routes a schedule-revision timeline node to the details builder for its synthetic event tag.
     /// Simple activity-level changes (type, constraint, name) and the WBS and option changes are
     /// built inline. Any tag not listed, including 0, goes to edo.
     /// </summary>
-    internal static Da.Shared.ITimelineNodeDetails getScheduleRevisionDetails(global::ScheduleCaching.ScheduleInputsOutputsCache scheduleCache, global::Annotations.ScheduleElementViews views, global::Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, System.DateTime baseDate, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, int periodNum, global::Customization.CustomizedDiff diff, global::Simulation.DiffSimulation simulation, System.DateTime beforeDate, System.DateTime afterDate, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, Microsoft.FSharp.Core.FSharpValueOption<System.Collections.Generic.Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Microsoft.FSharp.Core.Unit unitVar)
+    internal static Da.Shared.ITimelineNodeDetails getScheduleRevisionDetails(ScheduleCaching.ScheduleInputsOutputsCache scheduleCache, Annotations.ScheduleElementViews views, Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, System.DateTime baseDate, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, int periodNum, Customization.CustomizedDiff diff, Simulation.DiffSimulation simulation, System.DateTime beforeDate, System.DateTime afterDate, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, Microsoft.FSharp.Core.FSharpValueOption<System.Collections.Generic.Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Microsoft.FSharp.Core.Unit unitVar)
     {
         var revision = ((TimelineNodeType.ScheduleRevision)matchValue).item;
         var syntheticEvent = revision.cgc;
         switch (syntheticEvent.Tag)
         {
+#if REVISION_KINDS_NOT_IN_TIMELINE
             case 1:
                 return edp(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 2:
                 return edq(views, partitioned, inputs, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+#endif
             case 3:
                 return edr(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 4:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedActivityTypeChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedActivityTypeChanged)syntheticEvent).item;
                 var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byq)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-                var beforeType = global::Annotations.getActivityTypeLabel(change.@event.byr);
-                var afterType = global::Annotations.getActivityTypeLabel(change.@event.bys);
+                var beforeType = Annotations.getActivityTypeLabel(change.@event.byr);
+                var afterType = Annotations.getActivityTypeLabel(change.@event.bys);
                 var label = string.Concat("Activity Type: ", beforeType, " → ", afterType);
                 // The activity-type, constraint and name cases show a callout only when the
                 // geometry lookup exists. Indexing the lookup throws KeyNotFoundException if the
                 // activity has no geometry entry.
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byq].gow, calloutBarScalar, activity.eeg, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byq].gow, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ActivityTypeRevisedDetails(activity, beforeType, afterType, callout);
             }
             case 5:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedConstraintChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedConstraintChanged)syntheticEvent).item;
                 var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byt)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-                var label = string.Concat("Constraint: ", global::Helpers.printConstraintAbbrev(change.@event.byu), " → ",
-                    global::Helpers.printConstraintAbbrev(change.@event.byw));
+                var label = string.Concat("Constraint: ", Helpers.printConstraintAbbrev(change.@event.byu), " → ",
+                    Helpers.printConstraintAbbrev(change.@event.byw));
                 // AsSoonAsPossible counts as having no constraint, so the flag is false when the
                 // before or after value is ASAP, even though a printed label is still produced.
                 var hasBeforeConstraint = !change.@event.byu.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
-                var beforeConstraint = global::Helpers.printConstraint(change.@event.byu);
+                var beforeConstraint = Helpers.printConstraint(change.@event.byu);
                 var hasAfterConstraint = !change.@event.byw.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
-                var afterConstraint = global::Helpers.printConstraint(change.@event.byw);
+                var afterConstraint = Helpers.printConstraint(change.@event.byw);
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byt].gow, calloutBarScalar, activity.eeg, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byt].gow, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ConstraintRevisedDetails(activity, hasBeforeConstraint, beforeConstraint, hasAfterConstraint, afterConstraint, callout);
             }
@@ -181,37 +185,42 @@ public static partial class TimelineDetails
                 return eds(scheduleCache, views, partitioned, annotationSetId, rendering, baseDate, diff, simulation, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 7:
                 return edt(views, annotationSetId, rendering, baseDate, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+#if REVISION_KINDS_NOT_IN_TIMELINE
             case 8:
                 return edu(views, annotationSetId, rendering, inputs, periodNum, diff, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+#endif
             case 9:
-                return edv(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return suspendResumeDetails(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 10:
-                return edy(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return wbsAssignmentDetails(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 11:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedActivityNameChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedActivityNameChanged)syntheticEvent).item;
                 var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.bzr)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-                var activityNames = partitioned.fqa.frd.gun.guk;
+                var activityNames = partitioned.fqa.frd.network.activityNames;
                 // bzs and bzt are indices into the shared activity-name table, not the names
                 // themselves.
                 var beforeName = activityNames.rawArrayUnsafe[change.@event.bzs];
                 var afterName = activityNames.rawArrayUnsafe[change.@event.bzt];
                 var label = string.Concat("Name: ", beforeName, " → ", afterName);
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.bzr].gow, calloutBarScalar, activity.eeg, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.bzr].gow, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ActivityNameRevisedDetails(activity, beforeName, afterName, callout);
             }
+#if REVISION_KINDS_NOT_IN_TIMELINE
             case 12:
                 return edw(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 13:
                 return edx(views, partitioned, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+#endif
             case 14:
                 return getLagRevisedDetails(views, partitioned, annotationSetId, rendering, inputs, node, calloutBarScalar, visualStructure, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+#if REVISION_KINDS_NOT_IN_TIMELINE
             case 15:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
                 var wbs = partitioned.fqa.frd.guq;
                 var nodeName = wbs.gtc.rawArrayUnsafe[change.car].gsx;
                 // The parent is read from the after snapshot (gkv) when cat is set and from the
@@ -223,7 +232,7 @@ public static partial class TimelineDetails
             }
             case 16:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedWbsNodeNameChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeNameChanged)syntheticEvent).item;
                 var wbs = partitioned.fqa.frd.guq;
                 var nodeName = wbs.gtc.rawArrayUnsafe[change.cau].gsx;
                 // cav and caw index the WBS name table (gtf). cau indexes the node table (gtc),
@@ -233,12 +242,12 @@ public static partial class TimelineDetails
             }
             case 17:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedStartToStartLagModeChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedStartToStartLagModeChanged)syntheticEvent).item;
                 return new Da.Shared.StartToStartLagModeRevisedRevisedDetails(change.cax, change.cay);
             }
             case 18:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedAreExternalRelationshipsActiveChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedAreExternalRelationshipsActiveChanged)syntheticEvent).item;
                 var items = new System.Collections.Generic.List<Controls.SuperListBoxItem>();
                 // Rows list the externals from the after snapshot only. Their dates are minute
                 // offsets from baseDate, so a value of 1440 is baseDate plus one day.
@@ -257,23 +266,24 @@ public static partial class TimelineDetails
             }
             case 19:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedProgressedSchedulingModeChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedProgressedSchedulingModeChanged)syntheticEvent).item;
                 return new Da.Shared.ProgressedSchedulingModeRevisedRevisedDetails(change.cbd, change.cbe);
             }
             case 20:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedLagCalendarModeChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedLagCalendarModeChanged)syntheticEvent).item;
                 return new Da.Shared.LagCalendarModeRevisedDetails(change.cbf, change.cbg);
             }
             case 21:
             {
-                var change = ((global::AnnotatedSyntheticEvent.AnnotatedProjectDefaultCalendarChanged)syntheticEvent).item;
+                var change = ((AnnotatedSyntheticEvent.AnnotatedProjectDefaultCalendarChanged)syntheticEvent).item;
                 // The new default-calendar details report that the change does not affect lags
                 // only when no snapshot in fre uses the project calendar for lags.
                 var usesProjectCalendarLags = System.Array.Exists(partitioned.fqa.fre.rawArrayUnsafe,
                     snapshot => snapshot.gwl == Drarotro.LagCalendarMode.UseProjectCalendar);
                 return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.cbh), printCalendarName(partitioned, change.cbi), !usesProjectCalendarLags);
             }
+#endif
             default:
                 return edo(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
         }
@@ -282,30 +292,30 @@ public static partial class TimelineDetails
     [System.Serializable]
     public sealed partial class ProgressIntervalLine1DataContext : System.IEquatable<TimelineDetails.ProgressIntervalLine1DataContext>, System.Collections.IStructuralEquatable
     {
-        internal Types.GlobalActivityView _activityView;
-        internal global::Da.Shared.PushPullSummary _pushPullSummary;
-        internal bool _showSummary;
+        internal Types.GlobalActivityView eed;
+        internal Da.Shared.PushPullSummary eee;
+        internal bool eef;
 
         public Types.GlobalActivityView activityView
         {
-            get => this._activityView;
+            get => this.eed;
         }
 
-        public global::Da.Shared.PushPullSummary pushPullSummary
+        public Da.Shared.PushPullSummary pushPullSummary
         {
-            get => this._pushPullSummary;
+            get => this.eee;
         }
 
         public bool showSummary
         {
-            get => this._showSummary;
+            get => this.eef;
         }
 
-        public ProgressIntervalLine1DataContext(Types.GlobalActivityView activityView, global::Da.Shared.PushPullSummary pushPullSummary, bool showSummary)
+        public ProgressIntervalLine1DataContext(Types.GlobalActivityView activityView, Da.Shared.PushPullSummary pushPullSummary, bool showSummary)
         {
-            this._activityView = activityView;
-            this._pushPullSummary = pushPullSummary;
-            this._showSummary = showSummary;
+            this.eed = activityView;
+            this.eee = pushPullSummary;
+            this.eef = showSummary;
         }
     }
 }

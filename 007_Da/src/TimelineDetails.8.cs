@@ -310,10 +310,10 @@ public static partial class TimelineDetails
         }
         public override string Invoke(int calId)
         {
-            UtilFs.Collections.TypedIndexArray<Types.UnifiedCalendar> calendars = this.unifiedSchedule.Data.Calendars;
+            UtilFs.Collections.TypedIndexArray<Types.UnifiedCalendar> calendars = this.unifiedSchedule.calendars.items;
             // calId must be a valid position in Calendars, because it is used as the array index
             // with no mapping in between.
-            return calendars.rawArrayUnsafe[calId].Name;
+            return calendars.rawArrayUnsafe[calId].name;
         }
     }
     [Serializable]
@@ -344,9 +344,10 @@ public static partial class TimelineDetails
         }
         public override Dictionary<int, Trees.ActivityGeometry> Invoke(ScheduleStructure.VisualStructure visual)
         {
-            return visual.Layout.ActivityGeometries;
+            return visual.gnb;
         }
     }
+#if PROGRESS_INTERVAL_IMPACTS
     /// <summary>
     /// Comparison for (index, impacts) pairs, used to order impacts by weight.
     /// </summary>
@@ -366,6 +367,7 @@ public static partial class TimelineDetails
             return firstImpacts.Score.CompareTo(secondImpacts.Score);
         }
     }
+#endif
     /// <summary>
     /// Pulls the four structure-change counts from a timeline child as (added activities, removed
     /// activities, added relationships, removed relationships).
@@ -381,14 +383,14 @@ public static partial class TimelineDetails
         public override System.ValueTuple<int, int, int, int> Invoke(TimelineNode child)
         {
             TimelineNodeType nodeType = child.NodeType;
-            // Only a ScheduleRevision (tag 11) whose target is a StructureChange (tag 5) is
+            // Only a ScheduleRevision (tag 11) of a structure change (its event's tag 0) is
             // accepted, and the casts below rely on both checks.
             if (nodeType.Tag == 11)
             {
-                if (((TimelineNodeType.ScheduleRevision)nodeType).item.TargetProps.Tag == 5)
+                if (((TimelineNodeType.ScheduleRevision)nodeType).item.cgc.Tag == AnnotatedSyntheticEvent.Tags.AnnotatedStructureChanged)
                 {
-                    var counts = ((RevisionTargetProps.StructureChange)((TimelineNodeType.ScheduleRevision)nodeType).item.TargetProps).item;
-                    return new System.ValueTuple<int, int, int, int>(counts.numAddedActs, counts.numRemovedActs, counts.numAddedRels, counts.numRemovedRels);
+                    var counts = ((AnnotatedSyntheticEvent.AnnotatedStructureChanged)((TimelineNodeType.ScheduleRevision)nodeType).item.cgc).item.@event.batch;
+                    return counts.isAddition ? (counts.activities.Length, 0, counts.relationships.Length, 0) : (0, counts.activities.Length, 0, counts.relationships.Length);
                 }
             }
             // Any other child throws, so callers must pass only structure-change revision nodes.
@@ -440,10 +442,10 @@ public static partial class TimelineDetails
             TimelineNodeType nodeType = child.NodeType;
             if (nodeType.Tag == 11)
             {
-                if (((TimelineNodeType.ScheduleRevision)nodeType).item.TargetProps.Tag == 5)
+                if (((TimelineNodeType.ScheduleRevision)nodeType).item.cgc.Tag == AnnotatedSyntheticEvent.Tags.AnnotatedStructureChanged)
                 {
-                    var counts = ((RevisionTargetProps.StructureChange)((TimelineNodeType.ScheduleRevision)nodeType).item.TargetProps).item;
-                    return new System.ValueTuple<int, int, int, int>(counts.numAddedActs, counts.numRemovedActs, counts.numAddedRels, counts.numRemovedRels);
+                    var counts = ((AnnotatedSyntheticEvent.AnnotatedStructureChanged)((TimelineNodeType.ScheduleRevision)nodeType).item.cgc).item.@event.batch;
+                    return counts.isAddition ? (counts.activities.Length, 0, counts.relationships.Length, 0) : (0, counts.activities.Length, 0, counts.relationships.Length);
                 }
             }
             throw new System.Exception("impossible");

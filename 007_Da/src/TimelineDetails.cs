@@ -4,13 +4,13 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
-using Annotations;
-using Types;
-using ScheduleCaching;
-using Customization;
+using static Da.Annotations;
+using static Da.Types;
+using static Da.ScheduleCaching;
+using static Da.Customization;
 using Drarotro;
 using Drarotro.Scheduling;
-using Drarotro.Scheduling.Engine;
+using static Drarotro.Scheduling.Engine;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using UtilFs.Collections;
@@ -20,8 +20,10 @@ namespace Da;
 
 public static partial class TimelineDetails
 {
+#if PROGRESS_INTERVAL_IMPACTS
     internal static Dictionary<int, TimelineAggregation.Impacts> progressIntervalImpactsDict = [];
     internal static List<(int, TimelineAggregation.Impacts)> progressIntervalImpactsBuf = [];
+#endif
     internal static StringBuilder progressIntervalLabelBuf = new StringBuilder();
 
     internal static MultiValueDictionary<int, (int, RelationshipType)> successorsGrouper = new MultiValueDictionary<int, (int, RelationshipType)>();
@@ -59,7 +61,7 @@ public static partial class TimelineDetails
             ];
         }
 
-        var labels = Array.ConvertAll
+        var labels = System.Array.ConvertAll
         (
             shifts,
             shift =>
@@ -95,7 +97,7 @@ public static partial class TimelineDetails
                 new Shared.CalendarDiffShiftLabel(Shared.CalendarDiffShiftLabelType.NoChange, "none") 
             ]
         :
-        Array.ConvertAll
+        System.Array.ConvertAll
         (
             diffBuf.ToArray(),
             ((DiffType diffType, int start, int finish) item) =>
@@ -509,6 +511,7 @@ public static partial class TimelineDetails
         }
     }
     
+#if REVISION_KINDS_NOT_IN_TIMELINE
     internal static Shared.ExternalRelationshipDetails mapExternalRelationshipDetails<A>
     (
         UnifiedSchedule<A> unifiedSchedule,
@@ -540,7 +543,23 @@ public static partial class TimelineDetails
             mapToDateTime(externalRel.drivingDateOffset)
         );
     }
+#endif
 
+    /// <summary>How a node's events moved the target finish, in days.</summary>
+    internal static Shared.TargetFinishMoves getMoves(DateTime baseDate, TargetFinishStats stats) =>
+        new Shared.TargetFinishMoves(baseDate.AddMinutes(stats.initialTargetFinish), stats.pushed / (24.0 * 60.0), stats.pulled / (24.0 * 60.0),
+            stats.revisionPushed / (24.0 * 60.0), stats.revisionPulled / (24.0 * 60.0), stats.net / (24.0 * 60.0));
+
+    /// <summary>The data contexts of activities' rows in the details.</summary>
+    internal static object[] getActivityDataContexts(ScheduleElementViews views, IEnumerable<int> activities) =>
+        activities.Select(a => (object)new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(a)), Shared.IconMode.Null, default)).ToArray();
+
+    /// <summary>
+    /// The details of a timeline node for the details pane: the node's period, its dates, how its
+    /// events moved the target finish, and what the node stands for (the activities set at a
+    /// progress instant, an engine event's activities, the revisions of a schedule revision, ...).
+    /// inputsOutputs are the schedule at the node (a revision's activity calendars).
+    /// </summary>
     public static Shared.ITimelineNodeDetails getForNode
     (
         ScheduleInputsOutputsCache scheduleCache,
@@ -552,266 +571,102 @@ public static partial class TimelineDetails
         TimelineNodePtr nodePtr
     )
     {
-        var timeZeroTimestamp = partitioned.preliminaryAnalysisResult.unifiedSchedule.startTimestamp;
+        var timeZeroTimestamp = partitioned.fqa.frd.baseDate;
         var scheduleInputs = inputsOutputs.inputs;
         var timelineNode = nodePtr.Node;
         int diffId = TimelineModule.getPeriodId(timelineNode);
         int periodNumber = TimelineModule.getPeriodNumber(timelineNode);
-        var periodDiff = partitioned.diffResult.diffedPeriods.rawArrayUnsafe[diffId];
-        var simulationResult = partitioned.simulationResult.simulationResults.rawArrayUnsafe[diffId];
-        var startBeforeTimestamp = periodDiff.before.beginTimestamp.timestamp;
-        var startAfterTimestamp = periodDiff.after.beginTimestamp.timestamp;
-        var backwardPassIsProject = partitioned.simulationResult.simulatorSettings.backwardPassTarget.Equals(BackwardPassTarget.ProjectFinish);
+        var simulationResult = partitioned.fpw.simulations.rawArrayUnsafe[diffId];
+        var periodDiff = simulationResult.giy;
+        var startBeforeTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.gku.dataDate);
+        var startAfterTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.gkv.dataDate);
+        var backwardPassIsProject = simulationResult.giz.git.Equals(BackwardPassTarget.ProjectFinish);
         // Scale factor used to normalize push/pull sizes. A maximum of 0 gives 1.0 instead of
         // dividing by zero.
-        var pushPullSizeFlip = (nodePtr.timelineRenderInfo.maxPushPullSize == 0) ? 1.0 : (1.0 / nodePtr.timelineRenderInfo.maxPushPullSize);
+        var pushPullSizeFlip = (nodePtr.timeline.maxPushPullSize == 0) ? 1.0 : (1.0 / nodePtr.timeline.maxPushPullSize);
 
-        var visualStructure = partitioned.simulationResult.coarseAnalysis.dedupedModel.analysisSchedule.rawArrayUnsafe[scheduleInputs.structure].visualStructure;
+        var visualStructure = ScheduleStructure.getVisualStructure(periodDiff.mapping);
         // When the schedule structure has no visual structure, no geometry is given, and the
         // detail builders have to handle the ValueNone case.
         var activityGeometryByElementId = visualStructure.IsSome ?
-            FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.NewValueSome(visualStructure.Value.activityGeometry)
+            FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.NewValueSome(visualStructure.Value.gnb)
             : FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.ValueNone;
-        int nodeId = timelineNode.nodeId;
+        int nodeId = timelineNode.cge;
 
-        switch (timelineNode.nodeType)
+        switch (timelineNode.cgf)
         {
             case TimelineNodeType.TimelinePeriod periodNode:
             {
-                var periodProps = periodNode.item;
-                var finishStats = periodProps.finishStats;
-                // Adds up the revisions from every backward pass entry in this period's
-                // simulation, to get one total count.
-                int revisionCount = simulationResult.backwardPassRevisions.Select((item) => item.Item2.revisions.Length).Sum();
-                int periodNumberOffHeader = periodNumber;
-                var beforeRelativeStartDate = startBeforeTimestamp;
-                var afterRelativeStartDate = startAfterTimestamp;
-                string beforeStatusDate = periodDiff.before.beginTimestamp.localStatusDate;
-                string afterStatusDate = periodDiff.after.beginTimestamp.localStatusDate;
-                // Push/pull shows flipped when the backward pass targets the project finish.
-                bool pushPullFlipped = backwardPassIsProject;
-                int historicDriftMinutes = simulationResult.forwardPassStartRollBackwardMinutes;
-                var historicStartBeforeDateTimeCal = timeZeroTimestamp.AddMinutes(historicDriftMinutes);
-                // Minutes are converted to days by dividing by 1440. For example, 2880 minutes is
-                // a span of 2.0 days.
-                double historicStartBeforeCalSpan = (finishStats.calStart - finishStats.historicCalStart) / (24.0 * 60.0);
-                // A minute offset from time zero: the roll-back drift plus how far the calendar
-                // start moved since the historic calendar start.
-                int historicStartBeforeDateTime = historicDriftMinutes + finishStats.calStart - finishStats.historicCalStart;
-                var historicStartBeforeDateTimeDataDate = timeZeroTimestamp.AddMinutes(historicStartBeforeDateTime);
-                double historicStartBeforeDataDateSpan = (finishStats.dataDate - finishStats.historicDataDate) / (24.0 * 60.0);
-                int historicStartAfterDateTimeCal = simulationResult.currentForwardPassStartMinutes;
-                var historicStartAfterDateTime = timeZeroTimestamp.AddMinutes(historicStartAfterDateTimeCal);
-                return new Shared.TimelinePeriodDetails
-                (
-                    periodNumberOffHeader,
-                    beforeRelativeStartDate,
-                    afterRelativeStartDate,
-                    beforeStatusDate,
-                    afterStatusDate,
-                    pushPullFlipped,
-                    historicStartBeforeDateTimeCal,
-                    historicStartBeforeCalSpan,
-                    historicStartBeforeDateTimeDataDate,
-                    historicStartBeforeDataDateSpan,
-                    historicStartAfterDateTime,
-                    finishStats.span / (24.0 * 60.0),
-                    revisionCount,
-                    periodProps.isUpcoming
-                );
+                // Adds up the revisions of every revision batch in this period's simulation, to
+                // get one total count.
+                int revisionCount = simulationResult.gje.Sum(item => item.Item2.ggq.Length);
+                return new Shared.TimelinePeriodDetails(periodNumber, startBeforeTimestamp, startAfterTimestamp, backwardPassIsProject,
+                    getMoves(timeZeroTimestamp, periodNode.item.stats), revisionCount);
             }
             case TimelineNodeType.TimelineInstant instantNode:
+                return instantNode.item.isPeriodStart
+                    ? new Shared.PeriodBeginInstantDetails(periodNumber, timeZeroTimestamp.AddMinutes(instantNode.item.instant))
+                    : new Shared.HalfStepInstantDetails(periodNumber, timeZeroTimestamp.AddMinutes(instantNode.item.instant));
+            case TimelineNodeType.ProgressInterval intervalNode:
             {
-                var instantProps = instantNode.item;
-
-                // An instant is matched to its period by the before or after begin. An instant
-                // that matches neither gets the empty details.
-                if (instantProps.period == periodDiff.before.begin)
-                {
-                    return new Shared.PeriodBeginInstantDetails(periodNumber, startBeforeTimestamp, periodDiff.before.beginTimestamp.localStatusDate, periodDiff.before.widenings.Length, periodDiff.before.compressions.Length);
-                }
-                else if (instantProps.period == periodDiff.after.begin)
-                {
-                    return new Shared.HalfStepInstantDetails(periodNumber, startAfterTimestamp);
-                }
-                else
-                {
-                    return Annotations.TimelineNodeDetailsModule.emptyTimelineDetails;
-                }
-            }
-            case { IsTimelineSolidActivitiesSeffectSeg: true }:
-            {
-                return solidActivitySegmentDetails
-                (
-                    views,
-                    partitioned,
-                    annotationSetId,
-                    rendering,
-                    timeZeroTimestamp,
-                    diffId,
-                    periodDiff,
-                    simulationResult,
-                    backwardPassIsProject,
-                    pushPullSizeFlip,
-                    activityGeometryByElementId,
-                    nodeId,
-                    timelineNode.nodeType,
-                    null
-                );
-            }
-            case { IsTimelineDashedActivitySeffectSeg: true }:
-            {
-                return dashedActivitySegmentDetails
-                (
-                    partitioned,
-                    timeZeroTimestamp,
-                    timelineNode,
-                    periodNumber,
-                    periodDiff,
-                    simulationResult,
-                    startBeforeTimestamp,
-                    startAfterTimestamp,
-                    backwardPassIsProject,
-                    timelineNode.nodeType,
-                    null
-                );
-            }
-            case { IsTimelineSseffectSdelay: true }:
-            {
-                return sseffectSdelayDetails
-                (
-                    views,
-                    annotationSetId,
-                    rendering,
-                    timeZeroTimestamp,
-                    timelineNode,
-                    pushPullSizeFlip,
-                    activityGeometryByElementId,
-                    nodeId,
-                    timelineNode.nodeType,
-                    null
-                );
-            }
-            case { IsSwapSegment: true }:
-            {
-                return swapSegmentDetails
-                (
-                    views,
-                    annotationSetId,
-                    rendering,
-                    scheduleInputs,
-                    pushPullSizeFlip,
-                    activityGeometryByElementId,
-                    nodeId,
-                    timelineNode.nodeType,
-                    null
-                );
-            }
-            case { IsPioApEvent: true }:
-            {
-                return pioApEventDetails
-                (
-                    timelineNode,
-                    periodNumber,
-                    periodDiff,
-                    timelineNode.nodeType,
-                    null
-                );
-            }
-            case { IsDelayApEvent: true }:
-            {
-                return mapDelayActualsEventDetail
-                (
-                    scheduleCache,
-                    views,
-                    partitioned,
-                    annotationSetId,
-                    rendering,
-                    timeZeroTimestamp,
-                    scheduleInputs,
-                    timelineNode,
-                    periodNumber,
-                    periodDiff,
-                    simulationResult,
-                    startBeforeTimestamp,
-                    startAfterTimestamp,
-                    pushPullSizeFlip,
-                    visualStructure,
-                    activityGeometryByElementId,
-                    nodeId,
-                    timelineNode.nodeType,
-                    null
-                );
+                var props = intervalNode.item;
+                // The first line shows the target (an activity, or the project finish) with what
+                // the interval pushed and pulled it by; the summary only where it moved.
+                var target = simulationResult.giz.git is BackwardPassTarget.Activity activity
+                    ? FSharpValueOption<int>.NewValueSome(activity.Item) : FSharpValueOption<int>.ValueNone;
+                var line1 = new ProgressIntervalLine1DataContext(views.egs.GetActivityView(target),
+                    new Shared.PushPullSummary(props.stats.pushed, props.stats.pulled, props.stats.net), props.pushPullSize > 0);
+                return new Shared.ProgressIntervalDetails(periodNumber, timeZeroTimestamp.AddMinutes(props.partition.Start_Minute),
+                    timeZeroTimestamp.AddMinutes(props.partition.Finish_Minute), backwardPassIsProject, getMoves(timeZeroTimestamp, props.stats), line1);
             }
             case TimelineNodeType.EngineEvent engineEvent:
             {
-                var engineEventProps = engineEvent.item;
-                // The event index points into this period's simulation results. Only a
-                // forward-pass mode change has its own detail panel; every other event shows empty
-                // details.
-                var simEvent = simulationResult.simulationEvents.rawArrayUnsafe[engineEventProps.evt.simulationEventIndex].item;
-
-                switch (simEvent)
-                {
-                    case Simulation.SimulationEventDetail.ForwardPassModeChangedTo forwardPassModeChanged:
-                        return new Shared.ForwardPassModeChangedDetails
-                        (
-                            forwardPassModeChanged.item.Equals(ForwardPassMode.P6),
-                            engineEventProps.started.span / (24.0 * 60.0),
-                            backwardPassIsProject,
-                            engineEventProps.success
-                        );
-                    default:
-                        return Annotations.TimelineNodeDetailsModule.emptyTimelineDetails;
-                }
+                var props = engineEvent.item;
+                // The event index points into this period's simulation events; an engine event
+                // names the activities it moved.
+                var simEvent = simulationResult.streamedIrregularActuals.rawArrayUnsafe[props.partition.Event_idx_start].detail;
+                var activities = simEvent is Simulation.SimulationEventDetail.EngineEvent e ? e.Item : System.Array.Empty<int>();
+                return new Shared.EngineEventDetails(periodNumber, timeZeroTimestamp.AddMinutes(props.partition.Start_Minute), timeZeroTimestamp.AddMinutes(props.partition.Finish_Minute),
+                    backwardPassIsProject, getMoves(timeZeroTimestamp, props.stats), getActivityDataContexts(views, activities));
+            }
+            case TimelineNodeType.ProgressActualsEvent progressNode:
+            {
+                var props = progressNode.item;
+                return new Shared.ProgressActualsEventDetails(periodNumber, timeZeroTimestamp.AddMinutes(props.partition.Start_Minute), backwardPassIsProject,
+                    getMoves(timeZeroTimestamp, props.stats), getActivityDataContexts(views, props.startedActivities), getActivityDataContexts(views, props.finishedActivities));
             }
             case TimelineNodeType.ImproperProgressActualsEvent improperProgressActuals:
             {
-                var improperProgressActualsProps = improperProgressActuals.item;
-
-                return new Shared.ImproperProgressActualsEventDetails
-                (
-                    periodNumber,
-                    improperProgressActualsProps.phase.Equals(Simulation.IrregularActualsPhase.PastActuals),
-                    backwardPassIsProject,
-                    timeZeroTimestamp.AddMinutes(improperProgressActualsProps.possibleMinFinish.start),
-                    improperProgressActualsProps.possibleMinFinish.span / (24.0 * 60.0),
-                    timeZeroTimestamp.AddMinutes(improperProgressActualsProps.possibleMinFinish.start + improperProgressActualsProps.possibleMinFinish.span),
-                    improperProgressActualsProps.error,
-                    improperProgressActualsProps.context
-                );
+                var props = improperProgressActuals.item;
+                return new Shared.ImproperProgressActualsEventDetails(periodNumber, props.phase.Equals(Simulation.IrregularActualsPhase.PastActuals), backwardPassIsProject,
+                    props.count, getMoves(timeZeroTimestamp, props.stats));
             }
             case TimelineNodeType.DurationAdjustmentsEvent durationAdjustments:
             {
-                var durationAdjustmentProps = durationAdjustments.item;
-
-                return new Shared.DurationAdjustmentsEventDetails
-                (
-                    periodNumber,
-                    backwardPassIsProject,
-                    timeZeroTimestamp.AddMinutes(durationAdjustmentProps.possibleMinFinish.start),
-                    durationAdjustmentProps.possibleMinFinish.span / (24.0 * 60.0),
-                    timeZeroTimestamp.AddMinutes(durationAdjustmentProps.possibleMinFinish.start + durationAdjustmentProps.possibleMinFinish.span),
-                    durationAdjustmentProps.badCount,
-                    durationAdjustmentProps.context
-                );
+                var props = durationAdjustments.item;
+                return new Shared.DurationAdjustmentsEventDetails(periodNumber, backwardPassIsProject, props.count, getMoves(timeZeroTimestamp, props.stats));
             }
             case TimelineNodeType.ImproperProgressActualsGroup improperProgressActualsGroup:
             {
-                var improperProgressActualsProps = improperProgressActualsGroup.item;
-                
-                return new Shared.ImproperProgressActualsGroupDetails
-                (
-                    periodNumber,
-                    improperProgressActualsProps.phase.Equals(Simulation.IrregularActualsPhase.PastActuals),
-                    improperProgressActualsProps.count,
-                    improperProgressActualsProps.context
-                );
+                var props = improperProgressActualsGroup.item;
+                return new Shared.ImproperProgressActualsGroupDetails(periodNumber, props.phase.Equals(Simulation.IrregularActualsPhase.PastActuals), props.isStarts, props.count);
             }
+            case { Tag: TimelineNodeType.Tags.ScheduleRevisedEvent }:
+                return edk(partitioned, timeZeroTimestamp, timelineNode, periodNumber, periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, backwardPassIsProject,
+                    timelineNode.cgf, null);
+            case { Tag: TimelineNodeType.Tags.ImproperProgressActual }:
+                return edl(views, annotationSetId, rendering, timeZeroTimestamp, timelineNode, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.cgf, null);
+            case { Tag: TimelineNodeType.Tags.DurationAdjustment }:
+                return edm(views, annotationSetId, rendering, scheduleInputs, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.cgf, null);
+            case { Tag: TimelineNodeType.Tags.ScheduleRevisionGroup }:
+                return edn(timelineNode, periodNumber, periodDiff, timelineNode.cgf, null);
+            case { Tag: TimelineNodeType.Tags.ScheduleRevision }:
+                return getScheduleRevisionDetails(scheduleCache, views, partitioned, annotationSetId, rendering, timeZeroTimestamp, scheduleInputs, timelineNode, periodNumber,
+                    periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, pushPullSizeFlip, visualStructure, activityGeometryByElementId, nodeId, timelineNode.cgf, null);
             default:
                 // Every node type is expected to match a case above. A type added without a case
                 // here shows up as a runtime exception, not as a silently empty panel.
-                throw new Exception($"Unexpected value {timelineNode.nodeType}");
+                throw new Exception($"Unexpected value {timelineNode.cgf}");
         };
     }
 }

@@ -20,4 +20,17 @@ public static partial class TimelineModule
             : FSharpValueOption<int>.ValueNone;
         return new Simulation.SimulationPtr(simulations.rawArrayUnsafe[ptr.cgs], simEventIdx, ptr.cgu);
     }
+
+    /// <summary>The period root a node stands under (itself for a root).</summary>
+    public static TimelineNode getRoot(TimelineNode node)
+    {
+        while (node.cgg.IsSome) node = node.cgg.Value;
+        return node;
+    }
+
+    /// <summary>The period (its index among the simulations) of a node.</summary>
+    public static int getPeriodId(TimelineNode node) => ((TimelineNodeType.TimelinePeriod)getRoot(node).cgf).item.periodId;
+
+    /// <summary>The period's number as the screens show it: 1 for the first.</summary>
+    public static int getPeriodNumber(TimelineNode node) => getPeriodId(node) + 1;
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace Da.Shared
 {
-    public static class Helpers
+    public static partial class Helpers
     {
         /// <summary>The time of day on a 24-hour clock: 8:00, 16:30.</summary>
         public static string getNiceTimeString(DateTime dt) => dt.ToString("H:mm");

@@ -1,7 +1,7 @@
 namespace Da.Shared
 {
     /// <summary>What the details pane shows of the selected timeline node; each kind of node has its details record.</summary>
-    public interface ITimelineNodeDetails
+    public partial interface ITimelineNodeDetails
     {
     }
 }

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Da.Shared;
+using Microsoft.FSharp.Core;
+
+namespace Da;
+
+public static partial class TimelineDetails
+{
+    /// <summary>
+    /// The details of a structure revision: its added or removed activities, and each added or
+    /// removed relationship as its predecessor and successor rows (the successor's with the link
+    /// type).
+    /// </summary>
+    internal static ITimelineNodeDetails edo(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar)
+    {
+        var batch = ((AnnotatedSyntheticEvent.AnnotatedStructureChanged)matchValue).item.@event.batch;
+        var rels = partitioned.fqa.frd.network.unifiedRels.rawArrayUnsafe;
+        var relationships = batch.relationships.Select(r => (object)new[]
+        {
+            new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(rels[r].predActId)), IconMode.Null, default),
+            new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(rels[r].succActId)), IconMode.Successor, rels[r].relType),
+        }).ToArray();
+        return new NetworkRevisedDetails(batch.isAddition, getActivityDataContexts(views, batch.activities), relationships);
+    }
+
+    /// <summary>An actual start changed by the next update: the period's start snapshot's (none: not started) and the new one.</summary>
+    internal static ITimelineNodeDetails eds(ScheduleCaching.ScheduleInputsOutputsCache scheduleCache, Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, Guid annotationSetId,
+        NetworkRenderInputs rendering, DateTime baseDate, Customization.CustomizedDiff diff, Simulation.DiffSimulation simulation, DateTime beforeDate, DateTime afterDate, double calloutBarScalar,
+        FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Unit unitVar)
+    {
+        var startEvent = ((AnnotatedSyntheticEvent.AnnotatedActualStartImproperlyChanged)matchValue).item.@event;
+        var activity = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(startEvent.activityIdx)), IconMode.Null, default);
+        var before = diff.gku.activityActualStart.rawArrayUnsafe[startEvent.activityIdx];
+        DateTime? beforeStart = before == int.MaxValue ? null : baseDate.AddMinutes(before);
+        DateTime? afterStart = startEvent.afterStartDay.IsSome ? baseDate.AddMinutes(startEvent.afterStartDay.Value) : null;
+        var description = new ActualDateImproperlyChangedDescription(true, beforeStart, afterStart, beforeDate, afterDate);
+        string label = $"Actual Start: {(beforeStart.HasValue ? beforeStart.Value.ToString() : "N/A")} → {(afterStart.HasValue ? afterStart.Value.ToString() : "N/A")}";
+        return new ActualStartRevisedDetails(activity, beforeStart, afterStart, description,
+            activityGeometryLookup.IsNone
+                ? GeometryCalloutDataModule.empty
+                : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[startEvent.activityIdx].gow, calloutBarScalar, activity.activityView, label));
+    }
+}
+
+public static partial class TimelineDetails
+{
+    /// <summary>The hash of a labelled shifts row by the comparer, over every field.</summary>
+    internal static int edg(System.Collections.IEqualityComparer comp, CalendarDiffLabeledShiftsDataContext x, Unit unitVar)
+    {
+        int hash = 0;
+        foreach (var h in new[] { x.eet ? 1 : 0, x.eer.GetHashCode(), x.eeq ? 1 : 0, x.eep is null ? 0 : x.eep.Aggregate(0, (n, l) => n * 31 + comp.GetHashCode(l)),
+            x.eeo ? 1 : 0, x.een.GetHashCode(), x.eem ? 1 : 0, x.eel is null ? 0 : x.eel.GetHashCode() })
+            hash = -1640531527 + (h + ((hash << 6) + (hash >> 2)));
+        return hash;
+    }
+
+    /// <summary>Labelled shifts rows equal by the comparer: the same label and fields, the shift labels equal in order.</summary>
+    internal static bool edh(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, System.Collections.IEqualityComparer comp, Unit unitVar) =>
+        y != null && string.Equals(x.eel, y.eel) && edi(x, y, null) && (x.eep == null ? y.eep == null : y.eep != null && x.eep.SequenceEqual(y.eep, new ComparerOf(comp)));
+
+    /// <summary>Labelled shifts rows equal in every field but the label, the shift labels equal in order.</summary>
+    internal static bool edi(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, Unit unitVar) =>
+        x.eem == y.eem && x.een == y.een && x.eeo == y.eeo && x.eeq == y.eeq && x.eer == y.eer && x.eet == y.eet &&
+        (x.eep == null ? y.eep == null : y.eep != null && x.eep.SequenceEqual(y.eep));
+
+    sealed class ComparerOf(System.Collections.IEqualityComparer comp) : IEqualityComparer<CalendarDiffShiftLabel>
+    {
+        public bool Equals(CalendarDiffShiftLabel a, CalendarDiffShiftLabel b) => comp.Equals(a, b);
+        public int GetHashCode(CalendarDiffShiftLabel a) => comp.GetHashCode(a);
+    }
+}
