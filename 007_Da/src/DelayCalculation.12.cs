@@ -76,7 +76,7 @@ namespace Da
         /// Each period's progress arrows (between its start and its half step), their analysis
         /// towards the simulation's target with none excluded, its report, and its scenarios.
         /// </summary>
-        static View.ArrowsAnalysisResults analyzeArrows(CancellationToken token, FSharpFunc<int, Unit> reportPercent, Types.ApplicationContext appCtx,
+        internal static View.ArrowsAnalysisResults analyzeArrows(CancellationToken token, FSharpFunc<int, Unit> reportPercent, Types.ApplicationContext appCtx,
             Arrows.Core.IBasicAnalyzer analyzer, FSharpValueOption<string> datasetId, FSharpValueOption<View.ArrowsAnalysisViewState> previousViewState, Arrows.Core.SimulatedDataset simulated)
         {
             var schedule = simulated.unified.schedule;

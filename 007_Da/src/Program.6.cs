@@ -1,44 +1,20 @@
 using System;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Da.Annotations;
-using Da.Arrows;
-using Da.Arrows.Configuration;
-using Da.Arrows.Convergence;
-using Da.Arrows.Core;
-using Da.Arrows.View;
-using Da.Cs;
-using Da.Gantt;
-using Da.Drarotro;
-using Da.Report;
-using Da.Report.ActivityHistograms;
-using Da.Report.Core;
-using Da.Report.RelationshipDetails;
 using Da.Shared;
-using Da.Shared.Settings;
 using Da.Views;
-using Da.WbsTrees;
 using Microsoft.FSharp.Collections;
-using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Drarotro;
-using Drarotro.Scheduling;
-using Drarotro.Scheduling.Calendars;
-using Drarotro.Scheduling.Engine;
-using Drarotro.WithState;
-using UtilFs;
-using UtilFs.Collections;
-using static Arrows.Ctx;
-using static Da.Gantt.Gantt;
-using static Da.Shared.Da;
-using static Da.Shared.Logger;
-using static Newtonsoft.Json.JsonConvert;
-using static Types;
-using static Microsoft.FSharp.Collections.ListModule;
-using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
-using static Microsoft.FSharp.Core.Operators;
-using static Microsoft.FSharp.Core.PrintfFormatModule;
+using static Da.Annotations;
+using static Da.Arrows.Core;
+using static Da.Arrows.View;
+using static Da.DelayCalculation;
+using static Da.Gantt;
+using static Da.Simulation;
+using static Da.Types;
+using static Drarotro.Scheduling.Calendars;
+using static Drarotro.Scheduling.Engine;
 
 namespace Da;
 
@@ -53,14 +29,14 @@ public static partial class Program
         else {
             DatasetModel<GanttViewState> dataset = matchValue.Item;
             ActivityProgressMode settingValue = dataset.ehw.ehq;
-            DatabaseMetadata appCtx2 = appCtx.grn;
+            DatabaseMetadata appCtx2 = appCtx.database;
             Guid item = dataset.ehu;
             string item2 = "activity progress mode (RD changes)";
             // The three settings are written one after another with no rollback, so a failure
             // partway through leaves the earlier writes in place. The booleans are stored as the
             // lowercase text "true" or "false", not as the result of bool.ToString().
-            Database.tryWriteDatasetSetting(appCtx2, item, item2, Serialization.ActivityProgressMode.serialize(settingValue));
-            DatabaseMetadata appCtx3 = appCtx.grn;
+            Da.Database.tryWriteDatasetSetting(appCtx2, item, item2, Serialization.ActivityProgressMode.serialize(settingValue));
+            DatabaseMetadata appCtx3 = appCtx.database;
             Guid item3 = dataset.ehu;
             string item4 = "treat irregular actuals as progress";
             string t;
@@ -70,8 +46,8 @@ public static partial class Program
             else {
                 t = "false";
             }
-            Database.tryWriteDatasetSetting(appCtx3, item3, item4, t);
-            DatabaseMetadata appCtx4 = appCtx.grn;
+            Da.Database.tryWriteDatasetSetting(appCtx3, item3, item4, t);
+            DatabaseMetadata appCtx4 = appCtx.database;
             Guid item5 = dataset.ehu;
             string item6 = "create synthetic actuals";
             string t0;
@@ -81,7 +57,7 @@ public static partial class Program
             else {
                 t0 = "false";
             }
-            Database.tryWriteDatasetSetting(appCtx4, item5, item6, t0);
+            Da.Database.tryWriteDatasetSetting(appCtx4, item5, item6, t0);
             return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
     }
@@ -106,16 +82,16 @@ public static partial class Program
                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             }
             else {
-                return Program.cim(model, item, item2, matchValue, null);
+                return Program.updateBackwardPassTarget(model, item, item2, matchValue, null);
             }
         }
-        else if (restorationStep.IsRestoreNearCriticalThreshold) {
+        else if (restorationStep.IsRestoreNearCriticalMax) {
             FSharpValueOption<DatasetModel<GanttViewState>> matchValue0 = model.ckp;
             if (matchValue0.Tag == 0) {
                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             }
             else {
-                return Program.cin(model, matchValue0, null);
+                return Program.resetDurationFromDataset(model, matchValue0, null);
             }
         }
         else if (restorationStep.Tag != 0) {
@@ -133,7 +109,7 @@ public static partial class Program
     internal static DatasetModel<GanttViewState> cis(Model model, DatasetModel<GanttViewState> dataset, Unit unitVar) {
         int? nullableArgument = null;
         // Clears the cky list selection before the timeline state is rebuilt.
-        model.cky.Select(nullableArgument, SuperListBoxSelectionOffsetMode.None, true);
+        model.cky.Select(nullableArgument, Controls.SuperListBoxSelectionOffsetMode.None, true);
         // Index 0 of periodRoots is read with no bounds check, so this assumes the partitioned
         // dataset has at least one period root. The timeline is reset to point at the start
         // instant of that first root.
@@ -146,7 +122,7 @@ public static partial class Program
         // Resets the timeline with no selected node and both DateTime fields at MinValue. It also
         // empties the annotation pages and sets the page index to -1, meaning no current page.
         // Every other dataset field is carried over unchanged.
-        return new DatasetModel<GanttViewState>(ehu, ehv, ehw, ehx, ehy, new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.ehz.ehd, TimelineNodeDetailsModule.hhl), dataset.eia, dataset.eib, dataset.eic, dataset.eid, new NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, new AnnotationState(dataset.eie.egf.efx, dataset.eie.egf.efy, new AnnotationPage[0], -1, dataset.eie.egf.egb), dataset.eie.egg, dataset.eie.egh, dataset.eie.egi), dataset.eif, dataset.eig, dataset.eih);
+        return new DatasetModel<GanttViewState>(ehu, ehv, ehw, ehx, ehy, new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.ehz.ehd, TimelineNodeDetailsModule.emptyTimelineDetails), dataset.eia, dataset.eib, dataset.eic, dataset.eid, new NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, new AnnotationState(dataset.eie.egf.efx, dataset.eie.egf.efy, new AnnotationPage[0], -1, dataset.eie.egf.egb), dataset.eie.egg, dataset.eie.egh, dataset.eie.egi), dataset.eif, dataset.eig, dataset.eih);
     }
 
     internal static void cit(DatasetModel<GanttViewState> dataset, FSharpValueOption<int> vertexId, Unit unitVar0) {
@@ -202,12 +178,12 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cja(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowDown(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.fpr, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
+        GanttViewState newGantt = moveSelectedRowDown(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
         Model model0;
         // The move returns the same GanttViewState instance when nothing changed, for example at
         // the last row. In that case the original model is returned as is, so no new Model is
         // allocated.
-        if (WbsTrees.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
+        if (UtilFs.General.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
             model0 = model;
         }
         else {
@@ -218,11 +194,11 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjb(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowUp(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.fpr, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
+        GanttViewState newGantt = moveSelectedRowUp(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
         Model model0;
         // If the row cannot move up, for example at the first row, the same instance comes back
         // and the model is left untouched.
-        if (WbsTrees.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
+        if (UtilFs.General.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
             model0 = model;
         }
         else {
@@ -233,7 +209,7 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjc(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = changeSelectedActivitySubView(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.fpr, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckw, subView);
+        GanttViewState newGantt = changeSelectedActivitySubView(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckw, subView);
         // There is no identity check here, unlike the row moves, so a new Model is always built
         // even when the sub-view is unchanged.
         return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
@@ -259,7 +235,7 @@ public static partial class Program
         // Pending Gantt processing requests are stopped and the queue is cleared before the
         // recalculation begins. The returned task is handed into the background work rather than
         // awaited here, so the UI thread does not block.
-        Task stopProcessing = dataset.eif.dog.StopProcessingRequestsAndClearQueue();
+        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
         return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.lp(appCtx, services, model, dataset, newTarget, progressReporter, stopProcessing).Invoke));
     }
 
@@ -267,13 +243,13 @@ public static partial class Program
         IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.lx(model).Invoke);
         // The same ordering applies as for the backward-pass recalculation: the Gantt queue is
         // drained first, and the stop task is passed into the background run.
-        Task stopProcessing = dataset.eif.dog.StopProcessingRequestsAndClearQueue();
+        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
         return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.lz(appCtx, services, model, dataset, nearCriticalMaxMinutes, progressReporter, stopProcessing).Invoke));
     }
 
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjp(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, SimulationParameters simParams, Unit unitVar0) {
         IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.mg(model).Invoke);
-        Task stopProcessing = dataset.eif.dog.StopProcessingRequestsAndClearQueue();
+        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
         // The simulation recalculation runs on the thread pool, and the result is wrapped in
         // Cancellable so that a superseded run can report that it was cancelled.
         return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.mj(appCtx, services, model, dataset, simParams, progressReporter, stopProcessing).Invoke));

@@ -17,11 +17,11 @@ namespace Da;
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjr(Model model, int nodeId, NodeClickType clickType, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<ScheduleStructure.VisualStructure> matchValue, Unit unitVar)
         {
             ScheduleStructure.VisualStructure item = matchValue.Item;
-            TypedIndexArray<Trees.TreeNode> treeNodes = item.gmz.gpa;
+            TypedIndexArray<Trees.TreeNode> treeNodes = item.gmz.treeNodeByKeyIndex;
             // nodeId indexes the raw array directly, so it must be a valid index into the current
             // visual structure's tree nodes.
             Trees.TreeNode treeNode = treeNodes.rawArrayUnsafe[nodeId];
-            Trees.NodeType goi = treeNode.goi;
+            Trees.NodeType goi = treeNode.nodeType;
             switch (clickType.Tag)
             {
                 case 2:
@@ -180,7 +180,7 @@ namespace Da;
         /// </summary>
         internal static bool cjz(Exception exn)
         {
-            FSharpFunc<Exception, bool> isHungSimulation = Program.nn.cof;
+            FSharpFunc<Exception, bool> isHungSimulation = Program.nn.Instance;
             if (exn is Simulation.HungSimulation)
             {
                 return true;
@@ -220,7 +220,7 @@ namespace Da;
                             // the instant is that period's cbo.gvh, so the Gantt opens on the
                             // period as a whole.
                             TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.eic.fdu];
-                            TypedIndexArray<DiffedSnapshots> frj = item1.ehy.fpz.frj;
+                            TypedIndexArray<DiffedSnapshots> frj = item1.ehy.fpz.diffs;
                             DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.eic.fdu];
                             int gvh = diffedSnapshots.cbo.gvh;
                             // The messages run in list order: show the Gantt screen, select the
@@ -263,7 +263,7 @@ namespace Da;
                                     return Msg.NoOp;
                                 }
                                 TimelineNode item1 = fsharpOption.Value;
-                                TypedIndexArray<DiffedSnapshots> frj = item.ehy.fpz.frj;
+                                TypedIndexArray<DiffedSnapshots> frj = item.ehy.fpz.diffs;
                                 DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[fdu];
                                 // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
                                 // both the node and the instant follow the chosen mode.
@@ -274,161 +274,5 @@ namespace Da;
                         }
                     }
             }
-        }
-
-        /// <summary>
-        /// Turns a SetCurrentInstantParameter into a timeline node selection and keeps the list
-        /// offset unchanged.
-        /// </summary>
-        internal static Msg ckc(object param, Annotations.DatasetModel<Gantt.GanttViewState> d, Unit unitVar)
-        {
-            SetCurrentInstantParameter param_1 = (SetCurrentInstantParameter)param;
-            Tuple<TimelineNode, int> tuple;
-            // When restricted and a node is selected, the node is kept and the instant is clamped
-            // into its span. With start 100 and finish 200, 250 becomes 200 and 50 becomes 100.
-            // With no node selected, the node is looked up from the instant as in the unrestricted
-            // case.
-            if (param_1.restrictedToCurrentInterval)
-            {
-                FSharpValueOption<TimelineNodePtr> egz = d.ehz.egz;
-                switch (egz.Tag)
-                {
-                    case 0:
-                        tuple = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, param_1.instant), param_1.instant);
-                        break;
-                    default:
-                        {
-                            TimelineNodePtr item = egz.Item;
-                            TimelineNode cgm = item.Node;
-                            TimelineNode item1 = item.Node;
-                            int instant = param_1.instant;
-                            int val1 = TimelineModule.getStartInstant(cgm);
-                            int num = (instant >= val1) ? instant : val1;
-                            instant = TimelineModule.getFinishInstant(cgm);
-                            int num0 = (num <= instant) ? num : instant;
-                            tuple = new Tuple<TimelineNode, int>(item1, num0);
-                            break;
-                        }
-                }
-            }
-            else
-            {
-                tuple = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, param_1.instant), param_1.instant);
-            }
-            TimelineNode timelineNode = tuple.Item1;
-            int num3 = tuple.Item2;
-            FSharpValueOption<TimelineNodePtr> egz_1 = d.ehz.egz;
-            if (egz_1.Tag == 1)
-            {
-                TimelineNodePtr item = egz_1.Item;
-                // Reselecting the same node at the same instant is skipped, which avoids a
-                // redundant update.
-                if (item.cgp == timelineNode.cge ? item.cgq == num3 : false)
-                {
-                    return Msg.NoOp;
-                }
-            }
-            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num3), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
-        }
-
-        /// <summary>
-        /// Moves the current instant by one day, hour or minute, clamps it to the session's instant
-        /// bounds, and then selects the node exactly as ckc does.
-        /// </summary>
-        internal static Msg ckd(object param, Model m, Annotations.DatasetModel<Gantt.GanttViewState> d, Unit unitVar)
-        {
-            MoveCurrentInstantParameter moveCurrentInstantParameter = (MoveCurrentInstantParameter)param;
-            DateTime dateTime;
-            if (moveCurrentInstantParameter.goBackward)
-            {
-                switch (moveCurrentInstantParameter.unit)
-                {
-                    case MoveCurrentInstantUnit.Day:
-                        dateTime = d.ehz.ehb.AddDays(-1.0);
-                        break;
-                    case MoveCurrentInstantUnit.Hour:
-                        dateTime = d.ehz.ehb.AddHours(-1.0);
-                        break;
-                    case MoveCurrentInstantUnit.Minute:
-                        dateTime = d.ehz.ehb.AddMinutes(-1.0);
-                        break;
-                    default:
-                        throw new Exception("impossible");
-                }
-            }
-            else
-            {
-                switch (moveCurrentInstantParameter.unit)
-                {
-                    case MoveCurrentInstantUnit.Day:
-                        dateTime = d.ehz.ehb.AddDays(1.0);
-                        break;
-                    case MoveCurrentInstantUnit.Hour:
-                        dateTime = d.ehz.ehb.AddHours(1.0);
-                        break;
-                    case MoveCurrentInstantUnit.Minute:
-                        dateTime = d.ehz.ehb.AddMinutes(1.0);
-                        break;
-                    default:
-                        throw new Exception("impossible");
-                }
-            }
-            // The shifted DateTime is converted to minutes using the ehx.gum calendar. The call's
-            // name allows the result to be negative, before the bounds clamp applies.
-            int num = global::Drarotro.Scheduling.Calendars.dateTimeToMinForPotentialNegative(d.ehx.gum, dateTime);
-            Controls.CoordinateInterval currentInstantBounds;
-            Da.Views.GanttControlSessionParams value = m.ckr.SessionParams.Value;
-            currentInstantBounds = value.currentInstantBounds;
-            int num1 = (int)currentInstantBounds.Start;
-            int val = (int)currentInstantBounds.Finish;
-            // First capped at Finish, then raised to Start, so Start wins if the bounds are
-            // inverted. With Start 0 and Finish 1000, 1060 becomes 1000 and -30 becomes 0.
-            int val1 = (val <= num) ? val : num;
-            int num2 = (num1 >= val1) ? num1 : val1;
-            int num3 = num2;
-            Tuple<TimelineNode, int> tuple_1;
-            // The optional second clamp to the selected node's span follows the same rule as in
-            // ckc.
-            if (moveCurrentInstantParameter.restrictedToCurrentInterval)
-            {
-                FSharpValueOption<TimelineNodePtr> egz = d.ehz.egz;
-                switch (egz.Tag)
-                {
-                    case 0:
-                        tuple_1 = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, num3), num3);
-                        break;
-                    default:
-                        {
-                            TimelineNodePtr item = egz.Item;
-                            TimelineNode cgm = item.Node;
-                            TimelineNode item1 = item.Node;
-                            int instant = num3;
-                            int val2 = TimelineModule.getStartInstant(cgm);
-                            int num4 = (instant >= val2) ? instant : val2;
-                            instant = TimelineModule.getFinishInstant(cgm);
-                            int num5 = (num4 <= instant) ? num4 : instant;
-                            tuple_1 = new Tuple<TimelineNode, int>(item1, num5);
-                            break;
-                        }
-                }
-            }
-            else
-            {
-                tuple_1 = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, num3), num3);
-            }
-            TimelineNode timelineNode = tuple_1.Item1;
-            int num6 = tuple_1.Item2;
-            FSharpValueOption<TimelineNodePtr> egz_1 = d.ehz.egz;
-            if (egz_1.Tag == 1)
-            {
-                TimelineNodePtr item = egz_1.Item;
-                // No message is sent when the step changes neither the node nor the instant, for
-                // example when it is held at a bound.
-                if (item.cgp == timelineNode.cge ? item.cgq == num6 : false)
-                {
-                    return Msg.NoOp;
-                }
-            }
-            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num6), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
         }
     }
