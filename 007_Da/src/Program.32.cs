@@ -13,8 +13,6 @@ namespace Da
 {
     public static partial class Program
     {
-        internal static readonly FSharpEvent<Msg> externalMsgDispatched = new FSharpEvent<Msg>();
-
         internal static readonly AnnotationPage emptyAnnotationPage = new AnnotationPage(Array.Empty<int>());
 
         internal static readonly ElementHandle emptyElementHandle = new ElementHandle(0, 0);

@@ -1,10 +1,11 @@
-using Annotations;
+using static Da.Annotations;
 using Elmish;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
@@ -19,35 +20,35 @@ namespace Da{
         /// Processes the notice synchronously and leaves the model unchanged, unlike the async
         /// variant below.
         /// </summary>
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> handleExternalNoticeMessage(Model model, Arrows.View.ExternalMessage msg) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
-            Arrows.View.processExternalMessage(dataset.ArrowsAnalysis, msg);
+        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> handleExternalNoticeMessage(Model model, Arrows.View.ExternalMessage msg) => ifDatasetExists<Msg>(FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
+            Arrows.View.processExternalMessage(dataset.arrowsAnalysis, msg);
             return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
-        }));
+        }), model);
 
         /// <summary>
         /// The modal shows "Updating Analysis" until CompleteArrowsAnalysisAsyncMessage or
         /// ErrorOccurred arrives; closing it is left to the handler of those messages.
         /// </summary>
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> updateArrowsAnalysisAsync(Model model, Arrows.View.ExternalMessage msg) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>
-            Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.Datasets, model.SelectedDatasetIndex, model.Settings, ModalDisplay.NewSimpleMessage("Updating Analysis"), model.Status, model.RecentFiles, model.Layouts, model.Fonts, model.DateFormats, model.Tracking, model.UserStatus, model.DrarotroConfig, model.EpsSearch, model.ActivitySearch, model.Overview, model.ComponentTypes, model.Lag, model.DurationUnit, model.CellPropagation, model.RelatedRows, model.Description, model.Totals, model.UnitIdAllocation, model.ReportLayouts, model.ZoomLevel), Cmd.OfAsync.either<Unit, Unit, Msg>(FuncConvert.FromFunc((Unit x) => awaitUnitTask(Arrows.View.processExternalMessageAsync(dataset.ArrowsAnalysis, msg))), null, FuncConvert.FromFunc((Unit _) => Msg.CompleteArrowsAnalysisAsyncMessage), FuncConvert.FromFunc((Exception ex) => Msg.NewErrorOccurred(ex))))));
+        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> updateArrowsAnalysisAsync(Model model, Arrows.View.ExternalMessage msg) => ifDatasetExists<Msg>(FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>
+            Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NewSimpleMessage("Updating Analysis"), model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), Cmd.OfAsync.either<Unit, Unit, Msg>(FuncConvert.FromFunc((Unit x) => FSharpAsync.AwaitTask(Arrows.View.processExternalMessageAsync(dataset.arrowsAnalysis, msg))), null, FuncConvert.FromFunc((Unit _) => Msg.CompleteArrowsAnalysisAsyncMessage), FuncConvert.FromFunc((Exception ex) => Msg.NewErrorOccurred(ex))))), model);
 
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> setReportExportModalOpen(Model model) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>
-            Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.Datasets, model.SelectedDatasetIndex, model.Settings, ModalDisplay.ReportExport, model.Status, model.RecentFiles, model.Layouts, model.Fonts, model.DateFormats, model.Tracking, model.UserStatus, model.DrarotroConfig, model.EpsSearch, model.ActivitySearch, model.Overview, model.ComponentTypes, model.Lag, model.DurationUnit, model.CellPropagation, model.RelatedRows, model.Description, model.Totals, model.UnitIdAllocation, model.ReportLayouts, model.ZoomLevel), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty)));
+        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> setReportExportModalOpen(Model model) => ifDatasetExists<Msg>(FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>
+            Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.ReportExport, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty)), model);
 
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> startReportExportAsync(Types.ApplicationContext appCtx, Model model) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
+        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> startReportExportAsync(Types.ApplicationContext appCtx, Model model) => ifDatasetExists<Msg>(FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
             FSharpValueOption<string> exportPrefix;
-            if (dataset.Report.Export.UseExportPrefix){
-                exportPrefix = FSharpValueOption<string>.NewValueSome(dataset.Report.Export.ExportPrefix);
+            if (dataset.reportData.exportVM.UseExportPrefix){
+                exportPrefix = FSharpValueOption<string>.NewValueSome(dataset.reportData.exportVM.ExportPrefix);
             }
             else{
                 exportPrefix = FSharpValueOption<string>.ValueNone;
             }
 
             bool proceed;
-            if (dataset.Report.Export.IsInConsolidatedMode) {
+            if (dataset.reportData.exportVM.IsInConsolidatedMode) {
                 // Consolidated mode writes a single file, so the check is only whether that one
                 // path exists.
-                var numberOfFilesToOverwriteInConsolidatedMode = File.Exists(dataset.Report.Export.ConsolidatedPath);
+                var numberOfFilesToOverwriteInConsolidatedMode = File.Exists(dataset.reportData.exportVM.ConsolidatedPath);
                 if (numberOfFilesToOverwriteInConsolidatedMode) {
                     proceed = MessageBox.Show("That output path already exists. Overwrite?", "Warning", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.OK;
                 }
@@ -58,16 +59,16 @@ namespace Da{
             else{
                 // Only a count of at least one prompts; zero proceeds silently, and a None count
                 // means the folder could not be scanned.
-                var numberOfFilesToOverwriteInSeparatedModeOpt = getNumberOfFilesToOverwriteInSeparatedMode(dataset.Report, exportPrefix, dataset.Report.Export.SeparatedDirectory);
+                var numberOfFilesToOverwriteInSeparatedModeOpt = getNumberOfFilesToOverwriteInSeparatedMode(dataset.reportData, exportPrefix, dataset.reportData.exportVM.SeparatedDirectory);
                 if (numberOfFilesToOverwriteInSeparatedModeOpt.IsNone) {
                     // A failed scan of the folder is recorded as a completed export carrying
                     // DirectoryOverwriteScanFailed, so the error shows in the export state without
                     // an export having started.
-                    dataset.Report.Export.SetResult(Types.Cancellable<FSharpValueOption<ExportError>>.NewComplete(FSharpValueOption<ExportError>.NewValueSome(ExportError.DirectoryOverwriteScanFailed)));
+                    dataset.reportData.exportVM.SetResult(Types.Cancellable<FSharpValueOption<ExportError>>.NewComplete(FSharpValueOption<ExportError>.NewValueSome(ExportError.DirectoryOverwriteScanFailed)));
                     proceed = false;
                 }
                 else {
-                    var numberOfFilesToOverwriteInSeparatedMode = numberOfFilesToOverwriteInSeparatedModeOpt.Value;
+                    var numberOfFilesToOverwriteInSeparatedMode = numberOfFilesToOverwriteInSeparatedModeOpt.Item;
                     if (numberOfFilesToOverwriteInSeparatedMode > 0) {
                         proceed = MessageBox.Show($"That directory contains {numberOfFilesToOverwriteInSeparatedMode} file(s) that will be overwritten by this export. Proceed?", "Warning", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.OK;
                     }
@@ -85,13 +86,13 @@ namespace Da{
 
             // StartExport is only reached after every overwrite check has passed, so a cancelled
             // prompt never marks an export as running.
-            dataset.Report.Export.StartExport();
+            dataset.reportData.exportVM.StartExport();
 
             // Progress<T> captures the current synchronization context here on the UI thread, so
             // PercentComplete is set on the UI thread even though the export reports from a pool
             // thread.
             IProgress<int> progress = new Progress<int>((int percent) => {
-                dataset.Report.Export.PercentComplete = percent;
+                dataset.reportData.exportVM.PercentComplete = percent;
             });
             
             // The dispatcher and DPI are read before Task.Run because CurrentDispatcher and the
@@ -104,11 +105,11 @@ namespace Da{
             // The export runs on a pool thread while the model is returned unchanged; completion
             // or cancellation comes back as OnReportExportComplete, and a thrown exception as
             // ErrorOccurred.
-            return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, Cmd.OfAsync.either<Unit, Types.Cancellable<FSharpValueOption<ExportError>>, Msg>(FuncConvert.FromFunc((Unit x) => awaitTask(task)), null, FuncConvert.FromFunc((Types.Cancellable<FSharpValueOption<ExportError>> item) => Msg.NewOnReportExportComplete(item)), FuncConvert.FromFunc((Exception ex) => Msg.NewErrorOccurred(ex))));
-        }));
+            return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, Cmd.OfAsync.either<Unit, Types.Cancellable<FSharpValueOption<ExportError>>, Msg>(FuncConvert.FromFunc((Unit x) => FSharpAsync.AwaitTask(task)), null, FuncConvert.FromFunc((Types.Cancellable<FSharpValueOption<ExportError>> item) => Msg.NewOnReportExportComplete(item)), FuncConvert.FromFunc((Exception ex) => Msg.NewErrorOccurred(ex))));
+        }), model);
 
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> handleReportExportComplete(Model model, Types.Cancellable<FSharpValueOption<ExportError>> result) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
-            dataset.Report.Export.StopExport(result);
+        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> handleReportExportComplete(Model model, Types.Cancellable<FSharpValueOption<ExportError>> result) => ifDatasetExists<Msg>(FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
+            dataset.reportData.exportVM.StopExport(result);
 
             // Only a Complete result is cast below; a cancelled export skips auto-open entirely.
             if (!(result is Types.Cancellable<FSharpValueOption<ExportError>>._Canceled)) {
@@ -117,18 +118,18 @@ namespace Da{
 
                 // Auto-open happens only when the export finished with no error and the user
                 // enabled it.
-                if (exportErrorOption.IsNone && dataset.Report.Export.AutoOpen) {
+                if (exportErrorOption.IsNone && dataset.reportData.exportVM.AutoOpen) {
                     // If we're in the consolidated export model, just open the resulting file when done
-                    if (dataset.Report.Export.IsInConsolidatedMode) {
-                        shellOpen(dataset.Report.Export.ConsolidatedPath);
+                    if (dataset.reportData.exportVM.IsInConsolidatedMode) {
+                        shellOpen(dataset.reportData.exportVM.ConsolidatedPath);
                     }
                     else {
                         // Otherwise, open the resulting project overview file
                         try {
                             // The prefix is rebuilt from the current settings the same way as at
                             // export start, so the overview file name matches the one written.
-                            var exportPrefix = dataset.Report.Export.UseExportPrefix ? FSharpValueOption<string>.NewValueSome(dataset.Report.Export.ExportPrefix) : FSharpValueOption<string>.ValueNone;
-                            var projectOverviewPath = Path.Combine(dataset.Report.Export.SeparatedDirectory, projectOverviewFileName(exportPrefix, dataset.Report.Export.EnableMacros));
+                            var exportPrefix = dataset.reportData.exportVM.UseExportPrefix ? FSharpValueOption<string>.NewValueSome(dataset.reportData.exportVM.ExportPrefix) : FSharpValueOption<string>.ValueNone;
+                            var projectOverviewPath = Path.Combine(dataset.reportData.exportVM.SeparatedDirectory, projectOverviewFileName(exportPrefix, dataset.reportData.exportVM.EnableMacros));
                             shellOpen(projectOverviewPath);
                         }
                         catch (Exception) { /* Something like no application defined to open with */ }
@@ -137,41 +138,47 @@ namespace Da{
             }
 
             return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
-        }));
+        }), model);
 
         /// <summary>
         /// ClearResult and closing the modal happen together, so reopening the export dialog starts
         /// without the last run's outcome.
         /// </summary>
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> handleClearCommandBeingExecuted(Model model) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
-            dataset.Report.Export.ClearResult();
-            return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.Datasets, model.SelectedDatasetIndex, model.Settings, ModalDisplay.NoModal, model.Status, model.RecentFiles, model.Layouts, model.Fonts, model.DateFormats, model.Tracking, model.UserStatus, model.DrarotroConfig, model.EpsSearch, model.ActivitySearch, model.Overview, model.ComponentTypes, model.Lag, model.DurationUnit, model.CellPropagation, model.RelatedRows, model.Description, model.Totals, model.UnitIdAllocation, model.ReportLayouts, model.ZoomLevel), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
-        }));
+        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> handleClearCommandBeingExecuted(Model model) => ifDatasetExists<Msg>(FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
+            dataset.reportData.exportVM.ClearResult();
+            return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        }), model);
 
         /// <summary>
-        /// With no selected timeline node there is no starting point, so the search does nothing
-        /// and returns the model unchanged.
+        /// The report's export as the dialog set it up: one workbook or a folder of them, with or
+        /// without macros, in the window's cancellation session; the near-critical activities shown
+        /// where the dataset has a threshold.
         /// </summary>
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> searchRowIdForwardsCore(Model model, FSharpValueOption<int> rowId) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
-            var timelineNodePtrOption = dataset.Timeline.SelectedNode;
-            if (timelineNodePtrOption.IsNone) {
-                return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
-            }
-
-            return searchRowIdCore(model, rowId, dataset, timelineNodePtrOption, null);
-        }));
+        static Types.Cancellable<FSharpValueOption<ExportError>> exportTableDriver(Types.ApplicationContext appCtx, Model model, DatasetModel<Gantt.GanttViewState> dataset,
+            FSharpValueOption<string> exportPrefix, IProgress<int> progress, Dispatcher uiDispatcher, DpiScale dpiScale){
+            var vm = dataset.reportData.exportVM;
+            var token = model.cancellation.StartSession();
+            return export(uiDispatcher, token, FuncConvert.FromAction<int>(progress.Report), appCtx.database, dataset.datasetId, dataset.partitioned,
+                dataset.simulationSettings.nearCriticalHours > 0, dataset.cache, dpiScale, dataset.reportData, 3, vm.EnableMacros, false, false, false, exportPrefix,
+                vm.IsInConsolidatedMode ? ExportMode.NewConsolidated(vm.ConsolidatedPath) : ExportMode.NewSeparated(vm.SeparatedDirectory));
+        }
 
         /// <summary>
-        /// Same guard as the forward search: the backward search also needs a selected node to
-        /// start from.
+        /// How many of the files a separated export writes (the project overview and a workbook a
+        /// period) stand in the folder already; none where the folder can't be read.
         /// </summary>
-        public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> searchRowIdBackwardsCore(Model model) => Gantt.View.Execution.executeCommandWithSelectedDataset(model, FuncConvert.FromFunc((DatasetModel<Gantt.GanttViewState> dataset) =>{
-            var timelineNodePtrOption = dataset.Timeline.SelectedNode;
-            if (timelineNodePtrOption.IsNone) {
-                return Tuple.Create<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        static FSharpValueOption<int> getNumberOfFilesToOverwriteInSeparatedMode(ReportData reportData, FSharpValueOption<string> exportPrefix, string directory){
+            try{
+                var enableMacros = reportData.exportVM.EnableMacros;
+                var names = reportData.periods.rawArrayUnsafe.Select(period => getPeriodFileName(exportPrefix, enableMacros, period)).Append(projectOverviewFileName(exportPrefix, enableMacros));
+                return FSharpValueOption<int>.NewValueSome(Directory.Exists(directory) ? names.Count(name => File.Exists(Path.Combine(directory, name))) : 0);
             }
+            catch (Exception){
+                return FSharpValueOption<int>.ValueNone;
+            }
+        }
 
-            return searchFromNodeBackwards(model, dataset, timelineNodePtrOption, null);
-        }));
+        /// <summary>Opens the file with the program the system gives its kind.</summary>
+        static void shellOpen(string path) => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true })?.Dispose();
     }
 }

@@ -315,7 +315,7 @@ namespace Da.Report
 
         /// <summary>The export dialog: the chosen mode, paths, prefix and options, and the run's progress.</summary>
         [Serializable]
-        public sealed class ExportVM : INotifyPropertyChanged
+        public sealed partial class ExportVM : INotifyPropertyChanged
         {
             internal FSharpEvent<PropertyChangedEventHandler, PropertyChangedEventArgs> ev = new FSharpEvent<PropertyChangedEventHandler, PropertyChangedEventArgs>();
             int percentComplete;
