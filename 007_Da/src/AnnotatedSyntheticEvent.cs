@@ -64,14 +64,18 @@ public sealed class SyntheticEventKind
     public int Tag { get; }
 
     public static SyntheticEventKind StructureChangedKind { get; } = new(0);
+    public static SyntheticEventKind CalendarEditedKind { get; } = new(1);
     public static SyntheticEventKind CalendarReassignedKind { get; } = new(3);
     public static SyntheticEventKind ActivityTypeChangedKind { get; } = new(4);
     public static SyntheticEventKind ConstraintChangedKind { get; } = new(5);
     public static SyntheticEventKind ActualStartImproperlyChangedKind { get; } = new(6);
     public static SyntheticEventKind ActualFinishImproperlyChangedKind { get; } = new(7);
+    public static SyntheticEventKind ForecastDurationChangedKind { get; } = new(8);
     public static SyntheticEventKind SuspendResumeChangedKind { get; } = new(9);
     public static SyntheticEventKind ActivityWbsNodeChangedKind { get; } = new(10);
     public static SyntheticEventKind ActivityNameChangedKind { get; } = new(11);
+    public static SyntheticEventKind ActivityExternalEarlyStartChangedKind { get; } = new(12);
+    public static SyntheticEventKind ActivityExternalPredecessorModifiedKind { get; } = new(13);
     public static SyntheticEventKind LagChangedKind { get; } = new(14);
 }
 

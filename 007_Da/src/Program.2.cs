@@ -8,7 +8,6 @@ using Da.Views;
 using Elmish.WPF;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using UtilDa;
 
 namespace Da
 {
@@ -25,38 +24,25 @@ namespace Da
         public static TimelinePartitionScheme[] partitionSchemes { get; }
 
         /// <summary>
-        /// Yields ValueNone when no timeline node is selected. Otherwise it yields two entries:
-        /// index 0 is prev2NodesOf with false and index 1 is prev2NodesOf with true. Callers depend
-        /// on that order.
+        /// Yields ValueNone when no timeline node is selected. Otherwise the up to two rows shown
+        /// before the selected one in the timeline list, the nearest first.
         /// </summary>
         public static FSharpValueOption<TimelineNode[]> getTwoPrevNodes<a>(
             SuperListBoxController listBox,
             Annotations.DatasetModel<a> datasetModel
         ) {
-            return ValueOption.Map(
-                FSharpFunc<TimelineNodePtr, TimelineNode[]>.FromConverter(
-                    curNodePtr => new TimelineNode[] {
-                        datasetModel.relations.prev2NodesOf(curNodePtr, false),
-                        datasetModel.relations.prev2NodesOf(curNodePtr, true),
-                    }),
-                datasetModel.tlSelection.curNodePtr);
+            return ValueOption.Map(new TimelineNodeSupplier1<a>(listBox, datasetModel), datasetModel.timelineState.selectedNode);
         }
 
         /// <summary>
-        /// Mirrors getTwoPrevNodes. It yields ValueNone with no selection; otherwise index 0 comes
-        /// from next2NodesOf with false and index 1 with true.
+        /// Mirrors getTwoPrevNodes: the up to two rows shown after the selected one, the nearest
+        /// first.
         /// </summary>
         public static FSharpValueOption<TimelineNode[]> getTwoNextNodes<a>(
             SuperListBoxController listBox,
             Annotations.DatasetModel<a> datasetModel
         ) {
-            return ValueOption.Map(
-                FSharpFunc<TimelineNodePtr, TimelineNode[]>.FromConverter(
-                    curNodePtr => new TimelineNode[] {
-                        datasetModel.relations.next2NodesOf(curNodePtr, false),
-                        datasetModel.relations.next2NodesOf(curNodePtr, true),
-                    }),
-                datasetModel.tlSelection.curNodePtr);
+            return ValueOption.Map(new TimelineNodeSupplier2<a>(listBox, datasetModel), datasetModel.timelineState.selectedNode);
         }
 
         // ---------------------- master WBS bindings --------------------
@@ -69,40 +55,40 @@ namespace Da
             // reaches every depth. Index is the key for each child row, so it must be unique among
             // siblings. Child messages are passed up unchanged.
             var listBndsChildren = FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
-                Binding.subModelSeq<Tuple<a, WbsTrees.WbsNodeView>, FSharpList<WbsTrees.WbsNodeView>, WbsTrees.WbsNodeView, Tuple<a, WbsTrees.WbsNodeView>, int, Msg, Msg>(
-                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, FSharpList<WbsTrees.WbsNodeView>>.FromConverter(t => t.Item2.Children),
+                Binding.subModelSeq<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeView[], WbsTrees.WbsNodeView, Tuple<a, WbsTrees.WbsNodeView>, int, Msg, Msg>(
+                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeView[]>.FromConverter(t => t.Item2.children),
                     FSharpFunc<Tuple<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeView>, Tuple<a, WbsTrees.WbsNodeView>>.FromConverter(t => new Tuple<a, WbsTrees.WbsNodeView>(t.Item1.Item1, t.Item2)),
-                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, int>.FromConverter(t => t.Item2.Index),
+                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, int>.FromConverter(t => t.Item2.node.id),
                     FSharpFunc<Tuple<int, Msg>, Msg>.FromConverter(t => t.Item2),
                     FSharpFunc<Unit, FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>>.FromConverter(_ => wbsNodeBindings<a>())
                 ).Invoke("Children"),
                 FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
                     Binding.oneWay<Tuple<a, WbsTrees.WbsNodeView>, int, Msg>(
-                        FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, int>.FromConverter(t => t.Item2.Depth)
+                        FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, int>.FromConverter(t => t.Item2.node.depth)
                     ).Invoke("Depth"),
                     listNil));
             // Cons builds the list front to back. The final order is Code, IsExpanded,
             // ToggleExpansionCommand, VM, Children, Depth.
             var listBndsCmds = FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
                 Binding.oneWay<Tuple<a, WbsTrees.WbsNodeView>, string, Msg>(
-                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, string>.FromConverter(t => t.Item2.Code)
+                    FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, string>.FromConverter(t => t.Item2.code)
                 ).Invoke("Code"),
                 FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
                     Binding.twoWay<Tuple<a, WbsTrees.WbsNodeView>, bool, Msg>(
-                        FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, bool>.FromConverter(t => t.Item2.IsExpanded),
+                        FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, bool>.FromConverter(t => t.Item2.vm.IsExpanded),
                         FSharpFunc<bool, FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.FromConverter(
                             isExpanded => FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, Msg>.FromConverter(
-                                t => isExpanded ? wbsnode_expanded : wbsnode_collapsed)),
+                                t => Msg.NewSetNodeExpansion(t.Item2.node.id, isExpanded))),
                         null
                     ).Invoke("IsExpanded"),
                     FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
                         Binding.cmd<Tuple<a, WbsTrees.WbsNodeView>, Msg>(
-                            FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, Msg>.FromConverter(t => Msg.NewToggleExpansion(t.Item2.Code)),
+                            FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, Msg>.FromConverter(t => Msg.NewSetNodeExpansion(t.Item2.node.id, !t.Item2.vm.IsExpanded)),
                             null
                         ).Invoke("ToggleExpansionCommand"),
                         FSharpList<Binding<Tuple<a, WbsTrees.WbsNodeView>, Msg>>.Cons(
-                            Binding.oneWay<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeViewModel, Msg>(
-                                FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeViewModel>.FromConverter(t => t.Item2.VM)
+                            Binding.oneWay<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeVM, Msg>(
+                                FSharpFunc<Tuple<a, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeVM>.FromConverter(t => t.Item2.vm)
                             ).Invoke("VM"),
                             listBndsChildren))));
 
@@ -112,8 +98,9 @@ namespace Da
 
         // ---------------------- section editor -------------------------
         public static RevisionKey[] networkRevisedKeys { get; } = new RevisionKey[] {
-            RevisionKey.NewHoursOnly,
-            RevisionKey.NewUnits,
+            RevisionKey.FloatBefore, RevisionKey.FloatAfter,
+            RevisionKey.NumAddedActivities, RevisionKey.NumRemovedActivities,
+            RevisionKey.NumAddedRelationships, RevisionKey.NumRemovedRelationships
         };
 
         /// <summary>
@@ -121,61 +108,54 @@ namespace Da
         /// stay below the key array it reads, or Select would see null. Labels match their keys one
         /// to one by index.
         /// </summary>
-        public static String[] networkRevisedKeyLabels { get; } = networkRevisedKeys.Select(k => k.ToFriendlyString()).ToArray();
+        public static String[] networkRevisedKeyLabels { get; } = networkRevisedKeys.Select(revisionKeyLabel).ToArray();
 
         internal static RevisionKey[] networkOtherKeys { get; }
 
         internal static String[] networkOtherKeyLabels { get; }
 
         public static RevisionKey[] calendarDefinitionRevisedKeys { get; } = new RevisionKey[] {
-            RevisionKey.HoursBeforeOverbook,
-            RevisionKey.HoursAfterOverbook,
-            RevisionKey.WorkTimeStr,
-            RevisionKey.IsSixDayWorkWeek,
-            RevisionKey.IsFiveDayWorkWeekEq,
-            RevisionKey.NewCalendarTransform,
+            RevisionKey.NumActivitiesOnCalendarAfter
         };
 
         /// <summary>
-        /// Six labels, one per calendar key, in the same order.
+        /// One label per calendar key, in the same order.
         /// </summary>
-        public static String[] calendarDefinitionRevisedKeyLabels { get; } = calendarDefinitionRevisedKeys.Select(k => k.ToFriendlyString()).ToArray();
+        public static String[] calendarDefinitionRevisedKeyLabels { get; } = calendarDefinitionRevisedKeys.Select(revisionKeyLabel).ToArray();
 
         internal static RevisionKey[] calendarDefinitionOtherKeys { get; }
 
         internal static String[] calendarDefinitionOtherKeyLabels { get; }
 
         public static RevisionKey[] forecastDurationChangedKeys { get; } = new RevisionKey[] {
-            RevisionKey.DurationFlag,
+            RevisionKey.FloatBefore, RevisionKey.FloatAfter,
+            RevisionKey.Delta, RevisionKey.DeltaAbsValue, RevisionKey.ActivityId
         };
 
-        public static String[] forecastDurationChangedKeyLabels { get; } = forecastDurationChangedKeys.Select(k => k.ToFriendlyString()).ToArray();
+        public static String[] forecastDurationChangedKeyLabels { get; } = forecastDurationChangedKeys.Select(revisionKeyLabel).ToArray();
 
         internal static RevisionKey[] forecastDurationOtherKeys { get; }
 
         internal static String[] forecastDurationOtherKeyLabels { get; }
 
         public static RevisionKey[] activityBeforeAfterFloatKeys { get; } = new RevisionKey[] {
-            RevisionKey.FloatBeforeStr,
-            RevisionKey.FloatAfterStr,
+            RevisionKey.FloatBefore, RevisionKey.FloatAfter, RevisionKey.ActivityId
         };
 
-        public static String[] activityBeforeAfterFloatLabels { get; } = activityBeforeAfterFloatKeys.Select(k => k.ToFriendlyString()).ToArray();
+        public static String[] activityBeforeAfterFloatLabels { get; } = activityBeforeAfterFloatKeys.Select(revisionKeyLabel).ToArray();
 
         internal static RevisionKey[] activityFloatOtherKeys { get; }
 
         internal static String[] activityFloatOtherKeyLabels { get; }
 
-        /// <summary>
-        /// ToArray takes a copy when the type initializes. Later changes to lagKeys do not show up
-        /// here.
-        /// </summary>
-        public static RevisionKey[] lagChangedKeys { get; } = RevisionLogs.credit.lagKeys.ToArray();
+        public static RevisionKey[] lagChangedKeys { get; } = new RevisionKey[] {
+            RevisionKey.FloatBefore, RevisionKey.FloatAfter, RevisionKey.Delta, RevisionKey.DeltaAbsValue
+        };
 
         /// <summary>
         /// Declared after lagChangedKeys for the same initialization-order reason.
         /// </summary>
-        public static String[] lagChangedKeyLabels { get; } = lagChangedKeys.Select(k => k.ToFriendlyString()).ToArray();
+        public static String[] lagChangedKeyLabels { get; } = lagChangedKeys.Select(revisionKeyLabel).ToArray();
 
         internal static RevisionKey[] lagOtherKeys { get; }
 

@@ -5,7 +5,6 @@ using Microsoft.FSharp.Collections;
 
 namespace Da
 {
-    using Annotations;
     using Controls;
     using Da.Shared;
     using Elmish.WPF;
@@ -18,7 +17,7 @@ namespace Da
             /// Keeps the list box controller and dataset model for later calls to this function.
             /// </summary>
             [DebuggerNonUserCode]
-            internal TimelineNodeSupplier1(SuperListBoxController listBox, DatasetModel<A> datasetModel)
+            internal TimelineNodeSupplier1(SuperListBoxController listBox, Annotations.DatasetModel<A> datasetModel)
             {
                 this.listBox = listBox;
                 this.datasetModel = datasetModel;
@@ -30,10 +29,10 @@ namespace Da
         {
             public SuperListBoxController listBox;
 
-            public DatasetModel<A> datasetModel;
+            public Annotations.DatasetModel<A> datasetModel;
 
             [DebuggerNonUserCode]
-            internal TimelineNodeSupplier2(SuperListBoxController listBox, DatasetModel<A> datasetModel)
+            internal TimelineNodeSupplier2(SuperListBoxController listBox, Annotations.DatasetModel<A> datasetModel)
             {
                 this.listBox = listBox;
                 this.datasetModel = datasetModel;
@@ -57,7 +56,7 @@ namespace Da
                 // child nodes can be paired with it.
                 A b = tupledArg.Item1;
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
-                return c.Id;
+                return c.code;
             }
 
             /// <summary>
@@ -79,7 +78,7 @@ namespace Da
             {
                 A b = tupledArg.Item1;
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
-                return c.IsExpanded;
+                return c.vm.IsExpanded;
             }
 
             internal static readonly WbsNodeIsExpandedGetter<A> Instance = new WbsNodeIsExpandedGetter<A>();
@@ -99,7 +98,7 @@ namespace Da
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
                 // Carries the node's Key with the new state, so the message stays valid after it
                 // passes through ChildMsgMapper.
-                return Msg.NewSetNodeExpansion(c.Key, isExpanded);
+                return Msg.NewSetNodeExpansion(c.node.id, isExpanded);
             }
 
             internal static readonly WbsNodeIsExpandedSetter<A> Instance = new WbsNodeIsExpandedSetter<A>();
@@ -119,43 +118,43 @@ namespace Da
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
                 // The new state is the negation of the view's IsExpanded at the moment of the
                 // call. An already expanded node collapses.
-                return Msg.NewSetNodeExpansion(c.Key, !c.IsExpanded);
+                return Msg.NewSetNodeExpansion(c.node.id, !c.vm.IsExpanded);
             }
 
             internal static readonly WbsNodeToggleExpansion<A> Instance = new WbsNodeToggleExpansion<A>();
         }
 
         [Serializable]
-        internal sealed class WbsNodeModelGetter<A> : FSharpFunc<Tuple<A, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeViewModel>
+        internal sealed class WbsNodeModelGetter<A> : FSharpFunc<Tuple<A, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeVM>
         {
             [DebuggerNonUserCode]
             internal WbsNodeModelGetter()
             {
             }
 
-            public override WbsTrees.WbsNodeViewModel Invoke(Tuple<A, WbsTrees.WbsNodeView> tupledArg)
+            public override WbsTrees.WbsNodeVM Invoke(Tuple<A, WbsTrees.WbsNodeView> tupledArg)
             {
                 A b = tupledArg.Item1;
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
-                return c.Model;
+                return c.vm;
             }
 
             internal static readonly WbsNodeModelGetter<A> Instance = new WbsNodeModelGetter<A>();
         }
 
         [Serializable]
-        internal sealed class WbsNodeChildrenGetter<A> : FSharpFunc<Tuple<A, WbsTrees.WbsNodeView>, FSharpList<WbsTrees.WbsNodeView>>
+        internal sealed class WbsNodeChildrenGetter<A> : FSharpFunc<Tuple<A, WbsTrees.WbsNodeView>, WbsTrees.WbsNodeView[]>
         {
             [DebuggerNonUserCode]
             internal WbsNodeChildrenGetter()
             {
             }
 
-            public override FSharpList<WbsTrees.WbsNodeView> Invoke(Tuple<A, WbsTrees.WbsNodeView> tupledArg)
+            public override WbsTrees.WbsNodeView[] Invoke(Tuple<A, WbsTrees.WbsNodeView> tupledArg)
             {
                 A b = tupledArg.Item1;
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
-                return c.Children;
+                return c.children;
             }
 
             internal static readonly WbsNodeChildrenGetter<A> Instance = new WbsNodeChildrenGetter<A>();
@@ -197,7 +196,7 @@ namespace Da
             {
                 A b = tupledArg.Item1;
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
-                return c.Key;
+                return c.node.id;
             }
 
             internal static readonly WbsNodeKeyGetter<A> Instance = new WbsNodeKeyGetter<A>();
@@ -248,14 +247,14 @@ namespace Da
             }
 
             /// <summary>
-            /// Reads the view's SelectedChildKey as an int key, in the same key space as
+            /// Reads the child row's key, its WBS node id, in the same key space as
             /// WbsNodeKeyGetter.
             /// </summary>
             public override int Invoke(Tuple<A, WbsTrees.WbsNodeView> tupledArg)
             {
                 A b = tupledArg.Item1;
                 WbsTrees.WbsNodeView c = tupledArg.Item2;
-                return c.SelectedChildKey;
+                return c.node.id;
             }
 
             internal static readonly WbsNodeSelectedChildKeyGetter<A> Instance = new WbsNodeSelectedChildKeyGetter<A>();
@@ -815,14 +814,14 @@ namespace Da
         }
 
         [Serializable]
-        internal sealed partial class ActivityBeforeAfterFloatLabelsGetter<A, B> : FSharpFunc<Tuple<Tuple<A, B>, TimelineModule.RevisionSortKeys>, string[]>
+        internal sealed partial class CalendarSortLabels<T1, T2> : FSharpFunc<Tuple<Tuple<T1, T2>, TimelineModule.RevisionSortKeys>, string[]>
         {
             [DebuggerNonUserCode]
-            internal ActivityBeforeAfterFloatLabelsGetter()
+            internal CalendarSortLabels()
             {
             }
 
-            public override string[] Invoke(Tuple<Tuple<A, B>, TimelineModule.RevisionSortKeys> _arg19)
+            public override string[] Invoke(Tuple<Tuple<T1, T2>, TimelineModule.RevisionSortKeys> _arg19)
             {
                 // Returns the shared activityBeforeAfterFloatLabels array regardless of the model.
                 return Program.activityBeforeAfterFloatLabels;

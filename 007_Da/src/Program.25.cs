@@ -7,7 +7,7 @@ namespace Da;
 
 public static partial class Program
 {
-    internal sealed partial class rm<a, b> : OptimizedClosures.FSharpFunc<int, Tuple<Tuple<a, b>,
+    internal sealed partial class ForecastDurationChangedKey2Msg<T1, T2> : OptimizedClosures.FSharpFunc<int, Tuple<Tuple<T1, T2>,
         TimelineModule.RevisionSortKeys>, Msg> {
         /// <summary>
         /// Turns a row picked in the drop-down into a message that sets sort slot 2 of the
@@ -16,7 +16,7 @@ public static partial class Program
         /// tuple argument is ignored.
         /// </summary>
         public override Msg Invoke(int idx,
-                Tuple<Tuple<a, b>,
+                Tuple<Tuple<T1, T2>,
                     TimelineModule.RevisionSortKeys> _arg70) {
             // The kind and the slot number 2 together name the target sort slot. Changing either
             // one sends the key to a different column.
@@ -29,7 +29,7 @@ public static partial class Program
         /// The closure has no state, so one cached instance per generic instantiation is reused for
         /// every binding.
         /// </summary>
-        internal static readonly rm<a, b> crk = new rm<a, b>();
+        internal static readonly ForecastDurationChangedKey2Msg<T1, T2> crk = new ForecastDurationChangedKey2Msg<T1, T2>();
     }
 
     [global::System.Serializable]

@@ -10,7 +10,6 @@ using static Microsoft.FSharp.Core.LanguagePrimitives;
 using Controls;
 using Da;
 using Da.Shared;
-using TimelineNode = Da.Shared.TimelineNode;
 using Microsoft.FSharp.Quotations;
 
 namespace Da
@@ -655,10 +654,10 @@ namespace Da
         }
 
         [System.Serializable]
-        internal sealed partial class vd : OptimizedClosures.FSharpFunc<object, Tuple<Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Msg>
+        internal sealed partial class ActivateActivityCommand : OptimizedClosures.FSharpFunc<object, Tuple<Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Msg>
         {
             [System.Diagnostics.DebuggerNonUserCode]
-            internal vd()
+            internal ActivateActivityCommand()
             {
             }
         }

@@ -2,30 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Da.Shared;
-using Da.Arrows.Core;
-using Drarotro.Shared;
-using Drarotro.Shared.Models;
 using Microsoft.FSharp.Core;
+using Da.UtilFsCandidates;
+using Lookahead = Da.Arrows.Core.Lookahead;
 
 namespace Da {
     public static partial class Program {
         /// <summary>
-        /// List order fixes each kind's index, e.g. Dependence is 0 and Unknown is 8. Reordering
+        /// The cases' order fixes each kind's index, e.g. Weeks2 is 0. Reordering
         /// changes every stored index.
         /// </summary>
         internal static Tuple<Dictionary<Lookahead, int>, Lookahead[], Dictionary<Lookahead, string>> hha { get; } =
-            BuildLookaheadTables(new List<Lookahead>
-            {
-                Lookahead.Dependence,
-                Lookahead.Column,
-                Lookahead.String,
-                Lookahead.Int,
-                Lookahead.Float,
-                Lookahead.Bool,
-                Lookahead.Date,
-                Lookahead.Duration,
-                Lookahead.Unknown
-            }.ToArray());
+            BuildLookaheadTables(SimpleUnionCaseReflection.AllCases<Lookahead>());
         /// <summary>
         /// ToList makes a separate copy, so changes to hhb never reach indexToLookahead or the
         /// dictionaries.
@@ -36,7 +24,7 @@ namespace Da {
         internal static Lookahead[] hhe => Program.hha.Item2;
         /// <summary>
         /// Curried setter: given an index and a kind, it replaces that slot in hhb only. The array
-        /// and both dictionaries keep their original values. An index outside 0 to 8 throws
+        /// and both dictionaries keep their original values. An index outside 0 to 7 throws
         /// ArgumentOutOfRangeException.
         /// </summary>
         internal static FSharpFunc<int, FSharpFunc<Lookahead, Unit>> hhf { get; } =
@@ -59,30 +47,9 @@ namespace Da {
             var toString = new Dictionary<Lookahead, string>();
             for (int i = 0; i < items.Length; i++) {
                 toIndex[items[i]] = i;
-                toString[items[i]] = items[i].ToString();
+                toString[items[i]] = items[i].ToDisplayString;
             }
             return Tuple.Create(toIndex, items, toString);
-        }
-
-        /// <summary>
-        /// Each read builds a fresh page with its own empty dictionaries, so editing one page never
-        /// changes the template.
-        /// </summary>
-        public static AnnotationPage emptyAnnotationPage {
-
-            get => new AnnotationPage()
-            {
-                Title = "",
-                FileName = "",
-                Notes = "",
-                ArrowViewDefn = "",
-                Width = 0,
-                Height = 0,
-                DefaultNodeVisibilities = new Dictionary<ArrowType, bool>(),
-                DefaultLabelVisibilities = new Dictionary<ArrowType, bool>(),
-                NodeVisibilities = new Dictionary<Id, bool>(),
-                LabelVisibilities = new Dictionary<Id, bool>()
-            };
         }
     }
 }
