@@ -13,7 +13,8 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Drarotro;
 using Controls;
-using DM = DatasetManagement;
+using DM = Da.DatasetManagement;
+using Extensions = Elmish.WPF.Extensions;
 
 namespace Da
 {
@@ -28,18 +29,18 @@ namespace Da
         public static FSharpList<Binding<Model, Msg>> bindings<T>(T unused) =>
             ListModule.OfArray(new Binding<Model, Msg>[]
             {
-                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.version)).Invoke("Version"),
-                Binding.cmdParam<Model, Msg>(FuncConvert.FromFunc((object p, Model m) => Msg.GoToUrl), null).Invoke("GoToUrlCommand"),
-                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.GoToCurrentVersion), null).Invoke("GoToCurrentVersionCommand"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.hasNewVersion)).Invoke("HasNewVersion"),
-                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.newVersion)).Invoke("NewVersion"),
-                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.GoToNewVersion), null).Invoke("GoToNewVersionCommand"),
-                Binding.cmdParam<Model, Msg>(FuncConvert.FromFunc((object p, Model m) => Msg.CopyText), null).Invoke("CopyTextCommand"),
-                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.arrowsBottomPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeArrowsBottomPaneState(y)), null).Invoke("ArrowsBottomPaneState"),
-                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.timelinePaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeTimelinePaneState(y)), null).Invoke("TimelinePaneState"),
-                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.timelineDetailsPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeTimelineDetailsPaneState(y)), null).Invoke("TimelineDetailsPaneState"),
-                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.bottomPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeBottomPaneState(y)), null).Invoke("BottomPaneState"),
-                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.ganttPaneState), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewChangeGanttPaneState(y)), null).Invoke("GanttPaneState"),
+                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => "0.86.0 [BETA]")).Invoke("Version"),
+                Binding.cmdParam<Model, Msg>(FuncConvert.FromFunc((object p, Model m) => Msg.NewGoToUrl((string)p)), null).Invoke("GoToUrlCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.NewGoToVersionsWebpage(true)), null).Invoke("GoToCurrentVersionCommand"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.latestVersion.IsSome)).Invoke("HasNewVersion"),
+                Binding.oneWayOpt<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.latestVersion)).Invoke("NewVersion"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.NewGoToVersionsWebpage(false)), null).Invoke("GoToNewVersionCommand"),
+                Binding.cmdParam<Model, Msg>(FuncConvert.FromFunc((object p, Model m) => copyText(p)), null).Invoke("CopyTextCommand"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.paneStates.arrowsBottom), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewUpdatePanes(new PaneStates(y, m.paneStates.timeline, m.paneStates.timelineDetails, m.paneStates.bottom, m.paneStates.gantt), PaneStates.arrowsBottomPaneKey, y)), null).Invoke("ArrowsBottomPaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.paneStates.timeline), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewUpdatePanes(new PaneStates(m.paneStates.arrowsBottom, y, m.paneStates.timelineDetails, m.paneStates.bottom, m.paneStates.gantt), PaneStates.timelinePaneKey, y)), null).Invoke("TimelinePaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.paneStates.timelineDetails), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewUpdatePanes(new PaneStates(m.paneStates.arrowsBottom, m.paneStates.timeline, y, m.paneStates.bottom, m.paneStates.gantt), PaneStates.timelineDetailsPaneKey, y)), null).Invoke("TimelineDetailsPaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.paneStates.bottom), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewUpdatePanes(new PaneStates(m.paneStates.arrowsBottom, m.paneStates.timeline, m.paneStates.timelineDetails, y, m.paneStates.gantt), PaneStates.bottomPaneKey, y)), null).Invoke("BottomPaneState"),
+                Binding.twoWay<Model, ScreenPaneState, Msg>(FuncConvert.FromFunc((Model m) => m.paneStates.gantt), FuncConvert.FromFunc((ScreenPaneState y, Model m) => Msg.NewUpdatePanes(new PaneStates(m.paneStates.arrowsBottom, m.paneStates.timeline, m.paneStates.timelineDetails, m.paneStates.bottom, y), PaneStates.ganttPaneKey, y)), null).Invoke("GanttPaneState"),
                 Binding.oneWay<Model, SuperGridBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.arrowsDetailsController)).Invoke("ArrowsDetailsController"),
                 Binding.oneWay<Model, ActivityHistogramsTableController, Msg>(FuncConvert.FromFunc((Model m) => m.reportActivityHistogramsTableController)).Invoke("ReportActivityHistogramsTableController"),
                 Binding.oneWay<Model, SuperGridBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.reportCumAccelDetailTableController)).Invoke("ReportCumAccelDetailTableController"),
@@ -50,32 +51,39 @@ namespace Da
                 Binding.oneWay<Model, SuperGridBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttSuccessorsController)).Invoke("GanttSuccessorsController"),
                 Binding.oneWay<Model, GanttSlimController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttSlimController)).Invoke("GanttSlimController"),
                 Binding.oneWay<Model, ScheduleDetailsController, Msg>(FuncConvert.FromFunc((Model m) => m.ganttScheduleDetailsController)).Invoke("GanttScheduleDetailsController"),
-                Binding.twoWay<Model, GanttColumn[], Msg>(FuncConvert.FromFunc((Model m) => m.ganttColumns), FuncConvert.FromFunc((GanttColumn[] y, Model m) => Msg.NewChangeGanttColumns(y)), null).Invoke("GanttColumns"),
+                Binding.twoWay<Model, GanttColumn[], Msg>(FuncConvert.FromFunc((Model m) => m.ganttColumns), FuncConvert.FromFunc((GanttColumn[] y, Model m) => Msg.NewUpdateGanttColumns(y)), null).Invoke("GanttColumns"),
                 Extensions.CmdC<Msg, Model>(Msg.CheckLicense, null).Invoke("WindowLoadedCommand"),
                 Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.windowTitle)).Invoke("WindowTitle"),
-                Binding.twoWay<Model, Screen, Msg>(FuncConvert.FromFunc((Model m) => m.screen), FuncConvert.FromFunc((Screen y, Model m) => Msg.NewScreen(y)), null).Invoke("Screen"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isNetworkScreenEnabled)).Invoke("IsNetworkScreenEnabled"),
-                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.openDatasetName)).Invoke("OpenDatasetName"),
-                Binding.subModelWin<Model, DM.OpenProjectModel, DM.Msg, Msg, OpenProjectWindow>(FuncConvert.FromFunc((Model m) => m.openProjectWindow), FuncConvert.FromFunc((DM.Msg x) => Msg.NewDatasetManagement(x)), FuncConvert.FromFunc((Unit u) => OpenProjectModule.bindings()), FuncConvert.FromFunc((Unit u) => new OpenProjectWindow()), FSharpOption<Msg>.Some(Msg.NewDatasetManagement(DM.Msg.CancelDialog)), FSharpOption<bool>.Some(true)).Invoke("OpenProjectWindow"),
-                Extensions.CmdC<Msg, Model>(Msg.OpenDataset, FuncConvert.FromFunc((Model m) => m.canClickOpenButton), null).Invoke("OpenCommand"),
+                Binding.twoWay<Model, Screen, Msg>(FuncConvert.FromFunc((Model m) => m.screen), FuncConvert.FromFunc((Screen y, Model m) => Msg.NewSelectScreen(y)), null).Invoke("Screen"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.dataset.IsSome)).Invoke("IsNetworkScreenEnabled"),
+                Binding.oneWay<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.dataset.IsSome ? m.dataset.Item.name : "")).Invoke("OpenDatasetName"),
+                Binding.subModelWin<Model, DM.OpenProjectModel, DM.Msg, Msg, OpenProjectWindow>(FuncConvert.FromFunc((Model m) => m.datasetManagement.IsSome ? WindowState<DM.OpenProjectModel>.NewVisible(m.datasetManagement.Item) : WindowState<DM.OpenProjectModel>.Closed), FuncConvert.FromFunc((DM.Msg x) => Msg.NewDatasetManagement(x)), FuncConvert.FromFunc((Unit u) => OpenProjectModule.bindings<Model>()), FuncConvert.FromFunc((Unit u) => new OpenProjectWindow()), FSharpOption<Msg>.Some(Msg.NewDatasetManagement(DM.Msg.CancelDialog)), FSharpOption<bool>.Some(true)).Invoke("OpenProjectWindow"),
+                Extensions.CmdC<Msg, Model>(Msg.OpenDataset, FuncConvert.FromFunc((Model m) => m.datasetManagement.IsNone && !m.isClosing), null).Invoke("OpenCommand"),
                 Binding.oneWay<Model, SuperListBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.timelineController)).Invoke("TimelineController"),
                 Binding.oneWay<Model, SuperListBoxController, Msg>(FuncConvert.FromFunc((Model m) => m.reportTableOfContentsController)).Invoke("ReportTableOfContentsController"),
                 Binding.oneWay<Model, GanttController2, Msg>(FuncConvert.FromFunc((Model m) => m.reportSimpleAnalysisGanttController)).Invoke("ReportSimpleAnalysisGanttController"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isDatasetLoaded)).Invoke("IsDatasetLoaded"),
-                Binding.subModelOpt<Model, Annotations.DatasetModel<Gantt.GanttViewState>, Msg>(FuncConvert.FromFunc((Model m) => m.dataset), FuncConvert.FromFunc((Unit u) => Annotations.DatasetModel.bindings()), null).Invoke("Dataset"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isModalMessageVisible)).Invoke("IsModalMessageVisible"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.isBusyIconVisible)).Invoke("IsBusyIconVisible"),
-                Binding.oneWayOpt<Model, string, Msg>(FuncConvert.FromFunc((Model m) => m.modalSimpleMessage)).Invoke("ModalSimpleMessage"),
-                Binding.oneWayOpt<Model, CalculationProgressVM, Msg>(FuncConvert.FromFunc((Model m) => m.modalCalculationProgressVM)).Invoke("ModalCalculationProgressVM"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.areReportExportSettingsVisible)).Invoke("AreReportExportSettingsVisible"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.areGanttExportSettingsVisible)).Invoke("AreGanttExportSettingsVisible"),
-                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.areAnalysisSettingsVisible)).Invoke("AreAnalysisSettingsVisible"),
-                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.CancelProcessing), null).Invoke("CancelProcessingCommand"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => m.dataset.IsSome)).Invoke("IsDatasetLoaded"),
+                Binding.subModelOpt<Model, Annotations.DatasetModel<Gantt.GanttViewState>, Msg>(FuncConvert.FromFunc((Model m) => m.dataset), FuncConvert.FromFunc((Unit u) => datasetBindings()), null).Invoke("Dataset"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => isModalVisible(m))).Invoke("IsModalMessageVisible"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => hasModalContent(m))).Invoke("IsBusyIconVisible"),
+                Binding.oneWayOpt<Model, string, Msg>(FuncConvert.FromFunc((Model m) => getSimpleMessage(m))).Invoke("ModalSimpleMessage"),
+                Binding.oneWayOpt<Model, CalculationProgressVM, Msg>(FuncConvert.FromFunc((Model m) => getCalculationProgress(m))).Invoke("ModalCalculationProgressVM"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => isReportExportVisible(m))).Invoke("AreReportExportSettingsVisible"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => isGanttExportVisible(m))).Invoke("AreGanttExportSettingsVisible"),
+                Binding.oneWay<Model, bool, Msg>(FuncConvert.FromFunc((Model m) => isAnalysisOptionsVisible(m))).Invoke("AreAnalysisSettingsVisible"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => cancelCalculation(m)), null).Invoke("CancelProcessingCommand"),
                 Extensions.CmdC<Msg, Model>(Msg.ManageLicense, FuncConvert.FromFunc((Model m) => false), null).Invoke("ManageLicenseCommand"),
-                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.NewChangeReportingSetting(m.reportingSetting)), null).Invoke("ChangeReportingSettingCommand"),
-                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.FlushLogs), null).Invoke("FlushLogsCommand"),
-                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => Msg.Exit), null).Invoke("ExitCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => changeReportingSetting(m)), null).Invoke("ChangeReportingSettingCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => flushLogs(m)), null).Invoke("FlushLogsCommand"),
+                Binding.cmd<Model, Msg>(FuncConvert.FromFunc((Model m) => requestExit(m)), null).Invoke("ExitCommand"),
             });
+
+        /// <summary>The copy command: its parameter's text goes to the clipboard; the model stays.</summary>
+        static Msg copyText(object text)
+        {
+            Clipboard.SetText(text as string ?? "");
+            return Msg.NoOp;
+        }
 
         /// <summary>
         /// Builds the Elmish program and starts its loop on the given window. Program setup and the
@@ -85,7 +93,7 @@ namespace Da
         {
             // The version string and the product name passed here are what the app manager works
             // with, so the licence check and the newer-version check depend on them.
-            var appManager = new AppManager(KeyLibrary.Products.Da, "0.86.0 [BETA]", "Belrovel Delay Analyzer", "https://belrovel.com/support/get_license.php");
+            var appManager = new AppManager(Products.SDA, "0.86.0 [BETA]", "Belrovel Delay Analyzer", "https://belrovel.com/support/get_license.php");
             // Application data is kept in a "data" subfolder under the app manager's directory,
             // not directly in that directory.
             var appDirectory = Path.Combine(appManager.AppDirectory, "data");
