@@ -1,48 +1,17 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Text.Json;
-using Annotations;
-using CheckerGui;
 using Controls;
-using Da.Algorithms;
-using Da.DataPatches;
-using Da.Json;
-using Da.Report.ActivityHistograms;
-using Da.Report.DaysAnalysis;
-using Da.Report.EotPerformance;
-using Da.Report.Imes;
-using Da.Report.MainPage.Views;
-using Da.Report.PeriodDetail;
-using Da.Report.PerformanceLineAdv;
-using Da.Report.PossibleChanges;
-using Da.Report.PossibleChangesFinish;
-using Da.Report.PossibleChangesFinish.Core;
-using Da.Report.Views;
+using static Da.Report.ActivityHistograms;
 using Da.Shared;
-using DocumentFormat.OpenXml.Spreadsheet;
 using Elmish;
-using Gantt;
-using HashDepot;
-using Microsoft.Experimental.Collections;
+using Da.Views;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using Newtonsoft.Json;
-using PriMaster;
-using ReorderTask;
-using Report.EotPerformance;
-using ScheduleStructure;
-using Serilog;
-using TreeLensText;
-using TreeLensText.Rule;
-using TreeLensText.Ast;
-using TreeLensText.Interface;
-using Trees;
-using UtilFs;
-using UtilFs.Core;
+using ScheduleStructure = Da.ScheduleStructure;
+using static Da.Annotations;
+using static Da.Gantt;
 using static Da.Report.Core;
-using Path = System.IO.Path;
-using Utils = UtilFs.Core.Utils;
 namespace Da;
 
 public static partial class Program
@@ -81,11 +50,11 @@ public static partial class Program
       // Tag 0 of FSharpValueOption is ValueNone.
       if (props.Tag == 0)
       {
-        newDataset = handleGetElementHandle(model, dataset, null);
+        newDataset = clearTimelineSelection(model, dataset);
       }
       else
       {
-        newDataset = handleGotElementHandleReportResults(model, props, dataset, null);
+        newDataset = selectTimelineNodeAt(model, props.Item, dataset);
       }
 
       DatasetModel<GanttViewState> datasett = newDataset;
@@ -95,22 +64,7 @@ public static partial class Program
       // in ValueSome.
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        new Model(model.SettingsData, model.CalendarExceptions,
-          model.Files, model.CurrentlyShownDateCellColor,
-          FSharpValueOption<DatasetModel<GanttViewState>>.
-            NewValueSome(datasett),
-          model.MaybeResults, model.Page,
-          model.Minimized, model.LogZoom, model.LogSearch,
-          model.LazyPageModel,
-          model.FileIdToActivityHighlightLocalAnnot,
-          model.ObjectPollCounter,
-          model.VertexIdsFlight, model.ReportSettings,
-          model.CalendarPopup, model.TimelineNodeId, model.CycleIdx,
-          model.Time12HourFmt, model.CurrEventsPageNo,
-          model.CurrEventsFileIdx, model.SearchFreeTextInEventsTab,
-          model.EventsFilter, model.EventsSortColumn,
-          model.EventsSortDescending
-        ),
+        WithDataset(model, model.cko, datasett),
         FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
           .Empty);
     }
@@ -130,7 +84,7 @@ public static partial class Program
 
     public override int Invoke(TimelineNodePtr nodePtr)
     {
-      return nodePtr.index;
+      return nodePtr.cgp;
     }
 
     internal static readonly ij cnf = new();
@@ -141,7 +95,7 @@ public static partial class Program
   /// Projects a visual structure to its network render inputs.
   /// </summary>
   internal sealed class ik :
-    FSharpFunc<VisualStructure, NetworkRenderInputs>
+    FSharpFunc<ScheduleStructure.VisualStructure, NetworkRenderInputs>
   {
     [DebuggerNonUserCode]
     internal ik()
@@ -149,9 +103,9 @@ public static partial class Program
     }
 
 
-    public override NetworkRenderInputs Invoke(VisualStructure visual)
+    public override NetworkRenderInputs Invoke(ScheduleStructure.VisualStructure visual)
     {
-      return visual.NORender;
+      return visual.networkRenderInputs;
     }
 
     internal static readonly ik cng = new();
@@ -182,8 +136,7 @@ public static partial class Program
     public override Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
-      FSharpValueOption<TimelineNodePtr> nodePtr = dataset.
-        GanttViewerState.TimelineNodeId;
+      FSharpValueOption<TimelineNodePtr> nodePtr = dataset.ehz.egz;
 
       return nodePtr.Tag == 0
         ? new
@@ -193,7 +146,7 @@ public static partial class Program
             FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
               .Empty
           )
-        : handleSelectActivityWithNodePtr(model, args, dataset, nodePtr, null);
+        : selectActivityAt(model, args, dataset, nodePtr.Item);
     }
   }
 
@@ -219,7 +172,7 @@ public static partial class Program
   /// <summary>
   /// Projects activity geometry to its activity id.
   /// </summary>
-  internal sealed class io : FSharpFunc<ActivityGeometry, int>
+  internal sealed class io : FSharpFunc<Trees.ActivityGeometry, int>
   {
     [DebuggerNonUserCode]
     internal io()
@@ -227,9 +180,9 @@ public static partial class Program
     }
 
 
-    public override int Invoke(ActivityGeometry geom)
+    public override int Invoke(Trees.ActivityGeometry geom)
     {
-      return geom.actId;
+      return geom.gow;
     }
 
     internal static readonly io cni = new();
@@ -261,7 +214,7 @@ public static partial class Program
     /// </summary>
     internal void Invoke()
     {
-      handleGetRowHandle(dataset, dataset.GanttChart.GetVertexRowId(vertexId.Value));
+      dataset.eie.egg.FocusOnVertex(vertexId.Value);
     }
   }
 
@@ -286,12 +239,11 @@ public static partial class Program
 
 
     /// <summary>
-    /// Model.Dataset.Value throws when no dataset is loaded, so this must only run after a dataset
-    /// exists.
+    /// rowId.Value throws when rowId is ValueNone, so this must only run with a row id present.
     /// </summary>
     internal void Invoke()
     {
-      resetReportVertices(model, model.Dataset.Value.GetRowGeomeryResults.MaybeSingleVertex(rowId));
+      model.ckr.FocusOnBar(new BarFocusArgs(rowId.Value, BarFocusBehavior.FocusOnBar));
     }
   }
 
@@ -352,7 +304,7 @@ public static partial class Program
 
     public override ElementHandle Invoke(int actId)
     {
-      return dataset.GanttChart.View.GetActivityElementHandle(
+      return dataset.eig.egs.GetActivityElementHandle(
         FSharpValueOption<int>.NewValueSome(actId * 1));
     }
   }
@@ -383,38 +335,17 @@ public static partial class Program
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
       ReportData report =
-        goToSectionWithIdx(dataset.ReportResults.panelReportResults,
-          model.ReportSettings, dataset.PerfComboBoxOrder.Order,
-          dataset.ReportData, dataset.TableEditorState,
-          dataset.CurrentPeriodView, index);
+        goToSectionWithIdx(dataset.ehy.fpw,
+          model.clc, dataset.eif.laneShadingProfiles,
+          dataset.eic, dataset.eid,
+          dataset.eib, index);
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.Files, dataset.SchemaState,
-          dataset.FileState, dataset.ViewerState, dataset.ReportResults,
-          dataset.GanttViewerState,
-          dataset.HighlightState, dataset.CurrentPeriodView, report,
-          dataset.TableEditorState, dataset.DetailComboBoxOrder,
-          dataset.PerfComboBoxOrder, dataset.GanttChart,
-          dataset.RowGeometryResults);
+      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        new Model(model.SettingsData, model.CalendarExceptions,
-          model.Files, model.CurrentlyShownDateCellColor,
-          FSharpValueOption<DatasetModel<GanttViewState>>.
-            NewValueSome(newdataset),
-          model.MaybeResults, model.Page,
-          model.Minimized, model.LogZoom, model.LogSearch,
-          model.LazyPageModel,
-          model.FileIdToActivityHighlightLocalAnnot,
-          model.ObjectPollCounter,
-          model.VertexIdsFlight, model.ReportSettings,
-          model.CalendarPopup, model.TimelineNodeId, model.CycleIdx,
-          model.Time12HourFmt, model.CurrEventsPageNo,
-          model.CurrEventsFileIdx, model.SearchFreeTextInEventsTab,
-          model.EventsFilter, model.EventsSortColumn,
-          model.EventsSortDescending
-        ),
+        WithDataset(model, model.cko, newdataset),
         FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
           .Empty);
     }
@@ -445,38 +376,17 @@ public static partial class Program
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
       ReportData report =
-        goToSection(dataset.ReportResults.panelReportResults,
-          model.ReportSettings, dataset.PerfComboBoxOrder.Order,
-          dataset.ReportData, dataset.TableEditorState,
-          dataset.CurrentPeriodView, section);
+        goToSection(dataset.ehy.fpw,
+          model.clc, dataset.eif.laneShadingProfiles,
+          dataset.eic, dataset.eid,
+          dataset.eib, section);
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.Files, dataset.SchemaState,
-          dataset.FileState, dataset.ViewerState, dataset.ReportResults,
-          dataset.GanttViewerState,
-          dataset.HighlightState, dataset.CurrentPeriodView, report,
-          dataset.TableEditorState, dataset.DetailComboBoxOrder,
-          dataset.PerfComboBoxOrder, dataset.GanttChart,
-          dataset.RowGeometryResults);
+      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        new Model(model.SettingsData, model.CalendarExceptions,
-          model.Files, model.CurrentlyShownDateCellColor,
-          FSharpValueOption<DatasetModel<GanttViewState>>.
-            NewValueSome(newdataset),
-          model.MaybeResults, model.Page,
-          model.Minimized, model.LogZoom, model.LogSearch,
-          model.LazyPageModel,
-          model.FileIdToActivityHighlightLocalAnnot,
-          model.ObjectPollCounter,
-          model.VertexIdsFlight, model.ReportSettings,
-          model.CalendarPopup, model.TimelineNodeId, model.CycleIdx,
-          model.Time12HourFmt, model.CurrEventsPageNo,
-          model.CurrEventsFileIdx, model.SearchFreeTextInEventsTab,
-          model.EventsFilter, model.EventsSortColumn,
-          model.EventsSortDescending
-        ),
+        WithDataset(model, model.cko, newdataset),
         FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
           .Empty);
     }
@@ -518,9 +428,9 @@ public static partial class Program
       // show the cleared state.
       if (periodId < 0)
       {
-        report = dataset.ReportData.ClearComboBoxIndex();
+        report = dataset.eic.ClearComboBoxIndex();
 
-        periodView = dataset.CurrentPeriodView;
+        periodView = dataset.eib;
 
         cmd = Elmish.Cmd.OfFunc.result(Msg.RefreshCurrentPeriodComboBoxes);
       }
@@ -529,7 +439,7 @@ public static partial class Program
         // A non-negative period keeps the current section only when it is one that shows
         // per-period content; from any other section this also queues a jump to report section
         // index 1.
-        switch (dataset.ReportData.CurrentSection)
+        switch (dataset.eic.currentSection)
         {
           case ReportSection.PeriodDetailSection:
           case ReportSection.PerformanceSection:
@@ -550,9 +460,9 @@ public static partial class Program
         // with the chosen period.
         Tuple<ReportData, ActivityHistogramsView>
           tuple = setCurrentPeriod(
-            dataset.ReportResults.panelReportResults,
-            dataset.PerfComboBoxOrder.Order, dataset.ReportData,
-            dataset.TableEditorState, dataset.CurrentPeriodView,
+            dataset.ehy.fpw,
+            dataset.eif.laneShadingProfiles, dataset.eic,
+            dataset.eid, dataset.eib,
             periodId);
 
         ReportData item = tuple.Item1;
@@ -566,33 +476,12 @@ public static partial class Program
         periodView = actsHistView;
       }
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.Files, dataset.SchemaState,
-          dataset.FileState, dataset.ViewerState, dataset.ReportResults,
-          dataset.GanttViewerState,
-          dataset.HighlightState, periodView, report,
-          dataset.TableEditorState, dataset.DetailComboBoxOrder,
-          dataset.PerfComboBoxOrder, dataset.GanttChart,
-          dataset.RowGeometryResults);
+      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, periodView, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        new Model(model.SettingsData, model.CalendarExceptions,
-          model.Files, model.CurrentlyShownDateCellColor,
-          FSharpValueOption<DatasetModel<GanttViewState>>.
-            NewValueSome(newdataset),
-          model.MaybeResults, model.Page,
-          model.Minimized, model.LogZoom, model.LogSearch,
-          model.LazyPageModel,
-          model.FileIdToActivityHighlightLocalAnnot,
-          model.ObjectPollCounter,
-          model.VertexIdsFlight, model.ReportSettings,
-          model.CalendarPopup, model.TimelineNodeId, model.CycleIdx,
-          model.Time12HourFmt, model.CurrEventsPageNo,
-          model.CurrEventsFileIdx, model.SearchFreeTextInEventsTab,
-          model.EventsFilter, model.EventsSortColumn,
-          model.EventsSortDescending
-        ),
+        WithDataset(model, model.cko, newdataset),
         cmd);
     }
   }
@@ -630,7 +519,7 @@ public static partial class Program
       // the combo boxes, with no section change.
       if (periodId < 0)
       {
-        report = dataset.ReportData.ClearComboBoxIndex();
+        report = dataset.eic.ClearComboBoxIndex();
 
         cmd = Elmish.Cmd.OfFunc.result(Msg.RefreshCurrentPeriodComboBoxes);
       }
@@ -639,14 +528,14 @@ public static partial class Program
         // Selecting a period always ends on the period detail section. From any other section two
         // messages are batched, the section change first and then the period detail, so the period
         // detail is loaded into the section that is about to be shown.
-        switch (dataset.ReportData.CurrentSection)
+        switch (dataset.eic.currentSection)
         {
           case ReportSection.PeriodDetailSection:
             {
               // GoToPeriodDetail is queued only when the period differs from
               // ReportData.CurrentPeriod; re-selecting the shown period sends nothing, so the
               // detail is not rebuilt for the same value.
-              if (dataset.ReportData.CurrentPeriod != periodId)
+              if (dataset.eic.__currentPeriod != periodId)
               {
                 cmd =
                   Elmish.Cmd.OfFunc.result(Msg.NewGoToPeriodDetail(periodId));
@@ -663,9 +552,9 @@ public static partial class Program
           {
               // When the period is already current, only the section change is queued, because the
               // detail for that period is already held in ReportData.
-              if (dataset.ReportData.CurrentPeriod != periodId)
+              if (dataset.eic.__currentPeriod != periodId)
               {
-                cmd = Elmish.Cmd.batch(ListModule.OfArray(
+                cmd = Elmish.Cmd.batch<FSharpList<FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>, Msg>(ListModule.OfArray(
                   new[]
                   {
                     Elmish.Cmd.OfFunc.result(Msg.NewGoToReportSection(
@@ -687,36 +576,15 @@ public static partial class Program
 
         // ReportData is passed through unchanged here; the period itself is changed later by the
         // queued messages, not in this step.
-        report = dataset.ReportData;
+        report = dataset.eic;
       }
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.Files, dataset.SchemaState,
-          dataset.FileState, dataset.ViewerState, dataset.ReportResults,
-          dataset.GanttViewerState,
-          dataset.HighlightState, dataset.CurrentPeriodView, report,
-          dataset.TableEditorState, dataset.DetailComboBoxOrder,
-          dataset.PerfComboBoxOrder, dataset.GanttChart,
-          dataset.RowGeometryResults);
+      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        new Model(model.SettingsData, model.CalendarExceptions,
-          model.Files, model.CurrentlyShownDateCellColor,
-          FSharpValueOption<DatasetModel<GanttViewState>>.
-            NewValueSome(newdataset),
-          model.MaybeResults, model.Page,
-          model.Minimized, model.LogZoom, model.LogSearch,
-          model.LazyPageModel,
-          model.FileIdToActivityHighlightLocalAnnot,
-          model.ObjectPollCounter,
-          model.VertexIdsFlight, model.ReportSettings,
-          model.CalendarPopup, model.TimelineNodeId, model.CycleIdx,
-          model.Time12HourFmt, model.CurrEventsPageNo,
-          model.CurrEventsFileIdx, model.SearchFreeTextInEventsTab,
-          model.EventsFilter, model.EventsSortColumn,
-          model.EventsSortDescending
-        ),
+        WithDataset(model, model.cko, newdataset),
         cmd);
     }
   }
@@ -737,5 +605,83 @@ public static partial class Program
 
       this.periodId = periodId;
     }
+
+
+    public override Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
+      Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
+    {
+      return chartDrilldownSelectors(model, periodId, dataset);
+    }
+  }
+
+
+  /// <summary>
+  /// No timeline node selected: the list box selects nothing and the timeline points at the start
+  /// of the first period again; the annotation pages are emptied.
+  /// </summary>
+  static DatasetModel<GanttViewState> clearTimelineSelection(Model model, DatasetModel<GanttViewState> dataset)
+  {
+    model.cky.Select(null, SuperListBoxSelectionOffsetMode.NoViewportTracking, false);
+    var root = dataset.ehy.fqb.periodRoots.rawArrayUnsafe[0];
+    var eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.ehy.fqb, root.cge, TimelineModule.getStartInstant(root)));
+    var annotations = dataset.eie.egf;
+    var network = new NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, new AnnotationState(annotations.efx, annotations.efy, new AnnotationPage[0], -1, annotations.egb),
+      dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+    return new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy,
+      new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.ehz.ehd, TimelineNodeDetailsModule.emptyTimelineDetails),
+      dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih);
+  }
+
+
+  /// <summary>
+  /// The node (selection: the instant to visit, whether the list box tells of the change, the
+  /// node id, how the list box scrolls) becomes the timeline's point: the list box selects it,
+  /// the instant drawn is the one given (else the node's start) with the target finish there,
+  /// and the Gantt shows the schedule at that point.
+  /// </summary>
+  static DatasetModel<GanttViewState> selectTimelineNodeAt(Model model,
+    ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode> selection, DatasetModel<GanttViewState> dataset)
+  {
+    var (instantToVisit, raiseSelectionChanged, nodeId, offsetMode) = selection;
+    model.cky.Select(nodeId, offsetMode, raiseSelectionChanged);
+    var timeline = dataset.ehy.fqb;
+    var instant = instantToVisit.IsSome ? instantToVisit.Item : TimelineModule.getStartInstant(timeline.nodesById[nodeId]);
+    var nodePtr = new TimelineNodePtr(timeline, nodeId, instant);
+    var eventPtr = TimelineModule.convertToEventPtr(nodePtr);
+    var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, eventPtr);
+    var sim = simPtr.currentSimulation;
+    var targetFinish = sim.initialTargetFinish;
+    if (simPtr.atIndexOrDefault.IsSome)
+      for (var e = 0; e <= simPtr.atIndexOrDefault.Item; e++)
+        targetFinish += sim.streamedIrregularActuals.rawArrayUnsafe[e].amount;
+    var gantt = updateViewStateAfterReanalysis(model.ckr, dataset.ehy, FSharpValueOption<TimelineEventPtr>.NewValueSome(eventPtr), dataset.eif);
+    var state = new TimelineState(FSharpValueOption<TimelineNodePtr>.NewValueSome(nodePtr), eventPtr, dataset.ehx.baseDate.AddMinutes(instant),
+      dataset.ehx.baseDate.AddMinutes(targetFinish), dataset.ehz.ehd, dataset.ehz.ehe);
+    return new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, state, dataset.eia, dataset.eib, dataset.eic,
+      dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih);
+  }
+
+
+  /// <summary>
+  /// The activity (none: no activity) becomes the Gantt's selected row at the node's point, its
+  /// bar brought into view when asked.
+  /// </summary>
+  static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> selectActivityAt(Model model, SelectActivityArgs args,
+    DatasetModel<GanttViewState> dataset, TimelineNodePtr nodePtr)
+  {
+    var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+    var rowId = FSharpValueOption<int>.ValueNone;
+    if (args.ActId.HasValue)
+    {
+      using var inputs = dataset.eia.getInputs(dataset.ehy.fpx, simPtr);
+      rowId = getRowIdFromActId(model.ckr, dataset.eif.wbsActivityUnificationTree, inputs.inputs, args.ActId.Value);
+    }
+    var gantt = selectRow(dataset.eia, dataset.ehy, simPtr, dataset.eif, model.ckr, model.ckw, SuperListBoxSelectionOffsetMode.SeekCenter, rowId);
+    if (args.FocusOnActivity && rowId.IsSome)
+      new iq(model, rowId).Invoke();
+    return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
+      WithDataset(model, model.cko, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
+        dataset.eib, dataset.eic, dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih)),
+      FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
   }
 }

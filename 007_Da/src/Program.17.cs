@@ -20,21 +20,21 @@ public static partial class Program
         {
             // A negative id clears the combo box selection, then a refresh message is queued so
             // the period combo boxes rebuild from the cleared state.
-            reportData = dataset.ReportData.ClearComboBoxIndex();
+            reportData = dataset.eic.ClearComboBoxIndex();
             cmd        = Cmd.OfFunc.result(Msg.RefreshCurrentPeriodComboBoxes);
         }
         else
         {
             // Counted only for real drilldowns, not for the clearing case.
-            Log.IncrementCounter("Cum. Accel. chart period drilldown");
+            Serilog.Log.Logger.IncrementCounter("Cum. Accel. chart period drilldown");
 
             // Compared against the stored period so that clicking the already selected period does
             // not dispatch a redundant GoToPeriodDetail.
-            var periodChanged = dataset.ReportData.ReportPeriodId != periodId;
+            var periodChanged = dataset.eic.__currentPeriod != periodId;
             // Inside the chart section, re-selecting the current period sends no command;
             // elsewhere the user is first navigated to the chart section, and the period detail is
             // opened only if the period differs.
-            if (dataset.ReportData.ReportSection == ReportSection.CurrentCumAccelChart)
+            if (dataset.eic.currentSection == ReportSection.CurrentCumAccelChart)
                 cmd = periodChanged ? Cmd.OfFunc.result(Msg.NewGoToPeriodDetail(periodId)) : Command.Empty;
             else if (periodChanged)
                 cmd = Cmd.batch<FSharpList<Command>, Msg>(
@@ -45,21 +45,25 @@ public static partial class Program
 
             // The report data is kept as is here; the period change itself is carried out by the
             // queued messages, not by this handler.
-            reportData = dataset.ReportData;
+            reportData = dataset.eic;
         }
 
         // The dataset is replaced with an updated copy rather than mutated, so the new model holds
         // the changed report data.
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, cmd);
+        return Tuple.Create(withReport(model, dataset, reportData).Item1, cmd);
     }
+
+    static Tuple<Model, Command> withReport(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Report.Core.ReportData reportData) =>
+        Tuple.Create(WithDataset(model, model.cko, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz,
+            dataset.eia, dataset.eib, reportData, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih)), Command.Empty);
 
     private static Tuple<Model, Command> periodComboBoxesRefresher(Model model,
                                                                    Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
         // Reached via RefreshCurrentPeriodComboBoxes, which the clearing branch of the drilldown
         // handler queues.
-        var reportData = dataset.ReportData.RefreshComboBoxIndex();
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, Command.Empty);
+        var reportData = dataset.eic.RefreshComboBoxIndex();
+        return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> chartSeriesModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartSeriesMode mode,
@@ -67,43 +71,43 @@ public static partial class Program
     {
         // Each chart mode selector passes the application settings along with the mode and returns
         // no command; only the report data changes.
-        var reportData = Report.Core.updateProjectFinishChartSeriesMode(appCtx.Settings, mode, dataset.ReportData);
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, Command.Empty);
+        var reportData = Report.Core.updateProjectFinishChartSeriesMode(appCtx.database, mode, dataset.eic);
+        return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> chartXAxisModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartXAxisMode mode,
                                                                 Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateProjectFinishChartXAxisMode(appCtx.Settings, mode, dataset.ReportData);
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, Command.Empty);
+        var reportData = Report.Core.updateProjectFinishChartXAxisMode(appCtx.database, mode, dataset.eic);
+        return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> cumAccelChartSeriesModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartSeriesMode mode,
                                                                          Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateCumAccelChartSeriesMode(appCtx.Settings, mode, dataset.ReportData);
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, Command.Empty);
+        var reportData = Report.Core.updateCumAccelChartSeriesMode(appCtx.database, mode, dataset.eic);
+        return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> cumAccelChartXAxisModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartXAxisMode mode,
                                                                         Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateCumAccelChartXAxisMode(appCtx.Settings, mode, dataset.ReportData);
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, Command.Empty);
+        var reportData = Report.Core.updateCumAccelChartXAxisMode(appCtx.database, mode, dataset.eic);
+        return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> projectRemDurChartSeriesModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartSeriesMode mode,
                                                                               Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateProjectRemDurChartSeriesMode(appCtx.Settings, mode, dataset.ReportData);
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, Command.Empty);
+        var reportData = Report.Core.updateProjectRemDurChartSeriesMode(appCtx.database, mode, dataset.eic);
+        return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> projectRemDurChartXAxisModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartXAxisMode mode,
                                                                              Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateProjectRemDurChartXAxisMode(appCtx.Settings, mode, dataset.ReportData);
-        return Tuple.Create(model with { Dataset = FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset with { ReportData = reportData }) }, Command.Empty);
+        var reportData = Report.Core.updateProjectRemDurChartXAxisMode(appCtx.database, mode, dataset.eic);
+        return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> activitiesChartTimeSeriesReorderHandler(Model model, ActivityTimeSeriesReorderedEventArgs args,
@@ -111,7 +115,7 @@ public static partial class Program
     {
         // The histogram series collection is changed in place, so the model is returned unchanged
         // and no command is needed.
-        Report.ActivityHistograms.reorderTimeSeries(dataset.ActivityHistograms, args);
+        Report.ActivityHistograms.reorderTimeSeries(dataset.eib, args);
 
         return Tuple.Create(model, Command.Empty);
     }
@@ -120,7 +124,7 @@ public static partial class Program
                                                                                   Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
         // Same in-place pattern as the reorder handler: the model returned is the one received.
-        Report.ActivityHistograms.addTimeSeries(dataset.ActivityHistograms, timeSeries);
+        Report.ActivityHistograms.addTimeSeries(dataset.eib, timeSeries);
 
         return Tuple.Create(model, Command.Empty);
     }
@@ -129,7 +133,7 @@ public static partial class Program
                                                                                  Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
         // Same in-place pattern as the reorder and addition handlers.
-        Report.ActivityHistograms.removeTimeSeries(dataset.ActivityHistograms, timeSeries);
+        Report.ActivityHistograms.removeTimeSeries(dataset.eib, timeSeries);
 
         return Tuple.Create(model, Command.Empty);
     }

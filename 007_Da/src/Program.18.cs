@@ -1,21 +1,11 @@
 namespace Da {
     using System;
     using Da.Shared;
-    using Ava.Controls.Views;
-    using Ava.Controls.Views.WebBrowser;
     using Microsoft.FSharp.Core;
     using Microsoft.FSharp.Collections;
-    using Elmish;
-    using Elmish.WPF;
-    using static Da.Currency;
-    using static Da.Shared.Styles;
-    using Y = System.Windows.Style;
-    using U = Util;
-    using static Prelude;
-    using Gantt;
-    using Row = Views.ViewRow<Activity>;
-    using Grid = Views.ViewGrid<Activity>;
-    using AnnotatedGrid = Views.Annotated.ViewGrid<Activity>;
+    using static Da.Annotations;
+    using static Da.Gantt;
+    using ApplicationContext = Types.ApplicationContext;
 
     static public partial class Program {
         /// <summary>
@@ -25,9 +15,8 @@ namespace Da {
         /// queued for a later selection.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttPredecessorLink(Model model, DatasetModel<GanttViewState> dataset) =>
-            match(dataset.ViewState.SelectedItemPtr,
-            some: itemPtr => changeGanttPredecessorLink(model, dataset, itemPtr),
-            none: () => new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>()));
+            dataset.ehz.egz.IsSome ? changeGanttPredecessorLink(model, dataset, dataset.ehz.egz.Item)
+            : new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
         /// <summary>
         /// Same shape as onChangedGanttPredecessorLink. The chosen sub-view is applied only when an
@@ -35,9 +24,8 @@ namespace Da {
         /// with no command.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttActivityLevelSubView(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset) =>
-            match(dataset.ViewState.SelectedItemPtr,
-            some: itemPtr => selectGanttActivityLevelSubView(model, subView, dataset, itemPtr),
-            none: () => new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>()));
+            dataset.ehz.egz.IsSome ? selectGanttActivityLevelSubView(model, subView, dataset, dataset.ehz.egz.Item)
+            : new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
         /// <summary>
         /// Rebuilds Model and DatasetModel field by field, and only the Gantt view state gets a new
@@ -49,46 +37,7 @@ namespace Da {
         /// state, the timeline anchor and the lock flag.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttLock(Model model, DatasetModel<GanttViewState> dataset, bool @lock) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setLockFilterSortGroup(dataset.GanttViewState, dataset.ViewState.TimelineAnchor, @lock, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setLockFilterSortGroup(dataset.ehy, dataset.ehz.eha, @lock, dataset.eif));
 
         /// <summary>
         /// Same copy as onChangedGanttLock, with only the view state recomputed for the new sort
@@ -98,46 +47,7 @@ namespace Da {
         /// from the new view state alone.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttSortField(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, ActivitySortField field) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setSortField(appCtx.ApplicationDb, dataset.Database, dataset.GanttViewState, dataset.ViewState.TimelineAnchor, field, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setSortField(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, field, dataset.eif));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with the sort direction changed instead of the
@@ -145,46 +55,7 @@ namespace Da {
         /// GanttViewState already holds.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsAscending(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isAscending) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setSortFieldIsAscending(appCtx.ApplicationDb, dataset.Database, dataset.GanttViewState, dataset.ViewState.TimelineAnchor, isAscending, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setSortFieldIsAscending(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isAscending, dataset.eif));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with the work-breakdown grouping flag changed. The
@@ -192,46 +63,7 @@ namespace Da {
         /// settings are inputs to the regrouped state.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsGroupedByWbs(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isGrouped) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setIsGroupedByWbs(appCtx.ApplicationDb, dataset.Database, dataset.GanttViewState, dataset.ViewState.TimelineAnchor, isGrouped, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setIsGroupedByWbs(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isGrouped, dataset.eif));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with only the filtering-enabled flag changed.
@@ -239,46 +71,7 @@ namespace Da {
         /// GanttViewState that is passed in.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsFilteringEnabled(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isEnabled) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setIsFilteringEnabled(appCtx.ApplicationDb, dataset.Database, dataset.GanttViewState, dataset.ViewState.TimelineAnchor, isEnabled, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setIsFilteringEnabled(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isEnabled, dataset.eif));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with the must-match-all-filters flag changed. Like
@@ -286,46 +79,7 @@ namespace Da {
         /// building a fresh one.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttMustMatchAllFilters(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool mustMatchAllFilters) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setMustMatchAllFilters(appCtx.ApplicationDb, dataset.Database, dataset.GanttViewState, dataset.ViewState.TimelineAnchor, mustMatchAllFilters, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setMustMatchAllFilters(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, mustMatchAllFilters, dataset.eif));
 
         /// <summary>
         /// The handler receives the flag before the filter, but Gantt.setFilterIsActive takes the
@@ -333,46 +87,7 @@ namespace Da {
         /// since swapping them compiles only if the types line up.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttFilterIsActive(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isActive, BuiltInActivityFilter filter) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setFilterIsActive(appCtx.ApplicationDb, dataset.Database, dataset.GanttViewState, dataset.ViewState.TimelineAnchor, filter, isActive, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setFilterIsActive(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, filter, isActive, dataset.eif));
 
         /// <summary>
         /// Same model copy as the other handlers, but the new view state is built only from the two
@@ -380,74 +95,70 @@ namespace Da {
         /// timeline anchor are not inputs to this call.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttShowExceptionLines(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool show) =>
-            new (new Model(
-                topBodyGridSplitterValue: model.TopBodyGridSplitterValue,
-                bodyBottomGridSplitterValue: model.BodyBottomGridSplitterValue,
-                daModal: model.DaModal,
-                currentModal: model.CurrentModal,
-                dataset: some(new DatasetModel<GanttViewState>(
-                    database: dataset.Database,
-                    ganttKeyColumnsLayoutName: dataset.GanttKeyColumnsLayoutName,
-                    timeGridGanttScrollOffsetMaster: dataset.TimeGridGanttScrollOffsetMaster,
-                    relationsGridGanttScrollOffsetMaster: dataset.RelationsGridGanttScrollOffsetMaster,
-                    viewState: dataset.ViewState,
-                    selectedActivityLevelSubView: dataset.SelectedActivityLevelSubView,
-                    timeGridSortedColumnName: dataset.TimeGridSortedColumnName,
-                    predecessorsGridSortedColumnName: dataset.PredecessorsGridSortedColumnName,
-                    successorsGridSortedColumnName: dataset.SuccessorsGridSortedColumnName,
-                    timeGridScrollToSelectedItemRequested: dataset.TimeGridScrollToSelectedItemRequested,
-                    relationsGridScrollToSelectedItemRequested: dataset.RelationsGridScrollToSelectedItemRequested,
-                    ganttViewStateValue: Gantt.setShowExceptionLines(appCtx.ApplicationDb, dataset.Database, show, dataset.TimelineService),
-                    timelineService: dataset.TimelineService,
-                    activityFiltersEmbedded: dataset.ActivityFiltersEmbedded)),
-                showGanttDatasets: model.ShowGanttDatasets,
-                ganttDataset: model.GanttDataset,
-                rowsGrid: model.RowsGrid,
-                relationsGrid: model.RelationsGrid,
-                wbsBarsGrid: model.WbsBarsGrid,
-                gridColumns: model.GridColumns,
-                rowsGridSortedColumnName: model.RowsGridSortedColumnName,
-                exceptionsGridSortedColumnName: model.ExceptionsGridSortedColumnName,
-                rowsGridSplitterPos: model.RowsGridSplitterPos,
-                predecessorsGridSplitterPos: model.PredecessorsGridSplitterPos,
-                relationsGridSplitterPos: model.RelationsGridSplitterPos,
-                wbsBarsGridSplitterPos: model.WbsBarsGridSplitterPos,
-                messageLatch: model.MessageLatch,
-                messageReplace: model.MessageReplace,
-                shiftImgReplace: model.ShiftImgReplace,
-                multiRevisionShiftImgReplace: model.MultiRevisionShiftImgReplace,
-                singleRevisionShiftImgDicoLatch: model.SingleRevisionShiftImgDicoLatch,
-                webView: model.WebView,
-                strm: model.Strm,
-                cts: model.Cts), empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            withGantt(model, dataset, Gantt.setShowExceptionLines(appCtx.database, dataset.ehu, show, dataset.eif));
 
         /// <summary>
-        /// Expands every Gantt row by acting on GanttDataset directly instead of producing a new
-        /// Model.
+        /// Expands every Gantt row by emptying the Gantt's collapsed WBS rows instead of producing a
+        /// new Model.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onExpandGanttAllClick(Model model, DatasetModel<GanttViewState> dataset) {
             // The click has an effect only while no modal is displayed. With a dialog open the
             // request is ignored rather than deferred. The comparison uses Equals on the
             // ModalDisplay value rather than reference identity.
-            if (model.CurrentModal.Equals(ModalDisplay.NoModal))
-                model.GanttDataset.ExpandAll(true);
+            if (model.cko.Equals(ModalDisplay.NoModal))
+                setAllWbsRowsCollapsed(dataset, false);
             // The same model instance is returned whether or not rows were expanded, and no
-            // command is issued. The expansion lives in GanttDataset's own state, not in a changed
+            // command is issued. The expansion lives in the Gantt's own state, not in a changed
             // model.
-            return new(model, empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            return new(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
 
         /// <summary>
-        /// Collapses every Gantt row. It mirrors onExpandGanttAllClick and acts on GanttDataset in
-        /// place.
+        /// Collapses every Gantt row. It mirrors onExpandGanttAllClick and acts on the Gantt's
+        /// collapsed WBS rows in place.
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onCollapseGanttAllClick(Model model, DatasetModel<GanttViewState> dataset) {
             // As with expand, nothing happens while any modal is displayed.
-            if (model.CurrentModal.Equals(ModalDisplay.NoModal))
-                model.GanttDataset.CollapseAll(true);
+            if (model.cko.Equals(ModalDisplay.NoModal))
+                setAllWbsRowsCollapsed(dataset, true);
             // Returns the incoming model unchanged with an empty command list. The collapse is
-            // carried only by GanttDataset.
-            return new(model, empty<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>());
+            // carried only by the Gantt's state.
+            return new(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        }
+
+        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> withGantt(Model model, DatasetModel<GanttViewState> dataset, GanttViewState gantt) =>
+            new(WithDataset(model, model.cko, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
+                dataset.eib, dataset.eic, dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+
+        /// <summary>The selected activity's details and its links shown again at the node's point.</summary>
+        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> changeGanttPredecessorLink(Model model, DatasetModel<GanttViewState> dataset, TimelineNodePtr itemPtr)
+        {
+            if (dataset.eif.selectedActivity.IsSome)
+                Gantt.selectActivity(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(itemPtr)), dataset.eif,
+                    model.ckw, dataset.eif.selectedActivity.Item);
+            return new(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        }
+
+        /// <summary>The selected activity's pane shows the sub-view (its details refreshed at the node's point).</summary>
+        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> selectGanttActivityLevelSubView(Model model, SelectedActivityDetailsSubView subView,
+            DatasetModel<GanttViewState> dataset, TimelineNodePtr itemPtr)
+        {
+            var s = dataset.eif;
+            var gantt = new GanttViewState(s.lockFilterSortGroup, s.filterGroupSortOptions, s.structureProcessor, s.selectedActivityDetailsManager, s.predsTableManager, s.succsTableManager,
+                s.selectedWbsNodeDetailsManager, s.scheduleDetailsManager, s.wbsActivityUnificationTree, s.wbsDrivingPathBufferPool, s.wbsDrivingPathRenderBuffers, s.showHistoryAnnotations,
+                s.showExceptionLines, s.expandAllCommand, s.collapseAllCommand, s.collapsedWbsRowIds, s.exportVM, s.selectedRow, s.selectedActivity, subView, s.selectedWbsNode, s.laneShadingProfiles);
+            changeGanttPredecessorLink(model, dataset, itemPtr);
+            return withGantt(model, dataset, gantt);
+        }
+
+        /// <summary>Every WBS row collapsed (or none), the rows asked for again at the timeline's point.</summary>
+        static void setAllWbsRowsCollapsed(DatasetModel<GanttViewState> dataset, bool collapsed)
+        {
+            var s = dataset.eif;
+            s.collapsedWbsRowIds.Clear();
+            if (collapsed)
+                for (var row = 0; row < s.wbsActivityUnificationTree.wbsNodeStructure.Length; row++) s.collapsedWbsRowIds.Add(row);
+            s.structureProcessor.SubmitRequest(new StructureRequest(true, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, dataset.ehz.eha), s.filterGroupSortOptions));
         }
     }
 }

@@ -10,12 +10,19 @@ namespace Da
     {
         internal sealed partial class ko : global::Microsoft.FSharp.Core.FSharpFunc<Annotations.DatasetModel<Gantt.GanttViewState>, global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>>
         {
+            public Program.Model model;
+
+            internal ko(Program.Model model)
+            {
+                this.model = model;
+            }
+
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
                 // This reads the current event of the dataset's timeline. cgs indexes the period
                 // and cgt indexes the node within that period.
                 TimelineEventPtr selected = dataset.ehz.eha;
-                Gantt.ExportVM export = dataset.eif.dou;
+                Gantt.ExportVM export = dataset.eif.exportVM;
                 // cgu is taken as minutes from the base time gum. For example, a cgu of 2880 gives
                 // gum plus two days.
                 DateTime nodeDate = dataset.ehx.gum.AddMinutes((double)selected.cgu);
@@ -36,10 +43,10 @@ namespace Da
                     case 4:
                         {
                             EngineEventProps props = ((TimelineNodeType.EngineEvent)nodeType).item;
-                            UtilFs.Collections.TypedIndexArray<Simulation.DiffSimulation> simulations = dataset.ehy.fpw.fpr;
+                            UtilFs.Collections.TypedIndexArray<Simulation.DiffSimulation> simulations = dataset.ehy.fpw.simulations;
                             // The simulation events are looked up by the same period index cgs
                             // that was used for the timeline nodes above.
-                            UtilFs.Collections.TypedIndexArray<Simulation.SimulationEvent> events = simulations.rawArrayUnsafe[selected.cgs].gjb;
+                            UtilFs.Collections.TypedIndexArray<Simulation.SimulationEvent> events = simulations.rawArrayUnsafe[selected.cgs].streamedIrregularActuals;
                             Simulation.SimulationEventDetail detail = events.rawArrayUnsafe[props.ceh.ccs].ghq;
                             // Tag 4 qualifies only when the event detail has tag 5 and the mode it
                             // was changed to has tag 1.
@@ -53,7 +60,7 @@ namespace Da
                 export.IsSelectedNodeFromProgress = fromProgress;
                 // cgs is zero-based, and the period number shown is one-based. For example, cgs 0
                 // is shown as period 1.
-                dataset.eif.dou.SelectedNodePeriodNumber = (selected.cgs + 1);
+                dataset.eif.exportVM.SelectedNodePeriodNumber = (selected.cgs + 1);
                 // Only the modal display changes, to GanttExport. The export object is mutated in
                 // place rather than through the model.
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.GanttExport, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
@@ -77,12 +84,12 @@ namespace Da
                 global::Microsoft.FSharp.Core.FSharpValueOption<int> overwriteCount;
                 // ValueNone means the scan of the export directory failed. A ValueSome holds how
                 // many existing files the export would replace, and that count may be zero.
-                overwriteCount = Gantt.getNumberOfExportFilesToOverwrite(dataset.ehy, dataset.ehz.eha, dataset.eif.dou);
+                overwriteCount = Gantt.getNumberOfExportFilesToOverwrite(dataset.ehy, dataset.ehz.eha, dataset.eif.exportVM);
                 if (overwriteCount.Tag == 0)
                 {
                     // A failed scan is reported as a completed result carrying an error. No export
                     // is started and no command is returned.
-                    dataset.eif.dou.SetResult(Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>>.NewComplete(global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>.NewValueSome(Gantt.ExportError.DirectoryOverwriteScanFailed)));
+                    dataset.eif.exportVM.SetResult(Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>>.NewComplete(global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>.NewValueSome(Gantt.ExportError.DirectoryOverwriteScanFailed)));
                     proceed = false;
                 }
                 else
@@ -108,7 +115,7 @@ namespace Da
                     // StartExport is called on the calling thread before the background task
                     // begins, so the export state is set before the first progress report can
                     // arrive.
-                    dataset.eif.dou.StartExport();
+                    dataset.eif.exportVM.StartExport();
                     global::System.IProgress<int> progress;
                     // Progress<int> captures the SynchronizationContext current at construction.
                     // Building it here makes kq's updates to PercentComplete run on that context
@@ -141,7 +148,7 @@ namespace Da
 
             internal void Invoke(int percent)
             {
-                dataset.eif.dou.PercentComplete = percent;
+                dataset.eif.exportVM.PercentComplete = percent;
             }
         }
         [Serializable]
@@ -161,6 +168,12 @@ namespace Da
                 this.model = model;
                 this.dataset = dataset;
                 this.progress = progress;
+            }
+
+            internal Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>> Invoke()
+            {
+                // The export runs in a session of its own, so CancelGanttExport can cancel it.
+                return Gantt.exportSchedules(new ks(progress), dataset.ehy, dataset.ehz.eha, dataset.eia, dataset.eif.exportVM, model.clh.StartSession());
             }
         }
         [Serializable]
@@ -243,7 +256,7 @@ namespace Da
             {
                 // StopExport receives every outcome, whether canceled, failed or successful,
                 // before the result is inspected.
-                dataset.eif.dou.StopExport(result);
+                dataset.eif.exportVM.StopExport(result);
                 // Anything that is not _Canceled is treated as Complete by the cast below.
                 if (!(result is Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>>._Canceled))
                 {
@@ -257,14 +270,14 @@ namespace Da
                     {
                         // The folder is opened only when AutoOpen is set, and this check happens
                         // after the export has finished.
-                        if (dataset.eif.dou.AutoOpen)
+                        if (dataset.eif.exportVM.AutoOpen)
                         {
                             try
                             {
                                 string arguments;
                                 // The directory is wrapped in quotes so that a path containing
                                 // spaces reaches explorer.exe as a single argument.
-                                arguments = "\"" + dataset.eif.dou.ExportDirectory + "\"";
+                                arguments = "\"" + dataset.eif.exportVM.ExportDirectory + "\"";
                                 global::System.Diagnostics.ProcessStartInfo startInfo;
                                 startInfo = new global::System.Diagnostics.ProcessStartInfo("explorer.exe", arguments);
                                 startInfo.UseShellExecute = true;
@@ -302,7 +315,7 @@ namespace Da
             {
                 // The stored export result is cleared before the modal is closed, so reopening the
                 // dialog does not show the previous outcome.
-                dataset.eif.dou.ClearResult();
+                dataset.eif.exportVM.ClearResult();
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
             }
         }
@@ -316,6 +329,13 @@ namespace Da
             {
                 this.model = model;
                 this.mode = mode;
+            }
+
+            public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
+            {
+                // Only the labels mode changes; the network is labelled anew when it is drawn.
+                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.eie.egc, dataset.eie.egd, this.mode, dataset.eie.egf, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+                return withNetwork(model, dataset, network);
             }
         }
         [Serializable]
@@ -352,6 +372,13 @@ namespace Da
                 this.model = model;
                 this.mode = mode;
             }
+
+            public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
+            {
+                // Only the colours mode changes; the network is coloured anew when it is drawn.
+                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.eie.egc, this.mode, dataset.eie.ege, dataset.eie.egf, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+                return withNetwork(model, dataset, network);
+            }
         }
         [Serializable]
         internal sealed class lb : global::Microsoft.FSharp.Core.FSharpFunc<Annotations.DatasetModel<Gantt.GanttViewState>, global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>>
@@ -371,6 +398,10 @@ namespace Da
                 // The scheme is applied to the simulation in dataset.ehy.fpw, so earlier
                 // partitioning choices are not carried into the new result. The list box model.cky
                 // is passed in as well.
+                // The selection offset has to be stored before the list box is refilled. Otherwise the
+                // UseStoredOffset mode built in lc would have no offset to restore.
+                model.cky.StoreCurrentSelectionOffset();
+                // partitionDataset clears the list box model.cky and adds the new timeline's nodes.
                 partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.cky, this.scheme, dataset.ehy.fpw);
                 UtilFs.Collections.TypedIndexArray<TimelineNode> periodRoots;
                 periodRoots = partitioned.fqb.periodRoots;
@@ -400,19 +431,9 @@ namespace Da
                 // egb is cleared through the old dataset. The new AnnotationState holds that same
                 // collection object, so the new dataset also sees it empty.
                 dataset.eie.egf.egb.Clear();
-                bxn<global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase>>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase, bool>>, global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, SyntheticEventKind>>, global::System.Collections.Generic.HashSet<int>> collapsed;
-                // Collapsed nodes are read from the old partition, before the list box is cleared.
-                // They are then reapplied when the new partition is added, so nodes in these sets
-                // stay collapsed.
-                collapsed = TimelineModule.getCollapsedNodes(dataset.ehy.fqb);
-                // The selection offset has to be stored before Clear. Otherwise the
-                // OffsetToStoredWithEpsilon mode built in lc would have no offset to restore.
-                model.cky.StoreCurrentSelectionOffset();
-                model.cky.Clear();
-                TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent
                 // and nothing gets selected.
-                FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned));
+                FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.correspondingNodeInNewTimeline(dataset, partitioned));
                 // The selection is dispatched as a separate message, so it runs after this model
                 // with the new dataset has been installed.
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, model.cko, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Elmish.Cmd.OfFunc.result<Program.Msg>(Program.Msg.NewSelectTimelineNode(selection)));
@@ -428,8 +449,8 @@ namespace Da
             public override ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr)
             {
                 // The selection uses cgq as the node index, false for the flag, and cgp, with
-                // offset mode OffsetToStoredWithEpsilon.
-                return new ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(global::Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(nodePtr.cgq), false, nodePtr.cgp, Controls.SuperListBoxSelectionOffsetMode.OffsetToStoredWithEpsilon);
+                // offset mode UseStoredOffset.
+                return new ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(global::Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(nodePtr.cgq), false, nodePtr.cgp, Controls.SuperListBoxSelectionOffsetMode.UseStoredOffset);
             }
 
             internal static readonly lc Instance = new lc();
@@ -447,6 +468,34 @@ namespace Da
                 this.model = model;
                 this.show = show;
             }
+
+            public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
+            {
+                return new ShowAnnotationsUpdate(appCtx, model, show).Invoke(dataset);
+            }
+        }
+
+        /// <summary>The model with the dataset's network view state replaced, and no command.</summary>
+        static global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> withNetwork(Program.Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Annotations.NetworkViewState network) =>
+            new(WithDataset(model, model.cko, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih)),
+                global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
+
+        /// <summary>A running task as an async the Elmish commands can await.</summary>
+        internal static global::Microsoft.FSharp.Control.FSharpAsync<T> cjd<T>(global::System.Threading.Tasks.Task<T> task) =>
+            global::Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
+
+        /// <summary>
+        /// The selected node's place in a new timeline of the dataset: the event node of the same
+        /// period begun last at or before the instant visited (the period's first if none), at that
+        /// instant; none without a selected node.
+        /// </summary>
+        internal static FSharpValueOption<TimelineNodePtr> correspondingNodeInNewTimeline(Annotations.DatasetModel<Gantt.GanttViewState> dataset, global::Da.Arrows.Core.PartitionedDataset partitioned)
+        {
+            if (dataset.ehz.egz.IsNone) return FSharpValueOption<TimelineNodePtr>.ValueNone;
+            TimelineNodePtr selected = dataset.ehz.egz.Item;
+            TimelineNode[] events = partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[TimelineModule.convertToEventPtr(selected).cgs].cgj.rawArrayUnsafe;
+            int idx = global::System.Math.Max(0, global::System.Array.FindLastIndex(events, e => TimelineModule.getStartInstant(e) <= selected.cgq));
+            return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(partitioned.fqb, events[idx].cge, selected.cgq));
         }
     }
 }

@@ -16,87 +16,75 @@ public static partial class Program
     /// this helper will fail to compile.
     /// </summary>
     static Model WithDataset(Model model, ModalDisplay modal, DatasetState dataset) =>
-        new Model(
-            model.Settings,
-            model.Window,
-            model.Status,
-            modal,
-            FSharpValueOption<DatasetState>.NewValueSome(dataset),
-            model.Ribbon,
-            model.GanttControl,
-            model.TimelineControl,
-            model.ReportControl,
-            model.HistogramControl,
-            model.ArrowsControl,
-            model.RecentFiles,
-            model.Licence,
-            model.Updates,
-            model.Notifications,
-            model.ImportState,
-            model.ExportState,
-            model.Filters,
-            model.CurrentView,
-            model.PreviousView,
-            model.SidePanel,
-            model.Theme,
-            model.Zoom,
-            model.CalculationProgressView,
-            model.IsClosing);
+        new Model(model.ckl, model.ckm, model.ckn, modal, FSharpValueOption<DatasetState>.NewValueSome(dataset), model.ckq, model.ckr, model.cks, model.ckt,
+            model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh,
+            model.cli, model.clj);
 
     internal sealed partial class ShowAnnotationsUpdate : FSharpFunc<DatasetState, UpdateResult>
     {
+        public Types.ApplicationContext appCtx;
+        public Model model;
+        public bool show;
+
+        internal ShowAnnotationsUpdate(Types.ApplicationContext appCtx, Model model, bool show)
+        {
+            this.appCtx = appCtx;
+            this.model = model;
+            this.show = show;
+        }
+
         public override UpdateResult Invoke(DatasetState dataset)
         {
             DatasetState updated;
             // Annotation visibility is kept separately per view. Only the view that is currently
             // shown is changed, and any other view returns the dataset unchanged.
-            if (model.CurrentView.IsNetwork)
+            if (model.cld.IsNetwork)
             {
-                var network = dataset.Network;
-                var current = network.Annotation;
+                var network = dataset.eie;
+                var current = network.egf;
                 // Only the show flag changes. The items, selection, edited item and style are
                 // passed through as they were.
-                var annotation = new Annotations.AnnotationState(show, current.Items, current.SelectedItem, current.EditedItem, current.Style);
+                var annotation = new Annotations.AnnotationState(show, current.efy, current.efz, current.ega, current.egb);
                 updated = new DatasetState(
-                    dataset.Id,
-                    dataset.Name,
-                    dataset.Simulation,
-                    dataset.Schedule,
-                    dataset.Partitioned,
-                    dataset.Timeline,
-                    dataset.Cache,
-                    dataset.Histograms,
-                    dataset.Report,
-                    dataset.ArrowsAnalysis,
-                    new Annotations.NetworkViewState(network.Layout, network.ColorsMode, network.Filter, annotation, network.Control, network.Selection, network.Zoom),
-                    dataset.Gantt,
-                    dataset.Elements,
-                    dataset.Find);
+                    dataset.ehu,
+                    dataset.ehv,
+                    dataset.ehw,
+                    dataset.ehx,
+                    dataset.ehy,
+                    dataset.ehz,
+                    dataset.eia,
+                    dataset.eib,
+                    dataset.eic,
+                    dataset.eid,
+                    new Annotations.NetworkViewState(network.egc, network.egd, network.ege, annotation, network.egg, network.egh, network.egi),
+                    dataset.eif,
+                    dataset.eig,
+                    dataset.eih);
             }
-            else if (model.CurrentView.IsGantt)
+            else if (model.cld.IsGantt)
             {
                 updated = new DatasetState(
-                    dataset.Id,
-                    dataset.Name,
-                    dataset.Simulation,
-                    dataset.Schedule,
-                    dataset.Partitioned,
-                    dataset.Timeline,
-                    dataset.Cache,
-                    dataset.Histograms,
-                    dataset.Report,
-                    dataset.ArrowsAnalysis,
-                    dataset.Network,
-                    Gantt.setShowAnnotations(appCtx.Settings, dataset.Id, show, dataset.Gantt),
-                    dataset.Elements,
-                    dataset.Find);
+                    dataset.ehu,
+                    dataset.ehv,
+                    dataset.ehw,
+                    dataset.ehx,
+                    dataset.ehy,
+                    dataset.ehz,
+                    dataset.eia,
+                    dataset.eib,
+                    dataset.eic,
+                    dataset.eid,
+                    dataset.eie,
+                    Gantt.setShowAnnotations(appCtx.database, dataset.ehu, show, dataset.eif),
+                    dataset.eig,
+                    dataset.eih);
             }
             else
             {
                 updated = dataset;
             }
 
-            return new UpdateResult(WithDataset(model, model.Modal, updated), Commands.Empty);
+            return new UpdateResult(WithDataset(model, model.cko, updated), Commands.Empty);
         }
     }
 
@@ -115,36 +103,31 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var wbsTree = WbsTrees.setIsExpanded(id, isExpanded, dataset.Elements.WbsTree);
-            var current = dataset.Elements;
-            // Only the Wbs tree is replaced. The activity, relationship, resource, code, calendar
-            // and Udf views are reused as they are.
-            var elements = new Annotations.ScheduleElementViews(current.Activities, current.Relationships, current.Resources, current.ActivityCodes, current.Calendars, wbsTree, current.Udfs);
+            var wbsTree = WbsTrees.setIsExpanded(id, isExpanded, dataset.eig.egw);
+            var current = dataset.eig;
+            // Only the Wbs tree is replaced. The activity, calendar, constraint, root node and date
+            // views are reused as they are.
+            var elements = new Annotations.ScheduleElementViews(current.egs, current.egt, current.egu, current.egv, wbsTree, current.egx, current.egy);
             var updated = new DatasetState(
-                dataset.Id,
-                dataset.Name,
-                dataset.Simulation,
-                dataset.Schedule,
-                dataset.Partitioned,
-                dataset.Timeline,
-                dataset.Cache,
-                dataset.Histograms,
-                dataset.Report,
-                dataset.ArrowsAnalysis,
-                dataset.Network,
-                dataset.Gantt,
+                dataset.ehu,
+                dataset.ehv,
+                dataset.ehw,
+                dataset.ehx,
+                dataset.ehy,
+                dataset.ehz,
+                dataset.eia,
+                dataset.eib,
+                dataset.eic,
+                dataset.eid,
+                dataset.eie,
+                dataset.eif,
                 elements,
-                dataset.Find);
+                dataset.eih);
 
-            // Wbs colours depend on which nodes are expanded, so they are refreshed only when the
-            // network is coloured by Wbs. The refresh receives the dataset from before the
-            // expansion change, not the updated one.
-            if (dataset.Network.ColorsMode.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer))
-            {
-                RefreshWbsColors(dataset, null);
-            }
+            // Wbs colours depend on which nodes are expanded: setIsExpanded recolours the node views
+            // in place, and a network coloured by Wbs takes them when it is drawn again.
 
-            return new UpdateResult(WithDataset(model, model.Modal, updated), Commands.Empty);
+            return new UpdateResult(WithDataset(model, model.cko, updated), Commands.Empty);
         }
     }
 
@@ -167,41 +150,41 @@ public static partial class Program
             // clears both the network and Gantt highlights. Activating highlights the pending
             // activity only when a timeline node is selected and an activity to find exists. A
             // repeated message with the same flag touches neither control.
-            if (dataset.Find.IsActive && !isActive)
+            if (dataset.eih.ehi && !isActive)
             {
-                dataset.Network.Control.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
-                model.GanttControl.SetHighlightedRow(null, true);
+                dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+                model.ckr.SetHighlightedRow(null, true);
             }
-            else if (!dataset.Find.IsActive && isActive)
+            else if (!dataset.eih.ehi && isActive)
             {
-                var selectedNode = dataset.Timeline.SelectedNode;
-                var activityToFind = dataset.Find.ActivityToFind;
+                var selectedNode = dataset.ehz.egz;
+                var activityToFind = dataset.eih.ehk;
                 if (selectedNode.IsSome && activityToFind.IsSome)
                 {
-                    HighlightFoundActivity(model, dataset, selectedNode.Item, activityToFind.Item, null);
+                    highlightFoundActivity(model, dataset, selectedNode.Item, activityToFind.Item.ehh);
                 }
             }
 
             // The activity to find is kept whatever the active flag is, so reactivating the search
             // can highlight it again.
-            var find = new Annotations.ActivityFindState(isActive, openSearchAutomatically, dataset.Find.ActivityToFind);
+            var find = new Annotations.ActivityFindState(isActive, openSearchAutomatically, dataset.eih.ehk);
             var updated = new DatasetState(
-                dataset.Id,
-                dataset.Name,
-                dataset.Simulation,
-                dataset.Schedule,
-                dataset.Partitioned,
-                dataset.Timeline,
-                dataset.Cache,
-                dataset.Histograms,
-                dataset.Report,
-                dataset.ArrowsAnalysis,
-                dataset.Network,
-                dataset.Gantt,
-                dataset.Elements,
+                dataset.ehu,
+                dataset.ehv,
+                dataset.ehw,
+                dataset.ehx,
+                dataset.ehy,
+                dataset.ehz,
+                dataset.eia,
+                dataset.eib,
+                dataset.eic,
+                dataset.eid,
+                dataset.eie,
+                dataset.eif,
+                dataset.eig,
                 find);
 
-            return new UpdateResult(WithDataset(model, model.Modal, updated), Commands.Empty);
+            return new UpdateResult(WithDataset(model, model.cko, updated), Commands.Empty);
         }
     }
 
@@ -211,7 +194,7 @@ public static partial class Program
     /// </summary>
     internal sealed class FoundGeometryId : FSharpFunc<Trees.ActivityGeometry, int>
     {
-        public override int Invoke(Trees.ActivityGeometry geom) => geom.ActivityId;
+        public override int Invoke(Trees.ActivityGeometry geom) => geom.gow;
 
         internal static readonly FoundGeometryId Instance = new FoundGeometryId();
     }
@@ -238,14 +221,14 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var selectedNode = dataset.Timeline.SelectedNode;
+            var selectedNode = dataset.ehz.egz;
             // Selection needs both a selected timeline node and a handle. If either is missing,
             // the selection is cleared instead.
             if (selectedNode.IsSome && handle.IsSome)
             {
-                return SelectElement(model, focusOnActivity, dataset, selectedNode.Item, handle.Item, null);
+                return selectFoundElement(model, focusOnActivity, dataset, selectedNode.Item, handle.Item);
             }
-            return ClearSelection(model, dataset, null);
+            return clearFoundElement(model, dataset);
         }
     }
 
@@ -255,7 +238,7 @@ public static partial class Program
     /// </summary>
     internal sealed class SelectedGeometryId : FSharpFunc<Trees.ActivityGeometry, int>
     {
-        public override int Invoke(Trees.ActivityGeometry geom) => geom.ActivityId;
+        public override int Invoke(Trees.ActivityGeometry geom) => geom.gow;
 
         internal static readonly SelectedGeometryId Instance = new SelectedGeometryId();
     }
@@ -271,11 +254,11 @@ public static partial class Program
     {
         public Model model;
         public DatasetState dataset;
-        public ScheduleStructure.StructureInfo structure;
+        public FSharpValueOption<ScheduleStructure.VisualStructure> structure;
         public FSharpValueOption<int> vertexId;
         public FSharpValueOption<int> barId;
 
-        public FocusAction(Model model, DatasetState dataset, ScheduleStructure.StructureInfo structure, FSharpValueOption<int> vertexId, FSharpValueOption<int> barId)
+        public FocusAction(Model model, DatasetState dataset, FSharpValueOption<ScheduleStructure.VisualStructure> structure, FSharpValueOption<int> vertexId, FSharpValueOption<int> barId)
         {
             this.model = model;
             this.dataset = dataset;
@@ -289,18 +272,18 @@ public static partial class Program
             // Focus follows the current view only. In the network view it also needs a network
             // layout in the structure; in the Gantt view a bar id is enough. Any other view, or a
             // missing id, does nothing.
-            if (model.CurrentView.IsNetwork)
+            if (model.cld.IsNetwork)
             {
-                if (vertexId.IsSome && structure.NetworkLayout.IsSome)
+                if (vertexId.IsSome && structure.IsSome)
                 {
-                    dataset.Network.Control.FocusOnVertex(vertexId.Item);
+                    dataset.eie.egg.FocusOnVertex(vertexId.Item);
                 }
             }
-            else if (model.CurrentView.IsGantt)
+            else if (model.cld.IsGantt)
             {
                 if (barId.IsSome)
                 {
-                    model.GanttControl.FocusOnBar(new Da.Shared.BarFocusArgs(barId.Item, Da.Shared.BarFocusBehavior.FocusOnBar));
+                    model.ckr.FocusOnBar(new Da.Views.BarFocusArgs(barId.Item, Da.Views.BarFocusBehavior.FocusOnBar));
                 }
             }
         }
@@ -323,32 +306,32 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var activityView = dataset.Elements.Activities.GetActivityView(handle);
+            var activityView = dataset.eig.egs.GetActivityView(handle.Tag == 1 ? FSharpValueOption<int>.NewValueSome(handle.Item) : FSharpValueOption<int>.ValueNone);
             // An activity handle with no id falls back to the project finish as the target, so
             // selecting such an element never leaves the target unset.
             var newTarget = activityView.id.IsSome
                 ? Drarotro.Scheduling.Engine.BackwardPassTarget.NewActivity(activityView.id.Item)
                 : Drarotro.Scheduling.Engine.BackwardPassTarget.ProjectFinish;
 
-            var current = dataset.Simulation;
-            // Only the target and its handle change here. The iteration count, confidence, seed,
-            // distribution and other simulation settings are carried over unchanged.
-            var simulation = new Annotations.SimulationSettings(newTarget, handle, current.Iterations, current.Confidence, current.Seed, current.Distribution, current.IncludeCompleted, current.Parallelism);
+            var current = dataset.ehw;
+            // Only the target and its handle change here. The near-critical edit, the progress mode
+            // and the other analysis settings are carried over unchanged.
+            var simulation = new Annotations.SimulationSettings(newTarget, handle, current.eho, current.ehp, current.ehq, current.ehr, current.ehs, current.eht);
             var updated = new DatasetState(
-                dataset.Id,
-                dataset.Name,
+                dataset.ehu,
+                dataset.ehv,
                 simulation,
-                dataset.Schedule,
-                dataset.Partitioned,
-                dataset.Timeline,
-                dataset.Cache,
-                dataset.Histograms,
-                dataset.Report,
-                dataset.ArrowsAnalysis,
-                dataset.Network,
-                dataset.Gantt,
-                dataset.Elements,
-                dataset.Find);
+                dataset.ehx,
+                dataset.ehy,
+                dataset.ehz,
+                dataset.eia,
+                dataset.eib,
+                dataset.eic,
+                dataset.eid,
+                dataset.eie,
+                dataset.eif,
+                dataset.eig,
+                dataset.eih);
 
             // Reanalysis runs asynchronously. A completed run becomes
             // ReanalysisCompletedAfterTargetChanged, a cancelled run becomes a restore request,
@@ -380,7 +363,7 @@ public static partial class Program
         {
             // Pushes each progress report into the progress view that the calculation modal
             // displays.
-            model.CalculationProgressView.UpdateProperties(progress);
+            model.cli.UpdateProperties(progress);
         }
     }
 
@@ -409,7 +392,7 @@ public static partial class Program
         {
             // The Gantt stopping task is passed on so that Reanalyze can coordinate with it. The
             // final argument is passed as null.
-            return Reanalyze(appCtx, services, model, dataset, newTarget, progress, ganttStoppingTask, null);
+            return Reanalyze(appCtx, services, model, dataset, newTarget, progress, ganttStoppingTask);
         }
     }
 
@@ -433,7 +416,7 @@ public static partial class Program
         public override Microsoft.FSharp.Control.FSharpAsync<ReanalysisOutcome> Invoke(Unit x)
         {
             // Wraps the task-based reanalysis as an F# async so the Elmish command can run it.
-            return AsAsync(RunReanalysis(appCtx, services, model, dataset, newTarget, x));
+            return cjd(RunReanalysis(appCtx, services, model, dataset, newTarget));
         }
     }
 
@@ -450,14 +433,14 @@ public static partial class Program
         {
             if (partitioned is ReanalysisOutcome.Complete complete)
             {
-                var result = complete.Item;
+                var result = complete.item;
                 return Msg.NewReanalysisCompletedAfterTargetChanged(result.Item1, result.Item2);
             }
             // Any outcome other than Complete is treated as cancellation. The message carries the
             // target and handle from the dataset captured before the change, so cancelling
             // restores the previous backward-pass target rather than leaving the new one with
             // stale results.
-            return Msg.NewCancelDatasetProcessing(RestorationStep.NewRestoreBackwardPassTarget(dataset.Simulation.BackwardPassTarget, dataset.Simulation.TargetHandle));
+            return Msg.NewCancelDatasetProcessing(RestorationStep.NewRestoreBackwardPassTarget(dataset.ehw.ehm, dataset.ehw.ehn));
         }
     }
 
@@ -476,5 +459,69 @@ public static partial class Program
         {
             this.model = model;
         }
+
+        /// <summary>The dataset as given becomes the model's, with no command.</summary>
+        public override UpdateResult Invoke(DatasetState dataset) => new UpdateResult(WithDataset(model, model.cko, dataset), Commands.Empty);
+    }
+
+    /// <summary>The Gantt row (and, on the network, the vertex) of the found element highlighted at the node's point.</summary>
+    static void highlightFoundActivity(Model model, DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
+    {
+        if (handle.Tag != 1) return;
+        var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+        using var inputs = dataset.eia.getInputs(dataset.ehy.fpx, simPtr);
+        var rowId = Gantt.getRowIdFromActId(model.ckr, dataset.eif.wbsActivityUnificationTree, inputs.inputs, handle.Item);
+        model.ckr.SetHighlightedRow(rowId.IsSome ? rowId.Item : null, true);
+    }
+
+    /// <summary>The element becomes the activity to find: highlighted while the find bar is on, brought into view when asked.</summary>
+    static UpdateResult selectFoundElement(Model model, bool focusOnActivity, DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
+    {
+        if (dataset.eih.ehi)
+            highlightFoundActivity(model, dataset, nodePtr, handle);
+        if (focusOnActivity && handle.Tag == 1 && model.ckr.HighlightedRow.HasValue)
+            new FocusAction(model, dataset, FSharpValueOption<ScheduleStructure.VisualStructure>.ValueNone, FSharpValueOption<int>.ValueNone,
+                FSharpValueOption<int>.NewValueSome(model.ckr.HighlightedRow.Value)).Invoke();
+        var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.NewValueSome(new Annotations.ActivityToFind(handle)));
+        return new UpdateResult(WithDataset(model, model.cko, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
+            dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
+    }
+
+    /// <summary>No activity to find: the highlights go (while the find bar is on).</summary>
+    static UpdateResult clearFoundElement(Model model, DatasetState dataset)
+    {
+        if (dataset.eih.ehi)
+        {
+            dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+            model.ckr.SetHighlightedRow(null, true);
+        }
+        var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.ValueNone);
+        return new UpdateResult(WithDataset(model, model.cko, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
+            dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
+    }
+
+    /// <summary>The reanalysis started on the thread pool once the Gantt's requests have stopped; its progress shown in the modal.</summary>
+    static Task<ReanalysisOutcome> RunReanalysis(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset, Drarotro.Scheduling.Engine.BackwardPassTarget newTarget)
+    {
+        IProgress<DelayCalculation.CalculationProgress> progress = new Progress<DelayCalculation.CalculationProgress>(new CalculationProgressReporter(model).Invoke);
+        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
+        return Task.Run(new ReanalysisTask(appCtx, services, model, dataset, newTarget, progress, stopProcessing).Invoke);
+    }
+
+    /// <summary>The dataset analysed again towards the new target (the near-critical threshold and the settings as they are).</summary>
+    static async Task<ReanalysisOutcome> Reanalyze(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset,
+        Drarotro.Scheduling.Engine.BackwardPassTarget newTarget, IProgress<DelayCalculation.CalculationProgress> progress, Task ganttStoppingTask)
+    {
+        var settings = dataset.ehw;
+        var simParams = new Simulation.SimulationParameters(newTarget, (int)Math.Round(settings.ehp * 60.0), settings.ehq, settings.ehr, settings.ehs);
+        return await reanalyze(appCtx, services, model, dataset, simParams, progress, ganttStoppingTask);
+    }
+
+    /// <summary>The pipeline run again under the parameters in the window's cancellation session.</summary>
+    static async Task<ReanalysisOutcome> reanalyze(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset, Simulation.SimulationParameters simParams,
+        IProgress<DelayCalculation.CalculationProgress> progress, Task ganttStoppingTask)
+    {
+        await ganttStoppingTask;
+        return DelayCalculation.reanalysisPipeline(model.clh.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.ehu, model.cky, dataset.eid, dataset.eia, dataset.ehy);
     }
 }

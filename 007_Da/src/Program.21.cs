@@ -12,19 +12,29 @@ namespace Da {
 public static partial class Program {
 	internal sealed partial class ApplyAnalysisSettingsUpdate :
 		FSharpFunc<Annotations.DatasetModel<Gantt.GanttViewState>, Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>> {
+		public Types.ApplicationContext appCtx;
+		public Program.Services services;
+		public Program.Model model;
+
+		[DebuggerNonUserCode]
+		internal ApplyAnalysisSettingsUpdate(Types.ApplicationContext appCtx, Program.Services services, Program.Model model) {
+			this.appCtx = appCtx;
+			this.services = services;
+			this.model = model;
+		}
 
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// Simulation parameters are built from the edited settings, not the applied ones, so
 			// the reanalysis uses the values the user just chose.
-			Simulation.SimulationParameters simParams = new Simulation.SimulationParameters(dataset.Partitioned.Simulated.Inputs.Activities, dataset.Partitioned.Simulated.Inputs.Calendars, dataset.SimulationSettings.EditedAnalysisSettings.ActivityProgressMode, dataset.SimulationSettings.EditedAnalysisSettings.TreatIrregularActualsAsProgress, dataset.SimulationSettings.EditedAnalysisSettings.UseSyntheticActuals);
+			Simulation.SimulationParameters simParams = new Simulation.SimulationParameters(dataset.ehw.ehm, (int)Math.Round(dataset.ehw.ehp * 60.0), dataset.ehw.eht.ActivityProgressMode, dataset.ehw.eht.TreatIrregularActualsAsProgress, dataset.ehw.eht.UseSyntheticActuals);
 			// The three settings are written under fixed key strings; values saved earlier are
 			// read back under these keys, so renaming one would lose the stored setting.
-			Database.tryWriteDatasetSetting(appCtx.DatabaseMetadata, dataset.DatasetID, "activity progress mode (RD changes)", Serialization.ActivityProgressMode.serialize(simParams.ActivityProgressMode));
-			Database.tryWriteDatasetSetting(appCtx.DatabaseMetadata, dataset.DatasetID, "treat irregular actuals as progress", simParams.TreatIrregularActualsAsProgress ? "true" : "false");
-			Database.tryWriteDatasetSetting(appCtx.DatabaseMetadata, dataset.DatasetID, "create synthetic actuals", simParams.UseSyntheticActuals ? "true" : "false");
+			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.ehu, "activity progress mode (RD changes)", Serialization.ActivityProgressMode.serialize(simParams.ActivityProgressMode));
+			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.ehu, "treat irregular actuals as progress", simParams.TreatIrregularActualsAsProgress ? "true" : "false");
+			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.ehu, "create synthetic actuals", simParams.UseSyntheticActuals ? "true" : "false");
 			// Only the modal changes, to the calculation progress display; the dataset stays
 			// untouched until the reanalysis completes.
-			Program.Model newModel = new Program.Model(model.IsSettingsChanged, model.IsNonDaAssociatedChanged, model.IsProcessing, Program.ModalDisplay.CalculationProgress, model.CurrentDataset, model.ArrowsGridCtrl, model.AppSettings, model.TimelineZoom, model.TimelineSelectedNodes, model.CollapsedNodes, model.CollapsingNodes, model.MsProjectProcessingError, model.LastMsProjectProcessingInfo, model.TimelineSelectedNode, model.FrameTime, model.GanttCtrl, model.ActivityHistogramsCtrl, model.ActivityHistogramsSelection, model.ArrowsCtrl, model.NetworkCtrl, model.ReportCtrl, model.TimelineNodeDetailsCtrl, model.SettingsCtrl, model.ProcessingProgress, model.AnnotationsCtrl);
+			Program.Model newModel = new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
 			FSharpFunc<Unit, FSharpAsync<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>>> closure1 = new RecalculateSettingsAsync(appCtx, services, model, dataset, simParams);
 			// The async work result turns into a completion or cancel message, and an exception
 			// becomes ErrorOccurred, so the progress modal is always followed by a message.
@@ -45,7 +55,7 @@ public static partial class Program {
 		internal void Invoke(DelayCalculation.CalculationProgress progress) {
 			// Called from the progress reporter; progress values are copied into the existing
 			// progress object instead of building a new model.
-			this.model.ProcessingProgress.UpdateProperties(progress);
+			this.model.cli.UpdateProperties(progress);
 		}
 	}
 
@@ -74,7 +84,7 @@ public static partial class Program {
 		internal Task<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>> Invoke() {
 			// Runs the recalculation after the given Gantt stopping task, with no cancellation
 			// argument passed here.
-			return Program.recalculateSettings(appCtx, services, model, dataset, simParams, progress, ganttStoppingTask, null);
+			return Program.reanalyze(appCtx, services, model, dataset, simParams, progress, ganttStoppingTask);
 		}
 	}
 
@@ -96,7 +106,7 @@ public static partial class Program {
 		}
 
 		public override FSharpAsync<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>> Invoke(Unit x) {
-			return Program.awaitRecalculation(Program.makeRecalculateSettingsTask(appCtx, services, model, dataset, simParams, x));
+			return Program.cjd(Program.makeRecalculateSettingsTask(appCtx, services, model, dataset, simParams));
 		}
 	}
 
@@ -117,7 +127,7 @@ public static partial class Program {
 			// Any result that is not cancelled is treated as Complete; a new case in Cancellable
 			// would make this cast throw.
 			Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>.Complete value = (Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>.Complete)result;
-			return Program.Msg.NewReanalysisCompletedAfterAnalysisSettingsUpdated(value.Item.Item1, value.Item.Item2);
+			return Program.Msg.NewReanalysisCompletedAfterAnalysisSettingsUpdated(value.item.Item1, value.item.Item2);
 		}
 	}
 
@@ -148,6 +158,11 @@ public static partial class Program {
 			this.partitioned = partitioned;
 			this.arrowsAnalysisResults = arrowsAnalysisResults;
 		}
+
+		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
+			// The settings the reanalysis ran with are already the dataset's.
+			return Program.installReanalysis(appCtx, model, dataset, dataset.ehw, partitioned, arrowsAnalysisResults);
+		}
 	}
 
 	[Serializable]
@@ -160,7 +175,7 @@ public static partial class Program {
 
 		public override int Invoke(Simulation.DiffSimulation s) {
 			// Projects a simulation to its index.
-			return s.SimulationIndex;
+			return s.diff.periodId;
 		}
 	}
 
@@ -173,9 +188,9 @@ public static partial class Program {
 		}
 
 		public override ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
-			// KeepOffsetFromEnd keeps the selected node at the same distance from the end of the
-			// list after the list box is refilled.
-			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.NodeId), false, nodePtr.Slot, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
+			// UseStoredOffset keeps the selected node where the stored offset had it after the list
+			// box is refilled.
+			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.VisitedInstant), false, nodePtr.NodeId, Controls.SuperListBoxSelectionOffsetMode.UseStoredOffset);
 		}
 	}
 
@@ -192,6 +207,11 @@ public static partial class Program {
 			this.model = model;
 			this.partitioned = partitioned;
 			this.arrowsAnalysisResults = arrowsAnalysisResults;
+		}
+
+		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
+			// The settings the reanalysis ran with are already the dataset's.
+			return Program.installReanalysis(appCtx, model, dataset, dataset.ehw, partitioned, arrowsAnalysisResults);
 		}
 	}
 
@@ -211,63 +231,69 @@ public static partial class Program {
 		}
 
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
-			Annotations.SimulationSettings settings = dataset.SimulationSettings;
+			Annotations.SimulationSettings settings = dataset.ehw;
 			// The edited analysis settings become the applied ones, while the edited copy is kept
 			// so the settings panel still shows the same values.
-			Annotations.SimulationSettings newSimulationSettings = new Annotations.SimulationSettings(settings.ProgressColorMode, settings.UndefinedProgressColorMode, settings.ProgressDateMode, settings.ShowArrows, dataset.SimulationSettings.EditedAnalysisSettings.ActivityProgressMode, dataset.SimulationSettings.EditedAnalysisSettings.TreatIrregularActualsAsProgress, dataset.SimulationSettings.EditedAnalysisSettings.UseSyntheticActuals, settings.EditedAnalysisSettings);
-			FSharpValueOption<TimelineNodePtr> corrNode = Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned);
+			Annotations.SimulationSettings newSimulationSettings = new Annotations.SimulationSettings(settings.ehm, settings.ehn, settings.eho, settings.ehp, dataset.ehw.eht.ActivityProgressMode, dataset.ehw.eht.TreatIrregularActualsAsProgress, dataset.ehw.eht.UseSyntheticActuals, settings.eht);
+			return Program.installReanalysis(appCtx, model, dataset, newSimulationSettings, partitioned, arrowsAnalysisResults);
+		}
+	}
+
+	/// <summary>The dataset's reanalysis shown: its timeline, Gantt, histograms, report and arrows screen anew, the selected node carried over.</summary>
+	static Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> installReanalysis(Types.ApplicationContext appCtx, Program.Model model,
+		Annotations.DatasetModel<Gantt.GanttViewState> dataset, Annotations.SimulationSettings newSimulationSettings, Da.Arrows.Core.PartitionedDataset partitioned,
+		Da.Arrows.View.ArrowsAnalysisResults arrowsAnalysisResults) {
+		{
+			FSharpValueOption<TimelineNodePtr> corrNode = Program.correspondingNodeInNewTimeline(dataset, partitioned);
 			// Takes the first period root without a length check, so the new timeline must hold at
 			// least one period root or this throws.
-			TimelineNode periodRoot = partitioned.Timeline.periodRoots.rawArrayUnsafe[0];
-			Annotations.TimelineState state = dataset.TimelineState;
+			TimelineNode periodRoot = partitioned.fqb.periodRoots.rawArrayUnsafe[0];
+			Annotations.TimelineState state = dataset.ehz;
 			// The selected event is reset to the start instant of the first period root, and the
 			// timeline node selection mode goes back to its default.
-			Annotations.TimelineState newTimelineState = new Annotations.TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.Timeline, periodRoot.Id, TimelineModule.getStartInstant(periodRoot))), state.SelectedNodes, state.CollapsedNodes, state.CollapsingNodes, Annotations.TimelineNodeDetailsModule.defaultTimelineNodeSelectionMode);
+			Annotations.TimelineState newTimelineState = new Annotations.TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot))), state.ehb, state.ehc, state.ehd, state.ehe);
 			// Prefers the node that corresponds to the previous selection; when none is found the
 			// Gantt view is positioned at the start of the first period root instead.
-			TimelineNodePtr rootPtr = corrNode.IsNone ? new TimelineNodePtr(partitioned.Timeline, periodRoot.Id, TimelineModule.getStartInstant(periodRoot)) : corrNode.Value;
-			Gantt.GanttViewState newGanttVM = Gantt.updateViewStateAfterReanalysis(model.AppSettings, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(TimelineModule.convertToEventPtr(rootPtr)), dataset.GanttViewState);
-			Annotations.NetworkViewState network = dataset.NetworkViewState;
+			TimelineNodePtr rootPtr = corrNode.IsNone ? new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot)) : corrNode.Item;
+			Gantt.GanttViewState newGanttVM = Gantt.updateViewStateAfterReanalysis(model.ckr, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(TimelineModule.convertToEventPtr(rootPtr)), dataset.eif);
+			Annotations.NetworkViewState network = dataset.eie;
 			// A fresh Guid replaces the second annotation state field, so anything keyed on it
 			// treats the network view as changed; the other network settings are carried over.
-			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.ShowMode, network.ColorsMode, network.LabelsMode, new Annotations.AnnotationState(network.AnnotationState.SelectedAnnotationId, Guid.NewGuid(), network.AnnotationState.CreatedAnnotationIds, network.AnnotationState.EditedAnnotationIds, network.AnnotationState.FocusedAnnotationIds), network.ExportMode, network.NetworkExportSelectionOffsetScrollPos, network.TextExportSelectionOffsetScrollPos);
-			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.ActivityHistogramsCtrl, model.ActivityHistogramsSelection, partitioned, dataset.ScheduleCache);
+			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.egc, network.egd, network.ege, new Annotations.AnnotationState(network.egf.efx, Guid.NewGuid(), network.egf.efz, network.egf.ega, network.egf.egb), network.egg, network.egh, network.egi);
+			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = dataset.eib;
 			// Histograms are created for the new partitioning and then moved to the period the
 			// report was showing, so both views stay on the same period.
-			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.ReportViewState.CurrentPeriod);
+			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.eic.__currentPeriod);
 			// The snapshot count comes from the histogram view built just above, which is why the
 			// histograms are built before the report.
-			Da.Report.Core.ReportData newReport = Da.Report.Core.compileReport(appCtx.DatabaseMetadata, dataset.ScheduleCache, dataset.DatasetID, dataset.ScheduleEndMilestoneIds, activityHistogramsViewWithTimelineInfo.SnapshotCount, FSharpValueOption<Da.Report.Core.ReportDataVM>.NewValueSome(dataset.ReportViewState.ViewModel), partitioned);
-			// Report data is recompiled, but the move id, report mode, activity filter and export
-			// mode set by the user are kept, and the previous current period is applied again.
-			Da.Report.Core.ReportData newReport2 = new Da.Report.Core.ReportData(newReport.SnapshotComparison, newReport.KnownIssues, dataset.ReportViewState.MoveId, dataset.ReportViewState.ReportMode, dataset.ReportViewState.ActivityFilter, dataset.ReportViewState.ExportMode, newReport.ViewModel, newReport.ActivityList, newReport.CurrentPeriod, newReport.ActivityListScrollOffset).SetCurrentPeriod(dataset.ReportViewState.CurrentPeriod);
+			Da.Report.Core.ReportData newReport = Da.Report.Core.compileReport(appCtx.database, dataset.eia, dataset.ehu, System.Array.Empty<int>(), partitioned.fqa.snapshots.rawArrayUnsafe.Length, FSharpValueOption<Da.Report.Core.ReportDataVM>.NewValueSome(dataset.eic.vm), partitioned);
+			// Report data is recompiled, but the table of contents position, section, remembered
+			// subsections and timeline adjustments are kept, and the previous current period is
+			// applied again.
+			Da.Report.Core.ReportData newReport2 = new Da.Report.Core.ReportData(newReport.overview, newReport.periods, dataset.eic.currentTableOfContentsIndex, dataset.eic.currentSection, dataset.eic.lastSelectedSubsections, dataset.eic.storedTimelineAdjustments, newReport.vm, newReport.exportVM, newReport.__currentPeriod, newReport.__currentPeriodComboBoxSelectedIndex).SetCurrentPeriod(dataset.eic.__currentPeriod);
 			// Builds one lazy arrowset id per analysed period, in period order, because the index
 			// passed to the factory also selects the matching cycle boundary.
-			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.DatabaseMetadata, dataset.ScheduleCache, model.GanttCtrl, model.ArrowsGridCtrl, newGanttVM.ShadingProfiles, partitioned.Simulated, dataset.DatasetID, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.Dataset.BaseDate), arrowsAnalysisResults.PeriodResults.rawArrayUnsafe))), arrowsAnalysisResults);
-			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.DatasetID, dataset.ScheduleEndMilestoneIds, newSimulationSettings, dataset.Dataset, partitioned, newTimelineState, dataset.ScheduleCache, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.ReportSelection, dataset.ReportHistograms);
+			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.eia, model.ckq, partitioned.fpw, dataset.ehu, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.ehx.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
+			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, newSimulationSettings, dataset.ehx, partitioned, newTimelineState, dataset.eia, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.eig, dataset.eih);
 			// Clears the focused annotation set on the old network state, after its collection
 			// reference was copied into the new state above, so both states see the cleared set.
-			dataset.NetworkViewState.AnnotationState.FocusedAnnotationIds.Clear();
-			// Collapsed nodes are read from the timeline before reanalysis so that matching nodes
-			// in the new timeline start collapsed too.
-			var collapsedNodes = TimelineModule.getCollapsedNodes(dataset.Partitioned.Timeline);
-			// The scroll offset is stored before the list box is cleared and refilled, so the
-			// reselection sent below can keep the view at the same place.
-			model.TimelineSelectedNode.StoreCurrentSelectionOffset();
-			model.TimelineSelectedNode.Clear();
-			// Refills the timeline list box from the new timeline; this has to happen before
-			// SelectTimelineNode is handled, or the selected node id would not be present in the
-			// list.
-			TimelineModule.addToListBox(model.TimelineSelectedNode, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.CollapsingNodes, partitioned.Timeline);
+			dataset.eie.egf.egb.Clear();
+			// The scroll offset is stored before the list box is refilled from the new timeline, so
+			// the reselection sent below can keep the view at the same place; the refill has to
+			// happen before SelectTimelineNode is handled, or the selected node id would not be
+			// present in the list.
+			model.cky.StoreCurrentSelectionOffset();
+			model.cky.Clear();
+			TimelineModule.addToListBox(model.cky, partitioned.fqb);
 			// When no corresponding node was found, tsn is ValueNone and the SelectTimelineNode
 			// message is still sent with it.
 			FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
-			// The arrows control is switched to the report's current period, in snapshot mode only
-			// when the report is showing the snapshot section.
-			analysisViewState.ArrowsCtrl.SwitchToPeriod(newReport2.CurrentPeriod, newReport2.ReportMode == Da.Shared.ReportSection.Snapshot);
+			// The arrows screen is switched to the report's current period, told it is open only
+			// when the report is showing the arrows section.
+			analysisViewState.viewModel.SwitchToPeriod(newReport2.__currentPeriod, newReport2.currentSection == Da.Shared.ReportSection.Arrows);
 			// Closes the progress modal and installs the rebuilt dataset; every other model field
 			// is carried over unchanged.
-			Program.Model model2 = new Program.Model(model.IsSettingsChanged, model.IsNonDaAssociatedChanged, model.IsProcessing, Program.ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ArrowsGridCtrl, model.AppSettings, model.TimelineZoom, model.TimelineSelectedNodes, model.CollapsedNodes, model.CollapsingNodes, model.MsProjectProcessingError, model.LastMsProjectProcessingInfo, model.TimelineSelectedNode, model.FrameTime, model.GanttCtrl, model.ActivityHistogramsCtrl, model.ActivityHistogramsSelection, model.ArrowsCtrl, model.NetworkCtrl, model.ReportCtrl, model.TimelineNodeDetailsCtrl, model.SettingsCtrl, model.ProcessingProgress, model.AnnotationsCtrl);
+			Program.Model model2 = new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
 			// Node selection is issued as a follow-up message, not applied here, so it runs
 			// against the model that already holds the new dataset.
 			return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model2, Cmd.OfFunc.result<Program.Msg>(Program.Msg.NewSelectTimelineNode(tsn)));
@@ -291,16 +317,15 @@ public static partial class Program {
 
 		public override Da.Arrows.View.LazyArrowsetId Invoke(int idx, Da.Arrows.View.ArrowsAnalysisPeriodResults results) {
 			// Period boundaries are stored as minute offsets from the dataset base date, so an
-			// index of 1440 gives the day after the base date.
-			DateTime periodStart = this.baseDate.AddMinutes((double)this.partitioned.Diffs.CycleBoundaries.rawArrayUnsafe[idx].PeriodStartIndex.Index);
-			DateTime periodEnd = this.baseDate.AddMinutes((double)this.partitioned.Diffs.CycleBoundaries.rawArrayUnsafe[idx].PeriodEndIndex.Index);
-			// The arrowset is encoded against the period root indices; the same indices are passed
-			// to the id so a stored arrowset can be matched.
-			byte[] encoded = Da.Arrows.Core.encodeArrowset<Drarotro.Scheduling.Calendars.ProcessedCalendar>(this.partitioned.Simulation.PeriodRootIndices, results.Arrowset);
-			Da.Arrows.View.LazyArrowsetId arrowsetId = new Da.Arrows.View.LazyArrowsetId(this.appCtx.DatabaseMetadata, this.dataset.DatasetID, this.partitioned.Simulation.PeriodRootIndices, periodStart, periodEnd, results.Arrowset, encoded);
-			// An arrowset already stored for this dataset and period is loaded at creation time,
-			// so its saved state is available when the arrows view opens.
-			arrowsetId.LoadIfExists();
+			// instant of 1440 gives the day after the base date.
+			Simulation.DiffSimulation simulation = this.partitioned.fpw.simulations.rawArrayUnsafe[idx];
+			DateTime periodStart = this.baseDate.AddMinutes((double)simulation.diff.pre.dataDate);
+			DateTime periodEnd = this.baseDate.AddMinutes((double)simulation.diff.post.dataDate);
+			// The arrowset is encoded by activity code, as the database keeps it, so a stored
+			// arrowset of the same period can be matched.
+			byte[] encoded = Da.Arrows.Core.encodeArrowset<Drarotro.Scheduling.Calendars.ProcessedCalendar>(this.dataset.ehx, results.arrows);
+			// The arrowset's stored id is read (or the arrowset stored) when it is first needed.
+			Da.Arrows.View.LazyArrowsetId arrowsetId = new Da.Arrows.View.LazyArrowsetId(periodStart, periodEnd, encoded, this.dataset.ehu, this.appCtx.database, results.arrows);
 			return arrowsetId;
 		}
 	}
@@ -314,7 +339,7 @@ public static partial class Program {
 		}
 
 		public override ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
-			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.NodeId), false, nodePtr.Slot, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
+			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.VisitedInstant), false, nodePtr.NodeId, Controls.SuperListBoxSelectionOffsetMode.UseStoredOffset);
 		}
 	}
 
@@ -330,6 +355,28 @@ public static partial class Program {
 			this.nodeId = nodeId;
 			this.clickType = clickType;
 		}
+
+		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
+			// The clicked node is one of the network drawn at the timeline's point; with no
+			// network there (a large one), the click does nothing.
+			var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, dataset.ehz.eha);
+			var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
+			if (visual.IsNone)
+				return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>.Empty);
+			// A node stands for its activity, a chain for its last link's activity; a find click
+			// (2) finds and focuses it, a target click (3) makes it the backward pass's target,
+			// any other click selects it.
+			var node = visual.Item.gmz.treeNodeByKeyIndex.rawArrayUnsafe[nodeId].nodeType;
+			int actId;
+			if (node is Trees.NodeType.Activity activity) actId = activity.item;
+			else if (node is Trees.NodeType.SimpleChain chain) actId = chain.item[chain.item.Length - 1].gob;
+			else return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>.Empty);
+			Program.Msg msg;
+			if (clickType.Tag == 2) msg = Program.Msg.NewFindActivity(new Da.Shared.FindActivityArgs(actId) { FocusOnActivity = true });
+			else if (clickType.Tag == 3) msg = Program.Msg.NewSetTargetActivityView(dataset.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(actId)));
+			else msg = Program.Msg.NewSelectActivity(new Da.Shared.SelectActivityArgs(actId) { FocusOnActivity = false });
+			return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, Cmd.OfFunc.result<Program.Msg>(msg));
+		}
 	}
 
 	[Serializable]
@@ -342,6 +389,26 @@ public static partial class Program {
 			this.model = model;
 			this.annotationPages = annotationPages;
 		}
+
+		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
+			// The pages shown open on the one last chosen at the selected node (the first when
+			// none was chosen there or the pages are fewer now).
+			Annotations.AnnotationState current = dataset.eie.egf;
+			int index = annotationPages.Length == 0 ? -1 : 0;
+			if (dataset.ehz.egz.IsSome && current.egb.TryGetValue(dataset.ehz.egz.Item.cgp, out int stored) && stored < annotationPages.Length)
+				index = stored;
+			Annotations.AnnotationState annotations = new Annotations.AnnotationState(current.efx, current.efy, annotationPages, index, current.egb);
+			Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, annotations, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+			return Program.withNetwork(model, dataset, network);
+		}
+	}
+
+	/// <summary>The recalculation under the edited settings started on the thread pool once the Gantt's requests have stopped.</summary>
+	static Task<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>> makeRecalculateSettingsTask(Types.ApplicationContext appCtx,
+		Program.Services services, Program.Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Simulation.SimulationParameters simParams) {
+		System.IProgress<DelayCalculation.CalculationProgress> progress = new Progress<DelayCalculation.CalculationProgress>(new ProcessingProgressUpdater(model).Invoke);
+		Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
+		return Task.Run(new RecalculateSettingsTaskFactory(appCtx, services, model, dataset, simParams, progress, stopProcessing).Invoke);
 	}
 }
 }

@@ -7,7 +7,7 @@ public static partial class ActivityHistograms
 {
     /// <summary>The histograms view: the period it shows.</summary>
     [Serializable]
-    public sealed class ActivityHistogramsView
+    public sealed partial class ActivityHistogramsView
     {
         public ActivityHistogramsView(int currentPeriod) => this.currentPeriod = currentPeriod;
 
@@ -16,5 +16,5 @@ public static partial class ActivityHistograms
 
     /// <summary>The view on another period.</summary>
     public static ActivityHistogramsView setPeriod(ActivityHistogramsView view, int periodId) =>
-        view.currentPeriod == periodId ? view : new ActivityHistogramsView(periodId);
+        view.currentPeriod == periodId ? view : new ActivityHistogramsView(periodId, view.activeTimeSeries);
 }

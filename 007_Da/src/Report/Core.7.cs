@@ -416,6 +416,9 @@ namespace Da.Report
 
             /// <summary>The period combo boxes select the current period again (after a chart drilldown cleared them).</summary>
             public ReportData RefreshComboBoxIndex() => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, fdu, fdu);
+
+            /// <summary>The period combo boxes select nothing (a chart drilldown on no period).</summary>
+            public ReportData ClearComboBoxIndex() => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, fdu, -1);
         }
 
         /// <summary>The rest of two driving paths' order after their finish indexes: finish instant, names, activities, flags.</summary>
