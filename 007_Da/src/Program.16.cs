@@ -654,7 +654,18 @@ public static partial class Program
     if (simPtr.atIndexOrDefault.IsSome)
       for (var e = 0; e <= simPtr.atIndexOrDefault.Item; e++)
         targetFinish += sim.streamedIrregularActuals.rawArrayUnsafe[e].amount;
-    var gantt = updateViewStateAfterReanalysis(model.ckr, dataset.ehy, FSharpValueOption<TimelineEventPtr>.NewValueSome(eventPtr), dataset.eif);
+    var gantt = dataset.eif;
+    if (model.ckr.SessionParams.HasValue)
+    {
+      ((GanttDataRepository)model.ckr.SessionParams.Value.repository).UpdateData(dataset.ehy, simPtr);
+      gantt.selectedActivityDetailsManager.UpdateDataset(dataset.ehy, simPtr);
+      gantt.predsTableManager.UpdateDataset(dataset.ehy, simPtr);
+      gantt.succsTableManager.UpdateDataset(dataset.ehy, simPtr);
+      gantt.selectedWbsNodeDetailsManager.UpdateDataset(dataset.ehy, simPtr);
+      gantt.scheduleDetailsManager.UpdateDataset(dataset.ehy, simPtr);
+    }
+    // The rows are asked for again at the point unless the options are locked.
+    gantt = setLockFilterSortGroup(dataset.ehy, eventPtr, gantt.lockFilterSortGroup, gantt);
     var state = new TimelineState(FSharpValueOption<TimelineNodePtr>.NewValueSome(nodePtr), eventPtr, dataset.ehx.baseDate.AddMinutes(instant),
       dataset.ehx.baseDate.AddMinutes(targetFinish), dataset.ehz.ehd, dataset.ehz.ehe);
     return new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, state, dataset.eia, dataset.eib, dataset.eic,

@@ -14,7 +14,7 @@ namespace Da {
         /// selected item the change is dropped and the model comes back as it was, so nothing is
         /// queued for a later selection.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttPredecessorLink(Model model, DatasetModel<GanttViewState> dataset) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttPredecessorLink(Model model, DatasetModel<GanttViewState> dataset) =>
             dataset.ehz.egz.IsSome ? changeGanttPredecessorLink(model, dataset, dataset.ehz.egz.Item)
             : new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
@@ -23,7 +23,7 @@ namespace Da {
         /// item is selected. Otherwise the request is discarded and the model is returned unchanged
         /// with no command.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttActivityLevelSubView(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttActivityLevelSubView(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset) =>
             dataset.ehz.egz.IsSome ? selectGanttActivityLevelSubView(model, subView, dataset, dataset.ehz.egz.Item)
             : new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
@@ -36,7 +36,7 @@ namespace Da {
         /// filter handlers, this recompute takes no application database, only the current view
         /// state, the timeline anchor and the lock flag.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttLock(Model model, DatasetModel<GanttViewState> dataset, bool @lock) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttLock(Model model, DatasetModel<GanttViewState> dataset, bool @lock) =>
             withGantt(model, dataset, Gantt.setLockFilterSortGroup(dataset.ehy, dataset.ehz.eha, @lock, dataset.eif));
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Da {
         /// over into the recomputed state. No command is issued, so any refresh of the rows comes
         /// from the new view state alone.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttSortField(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, ActivitySortField field) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttSortField(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, ActivitySortField field) =>
             withGantt(model, dataset, Gantt.setSortField(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, field, dataset.eif));
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace Da {
         /// field. The current sort field is not passed here, so it is whatever the existing
         /// GanttViewState already holds.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsAscending(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isAscending) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsAscending(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isAscending) =>
             withGantt(model, dataset, Gantt.setSortFieldIsAscending(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isAscending, dataset.eif));
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Da {
         /// existing view state and timeline anchor are passed in, so the current sort and filter
         /// settings are inputs to the regrouped state.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsGroupedByWbs(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isGrouped) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsGroupedByWbs(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isGrouped) =>
             withGantt(model, dataset, Gantt.setIsGroupedByWbs(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isGrouped, dataset.eif));
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Da {
         /// Individual filter selections are not touched here. They stay in the existing
         /// GanttViewState that is passed in.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsFilteringEnabled(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isEnabled) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsFilteringEnabled(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isEnabled) =>
             withGantt(model, dataset, Gantt.setIsFilteringEnabled(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isEnabled, dataset.eif));
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Da {
         /// the other filter handlers, it recomputes from the existing view state rather than
         /// building a fresh one.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttMustMatchAllFilters(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool mustMatchAllFilters) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttMustMatchAllFilters(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool mustMatchAllFilters) =>
             withGantt(model, dataset, Gantt.setMustMatchAllFilters(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, mustMatchAllFilters, dataset.eif));
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Da {
         /// filter first and the flag second. Keep that order in mind when editing either signature,
         /// since swapping them compiles only if the types line up.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttFilterIsActive(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isActive, BuiltInActivityFilter filter) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttFilterIsActive(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isActive, BuiltInActivityFilter filter) =>
             withGantt(model, dataset, Gantt.setFilterIsActive(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, filter, isActive, dataset.eif));
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace Da {
         /// databases, the show flag and the timeline service. The current GanttViewState and the
         /// timeline anchor are not inputs to this call.
         /// </summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttShowExceptionLines(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool show) =>
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttShowExceptionLines(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool show) =>
             withGantt(model, dataset, Gantt.setShowExceptionLines(appCtx.database, dataset.ehu, show, dataset.eif));
 
         /// <summary>

@@ -485,15 +485,17 @@ namespace Da
             global::Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
 
         /// <summary>
-        /// The selected node's place in a new timeline of the dataset: the event node of the same
-        /// period begun last at or before the instant visited (the period's first if none), at that
-        /// instant; none without a selected node.
+        /// The selected node's place in a new timeline of the dataset: the progress interval (for
+        /// an interval, else the event node) of the same period begun last at or before the
+        /// instant visited (the period's first if none), at that instant; none without a selected
+        /// node.
         /// </summary>
         internal static FSharpValueOption<TimelineNodePtr> correspondingNodeInNewTimeline(Annotations.DatasetModel<Gantt.GanttViewState> dataset, global::Da.Arrows.Core.PartitionedDataset partitioned)
         {
             if (dataset.ehz.egz.IsNone) return FSharpValueOption<TimelineNodePtr>.ValueNone;
             TimelineNodePtr selected = dataset.ehz.egz.Item;
-            TimelineNode[] events = partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[TimelineModule.convertToEventPtr(selected).cgs].cgj.rawArrayUnsafe;
+            PeriodTimelineEventNodes period = partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[TimelineModule.convertToEventPtr(selected).cgs];
+            TimelineNode[] events = selected.Node.cgf.Tag == TimelineNodeType.Tags.ProgressInterval ? period.progressIntervals : period.cgj.rawArrayUnsafe;
             int idx = global::System.Math.Max(0, global::System.Array.FindLastIndex(events, e => TimelineModule.getStartInstant(e) <= selected.cgq));
             return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(partitioned.fqb, events[idx].cge, selected.cgq));
         }

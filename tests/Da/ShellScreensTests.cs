@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Da;
+using Da.Shared;
+using Da.Views;
+using Microsoft.FSharp.Core;
+using Xunit;
+using static Tests.Da.CustomizationTests;
+using Ctl = global::Controls;
+using Dataset = Da.Annotations.DatasetModel<Da.Gantt.GanttViewState>;
+
+namespace Tests.Da;
+
+/// <summary>
+/// The window's handlers of the timeline, the Gantt and the analysis settings on the DEMO updates'
+/// analysis (see PipelineTests, GanttTests), as update runs them on a model holding the dataset.
+/// </summary>
+public class ShellScreensTests
+{
+	sealed class Window : IDisposable
+	{
+		public readonly DaFolder folder = new();
+		public readonly SemaphoreSlim rowsUpdated = new(0);
+		public readonly Program.Model model;
+
+		public Window()
+		{
+			var r = PipelineTests.Run(folder, Updates.Value.loaded);
+			var (gantt, timeline) = (new GanttController(), new Ctl.SuperListBoxController());
+			var none = FuncConvert.FromAction<Unit>(_ => { });
+			var state = Gantt.init(folder.Metadata, PipelineTests.DatasetId, r.Item1, r.Item2, gantt, new GanttSlimController(), new Ctl.SuperGridBoxController(),
+				new Ctl.SuperGridBoxController(), new ScheduleDetailsController(), new SelectedActivityDetailsController(), new SelectedWbsNodeDetailsController(),
+				FuncConvert.FromAction<Unit>(_ => rowsUpdated.Release()), none, none);
+			var dataset = Annotations.createDatasetModel(folder.Metadata, PipelineTests.DatasetId, "DEMO", SimulationTests.Parameters(), new ElementHandle(0, 0), r.Item2, r.Item1,
+				PipelineTests.ViewState(folder, r), state, null, new Ctl.SuperListBoxController(), new LaneShadingProfile[0]);
+			var start = dataset.timelineState.currentEvent;
+			state = Gantt.updateViewStateAfterReanalysis(gantt, r.Item1, FSharpValueOption<TimelineEventPtr>.NewValueSome(start), state);
+			model = new Program.Model("Da", null, null, Program.ModalDisplay.NoModal, FSharpValueOption<Dataset>.NewValueSome(dataset), new Ctl.SuperGridBoxController(), gantt,
+				new SelectedActivityDetailsController(), new Ctl.SuperGridBoxController(), new SelectedWbsNodeDetailsController(), new Ctl.SuperGridBoxController(), new GanttSlimController(),
+				new Ctl.SuperGridBoxController(), timeline, new ScheduleDetailsController(), new GanttController2(), new ActivityHistogramsTableController(), new Ctl.SuperListBoxController(),
+				Screen.Gantt, FSharpValueOption<double>.ValueNone, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, false, new global::Da.Helpers.CancellationSessionManager(),
+				new Program.CalculationProgressVM(), FSharpValueOption<string>.ValueNone);
+		}
+
+		public Dataset Dataset => model.dataset.Value;
+
+		public void Dispose()
+		{
+			Dataset.ganttViewState.structureProcessor.StopProcessingRequestsAndClearQueue().Wait();
+			folder.Dispose();
+		}
+	}
+
+	/// <summary>The messages a command dispatches (an async one waited for).</summary>
+	static List<Program.Msg> Run(Microsoft.FSharp.Collections.FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>> cmd, int count)
+	{
+		var messages = new List<Program.Msg>();
+		using var received = new SemaphoreSlim(0);
+		foreach (var sub in cmd)
+			sub.Invoke(FuncConvert.FromAction<Program.Msg>(m => { lock (messages) messages.Add(m); received.Release(); }));
+		for (var i = 0; i < count; i++) Assert.True(received.Wait(TimeSpan.FromSeconds(60)));
+		return messages;
+	}
+
+	[Fact]
+	public void ChangingThePartitionSchemeRepartitionsTheTimelineAndKeepsTheSelectedNode()
+	{
+		using var window = new Window();
+		var weekly = window.Dataset.partitioned.timeline;
+		var period1 = weekly.periodRoots.rawArrayUnsafe[0];
+		var week = period1.Children.First(n => n.NodeType.Tag == TimelineNodeType.Tags.ProgressInterval);
+		var (instant, node) = (TimelineModule.getStartInstant(week) + 24 * 60, week.Id);
+		var selected = new Program.ii(window.model, FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Ctl.SuperListBoxSelectionOffsetMode>>.NewValueSome(
+			(FSharpValueOption<int>.NewValueSome(instant), false, node, Ctl.SuperListBoxSelectionOffsetMode.NoViewportTracking))).Invoke(window.Dataset).Item1;
+		Assert.Equal((node, instant), (selected.dataset.Value.timelineState.selectedNode.Value.NodeId, selected.dataset.Value.timelineState.currentEvent.Instant));
+
+		var (model, cmd) = new Program.lb(selected, TimelinePartitionScheme.Daily).Invoke(selected.dataset.Value);
+		var daily = model.dataset.Value.partitioned.timeline;
+		Assert.Equal(TimelinePartitionScheme.Daily, daily.partitionScheme);
+		// A day an interval: more intervals than the weeks in period 1 (Mon 8 to Mon 15 Jan).
+		int intervals(Timeline t) => t.periodRoots.rawArrayUnsafe[0].Children.Count(n => n.NodeType.Tag == TimelineNodeType.Tags.ProgressInterval);
+		Assert.True(intervals(daily) > intervals(weekly));
+		Assert.Equal(FSharpValueOption<TimelineNodePtr>.ValueNone, model.dataset.Value.timelineState.selectedNode);
+		// The day holding the instant visited is selected next, at that instant.
+		var select = Assert.IsType<Program.Msg.SelectTimelineNode>(Assert.Single(Run(cmd, 1))).item.Value;
+		var day = daily.nodesById[select.Item3];
+		Assert.Equal((TimelineNodeType.Tags.ProgressInterval, instant), (day.NodeType.Tag, select.Item1.Value));
+		Assert.True(TimelineModule.getStartInstant(day) <= instant && instant < TimelineModule.getFinishInstant(day));
+		var ids = new List<int>();
+		window.model.timelineController.CollectOrderedIds(ids);
+		Assert.Contains(select.Item3, ids);
+	}
+
+	[Fact]
+	public void TheGanttSortHandlersGiveTheRowsSortedDescendingThenGroupedByWbs()
+	{
+		using var window = new Window();
+		var ctx = window.folder.Context();
+		string[] rows(Program.Model m)
+		{
+			Assert.True(window.rowsUpdated.Wait(TimeSpan.FromSeconds(30)));
+			var d = m.dataset.Value;
+			using var inputs = d.cache.getInputs(d.partitioned.customized, TimelineModule.convertToSimPtr(d.partitioned.simulated.simulations, d.timelineState.currentEvent));
+			Gantt.applyStructureUpdate(m.ganttController, inputs.inputs, d.ganttViewState);
+			var repository = (Gantt.GanttDataRepository)m.ganttController.SessionParams.Value.repository;
+			return m.ganttController.VisibleRowIds.Select(r => repository.GetRowLabel(r).Split(' ')[0]).ToArray();
+		}
+
+		var flat = Program.onChangedGanttIsGroupedByWbs(ctx, window.model, window.Dataset, false).Item1;
+		rows(flat);
+		var descending = Program.onChangedGanttIsAscending(ctx, flat, flat.dataset.Value, false).Item1;
+		Assert.Equal(new[] { "A1090", "A1080", "A1070", "A1060", "A1050", "A1040", "A1030", "A1020", "A1010", "A1000" }, rows(descending));
+		Assert.Equal((false, false), (descending.dataset.Value.ganttViewState.filterGroupSortOptions.sortAscending, descending.dataset.Value.ganttViewState.filterGroupSortOptions.groupByWbs));
+		// Grouped again: WBS DEMO, then CLS, CON and DES with their activities, descending.
+		var grouped = Program.onChangedGanttIsGroupedByWbs(ctx, descending, descending.dataset.Value, true).Item1;
+		Assert.Equal(new[] { "A1090", "A1080", "A1070" }, rows(grouped).Where(l => l.StartsWith("A")).Take(3));
+	}
+
+	[Fact]
+	public void ApplyingTheAnalysisSettingsReanalysesAndTheSettingsBecomeTheDatasets()
+	{
+		using var window = new Window();
+		var ctx = window.folder.Context();
+		var dataset = window.Dataset;
+		Assert.True(dataset.simulationSettings.treatIrregularActualsAsProgress == SimulationTests.Parameters().TreatIrregularActualsAsProgress);
+		var edited = !dataset.simulationSettings.treatIrregularActualsAsProgress;
+		dataset.simulationSettings.editedSettings.TreatIrregularActualsAsProgress = edited;
+
+		var services = new Program.Services(global::Da.Core.BasicAnalysis.getService());
+		var (waiting, cmd) = new Program.ApplyAnalysisSettingsUpdate(ctx, services, window.model).Invoke(dataset);
+		Assert.Equal(Program.ModalDisplay.CalculationProgress, waiting.modalDisplay);
+		Assert.Equal(edited.ToString().ToLower(), Database.tryReadDatasetSetting(window.folder.Metadata, PipelineTests.DatasetId, "treat irregular actuals as progress").Value);
+		var done = Assert.IsType<Program.Msg.ReanalysisCompletedAfterAnalysisSettingsUpdated>(Assert.Single(Run(cmd, 1)));
+
+		var (model, _) = new Program.ApplyReanalysisAfterSettingsUpdate(ctx, waiting, done.item1, done.item2).Invoke(dataset);
+		var after = model.dataset.Value;
+		Assert.Equal(Program.ModalDisplay.NoModal, model.modalDisplay);
+		Assert.Same(done.item1, after.partitioned);
+		Assert.Equal(edited, after.simulationSettings.treatIrregularActualsAsProgress);
+		Assert.Equal(edited, after.partitioned.simulated.simulations[0].giz.TreatIrregularActualsAsProgress);
+		Assert.Equal(dataset.partitioned.simulated.simulations.rawArrayUnsafe.Length, after.partitioned.simulated.simulations.rawArrayUnsafe.Length);
+	}
+}
