@@ -89,36 +89,6 @@ public static partial class Program
         internal void Invoke(CalculationProgress progress) => model.cli.UpdateProperties(progress);
     }
 
-    /// <summary>
-    /// The analysis of a dataset again with other simulation parameters, once the Gantt's
-    /// requests have stopped: from its unified schedules on, its schedule cache and its arrows
-    /// view state (the scenarios kept) reused, in a new cancellation session of the model.
-    /// </summary>
-    internal static async Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> reanalyze(ApplicationContext appCtx, Services services, Model model,
-        DatasetModel<GanttViewState> dataset, SimulationParameters simParams, IProgress<CalculationProgress> progress, Task stopProcessing)
-    {
-        await stopProcessing;
-        CancellationToken token = model.clh.StartSession();
-        FSharpFunc<int, Unit> within(string step, int start, int share) => FuncConvert.FromAction<int>(p => progress.Report(new CalculationProgress(step, start + share * p / 100)));
-        try
-        {
-            var diffed = diffDataset(simParams.TreatIrregularActualsAsProgress, dataset.ehy.fqa);
-            var analyzed = analyzeStructureOfDataset(token, within("Analysing the structure", 0, 10), diffed);
-            var customized = customizeDataset(token, within("Preparing the periods", 10, 10), analyzed);
-            var stopwatch = Stopwatch.StartNew();
-            var simulations = simulateDataset(token, within("Simulating the periods", 20, 50), simParams, customized);
-            var simulated = simulatedDatasetOf(token, dataset.eia, simParams, customized, simulations, stopwatch.Elapsed);
-            var partitioned = partitionDataset(token, model.cky, dataset.ehy.fqb.partitionScheme, simulated);
-            var results = analyzeArrows(token, within("Analysing the progress arrows", 85, 15), appCtx, services.basicAnalyzer,
-                FSharpValueOption<string>.NewValueSome(dataset.ehu.ToString()), FSharpValueOption<ArrowsAnalysisViewState>.NewValueSome(dataset.eid), simulated);
-            return Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>.NewComplete(new Tuple<PartitionedDataset, ArrowsAnalysisResults>(partitioned, results));
-        }
-        catch (OperationCanceledException) when (token.IsCancellationRequested)
-        {
-            return Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>.Canceled;
-        }
-    }
-
     static SimulationParameters withParams(SimulationParameters p, BackwardPassTarget target, int nearCriticalThreshold) =>
         new SimulationParameters(target, nearCriticalThreshold, p.ActivityProgressMode, p.TreatIrregularActualsAsProgress, p.UseSyntheticActuals);
 
