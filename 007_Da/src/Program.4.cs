@@ -103,20 +103,18 @@ namespace Da
             // The same ElmConfig values are used on every run; nothing here reads them from
             // settings.
             var elmConfig = new ElmConfig(false, false, false, 1);
-            // One subscription delegate is shared, and withSubscription below wraps it with
-            // CmdModule.ofSub, so the dispatch function reaches subscribe only through that
-            // wrapper.
-            var subscription = FuncConvert.FromAction<FSharpFunc<Msg, Unit>>(subscribe);
+            // One subscription delegate is shared: withSubscription below hands it, with the
+            // controllers' events, to the loop's dispatch once the first model stands.
+            var subscription = FuncConvert.FromAction<FSharpFunc<Msg, Unit>>(subscribeToExternalMsgs);
             // Wrapping order matters. mkProgramWpf builds the base program, withSubscription adds
-            // to it, and withErrorHandler is applied last, on the outside. The error handler
-            // ignores both the message and the exception, so a failure reported to it leaves no
-            // trace at this level.
+            // to it, and withErrorHandler is applied last, on the outside: a loop error is shown
+            // and logged (onLoopError).
             var program =
-                ProgramModule.withErrorHandler(FuncConvert.FromAction<Tuple<string, Exception>>(error => { }),
-                    ProgramModule.withSubscription(FuncConvert.FromFunc((Model m) => CmdModule.ofSub(subscription)),
+                ProgramModule.withErrorHandler(FuncConvert.FromAction<Tuple<string, Exception>>(error => onLoopError(error.Item1, error.Item2)),
+                    ProgramModule.withSubscription(FuncConvert.FromFunc((Model m) => subscriptions(subscription, m)),
                         Elmish.WPF.Program.mkProgramWpf(
                             FuncConvert.FromFunc((Unit u) => initialValues(context)),
-                            FuncConvert.FromFunc((Msg msg, Model model) => update(services, context, msg, model)),
+                            FuncConvert.FromFunc((Msg msg, Model model) => update(context, services, msg, model)),
                             FuncConvert.FromFunc((Unit u) => bindings(u)))));
             // The window is cast to FrameworkElement, so the loop uses it as the view root whose
             // DataContext receives the bindings. From this point, every model change passes

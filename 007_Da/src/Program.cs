@@ -4,11 +4,13 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using Da.Arrows.Core;
-using Da.Arrows.View;
+using static Da.Arrows.Core;
+using static Da.Arrows.View;
 using Elmish;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
+using Da.Shared;
+using Command = Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpFunc<Da.Program.Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>;
 
 namespace Da
 {
@@ -16,7 +18,7 @@ namespace Da
     {
         public static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> update(Types.ApplicationContext appCtx, Services services, Msg msg, Model model)
         {
-            // Once FIsClosing is set, every message except ShutDown is dropped with no commands.
+            // Once isClosing is set, every message except ShutDown is dropped with no commands.
             // This stops late async results, exports and dialog messages from changing state or
             // opening windows while the save runs. Only Exit sets the flag, so the save and
             // ShutDown always finish.
@@ -34,29 +36,10 @@ namespace Da
             }
             switch (msg)
             {
-                // This is the startup licence check. Success moves on to OpenDataset; failure goes
-                // to Exit, which saves and then shuts down. It uses the same (false, true)
-                // arguments as the check in OpenDataset and differs from CheckLicense's (true,
-                // false).
-                case var m when m.IsLoadLicense:
-                    {
-                        Msg next;
-                        if (appCtx.Licensing.CheckLicense(appCtx.LicensingHost, false, true))
-                        {
-                            next = Msg.OpenDataset;
-                        }
-                        else
-                        {
-                            next = Msg.Exit;
-                        }
-                        // The next step is dispatched as a command and not handled inline, so it
-                        // enters update as a normal message.
-                        return Tuple.Create(model, Cmd.OfFunc.result(next));
-                    }
                 // A passing check changes nothing; a failing one exits through the same
                 // save-then-shutdown path.
                 case var m when m.IsCheckLicense:
-                    if (appCtx.Licensing.CheckLicense(appCtx.LicensingHost, true, false))
+                    if (checkLicense(appCtx, true, false))
                     {
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
@@ -64,30 +47,34 @@ namespace Da
                     {
                         return Tuple.Create(model, Cmd.OfFunc.result(Msg.Exit));
                     }
+                // Managing the licence shows the licence dialog whatever the licence's state; a
+                // licence no longer valid afterwards exits like a failed check.
+                case var m when m.IsManageLicense:
+                    return checkLicense(appCtx, true, false) ? Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty) : Tuple.Create(model, Cmd.OfFunc.result(Msg.Exit));
                 // The telemetry prompt runs synchronously inside update, and the model is
                 // unchanged.
-                case var m when m.IsPromptForTelemetry:
+                case var m when m.IsChangeReportingSetting:
                     {
-                        appCtx.Licensing.ShowTelemetryPrompt(appCtx.LicensingHost);
+                        showTelemetryPrompt(appCtx);
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.NewVersionDetected contents:
                     {
                         var version = contents.item;
                         // Model is immutable and rebuilt positionally with 25 arguments, so the
-                        // order must match the constructor. For example, FScreen is 19th,
-                        // FDatasetManagement 21st, FIsClosing 22nd and FLatestVersion last. A
+                        // order must match the constructor. For example, screen is 19th,
+                        // datasetManagement 21st, isClosing 22nd and latestVersion last. A
                         // later detection overwrites an earlier version.
                         return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, FSharpValueOption<string>.NewValueSome(version)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
-                case var m when m.IsGoToReleaseNotes:
+                case Msg.GoToVersionsWebpage gv:
                     {
                         try
                         {
                             // UseShellExecute lets the OS hand the address to the default browser;
                             // .NET defaults it to false. Any failure to launch is swallowed, and
                             // the model is unchanged either way.
-                            var processInfo = new ProcessStartInfo("https://belrovel.com/release_notes.php?prod=sda") { UseShellExecute = true };
+                            var processInfo = new ProcessStartInfo(versionsWebpage(gv._highlightCurrentVersion)) { UseShellExecute = true };
                             var process = Process.Start(processInfo);
                             if (process != null)
                             {
@@ -123,7 +110,7 @@ namespace Da
                 case var m when m.IsOpenDataset:
                     {
                         // Protects in case the trial period has ended since the main screen has loaded.
-                        if (!appCtx.Licensing.CheckLicense(appCtx.LicensingHost, false, true))
+                        if (!checkLicense(appCtx, false, true))
                         {
                             // An expired licence exits before any dialog state is created.
                             return Tuple.Create(model, Cmd.OfFunc.result(Msg.Exit));
@@ -133,10 +120,10 @@ namespace Da
                         {
                             return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                         }
-                        // Setting FDatasetManagement to Some is the state the guard above tests.
+                        // Setting datasetManagement to Some is the state the guard above tests.
                         // LoadDialog is sent as a follow-up command, so the dialog opens through
                         // DatasetManagement.update and not inline here.
-                        var datasetManagement = FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(DatasetManagement.emptyOpenProjectModel(appCtx.GlobalDatabase));
+                        var datasetManagement = FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(DatasetManagement.emptyOpenProjectModel(appCtx.database));
                         var cmd = Cmd.OfFunc.result(Msg.NewDatasetManagement(DatasetManagement.Msg.LoadDialog));
                         return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, datasetManagement, model.clg, model.clh, model.cli, model.clj), cmd);
                     }
@@ -152,20 +139,13 @@ namespace Da
                         }
                         var progress = model.clf.Item;
                         // Every External message ends the dialog session. All three branches below
-                        // return FDatasetManagement as ValueNone, which lets a later OpenDataset
+                        // return datasetManagement as ValueNone, which lets a later OpenDataset
                         // pass its guard again.
                         if (datasetMsg is DatasetManagement.Msg.External ext)
                         {
                             var extObs = ext.item;
-                            // The window is shown through a queued Background-priority operation,
-                            // so it runs after this update returns and after higher-priority
-                            // dispatcher work. The returned operation is not awaited.
-                            var setWindowVisible = Dispatcher.CurrentDispatcher.BeginInvoke(new Action(
-                                () =>
-                                {
-                                    appCtx.MainWindow.Show();
-                                }),
-                                DispatcherPriority.Background);
+                            // The window is shown once this update returns (showMainWindow).
+                            showMainWindow(appCtx);
                             switch (extObs)
                             {
                                 case DatasetManagement.ExternalMsg.DatasetLoaded dataset:
@@ -173,13 +153,12 @@ namespace Da
                                         var storedDataset = dataset._storedDataset;
                                         var loadedDataset = dataset.item3;
                                         var datasetName = dataset._datasetName;
-                                        // The callback reads the dialog view from the captured
-                                        // pre-update model, which still holds Some. The model
-                                        // returned below has set FDatasetManagement to ValueNone.
+                                        // The callback shows the progress in the modal's view model,
+                                        // which the model returned below keeps.
                                         // Progress<T> captures the current synchronization context
                                         // when it is built, so reports are posted back to the UI
                                         // thread.
-                                        var progressReporter = new Progress<DelayCalculation.CalculationProgress>(p => model.clf.Item.OpenProjectView.OnProgressReported(p));
+                                        var progressReporter = new Progress<DelayCalculation.CalculationProgress>(p => model.cli.UpdateProperties(p));
                                         // The async work takes a unit argument, passed as null.
                                         // Success maps to the message built by onDatasetAnalyzed.
                                         // Any exception becomes ErrorOccurred, so a failed
@@ -193,7 +172,7 @@ namespace Da
                                         // and datasetName; a dataset "Tower B" ends the title with
                                         // "♢  Tower B". The CalculationProgress modal stays up
                                         // until a later message replaces it.
-                                        return Tuple.Create(new Model("Belrovel Delay Analyzer " + "0.86.0 [BETA]" + "  ♢  " + datasetName, model.ckm, model.ckn, ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), cmd);
+                                        return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), cmd);
                                     }
                                 // A dialog error closes the dialog first, then reports through
                                 // ErrorOccurred so it shows the same message box as other errors.
@@ -219,235 +198,212 @@ namespace Da
                             return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(outModel), model.clg, model.clh, model.cli, model.clj), Cmd.map(FuncConvert.FromFunc<DatasetManagement.Msg, Msg>(m2 => Msg.NewDatasetManagement(m2)), cmd));
                         }
                     }
-                case var m when m.IsSetState:
-                    {
-                        // The whole message is passed on without an ifDatasetExists guard, so it
-                        // is handled even with no dataset open. The same holds for navigate below.
-                        return setState(appCtx, msg, model, null);
-                    }
-                case var m when m.IsNavigate:
-                    {
-                        return navigate(appCtx, msg, model, null);
-                    }
+                case Msg.DatasetInitialized di:
+                    // The analysed dataset becomes the one shown (datasetInitialized).
+                    return datasetInitialized(appCtx, model, di.item1, di.item2, di.item3, di.item4, di.item5, di.item6);
+                case Msg.CancelDatasetProcessing:
+                    return cip(appCtx, msg, model, null);
                 case Msg.SelectTimelineNode tn:
                     {
                         var data = tn.item;
                         // Handlers that need an open dataset are wrapped in ifDatasetExists
                         // together with the current model.
-                        return ifDatasetExists<Msg>(selectTimelineNode(model, data), model);
+                        return ifDatasetExists<Msg>(new ii(model, data), model);
                     }
                 case Msg.SelectActivity sa:
                     {
                         var data = sa.item;
-                        return ifDatasetExists<Msg>(selectActivity(model, data), model);
+                        return ifDatasetExists<Msg>(new il(model, data), model);
                     }
                 case Msg.FindActivity fa:
                     {
                         var data = fa.item;
-                        return ifDatasetExists<Msg>(findActivity(model, data), model);
+                        return ifDatasetExists<Msg>(new ir(model, data), model);
                     }
                 case Msg.SelectScreen ss:
                     {
                         var screen = ss.item;
-                        // Switching screens is not guarded by a dataset and changes only FScreen.
+                        // Switching screens is not guarded by a dataset and changes only screen.
                         return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, screen, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.GoToReportSectionIdx g1:
                     {
                         var reportSection = g1.item;
-                        return ifDatasetExists<Msg>(goToReportSectionIdx(model, reportSection), model);
+                        return ifDatasetExists<Msg>(new iu(model, reportSection), model);
                     }
                 case Msg.GoToReportSection g2:
                     {
                         var reportSection = g2.item;
-                        return ifDatasetExists<Msg>(goToReportSection(model, reportSection), model);
+                        return ifDatasetExists<Msg>(new iv(model, reportSection), model);
                     }
                 case Msg.GoToPeriodDetail g3:
                     {
                         var selectedPeriod = g3.item;
-                        return ifDatasetExists<Msg>(goToPeriodDetail(model, selectedPeriod), model);
+                        return ifDatasetExists<Msg>(new iw(model, selectedPeriod), model);
                     }
                 case Msg.GoToPeriodOverview g4:
                     {
                         var selectedPeriod = g4.item;
-                        return ifDatasetExists<Msg>(goToPeriodOverview(model, selectedPeriod), model);
+                        return ifDatasetExists<Msg>(new ix(model, selectedPeriod), model);
                     }
                 case Msg.GoToPeriodCumAccel g5:
                     {
                         var selectedPeriod = g5.item;
-                        return ifDatasetExists<Msg>(goToPeriodCumAccel(model, selectedPeriod), model);
+                        return ifDatasetExists<Msg>(new iy(model, selectedPeriod), model);
                     }
-                case var m when m.IsGoToProject:
-                    {
-                        return ifDatasetExists<Msg>(goToProject(model), model);
-                    }
+                case var m when m.IsRefreshCurrentPeriodComboBoxes:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => periodComboBoxesRefresher(model, d)), model);
                 case Msg.SetProjectFinishChartSeriesMode cm:
                     {
                         var chartSeriesMode = cm.item;
-                        return ifDatasetExists<Msg>(setProjectFinishChartSeriesMode(appCtx, model, chartSeriesMode), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => chartSeriesModeSelector(appCtx, model, chartSeriesMode, d)), model);
                     }
                 case Msg.SetProjectFinishChartXAxisMode xm:
                     {
                         var xAxisMode = xm.item;
-                        return ifDatasetExists<Msg>(setProjectFinishChartXAxisMode(appCtx, model, xAxisMode), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => chartXAxisModeSelector(appCtx, model, xAxisMode, d)), model);
                     }
                 case Msg.SetCumAccelChartSeriesMode cm:
                     {
                         var chartSeriesMode = cm.item;
-                        return ifDatasetExists<Msg>(setCumAccelChartSeriesMode(appCtx, model, chartSeriesMode), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => cumAccelChartSeriesModeSelector(appCtx, model, chartSeriesMode, d)), model);
                     }
                 case Msg.SetCumAccelChartXAxisMode cm:
                     {
                         var xAxisMode = cm.item;
-                        return ifDatasetExists<Msg>(setCumAccelChartXAxisMode(appCtx, model, xAxisMode), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => cumAccelChartXAxisModeSelector(appCtx, model, xAxisMode, d)), model);
                     }
                 case Msg.SetProjectRemDurChartSeriesMode rm:
                     {
                         var chartSeriesMode = rm.item;
-                        return ifDatasetExists<Msg>(setProjectRemDurChartSeriesMode(appCtx, model, chartSeriesMode), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => projectRemDurChartSeriesModeSelector(appCtx, model, chartSeriesMode, d)), model);
                     }
                 case Msg.SetProjectRemDurChartXAxisMode rm:
                     {
                         var xAxisMode = rm.item;
-                        return ifDatasetExists<Msg>(setProjectRemDurChartXAxisMode(appCtx, model, xAxisMode), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => projectRemDurChartXAxisModeSelector(appCtx, model, xAxisMode, d)), model);
                     }
                 case Msg.ActivityTimeSeriesReordered arg:
                     {
                         var args = arg.item;
-                        return ifDatasetExists<Msg>(activityTimeSeriesReordered(model, args), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => activitiesChartTimeSeriesReorderHandler(model, args, d)), model);
                     }
                 case Msg.AddActivityTimeSeries arg:
                     {
                         var args = arg.item;
-                        return ifDatasetExists<Msg>(addActivityTimeSeries(model, args), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => activitiesChartTimeSeriesAdditionHandler(model, args, d)), model);
                     }
                 case Msg.RemoveActivityTimeSeries arg:
                     {
                         var args = arg.item;
-                        return ifDatasetExists<Msg>(removeActivityTimeSeries(model, args), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => activitiesChartTimeSeriesRemovalHandler(model, args, d)), model);
                     }
                 case Msg.ForwardArrowsAnalysisMessage fam:
                     {
                         var extMsg = fam.item;
-                        return ifDatasetExists<Msg>(forwardArrowsAnalysisMessage(model, extMsg), model);
+                        return handleExternalNoticeMessage(model, extMsg);
                     }
                 case Msg.ForwardArrowsAnalysisAsyncMessage fam:
                     {
                         var extMsg = fam.item;
-                        return ifDatasetExists<Msg>(forwardArrowsAnalysisAsyncMessage(model, extMsg), model);
+                        return updateArrowsAnalysisAsync(model, extMsg);
                     }
-                case var m when m.IsClosed:
+                // The arrows screen's analysis done: its "Updating Analysis" message closes.
+                case var m when m.IsCompleteArrowsAnalysisAsyncMessage:
                     {
-                        // Closing a modal only resets FShowingSimpleMessage to NoModal; the same
-                        // reset happens on DismissMessage and LogsSent.
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return withModal(model, ModalDisplay.NoModal);
                     }
-                case var m when m.IsOpenNewDataset:
-                    {
-                        return ifDatasetExists<Msg>(openNewDataset(model), model);
-                    }
+                case var m when m.IsLaunchReportExport:
+                    return setReportExportModalOpen(model);
                 case var m when m.IsExportReport:
                     {
-                        return ifDatasetExists<Msg>(exportReport(appCtx, model), model);
+                        return startReportExportAsync(appCtx, model);
                     }
                 case Msg.OnReportExportComplete cmd:
                     {
                         var errs = cmd.item;
-                        return ifDatasetExists<Msg>(onReportExportComplete(model, errs), model);
+                        return handleReportExportComplete(model, errs);
                     }
                 case var m when m.IsCancelReportExport:
                     {
-                        // Cancellation acts on the shared FCancellation object itself, so the
+                        // Cancellation acts on the shared cancellation object itself, so the
                         // model is returned unchanged. It is not guarded by ifDatasetExists.
                         model.clh.TryCancelCurrentSession();
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
-                case var m when m.IsGantt_BeginEditDates:
-                    {
-                        return ifDatasetExists<Msg>(ganttBeginEditDates(model), model);
-                    }
+                case var m when m.IsCloseReportExport:
+                    return handleClearCommandBeingExecuted(model);
                 case Msg.GanttSelectRow sel:
                     {
                         var opt = sel.item;
-                        return ifDatasetExists<Msg>(ganttSelectRow(model, opt), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => ganttSelectRow(model, d, opt)), model);
                     }
-                case var m when m.IsGanttScrollToAlert:
-                    {
-                        return ifDatasetExists<Msg>(ganttScrollToAlert(model), model);
-                    }
-                case var m when m.IsGanttRefresh:
-                    {
-                        return ifDatasetExists<Msg>(ganttRefresh(model), model);
-                    }
+                // The selection moves from the selected timeline node's point (cja, cjb).
+                case var m when m.IsGanttMoveSelectionDown:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cja(model, d, d.ehz.egz, null) : unchanged(model)), model);
+                case var m when m.IsGanttMoveSelectionUp:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cjb(model, d, d.ehz.egz, null) : unchanged(model)), model);
                 case Msg.GanttChangeSelectedActivitySubView sel:
                     {
                         var subView = sel.item;
-                        return ifDatasetExists<Msg>(ganttChangeSelectedActivitySubView(model, subView), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttActivityLevelSubView(model, subView, d)), model);
                     }
                 case Msg.SetGanttLock don:
                     {
                         var b = don.item;
-                        return ifDatasetExists<Msg>(setGanttLock(model, b), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttLock(model, d, b)), model);
                     }
                 case Msg.SetGanttSortField f:
                     {
                         var sf = f.item;
-                        return ifDatasetExists<Msg>(setGanttSortField(appCtx, model, sf), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttSortField(appCtx, model, d, sf)), model);
                     }
                 case Msg.SetGanttSortFieldIsAscending o:
                     {
                         var b = o.item;
-                        return ifDatasetExists<Msg>(setGanttSortFieldIsAscending(appCtx, model, b), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttIsAscending(appCtx, model, d, b)), model);
                     }
                 case Msg.SetGanttIsGroupedByWbs z:
                     {
                         var b = z.item;
-                        return ifDatasetExists<Msg>(setGanttIsGroupedByWbs(appCtx, model, b), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttIsGroupedByWbs(appCtx, model, d, b)), model);
                     }
                 case Msg.SetGanttIsFilteringEnabled x:
                     {
                         var b = x.item;
-                        return ifDatasetExists<Msg>(setGanttIsFilteringEnabled(appCtx, model, b), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttIsFilteringEnabled(appCtx, model, d, b)), model);
                     }
                 case Msg.SetGanttMustAllFiltersMatch a:
                     {
                         var b = a.item;
-                        return ifDatasetExists<Msg>(setGanttMustAllFiltersMatch(appCtx, model, b), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttMustMatchAllFilters(appCtx, model, d, b)), model);
                     }
                 case Msg.SetGanttFilterIsActive t:
                     {
                         var (f, b) = (t.item1, t.item2);
-                        return ifDatasetExists<Msg>(setGanttFilterIsActive(appCtx, model, b, f), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttFilterIsActive(appCtx, model, d, b, f)), model);
                     }
                 case Msg.SetGanttShowExceptionLines q:
                     {
                         var b = q.item;
-                        return ifDatasetExists<Msg>(setGanttShowExceptionLines(appCtx, model, b), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onChangedGanttShowExceptionLines(appCtx, model, d, b)), model);
                     }
-                case var m when m.IsGanttFilter_Total:
-                    {
-                        return ifDatasetExists<Msg>(ganttFilterTotal(model), model);
-                    }
-                case var m when m.IsGanttFilter_Critical:
-                    {
-                        return ifDatasetExists<Msg>(ganttFilterCritical(model), model);
-                    }
-                case var m when m.IsGanttFilter_NearCritical:
-                    {
-                        return ifDatasetExists<Msg>(ganttFilterNearCritical(model), model);
-                    }
-                case var m when m.IsGanttFilter_Complete:
-                    {
-                        return ifDatasetExists<Msg>(ganttFilterComplete(model), model);
-                    }
+                case var m when m.IsUpdateGanttStructure:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => updateGanttStructure(model, d)), model);
+                case var m when m.IsGanttCollapseAll:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onCollapseGanttAllClick(model, d)), model);
+                case var m when m.IsGanttExpandAll:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => onExpandGanttAllClick(model, d)), model);
+                case var m when m.IsLaunchGanttExport:
+                    return ifDatasetExists<Msg>(new ko(model), model);
                 case var m when m.IsExportGantt:
                     {
-                        return ifDatasetExists<Msg>(exportGantt(appCtx, model), model);
+                        return ifDatasetExists<Msg>(new kp(appCtx, model), model);
                     }
                 case Msg.OnGanttExportComplete cmd:
                     {
                         var errs = cmd.item;
-                        return ifDatasetExists<Msg>(onGanttExportComplete(model, errs), model);
+                        return ifDatasetExists<Msg>(new kw(model, errs), model);
                     }
                 case var m when m.IsCancelGanttExport:
                     {
@@ -457,77 +413,72 @@ namespace Da
                         model.clh.TryCancelCurrentSession();
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
-                case var m when m.IsOpenChangeGroup:
-                    {
-                        return ifDatasetExists<Msg>(openChangeGroup(model), model);
-                    }
+                case var m when m.IsCloseGanttExport:
+                    return ifDatasetExists<Msg>(new kx(model), model);
                 case Msg.SetLabelsMode sl:
                     {
-                        return ifDatasetExists<Msg>(setLabelsMode(model, sl.item), model);
+                        return ifDatasetExists<Msg>(new ky(model, sl.item), model);
                     }
                 case Msg.SetIsLegendPaneExpanded se:
                     {
-                        return ifDatasetExists<Msg>(setIsLegendPaneExpanded(model, se.item), model);
+                        return ifDatasetExists<Msg>(new kz(model, se.item), model);
                     }
                 case Msg.SetColorsMode cm:
                     {
-                        return ifDatasetExists<Msg>(setColorsMode(model, cm.item), model);
+                        return ifDatasetExists<Msg>(new la(model, cm.item), model);
                     }
                 case Msg.SetPartitionScheme ps:
                     {
-                        return ifDatasetExists<Msg>(setPartitionScheme(model, ps.item), model);
+                        return ifDatasetExists<Msg>(new lb(model, ps.item), model);
                     }
                 case Msg.SetShowDelayAnnotations sa:
                     {
-                        return ifDatasetExists<Msg>(setShowDelayAnnotations(appCtx, model, sa.item), model);
+                        return ifDatasetExists<Msg>(new ld(appCtx, model, sa.item), model);
                     }
                 case Msg.SetNodeExpansion nx:
                     {
-                        return ifDatasetExists<Msg>(setNodeExpansion(model, nx.item2, nx.item1), model);
+                        return ifDatasetExists<Msg>(new WbsNodeExpandedUpdate(model, nx.item2, nx.item1), model);
                     }
                 case Msg.SetIsFindActive af:
                     {
-                        return ifDatasetExists<Msg>(setIsFindActive(model, af._openSearchAutomatically, af._isActive), model);
+                        return ifDatasetExists<Msg>(new ActivityFindUpdate(model, af._openSearchAutomatically, af._isActive), model);
                     }
                 case Msg.SetActivityToFind af:
                     {
-                        return ifDatasetExists<Msg>(setActivityToFind(model, af.item1, af._focusOnActivity), model);
+                        return ifDatasetExists<Msg>(new SelectElementUpdate(model, af.item1, af._focusOnActivity), model);
                     }
                 case Msg.SetTargetActivityView sa:
                     {
-                        return ifDatasetExists<Msg>(setTargetActivityView(appCtx, services, model, sa.item), model);
+                        return ifDatasetExists<Msg>(new ChangeBackwardPassTargetUpdate(appCtx, services, model, sa.item), model);
                     }
-                case var m when m.IsZoomToFit:
-                    {
-                        return ifDatasetExists<Msg>(zoomToFit(model), model);
-                    }
+                case var m when m.IsStartNearCriticalEdit:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => startNearCriticalEdit(model, d)), model);
                 case Msg.EditNearCritical ec:
                     {
-                        return ifDatasetExists<Msg>(editNearCritical(model, ec.item), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => editNearCritical(model, d, ec.item)), model);
                     }
-                case var m when m.IsCancelEdit:
+                case var m when m.IsCancelNearCriticalEdit:
                     {
-                        return ifDatasetExists<Msg>(cancelEdit(model), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => cancelNearCriticalEdit(model, d)), model);
                     }
-                case var m when m.IsApplyNearCriticalEdit:
+                case var m when m.IsSubmitNearCriticalEdit:
                     {
-                        return ifDatasetExists<Msg>(applyNearCriticalEdit(appCtx, services, model), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => submitNearCritical(appCtx, services, model, d, d.ehw.ehp)), model);
                     }
+                // Clearing the threshold analyses the dataset again without one.
+                case var m when m.IsClearNearCritical:
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => submitNearCritical(appCtx, services, model, d, 0.0)), model);
                 case var m when m.IsOpenAnalysisSettings:
                     {
-                        return ifDatasetExists<Msg>(openAnalysisSettings(model), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => openAnalysisSettings(model, d)), model);
                     }
-                case var m when m.IsExportRevisionComparison:
-                    {
-                        return ifDatasetExists<Msg>(exportRevisionComparison(appCtx, model), model);
-                    }
-                case var m when m.IsDismissMessage:
+                case var m when m.IsCloseAnalysisSettings:
                     {
                         return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
-                case var m when m.IsApplyAnalysisSettings:
+                case var m when m.IsUpdateAnalysisSettings:
                     {
-                        return ifDatasetExists<Msg>(applyAnalysisSettings(appCtx, services, model), model);
+                        return ifDatasetExists<Msg>(new ApplyAnalysisSettingsUpdate(appCtx, services, model), model);
                     }
                 case Msg.UpdatePanes up:
                     {
@@ -537,7 +488,7 @@ namespace Da
                         // The serialized state of the single changed pane is written under its own
                         // setting key. The model then takes the full paneStates carried in the
                         // message, so both parts must describe the same change.
-                        Database.tryWriteGlobalSetting(appCtx.GlobalDatabase, setting, Serialization.ScreenPaneState.serialize(state));
+                        Da.Database.tryWriteGlobalSetting(appCtx.database, setting, Serialization.ScreenPaneState.serialize(state));
                         return Tuple.Create(new Model(model.ckl, paneStates, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.UpdateGanttColumns gc:
@@ -545,66 +496,67 @@ namespace Da
                         var columns = gc.item;
                         // "gantt columns" is the stored setting name. Changing this string writes
                         // the layout under a different key.
-                        Database.tryWriteGlobalSetting(appCtx.GlobalDatabase, "gantt columns", Serialization.GanttColumns.serialize(columns));
+                        Da.Database.tryWriteGlobalSetting(appCtx.database, "gantt columns", Serialization.GanttColumns.serialize(columns));
                         return Tuple.Create(new Model(model.ckl, model.ckm, columns, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.ReanalysisCompletedAfterTargetChanged rc:
                     {
-                        return ifDatasetExists<Msg>(reanalysisCompletedAfterTargetChanged(appCtx, model, rc.item1, rc.item2), model);
+                        return ifDatasetExists<Msg>(new ReanalysisFollowUpUpdate(appCtx, model, rc.item1, rc.item2), model);
                     }
                 case Msg.ReanalysisCompletedAfterNearCriticalEdit rc:
                     {
-                        return ifDatasetExists<Msg>(reanalysisCompletedAfterNearCriticalEdit(appCtx, model, rc.item1, rc.item2), model);
+                        return ifDatasetExists<Msg>(new ReanalysisUpdate(appCtx, model, rc.item1, rc.item2), model);
                     }
                 case Msg.ReanalysisCompletedAfterAnalysisSettingsUpdated rc:
                     {
-                        return ifDatasetExists<Msg>(reanalysisCompletedAfterAnalysisSettingsUpdated(appCtx, model, rc.item1, rc.item2), model);
+                        return ifDatasetExists<Msg>(new ApplyReanalysisAfterSettingsUpdate(appCtx, model, rc.item1, rc.item2), model);
                     }
                 case Msg.SelectNetworkNode sn:
                     {
                         var nodeIdx = sn.item2;
                         var clickType = sn.item1;
-                        return ifDatasetExists<Msg>(selectNetworkNode(model, nodeIdx, clickType), model);
+                        return ifDatasetExists<Msg>(new SelectTimelineNodeUpdate(model, nodeIdx, clickType), model);
                     }
                 case Msg.SetAnnotationPages ap:
                     {
-                        return ifDatasetExists<Msg>(setAnnotationPages(model, ap.item), model);
+                        return ifDatasetExists<Msg>(new AnnotationPagesUpdate(model, ap.item), model);
                     }
-                case var m when m.IsGoBack:
+                // The annotation pages of the selected timeline node, back and forth (cjs, cjt).
+                case var m when m.IsPrevAnnotationPage:
                     {
-                        return ifDatasetExists<Msg>(goBack(model), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cjs(model, d, d.ehz.egz, null) : unchanged(model)), model);
                     }
-                case var m when m.IsGoForward:
+                case var m when m.IsNextAnnotationPage:
                     {
-                        return ifDatasetExists<Msg>(goForward(model), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cjt(model, d, d.ehz.egz, null) : unchanged(model)), model);
                     }
                 case Msg.GoToNetworkActivity gn:
                     {
-                        return ifDatasetExists<Msg>(goToNetworkActivity(model, gn.item), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => new SelectElementUpdate(model, FSharpValueOption<ElementHandle>.NewValueSome(d.eig.egs.GetActivityElementHandle(gn.item)), true).Invoke(d)), model);
                     }
                 case Msg.GoToGanttActivity gg:
                     {
-                        return ifDatasetExists<Msg>(goToGanttActivity(model, gg._focusBehvaior, gg.item1), model);
+                        return ifDatasetExists<Msg>(new il(model, new SelectActivityArgs(gg.item1.IsSome ? gg.item1.Item : null) { FocusOnActivity = true }), model);
                     }
                 case Msg.ChangeRevisionSortKey sk:
                     {
-                        return ifDatasetExists<Msg>(changeRevisionSortKey(model, sk.item1, sk._keyNumber, sk.item3), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => changeRevisionSortKey(model, d, sk.item1, sk._keyNumber, key => (sk.item3, key.Item2))), model);
                     }
                 case Msg.ChangeRevisionSortKeyDirection sd:
                     {
-                        return ifDatasetExists<Msg>(changeRevisionSortKeyDirection(model, sd.item1, sd._keyNumber, sd.item3), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => changeRevisionSortKey(model, d, sd.item1, sd._keyNumber, key => (key.Item1, sd.item3))), model);
                     }
-                case var m when m.IsSendLogs:
+                case var m when m.IsFlushLogs:
                     {
                         // A "Sending Logs" modal stays up while sendLogs runs. The int result is
-                        // discarded, and LogsSent clears the modal.
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NewSimpleMessage("Sending Logs"), model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), Cmd.OfAsync.perform<Unit, int, Msg>(sendLogs(appCtx), null, FuncConvert.FromFunc<int, Msg>(_ => Msg.LogsSent)));
+                        // discarded, and FlushLogsCompleted clears the modal.
+                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NewSimpleMessage("Sending Logs"), model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), Cmd.OfAsync.perform<Unit, int, Msg>(sendLogs(appCtx), null, FuncConvert.FromFunc<int, Msg>(_ => Msg.FlushLogsCompleted)));
                     }
-                case var m when m.IsLogsSent:
+                case var m when m.IsFlushLogsCompleted:
                     {
                         return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
-                // Exit sets FIsClosing (the 22nd constructor argument) to true and shows "Saving".
+                // Exit sets isClosing (the 22nd constructor argument) to true and shows "Saving".
                 // ShutDown is dispatched only after saveBeforeExit completes. From here on, the
                 // guard at the top of update ignores every other message.
                 case var m when m.IsExit:
@@ -615,16 +567,16 @@ namespace Da
                     {
                         // Shutdown is called directly on the application from within update. The
                         // model returned afterwards is unchanged.
-                        Application.Current.Shutdown();
+                        shutDownApplication();
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.ErrorOccurred ex:
                     {
                         var e = ex.item;
-                        // MessageBox.Show blocks this update until the user dismisses it. When
-                        // checkCancunTimeout(e) is true, a fixed hang message replaces the full
-                        // exception text, which includes the stack trace.
-                        MessageBoxResult mbr = checkCancunTimeout(e) ? MessageBox.Show("The simulation is hung in one or more periods. Please contact Belrovel.") : MessageBox.Show(e.ToString());
+                        // The message box blocks this update until the user dismisses it; a hung
+                        // simulation gets a fixed message instead of the exception's text
+                        // (showError).
+                        showError(e);
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 // The model is left unchanged. Each inner message is dispatched as its own

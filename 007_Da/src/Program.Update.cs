@@ -1,0 +1,160 @@
+using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using Da.Shared;
+using Elmish;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Controls;
+using Command = Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpFunc<Da.Program.Msg, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>>;
+using Reanalysis = Da.Types.Cancellable<System.Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>;
+
+namespace Da;
+
+/// <summary>
+/// The handlers update calls that no other file holds: the analysis of a loaded dataset, the
+/// near-critical edit, the analysis settings dialog, the Gantt's row selection and structure, the
+/// revision lists' order, the versions page, the logs; and the calls that name WPF types, each in a
+/// function of its own so that update itself loads none.
+/// </summary>
+public static partial class Program
+{
+    /// <summary>The analysis of the dataset the open-schedules dialog loaded (startDatasetAnalysis), as the loop's async work.</summary>
+    internal static FSharpFunc<Unit, FSharpAsync<Types.Cancellable<Tuple<Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Arrows.View.ArrowsAnalysisResults>>>> analyzeLoadedDataset(
+        Types.ApplicationContext appCtx, Services services, Model model, DatasetManagement.OpenProjectModel openProjectModel, DatasetManagement.StoredDataset storedDataset,
+        ScheduleCaching.LoadedDataset loadedDataset, Progress<DelayCalculation.CalculationProgress> progress) =>
+        FuncConvert.FromFunc<Unit, FSharpAsync<Types.Cancellable<Tuple<Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Arrows.View.ArrowsAnalysisResults>>>>(u =>
+            FSharpAsync.AwaitTask(startDatasetAnalysis(appCtx, services, model, openProjectModel, storedDataset, loadedDataset, progress, u)));
+
+    /// <summary>The queued logs sent (cjv), as the loop's async work.</summary>
+    internal static FSharpFunc<Unit, FSharpAsync<int>> sendLogs(Types.ApplicationContext appCtx) =>
+        FuncConvert.FromFunc<Unit, FSharpAsync<int>>(u => FSharpAsync.AwaitTask(cjv(appCtx, u)));
+
+    static Tuple<Model, Command> unchanged(Model model) => Tuple.Create(model, Command.Empty);
+
+    /// <summary>The dataset with other near-critical edit state (whether it is open, the hours).</summary>
+    static Annotations.DatasetModel<Gantt.GanttViewState> withNearCritical(Annotations.DatasetModel<Gantt.GanttViewState> d, bool isEditing, double hours)
+    {
+        var s = d.ehw;
+        return new Annotations.DatasetModel<Gantt.GanttViewState>(d.ehu, d.ehv, new Annotations.SimulationSettings(s.ehm, s.ehn, isEditing, hours, s.ehq, s.ehr, s.ehs, s.eht),
+            d.ehx, d.ehy, d.ehz, d.eia, d.eib, d.eic, d.eid, d.eie, d.eif, d.eig, d.eih);
+    }
+
+    static Model withNearCriticalEdit(Model m, ModalDisplay modal, Annotations.DatasetModel<Gantt.GanttViewState> d, FSharpValueOption<double> edit) =>
+        new Model(m.ckl, m.ckm, m.ckn, modal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(d), m.ckq, m.ckr, m.cks, m.ckt, m.cku, m.ckv, m.ckw, m.ckx,
+            m.cky, m.ckz, m.cla, m.clb, m.clc, m.cld, edit, m.clf, m.clg, m.clh, m.cli, m.clj);
+
+    /// <summary>The near-critical edit opens on the threshold the dataset has (kept to go back to).</summary>
+    internal static Tuple<Model, Command> startNearCriticalEdit(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d) =>
+        unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, true, d.ehw.ehp), FSharpValueOption<double>.NewValueSome(d.ehw.ehp)));
+
+    internal static Tuple<Model, Command> editNearCritical(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, double hours) =>
+        unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, d.ehw.eho, hours), model.cle));
+
+    /// <summary>The edit closes with the threshold it opened on.</summary>
+    internal static Tuple<Model, Command> cancelNearCriticalEdit(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d) =>
+        unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, false, model.cle.IsSome ? model.cle.Item : d.ehw.ehp), FSharpValueOption<double>.ValueNone));
+
+    /// <summary>
+    /// The dataset analysed again with the threshold (hours, in whole minutes) behind the progress
+    /// modal (cjm); cancelled, the threshold the analysis has comes back.
+    /// </summary>
+    internal static Tuple<Model, Command> submitNearCritical(Types.ApplicationContext appCtx, Services services, Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, double hours)
+    {
+        var next = withNearCriticalEdit(model, ModalDisplay.CalculationProgress, withNearCritical(d, false, hours), FSharpValueOption<double>.ValueNone);
+        return Tuple.Create(next, Cmd.OfAsync.either(FuncConvert.FromFunc<Unit, FSharpAsync<Reanalysis>>(u => FSharpAsync.AwaitTask(cjm(appCtx, services, next, d, (int)Math.Round(hours * 60.0), u))), null,
+            FuncConvert.FromFunc<Reanalysis, Msg>(r => r is Reanalysis.Complete c
+                ? Msg.NewReanalysisCompletedAfterNearCriticalEdit(c.Item.Item1, c.Item.Item2)
+                : Msg.NewCancelDatasetProcessing(RestorationStep.RestoreNearCriticalMax)),
+            FuncConvert.FromFunc<Exception, Msg>(Msg.NewErrorOccurred)));
+    }
+
+    /// <summary>The settings dialog opens on the settings the dataset was analysed with.</summary>
+    internal static Tuple<Model, Command> openAnalysisSettings(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d)
+    {
+        var edited = d.ehw.eht;
+        (edited.ActivityProgressMode, edited.TreatIrregularActualsAsProgress, edited.UseSyntheticActuals) = (d.ehw.ehq, d.ehw.ehr, d.ehw.ehs);
+        return unchanged(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.AnalysisOptions, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw,
+            model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj));
+    }
+
+    static Tuple<Model, Command> withModal(Model model, ModalDisplay modal) =>
+        unchanged(new Model(model.ckl, model.ckm, model.ckn, modal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw,
+            model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj));
+
+    /// <summary>The row the Gantt's controller selected, with its details and links, at the timeline's point.</summary>
+    internal static Tuple<Model, Command> ganttSelectRow(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, FSharpValueOption<int> rowId) =>
+        withGantt(model, d, Gantt.selectRow(d.eia, d.ehy, TimelineModule.convertToSimPtr(d.ehy.fpw.simulations, d.ehz.eha), d.eif, model.ckr, model.ckw,
+            SuperListBoxSelectionOffsetMode.NoViewportTracking, rowId));
+
+    /// <summary>The rows the Gantt's structure processor made ready shown, at the timeline's point.</summary>
+    internal static Tuple<Model, Command> updateGanttStructure(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d)
+    {
+        using (var inputs = d.eia.getInputs(d.ehy.fpx, TimelineModule.convertToSimPtr(d.ehy.fpw.simulations, d.ehz.eha)))
+            Gantt.applyStructureUpdate(model.ckr, inputs.inputs, d.eif);
+        return unchanged(model);
+    }
+
+    /// <summary>Where each revision kind's first sort level stands among RevisionSortKeys' 30 (by the kind's tag).</summary>
+    static readonly int[] revisionSortKeySlots = { 0, 3, -1, 5, 7, 9, 11, 13, 15, 17, 23, 25, 19, 21, 27 };
+
+    /// <summary>The revision lists' order with one kind's sort level changed.</summary>
+    internal static Tuple<Model, Command> changeRevisionSortKey(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, SyntheticEventKind kind, int keyNumber,
+        Func<(RevisionKey, RevisionKeyDirection), (RevisionKey, RevisionKeyDirection)> change)
+    {
+        var k = d.ehz.ehd;
+        var keys = new[] { k.gad, k.gae, k.gaf, k.gag, k.gah, k.gai, k.gaj, k.gak, k.gal, k.gam, k.gan, k.gao, k.gap, k.gaq, k.gar,
+            k.gas, k.gat, k.gau, k.gav, k.gaw, k.gax, k.gay, k.gaz, k.gba, k.gbb, k.gbc, k.gbd, k.gbe, k.gbf, k.gbg };
+        var slot = revisionSortKeySlots[kind.Tag] + keyNumber - 1;
+        keys[slot] = change(keys[slot]);
+        var sorted = new TimelineModule.RevisionSortKeys(keys[0], keys[1], keys[2], keys[3], keys[4], keys[5], keys[6], keys[7], keys[8], keys[9], keys[10], keys[11], keys[12],
+            keys[13], keys[14], keys[15], keys[16], keys[17], keys[18], keys[19], keys[20], keys[21], keys[22], keys[23], keys[24], keys[25], keys[26], keys[27], keys[28], keys[29]);
+        var t = d.ehz;
+        return unchanged(WithDataset(model, model.cko, new Annotations.DatasetModel<Gantt.GanttViewState>(d.ehu, d.ehv, d.ehw, d.ehx, d.ehy,
+            new Annotations.TimelineState(t.egz, t.eha, t.ehb, t.ehc, sorted, t.ehe), d.eia, d.eib, d.eic, d.eid, d.eie, d.eif, d.eig, d.eih)));
+    }
+
+    /// <summary>The versions page (release notes), this version marked when asked.</summary>
+    internal static string versionsWebpage(bool highlightCurrentVersion) =>
+        "https://belrovel.com/release_notes.php?prod=sda" + (highlightCurrentVersion ? "&v=" + Uri.EscapeDataString(appVersion) : "");
+
+    /// <summary>Opens the address with the system's browser; a failure to launch is dropped.</summary>
+    internal static void openUrl(string url)
+    {
+        try
+        {
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true })?.Dispose();
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>The licence gate over the main window (its dialogs when asked, the telemetry prompt on a first key).</summary>
+    internal static bool checkLicense(Types.ApplicationContext appCtx, bool alwaysShowDialog, bool showTelemetryPromptOnFirstKeyInstallation) =>
+        appCtx.appManager.CheckLicense(appCtx.mainWindow, alwaysShowDialog, showTelemetryPromptOnFirstKeyInstallation);
+
+    internal static void showTelemetryPrompt(Types.ApplicationContext appCtx) => appCtx.appManager.ShowTelemetryPrompt(appCtx.mainWindow);
+
+    /// <summary>
+    /// The main window shown through a queued Background-priority operation, so it runs after
+    /// this update returns and after higher-priority dispatcher work.
+    /// </summary>
+    internal static void showMainWindow(Types.ApplicationContext appCtx) =>
+        Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => appCtx.mainWindow.Show()), DispatcherPriority.Background);
+
+    /// <summary>
+    /// The error's message box, which blocks until dismissed: a hung simulation (cjz) gets a fixed
+    /// message, anything else the exception's text.
+    /// </summary>
+    internal static void showError(Exception e)
+    {
+        if (cjz(e)) MessageBox.Show("The simulation is hung in one or more periods. Please contact Belrovel.");
+        else MessageBox.Show(e.ToString());
+    }
+
+    internal static void shutDownApplication() => Application.Current.Shutdown();
+}
