@@ -516,12 +516,4 @@ public static partial class Program
         var simParams = new Simulation.SimulationParameters(newTarget, (int)Math.Round(settings.ehp * 60.0), settings.ehq, settings.ehr, settings.ehs);
         return await reanalyze(appCtx, services, model, dataset, simParams, progress, ganttStoppingTask);
     }
-
-    /// <summary>The pipeline run again under the parameters in the window's cancellation session.</summary>
-    static async Task<ReanalysisOutcome> reanalyze(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset, Simulation.SimulationParameters simParams,
-        IProgress<DelayCalculation.CalculationProgress> progress, Task ganttStoppingTask)
-    {
-        await ganttStoppingTask;
-        return DelayCalculation.reanalysisPipeline(model.clh.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.ehu, model.cky, dataset.eid, dataset.eia, dataset.ehy);
-    }
 }

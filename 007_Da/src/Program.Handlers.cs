@@ -98,25 +98,7 @@ public static partial class Program
         DatasetModel<GanttViewState> dataset, SimulationParameters simParams, IProgress<CalculationProgress> progress, Task stopProcessing)
     {
         await stopProcessing;
-        CancellationToken token = model.clh.StartSession();
-        FSharpFunc<int, Unit> within(string step, int start, int share) => FuncConvert.FromAction<int>(p => progress.Report(new CalculationProgress(step, start + share * p / 100)));
-        try
-        {
-            var diffed = diffDataset(simParams.TreatIrregularActualsAsProgress, dataset.ehy.fqa);
-            var analyzed = analyzeStructureOfDataset(token, within("Analysing the structure", 0, 10), diffed);
-            var customized = customizeDataset(token, within("Preparing the periods", 10, 10), analyzed);
-            var stopwatch = Stopwatch.StartNew();
-            var simulations = simulateDataset(token, within("Simulating the periods", 20, 50), simParams, customized);
-            var simulated = simulatedDatasetOf(token, dataset.eia, simParams, customized, simulations, stopwatch.Elapsed);
-            var partitioned = partitionDataset(token, model.cky, dataset.ehy.fqb.partitionScheme, simulated);
-            var results = analyzeArrows(token, within("Analysing the progress arrows", 85, 15), appCtx, services.basicAnalyzer,
-                FSharpValueOption<string>.NewValueSome(dataset.ehu.ToString()), FSharpValueOption<ArrowsAnalysisViewState>.NewValueSome(dataset.eid), simulated);
-            return Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>.NewComplete(new Tuple<PartitionedDataset, ArrowsAnalysisResults>(partitioned, results));
-        }
-        catch (OperationCanceledException) when (token.IsCancellationRequested)
-        {
-            return Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>.Canceled;
-        }
+        return reanalysisPipeline(model.clh.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.ehu, model.cky, dataset.eid, dataset.eia, dataset.ehy);
     }
 
     static SimulationParameters withParams(SimulationParameters p, BackwardPassTarget target, int nearCriticalThreshold) =>
