@@ -48,6 +48,7 @@ namespace Da
             var lagChanged = new List<LagChangedEvent>();
             var wbsNodesAddedOrRemoved = new List<WbsNodeAddedOrRemovedEvent>();
             var wbsNodeNamesChanged = new List<WbsNodeNameChangedEvent>();
+            var forecastDurationsChanged = new List<ForecastDurationChangedEvent>();
             // Only the constraint mapping reads this date.
             var snapshotDate = dataset.frd.gum;
             var schBeing = before.gvm.rawArrayUnsafe;
@@ -106,6 +107,12 @@ namespace Da
                     {
                         // calendar change
                         calendarsReassigned.Add( new ActivityCalendarReassignedEvent( a*1, calBeing[a], calEnding[a]));
+                    }
+                    // A revised original duration of an activity still unfinished is a forecast revision.
+                    if (finEnding[a] == Int32.MaxValue && before.activityOriginalDuration.rawArrayUnsafe[a] != after.activityOriginalDuration.rawArrayUnsafe[a])
+                    {
+                        forecastDurationsChanged.Add(new ForecastDurationChangedEvent(activity, before.activityRemainingDuration.rawArrayUnsafe[a], after.activityRemainingDuration.rawArrayUnsafe[a],
+                            after.activityOriginalDuration.rawArrayUnsafe[a]));
                     }
                     if ( typBeing[a] != typEnding[a])
                     {
@@ -769,7 +776,7 @@ namespace Da
             var lagCalendarModeChanged = before.gwl == after.gwl ? FSharpValueOption<LagCalendarModeChangedEvent>.ValueNone : FSharpValueOption<LagCalendarModeChangedEvent>.NewValueSome( new LagCalendarModeChangedEvent(before.gwl, after.gwl));
             var defaultCalendarChanged = before.gwm.Equals( after.gwm) ? FSharpValueOption<ProjectDefaultCalendarChangedEvent>.ValueNone : FSharpValueOption<ProjectDefaultCalendarChangedEvent>.NewValueSome( new ProjectDefaultCalendarChangedEvent(before.gwm, after.gwm));
             // Arguments are positional and must stay in the DiffedSnapshots constructor's order.
-            return new DiffedSnapshots( id, before, after, changes, calendarsEdited.ToArray(), startedActivities.ToArray(), finishedActivities.ToArray(), irregularActivityStarts.ToArray(), irregularActivityEnds.ToArray(), irregularActivityProspectiveStarts.ToArray(), irregularActivityProspectiveEnds.ToArray(), calendarsReassigned.ToArray(), activityTypesChanged.ToArray(), constraintsChanged.ToArray(), actualStartsImproperlyChanged.ToArray(), actualFinishesImproperlyChanged.ToArray(), suspendResumeChanged.ToArray(), externalEarlyStartChanged.ToArray(), externalRelationshipsModified.ToArray(), externalOutgoingRelationshipsModified.ToArray(), wbsNodeChanged.ToArray(), nameChanged.ToArray(), lagChanged.ToArray(), wbsNodesAddedOrRemoved.ToArray(), wbsNodeNamesChanged.ToArray(), startToStartLagModeChanged, externalRelationshipsChanged, progressedSchedulingModeChanged, lagCalendarModeChanged, defaultCalendarChanged);
+            return new DiffedSnapshots( id, before, after, changes, calendarsEdited.ToArray(), startedActivities.ToArray(), finishedActivities.ToArray(), irregularActivityStarts.ToArray(), irregularActivityEnds.ToArray(), irregularActivityProspectiveStarts.ToArray(), irregularActivityProspectiveEnds.ToArray(), calendarsReassigned.ToArray(), activityTypesChanged.ToArray(), constraintsChanged.ToArray(), actualStartsImproperlyChanged.ToArray(), actualFinishesImproperlyChanged.ToArray(), suspendResumeChanged.ToArray(), externalEarlyStartChanged.ToArray(), externalRelationshipsModified.ToArray(), externalOutgoingRelationshipsModified.ToArray(), wbsNodeChanged.ToArray(), nameChanged.ToArray(), lagChanged.ToArray(), wbsNodesAddedOrRemoved.ToArray(), wbsNodeNamesChanged.ToArray(), startToStartLagModeChanged, externalRelationshipsChanged, progressedSchedulingModeChanged, lagCalendarModeChanged, defaultCalendarChanged, forecastDurationsChanged.ToArray());
         }
     }
 }

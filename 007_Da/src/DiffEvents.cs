@@ -745,7 +745,7 @@ public abstract class ExternalRelationshipChange
 
 /// <summary>
 /// Every change between two snapshots: the structure change batches and the events of each kind.
-/// The last five are project settings, present only when the setting differs.
+/// Five are project settings, present only when the setting differs.
 /// </summary>
 [Serializable]
 public sealed class DiffedSnapshots
@@ -808,7 +808,8 @@ public sealed class DiffedSnapshots
         FSharpValueOption<AreExternalRelationshipsActiveChangedEvent> externalRelationshipsChanged,
         FSharpValueOption<ProgressedSchedulingModeChangedEvent> progressedSchedulingModeChanged,
         FSharpValueOption<LagCalendarModeChangedEvent> lagCalendarModeChanged,
-        FSharpValueOption<ProjectDefaultCalendarChangedEvent> defaultCalendarChanged)
+        FSharpValueOption<ProjectDefaultCalendarChangedEvent> defaultCalendarChanged,
+        ForecastDurationChangedEvent[] forecastDurationsChanged)
     {
         this.cbn = id;
         this.cbo = before;
@@ -840,6 +841,7 @@ public sealed class DiffedSnapshots
         this.cco = progressedSchedulingModeChanged;
         this.ccp = lagCalendarModeChanged;
         this.ccq = defaultCalendarChanged;
+        this.forecastDurationsChanged = forecastDurationsChanged;
     }
 
     public int id => cbn;
@@ -901,4 +903,6 @@ public sealed class DiffedSnapshots
     public FSharpValueOption<LagCalendarModeChangedEvent> lagCalendarModeChanged => ccp;
 
     public FSharpValueOption<ProjectDefaultCalendarChangedEvent> defaultCalendarChanged => ccq;
+
+    public ForecastDurationChangedEvent[] forecastDurationsChanged { get; }
 }

@@ -665,6 +665,24 @@ namespace Da
     public static partial class TimelineAggregation
     {
         /// <summary>
+        /// An activity's impacts in a progress interval: the minutes its events pushed the target
+        /// finish later and pulled it earlier. Score, their sum, orders the activities by weight.
+        /// </summary>
+        [Serializable]
+        public sealed class Impacts
+        {
+            public Impacts(int pushed, int pulled)
+            {
+                this.pushed = pushed;
+                this.pulled = pulled;
+            }
+
+            public int pushed { get; }
+            public int pulled { get; }
+            public int Score => pushed + pulled;
+        }
+
+        /// <summary>
         /// The timeline on one axis: the data dates (the periods' bounds) and every progress
         /// interval of every period, in time order.
         /// </summary>

@@ -13,9 +13,15 @@ public static partial class TimelineDetails
     /// removed relationship as its predecessor and successor rows (the successor's with the link
     /// type).
     /// </summary>
-    internal static ITimelineNodeDetails edo(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar)
+    internal static ITimelineNodeDetails edo(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar) =>
+        networkRevisedDetails(views, partitioned, ((AnnotatedSyntheticEvent.AnnotatedStructureChanged)matchValue).item.@event.batch);
+
+    /// <summary>The details of a structure revision that inverts relationships (reverses the link between two activities): as edo's.</summary>
+    internal static ITimelineNodeDetails edp(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar) =>
+        networkRevisedDetails(views, partitioned, ((AnnotatedSyntheticEvent.AnnotatedStructureChangedWithInversion)matchValue).item.@event.batch);
+
+    static ITimelineNodeDetails networkRevisedDetails(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleStructure.StructureChangeBatch batch)
     {
-        var batch = ((AnnotatedSyntheticEvent.AnnotatedStructureChanged)matchValue).item.@event.batch;
         var rels = partitioned.fqa.frd.network.unifiedRels.rawArrayUnsafe;
         var relationships = batch.relationships.Select(r => (object)new[]
         {
@@ -42,6 +48,40 @@ public static partial class TimelineDetails
                 ? GeometryCalloutDataModule.empty
                 : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[startEvent.activityIdx].gow, calloutBarScalar, activity.activityView, label));
     }
+}
+
+public static partial class TimelineDetails
+{
+    /// <summary>An activity's external early start revised: the dates before and after (none: N/A) and its external relationships changed.</summary>
+    internal static ITimelineNodeDetails edw(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, DateTime baseDate, double calloutBarScalar,
+        FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Unit unitVar)
+    {
+        var change = ((AnnotatedSyntheticEvent.AnnotatedActivityExternalEarlyStartChanged)matchValue).item.@event;
+        var activity = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(change.activity)), IconMode.End, default);
+        DateTime? toDate(FSharpValueOption<Drarotro.Scheduling.ExternalEarlyStartDate> d) => d.IsSome ? baseDate.AddMinutes(d.Value.Date) : null;
+        var (before, after) = (toDate(change.beforeEarlyStart), toDate(change.afterEarlyStart));
+        string label = $"External Early Start: {(before.HasValue ? before.Value.ToString() : "N/A")} → {(after.HasValue ? after.Value.ToString() : "N/A")}";
+        return new ExternalEarlyStartRevisedDetails(activity, before, after, change.relationshipChanges.Length,
+            activityGeometryLookup.IsNone
+                ? GeometryCalloutDataModule.empty
+                : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.activity].gow, calloutBarScalar, activity.activityView, label));
+    }
+}
+
+/// <summary>A row of the external early starts: the date, whether externals are ignored, the activity.</summary>
+[Serializable]
+public sealed class bxl<TDate, TIgnored, TActivity>
+{
+    public bxl(TDate date, TIgnored ignored, TActivity activityView)
+    {
+        this.date = date;
+        this.ignored = ignored;
+        this.activityView = activityView;
+    }
+
+    public TDate date { get; }
+    public TIgnored ignored { get; }
+    public TActivity activityView { get; }
 }
 
 public static partial class TimelineDetails

@@ -45,7 +45,7 @@ namespace Da {
                   new NetworkRevisionDetailActivityDataContext(
                     views.egs.GetActivityView(
                       FSharpValueOption<int>.NewValueSome(actIdx)),
-                    IconMode.Socc,
+                    IconMode.Successor,
                     RelationshipType.FF
                   );
             activityItems.Add(new Controls.SuperListBoxItem(actIdx,
@@ -63,10 +63,10 @@ namespace Da {
           annotation.@event.currVIdx];
       Calendar prevCalendar =
         partitioned.fqa.frd.gup.gst.rawArrayUnsafe[
-          prevVersion.processedCalendarIdx].SourceCalendar;
+          prevVersion.processedId].SourceCalendar;
       Calendar currCalendar =
         partitioned.fqa.frd.gup.gst.rawArrayUnsafe[
-          currVersion.processedCalendarIdx].SourceCalendar;
+          currVersion.processedId].SourceCalendar;
       List<Controls.SuperListBoxItem> list2 =
         new List<Controls.SuperListBoxItem>();
       int addedDays = 0;
@@ -74,7 +74,7 @@ namespace Da {
       int editedDays = 0;
       // The root item takes the next free index, so children can refer to it as their parent.
       int rootIdx = list2.Count;
-      list2.Add(new Controls.SuperListBoxItem(rootIdx, unifiedCalendar.Name));
+      list2.Add(new Controls.SuperListBoxItem(rootIdx, unifiedCalendar.name));
       int count = list2.Count;
       // Placeholder that reserves the "Standard Week" index for its child rows. It is replaced
       // once the weekday counts are known.
@@ -123,7 +123,7 @@ namespace Da {
       var buf = new CalendarDiffLabeledShiftsDataContext("Standard Week",
         false, 89.0, weekDaysEdited > 0, SeqModule.Singleton(
           new CalendarDiffShiftLabel(
-            CalendarDiffShiftLabelType.Unchanged, label)), false, 20.0, true);
+            CalendarDiffShiftLabelType.NoLabelIcon, label)), false, 20.0, true);
       list2[count] = new Controls.SuperListBoxItem(count, buf, rootIdx, 3, false,
         false, false, weekDaysEdited == 0, false);
       // These buffers are shared fields reused on every call, so they are emptied before the merge
@@ -166,9 +166,9 @@ namespace Da {
       list2.Add(new Controls.SuperListBoxItem(exceptionsIdx));
       CalendarDiffShiftLabel label2 = (removedExceptionIdxs.Count == 0)
         ? new CalendarDiffShiftLabel(
-          CalendarDiffShiftLabelType.Unchanged, "none")
+          CalendarDiffShiftLabelType.NoLabelIcon, "none")
         : new CalendarDiffShiftLabel(
-          CalendarDiffShiftLabelType.Unchanged,
+          CalendarDiffShiftLabelType.NoLabelIcon,
           $"{removedExceptionIdxs.Count} exceptions removed");
       var buf2 =
         new CalendarDiffLabeledShiftsDataContext("Removed", false, 62.0,
@@ -193,10 +193,10 @@ namespace Da {
         }
       }
       CalendarDiffShiftLabel label3 = (addedExceptionIdxs.Count == 0)
-        ? new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.Unchanged,
+        ? new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.NoLabelIcon,
           "none")
         : new CalendarDiffShiftLabel(
-          CalendarDiffShiftLabelType.Unchanged,
+          CalendarDiffShiftLabelType.NoLabelIcon,
           $"{addedExceptionIdxs.Count} exceptions added");
 
       var buf3 =
@@ -253,10 +253,10 @@ namespace Da {
         }
       }
       CalendarDiffShiftLabel label4 = (updatedCount == 0)
-        ? new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.Unchanged,
+        ? new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.NoLabelIcon,
           "none")
         : new CalendarDiffShiftLabel(
-          CalendarDiffShiftLabelType.Unchanged,
+          CalendarDiffShiftLabelType.NoLabelIcon,
           $"{updatedCount} exceptions updated");
 
       var buf4 = new CalendarDiffLabeledShiftsDataContext("Updated", false,
@@ -265,10 +265,10 @@ namespace Da {
       list2[updatedIdx] = new Controls.SuperListBoxItem(updatedIdx, buf4, exceptionsIdx, 3, false,
         false, false, updatedCount == 0, false);
       CalendarDiffShiftLabel label5 = (unchangedCount == 0)
-        ? new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.Unchanged,
+        ? new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.NoLabelIcon,
           "none")
         : new CalendarDiffShiftLabel(
-          CalendarDiffShiftLabelType.Unchanged,
+          CalendarDiffShiftLabelType.NoLabelIcon,
           $"{unchangedCount} exceptions unchanged");
 
       var buf5 =
@@ -308,12 +308,12 @@ namespace Da {
       var buf6 =
         new CalendarDiffLabeledShiftsDataContext("Exceptions", false, 89.0,
           exceptionsEdited > 0, SeqModule.Singleton(
-            new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.Unchanged,
+            new CalendarDiffShiftLabel(CalendarDiffShiftLabelType.NoLabelIcon,
               label6)), false, 20.0, exceptionsEdited > 0);
       list2[exceptionsIdx] = new Controls.SuperListBoxItem(exceptionsIdx, buf6, rootIdx, 3, false,
         false, false, exceptionsEdited == 0, false);
       return new CalendarDefinitionRevisedDetails(
-        partitioned.fqa.frd.gup.gsr.rawArrayUnsafe[tripIdx].Name, addedDays,
+        partitioned.fqa.frd.gup.gsr.rawArrayUnsafe[tripIdx].name, addedDays,
         removedDays, editedDays, addedExceptionIdxs.Count,
         removedExceptionIdxs.Count, updatedCount,
         list2, activityItems.Count, activityItems);

@@ -11,7 +11,6 @@ namespace Da;
 
 public static partial class TimelineDetails
 {
-#if REVISION_KINDS_NOT_IN_TIMELINE
 	/// <summary>
 	/// Builds the remaining-duration record; matchValue must be an
 	/// AnnotatedForecastDurationChanged, or the cast throws InvalidCastException.
@@ -27,9 +26,9 @@ public static partial class TimelineDetails
 		// Example: an 8-hour calendar gives 480 minutes per day, so 960 minutes is shown as 2 wd
 		// (16 h).
 		double minutesPerDay = conversionFactors.HoursPerDay * 60.0;
-		// Durations are held in minutes; the remaining value is read from the first side of the
-		// diff, not from the event.
-		int remainingDuration = diff.first.durationChange.rawArrayUnsafe[activityIndex];
+		// Durations are held in minutes; the remaining value is the period's effective remaining
+		// duration, not the event's.
+		int remainingDuration = diff.durations.effectiveActRemainingDurations.rawArrayUnsafe[activityIndex];
 		// Negative when the remaining duration shrank relative to the event's previous duration.
 		int deltaPrevious = remainingDuration - matched.@event.previousDurationMinutes;
 		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(activityIndex)), IconMode.End, RelationshipType.FinishStart);
@@ -40,11 +39,11 @@ public static partial class TimelineDetails
 		// The "0.#" format keeps at most one decimal, e.g. 1.25 days is shown as 1.3 wd.
 		string durationText = $"Rem. Duration: {previousWorkDays:0.#} wd ({previousHours:0.#} h) → {forecastWorkDays:0.#} wd ({forecastHours:0.#} h)";
 		// Total float of Int32.MaxValue is treated as "no float"; predecessor change is read from
-		// the first side when the activity gained relationships, otherwise from the second.
-		bool anyPredecessorChanged = diff.addedActivityRelationships.Contains(activityIndex) ? diff.first.totalFloat.rawArrayUnsafe[activityIndex] < Int32.MaxValue : diff.second.totalFloat.rawArrayUnsafe[activityIndex] < Int32.MaxValue;
+		// the float before when the activity gained relationships, otherwise from the float after.
+		bool anyPredecessorChanged = diff.addedActivityRelationships.Contains(activityIndex) ? matched.beforeFloat < Int32.MaxValue : matched.afterFloat < Int32.MaxValue;
 		// A successor change is reported only when no predecessor change was, so at most one of
 		// the two flags is true.
-		bool anySuccessorChanged = !anyPredecessorChanged && diff.second.totalFloat.rawArrayUnsafe[activityIndex] < Int32.MaxValue;
+		bool anySuccessorChanged = !anyPredecessorChanged && matched.afterFloat < Int32.MaxValue;
 		GeometryCalloutData calloutData;
 		// Without a diagram layout there is no geometry to anchor a callout, so an empty callout
 		// is returned instead.
@@ -60,7 +59,6 @@ public static partial class TimelineDetails
 		}
 		return new RemainingDurationRevisedDetails(anyPredecessorChanged, anySuccessorChanged, periodNum, beforeDate, afterDate, remainingDuration / 60.0, remainingDuration / minutesPerDay, previousHours, previousWorkDays, forecastHours, forecastWorkDays, matched.@event.originalDurationMinutes / 60.0, matched.@event.originalDurationMinutes / minutesPerDay, deltaPrevious / 60.0, deltaPrevious / minutesPerDay, activityCallout, calloutData);
 	}
-#endif
 
 	/// <summary>
 	/// Builds the suspend/resume record; throws if neither the suspend nor the resume date changed.
@@ -140,7 +138,6 @@ public static partial class TimelineDetails
 		return new SuspendResumeRevisedDetails(activityCallout, suspendDate, suspendDateAfter, resumeDate, resumeDateAfter, calloutData);
 	}
 
-#if REVISION_KINDS_NOT_IN_TIMELINE
 	/// <summary>
 	/// Builds the external-predecessor record for an added, modified or removed relationship.
 	/// </summary>
@@ -164,18 +161,18 @@ public static partial class TimelineDetails
 				Types.ExternalRelationshipWithDrivingDate item = added.item;
 				// The title string is only used as callout text; the record itself gets the before
 				// and after details.
-				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item), "External Predecessor Added");
+				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item), "External Predecessor Added");
 			}
 			else
 			{
 				var item2 = modified.item;
-				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item2.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item2.after), "External Predecessor Modified");
+				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item2.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item2.after), "External Predecessor Modified");
 			}
 		}
 		else
 		{
 			Types.ExternalRelationshipWithDrivingDate item3 = removed.item;
-			tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item3), null, "External Predecessor Removed");
+			tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item3), null, "External Predecessor Removed");
 		}
 		string item4 = tuple.Item3;
 		// The same match is repeated to get the before and after pair; both matches must stay in
@@ -188,18 +185,18 @@ public static partial class TimelineDetails
 			{
 				var added2 = (ExternalRelationshipChange.ExternalRelAdded)source2;
 				Types.ExternalRelationshipWithDrivingDate item5 = added2.item;
-				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item5));
+				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item5));
 			}
 			else
 			{
 				var item6 = modified2.item;
-				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item6.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item6.after));
+				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item6.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item6.after));
 			}
 		}
 		else
 		{
 			Types.ExternalRelationshipWithDrivingDate item7 = removed2.item;
-			tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.objectModel.unified, item7), null);
+			tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.frd, item7), null);
 		}
 		ExternalRelationshipDetails beforeExtRelDetails = tuple3.Item1;
 		ExternalRelationshipDetails afterExtRelDetails = tuple3.Item2;
@@ -218,7 +215,6 @@ public static partial class TimelineDetails
 		}
 		return new ExternalPredecessorModifiedDetails(activityCallout, beforeExtRelDetails, afterExtRelDetails, forecastDateBefore, forecastDateAfter, isResolved, calloutData);
 	}
-#endif
 
 	/// <summary>
 	/// Builds the WBS reassignment record with the names before and after on each diff side.

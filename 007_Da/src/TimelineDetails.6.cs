@@ -88,7 +88,6 @@ public static partial class TimelineDetails
         return new Da.Shared.LagRevisedDetails(beforeLagHours, beforeLagWorkDays, afterLagHours, afterLagWorkDays, predView, succView, callout);
     }
 
-#if REVISION_KINDS_NOT_IN_TIMELINE
     /// <summary>
     /// Returns "[none]" when no calendar is given. Calendars flagged with gso get a scope suffix in
     /// brackets, and all others show their bare name.
@@ -126,7 +125,6 @@ public static partial class TimelineDetails
 
         return "[none]";
     }
-#endif
 
     /// <summary>
     /// Routes a schedule-revision timeline node to the details builder for its synthetic event tag.
@@ -139,12 +137,10 @@ public static partial class TimelineDetails
         var syntheticEvent = revision.cgc;
         switch (syntheticEvent.Tag)
         {
-#if REVISION_KINDS_NOT_IN_TIMELINE
             case 1:
                 return edp(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 2:
                 return edq(views, partitioned, inputs, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
-#endif
             case 3:
                 return edr(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 4:
@@ -185,10 +181,8 @@ public static partial class TimelineDetails
                 return eds(scheduleCache, views, partitioned, annotationSetId, rendering, baseDate, diff, simulation, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 7:
                 return edt(views, annotationSetId, rendering, baseDate, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
-#if REVISION_KINDS_NOT_IN_TIMELINE
             case 8:
-                return edu(views, annotationSetId, rendering, inputs, periodNum, diff, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
-#endif
+                return remainingDurationDetails(views, annotationSetId, rendering, inputs, periodNum, diff, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 9:
                 return suspendResumeDetails(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 10:
@@ -209,15 +203,12 @@ public static partial class TimelineDetails
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ActivityNameRevisedDetails(activity, beforeName, afterName, callout);
             }
-#if REVISION_KINDS_NOT_IN_TIMELINE
             case 12:
                 return edw(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 13:
-                return edx(views, partitioned, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
-#endif
+                return externalPredecessorDetails(views, partitioned, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 14:
                 return getLagRevisedDetails(views, partitioned, annotationSetId, rendering, inputs, node, calloutBarScalar, visualStructure, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
-#if REVISION_KINDS_NOT_IN_TIMELINE
             case 15:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
@@ -254,7 +245,7 @@ public static partial class TimelineDetails
                 foreach (var external in diff.gkv.gvz)
                 {
                     var activityView = views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(external.Key));
-                    var row = new global::bxl<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
+                    var row = new bxl<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
                         new System.Nullable<System.DateTime>(baseDate.AddMinutes((double)external.Value.Date)), !change.cba, activityView);
                     // Each item's index is the list count before it is added, giving sequential
                     // ids 0, 1, 2 in iteration order.
@@ -279,11 +270,10 @@ public static partial class TimelineDetails
                 var change = ((AnnotatedSyntheticEvent.AnnotatedProjectDefaultCalendarChanged)syntheticEvent).item;
                 // The new default-calendar details report that the change does not affect lags
                 // only when no snapshot in fre uses the project calendar for lags.
-                var usesProjectCalendarLags = System.Array.Exists(partitioned.fqa.fre.rawArrayUnsafe,
+                var usesProjectCalendarLags = System.Array.Exists(partitioned.fqa.snapshots.rawArrayUnsafe,
                     snapshot => snapshot.gwl == Drarotro.LagCalendarMode.UseProjectCalendar);
                 return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.cbh), printCalendarName(partitioned, change.cbi), !usesProjectCalendarLags);
             }
-#endif
             default:
                 return edo(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
         }

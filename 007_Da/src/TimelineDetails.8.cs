@@ -347,7 +347,6 @@ public static partial class TimelineDetails
             return visual.gnb;
         }
     }
-#if PROGRESS_INTERVAL_IMPACTS
     /// <summary>
     /// Comparison for (index, impacts) pairs, used to order impacts by weight.
     /// </summary>
@@ -367,7 +366,6 @@ public static partial class TimelineDetails
             return firstImpacts.Score.CompareTo(secondImpacts.Score);
         }
     }
-#endif
     /// <summary>
     /// Pulls the four structure-change counts from a timeline child as (added activities, removed
     /// activities, added relationships, removed relationships).
@@ -383,13 +381,13 @@ public static partial class TimelineDetails
         public override System.ValueTuple<int, int, int, int> Invoke(TimelineNode child)
         {
             TimelineNodeType nodeType = child.NodeType;
-            // Only a ScheduleRevision (tag 11) of a structure change (its event's tag 0) is
-            // accepted, and the casts below rely on both checks.
+            // Only a ScheduleRevision (tag 11) of a structure change with inversion (its event's
+            // tag 1) is accepted, and the casts below rely on both checks.
             if (nodeType.Tag == 11)
             {
-                if (((TimelineNodeType.ScheduleRevision)nodeType).item.cgc.Tag == AnnotatedSyntheticEvent.Tags.AnnotatedStructureChanged)
+                if (((TimelineNodeType.ScheduleRevision)nodeType).item.cgc.Tag == AnnotatedSyntheticEvent.Tags.AnnotatedStructureChangedWithInversion)
                 {
-                    var counts = ((AnnotatedSyntheticEvent.AnnotatedStructureChanged)((TimelineNodeType.ScheduleRevision)nodeType).item.cgc).item.@event.batch;
+                    var counts = ((AnnotatedSyntheticEvent.AnnotatedStructureChangedWithInversion)((TimelineNodeType.ScheduleRevision)nodeType).item.cgc).item.@event.batch;
                     return counts.isAddition ? (counts.activities.Length, 0, counts.relationships.Length, 0) : (0, counts.activities.Length, 0, counts.relationships.Length);
                 }
             }

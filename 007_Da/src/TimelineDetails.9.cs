@@ -9,11 +9,9 @@ public static partial class TimelineDetails
     /// <summary>
     /// Only the reference is fixed; contents are shared process-wide and persist between calls.
     /// </summary>
-#if PROGRESS_INTERVAL_IMPACTS
     internal readonly static Dictionary<int, TimelineAggregation.Impacts> cache = [];
 
     internal readonly static List<(int, TimelineAggregation.Impacts)> cache2 = [];
-#endif
     internal readonly static StringBuilder sb = new();
 
     /// <summary>

@@ -20,10 +20,8 @@ namespace Da;
 
 public static partial class TimelineDetails
 {
-#if PROGRESS_INTERVAL_IMPACTS
     internal static Dictionary<int, TimelineAggregation.Impacts> progressIntervalImpactsDict = [];
     internal static List<(int, TimelineAggregation.Impacts)> progressIntervalImpactsBuf = [];
-#endif
     internal static StringBuilder progressIntervalLabelBuf = new StringBuilder();
 
     internal static MultiValueDictionary<int, (int, RelationshipType)> successorsGrouper = new MultiValueDictionary<int, (int, RelationshipType)>();
@@ -511,7 +509,6 @@ public static partial class TimelineDetails
         }
     }
     
-#if REVISION_KINDS_NOT_IN_TIMELINE
     internal static Shared.ExternalRelationshipDetails mapExternalRelationshipDetails<A>
     (
         UnifiedSchedule<A> unifiedSchedule,
@@ -521,29 +518,26 @@ public static partial class TimelineDetails
         // Offsets are minutes from the unified schedule's start. An offset with no value maps to a
         // null date, not a default date.
         DateTime? mapToDateTime(FSharpValueOption<int> offset) => offset.IsSome ?
-            unifiedSchedule.startTimestamp.AddMinutes(offset.Value)
+            unifiedSchedule.baseDate.AddMinutes(offset.Value)
             : null;
         
         return new Shared.ExternalRelationshipDetails
         (
-            externalRel.predecessorProjectId,
-            externalRel.predecessorActivityId,
-            mapToDateTime(externalRel.predecessorActivityEarlyStart),
-            externalRel.predecessorActivityCode,
-            externalRel.predecessorActivityName,
-            mapToDateTime(externalRel.predecessorActivityEarlyFinish),
-            mapToDateTime(externalRel.predecessorActivityAnchorDate),
-            mapToDateTime(externalRel.predecessorActivityTargetStartDate),
-            mapToDateTime(externalRel.predecessorActivityTargetFinishDate),
-            externalRel.relationshipType,
-            (double)externalRel.externalLagMinutes / 60,
-            externalRel.predecessorProjectTimezone.IsSome ?
-                unifiedSchedule.rawSchedule.TimeZone.GetName(externalRel.predecessorProjectTimezone.Value)
-                : null,
-            mapToDateTime(externalRel.drivingDateOffset)
+            externalRel.externalProjectId,
+            externalRel.externalActId,
+            mapToDateTime(externalRel.externalActRemStart),
+            externalRel.externalActId,
+            externalRel.externalActName,
+            mapToDateTime(externalRel.externalActRemFinish),
+            mapToDateTime(externalRel.externalProjectDataDate),
+            mapToDateTime(externalRel.externalActActualStart),
+            mapToDateTime(externalRel.externalActActualFinish),
+            externalRel.relType,
+            (double)externalRel.lag / 60,
+            externalRel.externalProjectName,
+            mapToDateTime(externalRel.drivingDate)
         );
     }
-#endif
 
     /// <summary>How a node's events moved the target finish, in days.</summary>
     internal static Shared.TargetFinishMoves getMoves(DateTime baseDate, TargetFinishStats stats) =>

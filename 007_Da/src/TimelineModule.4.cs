@@ -452,11 +452,26 @@ public static partial class TimelineModule
             TextFragment[] activityText(int a) => text((network.activityCodes.rawArrayUnsafe[a], TextFragmentEmphasis.Strong), ("  " + name(a), TextFragmentEmphasis.None));
             (AnnotatedSyntheticEvent, TextFragment[]) of<T>(T e, int a, Func<bxc<int, int, T>, AnnotatedSyntheticEvent> annotated) => (annotated(annotate(e, a)), activityText(a));
             var rels = network.unifiedRels.rawArrayUnsafe;
+            var (calendars, wbs) = (dataset.unified.schedule.calendars, dataset.unified.schedule.wbs);
+            // A batch inverts a relationship when the other side of the revision holds the link the other way round.
+            var linksBy = diffed.changes.ToLookup(c => c.isAddition, c => c.relationships.Select(r => (rels[r].predActId, rels[r].succActId))).ToDictionary(g => g.Key, g => g.SelectMany(x => x).ToHashSet());
+            int inverted(ScheduleStructure.StructureChangeBatch c) => linksBy.TryGetValue(!c.isAddition, out var other) ? c.relationships.Count(r => other.Contains((rels[r].succActId, rels[r].predActId))) : 0;
+            TextFragment[] batchText(ScheduleStructure.StructureChangeBatch c) => text((c.isAddition ? "Added  " : "Removed  ", TextFragmentEmphasis.Medium),
+                (string.Join(", ", c.relationships.Select(r => network.activityCodes[rels[r].predActId] + " - " + network.activityCodes[rels[r].succActId])), TextFragmentEmphasis.None));
+            TextFragment[] wbsText(int node, string prefix, string name) => text((prefix, TextFragmentEmphasis.Medium), (wbs.nodes.rawArrayUnsafe[node].fullCode, TextFragmentEmphasis.Strong), ("  " + name, TextFragmentEmphasis.None));
+            string wbsName(Types.ScheduleSnapshot s, int node) => wbs.names.rawArrayUnsafe[s.wbsNodeName.rawArrayUnsafe[node]];
+            string calendarName(FSharpValueOption<int> c) => c.IsSome ? calendars.items.rawArrayUnsafe[c.Value].name : "[none]";
+            IEnumerable<(AnnotatedSyntheticEvent, TextFragment[])> option<T>(FSharpValueOption<T> e, Func<T, AnnotatedSyntheticEvent> annotated, Func<T, string> label) =>
+                e.IsSome ? new[] { (annotated(e.Value), text((label(e.Value), TextFragmentEmphasis.Medium))) } : System.Array.Empty<(AnnotatedSyntheticEvent, TextFragment[])>();
             var groups = new (SyntheticEventKind, string, IEnumerable<(AnnotatedSyntheticEvent, TextFragment[])>)[]
             {
-                (SyntheticEventKind.StructureChangedKind, "Relationship Changes", diffed.changes.Select(c => (AnnotatedSyntheticEvent.NewAnnotatedStructureChanged(annotate(new StructureChangedEvent(c),
-                    c.relationships.Length > 0 ? rels[c.relationships[0]].succActId : c.activities[0])), text((c.isAddition ? "Added  " : "Removed  ", TextFragmentEmphasis.Medium),
-                    (string.Join(", ", c.relationships.Select(r => network.activityCodes[rels[r].predActId] + " - " + network.activityCodes[rels[r].succActId])), TextFragmentEmphasis.None))))),
+                (SyntheticEventKind.StructureChangedKind, "Relationship Changes", diffed.changes.Where(c => inverted(c) == 0).Select(c => (AnnotatedSyntheticEvent.NewAnnotatedStructureChanged(annotate(new StructureChangedEvent(c),
+                    c.relationships.Length > 0 ? rels[c.relationships[0]].succActId : c.activities[0])), batchText(c)))),
+                (SyntheticEventKind.StructureChangedWithInversionKind, "Relationship Inversions", diffed.changes.Where(c => inverted(c) > 0).Select(c =>
+                    (AnnotatedSyntheticEvent.NewAnnotatedStructureChangedWithInversion(new Annotation<StructureChangedEvent, int>(new StructureChangedEvent(c), inverted(c))), batchText(c)))),
+                (SyntheticEventKind.CalendarEditedKind, "Calendar Definition Changes", diffed.calendarsEdited.Select(e => (AnnotatedSyntheticEvent.NewAnnotatedCalendarEdited(new Annotation<CalendarEditedEvent, int>(e,
+                    Enumerable.Range(0, network.numActivities).Count(a => post.activityExists.rawArrayUnsafe[a] && post.activityCalendarId.rawArrayUnsafe[a] == e.calendarIdx))),
+                    text((calendars.items.rawArrayUnsafe[e.calendarIdx].name, TextFragmentEmphasis.Strong))))),
                 (SyntheticEventKind.CalendarReassignedKind, "Calendar Reassignments", diffed.calendarsReassigned.Select(e => of(e, e.activityIdx, AnnotatedSyntheticEvent.NewAnnotatedCalendarReassigned))),
                 (SyntheticEventKind.ActivityTypeChangedKind, "Activity Type Changes", diffed.activityTypesChanged.Select(e => of(e, e.activity, AnnotatedSyntheticEvent.NewAnnotatedActivityTypeChanged))),
                 (SyntheticEventKind.ConstraintChangedKind, "Constraint Changes", diffed.constraintsChanged.Select(e => of(e, e.activity, AnnotatedSyntheticEvent.NewAnnotatedConstraintChanged))),
@@ -464,11 +479,28 @@ public static partial class TimelineModule
                     diffed.actualStartsImproperlyChanged.Select(e => of(e, e.activityIdx, AnnotatedSyntheticEvent.NewAnnotatedActualStartImproperlyChanged))),
                 (SyntheticEventKind.ActualFinishImproperlyChangedKind, "Actual Finish Changes",
                     diffed.actualFinishesImproperlyChanged.Select(e => of(e, e.activityIdx, AnnotatedSyntheticEvent.NewAnnotatedActualFinishImproperlyChanged))),
+                (SyntheticEventKind.ForecastDurationChangedKind, "Remaining Duration Changes", diffed.forecastDurationsChanged.Select(e => of(e, e.activityIndex,
+                    x => AnnotatedSyntheticEvent.NewAnnotatedForecastDurationChanged(new bvd<int, int, ForecastDurationChangedEvent>(x.@event, x.beforeFloat, x.afterFloat))))),
                 (SyntheticEventKind.SuspendResumeChangedKind, "Suspend/Resume Changes", diffed.suspendResumeChanged.Select(e => of(e, e.activity, AnnotatedSyntheticEvent.NewAnnotatedSuspendResumeChanged))),
                 (SyntheticEventKind.ActivityWbsNodeChangedKind, "WBS Assignment Changes", diffed.wbsNodeChanged.Select(e => of(e, e.activityOid, AnnotatedSyntheticEvent.NewAnnotatedActivityWbsNodeChanged))),
                 (SyntheticEventKind.ActivityNameChangedKind, "Name Changes", diffed.nameChanged.Select(e => of(e, e.activity,
                     x => AnnotatedSyntheticEvent.NewAnnotatedActivityNameChanged(new bvd<int, int, ActivityNameChangedEvent>(x.@event, x.beforeFloat, x.afterFloat))))),
+                (SyntheticEventKind.ActivityExternalEarlyStartChangedKind, "External Early Start Changes",
+                    diffed.externalEarlyStartChanged.Select(e => of(e, e.activity, AnnotatedSyntheticEvent.NewAnnotatedActivityExternalEarlyStartChanged))),
+                (SyntheticEventKind.ActivityExternalPredecessorModifiedKind, "External Predecessor Changes",
+                    diffed.externalRelationshipsModified.Select(e => of(e, e.activityOid, AnnotatedSyntheticEvent.NewAnnotatedActivityExternalPredecessorModified))),
                 (SyntheticEventKind.LagChangedKind, "Lag Changes", diffed.lagChanged.Select(e => of(e, e.succActId, AnnotatedSyntheticEvent.NewAnnotatedLagChanged))),
+                (SyntheticEventKind.WbsNodeAddedOrRemovedKind, "WBS Nodes Added/Removed", diffed.wbsNodesAddedOrRemoved.Select(e => (AnnotatedSyntheticEvent.NewAnnotatedWbsNodeAddedOrRemoved(e),
+                    wbsText(e.wbsNode, e.isAdded ? "Added  " : "Removed  ", wbsName(e.isAdded ? post : pre, e.wbsNode))))),
+                (SyntheticEventKind.WbsNodeNameChangedKind, "WBS Node Name Changes", diffed.wbsNodeNamesChanged.Select(e => (AnnotatedSyntheticEvent.NewAnnotatedWbsNodeNameChanged(e),
+                    wbsText(e.wbsNode, "", wbs.names.rawArrayUnsafe[e.beforeName] + " → " + wbs.names.rawArrayUnsafe[e.afterName])))),
+                (SyntheticEventKind.SchedulingOptionChangedKind, "Scheduling Options", option(diffed.startToStartLagModeChanged, AnnotatedSyntheticEvent.NewAnnotatedStartToStartLagModeChanged,
+                        e => $"Start-to-Start Lag: {e.beforeMode} → {e.afterMode}")
+                    .Concat(option(diffed.externalRelationshipsChanged, AnnotatedSyntheticEvent.NewAnnotatedAreExternalRelationshipsActiveChanged, e => $"External Relationships: {(e.afterActive ? "Active" : "Ignored")}"))
+                    .Concat(option(diffed.progressedSchedulingModeChanged, AnnotatedSyntheticEvent.NewAnnotatedProgressedSchedulingModeChanged, e => $"Progressed Activities: {e.beforeMode} → {e.afterMode}"))
+                    .Concat(option(diffed.lagCalendarModeChanged, AnnotatedSyntheticEvent.NewAnnotatedLagCalendarModeChanged, e => $"Lag Calendar: {e.beforeMode} → {e.afterMode}"))
+                    .Concat(option(diffed.defaultCalendarChanged, AnnotatedSyntheticEvent.NewAnnotatedProjectDefaultCalendarChanged,
+                        e => $"Default Calendar: {calendarName(e.beforeCalendarId)} → {calendarName(e.afterCalendarId)}"))),
             }.Select(g => (kind: g.Item1, label: g.Item2, revisions: g.Item3.ToArray())).Where(g => g.revisions.Length > 0).ToArray();
             if (groups.Length == 0) return;
 

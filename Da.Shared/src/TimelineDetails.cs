@@ -178,4 +178,47 @@ namespace Da.Shared
 
     [Serializable]
     public sealed record LagRevisedDetails(double beforeLagHours, double beforeLagWorkDays, double afterLagHours, double afterLagWorkDays, object predecessor, object successor, GeometryCalloutData callout) : CalloutDetails(callout);
+
+    /// <summary>An external relationship as a revision's details show it (relType: Drarotro's RelationshipType).</summary>
+    [Serializable]
+    public sealed record ExternalRelationshipDetails(string projectId, string activityId, DateTime? earlyStart, string activityCode, string activityName, DateTime? earlyFinish,
+        DateTime? dataDate, DateTime? actualStart, DateTime? actualFinish, object relType, double lagHours, string projectName, DateTime? drivingDate);
+
+    /// <summary>A calendar's definition edited: its week days and exceptions added, removed and changed, the tree of them (items) and the activities on it.</summary>
+    [Serializable]
+    public sealed record CalendarDefinitionRevisedDetails(string calendarName, int addedWorkingDays, int removedWorkingDays, int changedWorkingDays, int addedExceptions, int removedExceptions,
+        int updatedExceptions, IEnumerable<object> items, int activityCount, IEnumerable<object> activities) : ITimelineNodeDetails;
+
+    /// <summary>An activity's forecast revised: its remaining duration at the period's end, the previous, forecast and original durations and the change, in hours and work days.</summary>
+    [Serializable]
+    public sealed record RemainingDurationRevisedDetails(bool anyPredecessorChanged, bool anySuccessorChanged, int periodNumber, DateTime dataDate, DateTime nextDataDate,
+        double remainingHours, double remainingWorkDays, double previousHours, double previousWorkDays, double forecastHours, double forecastWorkDays, double originalHours,
+        double originalWorkDays, double deltaHours, double deltaWorkDays, object activity, GeometryCalloutData callout) : CalloutDetails(callout);
+
+    /// <summary>An activity's external early start before and after (none: null), and how many of its external relationships changed.</summary>
+    [Serializable]
+    public sealed record ExternalEarlyStartRevisedDetails(object activity, DateTime? beforeDate, DateTime? afterDate, int changedRelationships, GeometryCalloutData callout) : CalloutDetails(callout);
+
+    /// <summary>An external predecessor added (before null), removed (after null) or modified, with the activity's external early start before and after.</summary>
+    [Serializable]
+    public sealed record ExternalPredecessorModifiedDetails(object activity, ExternalRelationshipDetails before, ExternalRelationshipDetails after, DateTime? forecastDateBefore,
+        DateTime? forecastDateAfter, bool isResolved, GeometryCalloutData callout) : CalloutDetails(callout);
+
+    [Serializable]
+    public sealed record WbsNodeAddedOrRemovedDetails(string nodeCode, string nodeName, bool isAdded) : ITimelineNodeDetails;
+
+    [Serializable]
+    public sealed record WbsNodeNameRevisedDetails(string nodeCode, string beforeName, string afterName) : ITimelineNodeDetails;
+
+    // A scheduling option before and after (Drarotro's StartToStartLagMode, ProgressedSchedulingMode, LagCalendarMode).
+    [Serializable] public sealed record StartToStartLagModeRevisedRevisedDetails(object before, object after) : ITimelineNodeDetails;
+    [Serializable] public sealed record ProgressedSchedulingModeRevisedRevisedDetails(object before, object after) : ITimelineNodeDetails;
+    [Serializable] public sealed record LagCalendarModeRevisedDetails(object before, object after) : ITimelineNodeDetails;
+
+    /// <summary>External relationships ignored or not after the revision, with the rows of the activities' external early starts.</summary>
+    [Serializable]
+    public sealed record IgnoreExternalsOptionRevisedDetails(bool ignoreExternals, object[] items) : ITimelineNodeDetails;
+
+    [Serializable]
+    public sealed record ProjectDefaultCalendarRevisedDetails(string beforeCalendar, string afterCalendar, bool doesNotAffectLags) : ITimelineNodeDetails;
 }

@@ -32,6 +32,10 @@ public class DiffTests
 		Assert.Equal(new[] { (id["A1040"], Minutes(unified, 16, 16)) }, diffs[1].finishedActivities.Select(e => (e.activity, e.date)));
 		Assert.Equal((2400, 3360), (diffs[0].before.activityRemainingDuration[id["A1050"]], diffs[0].after.activityRemainingDuration[id["A1050"]]));
 		Assert.Empty(diffs[0].actualStartsImproperlyChanged);
+		// A1050, not started, is revised from 40 to 56 hours: a forecast revision of period 1 only.
+		var forecast = Assert.Single(diffs[0].forecastDurationsChanged);
+		Assert.Equal((id["A1050"], 2400, 3360, 3360), (forecast.activityIndex, forecast.previousDurationMinutes, forecast.forecastDurationMinutes, forecast.originalDurationMinutes));
+		Assert.Empty(diffs[1].forecastDurationsChanged);
 	}
 
 	[Fact]

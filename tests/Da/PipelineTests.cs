@@ -106,8 +106,8 @@ public class PipelineTests
 		Assert.Equal(new[] { "A1040" }, actuals.SelectMany(a => a.startedActivities).Select(a => Code(Weekly.Value, a)));
 		Assert.Equal(new[] { "A1020" }, actuals.SelectMany(a => a.finishedActivities).Select(a => Code(Weekly.Value, a)));
 		Assert.Contains(events, n => n.NodeType.Tag == Tags.DurationAdjustmentsEvent);
-		// The revision closes the period: A1070->A1080 goes.
-		var removed = Assert.IsType<AnnotatedSyntheticEvent.AnnotatedStructureChanged>(((TimelineNodeType.ScheduleRevision)events[^1].Children.Single().Children.Single().NodeType).item.@event).item;
+		// The revision closes the period: A1070->A1080 goes (and A1050's duration is revised).
+		var removed = Assert.IsType<AnnotatedSyntheticEvent.AnnotatedStructureChanged>(((TimelineNodeType.ScheduleRevision)events[^1].Children.First().Children.Single().NodeType).item.@event).item;
 		Assert.False(removed.@event.batch.isAddition);
 	}
 

@@ -17,19 +17,31 @@ namespace Tests.Da;
 /// </summary>
 public class TimelineDetailsTests
 {
-	static readonly Lazy<Result> Analysis = new(() =>
+	static readonly Lazy<Result> Analysis = new(() => Analyse(Updates.Value.loaded));
+
+	// Update 2 edited: Saturday mornings worked, the Closeout node renamed, a WBS node added, lags on a 24 hour calendar.
+	static readonly Lazy<Result> Edited = new(() =>
+	{
+		using var folder = new DaFolder();
+		return Analyse(UnifyTests.LoadEdited(folder, ("(0||7()())", "(0||7()((0||0(s|08:00|f|12:00)())))"), ("Closeout", "Closeout and handover"),
+			("%R\t1330\t1201\t30\tN\tCLS", "%R\t1340\t1201\t40\tN\tEXT\tExtras\t1300\n%R\t1330\t1201\t30\tN\tCLS"), ("rcal_Predecessor", "rcal_24Hour")));
+	});
+
+	static Result Analyse(ScheduleCaching.LoadedDataset loaded)
 	{
 		using var folder = new DaFolder();
 		return Assert.IsType<Types.Cancellable<Result>.Complete>(DelayCalculation.initialPipeline(CancellationToken.None, new Progress<DelayCalculation.CalculationProgress>(),
 			folder.Context(), global::Da.Core.BasicAnalysis.getService(), SimulationTests.Parameters(), FSharpValueOption<string>.ValueNone, new global::Controls.SuperListBoxController(),
-			TimelinePartitionScheme.Weekly, FSharpValueOption<global::Da.Arrows.View.ArrowsAnalysisViewState>.ValueNone, Updates.Value.loaded)).Item;
-	});
+			TimelinePartitionScheme.Weekly, FSharpValueOption<global::Da.Arrows.View.ArrowsAnalysisViewState>.ValueNone, loaded)).Item;
+	}
 
 	static readonly DateTime Jan1 = new(2024, 1, 1);
 
-	static ITimelineNodeDetails Details(TimelineNode node)
+	static ITimelineNodeDetails Details(TimelineNode node) => Details(Analysis.Value, node);
+
+	static ITimelineNodeDetails Details(Result analysis, TimelineNode node)
 	{
-		var (partitioned, cache) = (Analysis.Value.Item1, Analysis.Value.Item2);
+		var (partitioned, cache) = (analysis.Item1, analysis.Item2);
 		var ptr = new TimelineNodePtr(partitioned.timeline, node.Id, TimelineModule.getStartInstant(node));
 		var views = Annotations.createScheduleElementViews(partitioned.unified.frd, partitioned.customized.snapshots, Jan1.AddDays(60));
 		using var inputsOutputs = cache.getInputsAndOutputs(partitioned.customized, TimelineModule.convertToSimPtr(partitioned.simulated.simulations, TimelineModule.convertToEventPtr(ptr)));
@@ -37,6 +49,10 @@ public class TimelineDetailsTests
 	}
 
 	static TimelineNode Event(int idx) => Analysis.Value.Item1.timeline.timelineEventNodesByPeriod[0].Events.rawArrayUnsafe[idx];
+
+	/// <summary>The details of period 1's first revision of a kind.</summary>
+	static ITimelineNodeDetails Revision(Result analysis, SyntheticEventKind kind) => Details(analysis, analysis.Item1.timeline.timelineEventNodesByPeriod[0].Events.rawArrayUnsafe[^1].Children
+		.Single(g => ((TimelineNodeType.ScheduleRevisionGroup)g.NodeType).item.kind == kind).Children.First());
 
 	static string Code(object row) => ((TimelineDetails.NetworkRevisionDetailActivityDataContext)row).activityView.code;
 
@@ -60,8 +76,31 @@ public class TimelineDetailsTests
 	public void The_schedule_revisions_details_are_its_periods_and_the_revisions_count()
 	{
 		var details = Assert.IsType<ScheduleRevisedEventDetails>(Details(Event(4)));
-		Assert.Equal((1, 2, Jan1.AddDays(7).AddHours(8), Jan1.AddDays(14).AddHours(8), 5.0, 0.0, 1, "Schedule Revised (1)"),
+		Assert.Equal((1, 2, Jan1.AddDays(7).AddHours(8), Jan1.AddDays(14).AddHours(8), 5.0, 0.0, 1, "Schedule Revised (2)"),
 			(details.periodNumber, details.nextPeriodNumber, details.dataDate, details.nextDataDate, details.progressDays, details.revisionDays, details.revisionCount, details.reason));
 		Assert.Equal(details.prevTargetFinish.AddDays(5), details.currTargetFinish);
+	}
+
+	[Fact]
+	public void An_edited_calendar_is_a_calendar_definition_revision()
+	{
+		var details = Assert.IsType<CalendarDefinitionRevisedDetails>(Revision(Edited.Value, SyntheticEventKind.CalendarEditedKind));
+		Assert.Equal(("Standard 5 Day", 1, 0, 0, 0), (details.calendarName, details.addedWorkingDays, details.removedWorkingDays, details.changedWorkingDays, details.addedExceptions));
+	}
+
+	[Fact]
+	public void A_renamed_and_an_added_WBS_node_are_revisions()
+	{
+		var renamed = Assert.IsType<WbsNodeNameRevisedDetails>(Revision(Edited.Value, SyntheticEventKind.WbsNodeNameChangedKind));
+		Assert.Equal(("Closeout", "Closeout and handover"), (renamed.beforeName, renamed.afterName));
+		var added = Assert.IsType<WbsNodeAddedOrRemovedDetails>(Revision(Edited.Value, SyntheticEventKind.WbsNodeAddedOrRemovedKind));
+		Assert.Equal(("Extras", true), (added.nodeName, added.isAdded));
+	}
+
+	[Fact]
+	public void A_changed_lag_calendar_is_a_scheduling_option_revision()
+	{
+		var details = Assert.IsType<LagCalendarModeRevisedDetails>(Revision(Edited.Value, SyntheticEventKind.SchedulingOptionChangedKind));
+		Assert.Equal((global::Drarotro.LagCalendarMode.Predecessor, global::Drarotro.LagCalendarMode.TwentyFourHour), ((global::Drarotro.LagCalendarMode)details.before, (global::Drarotro.LagCalendarMode)details.after));
 	}
 }

@@ -194,7 +194,7 @@ public class TimelineTests
 	public void TheRevisionsComeByKindWithTheirActivitysFloatBeforeAndAfter()
 	{
 		var timeline = Build(TimelinePartitionScheme.Compressed).timeline;
-		TimelineNode[] revisions(int period) => timeline.timelineEventNodesByPeriod[period].Events.rawArrayUnsafe[^1].Children.Single().Children.ToArray();
+		TimelineNode[] revisions(int period) => timeline.timelineEventNodesByPeriod[period].Events.rawArrayUnsafe[^1].Children.First().Children.ToArray();
 		bxc<int, int, StructureChangedEvent> change(TimelineNode node) =>
 			Assert.IsType<AnnotatedSyntheticEvent.AnnotatedStructureChanged>(Item<TimelineNodeType.ScheduleRevision>(node).item.@event).item;
 
@@ -220,7 +220,7 @@ public class TimelineTests
 		Assert.Equal((0, 4320, 0, 0, 4320), Moves(Stats(revised(0))));
 		Assert.Equal((7200, 4320, 0, 0, 11520), Moves(Stats(timeline.periodRoots[0])));
 		Assert.Equal((0, 0, 0, 5760, -5760), Moves(Stats(revised(1))));
-		Assert.Equal(new[] { SyntheticEventKind.StructureChangedKind, SyntheticEventKind.ConstraintChangedKind },
+		Assert.Equal(new[] { SyntheticEventKind.StructureChangedKind, SyntheticEventKind.ConstraintChangedKind, SyntheticEventKind.ForecastDurationChangedKind },
 			revised(0).Children.Select(g => Item<TimelineNodeType.ScheduleRevisionGroup>(g).item.kind));
 	}
 
