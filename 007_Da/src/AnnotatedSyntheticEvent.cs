@@ -322,3 +322,19 @@ public abstract class AnnotatedSyntheticEvent
         public ProjectDefaultCalendarChangedEvent item { get; }
     }
 }
+
+public static class AnnotatedSyntheticEventModule
+{
+    static readonly SyntheticEventKind[] kinds =
+    {
+        SyntheticEventKind.StructureChangedKind, SyntheticEventKind.StructureChangedWithInversionKind, SyntheticEventKind.CalendarEditedKind,
+        SyntheticEventKind.CalendarReassignedKind, SyntheticEventKind.ActivityTypeChangedKind, SyntheticEventKind.ConstraintChangedKind,
+        SyntheticEventKind.ActualStartImproperlyChangedKind, SyntheticEventKind.ActualFinishImproperlyChangedKind, SyntheticEventKind.ForecastDurationChangedKind,
+        SyntheticEventKind.SuspendResumeChangedKind, SyntheticEventKind.ActivityWbsNodeChangedKind, SyntheticEventKind.ActivityNameChangedKind,
+        SyntheticEventKind.ActivityExternalEarlyStartChangedKind, SyntheticEventKind.ActivityExternalPredecessorModifiedKind, SyntheticEventKind.LagChangedKind,
+        SyntheticEventKind.WbsNodeAddedOrRemovedKind, SyntheticEventKind.WbsNodeNameChangedKind, SyntheticEventKind.SchedulingOptionChangedKind
+    };
+
+    /// <summary>The kind of a revision: its case's, the scheduling options and default calendar (17-21) one kind.</summary>
+    public static SyntheticEventKind getKind(AnnotatedSyntheticEvent revision) => kinds[Math.Min(revision.Tag, kinds.Length - 1)];
+}
