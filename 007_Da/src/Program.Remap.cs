@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
@@ -27,14 +27,14 @@ public static partial class Program
     /// </summary>
     internal static FSharpValueOption<TimelineNodePtr> findScheduleRevisedNodePtr(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int periodId, int dataDate, int batchId)
     {
-        FSharpValueOption<TimelineNode> matchValue = TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.Timeline);
+        FSharpValueOption<TimelineNode> matchValue = TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.fqb);
         TimelineNode node;
         if (matchValue.IsNone)
         {
-            FSharpValueOption<TimelineNode> atInstant = TimelineModule.getFirstScheduleRevisedEventNodeAtInstant(dataDate, nextPartitionedDataset.Timeline);
+            FSharpValueOption<TimelineNode> atInstant = TimelineModule.getFirstScheduleRevisedEventNodeAtInstant(dataDate, nextPartitionedDataset.fqb);
             if (atInstant.IsNone)
             {
-                node = pickProgressNodeAtInstant(nextPartitionedDataset.Timeline, dataDate);
+                node = pickProgressNodeAtInstant(nextPartitionedDataset.fqb, dataDate);
             }
             else
             {
@@ -46,7 +46,7 @@ public static partial class Program
             node = matchValue.Item;
         }
 
-        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(nextPartitionedDataset.Timeline, node.Id, dataDate));
+        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(nextPartitionedDataset.fqb, node.cge, dataDate));
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ public static partial class Program
     /// </summary>
     internal static FSharpValueOption<TimelineNodePtr> findScheduleRevisionNodePtr(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int periodId, int dataDate, int batchId, SyntheticEventKind revisionKind)
     {
-        FSharpValueOption<TimelineNodePtr> matchValue = ValueOption.Map<TimelineNode, TimelineNodePtr>(new ToNodePtrAtInstant(nextPartitionedDataset, dataDate), ValueOption.Bind<TimelineNode, TimelineNode>(new RevisionNodeOfKind(revisionKind), TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.Timeline)));
+        FSharpValueOption<TimelineNodePtr> matchValue = Microsoft.FSharp.Core.ValueOption.Map<TimelineNode, TimelineNodePtr>(new TimelineNodePointer(nextPartitionedDataset, dataDate), Microsoft.FSharp.Core.ValueOption.Bind<TimelineNode, TimelineNode>(new RevisionGroupNodeOfKind(revisionKind), TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.fqb)));
         if (matchValue.IsNone)
         {
             return findScheduleRevisedNodePtr(nextPartitionedDataset, periodId, dataDate, batchId);
@@ -70,8 +70,8 @@ public static partial class Program
     /// </summary>
     internal static TimelineNode findNodeInPeriod(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int prevSelectedNodePeriodId, FSharpFunc<TimelineNodeType, bool> pred)
     {
-        FSharpOption<TimelineNode> found = SeqModule.TryFind<TimelineNode>(new NodeTypeMatches(pred), TimelineModule.traverseExpandedFrontierForward(nextPartitionedDataset.Timeline, true, true, nextPartitionedDataset.Timeline.periodRoots.rawArrayUnsafe[prevSelectedNodePeriodId]));
-        TimelineNode[] periodEvents = nextPartitionedDataset.Timeline.timelineEventNodesByPeriod.rawArrayUnsafe[prevSelectedNodePeriodId].Events.rawArrayUnsafe;
+        FSharpOption<TimelineNode> found = SeqModule.TryFind<TimelineNode>(new NodeTypePredicate(pred), TimelineModule.traverseExpandedFrontierForward(nextPartitionedDataset.fqb, true, true, nextPartitionedDataset.fqb.periodRoots.rawArrayUnsafe[prevSelectedNodePeriodId]));
+        TimelineNode[] periodEvents = nextPartitionedDataset.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[prevSelectedNodePeriodId].cgj.rawArrayUnsafe;
         return UtilFs.Option.getOrElse<TimelineNode>(periodEvents[periodEvents.Length - 1], found);
     }
 
@@ -85,32 +85,32 @@ public static partial class Program
         var tnp = matchValue.Item;
         var node = tnp.Node;
         var periodId = TimelineModule.getPeriodId(node);
-        var timeline = nextPartitionedDataset.Timeline;
+        var timeline = nextPartitionedDataset.fqb;
         {
-            var nodeType = node.Kind;
+            var nodeType = node.cgf;
             switch (nodeType.Tag)
             {
                 case TimelineNodeType.Tags.TimelineInstant:
                     {
                         var props = ((TimelineNodeType.TimelineInstant)nodeType).item;
-                        FSharpValueOption<TimelineNode> found = UtilFs.Collections.Array.tryFindv<TimelineNode>(new MatchesTimelineInstant(props), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].Instants);
+                        FSharpValueOption<TimelineNode> found = UtilFs.Collections.Array.tryFindv<TimelineNode>(new MatchesTimelineInstant(props), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].cgn);
                         // If the instant has gone, the selection falls back to the progress node
                         // at the instant the user last visited.
                         TimelineNode target = found.IsNone ? pickProgressNodeAtInstant(timeline, tnp.VisitedInstant) : found.Item;
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, tnp.VisitedInstant));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, tnp.VisitedInstant));
                     }
                 case TimelineNodeType.Tags.ProgressInterval:
                     {
                         var props = ((TimelineNodeType.ProgressInterval)nodeType).item;
-                        TimelineNode[] intervals = timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].ProgressIntervals;
-                        FSharpValueOption<TimelineNode> found = UtilFs.Collections.Array.tryFindv<TimelineNode>(new MatchesPartition(props.Partition), intervals);
+                        TimelineNode[] intervals = timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].progressIntervals;
+                        FSharpValueOption<TimelineNode> found = UtilFs.Collections.Array.tryFindv<TimelineNode>(new MatchesPartition(props.partition), intervals);
                         TimelineNode target = found.IsNone ? pickProgressNodeAtInstant(timeline, tnp.VisitedInstant) : found.Item;
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, tnp.VisitedInstant));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, tnp.VisitedInstant));
                     }
                 case TimelineNodeType.Tags.ScheduleRevisedEvent:
                     {
                         var props = ((TimelineNodeType.ScheduleRevisedEvent)nodeType).item;
-                        return findScheduleRevisedNodePtr(nextPartitionedDataset, periodId, tnp.VisitedInstant, props.BatchId);
+                        return findScheduleRevisedNodePtr(nextPartitionedDataset, periodId, tnp.VisitedInstant, props.batchId);
                     }
                 case TimelineNodeType.Tags.EngineEvent:
                     {
@@ -118,111 +118,111 @@ public static partial class Program
                         // Engine events are matched by their detail, read from the previous
                         // simulation at the old event index, and not by that index, because
                         // indices can differ after re-analysis.
-                        var prevEvents = prevDatasetModel.Partitioned.Simulation.Periods.rawArrayUnsafe[periodId].Events;
-                        Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.Event.Index].Detail;
+                        var prevEvents = prevDatasetModel.ehy.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
+                        Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.ceh.ccs].ghq;
                         if (detail.Tag != Simulation.SimulationEventDetail.Tags.EngineEvent)
                         {
                             // Timeline engine-event nodes are expected to point only at
                             // engine-event simulation details.
                             throw new Exception("impossible");
                         }
-                        var nextEvents = nextPartitionedDataset.Simulation.Periods.rawArrayUnsafe[periodId].Events;
+                        var nextEvents = nextPartitionedDataset.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
                         // ArrayModule.Find throws when no engine event in the new period matches,
                         // so a vanished engine event raises instead of falling back.
-                        TimelineNode target = ArrayModule.Find<TimelineNode>(new MatchesEngineEvent(detail, nextEvents), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].EngineEvents);
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, tnp.VisitedInstant));
+                        TimelineNode target = ArrayModule.Find<TimelineNode>(new MatchesSimulationEventDetail(detail, nextEvents), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].EngineEvents);
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, tnp.VisitedInstant));
                     }
                 case TimelineNodeType.Tags.ImproperProgressActualsEvent:
                     {
                         var props = ((TimelineNodeType.ImproperProgressActualsEvent)nodeType).item;
-                        TimelineNode target = props.Phase.Tag == Simulation.IrregularActualsPhase.Tags.Late
-                            ? findNodeInPeriod(nextPartitionedDataset, periodId, isLateImproperActualsEvent)
-                            : findNodeInPeriod(nextPartitionedDataset, periodId, isEarlyImproperActualsEvent);
+                        TimelineNode target = props.cem.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals
+                            ? findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter2.Instance)
+                            : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter1.Instance);
                         // Actuals nodes are re-anchored at their own start instant rather than the
                         // visited instant, because the old instant may fall outside the new node.
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ProgressActualsEvent:
                     {
-                        TimelineNode target = findNodeInPeriod(nextPartitionedDataset, periodId, isProgressActualsEvent);
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
+                        TimelineNode target = findNodeInPeriod(nextPartitionedDataset, periodId, new ProgressActualsAt(TimelineModule.getStartInstant(node)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ImproperProgressActualsGroup:
                     {
                         var props = ((TimelineNodeType.ImproperProgressActualsGroup)nodeType).item;
                         TimelineNode target;
-                        if (props.Phase.Tag == Simulation.IrregularActualsPhase.Tags.Late)
+                        if (props.ceu.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals)
                         {
-                            target = props.IsFirst
-                                ? findNodeInPeriod(nextPartitionedDataset, periodId, isLateImproperActualsGroupFirst)
-                                : findNodeInPeriod(nextPartitionedDataset, periodId, isLateImproperActualsGroupRest);
+                            target = props.cev
+                                ? findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter6.Instance)
+                                : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter7.Instance);
                         }
                         else
                         {
-                            target = props.IsFirst
-                                ? findNodeInPeriod(nextPartitionedDataset, periodId, isEarlyImproperActualsGroupFirst)
-                                : findNodeInPeriod(nextPartitionedDataset, periodId, isEarlyImproperActualsGroupRest);
+                            target = props.cev
+                                ? findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter4.Instance)
+                                : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter5.Instance);
                         }
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ImproperProgressActual:
                     {
                         var props = ((TimelineNodeType.ImproperProgressActual)nodeType).item;
                         // An improper actual is expected to sit under an improper-actuals group,
                         // and the group's phase tells the early and late matches apart.
-                        TimelineNodeType parentType = node.Parent.Value.Kind;
+                        TimelineNodeType parentType = node.cgg.Value.cgf;
                         if (parentType.Tag != TimelineNodeType.Tags.ImproperProgressActualsGroup)
                         {
                             throw new Exception("impossible");
                         }
-                        Simulation.IrregularActualsPhase phase = ((TimelineNodeType.ImproperProgressActualsGroup)parentType).item.Phase;
-                        FSharpOption<TimelineNode> group = SeqModule.TryFind<TimelineNode>(new MatchesImproperActualsGroup(props, phase), TimelineModule.traverseExpandedFrontierForward(timeline, true, true, timeline.periodRoots.rawArrayUnsafe[periodId]));
+                        Simulation.IrregularActualsPhase phase = ((TimelineNodeType.ImproperProgressActualsGroup)parentType).item.ceu;
+                        FSharpOption<TimelineNode> group = SeqModule.TryFind<TimelineNode>(new MatchesActualsGroup(props, phase), TimelineModule.traverseExpandedFrontierForward(timeline, true, true, timeline.periodRoots.rawArrayUnsafe[periodId]));
                         // Searches the matching group's children first; if the group or the child
                         // is missing, the first node of the same phase in the period is used
                         // instead.
                         FSharpOption<TimelineNode> found = group == null
                             ? null
-                            : SeqModule.TryFind<TimelineNode>(new MatchesImproperActual(props), group.Value.Children);
+                            : SeqModule.TryFind<TimelineNode>(new MatchesImproperProgressActual(props), group.Value.cgi);
                         TimelineNode target;
                         if (found != null)
                         {
                             target = found.Value;
                         }
-                        else if (phase.Tag == Simulation.IrregularActualsPhase.Tags.Late)
+                        else if (phase.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals)
                         {
-                            target = findNodeInPeriod(nextPartitionedDataset, periodId, isLateImproperActual);
+                            target = findNodeInPeriod(nextPartitionedDataset, periodId, props.cey ? NodeTypeFilter6.Instance : NodeTypeFilter7.Instance);
                         }
                         else
                         {
-                            target = findNodeInPeriod(nextPartitionedDataset, periodId, isEarlyImproperActual);
+                            target = findNodeInPeriod(nextPartitionedDataset, periodId, props.cey ? NodeTypeFilter4.Instance : NodeTypeFilter5.Instance);
                         }
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.DurationAdjustment:
                     {
                         var props = ((TimelineNodeType.DurationAdjustment)nodeType).item;
-                        FSharpOption<TimelineNode> group = SeqModule.TryFind<TimelineNode>(isDurationAdjustmentGroup, TimelineModule.traverseExpandedFrontierForward(timeline, true, true, timeline.periodRoots.rawArrayUnsafe[periodId]));
+                        FSharpOption<TimelineNode> group = SeqModule.TryFind<TimelineNode>(new NodeTypePredicate(NodeTypeFilter3.Instance), TimelineModule.traverseExpandedFrontierForward(timeline, true, true, timeline.periodRoots.rawArrayUnsafe[periodId]));
                         FSharpOption<TimelineNode> found = group == null
                             ? null
-                            : SeqModule.TryFind<TimelineNode>(new MatchesDurationAdjustment(props), group.Value.Children);
+                            : SeqModule.TryFind<TimelineNode>(new MatchesDurationAdjustment(props), group.Value.cgi);
                         TimelineNode target = found != null
                             ? found.Value
-                            : findNodeInPeriod(nextPartitionedDataset, periodId, isDurationAdjustmentFallback);
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
+                            : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter3.Instance);
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ScheduleRevisionGroup:
                     {
                         var visitedInstant = tnp.VisitedInstant;
                         // Schedule revision groups are expected to carry a batch id, and Value
                         // throws when they do not.
-                        return findScheduleRevisionNodePtr(nextPartitionedDataset, periodId, visitedInstant, TimelineModule.tryGetBatchId(node).Value, ((TimelineNodeType.ScheduleRevisionGroup)nodeType).item.Kind);
+                        return findScheduleRevisionNodePtr(nextPartitionedDataset, periodId, visitedInstant, TimelineModule.tryGetBatchId(node).Value, ((TimelineNodeType.ScheduleRevisionGroup)nodeType).item.cfz);
                     }
                 case TimelineNodeType.Tags.ScheduleRevision:
                     {
                         var props = ((TimelineNodeType.ScheduleRevision)nodeType).item;
-                        FSharpValueOption<TimelineNodePtr> revised = ValueOption.Map<TimelineNode, TimelineNodePtr>(new ToNodePtrAtVisitedInstant(nextPartitionedDataset, tnp), TimelineModule.getScheduleRevisionNodeWithKindAndTarget(props.Event, timeline.periodRoots.rawArrayUnsafe[periodId]));
+                        FSharpValueOption<TimelineNodePtr> revised = Microsoft.FSharp.Core.ValueOption.Map<TimelineNode, TimelineNodePtr>(new TimelineNodePointer(nextPartitionedDataset, tnp.cgq), TimelineModule.getScheduleRevisionNodeWithKindAndTarget(props.cgc, timeline.periodRoots.rawArrayUnsafe[periodId]));
                         int batchId = TimelineModule.tryGetBatchId(node).Value;
-                        SyntheticEventKind kind = AnnotatedSyntheticEventModule.getKind(props.Event);
+                        SyntheticEventKind kind = AnnotatedSyntheticEventModule.getKind(props.cgc);
                         // An exact match on the revision event wins, otherwise the search widens
                         // to the batch and the kind.
                         if (revised.IsSome)
@@ -235,7 +235,7 @@ public static partial class Program
                     {
                         // Other node kinds fall back to the period root at the visited instant.
                         TimelineNode root = timeline.periodRoots.rawArrayUnsafe[periodId];
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, root.Id, tnp.VisitedInstant));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, root.cge, tnp.VisitedInstant));
                     }
             }
         }
@@ -245,7 +245,7 @@ public static partial class Program
 		[Serializable]
 		internal sealed class StructureChangeHandler : FSharpFunc<ScheduleStructure.StructureChangeBatch, Unit> {
 			public VertexData[] vertices;
-			public EdgeStyle[] edgeStyles;
+			public OverlayEdgeStyle[] edgeStyles;
 			public bool[] edgeVisibility;
 			public Dictionary<int, Trees.ActivityGeometry> actGeoLookup;
 			public Dictionary<int, Trees.RelationshipGeometry> relGeoLookup;
@@ -255,7 +255,7 @@ public static partial class Program
 			/// works on the caller's own instances.
 			/// </summary>
 			[DebuggerNonUserCode]
-			internal StructureChangeHandler(VertexData[] vertices, EdgeStyle[] edgeStyles, bool[] edgeVisibility, Dictionary<int, Trees.ActivityGeometry> actGeoLookup, Dictionary<int, Trees.RelationshipGeometry> relGeoLookup) {
+			internal StructureChangeHandler(VertexData[] vertices, OverlayEdgeStyle[] edgeStyles, bool[] edgeVisibility, Dictionary<int, Trees.ActivityGeometry> actGeoLookup, Dictionary<int, Trees.RelationshipGeometry> relGeoLookup) {
 				this.vertices = vertices;
 				this.edgeStyles = edgeStyles;
 				this.edgeVisibility = edgeVisibility;
@@ -286,11 +286,11 @@ public static partial class Program
 
 		[Serializable]
 		internal sealed class TimelineNodePointer : FSharpFunc<TimelineNode, TimelineNodePtr> {
-			public PartitionedDataset nextPartitionedDataset;
+			public Da.Arrows.Core.PartitionedDataset nextPartitionedDataset;
 			public int dataDate;
 
 			[DebuggerNonUserCode]
-			internal TimelineNodePointer(PartitionedDataset nextPartitionedDataset, int dataDate) {
+			internal TimelineNodePointer(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int dataDate) {
 				this.nextPartitionedDataset = nextPartitionedDataset;
 				this.dataDate = dataDate;
 			}
@@ -382,7 +382,7 @@ public static partial class Program
 					// The simulation event is looked up in nextSimEvts by the id held on the node.
 					// A match is decided by F# structural equality of its detail against the
 					// captured detail.
-					return rec.ghq.Equals(this.detail, LanguagePrimitives.GenericEqualityComparer);
+					return rec.ghq is Simulation.SimulationEventDetail.EngineEvent engineEvent && engineEvent.Item.AsSpan().SequenceEqual(((Simulation.SimulationEventDetail.EngineEvent)this.detail).Item);
 				} else {
 					throw new System.Exception("impossible");
 				}
@@ -405,7 +405,7 @@ public static partial class Program
 						return false;
 					case 1: {
 						TimelineInstantProps tiProps = ((TimelineNodeType.TimelineInstant)nodeType).item;
-						return tiProps.cdn.Tag != 0;
+						return !tiProps.isPeriodStart;
 					}
 					default:
 						return true;
@@ -430,8 +430,8 @@ public static partial class Program
 					case 6:
 						return true;
 					case 5: {
-						ImproperProgressActualProps props = ((TimelineNodeType.ImproperProgressActualsEvent)nodeType).item;
-						return props.cem.Tag == 1;
+						ImproperProgressActualsProps props = ((TimelineNodeType.ImproperProgressActualsEvent)nodeType).item;
+						return props.cem.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals;
 					}
 					default:
 						return false;
@@ -477,7 +477,7 @@ public static partial class Program
 				switch (nodeType.Tag) {
 					case 1: {
 						TimelineInstantProps props = ((TimelineNodeType.TimelineInstant)nodeType).item;
-						return props.cdo;
+						return !props.isPeriodStart;
 					}
 					case 2:
 					case 3:
@@ -509,7 +509,7 @@ public static partial class Program
 				switch (nodeType.Tag) {
 					case 1: {
 						TimelineInstantProps props = ((TimelineNodeType.TimelineInstant)nodeType).item;
-						return props.cdo;
+						return !props.isPeriodStart;
 					}
 					case 2:
 					case 3:
@@ -581,6 +581,46 @@ public static partial class Program
 			internal static readonly NodeTypeFilter7 Instance = new NodeTypeFilter7();
 		}
 
+		/// <summary>
+		/// The network's marks of a structure change batch: the edges of its relationships shown,
+		/// highlighted where the batch adds them and suppressed where it removes them; a
+		/// relationship folded into a chain's vertex has no edge to mark.
+		/// </summary>
+		internal static void cie(VertexData[] vertices, OverlayEdgeStyle[] edgeStyles, bool[] edgeVisibility, Dictionary<int, Trees.ActivityGeometry> actGeoLookup, Dictionary<int, Trees.RelationshipGeometry> relGeoLookup, ScheduleStructure.StructureChangeBatch batch) {
+			foreach (int rel in batch.relationships) {
+				int edge;
+				switch (relGeoLookup[rel]) {
+					case Trees.RelationshipGeometry.TreeEdge treeEdge: edge = treeEdge.treeEdgeId; break;
+					case Trees.RelationshipGeometry.NonTreeEdge nonTreeEdge: edge = nonTreeEdge.nonTreeEdgeId; break;
+					default: continue;
+				}
+				edgeStyles[edge] = batch.isAddition ? OverlayEdgeStyle.Highlight : OverlayEdgeStyle.Suppressed;
+				edgeVisibility[edge] = true;
+			}
+		}
+
+		[Serializable]
+		internal sealed class ProgressActualsAt : FSharpFunc<TimelineNodeType, bool> {
+			public int instant;
+
+			internal ProgressActualsAt(int instant) => this.instant = instant;
+
+			/// <summary>The progress at the same instant.</summary>
+			public override bool Invoke(TimelineNodeType nodeType)
+				=> nodeType is TimelineNodeType.ProgressActualsEvent progress && progress.item.partition.Start_Minute == this.instant;
+		}
+
+		[Serializable]
+		internal sealed class MatchesDurationAdjustment : FSharpFunc<TimelineNode, bool> {
+			public DurationAdjustmentProps props;
+
+			internal MatchesDurationAdjustment(DurationAdjustmentProps props) => this.props = props;
+
+			/// <summary>The remaining duration set on the same activity.</summary>
+			public override bool Invoke(TimelineNode node)
+				=> node.cgf is TimelineNodeType.DurationAdjustment adjustment && adjustment.item.cfq == this.props.cfq;
+		}
+
 		[Serializable]
 		internal sealed class MatchesActualsGroup : FSharpFunc<TimelineNode, bool> {
 			public ImproperProgressActualProps props;
@@ -599,7 +639,7 @@ public static partial class Program
 					// A group matches only when both its phase (by structural equality) and its
 					// cev flag agree with the captured values. Nodes of any type other than 7
 					// never match.
-					return groupProps.ceu.Equals(this.phase, LanguagePrimitives.GenericEqualityComparer) && groupProps.cev == this.props.cey;
+					return groupProps.ceu.Tag == this.phase.Tag && groupProps.cev == this.props.cey;
 				} else {
 					return false;
 				}

@@ -589,6 +589,9 @@ namespace Da
         public TypedIndexArray<TimelineNode> Events => cgj;
         public TimelineNode[] progressIntervals { get; }
         public TimelineNode[] Instants => cgn;
+
+        /// <summary>The engine events' nodes among the event nodes.</summary>
+        public TimelineNode[] EngineEvents => System.Array.FindAll(cgj.rawArrayUnsafe, n => n.cgf.Tag == TimelineNodeType.Tags.EngineEvent);
     }
 
     /// <summary>

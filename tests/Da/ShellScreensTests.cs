@@ -19,7 +19,7 @@ namespace Tests.Da;
 /// </summary>
 public class ShellScreensTests
 {
-	sealed class Window : IDisposable
+	internal sealed class Window : IDisposable
 	{
 		public readonly DaFolder folder = new();
 		public readonly SemaphoreSlim rowsUpdated = new(0);

@@ -262,4 +262,15 @@ public class TimelineTests
 			$"False A1030 {At(15, 16)} {At(4, 16)}"), actuals(finish));
 		Assert.Equal(0, Item<TimelineNodeType.ImproperProgressActualsEvent>(start.Children[0]).item.timelineEventIdx);
 	}
+
+	[Fact]
+	public void TheProgressIntervalsAtAnInstantAreThoseHoldingIt()
+	{
+		var timeline = Build(TimelinePartitionScheme.Weekly).timeline;
+		var (p1, p2) = (timeline.timelineEventNodesByPeriod[0].progressIntervals, timeline.timelineEventNodesByPeriod[1].progressIntervals);
+		var sunday = TimelineModule.getFinishInstant(p1[0]);
+		Assert.Equal(new[] { p1[0] }, TimelineModule.getProgressIntervalNodesIntersectingInstant(sunday - 60, timeline));
+		Assert.Equal(new[] { p1[0], p1[1] }, TimelineModule.getProgressIntervalNodesIntersectingInstant(sunday, timeline));
+		Assert.Equal(new[] { p1[1], p2[0] }, TimelineModule.getProgressIntervalNodesIntersectingInstant(TimelineModule.getFinishInstant(p1[1]), timeline));
+	}
 }
