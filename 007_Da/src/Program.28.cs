@@ -2,9 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using Microsoft.FSharp.Core;
 using Da.Shared;
-using Da.Report.Core;
+using static Da.Report.Core;
 using UtilFs.Collections;
-using BindingState = System.Tuple<Da.Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>;
+using BindingState = System.Tuple<Da.Program.Model, Da.Annotations.DatasetModel<Da.Gantt.GanttViewState>>;
 
 namespace Da {
     public static partial class Program {
@@ -22,7 +22,7 @@ namespace Da {
                         // The model and the dataset are passed separately because the message is
                         // built from both halves of the binding state rather than from the options
                         // alone.
-                        return ActivateActivityMsg(state.Item1, state.Item2, options, actId, null);
+                        return cka(state.Item1, state.Item2, options, actId, null);
                     }
                 }
                 return Msg.NoOp;
@@ -30,18 +30,16 @@ namespace Da {
             internal static readonly ActivateActivityCommand Instance = new ActivateActivityCommand();
         }
 
-        /// Starts a forward pass unless scheduling is already under way.
+        /// Goes to the forward pass mode's change unless the analysis is under way.
         internal sealed class ForwardPassCommand : OptimizedClosures.FSharpFunc<object, BindingState, Msg> {
             public override Msg Invoke(object param, BindingState state) {
                 if (param is Drarotro.Scheduling.ForwardPassMode mode) {
-                    // Both the running and the cancelling states block a new pass, so a second
-                    // request made while a cancellation is still unwinding is dropped rather than
-                    // queued.
-                    var status = state.Item1.CpmStatus;
-                    if (status.IsRunning || status.IsCancelling) {
+                    // While the analysis runs (its progress shown) a request is dropped rather
+                    // than queued.
+                    if (state.Item1.cko.IsCalculationProgress) {
                         return Msg.NoOp;
                     }
-                    return ForwardPassMsg(state.Item1, mode, null);
+                    return ckb(state.Item1, mode, null);
                 }
                 // A parameter that is not a ForwardPassMode yields NoOp instead of throwing, so an
                 // unbound or mistyped command parameter from the view is silently ignored.
@@ -50,6 +48,7 @@ namespace Da {
             internal static readonly ForwardPassCommand Instance = new ForwardPassCommand();
         }
 
+#if ENGINE_EVENT_MODE
         /// True for engine event nodes raised by the given forward pass mode.
         internal sealed class IsEngineEventOfMode : FSharpFunc<TimelineNode, bool> {
             /// <summary>
@@ -71,16 +70,18 @@ namespace Da {
             }
         }
 
+#endif
+
         internal sealed class GetReport : FSharpFunc<BindingState, ReportData> {
             public override ReportData Invoke(BindingState state) {
-                return state.Item2.Report;
+                return state.Item2.eic;
             }
             internal static readonly GetReport Instance = new GetReport();
         }
 
         internal sealed class GetProjectFinishChartSeriesMode : FSharpFunc<BindingState, CurCumChartSeriesMode> {
             public override CurCumChartSeriesMode Invoke(BindingState state) {
-                return state.Item2.Report.Overview.ProjectFinishChartSeriesMode;
+                return state.Item2.eic.overview.projectFinishChartSeriesMode;
             }
             internal static readonly GetProjectFinishChartSeriesMode Instance = new GetProjectFinishChartSeriesMode();
         }
@@ -99,7 +100,7 @@ namespace Da {
 
         internal sealed class GetProjectFinishChartXAxisMode : FSharpFunc<BindingState, CurCumChartXAxisMode> {
             public override CurCumChartXAxisMode Invoke(BindingState state) {
-                return state.Item2.Report.Overview.ProjectFinishChartXAxisMode;
+                return state.Item2.eic.overview.projectFinishChartXAxisMode;
             }
             internal static readonly GetProjectFinishChartXAxisMode Instance = new GetProjectFinishChartXAxisMode();
         }
@@ -113,7 +114,7 @@ namespace Da {
 
         internal sealed class GetCumAccelChartSeriesMode : FSharpFunc<BindingState, CurCumChartSeriesMode> {
             public override CurCumChartSeriesMode Invoke(BindingState state) {
-                return state.Item2.Report.Overview.CumAccelChartSeriesMode;
+                return state.Item2.eic.overview.cumAccelChartSeriesMode;
             }
             internal static readonly GetCumAccelChartSeriesMode Instance = new GetCumAccelChartSeriesMode();
         }
@@ -127,7 +128,7 @@ namespace Da {
 
         internal sealed class GetCumAccelChartXAxisMode : FSharpFunc<BindingState, CurCumChartXAxisMode> {
             public override CurCumChartXAxisMode Invoke(BindingState state) {
-                return state.Item2.Report.Overview.CumAccelChartXAxisMode;
+                return state.Item2.eic.overview.cumAccelChartXAxisMode;
             }
             internal static readonly GetCumAccelChartXAxisMode Instance = new GetCumAccelChartXAxisMode();
         }
@@ -141,7 +142,7 @@ namespace Da {
 
         internal sealed class GetProjectRemDurChartSeriesMode : FSharpFunc<BindingState, CurCumChartSeriesMode> {
             public override CurCumChartSeriesMode Invoke(BindingState state) {
-                return state.Item2.Report.Overview.ProjectRemDurChartSeriesMode;
+                return state.Item2.eic.overview.projectRemDurChartSeriesMode;
             }
             internal static readonly GetProjectRemDurChartSeriesMode Instance = new GetProjectRemDurChartSeriesMode();
         }
@@ -155,7 +156,7 @@ namespace Da {
 
         internal sealed class GetProjectRemDurChartXAxisMode : FSharpFunc<BindingState, CurCumChartXAxisMode> {
             public override CurCumChartXAxisMode Invoke(BindingState state) {
-                return state.Item2.Report.Overview.ProjectRemDurChartXAxisMode;
+                return state.Item2.eic.overview.projectRemDurChartXAxisMode;
             }
             internal static readonly GetProjectRemDurChartXAxisMode Instance = new GetProjectRemDurChartXAxisMode();
         }
@@ -199,14 +200,14 @@ namespace Da {
 
         internal sealed class GetProjectOverview : FSharpFunc<BindingState, ProjectOverviewData> {
             public override ProjectOverviewData Invoke(BindingState state) {
-                return state.Item2.Report.Overview;
+                return state.Item2.eic.fdm;
             }
             internal static readonly GetProjectOverview Instance = new GetProjectOverview();
         }
 
         internal sealed class GetPeriods : FSharpFunc<BindingState, TypedIndexArray<PeriodData>> {
             public override TypedIndexArray<PeriodData> Invoke(BindingState state) {
-                return state.Item2.Report.Periods;
+                return state.Item2.eic.fdn;
             }
             internal static readonly GetPeriods Instance = new GetPeriods();
         }
@@ -215,27 +216,26 @@ namespace Da {
             public override PeriodData Invoke(BindingState state) {
                 // Report is read once so that the index and the array come from the same report
                 // value.
-                ReportData report = state.Item2.Report;
+                ReportData report = state.Item2.eic;
                 // The index is used directly against the raw array with no bounds check, so
-                // CurrentPeriodIdx must lie within Periods; an empty period array or an
+                // the current period must lie within the periods; an empty period array or an
                 // out-of-range index throws here.
-                return report.Periods.rawArrayUnsafe[report.CurrentPeriodIdx];
+                return report.fdn.rawArrayUnsafe[report.fdu];
             }
             internal static readonly GetCurrentPeriod Instance = new GetCurrentPeriod();
         }
 
         internal sealed class GetCurrentSection : FSharpFunc<BindingState, ReportSection> {
             public override ReportSection Invoke(BindingState state) {
-                return state.Item2.Report.CurrentSection;
+                return state.Item2.eic.fdp;
             }
             internal static readonly GetCurrentSection Instance = new GetCurrentSection();
         }
 
         internal sealed class GetActivityTimeSeries : FSharpFunc<BindingState, ObservableCollection<ActivityTimeSeries>> {
             public override ObservableCollection<ActivityTimeSeries> Invoke(BindingState state) {
-                // The same collection instance is handed to the view, so the view observes changes
-                // made to it in place rather than receiving a fresh copy on each read.
-                return state.Item2.ChartData.ActivityTimeSeries;
+                // A fresh collection of the histograms' active series on each read.
+                return new ObservableCollection<ActivityTimeSeries>(state.Item2.eib.activeTimeSeries);
             }
             internal static readonly GetActivityTimeSeries Instance = new GetActivityTimeSeries();
         }
@@ -276,7 +276,7 @@ namespace Da {
 
         internal sealed class GetDetailPeriodId : FSharpFunc<BindingState, int> {
             public override int Invoke(BindingState state) {
-                return state.Item2.Report.DetailPeriodId;
+                return state.Item2.eic.fdu;
             }
             internal static readonly GetDetailPeriodId Instance = new GetDetailPeriodId();
         }
@@ -298,7 +298,7 @@ namespace Da {
                 // The parameter must be a boxed int; a section index passed as another numeric
                 // type or as a string does not match and disables the command.
                 if (param is int sectionIdx
-                    && state.Item1.ModalDisplay.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
+                    && state.Item1.cko.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
                     return FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToReportSectionIdx(sectionIdx));
                 }
                 return FSharpValueOption<Msg>.ValueNone;
@@ -312,7 +312,7 @@ namespace Da {
                 // The value is treated as a period id, not as an index into Periods; the update
                 // side resolves it.
                 if (param is int periodId
-                    && state.Item1.ModalDisplay.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
+                    && state.Item1.cko.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
                     return FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToPeriodDetail(periodId));
                 }
                 return FSharpValueOption<Msg>.ValueNone;
@@ -326,7 +326,7 @@ namespace Da {
                 // Same modal and type guard as the detail command; only the resulting message
                 // differs.
                 if (param is int periodId
-                    && state.Item1.ModalDisplay.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
+                    && state.Item1.cko.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
                     return FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToPeriodOverview(periodId));
                 }
                 return FSharpValueOption<Msg>.ValueNone;
@@ -340,6 +340,10 @@ namespace Da {
             /// </summary>
             internal NavigateCommand() {
             }
+
+            public override FSharpValueOption<Msg> Invoke(object param, BindingState state) => goToPeriodCumAccel(param, state);
+
+            internal static readonly NavigateCommand Instance = new NavigateCommand();
         }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using Controls;
-using Da.Arrows.View;
+using static Da.Arrows.View;
 using Da.Shared;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
@@ -33,33 +33,32 @@ namespace Da
 
 		internal static Msg showRevisedScheduleOnGantt(AppState state) {
 			var model = state.Item1;
-			if (model.selectedDataset.IsNone) {
+			if (model.ckp.IsNone) {
 				return Msg.NoOp;
 			}
-			var d = model.selectedDataset.Value;
-			switch (d.reportState.section) {
+			var d = model.ckp.Item;
+			switch (d.eic.fdp) {
 				case ReportSection.ScheduleRevisions:
 					return Msg.NoOp;
 				default:
-					// Indexes the period array directly with the report's periodIdx, with no
-					// bounds check, so periodIdx must already lie within the timeline's periods.
-					var nodes = d.analysis.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportState.periodIdx].nodes;
+					// Indexes the period array directly with the report's current period, with no
+					// bounds check, so it must already lie within the timeline's periods.
+					var nodes = d.ehy.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.eic.fdu].cgn;
 					if (nodes.Length == 0) {
 						return Msg.NoOp;
 					}
 					// Only the first node of the period is inspected. Outside the revisions
 					// section it is expected to be a schedule-revised event.
 					var node = nodes[0];
-					if (node.nodeType is TimelineNodeType.ScheduleRevisedEvent revised) {
-						var p = revised.Item;
+					if (node.cgf is TimelineNodeType.ScheduleRevisedEvent) {
 						// Switching to the Gantt comes first in the list, then the node is
-						// selected with the revision index, scrolling the list to the selected
+						// selected at its instant, scrolling the list to the selected
 						// item.
 						return Msg.NewCompoundMsg(FSharpList<Msg>.Cons(
 							Msg.NewSelectScreen(Screen.Gantt),
 							FSharpList<Msg>.Cons(
 								Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(
-									new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(p.revision.revisionIdx), true, node.id, SuperListBoxSelectionOffsetMode.ToSelectedItem))),
+									new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(TimelineModule.getStartInstant(node)), true, node.cge, SuperListBoxSelectionOffsetMode.ToSelectedItem))),
 								FSharpList<Msg>.Empty
 							)
 						));
@@ -113,7 +112,7 @@ namespace Da
 		}
 
 		internal static ArrowsAnalysisVM arrowsAnalysisVm(AppState state) {
-			return state.Item2.views.arrowsAnalysisVm;
+			return state.Item2.eid.viewModel;
 		}
 
 		internal static Msg updateArrowsAnalysis(AppState state) {
@@ -177,11 +176,11 @@ namespace Da
 			var model = state.Item1;
 			var datasetModel = state.Item2;
 			if (model.screen.Equals(Screen.Gantt) && model.modalDisplay.Equals(ModalDisplay.NoModal)) {
-				return Msg.NewSetGanttLock(!datasetModel.ganttState.isLocked);
+				return Msg.NewSetGanttLock(!datasetModel.eif.lockFilterSortGroup);
 			}
 			if (
 				model.screen.Equals(Screen.Report) &&
-				datasetModel.reportState.section == ReportSection.RelationshipLagImpacts &&
+				datasetModel.eic.fdp == ReportSection.RelationshipLagImpacts &&
 				model.modalDisplay.Equals(ModalDisplay.NoModal)
 			) {
 				return Msg.NewForwardArrowsAnalysisAsyncMessage(ExternalMessage.UpdateAnalysis);
@@ -190,7 +189,7 @@ namespace Da
 		}
 
 		internal static bool isGanttLocked(AppState state) {
-			return state.Item2.ganttState.isLocked;
+			return state.Item2.eif.lockFilterSortGroup;
 		}
 
 		internal static Msg setGanttLock(bool isLocked, AppState state) {
@@ -208,7 +207,7 @@ namespace Da
 		internal static int selectedSortFieldIndex(AppState state) {
 			var datasetModel = state.Item2;
 			return ArrayModule.FindIndex(
-				FSharpFunc<ActivitySortField, bool>.FromConverter(mode => mode.Equals(datasetModel.ganttState.sortFilter.sortField)),
+				FSharpFunc<ActivitySortField, bool>.FromConverter(mode => mode.Equals(datasetModel.eif.filterGroupSortOptions.sortField)),
 				Gantt.orderedSortFields
 			);
 		}
@@ -224,7 +223,7 @@ namespace Da
 		}
 
 		internal static bool isSortAscending(AppState state) {
-			return state.Item2.ganttState.sortFilter.isSortAscending;
+			return state.Item2.eif.filterGroupSortOptions.sortAscending;
 		}
 
 		internal static Msg setSortAscending(bool isAscending, AppState state) {
@@ -232,7 +231,7 @@ namespace Da
 		}
 
 		internal static bool isGroupedByWbs(AppState state) {
-			return state.Item2.ganttState.sortFilter.isGroupedByWbs;
+			return state.Item2.eif.filterGroupSortOptions.groupByWbs;
 		}
 
 		internal static Msg setGroupedByWbs(bool isGrouped, AppState state) {
@@ -240,7 +239,7 @@ namespace Da
 		}
 
 		internal static bool isFilteringEnabled(AppState state) {
-			return state.Item2.ganttState.sortFilter.isFilteringEnabled;
+			return state.Item2.eif.filterGroupSortOptions.enableFiltering;
 		}
 
 		internal static Msg setFilteringEnabled(bool isEnabled, AppState state) {
@@ -248,7 +247,7 @@ namespace Da
 		}
 
 		internal static bool mustAllFiltersMatch(AppState state) {
-			return state.Item2.ganttState.sortFilter.mustAllFiltersMatch;
+			return state.Item2.eif.filterGroupSortOptions.mustMatchAllFilters;
 		}
 
 		internal static Msg setMustAllFiltersMatch(bool allMustMatch, AppState state) {

@@ -40,7 +40,7 @@ namespace Da
                 // then no message is dispatched.
                 return param is Da.Shared.FindNodeParams parameters
                     ? model.modalDisplay.Equals(ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)
-                        ? Gantt.getActIdFromRowId(model.ganttDataset, state.ganttData.treeView, parameters.BarIdx) is var actId && actId.IsSome
+                        ? Gantt.getActIdFromRowId(model.ckr, state.eif.wbsActivityUnificationTree, parameters.BarIdx) is var actId && actId.IsSome
                             ? parameters.Screen.IsNetwork
                                 ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToNetworkActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(actId.Value)))
                                 : parameters.Screen.IsGantt
@@ -64,12 +64,11 @@ namespace Da
             {
                 var model = tupledArg.Item1;
                 var state = tupledArg.Item2;
-                // The node id is read with the indexer rather than a try-get, so it must be a key
-                // of nodeIdToActivityId. Node ids are resolved through networkData, not
-                // network2RenderData.
-                return param is string nodeId
+                // The activity is found by its code among the unified schedule's activity codes;
+                // a code it doesn't hold gives no message.
+                return param is string nodeId && System.Array.IndexOf(state.ehx.network.activityCodes.rawArrayUnsafe, nodeId) is var actId && actId >= 0
                     ? model.modalDisplay.Equals(ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)
-                        ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToGanttActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(state.networkData.renderResult.layout.nodeLookup.nodeIdToActivityId[nodeId]), Da.Shared.ActivityFocusBehavior.ZoomToBar))
+                        ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToGanttActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(actId), Da.Shared.ActivityFocusBehavior.ZoomToBar))
                         : Microsoft.FSharp.Core.FSharpValueOption<Msg>.ValueNone
                     : Microsoft.FSharp.Core.FSharpValueOption<Msg>.ValueNone;
             }
@@ -93,12 +92,12 @@ namespace Da
                 {
                     // barIdx goes straight into the row array with no range check, so callers must
                     // pass the index of an existing tree-view row.
-                    Gantt.ActivityOrWbsNode node = state.ganttData.treeView.rows.rawArrayUnsafe[barIdx];
-                    // int.MinValue in activityId marks a row without an activity, and such rows
+                    Gantt.ActivityOrWbsNode node = state.eif.wbsActivityUnificationTree.rowDirectory.rawArrayUnsafe[barIdx];
+                    // int.MinValue in actId marks a row without an activity, and such rows
                     // produce no navigation. For example, a bar index whose node holds
                     // int.MinValue returns ValueNone.
-                    return node.activityId != int.MinValue
-                        ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToGanttActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(node.activityId), Da.Shared.ActivityFocusBehavior.ZoomToBar))
+                    return node.actId != int.MinValue
+                        ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToGanttActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(node.actId), Da.Shared.ActivityFocusBehavior.ZoomToBar))
                         : Microsoft.FSharp.Core.FSharpValueOption<Msg>.ValueNone;
                 }
                 return Microsoft.FSharp.Core.FSharpValueOption<Msg>.ValueNone;
@@ -107,6 +106,7 @@ namespace Da
             internal static readonly GoToGanttActivityByBarIdxMsg Instance = new GoToGanttActivityByBarIdxMsg();
         }
 
+#if CURRENT_INSTANT_LOOKUPS
         [System.Serializable]
         internal sealed class SetCurrentInstantMsg : Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<object, System.Tuple<Da.Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Da.Program.Msg>
         {
@@ -143,6 +143,8 @@ namespace Da
             internal static readonly MoveCurrentInstantMsg Instance = new MoveCurrentInstantMsg();
         }
 
+#endif
+
         [System.Serializable]
         internal sealed class GetNetworkRenderInputs : FSharpFunc<System.Tuple<Da.Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Da.Shared.NetworkRenderInputs>
         {
@@ -150,10 +152,10 @@ namespace Da
             internal GetNetworkRenderInputs() { }
 
             /// <summary>
-            /// Hands over the stored render inputs as is; nothing is recomputed here.
+            /// The network at the timeline's current point rendered (none where the structure has no tree).
             /// </summary>
             public override Da.Shared.NetworkRenderInputs Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.network2RenderData.renderInputs;
+                => renderNetwork(tupledArg.Item2, TimelineModule.convertToSimPtr(tupledArg.Item2.ehy.simulated.simulations, tupledArg.Item2.ehz.eha)) is var visual && visual.IsSome ? visual.Item.networkRenderInputs : null;
 
             internal static readonly GetNetworkRenderInputs Instance = new GetNetworkRenderInputs();
         }
@@ -201,7 +203,7 @@ namespace Da
             internal IsCurrentLabelsMode(Annotations.DatasetModel<Gantt.GanttViewState> dataset) { this.dataset = dataset; }
 
             public override bool Invoke(Da.Shared.LabelsMode mode)
-                => mode.Equals(dataset.network2RenderData.labelsMode, LanguagePrimitives.GenericEqualityComparer);
+                => mode.Equals(dataset.eie.ege, LanguagePrimitives.GenericEqualityComparer);
         }
 
         [System.Serializable]
@@ -229,7 +231,7 @@ namespace Da
             internal GetIsLegendPaneExpanded() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.network2RenderData.isLegendPaneExpanded;
+                => tupledArg.Item2.eie.egc;
 
             internal static readonly GetIsLegendPaneExpanded Instance = new GetIsLegendPaneExpanded();
         }
@@ -256,7 +258,7 @@ namespace Da
             /// True for every colour mode other than NoColors.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => !tupledArg.Item2.network2RenderData.colorsMode.Equals(Da.Shared.ColorsMode.NoColors, LanguagePrimitives.GenericEqualityComparer);
+                => !tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.NoColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetHasColors Instance = new GetHasColors();
         }
@@ -302,7 +304,7 @@ namespace Da
             internal IsCurrentColorsMode(Annotations.DatasetModel<Gantt.GanttViewState> dataset) { this.dataset = dataset; }
 
             public override bool Invoke(Da.Shared.ColorsMode mode)
-                => mode.Equals(dataset.network2RenderData.colorsMode, LanguagePrimitives.GenericEqualityComparer);
+                => mode.Equals(dataset.eie.egd, LanguagePrimitives.GenericEqualityComparer);
         }
 
         [System.Serializable]
@@ -400,7 +402,7 @@ namespace Da
             internal GetIsWbsColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.network2RenderData.colorsMode.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsWbsColors Instance = new GetIsWbsColors();
         }
@@ -412,7 +414,7 @@ namespace Da
             internal GetIsCalendarColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.network2RenderData.colorsMode.Equals(Da.Shared.ColorsMode.CalendarColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.CalendarColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsCalendarColors Instance = new GetIsCalendarColors();
         }
@@ -424,7 +426,7 @@ namespace Da
             internal GetIsConstraintColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.network2RenderData.colorsMode.Equals(Da.Shared.ColorsMode.ConstraintColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.ConstraintColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsConstraintColors Instance = new GetIsConstraintColors();
         }
@@ -439,8 +441,8 @@ namespace Da
             /// Start-date and finish-date colouring both count as date colours.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.network2RenderData.colorsMode.Equals(Da.Shared.ColorsMode.StartDateColors, LanguagePrimitives.GenericEqualityComparer)
-                    || tupledArg.Item2.network2RenderData.colorsMode.Equals(Da.Shared.ColorsMode.FinishDateColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.StartDateColors, LanguagePrimitives.GenericEqualityComparer)
+                    || tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.FinishDateColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsDateColors Instance = new GetIsDateColors();
         }
@@ -456,10 +458,10 @@ namespace Da
             /// the Gantt data, and every other screen reports false.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item1.currentScreen.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
-                    ? tupledArg.Item2.network2RenderData.preferenceSettings.showDelayAnnotations
-                    : tupledArg.Item1.currentScreen.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
-                        ? tupledArg.Item2.ganttData.showDelayAnnotations
+                => tupledArg.Item1.cld.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
+                    ? tupledArg.Item2.eie.egf.efx
+                    : tupledArg.Item1.cld.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
+                        ? tupledArg.Item2.eif.showHistoryAnnotations
                         : false;
 
             internal static readonly GetShowDelayAnnotations Instance = new GetShowDelayAnnotations();
@@ -476,8 +478,8 @@ namespace Da
             /// screen the setter is ignored with NoOp.
             /// </summary>
             public override Da.Program.Msg Invoke(bool show, System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item1.currentScreen.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
-                || tupledArg.Item1.currentScreen.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
+                => tupledArg.Item1.cld.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
+                || tupledArg.Item1.cld.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
                     ? Msg.NewSetShowDelayAnnotations(show)
                     : Msg.NoOp;
 
@@ -496,20 +498,20 @@ namespace Da
             /// settings flip independently. Other screens give NoOp.
             /// </summary>
             public override Da.Program.Msg Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item1.currentScreen.IsNetwork
-                    ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.network2RenderData.preferenceSettings.showDelayAnnotations)
-                    : tupledArg.Item1.currentScreen.IsGantt
-                        ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.ganttData.showDelayAnnotations)
+                => tupledArg.Item1.cld.IsNetwork
+                    ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.eie.egf.efx)
+                    : tupledArg.Item1.cld.IsGantt
+                        ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.eif.showHistoryAnnotations)
                         : Msg.NoOp;
 
             internal static readonly ToggleShowDelayAnnotationsMsg Instance = new ToggleShowDelayAnnotationsMsg();
         }
 
         [System.Serializable]
-        internal sealed partial class StateToMsg : Microsoft.FSharp.Core.FSharpFunc<System.Tuple<Da.Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Da.Program.Msg>
+        internal sealed partial class canMakeToggleAllArrowsMessage : Microsoft.FSharp.Core.FSharpFunc<System.Tuple<Da.Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Da.Program.Msg>
         {
             [System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal StateToMsg() { }
+            internal canMakeToggleAllArrowsMessage() { }
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Da
 {
     public static partial class Program
     {
-        internal sealed partial class canMakeToggleAllArrowsMessage : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed partial class canMakeToggleAllArrowsMessage : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
             /// <summary>
             /// Arrow commands are only sent when ArrowsAnalysis is in its Tag 1 case and the
@@ -16,14 +16,14 @@ namespace Da
             /// canMakeToggleRightArrowsMessage and canMakeNewScenarioMessage, so a change to it has
             /// to be made in all three.
             /// </summary>
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Program.Model model = tupledArg.Item1;
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // The tag test comes first, so a Forward section alone never enables the command.
                 // Both conditions must hold, or the binding yields NoOp and the click or key press
                 // never reaches the arrows view.
-                bool canShowArrows = model.ArrowsAnalysis.Tag == 1 && sdata.Settings.Section == global::Da.Shared.ReportSection.Forward;
+                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Forward;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -45,15 +45,15 @@ namespace Da
         }
 
         [Serializable]
-        internal sealed class canMakeToggleRightArrowsMessage : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class canMakeToggleRightArrowsMessage : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Program.Model model = tupledArg.Item1;
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; only the wrapped
                 // ExternalMessage differs.
-                bool canShowArrows = model.ArrowsAnalysis.Tag == 1 && sdata.Settings.Section == global::Da.Shared.ReportSection.Forward;
+                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Forward;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -71,15 +71,15 @@ namespace Da
         }
 
         [Serializable]
-        internal sealed class canMakeNewScenarioMessage : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class canMakeNewScenarioMessage : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Program.Model model = tupledArg.Item1;
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; here a passing gate
                 // yields the NewScenario message.
-                bool canShowArrows = model.ArrowsAnalysis.Tag == 1 && sdata.Settings.Section == global::Da.Shared.ReportSection.Forward;
+                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Forward;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -97,23 +97,23 @@ namespace Da
         }
 
         [Serializable]
-        internal sealed class annotationsPages : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, FSharpValueOption<AnnotationPage[]>>
+        internal sealed class annotationsPages : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, FSharpValueOption<AnnotationPage[]>>
         {
-            public override FSharpValueOption<AnnotationPage[]> Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override FSharpValueOption<AnnotationPage[]> Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 // The pages are always wrapped in ValueSome, even when the array is empty, so this
                 // getter never hands ValueNone to the view.
-                return FSharpValueOption<AnnotationPage[]>.NewValueSome(tupledArg.Item2.AnnotationsView.State.Pages);
+                return FSharpValueOption<AnnotationPage[]>.NewValueSome(tupledArg.Item2.eie.egf.efz);
             }
 
             internal static readonly Program.annotationsPages @instance = new Program.annotationsPages();
         }
         [Serializable]
-        internal sealed class set_annotationsPages : OptimizedClosures.FSharpFunc<FSharpValueOption<AnnotationPage[]>, Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class set_annotationsPages : OptimizedClosures.FSharpFunc<FSharpValueOption<AnnotationPage[]>, Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
             public override Program.Msg Invoke(
                 FSharpValueOption<AnnotationPage[]> pages,
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state
             )
             {
                 Program.Msg result;
@@ -135,37 +135,37 @@ namespace Da
             internal static readonly Program.set_annotationsPages @instance = new Program.set_annotationsPages();
         }
         [Serializable]
-        internal sealed class curAnnotationPageIndex : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, int>
+        internal sealed class curAnnotationPageIndex : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, int>
         {
-            public override int Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override int Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 // The index is zero-based and is not checked against Pages.Length here, so it can
                 // point past the end. Only curAnnotationPage guards against that.
-                return tupledArg.Item2.AnnotationsView.State.PageIndex;
+                return tupledArg.Item2.eie.egf.ega;
             }
 
             internal static readonly Program.curAnnotationPageIndex @instance = new Program.curAnnotationPageIndex();
         }
         [Serializable]
-        internal sealed class pageNumber : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, int>
+        internal sealed class pageNumber : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, int>
         {
-            public override int Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override int Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 // Page numbers are one-based for display, so PageIndex 0 shows as page 1 and
                 // PageIndex 4 as page 5.
-                return tupledArg.Item2.AnnotationsView.State.PageIndex+1;
+                return tupledArg.Item2.eie.egf.ega+1;
             }
 
             internal static readonly Program.pageNumber @instance = new Program.pageNumber();
         }
         [Serializable]
-        internal sealed class curAnnotationPage : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, AnnotationPage>
+        internal sealed class curAnnotationPage : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, AnnotationPage>
         {
-            public override AnnotationPage Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override AnnotationPage Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                global::Annotations.AnnotationState activePages = tupledArg.Item2.AnnotationsView.State;
-                int index = activePages.PageIndex;
-                AnnotationPage[] pages = activePages.Pages;
+                Annotations.AnnotationState activePages = tupledArg.Item2.eie.egf;
+                int index = activePages.ega;
+                AnnotationPage[] pages = activePages.efz;
                 // This covers a negative index, an index at or past the end, and an empty Pages
                 // array. For example, with 3 pages, indices 0 to 2 return a page, and index 3 or
                 // -1 falls back.
@@ -189,9 +189,9 @@ namespace Da
             internal static readonly Program.curAnnotationPage @instance = new Program.curAnnotationPage();
         }
         [Serializable]
-        internal sealed class prevAnnotationPage : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class prevAnnotationPage : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state)
             {
                 // The message carries no page index, so any bounds check on moving back has to
                 // happen where it is handled.
@@ -201,9 +201,9 @@ namespace Da
             internal static readonly Program.prevAnnotationPage @instance = new Program.prevAnnotationPage();
         }
         [Serializable]
-        internal sealed class nextAnnotationPage : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class nextAnnotationPage : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state)
             {
                 // The message carries no page index, so any bounds check on moving forward has to
                 // happen where it is handled.
@@ -213,24 +213,24 @@ namespace Da
             internal static readonly Program.nextAnnotationPage @instance = new Program.nextAnnotationPage();
         }
         [Serializable]
-        internal sealed class targetActivityView : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, global::Da.Shared.ElementHandle>
+        internal sealed class targetActivityView : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, global::Da.Shared.ElementHandle>
         {
             public override global::Da.Shared.ElementHandle Invoke(
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                return sdata.TaskSequenceInfo.TargetActivity;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                return sdata.ehw.ehn;
             }
 
             internal static readonly Program.targetActivityView @instance = new Program.targetActivityView();
         }
         [Serializable]
-        internal sealed class set_targetActivityView : OptimizedClosures.FSharpFunc<global::Da.Shared.ElementHandle, Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class set_targetActivityView : OptimizedClosures.FSharpFunc<global::Da.Shared.ElementHandle, Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
             public override Program.Msg Invoke(
                 global::Da.Shared.ElementHandle handle,
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state
             )
             {
                 // The handle is passed on unchanged, and nothing here checks that it names an
@@ -241,24 +241,24 @@ namespace Da
             internal static readonly Program.set_targetActivityView @instance = new Program.set_targetActivityView();
         }
         [Serializable]
-        internal sealed class showDates : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, bool>
+        internal sealed class showDates : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, bool>
         {
-            public override bool Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override bool Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                return sdata.TaskSequenceInfo.ShowDates;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                return sdata.ehw.eho;
             }
 
             internal static readonly Program.showDates @instance = new Program.showDates();
         }
         [Serializable]
-        internal sealed class taskSequenceNearCriticalThreshold : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, double>
+        internal sealed class taskSequenceNearCriticalThreshold : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, double>
         {
-            public override double Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override double Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // The threshold is returned as stored, with no rounding or range check.
-                return sdata.TaskSequenceInfo.NearCriticalThreshold;
+                return sdata.ehw.ehp;
             }
 
             internal static readonly Program.taskSequenceNearCriticalThreshold @instance = new Program.taskSequenceNearCriticalThreshold();
@@ -266,11 +266,11 @@ namespace Da
         [Serializable]
         internal sealed class editNearCritical
             :
-            OptimizedClosures.FSharpFunc<double, Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+            OptimizedClosures.FSharpFunc<double, Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
             public override Program.Msg Invoke(
                 double num,
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
                 // The entered number is forwarded as is and the state argument is ignored. Zero,
@@ -281,9 +281,9 @@ namespace Da
             internal static readonly Program.editNearCritical @instance = new Program.editNearCritical();
         }
         [Serializable]
-        internal sealed class startNearCriticalMbox : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class startNearCriticalMbox : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state)
             {
                 // Start, cancel, submit and clear are separate messages with no payload, so the
                 // edited value has to travel through NewEditNearCritical before submit.
@@ -293,9 +293,9 @@ namespace Da
             internal static readonly Program.startNearCriticalMbox @instance = new Program.startNearCriticalMbox();
         }
         [Serializable]
-        internal sealed class cancelNearCriticalMbox : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class cancelNearCriticalMbox : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state)
             {
                 return Program.Msg.CancelNearCriticalEdit;
             }
@@ -303,9 +303,9 @@ namespace Da
             internal static readonly Program.cancelNearCriticalMbox @instance = new Program.cancelNearCriticalMbox();
         }
         [Serializable]
-        internal sealed class submitNearCriticalMbox : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class submitNearCriticalMbox : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state)
             {
                 return Program.Msg.SubmitNearCriticalEdit;
             }
@@ -313,9 +313,9 @@ namespace Da
             internal static readonly Program.submitNearCriticalMbox @instance = new Program.submitNearCriticalMbox();
         }
         [Serializable]
-        internal sealed class clearNearCriticalMbox : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class clearNearCriticalMbox : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state)
             {
                 // Clearing is its own message rather than an edit to some value, so it does not
                 // depend on what was last typed.
@@ -325,24 +325,24 @@ namespace Da
             internal static readonly Program.clearNearCriticalMbox @instance = new Program.clearNearCriticalMbox();
         }
         [Serializable]
-        internal sealed class analysisSettingsModel : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, global::Annotations.SimulationSettingsVM>
+        internal sealed class analysisSettingsModel : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Annotations.SimulationSettingsVM>
         {
-            public override global::Annotations.SimulationSettingsVM Invoke(
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+            public override Annotations.SimulationSettingsVM Invoke(
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // The settings object is returned directly from TaskSequenceInfo. The dialog
                 // commands below only send messages and do not touch it.
-                return sdata.TaskSequenceInfo.AnalysisSettings;
+                return sdata.ehw.eht;
             }
 
             internal static readonly Program.analysisSettingsModel @instance = new Program.analysisSettingsModel();
         }
         [Serializable]
-        internal sealed class openSettingsDialog : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class openSettingsDialog : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 return Program.Msg.OpenAnalysisSettings;
             }
@@ -350,9 +350,9 @@ namespace Da
             internal static readonly Program.openSettingsDialog @instance = new Program.openSettingsDialog();
         }
         [Serializable]
-        internal sealed class updateSettings : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class updateSettings : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 return Program.Msg.UpdateAnalysisSettings;
             }
@@ -360,9 +360,9 @@ namespace Da
             internal static readonly Program.updateSettings @instance = new Program.updateSettings();
         }
         [Serializable]
-        internal sealed class closeSettingsDialog : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class closeSettingsDialog : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 return Program.Msg.CloseAnalysisSettings;
             }
@@ -370,15 +370,13 @@ namespace Da
             internal static readonly Program.closeSettingsDialog @instance = new Program.closeSettingsDialog();
         }
         [Serializable]
-        internal sealed class nodeList : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, WbsTrees.WbsNodeView[]>
+        internal sealed class nodeList : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, WbsTrees.WbsNodeView[]>
         {
-            public override WbsTrees.WbsNodeView[] Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override WbsTrees.WbsNodeView[] Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> x = tupledArg.Item2;
-                global::Gantt.GanttViewState y = x.GanttView;
-                // The tree binding takes a sequence of top-level nodes. Wrapping WbsRoot in a
-                // one-element array makes the root the single top-level item.
-                return new WbsTrees.WbsNodeView[] { y.WbsRoot };
+                Annotations.DatasetModel<Gantt.GanttViewState> x = tupledArg.Item2;
+                // The tree binding takes the sequence of top-level WBS nodes.
+                return x.eig.egv;
             }
 
             internal static readonly Program.nodeList @instance = new Program.nodeList();
@@ -390,110 +388,110 @@ namespace Da
             {
                 // The node's Id is returned unchanged. If it serves as the item key for the tree's
                 // sequence binding, Ids must be unique among the nodes bound together.
-                return node.Id;
+                return node.node.id;
             }
 
             internal static readonly Program.nodeId @instance = new Program.nodeId();
         }
         [Serializable]
-        internal sealed class wbsData : FSharpFunc<Unit, FSharpList<Binding<Tuple<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, WbsTrees.WbsNodeView>, Program.Msg>>>
+        internal sealed class wbsData : FSharpFunc<Unit, FSharpList<Binding<Tuple<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, WbsTrees.WbsNodeView>, Program.Msg>>>
         {
-            public override FSharpList<Binding<Tuple<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, WbsTrees.WbsNodeView>, Program.Msg>> Invoke(Unit unitArg)
+            public override FSharpList<Binding<Tuple<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, WbsTrees.WbsNodeView>, Program.Msg>> Invoke(Unit unitArg)
             {
                 // The node bindings are built on each call, and the generic argument ties them to
                 // the (Model, DatasetModel) pair used as state everywhere in this class.
-                return Program.wbsNodeBindings<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>>();
+                return Program.wbsNodeBindings<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>>();
             }
 
             internal static readonly Program.wbsData @instance = new Program.wbsData();
         }
         [Serializable]
-        internal sealed class taskSequenceActivityConstraintViews : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, global::Annotations.ActivityConstraintView[]>
+        internal sealed class taskSequenceActivityConstraintViews : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Annotations.ActivityConstraintView[]>
         {
-            public override global::Annotations.ActivityConstraintView[] Invoke(
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+            public override Annotations.ActivityConstraintView[] Invoke(
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                global::Gantt.GanttViewState view = sdata.GanttView;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.ScheduleElementViews view = sdata.eig;
                 // The constraint array is returned as held by the Gantt view state, with no
                 // filtering or sorting here.
-                return view.ActivityConstraints;
+                return view.egu;
             }
 
             internal static readonly Program.taskSequenceActivityConstraintViews @instance = new Program.taskSequenceActivityConstraintViews();
         }
         [Serializable]
-        internal sealed class taskSequenceCalendarViews : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, global::Types.CalendarView[]>
+        internal sealed class taskSequenceCalendarViews : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Types.CalendarView[]>
         {
-            public override global::Types.CalendarView[] Invoke(
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+            public override Types.CalendarView[] Invoke(
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                global::Gantt.GanttViewState view = sdata.GanttView;
-                return view.Calendars;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.ScheduleElementViews view = sdata.eig;
+                return view.egt.rawArrayUnsafe;
             }
 
             internal static readonly Program.taskSequenceCalendarViews @instance = new Program.taskSequenceCalendarViews();
         }
         [Serializable]
-        internal sealed class taskSequenceYearViews : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, global::Annotations.TimeRangeView[]>
+        internal sealed class taskSequenceYearViews : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Annotations.TimeRangeView[]>
         {
-            public override global::Annotations.TimeRangeView[] Invoke(
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+            public override Annotations.TimeRangeView[] Invoke(
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                global::Gantt.GanttViewState view = sdata.GanttView;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.ScheduleElementViews view = sdata.eig;
                 // Only the year-level ranges of the time scale are exposed through this binding.
-                return view.TimeScale.yearViews;
+                return view.egx;
             }
 
             internal static readonly Program.taskSequenceYearViews @instance = new Program.taskSequenceYearViews();
         }
         [Serializable]
-        internal sealed class globalActivityViews : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, global::Annotations.GlobalActivityViews>
+        internal sealed class globalActivityViews : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Annotations.GlobalActivityViews>
         {
-            public override global::Annotations.GlobalActivityViews Invoke(
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+            public override Annotations.GlobalActivityViews Invoke(
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                global::Gantt.GanttViewState view = sdata.GanttView;
-                return view.GlobalActivities;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.ScheduleElementViews view = sdata.eig;
+                return view.egs;
             }
 
             internal static readonly Program.globalActivityViews @instance = new Program.globalActivityViews();
         }
         [Serializable]
-        internal sealed class findActivityActive : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, bool>
+        internal sealed class findActivityActive : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, bool>
         {
-            public override bool Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override bool Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // IsEnabled is the availability flag. findDropdownVisible below reads the separate
                 // IsActive flag, and the two can differ.
-                return sdata.Find.IsEnabled;
+                return sdata.eih.ehj;
             }
 
             internal static readonly Program.findActivityActive @instance = new Program.findActivityActive();
         }
         [Serializable]
-        internal sealed class findDropdownVisible : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, bool>
+        internal sealed class findDropdownVisible : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, bool>
         {
-            public override bool Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override bool Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                return sdata.Find.IsActive;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                return sdata.eih.ehi;
             }
 
             internal static readonly Program.findDropdownVisible @instance = new Program.findDropdownVisible();
         }
         [Serializable]
-        internal sealed class toggleFindActivity : OptimizedClosures.FSharpFunc<bool, Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class toggleFindActivity : OptimizedClosures.FSharpFunc<bool, Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(bool isActive, Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state)
+            public override Program.Msg Invoke(bool isActive, Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state)
             {
                 // The second argument is false here, while the menu bar path passes true. That
                 // flag is the only thing telling the two ways of toggling find apart.
@@ -503,17 +501,17 @@ namespace Da
             internal static readonly Program.toggleFindActivity @instance = new Program.toggleFindActivity();
         }
         [Serializable]
-        internal sealed class updateFindIsActive : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, bool>
+        internal sealed class updateFindIsActive : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, bool>
         {
-            public override bool Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override bool Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> x = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> x = tupledArg.Item2;
                 bool result;
-                if (x.Find.IsActive)
+                if (x.eih.ehi)
                 {
                     // This is true only while the dropdown is open and an activity has been
                     // picked. With the dropdown closed, a leftover Activity value does not count.
-                    result = x.Find.Activity.IsSome;
+                    result = x.eih.ehk.IsSome;
                 }
                 else
                 {
@@ -526,20 +524,20 @@ namespace Da
             internal static readonly Program.updateFindIsActive @instance = new Program.updateFindIsActive();
         }
         [Serializable]
-        internal sealed class toggleMenubarFind : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class toggleMenubarFind : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
-            public override Program.Msg Invoke(Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg)
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Program.Model model = tupledArg.Item1;
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // Comparison uses F# structural equality against the NoModal case, so any open
                 // modal, whatever it carries, blocks the menu shortcut.
-                bool noModalOpen = model.Modal.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer);
+                bool noModalOpen = model.cko.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer);
                 if (noModalOpen)
                 {
                     // The current IsActive is flipped rather than set to a fixed value, so
                     // repeating the menu command alternately opens and closes the find box.
-                    return Program.Msg.NewSetIsFindActive(!sdata.Find.IsActive, true);
+                    return Program.Msg.NewSetIsFindActive(!sdata.eih.ehi, true);
                 }
 
                 // While a modal is open, the menu command is swallowed as NoOp instead of changing
@@ -550,25 +548,25 @@ namespace Da
             internal static readonly Program.toggleMenubarFind @instance = new Program.toggleMenubarFind();
         }
         [Serializable]
-        internal sealed class activityToFindHandle : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, FSharpValueOption<global::Da.Shared.ElementHandle>>
+        internal sealed class activityToFindHandle : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, FSharpValueOption<global::Da.Shared.ElementHandle>>
         {
             public override FSharpValueOption<global::Da.Shared.ElementHandle> Invoke(
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> tupledArg
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg
             )
             {
-                global::Annotations.DatasetModel<global::Gantt.GanttViewState> sdata = tupledArg.Item2;
-                FSharpValueOption<global::Annotations.ActivityToFind> value1 = sdata.Find.Activity;
+                Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
+                FSharpValueOption<Annotations.ActivityToFind> value1 = sdata.eih.ehk;
                 // ValueNone stays ValueNone through the map; only a chosen activity yields a
                 // handle.
-                return ValueOptionModule.Map<global::Annotations.ActivityToFind, global::Da.Shared.ElementHandle>(Program.activityHandle.@instance, value1);
+                return ValueOption.Map<Annotations.ActivityToFind, global::Da.Shared.ElementHandle>(Program.activityHandle.@instance, value1);
             }
 
             internal static readonly Program.activityToFindHandle @instance = new Program.activityToFindHandle();
         }
         [Serializable]
-        internal sealed class activityHandle : FSharpFunc<global::Annotations.ActivityToFind, global::Da.Shared.ElementHandle>
+        internal sealed class activityHandle : FSharpFunc<Annotations.ActivityToFind, global::Da.Shared.ElementHandle>
         {
-            public override global::Da.Shared.ElementHandle Invoke(global::Annotations.ActivityToFind activity)
+            public override global::Da.Shared.ElementHandle Invoke(Annotations.ActivityToFind activity)
             {
                 // Only the handle of the found activity is exposed; its other fields are not
                 // bound.
@@ -578,11 +576,11 @@ namespace Da
             internal static readonly Program.activityHandle @instance = new Program.activityHandle();
         }
         [Serializable]
-        internal sealed class set_activityToFindHandle : OptimizedClosures.FSharpFunc<FSharpValueOption<global::Da.Shared.ElementHandle>, Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed class set_activityToFindHandle : OptimizedClosures.FSharpFunc<FSharpValueOption<global::Da.Shared.ElementHandle>, Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
             public override Program.Msg Invoke(
                 FSharpValueOption<global::Da.Shared.ElementHandle> handle,
-                Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>> _state
+                Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> _state
             )
             {
                 // ValueNone is forwarded too, so clearing the selection in the view still reaches
@@ -594,8 +592,16 @@ namespace Da
             internal static readonly Program.set_activityToFindHandle @instance = new Program.set_activityToFindHandle();
         }
         [Serializable]
-        internal sealed partial class viewSimDur : FSharpFunc<Tuple<Program.Model, global::Annotations.DatasetModel<global::Gantt.GanttViewState>>, Program.Msg>
+        internal sealed partial class viewSimDur : FSharpFunc<Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Program.Msg>
         {
+            /// <summary>The found activity focused again (as the find box's choice does); nothing without one.</summary>
+            public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
+            {
+                FSharpValueOption<global::Da.Shared.ElementHandle> handle = ValueOption.Map<Annotations.ActivityToFind, global::Da.Shared.ElementHandle>(Program.activityHandle.@instance, tupledArg.Item2.eih.ehk);
+                return handle.IsSome ? Program.Msg.NewSetActivityToFind(handle, true) : Program.Msg.NoOp;
+            }
+
+            internal static readonly Program.viewSimDur @instance = new Program.viewSimDur();
         }
     }
 }

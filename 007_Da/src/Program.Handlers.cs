@@ -197,7 +197,7 @@ public static partial class Program
     {
         if (s.selectedActivity.IsSome)
         {
-            selectActivity(cache, partitioned, simPtr, s, ganttSlimController, s.selectedActivity.Item);
+            Gantt.selectActivity(cache, partitioned, simPtr, s, ganttSlimController, s.selectedActivity.Item);
         }
         return new GanttViewState(s.lockFilterSortGroup, s.filterGroupSortOptions, s.structureProcessor, s.selectedActivityDetailsManager, s.predsTableManager, s.succsTableManager,
             s.selectedWbsNodeDetailsManager, s.scheduleDetailsManager, s.wbsActivityUnificationTree, s.wbsDrivingPathBufferPool, s.wbsDrivingPathRenderBuffers, s.showHistoryAnnotations,
