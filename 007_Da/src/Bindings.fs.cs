@@ -156,6 +156,7 @@ namespace Da {
                 Binding.cmd<DatasetTuple, Msg>(viewSimDur.@instance, null).Invoke("FocusOnFoundActivityCommand"),
                 Binding.oneWay<DatasetTuple, Screen, Msg>(FuncConvert.FromFunc<DatasetTuple, Screen>(m => m.Item1.cld)).Invoke("Screen"),
                 Binding.cmdParam<DatasetTuple, Msg>(FuncConvert.FromFunc<object, DatasetTuple, Msg>((p, m) => Msg.NewGoToUrl((string)p)), null).Invoke("GoToUrlCommand"),
+                Binding.cmdParam<DatasetTuple, Msg>(FuncConvert.FromFunc<object, DatasetTuple, Msg>((p, m) => copyText(p)), null).Invoke("CopyTextCommand"),
             });
     }
 }

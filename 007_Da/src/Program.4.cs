@@ -85,6 +85,7 @@ namespace Da
             return Msg.NoOp;
         }
 
+#if PROGRAM_UPDATE
         /// <summary>
         /// Builds the Elmish program and starts its loop on the given window. Program setup and the
         /// view bindings have to exist before the loop starts, so the loop is the last step.
@@ -143,5 +144,6 @@ namespace Da
             // debugger so the result can be inspected.
             Debugger.Break();
         }
+#endif
     }
 }
