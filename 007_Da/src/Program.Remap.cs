@@ -14,9 +14,9 @@ using static Drarotro.Scheduling.Engine;
 namespace Da;
 
 // Out of the build (README, "Not yet in the build"): the parts of Program.5, Program.15 and
-// Program.7 that wait for the timeline look-ups they call (ProgramFS's pickProgressNodeAtInstant
-// and getNodeFromCurrentInstant; TimelineModule's node searches by batch, kind and period) and,
-// for the structure-change closure, for the network's edge styles.
+// Program.7 that call ProgramFS.2.cs' pickProgressNodeAtInstant and getNodeFromCurrentInstant
+// (out of the build too, and calling remapSelectedNode): the two join together. The timeline
+// look-ups they call stand in TimelineModule.6.cs.
 public static partial class Program
 {
     // from Program.5.cs
