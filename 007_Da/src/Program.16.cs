@@ -50,7 +50,7 @@ public static partial class Program
       // Tag 0 of FSharpValueOption is ValueNone.
       if (props.Tag == 0)
       {
-        newDataset = clearTimelineSelection(model, dataset);
+        newDataset = cis(model, dataset, null);
       }
       else
       {
@@ -615,22 +615,6 @@ public static partial class Program
   }
 
 
-  /// <summary>
-  /// No timeline node selected: the list box selects nothing and the timeline points at the start
-  /// of the first period again; the annotation pages are emptied.
-  /// </summary>
-  static DatasetModel<GanttViewState> clearTimelineSelection(Model model, DatasetModel<GanttViewState> dataset)
-  {
-    model.cky.Select(null, SuperListBoxSelectionOffsetMode.NoViewportTracking, false);
-    var root = dataset.ehy.fqb.periodRoots.rawArrayUnsafe[0];
-    var eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.ehy.fqb, root.cge, TimelineModule.getStartInstant(root)));
-    var annotations = dataset.eie.egf;
-    var network = new NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, new AnnotationState(annotations.efx, annotations.efy, new AnnotationPage[0], -1, annotations.egb),
-      dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
-    return new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy,
-      new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.ehz.ehd, TimelineNodeDetailsModule.emptyTimelineDetails),
-      dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih);
-  }
 
 
   /// <summary>

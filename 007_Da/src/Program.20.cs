@@ -416,7 +416,7 @@ public static partial class Program
         public override Microsoft.FSharp.Control.FSharpAsync<ReanalysisOutcome> Invoke(Unit x)
         {
             // Wraps the task-based reanalysis as an F# async so the Elmish command can run it.
-            return cjd(RunReanalysis(appCtx, services, model, dataset, newTarget));
+            return cjd(cjj(appCtx, services, model, dataset, newTarget, null));
         }
     }
 
@@ -498,14 +498,6 @@ public static partial class Program
         var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.ValueNone);
         return new UpdateResult(WithDataset(model, model.cko, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
             dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
-    }
-
-    /// <summary>The reanalysis started on the thread pool once the Gantt's requests have stopped; its progress shown in the modal.</summary>
-    static Task<ReanalysisOutcome> RunReanalysis(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset, Drarotro.Scheduling.Engine.BackwardPassTarget newTarget)
-    {
-        IProgress<DelayCalculation.CalculationProgress> progress = new Progress<DelayCalculation.CalculationProgress>(new CalculationProgressReporter(model).Invoke);
-        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
-        return Task.Run(new ReanalysisTask(appCtx, services, model, dataset, newTarget, progress, stopProcessing).Invoke);
     }
 
     /// <summary>The dataset analysed again towards the new target (the near-critical threshold and the settings as they are).</summary>

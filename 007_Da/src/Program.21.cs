@@ -106,7 +106,7 @@ public static partial class Program {
 		}
 
 		public override FSharpAsync<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>> Invoke(Unit x) {
-			return Program.cjd(Program.makeRecalculateSettingsTask(appCtx, services, model, dataset, simParams));
+			return Program.cjd(Program.cjp(appCtx, services, model, dataset, simParams, null));
 		}
 	}
 
@@ -403,12 +403,5 @@ public static partial class Program {
 		}
 	}
 
-	/// <summary>The recalculation under the edited settings started on the thread pool once the Gantt's requests have stopped.</summary>
-	static Task<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>> makeRecalculateSettingsTask(Types.ApplicationContext appCtx,
-		Program.Services services, Program.Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Simulation.SimulationParameters simParams) {
-		System.IProgress<DelayCalculation.CalculationProgress> progress = new Progress<DelayCalculation.CalculationProgress>(new ProcessingProgressUpdater(model).Invoke);
-		Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
-		return Task.Run(new RecalculateSettingsTaskFactory(appCtx, services, model, dataset, simParams, progress, stopProcessing).Invoke);
-	}
 }
 }

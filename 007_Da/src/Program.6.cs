@@ -231,12 +231,12 @@ public static partial class Program
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjj(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, BackwardPassTarget newTarget, Unit unitVar0) {
         // Progress is created on the calling thread, so its reports are posted back through the
         // synchronization context captured there, normally the UI dispatcher.
-        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.ln(model).Invoke);
+        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new CalculationProgressReporter(model).Invoke);
         // Pending Gantt processing requests are stopped and the queue is cleared before the
         // recalculation begins. The returned task is handed into the background work rather than
         // awaited here, so the UI thread does not block.
         Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
-        return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.lp(appCtx, services, model, dataset, newTarget, progressReporter, stopProcessing).Invoke));
+        return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new ReanalysisTask(appCtx, services, model, dataset, newTarget, progressReporter, stopProcessing).Invoke));
     }
 
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjm(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, int nearCriticalMaxMinutes, Unit unitVar0) {
@@ -248,10 +248,10 @@ public static partial class Program
     }
 
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjp(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, SimulationParameters simParams, Unit unitVar0) {
-        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.mg(model).Invoke);
+        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new ProcessingProgressUpdater(model).Invoke);
         Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
         // The simulation recalculation runs on the thread pool, and the result is wrapped in
         // Cancellable so that a superseded run can report that it was cancelled.
-        return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.mj(appCtx, services, model, dataset, simParams, progressReporter, stopProcessing).Invoke));
+        return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new RecalculateSettingsTaskFactory(appCtx, services, model, dataset, simParams, progressReporter, stopProcessing).Invoke));
     }
 }

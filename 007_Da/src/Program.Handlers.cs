@@ -61,30 +61,11 @@ public static partial class Program
         }
     }
 
-    /// <summary>Shows the analysis's progress in the model's progress view.</summary>
-    internal sealed class ln
-    {
-        public Model model;
-
-        internal ln(Model model) => this.model = model;
-
-        internal void Invoke(CalculationProgress progress) => model.cli.UpdateProperties(progress);
-    }
-
     internal sealed class lx
     {
         public Model model;
 
         internal lx(Model model) => this.model = model;
-
-        internal void Invoke(CalculationProgress progress) => model.cli.UpdateProperties(progress);
-    }
-
-    internal sealed class mg
-    {
-        public Model model;
-
-        internal mg(Model model) => this.model = model;
 
         internal void Invoke(CalculationProgress progress) => model.cli.UpdateProperties(progress);
     }
@@ -103,27 +84,6 @@ public static partial class Program
 
     static SimulationParameters withParams(SimulationParameters p, BackwardPassTarget target, int nearCriticalThreshold) =>
         new SimulationParameters(target, nearCriticalThreshold, p.ActivityProgressMode, p.TreatIrregularActualsAsProgress, p.UseSyntheticActuals);
-
-    /// <summary>The reanalysis towards another backward-pass target.</summary>
-    internal sealed class lp
-    {
-        public ApplicationContext appCtx;
-        public Services services;
-        public Model model;
-        public DatasetModel<GanttViewState> dataset;
-        public BackwardPassTarget newTarget;
-        public IProgress<CalculationProgress> progress;
-        public Task stopProcessing;
-
-        internal lp(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, BackwardPassTarget newTarget, IProgress<CalculationProgress> progress, Task stopProcessing) =>
-            (this.appCtx, this.services, this.model, this.dataset, this.newTarget, this.progress, this.stopProcessing) = (appCtx, services, model, dataset, newTarget, progress, stopProcessing);
-
-        internal Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> Invoke()
-        {
-            var p = dataset.ehy.fpw.simulationParameters;
-            return reanalyze(appCtx, services, model, dataset, withParams(p, newTarget, p.giu), progress, stopProcessing);
-        }
-    }
 
     /// <summary>The reanalysis with another near-critical threshold (minutes).</summary>
     internal sealed class lz
@@ -144,24 +104,6 @@ public static partial class Program
             var p = dataset.ehy.fpw.simulationParameters;
             return reanalyze(appCtx, services, model, dataset, withParams(p, p.backwardPassTarget, nearCriticalMaxMinutes), progress, stopProcessing);
         }
-    }
-
-    /// <summary>The reanalysis with the edited analysis settings.</summary>
-    internal sealed class mj
-    {
-        public ApplicationContext appCtx;
-        public Services services;
-        public Model model;
-        public DatasetModel<GanttViewState> dataset;
-        public SimulationParameters simParams;
-        public IProgress<CalculationProgress> progress;
-        public Task stopProcessing;
-
-        internal mj(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, SimulationParameters simParams, IProgress<CalculationProgress> progress, Task stopProcessing) =>
-            (this.appCtx, this.services, this.model, this.dataset, this.simParams, this.progress, this.stopProcessing) = (appCtx, services, model, dataset, simParams, progress, stopProcessing);
-
-        internal Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> Invoke() =>
-            reanalyze(appCtx, services, model, dataset, simParams, progress, stopProcessing);
     }
 
     /// <summary>Sends the log events queued so far to the usage-data server.</summary>
