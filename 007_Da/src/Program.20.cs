@@ -416,7 +416,7 @@ public static partial class Program
         public override Microsoft.FSharp.Control.FSharpAsync<ReanalysisOutcome> Invoke(Unit x)
         {
             // Wraps the task-based reanalysis as an F# async so the Elmish command can run it.
-            return cjd(RunReanalysis(appCtx, services, model, dataset, newTarget));
+            return cjd(cjj(appCtx, services, model, dataset, newTarget, null));
         }
     }
 
@@ -500,14 +500,6 @@ public static partial class Program
             dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
     }
 
-    /// <summary>The reanalysis started on the thread pool once the Gantt's requests have stopped; its progress shown in the modal.</summary>
-    static Task<ReanalysisOutcome> RunReanalysis(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset, Drarotro.Scheduling.Engine.BackwardPassTarget newTarget)
-    {
-        IProgress<DelayCalculation.CalculationProgress> progress = new Progress<DelayCalculation.CalculationProgress>(new CalculationProgressReporter(model).Invoke);
-        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
-        return Task.Run(new ReanalysisTask(appCtx, services, model, dataset, newTarget, progress, stopProcessing).Invoke);
-    }
-
     /// <summary>The dataset analysed again towards the new target (the near-critical threshold and the settings as they are).</summary>
     static async Task<ReanalysisOutcome> Reanalyze(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset,
         Drarotro.Scheduling.Engine.BackwardPassTarget newTarget, IProgress<DelayCalculation.CalculationProgress> progress, Task ganttStoppingTask)
@@ -515,13 +507,5 @@ public static partial class Program
         var settings = dataset.ehw;
         var simParams = new Simulation.SimulationParameters(newTarget, (int)Math.Round(settings.ehp * 60.0), settings.ehq, settings.ehr, settings.ehs);
         return await reanalyze(appCtx, services, model, dataset, simParams, progress, ganttStoppingTask);
-    }
-
-    /// <summary>The pipeline run again under the parameters in the window's cancellation session.</summary>
-    static async Task<ReanalysisOutcome> reanalyze(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset, Simulation.SimulationParameters simParams,
-        IProgress<DelayCalculation.CalculationProgress> progress, Task ganttStoppingTask)
-    {
-        await ganttStoppingTask;
-        return DelayCalculation.reanalysisPipeline(model.clh.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.ehu, model.cky, dataset.eid, dataset.eia, dataset.ehy);
     }
 }

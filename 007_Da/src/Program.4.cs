@@ -122,6 +122,7 @@ namespace Da
             Elmish.WPF.Program.startElmishLoop(elmConfig, (FrameworkElement)window, program);
         }
 
+#if HANDLE_PROJECT_INFOS
         /// <summary>
         /// Test program to ensure the Drarotro C# package is working as expected.
         /// </summary>
@@ -141,5 +142,6 @@ namespace Da
             // debugger so the result can be inspected.
             Debugger.Break();
         }
+#endif
     }
 }

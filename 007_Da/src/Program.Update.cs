@@ -51,7 +51,7 @@ public static partial class Program
     internal static Tuple<Model, Command> startNearCriticalEdit(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d) =>
         unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, true, d.ehw.ehp), FSharpValueOption<double>.NewValueSome(d.ehw.ehp)));
 
-    internal static Tuple<Model, Command> editNearCritical(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, double hours) =>
+    internal static Tuple<Model, Command> editNearCriticalHours(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, double hours) =>
         unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, d.ehw.eho, hours), model.cle));
 
     /// <summary>The edit closes with the threshold it opened on.</summary>

@@ -455,7 +455,7 @@ namespace Da
                     return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => startNearCriticalEdit(model, d)), model);
                 case Msg.EditNearCritical ec:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => editNearCritical(model, d, ec.item)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => editNearCriticalHours(model, d, ec.item)), model);
                     }
                 case var m when m.IsCancelNearCriticalEdit:
                     {

@@ -589,6 +589,9 @@ namespace Da
         public TypedIndexArray<TimelineNode> Events => cgj;
         public TimelineNode[] progressIntervals { get; }
         public TimelineNode[] Instants => cgn;
+
+        /// <summary>The engine events' nodes among the event nodes.</summary>
+        public TimelineNode[] EngineEvents => System.Array.FindAll(cgj.rawArrayUnsafe, n => n.cgf.Tag == TimelineNodeType.Tags.EngineEvent);
     }
 
     /// <summary>
@@ -664,6 +667,24 @@ namespace Da
 
     public static partial class TimelineAggregation
     {
+        /// <summary>
+        /// An activity's impacts in a progress interval: the minutes its events pushed the target
+        /// finish later and pulled it earlier. Score, their sum, orders the activities by weight.
+        /// </summary>
+        [Serializable]
+        public sealed class Impacts
+        {
+            public Impacts(int pushed, int pulled)
+            {
+                this.pushed = pushed;
+                this.pulled = pulled;
+            }
+
+            public int pushed { get; }
+            public int pulled { get; }
+            public int Score => pushed + pulled;
+        }
+
         /// <summary>
         /// The timeline on one axis: the data dates (the periods' bounds) and every progress
         /// interval of every period, in time order.

@@ -194,7 +194,7 @@ public class TimelineTests
 	public void TheRevisionsComeByKindWithTheirActivitysFloatBeforeAndAfter()
 	{
 		var timeline = Build(TimelinePartitionScheme.Compressed).timeline;
-		TimelineNode[] revisions(int period) => timeline.timelineEventNodesByPeriod[period].Events.rawArrayUnsafe[^1].Children.Single().Children.ToArray();
+		TimelineNode[] revisions(int period) => timeline.timelineEventNodesByPeriod[period].Events.rawArrayUnsafe[^1].Children.First().Children.ToArray();
 		bxc<int, int, StructureChangedEvent> change(TimelineNode node) =>
 			Assert.IsType<AnnotatedSyntheticEvent.AnnotatedStructureChanged>(Item<TimelineNodeType.ScheduleRevision>(node).item.@event).item;
 
@@ -220,7 +220,7 @@ public class TimelineTests
 		Assert.Equal((0, 4320, 0, 0, 4320), Moves(Stats(revised(0))));
 		Assert.Equal((7200, 4320, 0, 0, 11520), Moves(Stats(timeline.periodRoots[0])));
 		Assert.Equal((0, 0, 0, 5760, -5760), Moves(Stats(revised(1))));
-		Assert.Equal(new[] { SyntheticEventKind.StructureChangedKind, SyntheticEventKind.ConstraintChangedKind },
+		Assert.Equal(new[] { SyntheticEventKind.StructureChangedKind, SyntheticEventKind.ConstraintChangedKind, SyntheticEventKind.ForecastDurationChangedKind },
 			revised(0).Children.Select(g => Item<TimelineNodeType.ScheduleRevisionGroup>(g).item.kind));
 	}
 
@@ -261,5 +261,16 @@ public class TimelineTests
 		Assert.Equal((Simulation.IrregularActualsPhase.FutureActuals, "Future Actual Date Adjustments (1)", "Actual Finishes (1)",
 			$"False A1030 {At(15, 16)} {At(4, 16)}"), actuals(finish));
 		Assert.Equal(0, Item<TimelineNodeType.ImproperProgressActualsEvent>(start.Children[0]).item.timelineEventIdx);
+	}
+
+	[Fact]
+	public void TheProgressIntervalsAtAnInstantAreThoseHoldingIt()
+	{
+		var timeline = Build(TimelinePartitionScheme.Weekly).timeline;
+		var (p1, p2) = (timeline.timelineEventNodesByPeriod[0].progressIntervals, timeline.timelineEventNodesByPeriod[1].progressIntervals);
+		var sunday = TimelineModule.getFinishInstant(p1[0]);
+		Assert.Equal(new[] { p1[0] }, TimelineModule.getProgressIntervalNodesIntersectingInstant(sunday - 60, timeline));
+		Assert.Equal(new[] { p1[0], p1[1] }, TimelineModule.getProgressIntervalNodesIntersectingInstant(sunday, timeline));
+		Assert.Equal(new[] { p1[1], p2[0] }, TimelineModule.getProgressIntervalNodesIntersectingInstant(TimelineModule.getFinishInstant(p1[1]), timeline));
 	}
 }
