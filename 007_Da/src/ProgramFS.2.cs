@@ -1,5 +1,5 @@
 using Da.Arrows;
-using Da.Arrows.Core;
+using static Da.Arrows.Core;
 using Da.Shared;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
@@ -9,10 +9,7 @@ using UtilFs.Collections;
 
 namespace Da
 {
-  // Out of the build (README, "Not yet in the build"): ProgramFS.cs's timeline helpers, which wait
-  // for the timeline look-ups they call (TimelineModule's nodes at an instant, lengths, collapsed
-  // ancestors; Program.Remap.cs's remapSelectedNode), and its emptyPage, a second empty annotation
-  // page of another shape than Program.32's emptyAnnotationPage.
+  // ProgramFS.cs's timeline helpers, built with Program.Remap.cs (they call each other).
   public static partial class Program
   {
     internal static TimelineNode pickProgressNodeAtInstant(Timeline timeline, int instant)
@@ -42,13 +39,13 @@ namespace Da
     
     {
       FSharpValueOption<TimelineNodePtr> prevNodePtr2 =
-        prevDatasetModel.navigation.currentNode;
+        prevDatasetModel.timelineState.selectedNode;
 
       // With no current node there is nothing to map into the new timeline, so no node is
       // returned.
       if (prevNodePtr2.Tag == 1)
       {
-        return correspondingTimelineNodeInNextTimeline(prevDatasetModel,
+        return remapSelectedNode(prevDatasetModel,
             nextPartitionedDataset, prevNodePtr2, null);
       }
 
@@ -61,7 +58,7 @@ namespace Da
     {
       FSharpValueOption<TimelineNode> nodeAtInstant;
       FSharpValueOption<TimelineNodePtr> correspondingNodeAtPreviousNextInstant =
-        datasetModel.navigation.currentNode;
+        datasetModel.timelineState.selectedNode;
 
       TimelineNodePtr prevNodePtr2;
 
@@ -83,21 +80,21 @@ namespace Da
 
       nodeAtInstant = valueOption;
 
-      Timeline timeline = datasetModel.timelineData.timeline;
+      Timeline timeline = datasetModel.partitioned.timeline;
       TimelineNode node;
 
       if (nodeAtInstant.Tag == 0)
       {
         TypedIndexArray<Types.ScheduleSnapshot> scheduleSnapshots =
-          datasetModel.timelineData.dataset.scheduleSnapshots;
+          datasetModel.partitioned.unified.snapshots;
 
         // The first snapshot's instant maps to the first node of the first period's event nodes.
         // This assumes both the snapshot array and that node array are non-empty.
-        if (instant == scheduleSnapshots.rawArrayUnsafe[0].instant)
+        if (instant == scheduleSnapshots.rawArrayUnsafe[0].dataDate)
         {
           TypedIndexArray<PeriodTimelineEventNodes> eventNodesByPeriod =
             timeline.timelineEventNodesByPeriod;
-          node = eventNodesByPeriod.rawArrayUnsafe[0].nodes.rawArrayUnsafe[0];
+          node = eventNodesByPeriod.rawArrayUnsafe[0].Events.rawArrayUnsafe[0];
         }
 
         else
@@ -121,13 +118,5 @@ namespace Da
       // node is always one the timeline can show.
       return TimelineModule.bubbleUpCollapsed(timeline, node);
     }
-
-    /// <summary>
-    /// Shared empty annotation page. Its dictionaries are single instances reused by every caller.
-    /// </summary>
-    public static Da.Shared.AnnotationPage emptyPage { get; } =
-      new Da.Shared.AnnotationPage(null,
-        new Dictionary<int, Annotation>(),
-        new Dictionary<int, AnnotationIds>());
   }
 }
