@@ -41,6 +41,17 @@ public class ShellUpdateTests
 	}
 
 	[Fact]
+	public void AnotherVersionPublishedIsNoticedAndKept()
+	{
+		Program.Msg check(string published) => Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(Program.cic(Microsoft.FSharp.Control.FSharpAsync.AwaitTask(
+			System.Threading.Tasks.Task.FromResult(FSharpValueOption<string>.NewValueSome(published)))), null, null);
+		Assert.Same(Program.Msg.NoOp, check("0.86.0 [BETA]"));
+		var notice = check("0.87.0");
+		using var folder = new DaFolder();
+		Assert.Equal("0.87.0", Update(folder, notice, Program.initialValues(folder.Context()).Item1).latestVersion.Item);
+	}
+
+	[Fact]
 	public void ExitSavesAndDropsEveryMessageButShutDown()
 	{
 		using var folder = new DaFolder();
