@@ -24,7 +24,7 @@ public static partial class Program
     /// <summary>A pane's state as last stored in its global setting, else the given one.</summary>
     static ScreenPaneState readPaneState(Types.DatabaseMetadata database, string key, ScreenPaneState byDefault)
     {
-        var stored = ValueOption.Bind(FuncConvert.FromFunc<string, FSharpValueOption<ScreenPaneState>>(Serialization.ScreenPaneState.deserialize), Da.Database.tryReadGlobalSetting(database, key));
+        var stored = ValueOption.Bind(ScreenPaneStateDeserializer.Instance, Da.Database.tryReadGlobalSetting(database, key));
         return stored.IsSome ? stored.Item : byDefault;
     }
 
@@ -42,7 +42,7 @@ public static partial class Program
             readPaneState(database, PaneStates.timelineDetailsPaneKey, new ScreenPaneState(true, 250)),
             readPaneState(database, PaneStates.bottomPaneKey, new ScreenPaneState(true, 250)),
             readPaneState(database, PaneStates.ganttPaneKey, new ScreenPaneState(true, 250)));
-        var columns = ValueOption.Bind(FuncConvert.FromFunc<string, FSharpValueOption<GanttColumn[]>>(Serialization.GanttColumns.deserialize), Da.Database.tryReadGlobalSetting(database, "gantt columns"));
+        var columns = ValueOption.Bind(GanttColumnsDeserializer.Instance, Da.Database.tryReadGlobalSetting(database, "gantt columns"));
         var model = new Model(appName + " " + appVersion, panes, columns.IsSome ? columns.Item : new GanttColumn[0], ModalDisplay.NoModal,
             FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.ValueNone, new SuperGridBoxController(), new GanttController(),
             new SelectedActivityDetailsController(), new SuperGridBoxController(), new SelectedWbsNodeDetailsController(), new SuperGridBoxController(),
@@ -50,7 +50,7 @@ public static partial class Program
             new ActivityHistogramsTableController(), new SuperListBoxController(), Screen.Report, FSharpValueOption<double>.ValueNone,
             FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, false, new Helpers.CancellationSessionManager(), new CalculationProgressVM(),
             FSharpValueOption<string>.ValueNone);
-        return Tuple.Create(model, Cmd.OfAsync.perform(FuncConvert.FromFunc<Unit, FSharpAsync<Msg>>(u => cic(cib(u))), null, FuncConvert.FromFunc<Msg, Msg>(msg => msg)));
+        return Tuple.Create(model, Cmd.OfAsync.perform(InitialMessageAsync.Instance, null, IdentityMessage.Instance));
     }
 
     /// <summary>Where the latest version of the program is published, as plain text.</summary>
