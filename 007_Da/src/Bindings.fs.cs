@@ -104,10 +104,8 @@ namespace Da {
                 Binding.cmdParamIf<DatasetTuple, Msg>(FindNodeMsg.Instance, null, null).Invoke("FindNodeCommand"),
                 Binding.cmdParamIf<DatasetTuple, Msg>(GoToGanttActivityByNodeIdMsg.Instance, null, null).Invoke("FindActivityBarByCodeCommand"),
                 Binding.cmdParamIf<DatasetTuple, Msg>(GoToGanttActivityByBarIdxMsg.Instance, null, null).Invoke("FindActiveActivityRowByInactiveRowIdCommand"),
-#if CURRENT_INSTANT_LOOKUPS
                 Binding.cmdParam<DatasetTuple, Msg>(SetCurrentInstantMsg.Instance, null).Invoke("SetCurrentInstantCommand"),
                 Binding.cmdParam<DatasetTuple, Msg>(MoveCurrentInstantMsg.Instance, null).Invoke("MoveCurrentInstantCommand"),
-#endif
                 Binding.oneWay<DatasetTuple, NetworkRenderInputs, Msg>(GetNetworkRenderInputs.Instance).Invoke("NetworkRenderInputs"),
                 Binding.oneWay<DatasetTuple, LabelsMode[], Msg>(GetLabelModes.Instance).Invoke("LabelModes"),
                 Binding.twoWay<DatasetTuple, int, Msg>(GetSelectedLabelModeIndex.Instance, SetLabelModeByIndexMsg.Instance, null).Invoke("SelectedLabelModeIndex"),

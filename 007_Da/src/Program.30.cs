@@ -106,7 +106,6 @@ namespace Da
             internal static readonly GoToGanttActivityByBarIdxMsg Instance = new GoToGanttActivityByBarIdxMsg();
         }
 
-#if CURRENT_INSTANT_LOOKUPS
         [System.Serializable]
         internal sealed class SetCurrentInstantMsg : Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<object, System.Tuple<Da.Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Da.Program.Msg>
         {
@@ -119,7 +118,7 @@ namespace Da
             /// </summary>
             public override Da.Program.Msg Invoke(object param, System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
                 => param is Da.Shared.SetCurrentInstantParameter
-                    ? setCurrentInstantMsg(param, tupledArg.Item2, null)
+                    ? ckc(param, tupledArg.Item2, null)
                     : Msg.NoOp;
 
             internal static readonly SetCurrentInstantMsg Instance = new SetCurrentInstantMsg();
@@ -137,13 +136,11 @@ namespace Da
             /// </summary>
             public override Da.Program.Msg Invoke(object param, System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
                 => param is Da.Shared.MoveCurrentInstantParameter
-                    ? moveCurrentInstantMsg(param, tupledArg.Item1, tupledArg.Item2, null)
+                    ? ckd(param, tupledArg.Item1, tupledArg.Item2, null)
                     : Msg.NoOp;
 
             internal static readonly MoveCurrentInstantMsg Instance = new MoveCurrentInstantMsg();
         }
-
-#endif
 
         [System.Serializable]
         internal sealed class GetNetworkRenderInputs : FSharpFunc<System.Tuple<Da.Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>>, Da.Shared.NetworkRenderInputs>
