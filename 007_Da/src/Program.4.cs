@@ -122,7 +122,6 @@ namespace Da
             Elmish.WPF.Program.startElmishLoop(elmConfig, (FrameworkElement)window, program);
         }
 
-#if HANDLE_PROJECT_INFOS
         /// <summary>
         /// Test program to ensure the Drarotro C# package is working as expected.
         /// </summary>
@@ -142,6 +141,22 @@ namespace Da
             // debugger so the result can be inspected.
             Debugger.Break();
         }
-#endif
+
+        /// <summary>
+        /// The trial read goes on to each of the file's projects: its schedule is parsed as the
+        /// analysis would (default options, the file's own encoding). A schedule that fails to
+        /// parse stops in an attached debugger too, the parse result there to inspect.
+        /// </summary>
+        internal static void handleProjectInfos(FSharpResult<XerFileProjects, XerParser.ParseProjectInfosError> matchValue, Unit unitVar)
+        {
+            foreach (ProjectInfo projectInfo in matchValue.ResultValue.normalProjects)
+            {
+                var schedule = XerParser.ParseSchedule(System.Threading.CancellationToken.None, FSharpValueOption<Encoding>.ValueNone, XerParser.Options.Default, projectInfo);
+                if (schedule.IsError)
+                {
+                    Debugger.Break();
+                }
+            }
+        }
     }
 }
