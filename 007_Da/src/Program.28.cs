@@ -48,7 +48,6 @@ namespace Da {
             internal static readonly ForwardPassCommand Instance = new ForwardPassCommand();
         }
 
-#if ENGINE_EVENT_MODE
         /// True for engine event nodes raised by the given forward pass mode.
         internal sealed class IsEngineEventOfMode : FSharpFunc<TimelineNode, bool> {
             /// <summary>
@@ -61,16 +60,14 @@ namespace Da {
             }
             public override bool Invoke(TimelineNode node) {
                 // Nodes of any other type never match, whatever their mode.
-                if (node.NodeType is TimelineNodeType.EngineEvent engineEvent) {
+                if (node.cgf is TimelineNodeType.EngineEvent engineEvent) {
                     // Structural F# equality is used, so two mode values with the same case and
                     // fields count as equal even when they are distinct objects.
-                    return engineEvent.Item.Mode.Equals(mode, LanguagePrimitives.GenericEqualityComparer);
+                    return engineEvent.item.mode.Equals(mode, LanguagePrimitives.GenericEqualityComparer);
                 }
                 return false;
             }
         }
-
-#endif
 
         internal sealed class GetReport : FSharpFunc<BindingState, ReportData> {
             public override ReportData Invoke(BindingState state) {

@@ -163,19 +163,24 @@ namespace Da
         public TimelineEventDurationType durationType { get; }
     }
 
-    /// <summary>The part of an engine event that lies in a progress interval (ceh).</summary>
+    /// <summary>
+    /// The part of an engine event that lies in a progress interval (ceh), with the forward pass
+    /// mode the simulation ran in when it raised the event.
+    /// </summary>
     [Serializable]
     public sealed class EngineEventProps
     {
         internal readonly SimulationEventPartition ceh;
 
-        public EngineEventProps(int periodId, SimulationEventPartition partition, TargetFinishStats stats, int pushPullSize, TimelineNodeDescription description)
+        public EngineEventProps(int periodId, SimulationEventPartition partition, TargetFinishStats stats, int pushPullSize, TimelineNodeDescription description,
+            Drarotro.Scheduling.ForwardPassMode mode)
         {
             this.periodId = periodId;
             ceh = partition;
             this.stats = stats;
             this.pushPullSize = pushPullSize;
             this.description = description;
+            this.mode = mode;
         }
 
         public int periodId { get; }
@@ -183,6 +188,7 @@ namespace Da
         public TargetFinishStats stats { get; }
         public int pushPullSize { get; }
         public TimelineNodeDescription description { get; }
+        public Drarotro.Scheduling.ForwardPassMode mode { get; }
     }
 
     /// <summary>

@@ -385,8 +385,11 @@ public static partial class TimelineModule
                     var part = new SimulationEventPartition(Math.Max(span.Start_Minute, events[e].go_instant), Math.Min(span.Finish_Minute, events[e].end_instant), e, e);
                     if (events[e].go_instant == events[e].end_instant) part = eventPartition(e);
                     var stats = computeTargetFinishStats(sim, targetFinishBefore[e], part);
+                    // The simulation's events between its switch to SDA and its switch back to P6
+                    // (ForwardPassModeChangedTo) ran in SDA, as playing the simulation back does.
+                    var mode = sim.sdaRangeStartInclusive <= e && e < sim.sdaRangeEndExclusive ? ForwardPassMode.SDA : ForwardPassMode.P6;
                     pending[i].Add((part.Start_Minute, part.Finish_Minute, TimelineNodeType.NewEngineEvent(new EngineEventProps(periodId, part, stats, fym(stats),
-                        describeEventSpan(part, dt(part.Start_Minute), dt(part.Finish_Minute)).Item1))));
+                        describeEventSpan(part, dt(part.Start_Minute), dt(part.Finish_Minute)).Item1, mode))));
                 }
             }
         }
