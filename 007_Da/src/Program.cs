@@ -144,8 +144,9 @@ namespace Da
                         if (datasetMsg is DatasetManagement.Msg.External ext)
                         {
                             var extObs = ext.item;
-                            // The window is shown once this update returns (showMainWindow).
-                            showMainWindow(appCtx);
+                            // The window is shown once this update returns (showMainWindow),
+                            // by the first command of each case below.
+                            Command shown(Command next) => Command.Cons(FuncConvert.FromAction<FSharpFunc<Msg, Unit>>(_ => showMainWindow(appCtx)), next);
                             switch (extObs)
                             {
                                 case DatasetManagement.ExternalMsg.DatasetLoaded dataset:
@@ -172,19 +173,19 @@ namespace Da
                                         // and datasetName; a dataset "Tower B" ends the title with
                                         // "♢  Tower B". The CalculationProgress modal stays up
                                         // until a later message replaces it.
-                                        return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), cmd);
+                                        return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), shown(cmd));
                                     }
                                 // A dialog error closes the dialog first, then reports through
                                 // ErrorOccurred so it shows the same message box as other errors.
                                 case DatasetManagement.ExternalMsg.ErrorOccurred eo:
                                     {
                                         var error = eo.item;
-                                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), Cmd.OfFunc.result(Msg.NewErrorOccurred(error)));
+                                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), shown(Cmd.OfFunc.result(Msg.NewErrorOccurred(error))));
                                     }
-                                // Any other external outcome just closes the dialog without a
-                                // command.
+                                // Any other external outcome just closes the dialog, with no
+                                // command but the window's.
                                 default:
-                                    return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                                    return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), shown(Command.Empty));
                             }
                         }
                         else

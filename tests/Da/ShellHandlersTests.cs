@@ -9,8 +9,27 @@ namespace Tests.Da;
 /// <summary>The main loop's handlers of the analysis lifecycle, on the DEMO updates (see PipelineTests).</summary>
 public class ShellHandlersTests
 {
-	static Program.Model WithTitleAndModal(Program.Model m, string title, Program.ModalDisplay modal) =>
-		new(title, m.ckm, m.ckn, modal, m.ckp, m.ckq, m.ckr, m.cks, m.ckt, m.cku, m.ckv, m.ckw, m.ckx, m.cky, m.ckz, m.cla, m.clb, m.clc, m.cld, m.cle, m.clf, m.clg, m.clh, m.cli, m.clj);
+	static Program.Model WithTitleAndModal(Program.Model m, string title, Program.ModalDisplay modal, DatasetManagement.OpenProjectModel dialog = null) =>
+		new(title, m.ckm, m.ckn, modal, m.ckp, m.ckq, m.ckr, m.cks, m.ckt, m.cku, m.ckv, m.ckw, m.ckx, m.cky, m.ckz, m.cla, m.clb, m.clc, m.cld, m.cle,
+			dialog == null ? m.clf : FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(dialog), m.clg, m.clh, m.cli, m.clj);
+
+	[Fact]
+	public void TheDatasetTheDialogLoadedIsAnalysedUnderItsNameBehindTheProgress()
+	{
+		using var folder = new DaFolder();
+		var ctx = folder.Context();
+		var start = Program.initialValues(ctx).Item1;
+		var model = WithTitleAndModal(start, start.windowTitle, start.modalDisplay, DatasetManagement.emptyOpenProjectModel(folder.Metadata));
+		var stored = new DatasetManagement.StoredDataset(Guid.NewGuid(), 1, folder.Dir, 0, "DEMO", DateTime.Now, DateTime.Now, Tuple.Create(0, 86, 0), Tuple.Create(0, 86, 0));
+		var loaded = DatasetManagement.Msg.NewExternal(DatasetManagement.ExternalMsg.NewDatasetLoaded(stored, "DEMO", CustomizationTests.Updates.Value.loaded));
+
+		var (waiting, cmd) = Program.update(ctx, new Program.Services(global::Da.Core.BasicAnalysis.getService()), Program.Msg.NewDatasetManagement(loaded), model);
+
+		Assert.Equal(("Belrovel Delay Analyzer 0.86.0 [BETA]  \u2662  DEMO", Program.ModalDisplay.CalculationProgress, true), (waiting.windowTitle, waiting.modalDisplay, waiting.datasetManagement.IsNone));
+		// the first command shows the window (WPF), the other runs the analysis
+		var analysed = Assert.IsType<Program.Msg.DatasetInitialized>(Assert.Single(ShellScreensTests.Run(cmd.Tail, 1)));
+		Assert.Equal((stored.id, "DEMO", 2), (analysed.item2, analysed.item3, analysed.item6.timeline.periodRoots.rawArrayUnsafe.Length));
+	}
 
 	[Fact]
 	public async System.Threading.Tasks.Task StartingTheAnalysisOfALoadedDatasetGivesTheAnalysedDatasetWithItsStoredSettings()
@@ -40,7 +59,7 @@ public class ShellHandlersTests
 		using var folder = new DaFolder();
 		var model = WithTitleAndModal(Program.initialValues(folder.Context()).Item1, "Belrovel Delay Analyzer 0.86.0 [BETA]  ♢  DEMO", Program.ModalDisplay.CalculationProgress);
 
-		var (restored, cmd) = Program.cip(folder.Context(), Program.Msg.NewCancelDatasetProcessing(Program.RestorationStep.NewRestorePrevTitle("Belrovel Delay Analyzer 0.86.0 [BETA]")), model, null);
+		var (restored, cmd) = Program.update(folder.Context(), null, Program.Msg.NewCancelDatasetProcessing(Program.RestorationStep.NewRestorePrevTitle("Belrovel Delay Analyzer 0.86.0 [BETA]")), model);
 
 		Assert.Equal(("Belrovel Delay Analyzer 0.86.0 [BETA]", true, true), (restored.windowTitle, restored.modalDisplay.IsNoModal, cmd.IsEmpty));
 		Assert.Same(model.timelineController, restored.timelineController);
@@ -53,7 +72,7 @@ public class ShellHandlersTests
 		var model = WithTitleAndModal(Program.initialValues(folder.Context()).Item1, "T", Program.ModalDisplay.CalculationProgress);
 		var step = Program.RestorationStep.NewRestoreBackwardPassTarget(global::Drarotro.Scheduling.Engine.BackwardPassTarget.ProjectFinish, default);
 
-		var restored = Program.cip(folder.Context(), Program.Msg.NewCancelDatasetProcessing(step), model, null).Item1;
+		var restored = Program.update(folder.Context(), null, Program.Msg.NewCancelDatasetProcessing(step), model).Item1;
 
 		Assert.Equal(("T", true, true), (restored.windowTitle, restored.modalDisplay.IsNoModal, restored.dataset.IsNone));
 	}

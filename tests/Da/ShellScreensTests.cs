@@ -54,7 +54,7 @@ public class ShellScreensTests
 	}
 
 	/// <summary>The messages a command dispatches (an async one waited for).</summary>
-	static List<Program.Msg> Run(Microsoft.FSharp.Collections.FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>> cmd, int count)
+	internal static List<Program.Msg> Run(Microsoft.FSharp.Collections.FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>> cmd, int count)
 	{
 		var messages = new List<Program.Msg>();
 		using var received = new SemaphoreSlim(0);
@@ -72,11 +72,12 @@ public class ShellScreensTests
 		var period1 = weekly.periodRoots.rawArrayUnsafe[0];
 		var week = period1.Children.First(n => n.NodeType.Tag == TimelineNodeType.Tags.ProgressInterval);
 		var (instant, node) = (TimelineModule.getStartInstant(week) + 24 * 60, week.Id);
-		var selected = new Program.ii(window.model, FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Ctl.SuperListBoxSelectionOffsetMode>>.NewValueSome(
-			(FSharpValueOption<int>.NewValueSome(instant), false, node, Ctl.SuperListBoxSelectionOffsetMode.NoViewportTracking))).Invoke(window.Dataset).Item1;
+		var ctx = window.folder.Context();
+		var selected = Program.update(ctx, null, Program.Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Ctl.SuperListBoxSelectionOffsetMode>>.NewValueSome(
+			(FSharpValueOption<int>.NewValueSome(instant), false, node, Ctl.SuperListBoxSelectionOffsetMode.NoViewportTracking))), window.model).Item1;
 		Assert.Equal((node, instant), (selected.dataset.Value.timelineState.selectedNode.Value.NodeId, selected.dataset.Value.timelineState.currentEvent.Instant));
 
-		var (model, cmd) = new Program.lb(selected, TimelinePartitionScheme.Daily).Invoke(selected.dataset.Value);
+		var (model, cmd) = Program.update(ctx, null, Program.Msg.NewSetPartitionScheme(TimelinePartitionScheme.Daily), selected);
 		var daily = model.dataset.Value.partitioned.timeline;
 		Assert.Equal(TimelinePartitionScheme.Daily, daily.partitionScheme);
 		// A day an interval: more intervals than the weeks in period 1 (Mon 8 to Mon 15 Jan).
