@@ -188,9 +188,9 @@ public static partial class Program {
 		}
 
 		public override ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
-			// UseStoredOffset keeps the selected node where the stored offset had it after the list
-			// box is refilled.
-			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.VisitedInstant), false, nodePtr.NodeId, Controls.SuperListBoxSelectionOffsetMode.UseStoredOffset);
+			// KeepOffsetFromEnd keeps the selected node at the same distance from the end of the
+			// list after the list box is refilled.
+			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.VisitedInstant), false, nodePtr.NodeId, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
 		}
 	}
 
@@ -339,7 +339,7 @@ public static partial class Program {
 		}
 
 		public override ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr) {
-			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.VisitedInstant), false, nodePtr.NodeId, Controls.SuperListBoxSelectionOffsetMode.UseStoredOffset);
+			return new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(nodePtr.VisitedInstant), false, nodePtr.NodeId, Controls.SuperListBoxSelectionOffsetMode.KeepOffsetFromEnd);
 		}
 	}
 
