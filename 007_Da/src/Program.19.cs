@@ -431,6 +431,13 @@ namespace Da
                 // egb is cleared through the old dataset. The new AnnotationState holds that same
                 // collection object, so the new dataset also sees it empty.
                 dataset.eie.egf.egb.Clear();
+                bxn<global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase>>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase, bool>>, global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, SyntheticEventKind>>, global::System.Collections.Generic.HashSet<int>> collapsed;
+                // Collapsed nodes are read from the old partition, before the list box is cleared.
+                // They are then reapplied when the new partition is added, so nodes in these sets
+                // stay collapsed.
+                collapsed = TimelineModule.getCollapsedNodes(dataset.ehy.fqb);
+                model.cky.Clear();
+                TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent
                 // and nothing gets selected.
                 FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.correspondingNodeInNewTimeline(dataset, partitioned));

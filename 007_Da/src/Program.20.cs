@@ -124,8 +124,13 @@ public static partial class Program
                 elements,
                 dataset.eih);
 
-            // Wbs colours depend on which nodes are expanded: setIsExpanded recolours the node views
-            // in place, and a network coloured by Wbs takes them when it is drawn again.
+            // Wbs colours depend on which nodes are expanded, so they are refreshed only when the
+            // network is coloured by Wbs. The refresh receives the dataset from before the
+            // expansion change, not the updated one.
+            if (dataset.eie.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer))
+            {
+                RefreshWbsColors(dataset, null);
+            }
 
             return new UpdateResult(WithDataset(model, model.cko, updated), Commands.Empty);
         }

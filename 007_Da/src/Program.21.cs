@@ -278,13 +278,16 @@ public static partial class Program {
 			// Clears the focused annotation set on the old network state, after its collection
 			// reference was copied into the new state above, so both states see the cleared set.
 			dataset.eie.egf.egb.Clear();
+			// Collapsed nodes are read from the timeline before reanalysis so that matching nodes
+			// in the new timeline start collapsed too.
+			var collapsedNodes = TimelineModule.getCollapsedNodes(dataset.ehy.fqb);
 			// The scroll offset is stored before the list box is refilled from the new timeline, so
 			// the reselection sent below can keep the view at the same place; the refill has to
 			// happen before SelectTimelineNode is handled, or the selected node id would not be
 			// present in the list.
 			model.cky.StoreCurrentSelectionOffset();
 			model.cky.Clear();
-			TimelineModule.addToListBox(model.cky, partitioned.fqb);
+			TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.ehd, partitioned.fqb);
 			// When no corresponding node was found, tsn is ValueNone and the SelectTimelineNode
 			// message is still sent with it.
 			FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
@@ -324,8 +327,10 @@ public static partial class Program {
 			// The arrowset is encoded by activity code, as the database keeps it, so a stored
 			// arrowset of the same period can be matched.
 			byte[] encoded = Da.Arrows.Core.encodeArrowset<Drarotro.Scheduling.Calendars.ProcessedCalendar>(this.dataset.ehx, results.arrows);
-			// The arrowset's stored id is read (or the arrowset stored) when it is first needed.
 			Da.Arrows.View.LazyArrowsetId arrowsetId = new Da.Arrows.View.LazyArrowsetId(periodStart, periodEnd, encoded, this.dataset.ehu, this.appCtx.database, results.arrows);
+			// An arrowset already stored for this dataset and period is loaded at creation time,
+			// so its saved state is available when the arrows view opens.
+			arrowsetId.LoadIfExists();
 			return arrowsetId;
 		}
 	}

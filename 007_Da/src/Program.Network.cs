@@ -32,6 +32,22 @@ public static partial class Program
             return visual;
         }
 
+        /// <summary>
+        /// The network's vertices coloured anew (a WBS node opened or closed changes the WBS
+        /// colours), at the point given, else at the timeline's current point.
+        /// </summary>
+        internal static void RefreshWbsColors<T>(Annotations.DatasetModel<T> dataset, FSharpOption<Simulation.SimulationPtr> at)
+        {
+            var simPtr = at != null ? at.Value : TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, dataset.ehz.eha);
+            var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
+            if (visual.IsSome)
+            {
+                using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
+                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs);
+                visual.Value.networkRenderInputs.NotifyChanged();
+            }
+        }
+
         public static void updateVertexColors<TResult>(
             Types.UnifiedSchedule<TResult> unifiedSchedule, Annotations.NetworkViewState networkState,
             Annotations.ScheduleElementViews views, ScheduleStructure.VisualStructure visualStructure,

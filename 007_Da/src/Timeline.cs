@@ -623,6 +623,9 @@ namespace Da
         public Dictionary<int, TimelineNode> nodesById { get; }
         public TimelinePartitionScheme partitionScheme { get; }
         public int maxPushPullSize { get; }
+
+        /// <summary>The list box rows TimelineModule.addToListBox last made of the nodes (by id): they keep the nodes' collapse.</summary>
+        [NonSerialized] internal Dictionary<int, Controls.SuperListBoxItem> listBoxRows;
     }
 
     /// <summary>A node of a timeline (nodeId, cgp) as visited at an instant (cgq).</summary>

@@ -167,21 +167,9 @@ public static partial class TimelineModule
             new TimelineAggregation.TimelineIntervalsAndInstants(instants.ToArray(), intervals.ToArray()), new TypedIndexArray<ReadOnlyMemory<CalendarWorkingInterval>>(workingByPeriod));
     }
 
-    /// <summary>
-    /// Adds an item per node to the list box, in tree order: the node's id, the node as data
-    /// context, its parent's item as parent and its kind's tag as row template.
-    /// </summary>
-    internal static void addToListBox(Controls.SuperListBoxController listBox, Timeline timeline)
-    {
-        var items = new List<Controls.SuperListBoxItem>();
-        void add(TimelineNode node)
-        {
-            items.Add(new Controls.SuperListBoxItem(node.cge, node, node.cgg.IsSome ? node.cgg.Value.cge : null, node.cgf.Tag));
-            foreach (var child in node.cgi) add(child);
-        }
-        foreach (var root in timeline.periodRoots.rawArrayUnsafe) add(root);
-        listBox.AddRange(items);
-    }
+    /// <summary>The timeline's nodes added to the list box, none collapsed.</summary>
+    internal static void addToListBox(Controls.SuperListBoxController listBox, Timeline timeline) =>
+        addToListBox(listBox, IsCollapsedChoice.NoNodesAreCollapsed, null, timeline);
 
     static void addById(Dictionary<int, TimelineNode> nodesById, TimelineNode node)
     {

@@ -24,15 +24,15 @@ public class SuperListBoxController
     {
         internal SuperListBoxItem item;
         internal int templateId;
-        internal SuperListBoxItemFlags flags;
         internal List<int>? childIds;
 
         internal Node(SuperListBoxItem item)
         {
             this.item = item;
             templateId = item.templateId;
-            flags = item.flags;
         }
+
+        internal ref SuperListBoxItemFlags flags => ref item.flags;
     }
 
     private readonly Dictionary<int, Node> nodes = new Dictionary<int, Node>();

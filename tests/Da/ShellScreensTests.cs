@@ -95,6 +95,25 @@ public class ShellScreensTests
 	}
 
 	[Fact]
+	public void ACollapsedPeriodStaysCollapsedInTheListBoxAfterARepartition()
+	{
+		using var window = new Window();
+		var listBox = window.model.timelineController;
+		var weekly = window.Dataset.partitioned.timeline;
+		TimelineModule.addToListBox(listBox, weekly);
+		listBox.SetCollapsed(weekly.periodRoots.rawArrayUnsafe[0].Id, true, Ctl.SuperListBoxExpandCollapseTargets.ItemOnly, 0);
+
+		var daily = Program.update(window.folder.Context(), null, Program.Msg.NewSetPartitionScheme(TimelinePartitionScheme.Daily), window.model).Item1.dataset.Value.partitioned.timeline;
+		var ids = new List<int>();
+		listBox.CollectOrderedIds(ids);
+		// Period 1 of the daily timeline shows without its rows, period 2 with them.
+		var (period1, period2) = (daily.periodRoots.rawArrayUnsafe[0], daily.periodRoots.rawArrayUnsafe[1]);
+		Assert.Contains(period1.Id, ids);
+		Assert.DoesNotContain(period1.Children[0].Id, ids);
+		Assert.Contains(period2.Children[0].Id, ids);
+	}
+
+	[Fact]
 	public void TheGanttSortHandlersGiveTheRowsSortedDescendingThenGroupedByWbs()
 	{
 		using var window = new Window();

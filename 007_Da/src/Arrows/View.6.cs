@@ -102,6 +102,15 @@ public static partial class View
         public LazyArrowsetId(DateTime periodStart, DateTime periodFinish, byte[] encodedArrowset, Guid datasetId, Types.DatabaseMetadata database, Core.ProgressArrows arrows) =>
             (this.periodStart, this.periodFinish, this.encodedArrowset, this.datasetId, this.database, this.arrows, id) =
             (periodStart, periodFinish, encodedArrowset, datasetId, database, arrows, FSharpValueOption<long>.ValueNone);
+
+        /// <summary>Takes the id of the arrowset the database holds for this period with the same arrows, if it holds one (stores nothing).</summary>
+        public void LoadIfExists()
+        {
+            if (id.IsNone)
+            {
+                id = Database.tryGetArrowset(database, datasetId, periodStart, periodFinish, 2, encodedArrowset);
+            }
+        }
     }
 
     public partial class LazyScenarioId
