@@ -98,20 +98,22 @@ public static partial class Program
         return unchanged(model);
     }
 
-    /// <summary>Where each revision kind's first sort level stands among RevisionSortKeys' 30 (by the kind's tag).</summary>
-    static readonly int[] revisionSortKeySlots = { 0, 3, -1, 5, 7, 9, 11, 13, 15, 17, 23, 25, 19, 21, 27 };
-
     /// <summary>The revision lists' order with one kind's sort level changed.</summary>
     internal static Tuple<Model, Command> changeRevisionSortKey(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, SyntheticEventKind kind, int keyNumber,
         Func<(RevisionKey, RevisionKeyDirection), (RevisionKey, RevisionKeyDirection)> change)
     {
-        var k = d.ehz.ehd;
-        var keys = new[] { k.gad, k.gae, k.gaf, k.gag, k.gah, k.gai, k.gaj, k.gak, k.gal, k.gam, k.gan, k.gao, k.gap, k.gaq, k.gar,
-            k.gas, k.gat, k.gau, k.gav, k.gaw, k.gax, k.gay, k.gaz, k.gba, k.gbb, k.gbc, k.gbd, k.gbe, k.gbf, k.gbg };
-        var slot = revisionSortKeySlots[kind.Tag] + keyNumber - 1;
+        var keys = TimelineModule.allRevisionSortKeys(d.ehz.ehd);
+        var slot = TimelineModule.revisionSortKeySlots[kind.Tag] + keyNumber - 1;
         keys[slot] = change(keys[slot]);
         var sorted = new TimelineModule.RevisionSortKeys(keys[0], keys[1], keys[2], keys[3], keys[4], keys[5], keys[6], keys[7], keys[8], keys[9], keys[10], keys[11], keys[12],
             keys[13], keys[14], keys[15], keys[16], keys[17], keys[18], keys[19], keys[20], keys[21], keys[22], keys[23], keys[24], keys[25], keys[26], keys[27], keys[28], keys[29]);
+        // The list box refilled in the new order, its collapsed rows and selection kept (the timeline and its node ids stay).
+        var (timeline, selected) = (d.ehy.fqb, model.cky.SelectedId);
+        var collapsed = TimelineModule.getCollapsedNodes(timeline);
+        model.cky.StoreCurrentSelectionOffset();
+        model.cky.Clear();
+        TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), sorted, timeline);
+        model.cky.Select(selected, SuperListBoxSelectionOffsetMode.UseStoredOffset, false);
         var t = d.ehz;
         return unchanged(WithDataset(model, model.cko, new Annotations.DatasetModel<Gantt.GanttViewState>(d.ehu, d.ehv, d.ehw, d.ehx, d.ehy,
             new Annotations.TimelineState(t.egz, t.eha, t.ehb, t.ehc, sorted, t.ehe), d.eia, d.eib, d.eic, d.eid, d.eie, d.eif, d.eig, d.eih)));

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Da.Shared;
 using CollapsedNodes = Da.bxn<System.Collections.Generic.HashSet<int>, System.Collections.Generic.HashSet<(int, Da.Simulation.IrregularActualsPhase)>,
     System.Collections.Generic.HashSet<(int, Da.Simulation.IrregularActualsPhase, bool)>, System.Collections.Generic.HashSet<int>,
     System.Collections.Generic.HashSet<(int, Da.SyntheticEventKind)>, System.Collections.Generic.HashSet<int>>;
@@ -87,7 +89,8 @@ public static partial class TimelineModule
     /// Adds an item per node to the list box, in tree order: the node's id, the node as data
     /// context, its parent's item as parent, its kind's tag as row template, collapsed as the
     /// choice says. The rows stay with the timeline (getCollapsedNodes reads them back). The
-    /// revisions keep the timeline's order: ordering them by the revision sort keys is not written.
+    /// revisions under a revision group come in the order of their kind's sort levels (the
+    /// timeline keeps its own order).
     /// </summary>
     internal static void addToListBox(Controls.SuperListBoxController listBox, IsCollapsedChoice collapsedChoice, RevisionSortKeys revisionSortKeys, Timeline timeline)
     {
@@ -97,7 +100,8 @@ public static partial class TimelineModule
         {
             var isCollapsed = collapsedChoice is IsCollapsedChoice.NodesInSetsAreCollapsed sets && inSets(sets.item, node, false);
             items.Add(rows[node.cge] = new Controls.SuperListBoxItem(node.cge, node, node.cgg.IsSome ? node.cgg.Value.cge : null, node.cgf.Tag, isCollapsed: isCollapsed));
-            foreach (var child in node.cgi) add(child);
+            foreach (var child in node.cgf is TimelineNodeType.ScheduleRevisionGroup g && revisionSortKeys != null
+                ? sortRevisions(node.cgi, revisionSortLevels(revisionSortKeys, g.item.cfz)) : node.cgi) add(child);
         }
         foreach (var root in timeline.periodRoots.rawArrayUnsafe) add(root);
         timeline.listBoxRows = rows;
@@ -117,4 +121,76 @@ public static partial class TimelineModule
     };
 
     static bool addOrHas<T>(HashSet<T> set, T key, bool add) => add ? set.Add(key) : set.Contains(key);
+
+    /// <summary>Where each revision kind's first sort level stands among RevisionSortKeys' 30, and how many it has (by the kind's tag).</summary>
+    internal static readonly int[] revisionSortKeySlots = { 0, -1, 3, 5, 7, 9, 11, 13, 15, 17, 23, 25, 19, 21, 27 };
+    static readonly int[] revisionSortLevelCounts = { 3, 0, 2, 2, 2, 2, 2, 2, 2, 2, 2, 2, 2, 2, 3 };
+
+    /// <summary>The 30 sort levels in the order of RevisionSortKeys' constructor.</summary>
+    internal static (RevisionKey, RevisionKeyDirection)[] allRevisionSortKeys(RevisionSortKeys k) => new[] { k.gad, k.gae, k.gaf, k.gag, k.gah, k.gai, k.gaj, k.gak, k.gal, k.gam,
+        k.gan, k.gao, k.gap, k.gaq, k.gar, k.gas, k.gat, k.gau, k.gav, k.gaw, k.gax, k.gay, k.gaz, k.gba, k.gbb, k.gbc, k.gbd, k.gbe, k.gbf, k.gbg };
+
+    /// <summary>The sort levels of a kind's revision list, first first; none for a kind without sort keys.</summary>
+    static (RevisionKey, RevisionKeyDirection)[] revisionSortLevels(RevisionSortKeys k, SyntheticEventKind kind) =>
+        kind.Tag < revisionSortKeySlots.Length && revisionSortKeySlots[kind.Tag] >= 0
+            ? allRevisionSortKeys(k)[revisionSortKeySlots[kind.Tag]..(revisionSortKeySlots[kind.Tag] + revisionSortLevelCounts[kind.Tag])]
+            : System.Array.Empty<(RevisionKey, RevisionKeyDirection)>();
+
+    /// <summary>The revisions ordered by the levels in turn, each ascending or descending; ties keep the timeline's order.</summary>
+    static IEnumerable<TimelineNode> sortRevisions(IEnumerable<TimelineNode> revisions, (RevisionKey, RevisionKeyDirection)[] levels) =>
+        levels.Length == 0 ? revisions : revisions.OrderBy(n => n, Comparer<TimelineNode>.Create((a, b) =>
+        {
+            foreach (var (key, direction) in levels)
+            {
+                var (x, y) = (revisionKeyValue(a, key), revisionKeyValue(b, key));
+                var c = x == null || y == null ? 0 : x is string s ? string.CompareOrdinal(s, (string)y) : x.CompareTo(y);
+                if (c != 0) return direction == RevisionKeyDirection.Descending ? -c : c;
+            }
+            return 0;
+        }));
+
+    /// <summary>
+    /// A revision's value under a key, from what it carries: its activity's float before and after
+    /// (Int32.MaxValue where it is not in that schedule), their change and its size, its activity's
+    /// id (the code its row shows), a relationship batch's added or removed activities and
+    /// relationships, an edited calendar's activities after; null for a key it does not carry.
+    /// </summary>
+    static IComparable revisionKeyValue(TimelineNode node, RevisionKey key)
+    {
+        var revision = ((TimelineNodeType.ScheduleRevision)node.cgf).item;
+        var floats = revisionFloats(revision.cgc);
+        var batch = revision.cgc is AnnotatedSyntheticEvent.AnnotatedStructureChanged structure ? structure.item.@event.batch : null;
+        return key switch
+        {
+            RevisionKey.FloatBefore when floats != null => floats.Value.before,
+            RevisionKey.FloatAfter when floats != null => floats.Value.after,
+            RevisionKey.Delta when floats != null => (long)floats.Value.after - floats.Value.before,
+            RevisionKey.DeltaAbsValue when floats != null => Math.Abs((long)floats.Value.after - floats.Value.before),
+            RevisionKey.ActivityId when floats != null && batch == null => revision.description.shortText.FirstOrDefault(f => f.emphasis == TextFragmentEmphasis.Strong)?.text,
+            RevisionKey.NumAddedActivities when batch != null => batch.isAddition ? batch.activities.Length : 0,
+            RevisionKey.NumRemovedActivities when batch != null => batch.isAddition ? 0 : batch.activities.Length,
+            RevisionKey.NumAddedRelationships when batch != null => batch.isAddition ? batch.relationships.Length : 0,
+            RevisionKey.NumRemovedRelationships when batch != null => batch.isAddition ? 0 : batch.relationships.Length,
+            RevisionKey.NumActivitiesOnCalendarAfter when revision.cgc is AnnotatedSyntheticEvent.AnnotatedCalendarEdited edited => edited.item.annotation,
+            _ => null
+        };
+    }
+
+    static (int before, int after)? revisionFloats(AnnotatedSyntheticEvent revision) => revision switch
+    {
+        AnnotatedSyntheticEvent.AnnotatedStructureChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedCalendarReassigned x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedActivityTypeChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedConstraintChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedActualStartImproperlyChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedActualFinishImproperlyChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedForecastDurationChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedSuspendResumeChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedActivityWbsNodeChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedActivityNameChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedActivityExternalEarlyStartChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedActivityExternalPredecessorModified x => (x.item.beforeFloat, x.item.afterFloat),
+        AnnotatedSyntheticEvent.AnnotatedLagChanged x => (x.item.beforeFloat, x.item.afterFloat),
+        _ => null
+    };
 }

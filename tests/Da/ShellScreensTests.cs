@@ -34,7 +34,7 @@ public class ShellScreensTests
 				new Ctl.SuperGridBoxController(), new ScheduleDetailsController(), new SelectedActivityDetailsController(), new SelectedWbsNodeDetailsController(),
 				FuncConvert.FromAction<Unit>(_ => rowsUpdated.Release()), none, none);
 			var dataset = Annotations.createDatasetModel(folder.Metadata, PipelineTests.DatasetId, "DEMO", SimulationTests.Parameters(), new ElementHandle(0, 0), r.Item2, r.Item1,
-				PipelineTests.ViewState(folder, r), state, null, new Ctl.SuperListBoxController(), new LaneShadingProfile[0]);
+				PipelineTests.ViewState(folder, r), state, Program.defaultRevisionSortKeys, new Ctl.SuperListBoxController(), new LaneShadingProfile[0]);
 			var start = dataset.timelineState.currentEvent;
 			state = Gantt.updateViewStateAfterReanalysis(gantt, r.Item1, FSharpValueOption<TimelineEventPtr>.NewValueSome(start), state);
 			model = new Program.Model("Da", null, null, Program.ModalDisplay.NoModal, FSharpValueOption<Dataset>.NewValueSome(dataset), new Ctl.SuperGridBoxController(), gantt,
@@ -111,6 +111,32 @@ public class ShellScreensTests
 		Assert.Contains(period1.Id, ids);
 		Assert.DoesNotContain(period1.Children[0].Id, ids);
 		Assert.Contains(period2.Children[0].Id, ids);
+	}
+
+	[Fact]
+	public void ReversingARevisionListsSortLevelReversesItsRowsInTheListBoxAndKeepsTheSelection()
+	{
+		using var window = new Window();
+		var (ctx, listBox) = (window.folder.Context(), window.model.timelineController);
+		// An update's relationship changes: A1060-A1070 and A1070-A1090 removed, then A1060-A1100 and A1100-A1080 added.
+		var group = window.Dataset.partitioned.timeline.nodesById.Values.Single(n => n.NodeType is TimelineNodeType.ScheduleRevisionGroup g
+			&& g.item.kind.Tag == SyntheticEventKind.StructureChangedKind.Tag && n.Children.Count == 2);
+		var (removed, added) = (group.Children[0].Id, group.Children[1].Id);
+		var model = Program.update(ctx, null, Program.Msg.NewChangeRevisionSortKey(SyntheticEventKind.StructureChangedKind, 1, RevisionKey.NumAddedRelationships), window.model).Item1;
+		listBox.Select(removed, Ctl.SuperListBoxSelectionOffsetMode.NoViewportTracking, false);
+		int[] rows(RevisionKeyDirection direction)
+		{
+			model = Program.update(ctx, null, Program.Msg.NewChangeRevisionSortKeyDirection(SyntheticEventKind.StructureChangedKind, 1, direction), model).Item1;
+			var ids = new List<int>();
+			listBox.CollectOrderedIds(ids);
+			return ids.Where(id => id == removed || id == added).ToArray();
+		}
+		Assert.Equal(new[] { removed, added }, rows(RevisionKeyDirection.Ascending));
+		Assert.Equal(new[] { added, removed }, rows(RevisionKeyDirection.Descending));
+		Assert.Equal((RevisionKey.NumAddedRelationships, RevisionKeyDirection.Descending), model.dataset.Value.timelineState.revisionSortKeys.NetworkKey1);
+		Assert.Equal(removed, listBox.SelectedId);
+		// The timeline keeps its own order.
+		Assert.Equal(removed, group.Children[0].Id);
 	}
 
 	[Fact]
