@@ -88,16 +88,23 @@ public static partial class Program
     internal static string datasetTitle(string datasetName) => appName + " " + appVersion + "  \u2662  " + datasetName;
 
     /// <summary>
-    /// The revision lists' order before the user picks one: the largest impact first, then by
-    /// activity id.
+    /// The revision lists' order before the user picks one, each level a key its list offers
+    /// (Program.2's tables, which the sort drop-downs look the keys up in): an activity's revisions
+    /// by the least float after, then by activity id; remaining durations and lags by the largest
+    /// change first; relationship changes by the least float after, then the most relationships
+    /// added, then removed; edited calendars by the most activities on them.
     /// </summary>
     internal static TimelineModule.RevisionSortKeys defaultRevisionSortKeys
     {
         get
         {
-            var (first, then) = ((RevisionKey.DeltaAbsValue, RevisionKeyDirection.Descending), (RevisionKey.ActivityId, RevisionKeyDirection.Ascending));
-            return new TimelineModule.RevisionSortKeys(first, then, then, first, then, first, then, first, then, first, then, first, then, first, then,
-                first, then, first, then, first, then, first, then, first, then, first, then, first, then, then);
+            var (floatAfter, id, change) = ((RevisionKey.FloatAfter, RevisionKeyDirection.Ascending), (RevisionKey.ActivityId, RevisionKeyDirection.Ascending),
+                (RevisionKey.DeltaAbsValue, RevisionKeyDirection.Descending));
+            var onCalendar = (RevisionKey.NumActivitiesOnCalendarAfter, RevisionKeyDirection.Descending);
+            return new TimelineModule.RevisionSortKeys(floatAfter, (RevisionKey.NumAddedRelationships, RevisionKeyDirection.Descending),
+                (RevisionKey.NumRemovedRelationships, RevisionKeyDirection.Descending), onCalendar, onCalendar, floatAfter, id, floatAfter, id, floatAfter, id,
+                floatAfter, id, floatAfter, id, change, id, floatAfter, id, floatAfter, id, floatAfter, id, floatAfter, id, floatAfter, id,
+                change, floatAfter, (RevisionKey.FloatBefore, RevisionKeyDirection.Ascending));
         }
     }
 
@@ -146,6 +153,9 @@ public static partial class Program
         var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
             defaultRevisionSortKeys, model.reportTableOfContentsController, gantt.laneShadingProfiles);
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
+        // The analysis filled the timeline's list box in the timeline's order: refilled with the revisions in the lists' order.
+        model.cky.Clear();
+        TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NoNodesAreCollapsed, dataset.ehz.ehd, partitioned.fqb);
         return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset),
             model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf,
             model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);

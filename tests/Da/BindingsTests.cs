@@ -37,4 +37,15 @@ public class BindingsTests
 		Assert.Equal(Program.Msg.NewChangeRevisionSortKey(SyntheticEventKind.CalendarReassignedKind, 2, RevisionKey.FloatAfter),
 			new Program.SetCalendarSecondaryKey<int, int>().Invoke(1, state));
 	}
+
+	[Fact]
+	public void TheDefaultSortLevelsAreKeysTheirListsOffer()
+	{
+		// each drop-down finds its level's key among its list's keys (one not found throws)
+		var state = Tuple.Create(Tuple.Create(0, 0), Program.defaultRevisionSortKeys);
+		Assert.Equal(new[] { 1, 5, 0, 1, 3, 1, 0 }, new[] { new Program.NetworkRevisedKey1SelectedIndex<int, int>().Invoke(state),
+			new Program.NetworkRevisedKey3SelectedIndex<int, int>().Invoke(state), new Program.CalendarDefinitionRevisedKeySelectedIndex<int, int>().Invoke(state),
+			new Program.CalendarPrimaryIndex<int, int>().Invoke(state), new Program.ForecastDurationChangedKey1Index<int, int>().Invoke(state),
+			new Program.to<int, int>().Invoke(state), new Program.uk<int, int>().Invoke(state) });
+	}
 }
