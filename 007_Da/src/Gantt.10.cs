@@ -603,4 +603,24 @@ public static partial class Gantt
             new CommandManagerCommand(new CollapseAllCanExecute(controller).Invoke, new CollapseAllExecute(dispatchCollapseAll).Invoke),
             collapsed, exportVM, FSharpValueOption<int>.ValueNone, FSharpValueOption<int>.ValueNone, SelectedActivityDetailsSubView.Details, FSharpValueOption<int>.ValueNone, new LaneShadingProfile[0]);
     }
+
+    /// <summary>The record's structural equality, field by field, as its declaration promises.</summary>
+    public sealed partial class GanttViewState
+    {
+        object[] fields() => new object[] { _lockFilterSortGroup, _filterGroupSortOptions, _structureProcessor, _selectedActivityDetailsManager, _predsTableManager, _succsTableManager,
+            _selectedWbsNodeDetailsManager, _scheduleDetailsManager, _wbsActivityUnificationTree, _wbsDrivingPathBufferPool, _wbsDrivingPathRenderBuffers, _showHistoryAnnotations,
+            _showExceptionLines, _expandAllCommand, _collapseAllCommand, _collapsedWbsRowIds, _exportVM, _selectedRow, _selectedActivity, _selectedActivitySubView, _selectedWbsNode,
+            _laneShadingProfiles };
+
+        public bool Equals(object other, IEqualityComparer comp) =>
+            other is GanttViewState o && fields().Zip(o.fields()).All(p => comp.Equals(p.First, p.Second));
+
+        public bool Equals(GanttViewState other) => Equals(other, LanguagePrimitives.GenericEqualityComparer);
+
+        public override bool Equals(object other) => Equals(other, LanguagePrimitives.GenericEqualityComparer);
+
+        public int GetHashCode(IEqualityComparer comp) => fields().Aggregate(0, (h, f) => h * 31 + (f == null ? 0 : comp.GetHashCode(f)));
+
+        public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+    }
 }

@@ -14,7 +14,7 @@ public static partial class Gantt
 {
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-    public sealed partial class GanttViewState {
+    public sealed partial class GanttViewState : IEquatable<GanttViewState>, IStructuralEquatable {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal readonly bool _lockFilterSortGroup;
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
