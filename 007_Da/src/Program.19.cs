@@ -440,7 +440,7 @@ namespace Da
                 TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent
                 // and nothing gets selected.
-                FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.correspondingNodeInNewTimeline(dataset, partitioned));
+                FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned));
                 // The selection is dispatched as a separate message, so it runs after this model
                 // with the new dataset has been installed.
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, model.cko, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Elmish.Cmd.OfFunc.result<Program.Msg>(Program.Msg.NewSelectTimelineNode(selection)));
@@ -490,21 +490,5 @@ namespace Da
         /// <summary>A running task as an async the Elmish commands can await.</summary>
         internal static global::Microsoft.FSharp.Control.FSharpAsync<T> cjd<T>(global::System.Threading.Tasks.Task<T> task) =>
             global::Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
-
-        /// <summary>
-        /// The selected node's place in a new timeline of the dataset: the progress interval (for
-        /// an interval, else the event node) of the same period begun last at or before the
-        /// instant visited (the period's first if none), at that instant; none without a selected
-        /// node.
-        /// </summary>
-        internal static FSharpValueOption<TimelineNodePtr> correspondingNodeInNewTimeline(Annotations.DatasetModel<Gantt.GanttViewState> dataset, global::Da.Arrows.Core.PartitionedDataset partitioned)
-        {
-            if (dataset.ehz.egz.IsNone) return FSharpValueOption<TimelineNodePtr>.ValueNone;
-            TimelineNodePtr selected = dataset.ehz.egz.Item;
-            PeriodTimelineEventNodes period = partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[TimelineModule.convertToEventPtr(selected).cgs];
-            TimelineNode[] events = selected.Node.cgf.Tag == TimelineNodeType.Tags.ProgressInterval ? period.progressIntervals : period.cgj.rawArrayUnsafe;
-            int idx = global::System.Math.Max(0, global::System.Array.FindLastIndex(events, e => TimelineModule.getStartInstant(e) <= selected.cgq));
-            return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(partitioned.fqb, events[idx].cge, selected.cgq));
-        }
     }
 }

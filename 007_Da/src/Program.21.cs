@@ -244,7 +244,7 @@ public static partial class Program {
 		Annotations.DatasetModel<Gantt.GanttViewState> dataset, Annotations.SimulationSettings newSimulationSettings, Da.Arrows.Core.PartitionedDataset partitioned,
 		Da.Arrows.View.ArrowsAnalysisResults arrowsAnalysisResults) {
 		{
-			FSharpValueOption<TimelineNodePtr> corrNode = Program.correspondingNodeInNewTimeline(dataset, partitioned);
+			FSharpValueOption<TimelineNodePtr> corrNode = Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned);
 			// Takes the first period root without a length check, so the new timeline must hold at
 			// least one period root or this throws.
 			TimelineNode periodRoot = partitioned.fqb.periodRoots.rawArrayUnsafe[0];
