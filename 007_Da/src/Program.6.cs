@@ -240,7 +240,7 @@ public static partial class Program
     }
 
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjm(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, int nearCriticalMaxMinutes, Unit unitVar0) {
-        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new Program.lx(model).Invoke);
+        IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new CalculationProgressReporter(model).Invoke);
         // The same ordering applies as for the backward-pass recalculation: the Gantt queue is
         // drained first, and the stop task is passed into the background run.
         Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();

@@ -61,15 +61,6 @@ public static partial class Program
         }
     }
 
-    internal sealed class lx
-    {
-        public Model model;
-
-        internal lx(Model model) => this.model = model;
-
-        internal void Invoke(CalculationProgress progress) => model.cli.UpdateProperties(progress);
-    }
-
     /// <summary>
     /// The analysis of a dataset again with other simulation parameters, once the Gantt's
     /// requests have stopped: from its unified schedules on, its schedule cache and its arrows
