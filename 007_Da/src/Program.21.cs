@@ -368,19 +368,7 @@ public static partial class Program {
 			var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
 			if (visual.IsNone)
 				return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>.Empty);
-			// A node stands for its activity, a chain for its last link's activity; a find click
-			// (2) finds and focuses it, a target click (3) makes it the backward pass's target,
-			// any other click selects it.
-			var node = visual.Item.gmz.treeNodeByKeyIndex.rawArrayUnsafe[nodeId].nodeType;
-			int actId;
-			if (node is Trees.NodeType.Activity activity) actId = activity.item;
-			else if (node is Trees.NodeType.SimpleChain chain) actId = chain.item[chain.item.Length - 1].gob;
-			else return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>.Empty);
-			Program.Msg msg;
-			if (clickType.Tag == 2) msg = Program.Msg.NewFindActivity(new Da.Shared.FindActivityArgs(actId) { FocusOnActivity = true });
-			else if (clickType.Tag == 3) msg = Program.Msg.NewSetTargetActivityView(dataset.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(actId)));
-			else msg = Program.Msg.NewSelectActivity(new Da.Shared.SelectActivityArgs(actId) { FocusOnActivity = false });
-			return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, Cmd.OfFunc.result<Program.Msg>(msg));
+			return Program.cjr(model, nodeId, clickType, dataset, visual, null);
 		}
 	}
 
