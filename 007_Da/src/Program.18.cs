@@ -24,7 +24,7 @@ namespace Da {
         /// with no command.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttActivityLevelSubView(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset) =>
-            dataset.ehz.egz.IsSome ? selectGanttActivityLevelSubView(model, subView, dataset, dataset.ehz.egz.Item)
+            dataset.ehz.egz.IsSome ? cjc(model, subView, dataset, dataset.ehz.egz, null)
             : new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
         /// <summary>
@@ -137,18 +137,6 @@ namespace Da {
                 Gantt.selectActivity(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(itemPtr)), dataset.eif,
                     model.ckw, dataset.eif.selectedActivity.Item);
             return new(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
-        }
-
-        /// <summary>The selected activity's pane shows the sub-view (its details refreshed at the node's point).</summary>
-        static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> selectGanttActivityLevelSubView(Model model, SelectedActivityDetailsSubView subView,
-            DatasetModel<GanttViewState> dataset, TimelineNodePtr itemPtr)
-        {
-            var s = dataset.eif;
-            var gantt = new GanttViewState(s.lockFilterSortGroup, s.filterGroupSortOptions, s.structureProcessor, s.selectedActivityDetailsManager, s.predsTableManager, s.succsTableManager,
-                s.selectedWbsNodeDetailsManager, s.scheduleDetailsManager, s.wbsActivityUnificationTree, s.wbsDrivingPathBufferPool, s.wbsDrivingPathRenderBuffers, s.showHistoryAnnotations,
-                s.showExceptionLines, s.expandAllCommand, s.collapseAllCommand, s.collapsedWbsRowIds, s.exportVM, s.selectedRow, s.selectedActivity, subView, s.selectedWbsNode, s.laneShadingProfiles);
-            changeGanttPredecessorLink(model, dataset, itemPtr);
-            return withGantt(model, dataset, gantt);
         }
 
         /// <summary>Every WBS row collapsed (or none), the rows asked for again at the timeline's point.</summary>
