@@ -398,10 +398,6 @@ namespace Da
                 // The scheme is applied to the simulation in dataset.ehy.fpw, so earlier
                 // partitioning choices are not carried into the new result. The list box model.cky
                 // is passed in as well.
-                // The selection offset has to be stored before the list box is refilled. Otherwise the
-                // UseStoredOffset mode built in lc would have no offset to restore.
-                model.cky.StoreCurrentSelectionOffset();
-                // partitionDataset clears the list box model.cky and adds the new timeline's nodes.
                 partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.cky, this.scheme, dataset.ehy.fpw);
                 UtilFs.Collections.TypedIndexArray<TimelineNode> periodRoots;
                 periodRoots = partitioned.fqb.periodRoots;
@@ -436,6 +432,9 @@ namespace Da
                 // They are then reapplied when the new partition is added, so nodes in these sets
                 // stay collapsed.
                 collapsed = TimelineModule.getCollapsedNodes(dataset.ehy.fqb);
+                // The selection offset has to be stored before Clear. Otherwise the
+                // UseStoredOffset mode built in lc would have no offset to restore.
+                model.cky.StoreCurrentSelectionOffset();
                 model.cky.Clear();
                 TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent

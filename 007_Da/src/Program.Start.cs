@@ -153,7 +153,7 @@ public static partial class Program
         var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
             defaultRevisionSortKeys, model.reportTableOfContentsController, gantt.laneShadingProfiles);
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
-        // The analysis filled the timeline's list box in the timeline's order: refilled with the revisions in the lists' order.
+        // The timeline's list box filled, the revisions in the lists' order.
         model.cky.Clear();
         TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NoNodesAreCollapsed, dataset.ehz.ehd, partitioned.fqb);
         return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset),
