@@ -551,9 +551,9 @@ namespace Da
                     return FSharpResult<LoadedSnapshot<bool, Output>, ScheduleCaching.LoadFailure>.NewError(ScheduleCaching.LoadFailure.NewHasCalendarWithNoWorkHours(calendar));
                 }
                 Drarotro.Schedule schedule = output.Schedule;
-                // Retained-logic progress mode is rejected. The failure carries the scheduling
+                // Actual Dates progress mode is rejected. The failure carries the scheduling
                 // options and the advanced feature stats so the caller can report what was found.
-                if (schedule.SchedulingOptions.ProgressedSchedulingMode == ProgressedSchedulingMode.RetainedLogic)
+                if (schedule.SchedulingOptions.ProgressedSchedulingMode == ProgressedSchedulingMode.ActualDates)
                 {
                     return FSharpResult<LoadedSnapshot<bool, Output>, ScheduleCaching.LoadFailure>.NewError(ScheduleCaching.LoadFailure.NewUsesUnsupportedFeatures(output.Schedule.SchedulingOptions, output.AdvancedFeatureStats));
                 }

@@ -46,11 +46,15 @@ public class LoadTests
 	}
 
 	[Fact]
-	public void RetainedLogicIsRefused()
+	public void ActualDatesIsRefusedWithItsFeatureNamedAndRetainedLogicIsAnalysed()
 	{
 		using var folder = new DaFolder();
-		var failure = Assert.IsType<LoadFailure.UsesUnsupportedFeatures>(Refusal(folder, "retained_logic.xer"));
-		Assert.Equal(ProgressedSchedulingMode.RetainedLogic, failure.Item1.ProgressedSchedulingMode);
+		var failure = Assert.IsType<LoadFailure.UsesUnsupportedFeatures>(Refusal(folder, "actual_dates.xer"));
+		Assert.EndsWith("• The Actual Dates progress scheduling mode", DatasetManagement.describeLoadFailure(failure).Item2);
+
+		var loaded = folder.Load("update2.xer", "retained_logic.xer");
+		Assert.Equal(ProgressedSchedulingMode.RetainedLogic, loaded.schedules.rawArrayUnsafe[0].SchedulingOptions.ProgressedSchedulingMode);
+		Assert.Single(PipelineTests.Run(folder, loaded).Item3.periodResults.rawArrayUnsafe);
 	}
 
 	[Fact]

@@ -297,7 +297,7 @@ public class SimulationTests
 	[Fact]
 	public void UnderRetainedLogicProgressWhileLogicHoldsTheRemainingWorkIsOutOfSequence()
 	{
-		// Update 2 schedules progress with actual dates (no progress override); update 3 has A1050
+		// Update 2 schedules progress under retained logic (no progress override); update 3 has A1050
 		// start Tue 16 Jan 08:00, while A1040 runs until 16:00.
 		using var folder = new DaFolder();
 		string edited(string file, string old, string edit)
@@ -307,7 +307,7 @@ public class SimulationTests
 			return path;
 		}
 		var loaded = DelayCalculation.loadDataset(folder.Context(), CancellationToken.None, DaFolder.Snapshots(DaFolder.Xer("update1.xer"),
-			edited("update2.xer", "\tN\tY\tY\trcal_Predecessor", "\tN\tN\tY\trcal_Predecessor"),
+			edited("update2.xer", "\tN\tY\tY\trcal_Predecessor", "\tY\tN\tY\trcal_Predecessor"),
 			edited("update3.xer", "A1050\tFoundations\t32\t56\t2024-01-17 08:00", "A1050\tFoundations\t32\t56\t2024-01-16 08:00"))).ResultValue;
 		var (d, sims) = Simulate(loaded, Parameters());
 		var (s, a1050) = (sims[1], Act(d, "A1050"));
