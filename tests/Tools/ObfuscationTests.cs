@@ -49,6 +49,8 @@ public class ObfuscationTests
 			string text = File.ReadAllText(Path.Combine(output, obfuscated));
 			Assert.All(Names(before), name => Assert.DoesNotContain(name, text));
 			Assert.DoesNotContain("Administrator", text);
+			// The header keeps its tab-separated fields, the user's emptied.
+			Assert.Equal(File.ReadLines(Data(source)).First().Replace("\tadmin\tAdministrator\tdbxDatabaseNoName\t", "\t\t\t\t"), text.Split("\r\n")[0]);
 			// An activity keeps its new ID from update to update.
 			codes.Add(before.Activities.rawArrayUnsafe.Select(a => a.Code + "=" + after.Activities.rawArrayUnsafe[a.Id].Code).ToArray());
 			Assert.Equal(after.ProjectInfo.ProjectId, after.WbsNodes.rawArrayUnsafe[0].ShortCode);

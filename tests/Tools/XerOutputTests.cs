@@ -47,6 +47,7 @@ public class XerOutputTests
 		Assert.True(XerOutput.exportSchedule(Encoding.UTF8, Original(original), output, update2).IsOk);
 		Assert.Equal(Describe(update2), Describe(Schedules(output)[0]));
 		string[] lines = File.ReadAllLines(output);
+		Assert.Equal(File.ReadLines(original).First(), lines[0]);
 		Assert.Contains("%R\t77\tCrane", lines);
 		// The link update2 no longer has (1510) is gone; the others keep their ids.
 		Assert.DoesNotContain(lines, l => l.StartsWith("%R\t1510\t"));

@@ -119,7 +119,7 @@ namespace Drarotro
         /// </summary>
         internal static void writeTables(TextWriter writer, string header, IEnumerable<XerTable> tables)
         {
-            writer.Write(field(header));
+            writer.Write(header.Replace("\r", "").Replace("\n", ""));
             writer.Write("\r\n");
             foreach (XerTable table in tables)
             {
