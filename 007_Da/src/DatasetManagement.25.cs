@@ -160,6 +160,22 @@ public static partial class DatasetManagement
     }
 
     /// <summary>
+    /// The model with the pending load's stored set listed and selected when none was, so that
+    /// the next load goes on with that set instead of storing another.
+    /// </summary>
+    internal static OpenProjectModel selectStoredDatasetOfPendingLoad(OpenProjectModel m)
+    {
+        if (m.loadedDataset.IsNone || m.selectedStoredDatasetIdx != null) return m;
+        var storedDatasets = m.storedDatasets.Prepend(m.loadedDataset.Value.Item1).ToArray();
+        showStoredDatasets(m, storedDatasets);
+        return new OpenProjectModel(m.database, m.rootNodes, m.inactiveNodes, m.nextNodeId, m.alignActivities, m.storageErrors, m.dataErrors,
+            m.hasNameBeenEdited, m.analysisSetName, m.isBusy, m.isQuickLoadRequested, m.processingMessage, m.nodeStats, storedDatasets,
+            FSharpOption<int>.Some(0), m.storedDatasetsListBoxController, m.storedDatasetsSearchProvider, m.loadedDataset, m.unalignedActivitiesItems,
+            m.rdaConversionItems, m.exportXerCatalogVM, m.xerCatalogEncodingIdx, m.scheduleMergeVM, m.scheduleMergeEncodingIdx,
+            m.encodingIdx, m.defaultEncodingIdx);
+    }
+
+    /// <summary>
     /// When activities are not to be aligned, finds each schedule's activities whose actual
     /// dates or remaining duration are off the whole hour, by schedule index.
     /// </summary>

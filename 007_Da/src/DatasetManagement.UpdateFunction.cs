@@ -867,8 +867,9 @@ public static partial class DatasetManagement
 
             // Clears the pending load and the unaligned-activities list but keeps the RDA list.
             // CancelRdaConversion below does the reverse for the two lists, and both drop the
-            // pending load.
+            // pending load, its stored set kept listed and selected.
             case 25: // CancelUnalignedActivities
+                model = selectStoredDatasetOfPendingLoad(model);
                 return Tuple.Create(new OpenProjectModel(
                                         model.database,
                                         model.rootNodes,
@@ -905,6 +906,7 @@ public static partial class DatasetManagement
                 return dsp(msg, model, null);
 
             case 28: // CancelRdaConversion
+                model = selectStoredDatasetOfPendingLoad(model);
                 return Tuple.Create(new OpenProjectModel(
                                         model.database,
                                         model.rootNodes,

@@ -299,18 +299,26 @@ public class DatasetManagementTests
 		Assert.True(dialog.Model.unalignedActivitiesItems.IsNone);
 	}
 
-	[Fact]
-	public void CancellingTheUnalignedActivitiesDropsThePendingLoad()
+	[Theory]
+	[InlineData("unaligned.xer", 23)]
+	[InlineData("rda.xer", 27)]
+	public void CancellingAPromptDropsThePendingLoadAndTheNextLoadKeepsItsStoredSet(string file, int prompt)
 	{
 		using var folder = new DaFolder();
 		using var dialog = new DialogDriver(folder);
-		dialog.AddFiles("unaligned.xer");
-		dialog.SendAndRun(Msg.LoadDataset, 23);
-		Assert.True(dialog.Model.loadedDataset.IsSome);
+		dialog.AddFiles(file);
+		dialog.SendAndRun(Msg.LoadDataset, prompt);
+		var stored = dialog.Model.loadedDataset.Value.Item1;
 
-		Assert.Equal(0, dialog.Send(Msg.CancelUnalignedActivities));
+		Assert.Equal(0, dialog.Send(prompt == 23 ? Msg.CancelUnalignedActivities : Msg.CancelRdaConversion));
 		Assert.True(dialog.Model.loadedDataset.IsNone);
-		Assert.True(dialog.Model.unalignedActivitiesItems.IsNone);
+		Assert.True(dialog.Model.unalignedActivitiesItems.IsNone && dialog.Model.rdaConversionItems.IsNone);
+		Assert.Equal(stored.id, Assert.Single(dialog.Model.storedDatasets).id);
+		Assert.Equal(0, dialog.Model.selectedStoredDatasetIdx.Value);
+
+		dialog.SendAndRun(Msg.LoadDataset, prompt);
+		Assert.Equal(stored.id, dialog.Model.loadedDataset.Value.Item1.id);
+		Assert.Single(Directory.GetDirectories(folder.Dir, "dataset_*"));
 	}
 
 	[Fact]
