@@ -93,6 +93,8 @@ public sealed class LicensingTests : IDisposable
         Assert.Null(vm.ActiveKey);
         Assert.Equal(LicensingScreens.AutoRenewalFailed, vm.Licensing.CurrentScreen);
         Assert.Null(vm.Licensing.CurrentLicenseKey);
+        // "Copy the key" copies the stored key.
+        Assert.Equal(expired.RawKey, vm.Licensing.KeyEntry);
         Assert.Equal(stored, File.ReadAllText(folders.LicenseFilePath));
     }
 

@@ -121,8 +121,8 @@ public sealed class LicensingVM : INotifyPropertyChanged
             }
         }
 
-        // A key or code shipped beside the program is offered when nothing usable is installed.
-        if (current == null && deps.GetExternalLicenseKeyOrActivationCode() is string external) { KeyEntry = external.Trim(); }
+        // A key or code shipped beside the program, or else the stored key, is offered when nothing usable is installed.
+        if (current == null) { KeyEntry = deps.GetExternalLicenseKeyOrActivationCode()?.Trim() ?? storedKey?.RawKey; }
     }
 
     /// <summary>
