@@ -65,7 +65,7 @@ public static partial class Gantt
     /// <summary>
     /// Writes the schedule at the point as a .xer over its snapshot's file: the snapshot's project
     /// as read from that file, with the data date, each activity's actual dates, remaining
-    /// duration and early dates at the point.
+    /// duration and early dates at the point (a finished one's early dates its actual dates, at 100 %).
     /// </summary>
     internal static FSharpValueOption<ExportError> exportScheduleAt(PartitionedDataset partitioned, ScheduleInputsOutputsCache cache, SimulationPtr ptr,
         Types.ScheduleSnapshot snapshot, string path, CancellationToken token)
@@ -89,9 +89,9 @@ public static partial class Gantt
             if (!byXerId.TryGetValue(x.XerId, out var a)) return x;
             var act = io.inputs.activities.rawArrayUnsafe[a];
             bool done = act.actualFinishR < int.MaxValue;
-            return new Activity(x.Id, x.XerId, x.Code, x.Name, x.ActivityType, x.CalendarId, x.WbsNodeId, x.Constraint, x.OriginalDuration, done ? 0 : act.rd, x.PhysicalPercentComplete,
+            return new Activity(x.Id, x.XerId, x.Code, x.Name, x.ActivityType, x.CalendarId, x.WbsNodeId, x.Constraint, x.OriginalDuration, done ? 0 : act.rd, done ? 1.0 : x.PhysicalPercentComplete,
                 date(partitioned, act.actualStartR), date(partitioned, act.actualFinishR), x.SuspendDate, x.ResumeDate, x.ExpectedFinish, x.ExternalEarlyStart,
-                done ? x.EarlyStart : date(partitioned, fwd.actRemEarlyStarts.rawArrayUnsafe[a]), done ? x.EarlyFinish : date(partitioned, fwd.actRemEarlyFinishes.rawArrayUnsafe[a]));
+                date(partitioned, done ? act.actualStartR : fwd.actRemEarlyStarts.rawArrayUnsafe[a]), date(partitioned, done ? act.actualFinishR : fwd.actRemEarlyFinishes.rawArrayUnsafe[a]));
         }).ToArray();
         var p = s.ProjectInfo;
         var projectInfo = new ProjectInfo(p.XerId, p.ContainingFile, p.ProjectId, p.ProjectName, p.RootWbsXerId, date(partitioned, io.inputs.dataDate), p.PlannedStart,

@@ -133,4 +133,23 @@ public class GanttTests
 		Assert.Equal(10, schedule.Activities.rawArrayUnsafe.Length);
 		Assert.Equal(FSharpValueOption<int>.NewValueSome(1), Gantt.getNumberOfExportFilesToOverwrite(p, ptr, vm));
 	}
+
+	[Fact]
+	public void Inside_a_period_a_finished_activity_exports_with_its_actual_dates_as_the_next_update_has_them()
+	{
+		using var screen = new Screen();
+		var p = Analysis.Value.Item1;
+		// Thu 11 Jan 08:00: A1020 finished Wed 16:00, A1040 started.
+		var ev = p.timeline.timelineEventNodesByPeriod[0].Events.rawArrayUnsafe[2];
+		var ptr = TimelineModule.convertToEventPtr(new TimelineNodePtr(p.timeline, ev.Id, TimelineModule.getStartInstant(ev)));
+		var vm = screen.state.exportVM;
+		vm.ExportDirectory = Path.Combine(screen.folder.Dir, "export");
+		Assert.IsType<Types.Cancellable<FSharpValueOption<Gantt.ExportError>>.Complete>(Gantt.exportSchedules(FuncConvert.FromAction<int>(_ => { }), p, ptr, Analysis.Value.Item2, vm, CancellationToken.None));
+		var exported = Assert.Single(Tests.Tools.ToolFolder.Schedules(Assert.Single(Directory.GetFiles(vm.ExportDirectory)))).Activities.rawArrayUnsafe;
+		var update2 = Tests.Tools.ToolFolder.Schedules(DaFolder.Xer("update2.xer"))[0].Activities.rawArrayUnsafe;
+		string row(Activity[] acts, string code) => acts.Single(a => a.Code == code) is var a ? $"{a.PhysicalPercentComplete} {a.ActualStart} {a.ActualFinish} {a.EarlyStart} {a.EarlyFinish}" : null;
+		Assert.Equal(row(update2, "A1020"), row(exported, "A1020"));
+		var a1040 = exported.Single(a => a.Code == "A1040");
+		Assert.Equal((new DateTime(2024, 1, 11, 8, 0, 0), false), (a1040.ActualStart.Value, a1040.ActualFinish.IsSome));
+	}
 }
