@@ -355,8 +355,8 @@ public static partial class Main
         ws.Column(6).Width = fit(maxName.contents, 30);
         if (table.Tag == RevisionTable.Relationships.Tag)
         {
-            ws.Column(10).Width = fit(maxSuccId.contents, 12);
-            ws.Column(11).Width = fit(maxSuccName.contents, 30);
+            ws.Column(9).Width = fit(maxSuccId.contents, 12);
+            ws.Column(10).Width = fit(maxSuccName.contents, 30);
         }
     }
 
