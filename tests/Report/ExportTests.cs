@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Da;
+using Tests.Da;
 using Microsoft.FSharp.Core;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
@@ -145,10 +146,10 @@ public class ExportTests : IDisposable
 		Assert.Equal("Project Overview", ws.Name);
 
 		Assert.Equal(new[] { "Analysis Period", "Target Finish Impact (days)", "Revisions", "Longest Path" },
-			new[] { 2, 7, 11, 17 }.Select(c => ws.Cells[21, c].Text));
+			new[] { 2, 7, 11, 18 }.Select(c => ws.Cells[21, c].Text));
 		Assert.Equal(new[] { "Period", "Start", "End", "Target Finish", "Sheets", "Progress", "Revisions", "Net", "Push / Pull",
-			"Activity Calendars", "Activity Types", "Irreg. Actual Starts", "Irreg. Actual Finishes", "Remaining Durations", "Relationships", "At Period Start" },
-			Row(ws, 22, 2, 17));
+			"Activity Calendars", "Activity Types", "Irreg. Actual Starts", "Irreg. Actual Finishes", "Remaining Durations", "Relationships", "Calendar Definitions", "At Period Start" },
+			Row(ws, 22, 2, 18));
 
 		// Period 1: update 1 to update 2, the finish Mon 5 Feb 16:00 after three days of progress
 		// and a day of revisions back.
@@ -158,10 +159,11 @@ public class ExportTests : IDisposable
 		Assert.Equal("HYPERLINK(\"[Report.xlsx]'P1 - Progress Impacts'!A1\",\"P1\")", ws.Cells[24, 6].Formula);
 		// Update 2 revised a relationship of period 1 and four of period 2; nothing else.
 		Assert.Equal(new[] { "-", "-", "-", "-", "-" }, Row(ws, 24, 11, 15));
+		Assert.Equal("-", ws.Cells[24, 17].Text);
 		Assert.Equal("HYPERLINK(\"[Report.xlsx]'P1 - Relationships'!A1\",1)", ws.Cells[24, 16].Formula);
 		Assert.Equal("HYPERLINK(\"[Report.xlsx]'P2 - Relationships'!A1\",4)", ws.Cells[25, 16].Formula);
-		Assert.StartsWith("1: A1020 ", ws.Cells[24, 17].Text);
-		Assert.Contains("A1090", ws.Cells[24, 17].Text);
+		Assert.StartsWith("1: A1020 ", ws.Cells[24, 18].Text);
+		Assert.Contains("A1090", ws.Cells[24, 18].Text);
 
 		// Progress pushed period 1 three days, the revisions pulled it one: bars of a day a third
 		// of the half column.
@@ -186,6 +188,46 @@ public class ExportTests : IDisposable
 		Assert.Contains(ws.Drawings.Cast<ExcelDrawing>(), d => d.Name == "Progress-Impacts-legend");
 		// Below the description, 7 rows high from two rows under the table, a link back to its first row.
 		Assert.EndsWith("C5:S5", ((ExcelHyperLink)ws.Cells[17, 3].Hyperlink).ReferenceAddress);
+	}
+
+	static string Shifts(global::Drarotro.WorkShift[] shifts) =>
+		string.Join(", ", shifts.Select(s => $"{s.StartMinute / 60:00}:{s.StartMinute % 60:00}-{s.FinishMinute / 60:00}:{s.FinishMinute % 60:00}"));
+
+	[Fact]
+	public void ACalendarAnUpdateRedefinedIsItsPeriodsCalendarDefinitionsTable()
+	{
+		// Update 2 edited: Saturday mornings worked and Mon 12 Feb a holiday; update 3 as update 1.
+		using var folder = new DaFolder();
+		var (cache, partitioned, report) = Run(UnifyTests.LoadEdited(folder, ("(0||7()())", "(0||7()((0||0(s|08:00|f|12:00)())))"),
+			("(0||Exceptions()())", "(0||Exceptions()((0||0(d|45334)())))")));
+		var revisions = report.periods.rawArrayUnsafe.Select(p => Main.periodRevisionInfo(partitioned, Revisions.precomputeTableMetadata(partitioned, report, cache), p)).ToArray();
+		var standard = partitioned.unified.schedule.calendars.items.rawArrayUnsafe.Single(c => c.name == "Standard 5 Day").id;
+		(int, int, DateTime, string, string)[] rows(int p)
+		{
+			var diff = partitioned.customized.diffs.rawArrayUnsafe[p];
+			return Main.calendarRevisions(partitioned, diff.pre.calendarVersion.rawArrayUnsafe[standard], diff.post.calendarVersion.rawArrayUnsafe[standard])
+				.Select(r => (r.kind, r.index, r.date, Shifts(r.before), Shifts(r.after))).ToArray();
+		}
+		// A row for the work week's Saturday and one for the holiday, each period: added (the
+		// Monday's hours before), then removed (against the Monday's hours after).
+		var holiday = new DateTime(2024, 2, 12);
+		Assert.Equal(new[] { (0, 6, default(DateTime), "", "08:00-12:00"), (1, 1, holiday, "08:00-16:00", "") }, rows(0));
+		Assert.Equal(new[] { (0, 6, default(DateTime), "08:00-12:00", ""), (1, -1, holiday, "", "08:00-16:00") }, rows(1));
+		Assert.All(revisions, r => Assert.Equal(new[] { standard, standard }, r.tables[RevisionTable.CalendarDefinitions]));
+
+		using var package = WriteAndReadBack("Report.xlsx", p =>
+		{
+			Main.writeProjectOverviewSheet(p.Workbook.Worksheets.Add("Project Overview"), Consolidated, report, revisions, 1.0 / 3, 3, true, false);
+			Main.writeRevisionTableFrame(p.Workbook.Worksheets.Add("P1 - Calendar Definitions"), report.periods.rawArrayUnsafe[0], RevisionTable.CalendarDefinitions,
+				revisions[0].tables[RevisionTable.CalendarDefinitions].Count, false);
+		});
+		var overview = package.Workbook.Worksheets["Project Overview"];
+		Assert.Equal("Calendar Definitions", overview.Cells[22, 17].Text);
+		Assert.Equal("HYPERLINK(\"[Report.xlsx]'P1 - Calendar Definitions'!A1\",2)", overview.Cells[24, 17].Formula);
+		var ws = package.Workbook.Worksheets["P1 - Calendar Definitions"];
+		Assert.Equal("Period 1 | Calendar Definitions (2) [Description]", ws.Cells[2, 3].Text);
+		Assert.Equal(new[] { "Calendar", "Before", "After" }, new[] { 3, 6, 8 }.Select(c => ws.Cells[3, c].Text));
+		Assert.Equal(new[] { "Name", "Revision", "Day / Period", "Hours", "Shifts", "Hours ", "Shifts " }, Row(ws, 4, 3, 9));
 	}
 
 	[Fact]
@@ -268,6 +310,9 @@ public class ExportTests : IDisposable
 		Assert.Equal(("Progress Impacts", "Progress Activities", "Progress", "Revisions", "Longest Paths"),
 			(shapes["sidebar-0"], shapes["sidebar-1"], shapes["Progress-link"], shapes["Revisions-link"], shapes["Longest Paths-link"]));
 		Assert.Contains("currentSheet-square", shapes.Keys);
+		// The revisions' section lists each of its tables, the calendar definitions last.
+		var relationships = package.Workbook.Worksheets["P1 - Relationships"].Drawings.Cast<ExcelDrawing>().OfType<ExcelShape>().ToDictionary(s => s.Name, s => s.Text);
+		Assert.Equal(("Relationships", "Calendar Definitions"), (relationships["sidebar-5"], relationships["sidebar-6"]));
 		// The links: each table's sheet from the sidebars and tabs (the Revisions tab leads to the
 		// first revision table), never to a sheet that isn't there.
 		var targets = ShapeLinkTargets(Path.Combine(dir, "Report.xlsx"));

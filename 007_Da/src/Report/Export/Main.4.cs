@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Windows.Threading;
 using Drarotro;
@@ -28,7 +29,7 @@ public static partial class Main
     internal static readonly RevisionTable[] RevisionsSection =
     {
         RevisionTable.ActivityCalendars, RevisionTable.ActivityTypes, RevisionTable.IrregularActualStarts, RevisionTable.IrregularActualFinishes,
-        RevisionTable.RemainingDurations, RevisionTable.Relationships
+        RevisionTable.RemainingDurations, RevisionTable.Relationships, RevisionTable.CalendarDefinitions
     };
 
     internal const string ProjectOverviewSheet = "Project Overview";
@@ -141,8 +142,48 @@ public static partial class Main
             if (before != after || before && diff.pre.relationshipLag.rawArrayUnsafe[rel] != diff.post.relationshipLag.rawArrayUnsafe[rel])
                 add(RevisionTable.Relationships, rel);
         }
+        // Calendars the revisions redefined: a row for each week day, exception and time period revised.
+        var (preVersions, postVersions) = (diff.pre.calendarVersion.rawArrayUnsafe, diff.post.calendarVersion.rawArrayUnsafe);
+        for (var cal = 0; cal < preVersions.Length; cal++)
+            foreach (var _ in calendarRevisions(partitioned, preVersions[cal], postVersions[cal])) add(RevisionTable.CalendarDefinitions, cal);
         return new PeriodRevisionInfo(tables);
     }
+
+    /// <summary>
+    /// A calendar's revisions from one version to another, a row each: the week days whose shifts
+    /// changed (kind 0, the day), the exceptions removed, modified or added (kind 1, -1, 0 or 1,
+    /// the date; one removed or added set against the standard week's day) and the time periods
+    /// redefined (kind 2, the hours a day, week, month or year).
+    /// </summary>
+    internal static List<(int kind, int index, DateTime date, WorkShift[] before, WorkShift[] after)> calendarRevisions(PartitionedDataset partitioned,
+        UnifiedCalendarVersion pre, UnifiedCalendarVersion post)
+    {
+        var rows = new List<(int, int, DateTime, WorkShift[], WorkShift[])>();
+        if (pre.id == post.id) return rows;
+        var processed = partitioned.unified.schedule.calendars.processedCalendars.rawArrayUnsafe;
+        var (before, after) = (processed[pre.processedId].SourceCalendar, processed[post.processedId].SourceCalendar);
+        static bool same(WorkShift[] a, WorkShift[] b) => a.Length == b.Length && a.Zip(b).All(s => s.First.StartMinute == s.Second.StartMinute && s.First.FinishMinute == s.Second.FinishMinute);
+        for (var day = 0; day < 7; day++)
+            if (!same(before.StandardShifts[day], after.StandardShifts[day])) rows.Add((0, day, default, before.StandardShifts[day], after.StandardShifts[day]));
+        var (b, a) = (before.Exceptions, after.Exceptions);
+        for (int i = 0, j = 0; i < b.Length || j < a.Length;)
+        {
+            var (bDate, aDate) = (i < b.Length ? b[i].Date : DateTime.MaxValue, j < a.Length ? a[j].Date : DateTime.MaxValue);
+            if (bDate < aDate) rows.Add((1, -1, bDate, b[i++].Shifts, after.StandardShifts[(int)bDate.DayOfWeek]));
+            else if (aDate < bDate) rows.Add((1, 1, aDate, before.StandardShifts[(int)aDate.DayOfWeek], a[j++].Shifts));
+            else
+            {
+                if (!same(b[i].Shifts, a[j].Shifts)) rows.Add((1, 0, aDate, b[i].Shifts, a[j].Shifts));
+                (i, j) = (i + 1, j + 1);
+            }
+        }
+        for (var period = 0; period < 4; period++)
+            if (hours(pre.conversionFactors, period) != hours(post.conversionFactors, period)) rows.Add((2, period, default, null, null));
+        return rows;
+    }
+
+    static double hours(TimeConversionFactors factors, int period) =>
+        period switch { 0 => factors.HoursPerDay, 1 => factors.HoursPerWeek, 2 => factors.HoursPerMonth, _ => factors.HoursPerYear };
 
     static string activityTypeName(ActivityType type) => (int)type switch
     {
@@ -181,6 +222,13 @@ public static partial class Main
     internal static Tuple<FSharpValueOption<string>, Revisions.TableHeader[]>[] revisionTableHeaders(RevisionTable table, bool enableMacros)
     {
         var (compared, format) = comparedValue(table);
+        if (table.Tag == RevisionTable.CalendarDefinitions.Tag)
+            return new[]
+            {
+                Tuple.Create(label("Calendar"), new[] { header("Name", 24), header("Revision", 24), header("Day / Period", 14) }),
+                Tuple.Create(label("Before"), new[] { header("Hours", 10), header("Shifts", 16) }),
+                Tuple.Create(label("After"), new[] { header("Hours", 10), header("Shifts", 16) })
+            };
         if (table.Tag == RevisionTable.Relationships.Tag)
             return new[]
             {
@@ -205,6 +253,13 @@ public static partial class Main
     static (string, string, string)[] revisionTableDescription(RevisionTable table)
     {
         var (compared, _) = comparedValue(table);
+        if (table.Tag == RevisionTable.CalendarDefinitions.Tag)
+            return new[]
+            {
+                ("", "", "The calendars whose definitions the next update revised: a row for each week day whose work hours changed, each exception removed, modified or added, and each time period redefined."),
+                ("Before / After", "Hours", "the work hours of the day at the half step and at the period's end; of a time period, the hours it stands for."),
+                ("Before / After", "Shifts", "the day's shifts; an exception removed or added is set against the standard week's day.")
+            };
         var first = table.Tag switch
         {
             0 => ("", "", "The activities whose at complete duration changed between the period start and the half step and that lie on the driving path to the target: a delay or a recovery that moved it."),
@@ -358,6 +413,31 @@ public static partial class Main
             ws.Column(9).Width = fit(maxSuccId.contents, 12);
             ws.Column(10).Width = fit(maxSuccName.contents, 30);
         }
+    }
+
+    /// <summary>The calendar definitions table's rows, a calendar's after another's (measured for the name and shifts columns' widths).</summary>
+    internal static void writeCalendarTableRows(PartitionedDataset partitioned, TextMeasurer textMeasurer, double pixelsPerCharacter, Customization.CustomizedDiff diff,
+        ExcelWorksheet ws, List<int> calendarIds)
+    {
+        var (pre, post) = (diff.pre.calendarVersion, diff.post.calendarVersion);
+        var (row, col) = (new FSharpRef<int>(RevisionsTableFirstContentRow), new FSharpRef<int>(PeriodTableStartCol));
+        var (maxName, maxBefore, maxAfter) = (new FSharpRef<int>(0), new FSharpRef<int>(0), new FSharpRef<int>(0));
+        var shiftsBuf = new StringBuilder();
+        foreach (var cal in calendarIds.Distinct())
+            foreach (var (kind, index, date, before, after) in calendarRevisions(partitioned, pre.rawArrayUnsafe[cal], post.rawArrayUnsafe[cal]))
+            {
+                if (kind == 0)
+                    Revisions.addWorkweekRow(textMeasurer, ws, post, shiftsBuf, TimeOnly.MinValue, row, col, maxName, maxBefore, maxAfter, (DayOfWeek)index, before, after, cal);
+                else if (kind == 1)
+                    Revisions.addExceptionRow(textMeasurer, ws, post, shiftsBuf, TimeOnly.MinValue, row, col, maxName, maxBefore, maxAfter, date, before, after, index, cal);
+                else
+                    Revisions.addTimePeriodRow(textMeasurer, ws, post, row, col, maxName, index, hours(pre.rawArrayUnsafe[cal].conversionFactors, index),
+                        hours(post.rawArrayUnsafe[cal].conversionFactors, index), cal);
+            }
+        double fit(int pixels, double least) => Math.Max(least, pixels / pixelsPerCharacter + 2);
+        ws.Column(3).Width = fit(maxName.contents, 24);
+        ws.Column(7).Width = fit(maxBefore.contents, 16);
+        ws.Column(9).Width = fit(maxAfter.contents, 16);
     }
 
     static readonly Color MedGray = Color.FromArgb(128, 128, 128), MedDarkGray = Color.FromArgb(68, 68, 68);
@@ -634,8 +714,11 @@ public static partial class Main
                 ids ??= new List<int>();
                 var ws = sheet(package, $"P{period.periodNumber} - {table.Label}");
                 var frame = writeRevisionTableFrame(ws, period, table, ids.Count, enableMacros);
-                writeRevisionTableRows(partitioned, reportData, metadata, workbookPaths, textMeasurer, pixelsPerCharacter, enableMacros, showNearCritical, period, schedules, ws, table, ids);
-                if (enableMacros && table != RevisionTable.Relationships) addFollowLinkMacro(ws);
+                if (table == RevisionTable.CalendarDefinitions)
+                    writeCalendarTableRows(partitioned, textMeasurer, pixelsPerCharacter, schedules.diff, ws, ids);
+                else
+                    writeRevisionTableRows(partitioned, reportData, metadata, workbookPaths, textMeasurer, pixelsPerCharacter, enableMacros, showNearCritical, period, schedules, ws, table, ids);
+                if (enableMacros && table != RevisionTable.Relationships && table != RevisionTable.CalendarDefinitions) addFollowLinkMacro(ws);
                 worksheetInfo.Add(table, Tuple.Create(ws, frame.Item1, frame.Item2, frame.Item3));
             }
             var longestPaths = sheet(package, $"P{period.periodNumber} - Longest Paths");

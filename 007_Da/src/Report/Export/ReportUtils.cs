@@ -114,9 +114,10 @@ namespace Da.Report.Export
             public static RevisionTable IrregularActualFinishes { get; } = new RevisionTable(5);
             public static RevisionTable RemainingDurations { get; } = new RevisionTable(6);
             public static RevisionTable Relationships { get; } = new RevisionTable(7);
+            public static RevisionTable CalendarDefinitions { get; } = new RevisionTable(8);
 
             public static RevisionTable[] All { get; } =
-                { ProgressImpacts, ProgressActivities, ActivityCalendars, ActivityTypes, IrregularActualStarts, IrregularActualFinishes, RemainingDurations, Relationships };
+                { ProgressImpacts, ProgressActivities, ActivityCalendars, ActivityTypes, IrregularActualStarts, IrregularActualFinishes, RemainingDurations, Relationships, CalendarDefinitions };
 
             public int Tag => _tag;
 
@@ -130,7 +131,8 @@ namespace Da.Report.Export
                 4 => "Irreg. Actual Starts",
                 5 => "Irreg. Actual Finishes",
                 6 => "Remaining Durations",
-                _ => "Relationships"
+                7 => "Relationships",
+                _ => "Calendar Definitions"
             };
 
             public bool Equals(object obj, IEqualityComparer comp) => obj is RevisionTable t && t._tag == _tag;
