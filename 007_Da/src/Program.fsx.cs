@@ -150,7 +150,7 @@ namespace Da{
         }), model);
 
         /// <summary>
-        /// The report's export as the dialog set it up: one workbook or a folder of them, with or
+        /// The report's export as the dialog set it up: one workbook or a folder of them, the parts it includes, with or
         /// without macros, in the window's cancellation session; the near-critical activities shown
         /// where the dataset has a threshold.
         /// </summary>
@@ -159,7 +159,7 @@ namespace Da{
             var vm = dataset.reportData.exportVM;
             var token = model.cancellation.StartSession();
             return export(uiDispatcher, token, FuncConvert.FromAction<int>(progress.Report), appCtx.database, dataset.datasetId, dataset.partitioned,
-                dataset.simulationSettings.nearCriticalHours > 0, dataset.cache, dpiScale, dataset.reportData, 3, vm.EnableMacros, false, false, false, exportPrefix,
+                dataset.simulationSettings.nearCriticalHours > 0, dataset.cache, dpiScale, dataset.reportData, 3, vm.EnableMacros, vm.IncludeProjectOverviewRevisions, vm.IncludeProjectOverviewLPs, vm.IncludeIntermediateLPs, exportPrefix,
                 vm.IsInConsolidatedMode ? ExportMode.NewConsolidated(vm.ConsolidatedPath) : ExportMode.NewSeparated(vm.SeparatedDirectory));
         }
 

@@ -1,5 +1,10 @@
+using System;
 using System.Linq;
+using Microsoft.FSharp.Core;
+using Tests.Da;
 using Xunit;
+using Main = global::Da.Report.Export.Main;
+using ReportCore = global::Da.Report.Core;
 using static Tests.Report.ReportPipeline;
 
 namespace Tests.Report;
@@ -35,5 +40,28 @@ public class CompileReportTests
 		Assert.Equal(new[] { ("A1050", 2.0, true, 960), ("A1020", 1.0, true, 480) },
 			period.progressTableEntries.Select(e => (e.code, e.workDays, e.isImpactful, e.stats.delta)));
 		Assert.Empty(Updates.Value.report.periods.rawArrayUnsafe[1].progressTableEntries);
+	}
+
+	[Fact]
+	public void ANewReportOfTheDatasetOffersItsLastExportsChoices()
+	{
+		using var folder = new DaFolder();
+		var id = Guid.NewGuid();
+		object dialog()
+		{
+			var vm = ReportCore.compileReport(folder.Metadata, Updates.Value.cache, id, System.Array.Empty<int>(), 3, FSharpValueOption<ReportCore.ReportDataVM>.ValueNone,
+				Updates.Value.partitioned).exportVM;
+			return (vm.IsInConsolidatedMode, vm.ConsolidatedPath, vm.SeparatedDirectory, vm.EnableMacros, vm.UseExportPrefix, vm.ExportPrefix,
+				vm.IncludeProjectOverviewRevisions, vm.IncludeProjectOverviewLPs, vm.IncludeIntermediateLPs);
+		}
+		// Never exported: one workbook, nothing included.
+		Assert.Equal((true, "", "", false, false, "", false, false, false), dialog());
+
+		// An export stores its choices once saved (exporterLogic's last step): a folder of .xlsm
+		// workbooks with a prefix, then one .xlsx workbook without; the folder and prefix stay.
+		Main.storeExportSettings(folder.Metadata, id, Main.ExportMode.NewSeparated("/reports"), true, true, true, false, FSharpValueOption<string>.NewValueSome("Alpha"));
+		Assert.Equal((false, "", "/reports", true, true, "Alpha", true, true, false), dialog());
+		Main.storeExportSettings(folder.Metadata, id, Main.ExportMode.NewConsolidated("/reports/r.xlsx"), false, true, false, false, FSharpValueOption<string>.ValueNone);
+		Assert.Equal((true, "/reports/r.xlsx", "/reports", false, false, "Alpha", true, false, false), dialog());
 	}
 }

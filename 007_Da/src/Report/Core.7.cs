@@ -327,6 +327,9 @@ namespace Da.Report
             public string ExportPrefix { get; set; } = "";
             public bool EnableMacros { get; set; }
             public bool AutoOpen { get; set; }
+            public bool IncludeProjectOverviewRevisions { get; set; }
+            public bool IncludeProjectOverviewLPs { get; set; }
+            public bool IncludeIntermediateLPs { get; set; }
 
             public int PercentComplete
             {

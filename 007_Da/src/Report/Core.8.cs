@@ -226,7 +226,23 @@ public static partial class Core
             validation.Select(v => v.periodStartXerDates).Append(validation[^1].periodFinishXerDates).Count(v => v.IsSome),
             validation.Count(v => v.numErrors > 0));
         return new ReportData(overview, new TypedIndexArray<PeriodData>(periods), 0, ReportSection.Overview, MapModule.Empty<int, int>(),
-            MapModule.Empty<int, ValueTuple<ActivityTimelineTransform, TimescaleRange>>(), reportVM, new ExportVM(), 0, 0);
+            MapModule.Empty<int, ValueTuple<ActivityTimelineTransform, TimescaleRange>>(), reportVM, storedExportVM(database, datasetId), 0, 0);
+    }
+
+    /// <summary>The export dialog as the dataset's last export left it (storeExportSettings), else one workbook, with nothing included.</summary>
+    static ExportVM storedExportVM(Types.DatabaseMetadata database, Guid datasetId)
+    {
+        string read(string key) => Database.tryReadDatasetSetting(database, datasetId, key) is var v && v.IsSome ? v.Value : "";
+        bool setting(string key, bool byDefault) => Serialization.Bool.deserialize(read(key)) is var v && v.IsSome ? v.Value : byDefault;
+        return new ExportVM
+        {
+            IsInConsolidatedMode = setting(ReportDatasetLastSuccessfulExportWasConsolidated, true), EnableMacros = setting(ReportDatasetLastSuccessfulExportHadMacrosEnabled, false),
+            ConsolidatedPath = read(ReportDatasetLastSuccessfulExportPath), SeparatedDirectory = read(ReportDatasetLastSuccessfulExportDirectory),
+            UseExportPrefix = setting(ReportDatasetLastSuccessfulExportUsedExportPrefix, false), ExportPrefix = read(ReportDatasetLastSuccessfulExportPrefix),
+            IncludeIntermediateLPs = setting(ReportDatasetLastSuccessfulExportIncludedIntermediateLongestPaths, false),
+            IncludeProjectOverviewRevisions = setting(ReportDatasetLastSuccessfulExportIncludedProjectOverviewRevisions, false),
+            IncludeProjectOverviewLPs = setting(ReportDatasetLastSuccessfulExportIncludedProjectOverviewLongestPaths, false)
+        };
     }
 
     /// <summary>

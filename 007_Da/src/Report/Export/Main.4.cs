@@ -747,7 +747,7 @@ public static partial class Main
     static TextMeasurer createTextMeasurer() => new TextMeasurer(new System.Drawing.Font("Calibri", 11f));
 
     /// <summary>The export's choices, kept for the dataset so the export dialog opens with them next time.</summary>
-    static void storeExportSettings(DatabaseMetadata database, Guid datasetId, ExportMode mode, bool enableMacros, bool includeProjectOverviewRevisions,
+    internal static void storeExportSettings(DatabaseMetadata database, Guid datasetId, ExportMode mode, bool enableMacros, bool includeProjectOverviewRevisions,
         bool includeProjectOverviewLPs, bool includeIntermediateLPs, FSharpValueOption<string> exportPrefix)
     {
         void store(string key, object value) => Database.tryWriteDatasetSetting(database, datasetId, key, value.ToString());
@@ -775,6 +775,8 @@ public static partial class Main
         FSharpFunc<WorkbookPaths, FSharpFunc<FSharpValueOption<string>, FSharpFunc<int, FSharpFunc<PeriodData, FSharpFunc<int, FSharpFunc<int, FSharpFunc<List<(bool, ExcelShape)>, FSharpFunc<ExcelWorksheet, Unit>>>>>>>> writePeriodOverview,
         Revisions.PrecomputedMetadata metadata, string path)
     {
+        // A path without the macros' extension (an empty one too) is the save's error, before its folder is read.
+        if (!path.EndsWith(enableMacros ? ".xlsm" : ".xlsx", StringComparison.OrdinalIgnoreCase)) return saveWorkbook(null, path, enableMacros);
         var workbookPaths = new WorkbookPaths(true, Path.GetDirectoryName(Path.GetFullPath(path)), Path.GetFileName(path), exportPrefix, enableMacros);
         var textMeasurer = createTextMeasurer();
         var pixelsPerCharacter = 7.0 * dpiScale.DpiScaleX;
