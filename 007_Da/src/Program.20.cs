@@ -194,8 +194,8 @@ public static partial class Program
     }
 
     /// <summary>
-    /// Maps a found geometry to its activity id; the paired identity function below maps plain ids
-    /// unchanged.
+    /// Maps a found geometry to the vertex it is drawn in; the paired identity function below maps
+    /// plain ids unchanged.
     /// </summary>
     internal sealed class FoundGeometryId : FSharpFunc<Trees.ActivityGeometry, int>
     {
@@ -469,7 +469,7 @@ public static partial class Program
         public override UpdateResult Invoke(DatasetState dataset) => new UpdateResult(WithDataset(model, model.cko, dataset), Commands.Empty);
     }
 
-    /// <summary>The Gantt row (and, on the network, the vertex) of the found element highlighted at the node's point.</summary>
+    /// <summary>The Gantt row and, on the network, the vertex of the found element highlighted at the node's point.</summary>
     static void highlightFoundActivity(Model model, DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
     {
         if (handle.Tag != 1) return;
@@ -477,6 +477,15 @@ public static partial class Program
         using var inputs = dataset.eia.getInputs(dataset.ehy.fpx, simPtr);
         var rowId = Gantt.getRowIdFromActId(model.ckr, dataset.eif.wbsActivityUnificationTree, inputs.inputs, handle.Item);
         model.ckr.SetHighlightedRow(rowId.IsSome ? rowId.Item : null, true);
+        dataset.eie.egg.SetHighlightedVertex(foundVertex(dataset, nodePtr, handle).Item2, true);
+    }
+
+    /// <summary>The network's visual structure at the node's point, and the vertex the found activity is drawn in.</summary>
+    static (FSharpValueOption<ScheduleStructure.VisualStructure>, FSharpValueOption<int>) foundVertex(DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
+    {
+        var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+        var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
+        return (visual, visual.IsSome && handle.Tag == 1 ? ValueOption.Map(FoundGeometryId.Instance, UtilFs.General.tryGetValue(visual.Value.gnb, handle.Item)) : FSharpValueOption<int>.ValueNone);
     }
 
     /// <summary>The element becomes the activity to find: highlighted while the find bar is on, brought into view when asked.</summary>
@@ -484,9 +493,9 @@ public static partial class Program
     {
         if (dataset.eih.ehi)
             highlightFoundActivity(model, dataset, nodePtr, handle);
-        if (focusOnActivity && handle.Tag == 1 && model.ckr.HighlightedRow.HasValue)
-            new FocusAction(model, dataset, FSharpValueOption<ScheduleStructure.VisualStructure>.ValueNone, FSharpValueOption<int>.ValueNone,
-                FSharpValueOption<int>.NewValueSome(model.ckr.HighlightedRow.Value)).Invoke();
+        var (visual, vertex) = foundVertex(dataset, nodePtr, handle);
+        if (focusOnActivity && handle.Tag == 1)
+            new FocusAction(model, dataset, visual, vertex, model.ckr.HighlightedRow.HasValue ? FSharpValueOption<int>.NewValueSome(model.ckr.HighlightedRow.Value) : FSharpValueOption<int>.ValueNone).Invoke();
         var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.NewValueSome(new Annotations.ActivityToFind(handle)));
         return new UpdateResult(WithDataset(model, model.cko, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
             dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
