@@ -441,9 +441,9 @@ public static partial class Program
         // index 1.
         switch (dataset.eic.currentSection)
         {
-          case ReportSection.PeriodDetailSection:
-          case ReportSection.PerformanceSection:
-          case ReportSection.ActivityHistogramsSection:
+          case ReportSection.Progress:
+          case ReportSection.AccelExpl:
+          case ReportSection.Quickview:
             cmd = FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
               .Empty;
 
@@ -530,7 +530,7 @@ public static partial class Program
         // detail is loaded into the section that is about to be shown.
         switch (dataset.eic.currentSection)
         {
-          case ReportSection.PeriodDetailSection:
+          case ReportSection.Progress:
             {
               // GoToPeriodDetail is queued only when the period differs from
               // ReportData.CurrentPeriod; re-selecting the shown period sends nothing, so the
@@ -558,7 +558,7 @@ public static partial class Program
                   new[]
                   {
                     Elmish.Cmd.OfFunc.result(Msg.NewGoToReportSection(
-                      ReportSection.PeriodDetailSection)),
+                      ReportSection.Progress)),
                     Elmish.Cmd.OfFunc.result(Msg.
                       NewGoToPeriodDetail(periodId))
                   }));
@@ -567,7 +567,7 @@ public static partial class Program
               {
                 cmd =
                   Elmish.Cmd.OfFunc.result(Msg.NewGoToReportSection(
-                    ReportSection.PeriodDetailSection));
+                    ReportSection.Progress));
               }
 
               break;

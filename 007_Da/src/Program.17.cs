@@ -34,14 +34,14 @@ public static partial class Program
             // Inside the chart section, re-selecting the current period sends no command;
             // elsewhere the user is first navigated to the chart section, and the period detail is
             // opened only if the period differs.
-            if (dataset.eic.currentSection == ReportSection.CurrentCumAccelChart)
+            if (dataset.eic.currentSection == ReportSection.AccelExpl)
                 cmd = periodChanged ? Cmd.OfFunc.result(Msg.NewGoToPeriodDetail(periodId)) : Command.Empty;
             else if (periodChanged)
                 cmd = Cmd.batch<FSharpList<Command>, Msg>(
-                          ListModule.OfArray(new[] { Cmd.OfFunc.result(Msg.NewGoToReportSection(ReportSection.CurrentCumAccelChart)),
+                          ListModule.OfArray(new[] { Cmd.OfFunc.result(Msg.NewGoToReportSection(ReportSection.AccelExpl)),
                                                      Cmd.OfFunc.result(Msg.NewGoToPeriodDetail(periodId)) }));
             else
-                cmd = Cmd.OfFunc.result(Msg.NewGoToReportSection(ReportSection.CurrentCumAccelChart));
+                cmd = Cmd.OfFunc.result(Msg.NewGoToReportSection(ReportSection.AccelExpl));
 
             // The report data is kept as is here; the period change itself is carried out by the
             // queued messages, not by this handler.

@@ -24,11 +24,11 @@ namespace Da
 		}
 
 		internal static Msg goToRelationshipLagImpacts(AppState state) {
-			return Msg.NewGoToReportSection(ReportSection.RelationshipLagImpacts);
+			return Msg.NewGoToReportSection(ReportSection.Arrows);
 		}
 
 		internal static Msg goToManagementReserveInsertion(AppState state) {
-			return Msg.NewGoToReportSection(ReportSection.ManagementReserveInsertion);
+			return Msg.NewGoToReportSection(ReportSection.Simulation);
 		}
 
 		internal static Msg showRevisedScheduleOnGantt(AppState state) {
@@ -38,7 +38,7 @@ namespace Da
 			}
 			var d = model.ckp.Item;
 			switch (d.eic.fdp) {
-				case ReportSection.ScheduleRevisions:
+				case ReportSection.Overview:
 					return Msg.NoOp;
 				default:
 					// Indexes the period array directly with the report's current period, with no
@@ -47,8 +47,8 @@ namespace Da
 					if (nodes.Length == 0) {
 						return Msg.NoOp;
 					}
-					// Only the first node of the period is inspected. Outside the revisions
-					// section it is expected to be a schedule-revised event.
+					// Only the first node of the period is inspected. Outside the project
+					// overview it is expected to be a schedule-revised event.
 					var node = nodes[0];
 					if (node.cgf is TimelineNodeType.ScheduleRevisedEvent) {
 						// Switching to the Gantt comes first in the list, then the node is
@@ -180,7 +180,7 @@ namespace Da
 			}
 			if (
 				model.screen.Equals(Screen.Report) &&
-				datasetModel.eic.fdp == ReportSection.RelationshipLagImpacts &&
+				datasetModel.eic.fdp == ReportSection.Arrows &&
 				model.modalDisplay.Equals(ModalDisplay.NoModal)
 			) {
 				return Msg.NewForwardArrowsAnalysisAsyncMessage(ExternalMessage.UpdateAnalysis);

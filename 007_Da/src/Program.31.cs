@@ -12,7 +12,7 @@ namespace Da
         {
             /// <summary>
             /// Arrow commands are only sent when ArrowsAnalysis is in its Tag 1 case and the
-            /// dataset's report section is Forward. The same gate is repeated in
+            /// dataset's report section is Arrows. The same gate is repeated in
             /// canMakeToggleRightArrowsMessage and canMakeNewScenarioMessage, so a change to it has
             /// to be made in all three.
             /// </summary>
@@ -20,10 +20,10 @@ namespace Da
             {
                 Program.Model model = tupledArg.Item1;
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                // The tag test comes first, so a Forward section alone never enables the command.
+                // The tag test comes first, so an Arrows section alone never enables the command.
                 // Both conditions must hold, or the binding yields NoOp and the click or key press
                 // never reaches the arrows view.
-                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Forward;
+                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -53,7 +53,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; only the wrapped
                 // ExternalMessage differs.
-                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Forward;
+                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -79,7 +79,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; here a passing gate
                 // yields the NewScenario message.
-                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Forward;
+                bool canShowArrows = model.cld.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {

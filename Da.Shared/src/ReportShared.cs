@@ -11,17 +11,8 @@ namespace Da.Shared
         Arrows,
         Simulation,
         Progress,
-        Forward,
-        Snapshot,
         Quickview,
-        PeriodDetailSection,
-        CurrentCumAccelChart,
-        AccelExpl,
-        RelationshipLagImpacts,
-        ManagementReserveInsertion,
-        ScheduleRevisions,
-        PerformanceSection,
-        ActivityHistogramsSection
+        AccelExpl
     }
 
     /// <summary>What a project chart plots: each period's value or the running total.</summary>

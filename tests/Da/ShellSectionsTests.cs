@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Da;
 using Da.Shared;
@@ -17,6 +18,40 @@ public class ShellSectionsTests
 	static Tuple<Program.Model, Microsoft.FSharp.Collections.FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Update(ShellScreensTests.Window window, Program.Msg msg, Program.Model model) =>
 		Program.update(window.folder.Context(), null, msg, model);
 
+	/// <summary>The window's first model with the DEMO updates' analysis shown (DatasetInitialized).</summary>
+	sealed class Shown : IDisposable
+	{
+		public readonly DaFolder folder = new();
+		public Program.Model model;
+
+		public Shown()
+		{
+			var r = PipelineTests.Run(folder, CustomizationTests.Updates.Value.loaded);
+			model = Program.update(folder.Context(), null, Program.Msg.NewDatasetInitialized(TimeSpan.FromSeconds(1), PipelineTests.DatasetId, "DEMO", r.Item2, r.Item3, r.Item1),
+				Program.initialValues(folder.Context()).Item1).Item1;
+		}
+
+		public Annotations.DatasetModel<Gantt.GanttViewState> Dataset => model.dataset.Value;
+
+		public Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> State => Tuple.Create(model, Dataset);
+
+		/// <summary>Updates the model with the message, then with those its commands dispatch at once.</summary>
+		public void Send(Program.Msg msg)
+		{
+			var (m, cmd) = Program.update(folder.Context(), null, msg, model);
+			model = m;
+			var dispatched = new List<Program.Msg>();
+			foreach (var sub in cmd) sub.Invoke(FuncConvert.FromAction<Program.Msg>(d => { lock (dispatched) dispatched.Add(d); }));
+			foreach (var d in dispatched.ToArray()) Send(d);
+		}
+
+		public void Dispose()
+		{
+			Dataset.ganttViewState.structureProcessor.StopProcessingRequestsAndClearQueue().Wait();
+			folder.Dispose();
+		}
+	}
+
 	static Program.Msg SelectNode(int nodeId) => Program.Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Ctl.SuperListBoxSelectionOffsetMode>>.NewValueSome(
 		(FSharpValueOption<int>.ValueNone, false, nodeId, Ctl.SuperListBoxSelectionOffsetMode.NoViewportTracking)));
 
@@ -34,5 +69,32 @@ public class ShellSectionsTests
 		Assert.Equal((4, true), (network.FocusedVertex.Value, network.HighlightedVertex.IsNone));
 		Update(window, Program.Msg.NewSetIsFindActive(true, false), model);
 		Assert.Equal(4, network.HighlightedVertex.Value);
+	}
+
+	[Fact]
+	public void TheReportsCommandsAndDrilldownsEnterTheSectionsTheyName()
+	{
+		using var shown = new Shown();
+		(int, ReportSection, int) at() => (shown.Dataset.reportData.currentTableOfContentsIndex, shown.Dataset.reportData.currentSection, shown.Dataset.reportData.__currentPeriod);
+		shown.Send(Program.goToManagementReserveInsertion(shown.State));
+		Assert.Equal((5, ReportSection.Simulation, 0), at());
+		shown.Send(Program.goToRelationshipLagImpacts(shown.State));
+		Assert.Equal((4, ReportSection.Arrows, 0), at());
+		// There the space bar updates the arrows analysis, and on the arrows screen Ctrl+N makes a scenario.
+		Assert.IsType<Program.Msg.ForwardArrowsAnalysisAsyncMessage>(Program.toggleGanttLockOrUpdateAnalysis(shown.State));
+		shown.Send(Program.Msg.NewSelectScreen(Screen.ArrowsAnalysis));
+		Assert.IsType<Program.Msg.ForwardArrowsAnalysisMessage>(Program.canMakeNewScenarioMessage.@instance.Invoke(shown.State));
+
+		// A drilldown on the overview's acceleration chart opens period 2's Acceleration.
+		shown.Send(Program.Msg.NewGoToReportSectionIdx(0));
+		Assert.Same(Program.Msg.NoOp, Program.showRevisedScheduleOnGantt(shown.State));
+		shown.Send(Program.Msg.NewGoToPeriodCumAccel(1));
+		Assert.Equal((7, ReportSection.AccelExpl, 1), at());
+		// A period chosen for its overview opens the analysis period's Overview; in Activity Time Series another period keeps the section.
+		shown.Send(Program.Msg.NewGoToPeriodOverview(0));
+		Assert.Equal((2, ReportSection.Progress, 0), at());
+		shown.Send(Program.Msg.NewGoToReportSectionIdx(6));
+		shown.Send(Program.Msg.NewGoToPeriodDetail(1));
+		Assert.Equal((6, ReportSection.Quickview, 1), at());
 	}
 }
