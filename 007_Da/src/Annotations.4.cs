@@ -226,7 +226,8 @@ namespace Da
         /// </summary>
         public static DatasetModel<T> createDatasetModel<T>(Types.DatabaseMetadata database, Guid datasetId, string name, Simulation.SimulationParameters simParams,
             ElementHandle targetHandle, ScheduleCaching.ScheduleInputsOutputsCache cache, Arrows.Core.PartitionedDataset partitioned, Arrows.View.ArrowsAnalysisViewState arrowsAnalysis,
-            T ganttViewState, TimelineModule.RevisionSortKeys revisionSortKeys, Controls.SuperListBoxController tableOfContents, LaneShadingProfile[] laneShadingProfiles)
+            T ganttViewState, TimelineModule.RevisionSortKeys revisionSortKeys, Controls.SuperListBoxController tableOfContents, Da.Views.ActivityHistogramsTableController histogramsTable,
+            LaneShadingProfile[] laneShadingProfiles)
         {
             var schedule = partitioned.unified.schedule;
             var settings = new SimulationSettings(simParams.backwardPassTarget, targetHandle, false, simParams.giu / 60.0, simParams.ActivityProgressMode,
@@ -240,7 +241,7 @@ namespace Da
             var report = Report.Core.compileReport(database, cache, datasetId, Array.Empty<int>(), partitioned.unified.snapshots.rawArrayUnsafe.Length,
                 FSharpValueOption<Report.Core.ReportDataVM>.ValueNone, partitioned);
             var (reportData, histograms) = Report.Core.initTableOfContents(partitioned.simulated, tableOfContents, laneShadingProfiles, arrowsAnalysis,
-                new Report.ActivityHistograms.ActivityHistogramsView(0), report);
+                Report.ActivityHistograms.createView(histogramsTable, new List<ActivityTimeSeries>(), partitioned, cache), report);
             var network = new NetworkViewState(false, ColorsMode.NoColors, LabelsMode.ActCodeOnly, new AnnotationState(true, Guid.NewGuid(), new AnnotationPage[0], -1, new Dictionary<int, int>()),
                 new Da.Views.NetworkViewController(), new Dictionary<ValueTuple<int, int>, string>(), new Dictionary<ValueTuple<int, int, int>, string>());
             var views = createScheduleElementViews(schedule, partitioned.unified.snapshots, schedule.baseDate.AddMinutes(simulations.Max(s => s.maxProjectFinish)));

@@ -151,7 +151,7 @@ public static partial class Program
         var targetHandle = simParams.backwardPassTarget is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target
             ? new ElementHandle(1, target.Item) : emptyElementHandle;
         var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
-            defaultRevisionSortKeys, model.reportTableOfContentsController, gantt.laneShadingProfiles);
+            defaultRevisionSortKeys, model.reportTableOfContentsController, model.reportActivityHistogramsTableController, gantt.laneShadingProfiles);
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
         // The timeline's list box filled, the revisions in the lists' order.
         model.cky.Clear();

@@ -28,18 +28,18 @@ public class ShellScreensTests
 		public Window()
 		{
 			var r = PipelineTests.Run(folder, Updates.Value.loaded);
-			var (gantt, timeline) = (new GanttController(), new Ctl.SuperListBoxController());
+			var (gantt, timeline, histograms) = (new GanttController(), new Ctl.SuperListBoxController(), new ActivityHistogramsTableController());
 			var none = FuncConvert.FromAction<Unit>(_ => { });
 			var state = Gantt.init(folder.Metadata, PipelineTests.DatasetId, r.Item1, r.Item2, gantt, new GanttSlimController(), new Ctl.SuperGridBoxController(),
 				new Ctl.SuperGridBoxController(), new ScheduleDetailsController(), new SelectedActivityDetailsController(), new SelectedWbsNodeDetailsController(),
 				FuncConvert.FromAction<Unit>(_ => rowsUpdated.Release()), none, none);
 			var dataset = Annotations.createDatasetModel(folder.Metadata, PipelineTests.DatasetId, "DEMO", SimulationTests.Parameters(), new ElementHandle(0, 0), r.Item2, r.Item1,
-				PipelineTests.ViewState(folder, r), state, Program.defaultRevisionSortKeys, new Ctl.SuperListBoxController(), new LaneShadingProfile[0]);
+				PipelineTests.ViewState(folder, r), state, Program.defaultRevisionSortKeys, new Ctl.SuperListBoxController(), histograms, new LaneShadingProfile[0]);
 			var start = dataset.timelineState.currentEvent;
 			state = Gantt.updateViewStateAfterReanalysis(gantt, r.Item1, FSharpValueOption<TimelineEventPtr>.NewValueSome(start), state);
 			model = new Program.Model("Da", null, null, Program.ModalDisplay.NoModal, FSharpValueOption<Dataset>.NewValueSome(dataset), new Ctl.SuperGridBoxController(), gantt,
 				new SelectedActivityDetailsController(), new Ctl.SuperGridBoxController(), new SelectedWbsNodeDetailsController(), new Ctl.SuperGridBoxController(), new GanttSlimController(),
-				new Ctl.SuperGridBoxController(), timeline, new ScheduleDetailsController(), new GanttController2(), new ActivityHistogramsTableController(), new Ctl.SuperListBoxController(),
+				new Ctl.SuperGridBoxController(), timeline, new ScheduleDetailsController(), new GanttController2(), histograms, new Ctl.SuperListBoxController(),
 				Screen.Gantt, FSharpValueOption<double>.ValueNone, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, false, new global::Da.Helpers.CancellationSessionManager(),
 				new Program.CalculationProgressVM(), FSharpValueOption<string>.ValueNone);
 		}

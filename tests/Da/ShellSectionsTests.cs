@@ -97,4 +97,29 @@ public class ShellSectionsTests
 		shown.Send(Program.Msg.NewGoToPeriodDetail(1));
 		Assert.Equal((6, ReportSection.Quickview, 1), at());
 	}
+
+	[Fact]
+	public void TheHistogramsTableCountsTheChosenSeriesADayOfTheReportsPeriod()
+	{
+		using var shown = new Shown();
+		var table = shown.model.reportActivityHistogramsTableController;
+		string[] rows()
+		{
+			var ids = new List<int>();
+			table.Rows.CollectOrderedIds(ids);
+			return ids.Select(row => string.Join(" ", table.DataSource.GetGridCells(new[] { row }, new[] { 0, 1, 2, 3 }).Select(c => c.content))).ToArray();
+		}
+		foreach (var series in new[] { ActivityTimeSeries.PlannedStarts, ActivityTimeSeries.ActualStarts, ActivityTimeSeries.ActualFinishes })
+			shown.Send(Program.Msg.NewAddActivityTimeSeries(series));
+		// Period 1, Mon 8 to Mon 15 Jan 08:00: A1040 planned to start Wed 10 and started Thu 11, A1020 finished Wed 10.
+		Assert.Equal(new[] { "Mon 8-Jan-24 0 0 0", "Tue 9-Jan-24 0 0 0", "Wed 10-Jan-24 1 0 1", "Thu 11-Jan-24 0 1 0", "Fri 12-Jan-24 0 0 0", "Sat 13-Jan-24 0 0 0",
+			"Sun 14-Jan-24 0 0 0", "Mon 15-Jan-24 0 0 0" }, rows());
+
+		// Period 2, Mon 15 to Mon 22 Jan 08:00, with the planned finishes for the planned starts: A1040 planned to finish and finished Tue 16, A1050 started Wed 17.
+		shown.Send(Program.Msg.NewRemoveActivityTimeSeries(ActivityTimeSeries.PlannedStarts));
+		shown.Send(Program.Msg.NewAddActivityTimeSeries(ActivityTimeSeries.PlannedFinishes));
+		shown.Send(Program.Msg.NewGoToPeriodDetail(1));
+		Assert.Equal(new[] { "Mon 15-Jan-24 0 0 0", "Tue 16-Jan-24 0 1 1", "Wed 17-Jan-24 1 0 0", "Thu 18-Jan-24 0 0 0", "Fri 19-Jan-24 0 0 0", "Sat 20-Jan-24 0 0 0",
+			"Sun 21-Jan-24 0 0 0", "Mon 22-Jan-24 0 0 0" }, rows());
+	}
 }
