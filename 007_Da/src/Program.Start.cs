@@ -141,7 +141,7 @@ public static partial class Program
             return new Arrows.View.LazyArrowsetId(schedule.baseDate.AddMinutes(diff.pre.dataDate), schedule.baseDate.AddMinutes(diff.post.dataDate),
                 Arrows.Core.encodeArrowset(schedule, period.arrows), datasetId, database, period.arrows);
         }).ToArray();
-        var arrows = Arrows.View.initReportForNewDataset(database, cache, model.arrowsDetailsController, partitioned.simulated, datasetId,
+        var arrows = Arrows.View.initReportForNewDataset(database, cache, model.reportSimpleAnalysisGanttController, model.arrowsDetailsController, partitioned.simulated, datasetId,
             new TypedIndexArray<Arrows.View.LazyArrowsetId>(arrowsetIds), arrowsResults);
         FSharpFunc<Unit, Unit> dispatch(Msg msg) => FuncConvert.FromAction<Unit>(u => dispatchMsgEvent(msg));
         var gantt = Gantt.init(database, datasetId, partitioned, cache, model.ganttController, model.ganttSlimController, model.ganttPredecessorsController,

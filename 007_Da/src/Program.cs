@@ -224,6 +224,8 @@ namespace Da
                 case Msg.SelectScreen ss:
                     {
                         var screen = ss.item;
+                        // The arrows screen opens on the current period's arrows and their Gantt.
+                        if (screen.IsArrowsAnalysis && model.ckp.IsSome) model.ckp.Item.eid.viewModel.OpenView();
                         // Switching screens is not guarded by a dataset and changes only screen.
                         return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, screen, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }

@@ -55,7 +55,7 @@ public class PipelineTests
 			return new View.LazyArrowsetId(schedule.baseDate.AddMinutes(diff.pre.dataDate), schedule.baseDate.AddMinutes(diff.post.dataDate),
 				Core.encodeArrowset(schedule, p.arrows), DatasetId, folder.Metadata, p.arrows);
 		}).ToArray();
-		return View.initReportForNewDataset(folder.Metadata, r.Item2, details, r.Item1.simulated, DatasetId, new UtilFs.Collections.TypedIndexArray<View.LazyArrowsetId>(ids), r.Item3);
+		return View.initReportForNewDataset(folder.Metadata, r.Item2, new global::Da.Views.GanttController2(), details, r.Item1.simulated, DatasetId, new UtilFs.Collections.TypedIndexArray<View.LazyArrowsetId>(ids), r.Item3);
 	}
 
 	[Fact]

@@ -122,4 +122,20 @@ public class ShellSectionsTests
 		Assert.Equal(new[] { "Mon 15-Jan-24 0 0 0", "Tue 16-Jan-24 0 1 1", "Wed 17-Jan-24 1 0 0", "Thu 18-Jan-24 0 0 0", "Fri 19-Jan-24 0 0 0", "Sat 20-Jan-24 0 0 0",
 			"Sun 21-Jan-24 0 0 0", "Mon 22-Jan-24 0 0 0" }, rows());
 	}
+
+	[Fact]
+	public void TheArrowsScreenOpensOnThePeriodsArrowsAndTheirGantt()
+	{
+		using var shown = new Shown();
+		shown.Send(Program.Msg.NewSelectScreen(Screen.ArrowsAnalysis));
+		var (gantt, details) = (shown.model.reportSimpleAnalysisGanttController.Rows, shown.model.arrowsDetailsController.Rows);
+		var (rows, arrows) = (new List<int>(), new List<int>());
+		gantt.CollectOrderedIds(rows);
+		details.CollectOrderedIds(arrows);
+		// Period 1's driving path to the handover, its activities and A1060's lag into A1070 under it.
+		Assert.Equal(new[] { "Path 1", "A1020", "A1040", "A1050", "A1060", "A1060 \u2b9e SS+2d \u2b9e A1070", "A1070", "A1080", "A1090" }, rows.Select(r => gantt.GetDataContext(r)));
+		Assert.True(gantt.HasChildren(rows[0]));
+		// A row each for its two arrows (see BasicAnalysisTests): A1020's late finish and A1050's grown duration.
+		Assert.Equal(new[] { 0, 1 }, arrows);
+	}
 }

@@ -447,6 +447,28 @@ public static partial class View
             ev.Trigger(this, new PropertyChangedEventArgs("SelectedActivityIdInDetailPane"));
         }
 
+        /// <summary>The Gantt's rows: a row a driving path (folded where collapsed), then its activities' rows under it.</summary>
+        internal List<Da.Views.GanttControl2RowParams> GanttRows()
+        {
+            var rows = currentReportForPaths.ganttRowDirectory.rawMemoryUnsafe.Span;
+            var result = new List<Da.Views.GanttControl2RowParams>(rows.Length);
+            var pathRow = 0;
+            for (var row = 0; row < rows.Length; row++)
+            {
+                var info = rows[row];
+                if (!info.rowType.IsActivity)
+                {
+                    pathRow = row;
+                    result.Add(new Da.Views.GanttControl2RowParams(row, null, $"Path {info.pathIdx + 1}", currentCollapsedPathNumbers.Contains(info.pathIdx)));
+                    continue;
+                }
+                var actId = currentReportForPaths.activityRowDetail.Span[info.rowDetailIdx].actId;
+                result.Add(new Da.Views.GanttControl2RowParams(row, pathRow,
+                    getVirtualActivityNameAtSnapshot(Schedule.virtualNetwork.activityDescriptions.rawArrayUnsafe[actId], Schedule, simulationInfo.simulation.diff.pre), false));
+            }
+            return result;
+        }
+
         public int? HoverArrowId
         {
             get => hoverArrowId;
@@ -495,6 +517,7 @@ public static partial class View
         internal static int initCount;
 
         internal Core.IBasicAnalyzer analyzer;
+        internal Da.Views.GanttController2 ganttController;
         internal SuperGridBoxController detailsController;
         internal Tuple<Core.ArrowDetailColumns, SuperGridBoxColumn>[] detailColumns;
         internal TypedIndexArray<ArrowsAnalysisPeriodVM> periods;
@@ -502,9 +525,9 @@ public static partial class View
         internal bool isViewOpen;
         internal FSharpEvent<PropertyChangedEventHandler, PropertyChangedEventArgs> ev = new();
 
-        public ArrowsAnalysisVM(Core.IBasicAnalyzer analyzer, SuperGridBoxController detailsController, Tuple<Core.ArrowDetailColumns, SuperGridBoxColumn>[] detailColumns,
-            TypedIndexArray<ArrowsAnalysisPeriodVM> periods) =>
-            (this.analyzer, this.detailsController, this.detailColumns, this.periods) = (analyzer, detailsController, detailColumns, periods);
+        public ArrowsAnalysisVM(Core.IBasicAnalyzer analyzer, Da.Views.GanttController2 ganttController, SuperGridBoxController detailsController,
+            Tuple<Core.ArrowDetailColumns, SuperGridBoxColumn>[] detailColumns, TypedIndexArray<ArrowsAnalysisPeriodVM> periods) =>
+            (this.analyzer, this.ganttController, this.detailsController, this.detailColumns, this.periods) = (analyzer, ganttController, detailsController, detailColumns, periods);
 
         public ArrowsAnalysisPeriodVM PeriodVM => periods.rawArrayUnsafe[currentPeriodIdx];
 
@@ -523,10 +546,14 @@ public static partial class View
             ev.Trigger(this, new PropertyChangedEventArgs("PeriodVM"));
         }
 
-        /// <summary>The screen opens: the detail grid gets the columns and a row for each of the current period's arrows.</summary>
+        /// <summary>
+        /// The screen opens: the Gantt gets the current period's rows, the detail grid the columns
+        /// and a row for each of its arrows.
+        /// </summary>
         public void OpenView()
         {
             isViewOpen = true;
+            ganttController.SetRows(PeriodVM.GanttRows());
             detailsController.ClearColumns();
             detailsController.AddColumns(detailColumns.Select(c => c.Item2));
             detailsController.Rows.Clear();

@@ -258,6 +258,7 @@ namespace Da.Arrows
         public static ArrowsAnalysisViewState initReportForNewDataset(
           Types.DatabaseMetadata database,
           ScheduleCaching.ScheduleInputsOutputsCache inputsOutputsCache,
+          GanttController2 controller,
           global::Controls.SuperGridBoxController detailsController,
           Core.SimulatedDataset dataset,
           Guid datasetId,
@@ -298,7 +299,7 @@ namespace Da.Arrows
 
             TypedIndexArray<ArrowsAnalysisPeriodVM> period = new TypedIndexArray<ArrowsAnalysisPeriodVM>(anonymousObjectArray);
 
-            return new View.ArrowsAnalysisViewState(new ArrowsAnalysisVM(analysisResults.analyzer, detailsController, columns, period));
+            return new View.ArrowsAnalysisViewState(new ArrowsAnalysisVM(analysisResults.analyzer, controller, detailsController, columns, period));
         }
 
         internal static FSharpValueOption<int> translateSelectedRow(View.ArrowsAnalysisPeriodVM @this, Core.BasicAnalysisPeriodReport newReport)
