@@ -11,13 +11,10 @@ namespace Tests.Da;
 
 /// <summary>
 /// The network's find, the report's sections, the histograms and the arrows screen as update takes
-/// the window's messages, on the DEMO updates' analysis (see ShellScreensTests.Window).
+/// the window's messages, on the DEMO updates' analysis shown as the window shows it.
 /// </summary>
 public class ShellSectionsTests
 {
-	static Tuple<Program.Model, Microsoft.FSharp.Collections.FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Update(ShellScreensTests.Window window, Program.Msg msg, Program.Model model) =>
-		Program.update(window.folder.Context(), null, msg, model);
-
 	/// <summary>The window's first model with the DEMO updates' analysis shown (DatasetInitialized).</summary>
 	sealed class Shown : IDisposable
 	{
@@ -58,16 +55,14 @@ public class ShellSectionsTests
 	[Fact]
 	public void AFoundActivitysVertexIsFocusedOnTheNetworkAndHighlightedWhileFindIsOn()
 	{
-		using var window = new ShellScreensTests.Window();
-		var period1 = window.Dataset.partitioned.timeline.periodRoots.rawArrayUnsafe[0];
-		var model = Update(window, Program.Msg.NewSelectScreen(Screen.Network), Update(window, SelectNode(period1.Id), window.model).Item1).Item1;
-		var a1050 = CustomizationTests.Act(window.Dataset.partitioned.customized, "A1050");
-		var find = Update(window, Program.Msg.NewFindActivity(new FindActivityArgs(a1050) { FocusOnActivity = true }), model);
-		model = Update(window, Assert.Single(ShellScreensTests.Run(find.Item2, 1)), find.Item1).Item1;
+		using var shown = new Shown();
+		shown.Send(SelectNode(shown.Dataset.partitioned.timeline.periodRoots.rawArrayUnsafe[0].Id));
+		shown.Send(Program.Msg.NewSelectScreen(Screen.Network));
+		shown.Send(Program.Msg.NewFindActivity(new FindActivityArgs(CustomizationTests.Act(shown.Dataset.partitioned.customized, "A1050")) { FocusOnActivity = true }));
 		// A1050 is drawn in the chain A1040 ... A1060, the fifth vertex at period 1's start (see ScreensTests).
-		var network = window.Dataset.networkViewState.controller;
+		var network = shown.Dataset.networkViewState.controller;
 		Assert.Equal((4, true), (network.FocusedVertex.Value, network.HighlightedVertex.IsNone));
-		Update(window, Program.Msg.NewSetIsFindActive(true, false), model);
+		shown.Send(Program.Msg.NewSetIsFindActive(true, false));
 		Assert.Equal(4, network.HighlightedVertex.Value);
 	}
 
