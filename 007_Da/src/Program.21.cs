@@ -260,7 +260,7 @@ public static partial class Program {
 			// A fresh Guid replaces the second annotation state field, so anything keyed on it
 			// treats the network view as changed; the other network settings are carried over.
 			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.egc, network.egd, network.ege, new Annotations.AnnotationState(network.egf.efx, Guid.NewGuid(), network.egf.efz, network.egf.ega, network.egf.egb), network.egg, network.egh, network.egi);
-			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = dataset.eib;
+			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.clb, dataset.eib.activeTimeSeries, partitioned, dataset.eia);
 			// Histograms are created for the new partitioning and then moved to the period the
 			// report was showing, so both views stay on the same period.
 			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.eic.__currentPeriod);
@@ -273,7 +273,7 @@ public static partial class Program {
 			Da.Report.Core.ReportData newReport2 = new Da.Report.Core.ReportData(newReport.overview, newReport.periods, dataset.eic.currentTableOfContentsIndex, dataset.eic.currentSection, dataset.eic.lastSelectedSubsections, dataset.eic.storedTimelineAdjustments, newReport.vm, newReport.exportVM, newReport.__currentPeriod, newReport.__currentPeriodComboBoxSelectedIndex).SetCurrentPeriod(dataset.eic.__currentPeriod);
 			// Builds one lazy arrowset id per analysed period, in period order, because the index
 			// passed to the factory also selects the matching cycle boundary.
-			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.eia, model.ckq, partitioned.fpw, dataset.ehu, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.ehx.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
+			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.eia, model.cla, model.ckq, partitioned.fpw, dataset.ehu, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.ehx.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
 			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, newSimulationSettings, dataset.ehx, partitioned, newTimelineState, dataset.eia, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.eig, dataset.eih);
 			// Clears the focused annotation set on the old network state, after its collection
 			// reference was copied into the new state above, so both states see the cleared set.

@@ -141,7 +141,7 @@ public static partial class Program
             return new Arrows.View.LazyArrowsetId(schedule.baseDate.AddMinutes(diff.pre.dataDate), schedule.baseDate.AddMinutes(diff.post.dataDate),
                 Arrows.Core.encodeArrowset(schedule, period.arrows), datasetId, database, period.arrows);
         }).ToArray();
-        var arrows = Arrows.View.initReportForNewDataset(database, cache, model.arrowsDetailsController, partitioned.simulated, datasetId,
+        var arrows = Arrows.View.initReportForNewDataset(database, cache, model.reportSimpleAnalysisGanttController, model.arrowsDetailsController, partitioned.simulated, datasetId,
             new TypedIndexArray<Arrows.View.LazyArrowsetId>(arrowsetIds), arrowsResults);
         FSharpFunc<Unit, Unit> dispatch(Msg msg) => FuncConvert.FromAction<Unit>(u => dispatchMsgEvent(msg));
         var gantt = Gantt.init(database, datasetId, partitioned, cache, model.ganttController, model.ganttSlimController, model.ganttPredecessorsController,
@@ -151,7 +151,7 @@ public static partial class Program
         var targetHandle = simParams.backwardPassTarget is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target
             ? new ElementHandle(1, target.Item) : emptyElementHandle;
         var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
-            defaultRevisionSortKeys, model.reportTableOfContentsController, gantt.laneShadingProfiles);
+            defaultRevisionSortKeys, model.reportTableOfContentsController, model.reportActivityHistogramsTableController, gantt.laneShadingProfiles);
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
         // The timeline's list box filled, the revisions in the lists' order.
         model.cky.Clear();
