@@ -37,7 +37,7 @@ namespace Da {
                 Binding.cmd<DatasetTuple, Msg>(CancelReportExportCommand.Instance, null).Invoke("CancelReportExportCommand"),
                 Binding.cmd<DatasetTuple, Msg>(CloseReportExportCommand.Instance, null).Invoke("CloseReportExportCommand"),
                 Binding.oneWay<DatasetTuple, Report.Core.ProjectOverviewData, Msg>(GetProjectOverview.Instance).Invoke("ReportProjectOverview"),
-                Binding.oneWay<DatasetTuple, UtilFs.Collections.TypedIndexArray<Report.Core.PeriodData>, Msg>(GetPeriods.Instance).Invoke("ReportPeriods"),
+                Binding.oneWay<DatasetTuple, Report.Core.PeriodData[], Msg>(GetPeriods.Instance).Invoke("ReportPeriods"),
                 Binding.oneWay<DatasetTuple, Report.Core.PeriodData, Msg>(GetCurrentPeriod.Instance).Invoke("ReportCurrentPeriodData"),
                 Binding.oneWay<DatasetTuple, ReportSection, Msg>(GetCurrentSection.Instance).Invoke("ReportCurrentView"),
                 Binding.oneWay<DatasetTuple, ObservableCollection<ActivityTimeSeries>, Msg>(GetActivityTimeSeries.Instance).Invoke("ActiveActivityTimeSeries"),

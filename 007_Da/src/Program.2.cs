@@ -15,13 +15,13 @@ namespace Da
     public static partial class Program
     {
         // ---------------------- static helpers --------------------
-        public static ElementHandle emptyHandle { get; }
+        public static ElementHandle emptyHandle => emptyElementHandle;
 
-        public static LabelsMode[] labelModes { get; }
+        public static LabelsMode[] labelModes => allLabelsModes;
 
-        public static ColorsMode[] colorModes { get; }
+        public static ColorsMode[] colorModes => allColorsModes;
 
-        public static TimelinePartitionScheme[] partitionSchemes { get; }
+        public static TimelinePartitionScheme[] partitionSchemes => allPartitionSchemes;
 
         /// <summary>
         /// Yields ValueNone when no timeline node is selected. Otherwise the up to two rows shown

@@ -202,9 +202,9 @@ namespace Da {
             internal static readonly GetProjectOverview Instance = new GetProjectOverview();
         }
 
-        internal sealed class GetPeriods : FSharpFunc<BindingState, TypedIndexArray<PeriodData>> {
-            public override TypedIndexArray<PeriodData> Invoke(BindingState state) {
-                return state.Item2.eic.fdn;
+        internal sealed class GetPeriods : FSharpFunc<BindingState, PeriodData[]> {
+            public override PeriodData[] Invoke(BindingState state) {
+                return state.Item2.eic.fdn.rawArrayUnsafe;
             }
             internal static readonly GetPeriods Instance = new GetPeriods();
         }

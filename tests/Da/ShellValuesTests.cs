@@ -1,0 +1,42 @@
+using System;
+using System.Collections;
+using System.Linq;
+using Da;
+using Da.Shared;
+using Microsoft.FSharp.Core;
+using Xunit;
+
+namespace Tests.Da;
+
+/// <summary>
+/// The values the window's screens show on the DEMO updates' analysis (weekly), as the bindings
+/// read them and update takes the messages they give.
+/// </summary>
+public class ShellValuesTests
+{
+	[Fact]
+	public void TheDropDownsListTheirItemsAndAChoiceByIndexBecomesTheDatasets()
+	{
+		using var window = new ShellScreensTests.Window();
+		var ctx = window.folder.Context();
+		var state = Tuple.Create(window.model, window.Dataset);
+		// the network's labels: the activity code chosen at first, then code and name by its index
+		Assert.Equal(new[] { LabelsMode.NoLabel, LabelsMode.ActCodeOnly, LabelsMode.ActCodeAndName }, Program.GetLabelModes.Instance.Invoke(state));
+		Assert.Equal(1, Program.GetSelectedLabelModeIndex.Instance.Invoke(state));
+		var model = Program.update(ctx, null, Program.SetLabelModeByIndexMsg.Instance.Invoke(2, state), window.model).Item1;
+		Assert.Same(LabelsMode.ActCodeAndName, model.dataset.Value.eie.ege);
+		// the colours: none at first, then the calendar's
+		Assert.Equal(ColorsMode.AllModes, Program.GetColorModes.Instance.Invoke(state));
+		Assert.Equal(0, Program.GetSelectedColorModeIndex.Instance.Invoke(state));
+		model = Program.update(ctx, null, Program.SetColorModeByIndexMsg.Instance.Invoke(2, state), model).Item1;
+		Assert.Same(ColorsMode.CalendarColors, model.dataset.Value.eie.egd);
+		// the partition schemes: weekly, then daily by its index
+		Assert.Equal(new[] { TimelinePartitionScheme.Compressed, TimelinePartitionScheme.Daily, TimelinePartitionScheme.Weekly }, Program.ut.cue.Invoke(state));
+		Assert.Equal(2, Program.uu.cuf.Invoke(state));
+		model = Program.update(ctx, null, Program.uw.cug.Invoke(1, state), model).Item1;
+		Assert.Same(TimelinePartitionScheme.Daily, model.dataset.Value.partitioned.timeline.partitionScheme);
+		// the report's periods as a list the view enumerates
+		var periods = Assert.IsAssignableFrom<IEnumerable>(Program.GetPeriods.Instance.Invoke(state));
+		Assert.Equal(new[] { 1, 2 }, periods.Cast<global::Da.Report.Core.PeriodData>().Select(p => p.periodNumber));
+	}
+}
