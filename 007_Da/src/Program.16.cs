@@ -621,7 +621,7 @@ public static partial class Program
   /// The node (selection: the instant to visit, whether the list box tells of the change, the
   /// node id, how the list box scrolls) becomes the timeline's point: the list box selects it,
   /// the instant drawn is the one given (else the node's start) with the target finish there,
-  /// and the Gantt shows the schedule at that point.
+  /// the details pane shows the node's details and the Gantt shows the schedule at that point.
   /// </summary>
   static DatasetModel<GanttViewState> selectTimelineNodeAt(Model model,
     ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode> selection, DatasetModel<GanttViewState> dataset)
@@ -634,6 +634,9 @@ public static partial class Program
     var eventPtr = TimelineModule.convertToEventPtr(nodePtr);
     var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, eventPtr);
     var sim = simPtr.currentSimulation;
+    using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
+    var visual = ScheduleStructure.getVisualStructure(sim.diff.mapping);
+    var details = TimelineDetails.getForNode(dataset.eia, dataset.eig, dataset.ehy, inputsOutputs, dataset.eie.egf.efy, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
     var targetFinish = sim.initialTargetFinish;
     if (simPtr.atIndexOrDefault.IsSome)
       for (var e = 0; e <= simPtr.atIndexOrDefault.Item; e++)
@@ -651,7 +654,7 @@ public static partial class Program
     // The rows are asked for again at the point unless the options are locked.
     gantt = setLockFilterSortGroup(dataset.ehy, eventPtr, gantt.lockFilterSortGroup, gantt);
     var state = new TimelineState(FSharpValueOption<TimelineNodePtr>.NewValueSome(nodePtr), eventPtr, dataset.ehx.baseDate.AddMinutes(instant),
-      dataset.ehx.baseDate.AddMinutes(targetFinish), dataset.ehz.ehd, dataset.ehz.ehe);
+      dataset.ehx.baseDate.AddMinutes(targetFinish), dataset.ehz.ehd, details);
     return new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, state, dataset.eia, dataset.eib, dataset.eic,
       dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih);
   }

@@ -5,6 +5,7 @@ using Da;
 using Da.Shared;
 using Microsoft.FSharp.Core;
 using Xunit;
+using Ctl = global::Controls;
 
 namespace Tests.Da;
 
@@ -14,6 +15,27 @@ namespace Tests.Da;
 /// </summary>
 public class ShellValuesTests
 {
+	static readonly DateTime Jan1 = new(2024, 1, 1);
+
+	/// <summary>The model after the window's selection of the node at the instant (else its start).</summary>
+	static Program.Model Select(ShellScreensTests.Window window, Program.Model model, TimelineNode node, int? instant = null) =>
+		Program.update(window.folder.Context(), null, Program.Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Ctl.SuperListBoxSelectionOffsetMode>>.NewValueSome(
+			(instant.HasValue ? FSharpValueOption<int>.NewValueSome(instant.Value) : FSharpValueOption<int>.ValueNone, false, node.Id, Ctl.SuperListBoxSelectionOffsetMode.NoViewportTracking))), model).Item1;
+
+	[Fact]
+	public void TheSelectedNodesDetailsAreShown()
+	{
+		using var window = new ShellScreensTests.Window();
+		var events = window.Dataset.partitioned.timeline.timelineEventNodesByPeriod[0].Events.rawArrayUnsafe;
+		// A1020 finishes Wed 10 Jan 16:00
+		var model = Select(window, window.model, events[1]);
+		var progress = Assert.IsType<ProgressActualsEventDetails>(Program.vc.cum.Invoke(Tuple.Create(model, model.dataset.Value)));
+		Assert.Equal((1, Jan1.AddDays(9).AddHours(16)), (progress.periodNumber, progress.instant));
+		Assert.Equal("A1020", ((TimelineDetails.NetworkRevisionDetailActivityDataContext)Assert.Single(progress.finishedActivities)).activityView.code);
+		// the schedule revision next
+		model = Select(window, model, events[4]);
+		Assert.Equal((1, 2), (Assert.IsType<ScheduleRevisedEventDetails>(model.dataset.Value.timelineState.selectedNodeDetails) is var r ? (r.periodNumber, r.nextPeriodNumber) : default));
+	}
 	[Fact]
 	public void TheDropDownsListTheirItemsAndAChoiceByIndexBecomesTheDatasets()
 	{
