@@ -528,7 +528,7 @@ namespace Da
         /// the early actual dates, the consumption schedule, the out-of-band consumptions and the
         /// stable-on-finish-minute switchbacks); the indexes of its fixed events and its SDA
         /// range; the schedule revisions (gje) at the revision event (gjn); the target finish
-        /// before (gjt) and after (gju) the revisions and the next update's own (gjv).
+        /// at the period's start (gjt), after the revisions (gju) and the next update's own (gjv).
         /// </summary>
         [Serializable]
         public sealed class DiffSimulation
@@ -547,7 +547,7 @@ namespace Da
                 StableOnFinishMinuteSwitchback[] stableOnFinishMinuteSwitchbacks, ActualChange[] earlyActualStartChanges, ActualChange[] earlyActualFinishChanges,
                 Dictionary<int, int> expectedRemainingLagMinutesByActivityIndex, TypedIndexArray<int> snapshotIndexByEvent, TypedIndexArray<int> calendarVersionByEvent,
                 int revisionsEventIndex, int irregular_actuals_index, int sdaRangeStartInclusive, int sdaRangeEndExclusive, int groupedActualsHereInclusiveLowerBound,
-                int durations_adjustments_index, int targetFinishBeforeRevisions, int targetFinishAfterRevisions, int nextTargetFinish,
+                int durations_adjustments_index, int startTargetFinish, int targetFinishAfterRevisions, int nextTargetFinish,
                 int activityPhysicalPercentCompletesHereInclusiveLowerBound, int activityPhysicalPercentCompletesHereInclusiveGrouped,
                 int eventTimelineStartIndexInclusive, int eventTimelineLength, int initialTargetFinish, int maxProjectFinish)
             {
@@ -572,7 +572,7 @@ namespace Da
                 this.sdaRangeEndExclusive = sdaRangeEndExclusive;
                 this.groupedActualsHereInclusiveLowerBound = groupedActualsHereInclusiveLowerBound;
                 this.durations_adjustments_index = durations_adjustments_index;
-                gjt = targetFinishBeforeRevisions;
+                gjt = startTargetFinish;
                 gju = targetFinishAfterRevisions;
                 gjv = nextTargetFinish;
                 this.activityPhysicalPercentCompletesHereInclusiveLowerBound = activityPhysicalPercentCompletesHereInclusiveLowerBound;

@@ -198,7 +198,6 @@ public static partial class Simulation
             {
                 applySyntheticEvent(dataset.unified.schedule, dataset.snapshots, dataset.analyzed.structures, inputs, x);
             }
-            var targetFinishBeforeRevisions = currTargetFinish.contents;
             calculate();
             var revisionsIndex = events.Count;
             record(dd1, dd1, SimulationEventDetail.NewScheduleRevision(revision));
@@ -212,7 +211,7 @@ public static partial class Simulation
             return new DiffSimulation(diff, parameters, new TypedIndexArray<SimulationEvent>(events.ToArray()), new TypedIndexArray<int[]>(drivingPaths.ToArray()),
                 drivingPathsSequence.ToArray(), new HotSimulation(hotStarts.ToArray(), hotFinishes.ToArray(), inputs), new[] { (revisionsIndex, revision) },
                 consumption.ToArray(), outOfBand.ToArray(), switchbacks.ToArray(), earlyStarts.ToArray(), earlyFinishes.ToArray(), expectedRemainingLags, onPre, onPre,
-                revisionsIndex, 0, sdaRangeStart, sdaRangeEnd, grouped, durationsAdjustmentsIndex, targetFinishBeforeRevisions, currTargetFinish.contents, nextTargetFinish,
+                revisionsIndex, 0, sdaRangeStart, sdaRangeEnd, grouped, durationsAdjustmentsIndex, initialTargetFinish, currTargetFinish.contents, nextTargetFinish,
                 durationsAdjustmentsIndex, grouped, 0, events.Count, initialTargetFinish, maxProjectFinish.contents);
         }
 

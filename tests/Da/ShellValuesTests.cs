@@ -32,9 +32,12 @@ public class ShellValuesTests
 		var progress = Assert.IsType<ProgressActualsEventDetails>(Program.vc.cum.Invoke(Tuple.Create(model, model.dataset.Value)));
 		Assert.Equal((1, Jan1.AddDays(9).AddHours(16)), (progress.periodNumber, progress.instant));
 		Assert.Equal("A1020", ((TimelineDetails.NetworkRevisionDetailActivityDataContext)Assert.Single(progress.finishedActivities)).activityView.code);
-		// the schedule revision next
+		// the schedule revision next: the handover from Thu 1 Feb 16:00, 5 days of progress to
+		// Tue 6 Feb 16:00, update 2's own finish Mon 5 Feb 16:00
 		model = Select(window, model, events[4]);
-		Assert.Equal((1, 2), (Assert.IsType<ScheduleRevisedEventDetails>(model.dataset.Value.timelineState.selectedNodeDetails) is var r ? (r.periodNumber, r.nextPeriodNumber) : default));
+		var revised = Assert.IsType<ScheduleRevisedEventDetails>(model.dataset.Value.timelineState.selectedNodeDetails);
+		Assert.Equal((1, 2, Jan1.AddDays(31).AddHours(16), 5.0, Jan1.AddDays(36).AddHours(16), Jan1.AddDays(35).AddHours(16)),
+			(revised.periodNumber, revised.nextPeriodNumber, revised.prevTargetFinish, revised.progressDays, revised.currTargetFinish, revised.nextTargetFinish));
 	}
 	[Fact]
 	public void TheDropDownsListTheirItemsAndAChoiceByIndexBecomesTheDatasets()

@@ -115,7 +115,7 @@ public class SimulationTests
 		Assert.Equal(new[] { "A1020" }, ((Detail.EngineEvent)slip.detail).Item.Select(a => network.activityCodes[a]));
 		var adjusted = ((Detail.DurationAdjustments)Events(s)[5].detail).Item;
 		Assert.Equal(new[] { ("A1050", 2400, 3360) }, adjusted.Select(a => (network.activityCodes[a.activity], a.durationBefore, a.newRemainingDuration)));
-		Assert.Equal((At(36, 16), At(36, 16), At(35, 16), At(36, 16)), (s.gjt, s.gju, s.gjv, s.maxProjectFinish));
+		Assert.Equal((At(31, 16), At(36, 16), At(35, 16), At(36, 16)), (s.gjt, s.gju, s.gjv, s.maxProjectFinish));
 		Assert.Equal(At(31, 16) + Events(s).Sum(e => e.amount), s.gju);
 		var removed = Assert.Single(s.scheduleRevisions.Single().Item2.changes);
 		Assert.Equal((false, "A1070", "A1080"), (removed.isAddition, network.activityCodes[network.unifiedRels[removed.relationships.Single()].predActId],
