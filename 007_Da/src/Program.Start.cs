@@ -153,6 +153,8 @@ public static partial class Program
         var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
             defaultRevisionSortKeys, model.reportTableOfContentsController, gantt.laneShadingProfiles);
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
+        // The rows asked for at that point, as a selection does.
+        Gantt.setLockFilterSortGroup(partitioned, dataset.timelineState.currentEvent, gantt.lockFilterSortGroup, gantt);
         // The timeline's list box filled, the revisions in the lists' order.
         model.cky.Clear();
         TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NoNodesAreCollapsed, dataset.ehz.ehd, partitioned.fqb);

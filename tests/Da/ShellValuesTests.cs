@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Threading;
 using Da;
 using Da.Shared;
 using Microsoft.FSharp.Core;
@@ -63,5 +64,36 @@ public class ShellValuesTests
 		// the report's periods as a list the view enumerates
 		var periods = Assert.IsAssignableFrom<IEnumerable>(Program.GetPeriods.Instance.Invoke(state));
 		Assert.Equal(new[] { 1, 2 }, periods.Cast<global::Da.Report.Core.PeriodData>().Select(p => p.periodNumber));
+	}
+
+	[Fact]
+	public void TheAnalysedDatasetsGanttShowsTheRowsAtItsStart()
+	{
+		using var folder = new DaFolder();
+		var ctx = folder.Context();
+		using var structured = new SemaphoreSlim(0);
+		var handler = new Microsoft.FSharp.Control.FSharpHandler<Program.Msg>((_, m) => { if (m.IsUpdateGanttStructure) structured.Release(); });
+		Program.externalMsgDispatched.Publish.AddHandler(handler);
+		var r = PipelineTests.Run(folder, CustomizationTests.Updates.Value.loaded);
+		var model = Program.update(ctx, null, Program.Msg.NewDatasetInitialized(TimeSpan.FromSeconds(1), PipelineTests.DatasetId, "DEMO", r.Item2, r.Item3, r.Item1),
+			Program.initialValues(ctx).Item1).Item1;
+		try
+		{
+			// the structure's message (another window's may come first), then its rows: every activity on Mon 8 Jan, grouped by WBS
+			string[] rows;
+			do
+			{
+				Assert.True(structured.Wait(TimeSpan.FromSeconds(30)));
+				model = Program.update(ctx, null, Program.Msg.UpdateGanttStructure, model).Item1;
+				var repository = (Gantt.GanttDataRepository)model.ganttController.SessionParams.Value.repository;
+				rows = model.ganttController.VisibleRowIds.Select(id => repository.GetRowLabel(id).Split(' ')[0]).ToArray();
+			} while (rows.Length == 0);
+			Assert.Equal(Enumerable.Range(0, 10).Select(i => $"A{1000 + 10 * i}"), rows.Where(l => l.StartsWith("A")).Order());
+		}
+		finally
+		{
+			Program.externalMsgDispatched.Publish.RemoveHandler(handler);
+			model.dataset.Value.ganttViewState.structureProcessor.StopProcessingRequestsAndClearQueue().Wait();
+		}
 	}
 }
