@@ -637,10 +637,9 @@ public static partial class Program
     using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
     var visual = ScheduleStructure.getVisualStructure(sim.diff.mapping);
     var details = TimelineDetails.getForNode(dataset.eia, dataset.eig, dataset.ehy, inputsOutputs, dataset.eie.egf.efy, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
-    var targetFinish = sim.initialTargetFinish;
-    if (simPtr.atIndexOrDefault.IsSome)
-      for (var e = 0; e <= simPtr.atIndexOrDefault.Item; e++)
-        targetFinish += sim.streamedIrregularActuals.rawArrayUnsafe[e].amount;
+    // The target's finish in the schedule at the instant (inside an event, part of the event's move).
+    var forward = inputsOutputs.outputs.forwardPass;
+    var targetFinish = sim.giz.git is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target ? forward.actRemEarlyFinishes.rawArrayUnsafe[target.Item] : forward.projectFinish;
     var gantt = dataset.eif;
     if (model.ckr.SessionParams.HasValue)
     {

@@ -96,4 +96,17 @@ public class ShellValuesTests
 			model.dataset.Value.ganttViewState.structureProcessor.StopProcessingRequestsAndClearQueue().Wait();
 		}
 	}
+
+	[Fact]
+	public void TheDrawnTargetFinishIsTheSchedulesAtTheInstantInsideAnEvent()
+	{
+		using var window = new ShellScreensTests.Window();
+		// while A1020 waits from Wed 10 Jan 08:00 to its finish at 16:00 the handover slips from Thu 1 Feb 16:00 to Fri 2 Feb 16:00
+		var slip = window.Dataset.partitioned.timeline.nodesById.Values.Single(n => n.NodeType.Tag == TimelineNodeType.Tags.EngineEvent);
+		DateTime drawn(DateTime at) => Select(window, window.model, slip, (int)(at - window.Dataset.partitioned.unified.schedule.baseDate).TotalMinutes)
+			.dataset.Value.timelineState.renderedTargetFinish;
+		Assert.Equal(Jan1.AddDays(31).AddHours(16), drawn(Jan1.AddDays(9).AddHours(8)));
+		Assert.Equal(Jan1.AddDays(32).AddHours(12), drawn(Jan1.AddDays(9).AddHours(12)));
+		Assert.Equal(Jan1.AddDays(32).AddHours(16), drawn(Jan1.AddDays(9).AddHours(16)));
+	}
 }
