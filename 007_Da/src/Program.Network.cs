@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Drarotro;
@@ -25,8 +26,8 @@ public static partial class Program
             if (visual.IsSome)
             {
                 using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
-                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs);
-                updateVertexLabels(dataset.ehx, dataset.eie, visual.Value, inputsOutputs);
+                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs, otherSnapshots(dataset.ehy.fpx.snapshots, simPtr));
+                updateVertexLabels(dataset.ehx, dataset.eie, visual.Value, inputsOutputs, otherSnapshots(dataset.ehy.fpx.snapshots, simPtr));
                 visual.Value.networkRenderInputs.NotifyChanged();
             }
             return visual;
@@ -43,15 +44,28 @@ public static partial class Program
             if (visual.IsSome)
             {
                 using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
-                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs);
+                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs, otherSnapshots(dataset.ehy.fpx.snapshots, simPtr));
                 visual.Value.networkRenderInputs.NotifyChanged();
             }
         }
 
+        /// <summary>The snapshots from the period's next update on, then the earlier ones from the latest back.</summary>
+        static Types.ScheduleSnapshot[] otherSnapshots(TypedIndexArray<Types.ScheduleSnapshot> snapshots, Simulation.SimulationPtr simPtr) =>
+            snapshots.rawArrayUnsafe.Skip(simPtr.currentSimulation.diff.periodId + 1).Concat(snapshots.rawArrayUnsafe.Take(simPtr.currentSimulation.diff.periodId + 1).Reverse()).ToArray();
+
+        /// <summary>
+        /// Activities' names or WBS nodes at the point (atPoint); an activity the point's schedule
+        /// doesn't hold takes them from the first of the other snapshots that holds it.
+        /// </summary>
+        static TypedIndexArray<int> heldValues(ScheduleCaching.CachedScheduleInputsAndOutputs inputsOutputs, TypedIndexArray<int> atPoint, Types.ScheduleSnapshot[] others,
+            Func<Types.ScheduleSnapshot, TypedIndexArray<int>> values) =>
+            new(atPoint.rawArrayUnsafe.Select((v, a) => (inputsOutputs.inputs.activities.rawArrayUnsafe[a].exists_activityConstraint & int.MinValue) != 0 ? v
+                : others.FirstOrDefault(o => o.activityExists.rawArrayUnsafe[a]) is { } held ? values(held).rawArrayUnsafe[a] : v).ToArray());
+
         public static void updateVertexColors<TResult>(
             Types.UnifiedSchedule<TResult> unifiedSchedule, Annotations.NetworkViewState networkState,
             Annotations.ScheduleElementViews views, ScheduleStructure.VisualStructure visualStructure,
-            ScheduleCaching.CachedScheduleInputsAndOutputs inputsOutputs)
+            ScheduleCaching.CachedScheduleInputsAndOutputs inputsOutputs, Types.ScheduleSnapshot[] others)
 
         {
             DateTime baseDate = unifiedSchedule.baseDate;
@@ -72,7 +86,7 @@ public static partial class Program
 
                 case 1:
 
-                    TypedIndexArray<int> activityWbsNodes = inputsOutputs.inputs.activityWbsNodes;
+                    TypedIndexArray<int> activityWbsNodes = heldValues(inputsOutputs, inputsOutputs.inputs.activityWbsNodes, others, o => o.activityWbsNode);
                     TypedIndexArray<WbsTrees.WbsNodeView> wbsNodeViews = views.wbsNodeViews;
 
                     applyActivityColors(networkRenderInputs, treeNodeByKeyIndex,
@@ -147,7 +161,7 @@ public static partial class Program
         public static void updateVertexLabels<TResult>(
             Types.UnifiedSchedule<TResult> unifiedSchedule, Annotations.NetworkViewState networkState,
             ScheduleStructure.VisualStructure visualStructure, 
-            ScheduleCaching.CachedScheduleInputsAndOutputs inputsOutputs)
+            ScheduleCaching.CachedScheduleInputsAndOutputs inputsOutputs, Types.ScheduleSnapshot[] others)
 
         {
             Da.Shared.NetworkRenderInputs networkRenderInputs = visualStructure.networkRenderInputs;
@@ -156,7 +170,7 @@ public static partial class Program
             Da.Shared.LabelsMode labelsMode = networkState.labelsMode;
             TypedIndexArray<string> activityIds = unifiedSchedule.network.activityCodes;
             TypedIndexArray<string> activityNames = unifiedSchedule.network.activityNames;
-            TypedIndexArray<int> activityNameIndices = inputsOutputs.inputs.activityNames;
+            TypedIndexArray<int> activityNameIndices = heldValues(inputsOutputs, inputsOutputs.inputs.activityNames, others, o => o.activityName);
             Dictionary<ValueTuple<int, int>, string> chainLabelsCache = networkState.chainLabels;
             Dictionary<ValueTuple<int, int, int>, string> chainLabelsCache2 = networkState.chainFullLabels;
 

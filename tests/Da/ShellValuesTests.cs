@@ -109,4 +109,20 @@ public class ShellValuesTests
 		Assert.Equal(Jan1.AddDays(32).AddHours(12), drawn(Jan1.AddDays(9).AddHours(12)));
 		Assert.Equal(Jan1.AddDays(32).AddHours(16), drawn(Jan1.AddDays(9).AddHours(16)));
 	}
+
+	[Fact]
+	public void AnActivityTheNextUpdatesAddIsLabelledAndColouredAsTheUpdateHoldsIt()
+	{
+		using var window = new ShellScreensTests.Window();
+		var ctx = window.folder.Context();
+		var state = Tuple.Create(window.model, window.Dataset);
+		// codes and names, coloured by WBS, at period 1's start (Mon 8 Jan): A1100 comes with update 3 under CON, as A1030
+		var model = Program.update(ctx, null, Program.SetLabelModeByIndexMsg.Instance.Invoke(2, state), window.model).Item1;
+		model = Program.update(ctx, null, Program.SetColorModeByIndexMsg.Instance.Invoke(1, state), model).Item1;
+		var network = Program.GetNetworkRenderInputs.Instance.Invoke(Tuple.Create(model, model.dataset.Value));
+		Color colorOf(string code) => network.ColorSets[network.VertexData.Single(v => v.label.StartsWith(code + ":")).colorSetId].Single();
+		Assert.Contains(network.VertexData, v => v.label == "A1100: Cladding");
+		Assert.Equal(colorOf("A1030"), colorOf("A1100"));
+		Assert.NotEqual(colorOf("A1020"), colorOf("A1100"));
+	}
 }
