@@ -14,7 +14,7 @@ namespace Da.Views
     /// Stands in for the network renderer, which is not rebuilt: the vertices of the render inputs
     /// as a list (colour set, style, label), drawn again when the inputs say they changed; the
     /// controller's focused or highlighted vertex is selected and brought into view, and a double
-    /// click runs SelectNodeCommand with the vertex id.
+    /// click runs SelectNodeCommand with the vertex's node click (select).
     /// </summary>
     public partial class NetworkView : UserControl
     {
@@ -99,9 +99,10 @@ namespace Da.Views
 
         void onVertexDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (vertexList.SelectedItem is VertexItem item && SelectNodeCommand?.CanExecute(item.Id) == true)
+            var click = vertexList.SelectedItem is VertexItem item ? new NodeClickParameters(item.Id, NodeClickType.Select) : null;
+            if (click != null && SelectNodeCommand?.CanExecute(click) == true)
             {
-                SelectNodeCommand.Execute(item.Id);
+                SelectNodeCommand.Execute(click);
             }
         }
     }
