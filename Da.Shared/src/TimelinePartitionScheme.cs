@@ -23,5 +23,8 @@ namespace Da.Shared
         public static TimelinePartitionScheme Compressed { get; } = new(0);
         public static TimelinePartitionScheme Daily { get; } = new(1);
         public static TimelinePartitionScheme Weekly { get; } = new(2);
+
+        /// <summary>The case's name, as the partition scheme choices show it.</summary>
+        public override string ToString() => Tag switch { Tags.Compressed => "Compressed", Tags.Daily => "Daily", _ => "Weekly" };
     }
 }
