@@ -588,6 +588,10 @@ public static partial class Gantt
         {
             var manager = new RelationshipsTableManager(c, slimController, options.groupByWbs, preds, () => inputsOutputsCache);
             manager.wbsUnificationTree = tree;
+            // The grid's cells are the manager's (GetGridCells): column 0 the linked activity's code, 1 the link's type.
+            c.ClearColumns();
+            c.DataSource = manager;
+            c.AddColumns(new[] { new SuperGridBoxColumn(0, preds ? "Predecessor" : "Successor", null, null, 0, 120), new SuperGridBoxColumn(1, "Type", null, null, 0, 60) });
             return manager;
         }
         var exportVM = new ExportVM(read(GanttLastSuccessfulExportDirectory) ?? "",
