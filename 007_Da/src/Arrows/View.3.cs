@@ -214,7 +214,8 @@ public static partial class View
 
         /// <summary>
         /// Both buffers are caller-owned scratch space. They must be empty on entry, since sortBuf
-        /// is sorted as a whole. They are cleared again on exit so they can be reused.
+        /// is sorted as a whole. They are cleared again on exit so they can be reused. A row holds
+        /// its arrow's detail row and description (GetArrowDescription).
         /// </summary>
         public void InitArrows(List<int> sortBuf, List<SuperListBoxItem> addRowsBuf)
         {
@@ -229,7 +230,7 @@ public static partial class View
             for (int index = lastIndex; index >= 0; index--)
             {
                 int listBoxId = sortBuf[index];
-                addRowsBuf.Add(new SuperListBoxItem(listBoxId, "", null, 0, false, false, false, false, false));
+                addRowsBuf.Add(new SuperListBoxItem(listBoxId, GetArrowDescription(listBoxId), null, 0, false, false, false, false, false));
             }
             this.listBoxController.AddRange((IEnumerable<SuperListBoxItem>)addRowsBuf);
             sortBuf.Clear();
@@ -290,7 +291,7 @@ public static partial class View
                     }
                     int listBoxId = action.Item;
 
-                    list.Add(new SuperListBoxItem(listBoxId, "", null, 0, false, false, false, false, false));
+                    list.Add(new SuperListBoxItem(listBoxId, GetArrowDescription(listBoxId), null, 0, false, false, false, false, false));
                 }
                 int lastRelIndex = this.arrows.relationshipArrows.rawArrayUnsafe.Length - 1;
                 for (int index = 0; index <= lastRelIndex; ++index)
@@ -300,7 +301,7 @@ public static partial class View
                         throw new Exception("impossible");
                     int listBoxId = action.Item;
 
-                    list.Add(new SuperListBoxItem(listBoxId, "", (int?)null, 0, false, false, false, false, false));
+                    list.Add(new SuperListBoxItem(listBoxId, GetArrowDescription(listBoxId), (int?)null, 0, false, false, false, false, false));
                 }
                 self.persistExcludedArrows();
                 if (this.listBoxController.IsAttached)

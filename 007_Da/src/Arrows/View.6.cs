@@ -213,7 +213,7 @@ public static partial class View
         }
     }
 
-    public partial class ArrowsAnalysisPeriodVM
+    public partial class ArrowsAnalysisPeriodVM : ISuperGridBoxDataSource
     {
         /// <summary>The scenarios stored for the period (or kept from the analysis before), made into view models by InitScenarios.</summary>
         internal Database.PersistedScenario[] storedScenarios;
@@ -253,6 +253,57 @@ public static partial class View
         public bool RequestNameTextBoxSelected => requestNameTextBoxSelected;
 
         public IReadOnlyCollection<int> CollapsedPathNumbers => currentCollapsedPathNumbers;
+
+        /// <summary>
+        /// The detail grid's cells, by the column's kind (detailColumns): On the row with whether the
+        /// current scenario keeps the arrow, then what the arrow moves (an activity or a relationship's
+        /// ends), its type, its ends, its size and its impact on the target finish (hours) in the report
+        /// the paths show.
+        /// </summary>
+        public IEnumerable<SuperGridBoxCell> GetGridCells(IReadOnlyList<int> rowIds, IReadOnlyList<int> colIds)
+        {
+            var cells = new List<SuperGridBoxCell>();
+            var excluded = CurrentScenarioOrNull?.ExcludedArrowData.excludedArrows ?? emptySet;
+            var analysis = currentReportForPaths.analysis;
+            string date(int x) => Schedule.baseDate.AddMinutes(x).ToString("dd-MMM-yy HH:mm");
+            string hours(int minutes) => $"{minutes / 60.0:0.#} h";
+            foreach (var row in rowIds)
+            {
+                var arrowId = ArrowOfRow(row);
+                int x1, x2;
+                Core.ProgressArrowType type;
+                Core.ArrowImpact impact;
+                string what;
+                if (arrowId.IsActArrow)
+                {
+                    var arrow = arrows.activityArrows.rawArrayUnsafe[arrowId.Item];
+                    (x1, x2, type, impact, what) = (arrow.x1, arrow.x2, arrow.arrowType, analysis.actArrowImpacts.rawArrayUnsafe[arrowId.Item], Core.virtualActivityLabel(Schedule, arrow.actId));
+                }
+                else
+                {
+                    var arrow = arrows.relationshipArrows.rawArrayUnsafe[arrowId.Item];
+                    var rel = Schedule.virtualNetwork.predRels.rawArrayUnsafe[arrow.relId];
+                    (x1, x2, type, impact, what) = (arrow.x1, arrow.x2, arrow.arrowType, analysis.relArrowImpacts.rawArrayUnsafe[arrowId.Item],
+                        $"{Core.virtualActivityLabel(Schedule, rel.predActId)} ⮞ {Core.virtualActivityLabel(Schedule, rel.succActId)}");
+                }
+                foreach (var col in colIds)
+                {
+                    object content = detailColumns[col].Item1.Tag switch
+                    {
+                        0 => new Tuple<int, bool>(row, !excluded.Contains(arrowId)),
+                        1 => what,
+                        2 => type.ToString(),
+                        3 => date(x1),
+                        4 => date(x2),
+                        5 => hours(x2 - x1),
+                        6 => impact.impactfulness.IsImpactful ? "Impactful" : impact.impactfulness.IsNearImpactful ? "Near impactful" : "Not impactful",
+                        _ => hours(impact.interval.Width)
+                    };
+                    cells.Add(new SuperGridBoxCell(row, col, content));
+                }
+            }
+            return cells;
+        }
 
         /// <summary>The arrow a detail row shows: the activity arrows' rows first, then the relationship arrows'.</summary>
         public Core.ArrowId ArrowOfRow(int rowId)
@@ -528,6 +579,7 @@ public static partial class View
         {
             isViewOpen = true;
             detailsController.ClearColumns();
+            detailsController.DataSource = PeriodVM;
             detailsController.AddColumns(detailColumns.Select(c => c.Item2));
             detailsController.Rows.Clear();
             var numArrows = PeriodVM.arrows.activityArrows.rawArrayUnsafe.Length + PeriodVM.arrows.relationshipArrows.rawArrayUnsafe.Length;
