@@ -132,6 +132,12 @@ namespace Da
                 this.projectFinishView = projectFinishView;
             }
 
+            /// <summary>The activities (by index), for the find box.</summary>
+            public Types.GlobalActivityView[] activities => activityViews;
+
+            /// <summary>The project finish, then the activities, for the backward pass's target.</summary>
+            public Types.GlobalActivityView[] targets => activityViews.Prepend(projectFinishView).ToArray();
+
             /// <summary>The view of the activity; the project finish's for none.</summary>
             public Types.GlobalActivityView GetActivityView(FSharpValueOption<int> activity) =>
                 activity.IsSome ? activityViews[activity.Value] : projectFinishView;

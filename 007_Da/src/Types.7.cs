@@ -677,6 +677,7 @@ namespace Da
 
             public string Name
             {
+                get => name;
                 set
                 {
                     // string.Equals here is ordinal and null-safe. Setting null over null raises

@@ -301,6 +301,8 @@ namespace Da
                 this.color = color;
             }
 
+            public string Code => code;
+
             public event PropertyChangedEventHandler PropertyChanged
             {
                 add => ev.Publish.AddHandler(value);

@@ -25,7 +25,10 @@ namespace Da.Views
         {
             var element = e.OriginalSource as DependencyObject;
             while (element != null && element is not SuperGridBox)
+            {
+                if (element is System.Windows.Controls.Primitives.ButtonBase) return; // the On check box toggles by its own click
                 element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            }
             var clicked = DataContext == null ? null : TypeDescriptor.GetProperties(DataContext)["ArrowsAnalysisArrowClickedCommand"]?.GetValue(DataContext) as ICommand;
             if ((element as SuperGridBox)?.Controller?.Rows.SelectedId is int arrow && clicked != null)
                 clicked.Execute(new ArrowClickedArgs(e.ChangedButton == MouseButton.Right ? ArrowClickType.RclArrowPositions : ArrowClickType.LclArrowPositions, arrow));

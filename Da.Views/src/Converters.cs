@@ -18,18 +18,19 @@ namespace Da.Views
     }
 
     /// <summary>
-    /// An element handle as text: an activity's index, empty for the project's finish (or, where the
-    /// handle is optional, for none).
+    /// An element handle as a place in a list of activity views: the activities by index, or (parameter
+    /// "finish") the project's finish first, then the activities; -1 (no choice) for none.
     /// </summary>
-    public sealed class ElementHandleText : IValueConverter
+    public sealed class ElementHandleIndex : IValueConverter
     {
-        public static ElementHandleText Instance { get; } = new ElementHandleText();
+        public static ElementHandleIndex Instance { get; } = new ElementHandleIndex();
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-            value is ElementHandle { Tag: 1 } handle ? handle.Item.ToString(culture) : "";
+            value is ElementHandle { Tag: 1 } handle ? handle.Item + offset(parameter) : offset(parameter) - 1;
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
-            string.IsNullOrWhiteSpace(value as string) ? (targetType == typeof(ElementHandle) ? new ElementHandle(0, 0) : null)
-            : int.TryParse((string)value, NumberStyles.None, culture, out var activity) ? new ElementHandle(1, activity) : Binding.DoNothing;
+            (int)value >= offset(parameter) ? new ElementHandle(1, (int)value - offset(parameter)) : offset(parameter) == 1 ? new ElementHandle(0, 0) : null;
+
+        static int offset(object parameter) => parameter as string == "finish" ? 1 : 0;
     }
 }
