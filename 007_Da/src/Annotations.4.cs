@@ -227,7 +227,7 @@ namespace Da
         public static DatasetModel<T> createDatasetModel<T>(Types.DatabaseMetadata database, Guid datasetId, string name, Simulation.SimulationParameters simParams,
             ElementHandle targetHandle, ScheduleCaching.ScheduleInputsOutputsCache cache, Arrows.Core.PartitionedDataset partitioned, Arrows.View.ArrowsAnalysisViewState arrowsAnalysis,
             T ganttViewState, TimelineModule.RevisionSortKeys revisionSortKeys, Controls.SuperListBoxController tableOfContents, Da.Views.ActivityHistogramsTableController histogramsTable,
-            LaneShadingProfile[] laneShadingProfiles)
+            Controls.SuperGridBoxController cumAccelTable, LaneShadingProfile[] laneShadingProfiles)
         {
             var schedule = partitioned.unified.schedule;
             var settings = new SimulationSettings(simParams.backwardPassTarget, targetHandle, false, simParams.giu / 60.0, simParams.ActivityProgressMode,
@@ -241,7 +241,7 @@ namespace Da
             var report = Report.Core.compileReport(database, cache, datasetId, Array.Empty<int>(), partitioned.unified.snapshots.rawArrayUnsafe.Length,
                 FSharpValueOption<Report.Core.ReportDataVM>.ValueNone, partitioned);
             var (reportData, histograms) = Report.Core.initTableOfContents(partitioned.simulated, tableOfContents, laneShadingProfiles, arrowsAnalysis,
-                Report.ActivityHistograms.createView(histogramsTable, new List<ActivityTimeSeries>(), partitioned, cache), report);
+                Report.ActivityHistograms.createView(histogramsTable, cumAccelTable, new List<ActivityTimeSeries>(), partitioned, cache), report);
             var network = new NetworkViewState(false, ColorsMode.NoColors, LabelsMode.ActCodeOnly, new AnnotationState(true, Guid.NewGuid(), new AnnotationPage[0], -1, new Dictionary<int, int>()),
                 new Da.Views.NetworkViewController(), new Dictionary<ValueTuple<int, int>, string>(), new Dictionary<ValueTuple<int, int, int>, string>());
             var views = createScheduleElementViews(schedule, partitioned.unified.snapshots, schedule.baseDate.AddMinutes(simulations.Max(s => s.maxProjectFinish)));

@@ -155,6 +155,8 @@ namespace Da {
                 Binding.oneWay<DatasetTuple, Screen, Msg>(FuncConvert.FromFunc<DatasetTuple, Screen>(m => m.Item1.cld)).Invoke("Screen"),
                 Binding.cmdParam<DatasetTuple, Msg>(FuncConvert.FromFunc<object, DatasetTuple, Msg>((p, m) => Msg.NewGoToUrl((string)p)), null).Invoke("GoToUrlCommand"),
                 Binding.cmdParam<DatasetTuple, Msg>(FuncConvert.FromFunc<object, DatasetTuple, Msg>((p, m) => copyText(p)), null).Invoke("CopyTextCommand"),
+                Binding.oneWay<DatasetTuple, Report.ActivityHistograms.CumAccelPeriodTotals, Msg>(FuncConvert.FromFunc<DatasetTuple, Report.ActivityHistograms.CumAccelPeriodTotals>(m => m.Item2.activityHistograms.CumAccerDetail.CumAccelPeriodTotals)).Invoke("ReportCumAccelDetailPeriodTotals"),
+                Binding.oneWay<DatasetTuple, int, Msg>(FuncConvert.FromFunc<DatasetTuple, int>(m => m.Item2.activityHistograms.CumAccerDetail.CumAccelPeriodTotals.CumulativeByActivity.Keys.Count)).Invoke("ReportCumAccelDetailPeriodNumRows"),
             });
     }
 }

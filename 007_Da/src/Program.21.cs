@@ -260,7 +260,7 @@ public static partial class Program {
 			// A fresh Guid replaces the second annotation state field, so anything keyed on it
 			// treats the network view as changed; the other network settings are carried over.
 			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.egc, network.egd, network.ege, new Annotations.AnnotationState(network.egf.efx, Guid.NewGuid(), network.egf.efz, network.egf.ega, network.egf.egb), network.egg, network.egh, network.egi);
-			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.clb, dataset.eib.activeTimeSeries, partitioned, dataset.eia);
+			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.clb, model.ckt, dataset.eib.activeTimeSeries, partitioned, dataset.eia);
 			// Histograms are created for the new partitioning and then moved to the period the
 			// report was showing, so both views stay on the same period.
 			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.eic.__currentPeriod);

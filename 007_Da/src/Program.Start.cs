@@ -151,7 +151,8 @@ public static partial class Program
         var targetHandle = simParams.backwardPassTarget is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target
             ? new ElementHandle(1, target.Item) : emptyElementHandle;
         var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
-            defaultRevisionSortKeys, model.reportTableOfContentsController, model.reportActivityHistogramsTableController, gantt.laneShadingProfiles);
+            defaultRevisionSortKeys, model.reportTableOfContentsController, model.reportActivityHistogramsTableController,
+            model.reportCumAccelDetailTableController, gantt.laneShadingProfiles);
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
         // The rows asked for at that point, as a selection does.
         Gantt.setLockFilterSortGroup(partitioned, dataset.timelineState.currentEvent, gantt.lockFilterSortGroup, gantt);

@@ -22,7 +22,7 @@ public class ScreensTests
 		var r = PipelineTests.Run(folder, Updates.Value.loaded);
 		return Annotations.createDatasetModel(folder.Metadata, PipelineTests.DatasetId, "DEMO", SimulationTests.Parameters(), new ElementHandle(0, 0), r.Item2, r.Item1,
 			PipelineTests.ViewState(folder, r, new global::Controls.SuperGridBoxController()), (Unit)null, null, new global::Controls.SuperListBoxController(),
-			new global::Da.Views.ActivityHistogramsTableController(), new LaneShadingProfile[0]);
+			new global::Da.Views.ActivityHistogramsTableController(), new global::Controls.SuperGridBoxController(), new LaneShadingProfile[0]);
 	}
 
 	/// <summary>The model with the network screen in the given modes.</summary>

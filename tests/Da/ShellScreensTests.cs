@@ -34,7 +34,7 @@ public class ShellScreensTests
 				new Ctl.SuperGridBoxController(), new ScheduleDetailsController(), new SelectedActivityDetailsController(), new SelectedWbsNodeDetailsController(),
 				FuncConvert.FromAction<Unit>(_ => rowsUpdated.Release()), none, none);
 			var dataset = Annotations.createDatasetModel(folder.Metadata, PipelineTests.DatasetId, "DEMO", SimulationTests.Parameters(), new ElementHandle(0, 0), r.Item2, r.Item1,
-				PipelineTests.ViewState(folder, r), state, Program.defaultRevisionSortKeys, new Ctl.SuperListBoxController(), histograms, new LaneShadingProfile[0]);
+				PipelineTests.ViewState(folder, r), state, Program.defaultRevisionSortKeys, new Ctl.SuperListBoxController(), histograms, new Ctl.SuperGridBoxController(), new LaneShadingProfile[0]);
 			var start = dataset.timelineState.currentEvent;
 			state = Gantt.updateViewStateAfterReanalysis(gantt, r.Item1, FSharpValueOption<TimelineEventPtr>.NewValueSome(start), state);
 			model = new Program.Model("Da", null, null, Program.ModalDisplay.NoModal, FSharpValueOption<Dataset>.NewValueSome(dataset), new Ctl.SuperGridBoxController(), gantt,

@@ -23,15 +23,16 @@ public static partial class ActivityHistograms
         internal ScheduleCaching.ScheduleInputsOutputsCache cache;
     }
 
-    /// <summary>The histograms of the dataset's first period, of these series, in the table.</summary>
-    public static ActivityHistogramsView createView(Da.Views.ActivityHistogramsTableController table, List<ActivityTimeSeries> series, Arrows.Core.PartitionedDataset partitioned,
-        ScheduleCaching.ScheduleInputsOutputsCache cache) =>
-        fillTable(new ActivityHistogramsView(0, series) { table = table, partitioned = partitioned, cache = cache });
+    /// <summary>The histograms of the dataset's first period, of these series, in the table; its cumulative acceleration detail in the other.</summary>
+    public static ActivityHistogramsView createView(Da.Views.ActivityHistogramsTableController table, SuperGridBoxController cumAccelTable, List<ActivityTimeSeries> series,
+        Arrows.Core.PartitionedDataset partitioned, ScheduleCaching.ScheduleInputsOutputsCache cache) =>
+        fillTable(fillCumAccelDetail(new ActivityHistogramsView(0, series) { table = table, partitioned = partitioned, cache = cache, CumAccerDetail = new CumAccelDetail(cumAccelTable, null) }));
 
-    /// <summary>The view on another period, its table filled anew.</summary>
+    /// <summary>The view on another period, its tables filled anew.</summary>
     public static ActivityHistogramsView setPeriod(ActivityHistogramsView view, int periodId) =>
         view.currentPeriod == periodId ? view
-            : fillTable(new ActivityHistogramsView(periodId, view.activeTimeSeries) { table = view.table, partitioned = view.partitioned, cache = view.cache });
+            : fillTable(fillCumAccelDetail(new ActivityHistogramsView(periodId, view.activeTimeSeries) { table = view.table, partitioned = view.partitioned, cache = view.cache,
+                CumAccerDetail = view.CumAccerDetail }));
 
     /// <summary>
     /// The table: a row a day of the period, a column a series, counting the series' dates in the

@@ -142,7 +142,7 @@ public static partial class Core
     }
 
     // Phase 1
-    internal static void collectProgressChanges(FSharpValueOption<int> targetActivityId, Types.UnifiedSchedule<ProcessedCalendar> unifiedSchedule, Types.ScheduleSnapshot periodStartSnapshot, ScheduleCaching.CachedScheduleInputsAndOutputs halfStepInputsOutputs, HashSet<int> periodStartTraversedActivities, FSharpRef<long> progressIncreases, FSharpRef<long> progressDecreases, Unit unitVar)
+    internal static void collectProgressChanges(FSharpValueOption<int> targetActivityId, Types.UnifiedSchedule<ProcessedCalendar> unifiedSchedule, Types.ScheduleSnapshot periodStartSnapshot, ScheduleCaching.CachedScheduleInputsAndOutputs halfStepInputsOutputs, HashSet<int> periodStartTraversedActivities, FSharpRef<long> progressIncreases, FSharpRef<long> progressDecreases, long[] changeByActivity, Unit unitVar)
     {
         var actId = targetActivityId.Item;
         var visited = new HashSet<int>();
@@ -165,6 +165,8 @@ public static partial class Core
                 var inputs = halfStepInputsOutputs.inputs.activities.rawArrayUnsafe[fromId];
                 long rem = periodStartSnapshot.activityRemainingDuration.rawArrayUnsafe[fromId];
                 long inputRem = inputs.remainingDuration;
+                // Each activity's change too, where the caller asks for it.
+                if (changeByActivity != null) changeByActivity[fromId] = inputRem - rem;
                 // A snapshot remaining duration below the input adds the gap to progressIncreases.
                 // For example, 480 against an input of 600 adds 120. Equal values add nothing to
                 // either total.
@@ -192,7 +194,7 @@ public static partial class Core
     }
 
     // Phase 2
-    internal static void collectRevisionChanges(FSharpValueOption<int> targetActivityId, Types.UnifiedSchedule<ProcessedCalendar> unifiedSchedule, ScheduleCaching.CachedScheduleInputsAndOutputs halfStepInputsOutputs, Types.ScheduleSnapshot periodFinishSnapshot, HashSet<int> periodStartTraversedActivities, FSharpRef<long> revisionIncreases, FSharpRef<long> revisionDecreases, Unit unitVar)
+    internal static void collectRevisionChanges(FSharpValueOption<int> targetActivityId, Types.UnifiedSchedule<ProcessedCalendar> unifiedSchedule, ScheduleCaching.CachedScheduleInputsAndOutputs halfStepInputsOutputs, Types.ScheduleSnapshot periodFinishSnapshot, HashSet<int> periodStartTraversedActivities, FSharpRef<long> revisionIncreases, FSharpRef<long> revisionDecreases, long[] changeByActivity, Unit unitVar)
     {
         var actId = targetActivityId.Item;
         var visited = new HashSet<int>();
@@ -222,6 +224,7 @@ public static partial class Core
                 removedFromUpstream = false;
             }
             var isIncomplete = (periodFinishSnapshot.activityExists.rawArrayUnsafe[fromId] && periodFinishSnapshot.activityActualFinish.rawArrayUnsafe[fromId] == int.MaxValue);
+            if (changeByActivity != null) changeByActivity[fromId] = (isIncomplete ? periodFinishSnapshot.activityRemainingDuration.rawArrayUnsafe[fromId] : 0) - (removedFromUpstream ? inputs.remainingDuration : 0);
             // Three cases. Reached at both start and finish: only the change in remaining duration
             // counts. Reached only at start: its whole input remaining duration is a decrease.
             // Incomplete only at finish: its whole finish remaining duration is an increase. For

@@ -60,6 +60,27 @@ public static partial class Core
     static int signedWorkingMinutes(ProcessedCalendar calendar, int from, int to) =>
         from <= to ? calendar.GetWorkingMinutesBetween(from, to) : -calendar.GetWorkingMinutesBetween(to, from);
 
+    /// <summary>
+    /// A period's changes of the work left before the target activity (working minutes): what
+    /// progress added and took away by the half step, then the revisions by the period's end; each
+    /// activity's change too into the arrays given.
+    /// </summary>
+    internal static (long, long, long, long) collectAccelChanges(PartitionedDataset partitioned, ScheduleCaching.ScheduleInputsOutputsCache inputsOutputsCache, int p,
+        long[] progressByActivity, long[] revisionByActivity)
+    {
+        var sim = partitioned.simulated.simulations.rawArrayUnsafe[p];
+        var lastEvent = sim.streamedIrregularActuals.rawArrayUnsafe.Length - 1;
+        using var halfStepIO = inputsOutputsCache.getInputsAndOutputs(partitioned.customized, lastEvent < 0
+            ? new Simulation.SimulationPtr(sim, FSharpValueOption<int>.ValueNone, sim.diff.pre.dataDate)
+            : new Simulation.SimulationPtr(sim, FSharpValueOption<int>.NewValueSome(lastEvent), sim.streamedIrregularActuals.rawArrayUnsafe[lastEvent].end_instant));
+        var traversed = new HashSet<int>();
+        var (up, down, rUp, rDown) = (new FSharpRef<long>(0), new FSharpRef<long>(0), new FSharpRef<long>(0), new FSharpRef<long>(0));
+        var targetId = FSharpValueOption<int>.NewValueSome(((BackwardPassTarget.Activity)partitioned.simulated.simulationParameters.backwardPassTarget).Item);
+        collectProgressChanges(targetId, partitioned.unified.schedule, sim.diff.pre, halfStepIO, traversed, up, down, progressByActivity, null);
+        collectRevisionChanges(targetId, partitioned.unified.schedule, halfStepIO, sim.diff.post, traversed, rUp, rDown, revisionByActivity, null);
+        return (up.contents, down.contents, rUp.contents, rDown.contents);
+    }
+
     /// <summary>A chart mode as the user last chose it (a global setting, as the update*Mode functions write it).</summary>
     static T readSetting<T>(Types.DatabaseMetadata database, string key, T fallback) where T : struct, Enum
     {
@@ -182,18 +203,7 @@ public static partial class Core
 
             // The work left before the target: what progress and the revisions added and took away.
             if (target is BackwardPassTarget.Activity)
-            {
-                var lastEvent = sim.streamedIrregularActuals.rawArrayUnsafe.Length - 1;
-                using var halfStepIO = inputsOutputsCache.getInputsAndOutputs(partitioned.customized, lastEvent < 0
-                    ? new Simulation.SimulationPtr(sim, FSharpValueOption<int>.ValueNone, diff.pre.dataDate)
-                    : new Simulation.SimulationPtr(sim, FSharpValueOption<int>.NewValueSome(lastEvent), sim.streamedIrregularActuals.rawArrayUnsafe[lastEvent].end_instant));
-                var traversed = new HashSet<int>();
-                var (up, down, rUp, rDown) = (new FSharpRef<long>(0), new FSharpRef<long>(0), new FSharpRef<long>(0), new FSharpRef<long>(0));
-                var targetId = FSharpValueOption<int>.NewValueSome(((BackwardPassTarget.Activity)target).Item);
-                collectProgressChanges(targetId, schedule, diff.pre, halfStepIO, traversed, up, down, null);
-                collectRevisionChanges(targetId, schedule, halfStepIO, diff.post, traversed, rUp, rDown, null);
-                (progressUp[p], progressDown[p], revisionUp[p], revisionDown[p]) = (up.contents, down.contents, rUp.contents, rDown.contents);
-            }
+                (progressUp[p], progressDown[p], revisionUp[p], revisionDown[p]) = collectAccelChanges(partitioned, inputsOutputsCache, p, null, null);
         }
 
         // Each snapshot's work left on the incomplete activities leading to the target.
