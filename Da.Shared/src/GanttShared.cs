@@ -27,6 +27,9 @@ namespace Da.Shared
         public static ActivitySortField RemainingEarlyStart { get; } = new(2);
         public static ActivitySortField RemainingEarlyFinish { get; } = new(3);
 
+        /// <summary>The field's name, as the Gantt's sort field choices show it.</summary>
+        public override string ToString() => Tag switch { Tags.ActivityId => "Activity ID", Tags.TopoOrdinal => "Logic order", Tags.RemainingEarlyStart => "Remaining early start", _ => "Remaining early finish" };
+
         public bool Equals(ActivitySortField obj, IEqualityComparer comp) => obj is not null && Tag == obj.Tag;
 
         public int GetHashCode(IEqualityComparer comp) => Tag;
