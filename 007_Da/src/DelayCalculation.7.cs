@@ -116,7 +116,7 @@ namespace Da
         /// <summary>
         /// Reads the snapshots' schedules, in data-date order, each from the parse cache or else by
         /// parsing its file. A schedule is refused when it can't be read, has a calendar named "NO
-        /// WORK HOURS", is scheduled with retained logic or has a relationship cycle; every
+        /// WORK HOURS", is in the Actual Dates progress mode or has a relationship cycle; every
         /// refusal is reported. The base date, which all the dataset's instants count from, is the
         /// midnight before its earliest date: a data date, a planned or actual start, or an
         /// external driving date.
