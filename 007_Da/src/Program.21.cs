@@ -291,9 +291,9 @@ public static partial class Program {
 			// When no corresponding node was found, tsn is ValueNone and the SelectTimelineNode
 			// message is still sent with it.
 			FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
-			// The arrows screen is switched to the report's current period, told it is open only
-			// when the report is showing the arrows section.
-			analysisViewState.viewModel.SwitchToPeriod(newReport2.__currentPeriod, newReport2.currentSection == Da.Shared.ReportSection.Arrows);
+			// The arrows screen is switched to the report's current period, told it is open when
+			// the report is showing the arrows section or the arrows screen shows.
+			analysisViewState.viewModel.SwitchToPeriod(newReport2.__currentPeriod, newReport2.currentSection == Da.Shared.ReportSection.Arrows || model.cld.IsArrowsAnalysis);
 			// Closes the progress modal and installs the rebuilt dataset; every other model field
 			// is carried over unchanged.
 			Program.Model model2 = new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);

@@ -153,6 +153,8 @@ public static partial class Program
         var dataset = Annotations.createDatasetModel(database, datasetId, datasetName, simParams, targetHandle, cache, partitioned, arrows, gantt,
             defaultRevisionSortKeys, model.reportTableOfContentsController, model.reportActivityHistogramsTableController,
             model.reportCumAccelDetailTableController, gantt.laneShadingProfiles);
+        // The arrows screen, where it shows, on the new analysis.
+        if (model.cld.IsArrowsAnalysis) arrows.viewModel.OpenView();
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
         // The rows asked for at that point, as a selection does.
         Gantt.setLockFilterSortGroup(partitioned, dataset.timelineState.currentEvent, gantt.lockFilterSortGroup, gantt);

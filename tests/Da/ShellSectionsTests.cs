@@ -133,4 +133,44 @@ public class ShellSectionsTests
 		// A row each for its two arrows (see BasicAnalysisTests): A1020's late finish and A1050's grown duration.
 		Assert.Equal(new[] { 0, 1 }, arrows);
 	}
+
+	[Fact]
+	public void TheArrowsScreenShownFollowsTheAnalysisShown()
+	{
+		using var folder = new DaFolder();
+		var (ctx, services) = (folder.Context(), new Program.Services(global::Da.Core.BasicAnalysis.getService()));
+		var r = PipelineTests.Run(folder, CustomizationTests.Updates.Value.loaded);
+		var shown = Program.Msg.NewDatasetInitialized(TimeSpan.FromSeconds(1), PipelineTests.DatasetId, "DEMO", r.Item2, r.Item3, r.Item1);
+		var model = Program.update(ctx, services, shown, Program.initialValues(ctx).Item1).Item1;
+		var datasets = new List<Annotations.DatasetModel<Gantt.GanttViewState>>();
+		void send(Program.Msg msg)
+		{
+			var (m, cmd) = Program.update(ctx, services, msg, model);
+			model = m;
+			datasets.Add(model.dataset.Value);
+			foreach (var next in ShellScreensTests.Run(cmd, cmd.Length)) send(next);
+		}
+		string[] path()
+		{
+			var (gantt, rows) = (model.reportSimpleAnalysisGanttController.Rows, new List<int>());
+			gantt.CollectOrderedIds(rows);
+			Assert.Same(model.dataset.Value.arrowsAnalysis.viewModel.PeriodVM, model.arrowsDetailsController.DataSource);
+			return rows.Select(row => (string)gantt.GetDataContext(row)).Where(row => !row.Contains(' ')).ToArray();
+		}
+		try
+		{
+			// A1060 chosen as the target while the arrows screen shows: period 1's driving path to it, the new analysis' arrows in the grid.
+			send(Program.Msg.NewSelectScreen(Screen.ArrowsAnalysis));
+			send(Program.Msg.NewSetTargetActivityView(new ElementHandle(1, CustomizationTests.Act(r.Item1.customized, "A1060"))));
+			Assert.Equal(new[] { "A1020", "A1040", "A1050", "A1060" }, path());
+			// The analysis towards the project finish shown again there: the path to the handover.
+			send(shown);
+			Assert.Equal(new[] { "A1020", "A1040", "A1050", "A1060", "A1070", "A1080", "A1090" }, path());
+		}
+		finally
+		{
+			foreach (var processor in datasets.Select(d => d.ganttViewState.structureProcessor).Distinct())
+				processor.StopProcessingRequestsAndClearQueue().Wait();
+		}
+	}
 }
