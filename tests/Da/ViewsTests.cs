@@ -15,12 +15,17 @@ namespace Tests.Da;
 /// </summary>
 public class ViewsTests
 {
-	static string[] Keys(string xamlFile)
+	static XDocument Xaml(string xamlFile)
 	{
 		var dir = AppContext.BaseDirectory;
 		while (!File.Exists(Path.Combine(dir, "Da.sln"))) dir = Path.GetDirectoryName(dir);
+		return XDocument.Load(Path.Combine(dir, "Da.Views", "src", xamlFile));
+	}
+
+	static string[] Keys(string xamlFile)
+	{
 		XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
-		return XDocument.Load(Path.Combine(dir, "Da.Views", "src", xamlFile)).Descendants().Select(e => (string)e.Attribute(x + "Key")).Where(k => k != null).ToArray();
+		return Xaml(xamlFile).Descendants().Select(e => (string)e.Attribute(x + "Key")).Where(k => k != null).ToArray();
 	}
 
 	[Fact]
@@ -40,5 +45,18 @@ public class ViewsTests
 		Assert.Equal(new object[] { Tuple.Create(1, true), "A1050" }, row1()[..2]);
 		view.ToggleArrow(1);
 		Assert.Equal(Tuple.Create(1, false), row1()[0]);
+	}
+
+	[Fact]
+	public void TheNetworkViewIsHandedTheControllerTheFindAndSelectionsDrive()
+	{
+		// NetworkScreen's NetworkView binds Controller through the Dataset's model binding (VertexHoverDataLookup, the dataset model)
+		var view = Xaml("NetworkScreen.xaml").Descendants().Single(e => e.Name.LocalName == "NetworkView");
+		var path = ((string)view.Attribute("Controller") ?? "").Replace("{Binding ", "").TrimEnd('}').Split('.');
+		Assert.Equal("VertexHoverDataLookup", path[0]);
+		using var window = new ShellScreensTests.Window();
+		object value = Program.GetDatasetModel.Instance.Invoke(Tuple.Create(window.model, window.Dataset));
+		foreach (var name in path.Skip(1)) value = value.GetType().GetProperty(name).GetValue(value);
+		Assert.Same(window.Dataset.networkViewState.controller, value);
 	}
 }
