@@ -26,8 +26,9 @@ public static partial class Program
             if (visual.IsSome)
             {
                 using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
-                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs, otherSnapshots(dataset.ehy.fpx.snapshots, simPtr));
-                updateVertexLabels(dataset.ehx, dataset.eie, visual.Value, inputsOutputs, otherSnapshots(dataset.ehy.fpx.snapshots, simPtr));
+                var others = otherSnapshots(dataset.ehy.fpx.snapshots, simPtr);
+                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs, others);
+                updateVertexLabels(dataset.ehx, dataset.eie, visual.Value, inputsOutputs, others);
                 visual.Value.networkRenderInputs.NotifyChanged();
             }
             return visual;

@@ -51,24 +51,9 @@ public static partial class ActivityHistograms
         view.CumAccerDetail = new CumAccelDetail(table, new CumAccelPeriodTotals(byActivity));
         var rows = byActivity.Select(e => new[] { network.activityCodes.rawArrayUnsafe[e.Key], network.activityNames.rawArrayUnsafe[network.activityFirstNames.rawArrayUnsafe[e.Key]],
             hours(e.Value.Item1), hours(e.Value.Item2) }).Append(new[] { "Total", "", hours(byActivity.Values.Sum(v => v.Item1)), hours(byActivity.Values.Sum(v => v.Item2)) }).ToArray();
-        table.ClearColumns();
-        table.Rows.Clear();
-        table.DataSource = new CumAccelTableDataSource(rows);
-        table.AddColumns(new[] { ("Activity", 90), ("Name", 200), ("Progress (h)", 90), ("Revisions (h)", 90) }.Select((c, i) => new SuperGridBoxColumn(i, c.Item1, null, null, 0, c.Item2)));
-        table.Rows.AddRange(rows.Select((_, row) => new SuperListBoxItem(row, "", null, 0, true, false, false, false, false)));
+        fillGrid(table, new[] { ("Activity", 90), ("Name", 200), ("Progress (h)", 90), ("Revisions (h)", 90) }.Select((c, i) => new SuperGridBoxColumn(i, c.Item1, null, null, 0, c.Item2)), rows);
         return view;
     }
 
     static string hours(long minutes) => (minutes / 60d).ToString("0.##");
-
-    /// <summary>The detail table's cells, by row and column.</summary>
-    internal sealed class CumAccelTableDataSource : ISuperGridBoxDataSource
-    {
-        internal readonly string[][] rows;
-
-        internal CumAccelTableDataSource(string[][] rows) => this.rows = rows;
-
-        public IEnumerable<SuperGridBoxCell> GetGridCells(IReadOnlyList<int> rowIds, IReadOnlyList<int> colIds) =>
-            rowIds.SelectMany(row => colIds.Where(col => col < rows[row].Length).Select(col => new SuperGridBoxCell(row, col, rows[row][col])));
-    }
 }

@@ -63,24 +63,29 @@ public static partial class ActivityHistograms
             foreach (var d in dates(series).Where(d => pre.dataDate <= d && d < post.dataDate)) perDay[(baseDate.AddMinutes(d).Date - first).Days]++;
             return perDay;
         }).ToArray();
-        view.table.ClearColumns();
-        view.table.Rows.Clear();
-        view.table.DataSource = new HistogramsTableDataSource(first, counts);
-        view.table.AddColumns(view.activeTimeSeries.Select((series, i) => new SuperGridBoxColumn(i + 1, series.ToString(), null, null, 1, 90)).Prepend(new SuperGridBoxColumn(0, "Day", null, null, 0, 110)));
-        view.table.Rows.AddRange(Enumerable.Range(0, numDays).Select(day => new SuperListBoxItem(day, "", null, 0, true, false, false, false, false)));
+        var rows = Enumerable.Range(0, numDays).Select(day => counts.Select(perDay => perDay[day].ToString()).Prepend(first.AddDays(day).ToString("ddd d-MMM-yy")).ToArray()).ToArray();
+        fillGrid(view.table, view.activeTimeSeries.Select((series, i) => new SuperGridBoxColumn(i + 1, series.ToString(), null, null, 1, 90)).Prepend(new SuperGridBoxColumn(0, "Day", null, null, 0, 110)), rows);
         return view;
     }
 
-    /// <summary>The histograms table's cells: the day, then each series' count.</summary>
-    internal sealed class HistogramsTableDataSource : ISuperGridBoxDataSource
+    /// <summary>A grid filled anew: its columns, then a row (by index) for each of the rows' texts.</summary>
+    static void fillGrid(SuperGridBoxController table, IEnumerable<SuperGridBoxColumn> columns, string[][] rows)
     {
-        internal readonly DateTime firstDay;
-        internal readonly int[][] counts;
+        table.ClearColumns();
+        table.Rows.Clear();
+        table.DataSource = new TextTableDataSource(rows);
+        table.AddColumns(columns);
+        table.Rows.AddRange(rows.Select((_, row) => new SuperListBoxItem(row, "", null, 0, true, false, false, false, false)));
+    }
 
-        internal HistogramsTableDataSource(DateTime firstDay, int[][] counts) => (this.firstDay, this.counts) = (firstDay, counts);
+    /// <summary>A grid's cells, by row and column: the day and each series' count, an activity's changes.</summary>
+    internal sealed class TextTableDataSource : ISuperGridBoxDataSource
+    {
+        internal readonly string[][] rows;
+
+        internal TextTableDataSource(string[][] rows) => this.rows = rows;
 
         public IEnumerable<SuperGridBoxCell> GetGridCells(IReadOnlyList<int> rowIds, IReadOnlyList<int> colIds) =>
-            rowIds.SelectMany(row => colIds.Where(col => col <= counts.Length)
-                .Select(col => new SuperGridBoxCell(row, col, col == 0 ? firstDay.AddDays(row).ToString("ddd d-MMM-yy") : counts[col - 1][row].ToString())));
+            rowIds.SelectMany(row => colIds.Where(col => col < rows[row].Length).Select(col => new SuperGridBoxCell(row, col, rows[row][col])));
     }
 }
