@@ -43,12 +43,11 @@ namespace Da
 				default:
 					// Indexes the period array directly with the report's current period, with no
 					// bounds check, so it must already lie within the timeline's periods.
-					var nodes = d.ehy.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.eic.fdu].cgn;
+					var nodes = System.Array.FindAll(d.ehy.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.eic.fdu].cgj.rawArrayUnsafe, n => n.cgf is TimelineNodeType.ScheduleRevisedEvent);
 					if (nodes.Length == 0) {
 						return Msg.NoOp;
 					}
-					// Only the first node of the period is inspected. Outside the project
-					// overview it is expected to be a schedule-revised event.
+					// The period's schedule-revised event (a period has at most one).
 					var node = nodes[0];
 					if (node.cgf is TimelineNodeType.ScheduleRevisedEvent) {
 						// Switching to the Gantt comes first in the list, then the node is

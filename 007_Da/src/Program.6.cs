@@ -58,6 +58,8 @@ public static partial class Program
                 t0 = "false";
             }
             Da.Database.tryWriteDatasetSetting(appCtx4, item5, item6, t0);
+            // The cancelled recalculation stopped the Gantt's requests; they run again.
+            Gantt.updateViewStateAfterReanalysis(model.ckr, dataset.ehy, FSharpValueOption<TimelineEventPtr>.ValueNone, dataset.eif);
             return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
     }

@@ -188,4 +188,21 @@ public class ShellScreensTests
 		Assert.Equal(edited, after.partitioned.simulated.simulations[0].giz.TreatIrregularActualsAsProgress);
 		Assert.Equal(dataset.partitioned.simulated.simulations.rawArrayUnsafe.Length, after.partitioned.simulated.simulations.rawArrayUnsafe.Length);
 	}
+
+	[Fact]
+	public void AfterACancelledSettingsRecalculationATimelineClickMovesTheGanttAsBefore()
+	{
+		using var window = new Window();
+		var (ctx, services) = (window.folder.Context(), new Program.Services(global::Da.Core.BasicAnalysis.getService()));
+		var (waiting, cmd) = Program.update(ctx, services, Program.Msg.UpdateAnalysisSettings, window.model);
+		// The recalculation stops the Gantt's requests first; its Cancel ends in the restoration step.
+		Run(cmd, 1);
+		var restored = Program.update(ctx, services, Program.Msg.NewCancelDatasetProcessing(Program.RestorationStep.RestoreAnalysisSettings), waiting).Item1;
+		while (window.rowsUpdated.Wait(0)) { }
+		var period2 = restored.dataset.Value.partitioned.timeline.periodRoots.rawArrayUnsafe[1].Id;
+		var selected = Program.update(ctx, null, Program.Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Ctl.SuperListBoxSelectionOffsetMode>>.NewValueSome(
+			(FSharpValueOption<int>.ValueNone, false, period2, Ctl.SuperListBoxSelectionOffsetMode.NoViewportTracking))), restored).Item1;
+		Assert.Equal(period2, selected.dataset.Value.timelineState.selectedNode.Value.NodeId);
+		Assert.True(window.rowsUpdated.Wait(TimeSpan.FromSeconds(30)));
+	}
 }

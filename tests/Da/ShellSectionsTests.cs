@@ -94,6 +94,18 @@ public class ShellSectionsTests
 	}
 
 	[Fact]
+	public void GoingToAPeriodsRevisionsSelectsItsScheduleRevisedNodeOnTheGantt()
+	{
+		using var shown = new Shown();
+		shown.Send(Program.Msg.NewGoToPeriodOverview(1));
+		shown.Send(Program.showRevisedScheduleOnGantt(shown.State));
+		var node = shown.Dataset.timelineState.selectedNode.Value;
+		var revised = Assert.IsType<TimelineNodeType.ScheduleRevisedEvent>(shown.Dataset.partitioned.timeline.nodesById[node.NodeId].NodeType);
+		Assert.Equal((Screen.Gantt, 1), (shown.model.screen, revised.item.periodId));
+		Assert.Equal(TimelineModule.getStartInstant(shown.Dataset.partitioned.timeline.nodesById[node.NodeId]), shown.Dataset.timelineState.currentEvent.Instant);
+	}
+
+	[Fact]
 	public void TheHistogramsTableCountsTheChosenSeriesADayOfTheReportsPeriod()
 	{
 		using var shown = new Shown();
