@@ -185,21 +185,26 @@ namespace Da.Views
         public void SetViewportTopY(double viewportTopY) => ViewportTopY = viewportTopY;
     }
 
-    /// <summary>A row of the arrows screen's Gantt: its id, its parent (null: a top row), its label and whether it starts collapsed.</summary>
+    /// <summary>
+    /// A row of the arrows screen's Gantt: its id, its parent (null: a top row), its label, whether it
+    /// starts collapsed and, for a driving path's row, the path's index.
+    /// </summary>
     public sealed class GanttControl2RowParams
     {
-        public GanttControl2RowParams(int rowId, int? parentRowId, string label, bool isCollapsed)
+        public GanttControl2RowParams(int rowId, int? parentRowId, string label, bool isCollapsed, int? pathIdx = null)
         {
             this.rowId = rowId;
             this.parentRowId = parentRowId;
             this.label = label;
             this.isCollapsed = isCollapsed;
+            this.pathIdx = pathIdx;
         }
 
         public int rowId { get; }
         public int? parentRowId { get; }
         public string label { get; }
         public bool isCollapsed { get; }
+        public int? pathIdx { get; }
     }
 
     /// <summary>
@@ -227,7 +232,9 @@ namespace Da.Views
             Rows.AddRange(rows.Select(r =>
             {
                 rowIds.Add(r.rowId);
-                return new SuperListBoxItem(r.rowId, r.label, r.parentRowId, 0, true, false, false, r.isCollapsed);
+                // A path's row is shown by template 1 (its label and the path's commands), the others as their label.
+                return r.pathIdx.HasValue ? new SuperListBoxItem(r.rowId, r, r.parentRowId, 1, true, false, false, r.isCollapsed)
+                    : new SuperListBoxItem(r.rowId, r.label, r.parentRowId, 0, true, false, false, r.isCollapsed);
             }).ToList());
         }
 

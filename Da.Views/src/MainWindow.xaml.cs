@@ -17,6 +17,15 @@ namespace Da.Views
         {
             InitializeComponent();
             Loaded += onLoaded;
+            arrowsGantt.ItemExpandedOrCollapsedByUser += onArrowsGanttRowsExpandedOrCollapsed;
+        }
+
+        /// <summary>The arrows Gantt's rows folded or unfolded by the user go to the Dataset's ArrowsAnalysisTableRowExpandedCollapsedCommand.</summary>
+        void onArrowsGanttRowsExpandedOrCollapsed(Controls.SuperListBoxItemExpandedOrCollapsedByUserArgs args)
+        {
+            var dataset = DataContext == null ? null : TypeDescriptor.GetProperties(DataContext)["Dataset"]?.GetValue(DataContext);
+            if (dataset != null && TypeDescriptor.GetProperties(dataset)["ArrowsAnalysisTableRowExpandedCollapsedCommand"]?.GetValue(dataset) is ICommand rows)
+                rows.Execute(args);
         }
 
         /// <summary>The model's WindowLoadedCommand runs once the window is shown (the licence check).</summary>

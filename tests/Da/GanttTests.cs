@@ -152,4 +152,20 @@ public class GanttTests
 		var a1040 = exported.Single(a => a.Code == "A1040");
 		Assert.Equal((new DateTime(2024, 1, 11, 8, 0, 0), false), (a1040.ActualStart.Value, a1040.ActualFinish.IsSome));
 	}
+
+	[Fact]
+	public void Each_periods_snapshots_export_at_its_start_and_half_step()
+	{
+		using var screen = new Screen();
+		var vm = screen.state.exportVM;
+		(vm.ExportMode, vm.ExportStartOfPeriod, vm.ExportHalfStep, vm.ExportDirectory) = (Gantt.ExportMode.PerPeriodSnapshots, true, true, Path.Combine(screen.folder.Dir, "export"));
+		Assert.IsType<Types.Cancellable<FSharpValueOption<Gantt.ExportError>>.Complete>(Gantt.exportSchedules(FuncConvert.FromAction<int>(_ => { }), Analysis.Value.Item1, screen.start, Analysis.Value.Item2, vm, CancellationToken.None));
+		Assert.Equal(new[] { "Period 1 Half-Step (DD = 15-Jan-24).xer", "Period 1 Start (DD = 08-Jan-24).xer", "Period 2 Half-Step (DD = 22-Jan-24).xer", "Period 2 Start (DD = 15-Jan-24).xer" },
+			Directory.GetFiles(vm.ExportDirectory).Select(Path.GetFileName).OrderBy(f => f));
+		// Period 1's half step: update 1 progressed to update 2's data date, A1020 finished as update 2 has it.
+		var halfStep = Assert.Single(Tests.Tools.ToolFolder.Schedules(Path.Combine(vm.ExportDirectory, "Period 1 Half-Step (DD = 15-Jan-24).xer")));
+		var update2 = Tests.Tools.ToolFolder.Schedules(DaFolder.Xer("update2.xer"))[0];
+		Assert.Equal(update2.ProjectInfo.DataDate, halfStep.ProjectInfo.DataDate);
+		Assert.Equal(update2.Activities.rawArrayUnsafe.Single(a => a.Code == "A1020").ActualFinish, halfStep.Activities.rawArrayUnsafe.Single(a => a.Code == "A1020").ActualFinish);
+	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Da;
 using Da.Shared;
+using Da.Views;
 using Microsoft.FSharp.Core;
 using Xunit;
 using Ctl = global::Controls;
@@ -79,6 +80,9 @@ public class ShellSectionsTests
 		Assert.IsType<Program.Msg.ForwardArrowsAnalysisAsyncMessage>(Program.toggleGanttLockOrUpdateAnalysis(shown.State));
 		shown.Send(Program.Msg.NewSelectScreen(Screen.ArrowsAnalysis));
 		Assert.IsType<Program.Msg.ForwardArrowsAnalysisMessage>(Program.canMakeNewScenarioMessage.@instance.Invoke(shown.State));
+		// Ctrl+D takes the delays out: A1020's late finish and A1050's grown duration.
+		shown.Send(Program.canMakeToggleRightArrowsMessage.@instance.Invoke(shown.State));
+		Assert.Equal(2, shown.Dataset.arrowsAnalysis.viewModel.PeriodVM.CurrentScenarioOrNull.NumExcludedArrows);
 
 		// A drilldown on the overview's acceleration chart opens period 2's Acceleration.
 		shown.Send(Program.Msg.NewGoToReportSectionIdx(0));
@@ -106,6 +110,21 @@ public class ShellSectionsTests
 	}
 
 	[Fact]
+	public void GoingToAPeriodsSchedulingModeChangeSelectsItsInstantOnTheGantt()
+	{
+		using var shown = new Shown();
+		shown.Send(Program.Msg.NewGoToPeriodOverview(1));
+		var period2 = shown.Dataset.partitioned.timeline.timelineEventNodesByPeriod[1].Instants;
+		foreach (var (mode, isPeriodStart) in new[] { (global::Drarotro.Scheduling.ForwardPassMode.SDA, true), (global::Drarotro.Scheduling.ForwardPassMode.P6, false) })
+		{
+			shown.Send(Program.ForwardPassCommand.Instance.Invoke(mode, shown.State));
+			var node = period2.Single(n => n.Id == shown.Dataset.timelineState.selectedNode.Value.NodeId);
+			Assert.Equal((Screen.Gantt, isPeriodStart), (shown.model.screen, ((TimelineNodeType.TimelineInstant)node.NodeType).item.isPeriodStart));
+			shown.Send(Program.Msg.NewSelectScreen(Screen.Report));
+		}
+	}
+
+	[Fact]
 	public void TheHistogramsTableCountsTheChosenSeriesADayOfTheReportsPeriod()
 	{
 		using var shown = new Shown();
@@ -128,6 +147,9 @@ public class ShellSectionsTests
 		shown.Send(Program.Msg.NewGoToPeriodDetail(1));
 		Assert.Equal(new[] { "Mon 15-Jan-24 0 0 0", "Tue 16-Jan-24 0 1 1", "Wed 17-Jan-24 1 0 0", "Thu 18-Jan-24 0 0 0", "Fri 19-Jan-24 0 0 0", "Sat 20-Jan-24 0 0 0",
 			"Sun 21-Jan-24 0 0 0", "Mon 22-Jan-24 0 0 0" }, rows());
+		// The first series moved on a place: the actual finishes, then the actual starts.
+		shown.Send(Program.Msg.NewActivityTimeSeriesReordered(new ActivityTimeSeriesReorderedEventArgs(0, 1)));
+		Assert.Equal(new[] { "Tue 16-Jan-24 1 0 1", "Wed 17-Jan-24 0 1 0" }, rows()[1..3]);
 	}
 
 	[Fact]
@@ -140,10 +162,14 @@ public class ShellSectionsTests
 		gantt.CollectOrderedIds(rows);
 		details.CollectOrderedIds(arrows);
 		// Period 1's driving path to the handover, its activities and A1060's lag into A1070 under it.
-		Assert.Equal(new[] { "Path 1", "A1020", "A1040", "A1050", "A1060", "A1060 \u2b9e SS+2d \u2b9e A1070", "A1070", "A1080", "A1090" }, rows.Select(r => gantt.GetDataContext(r)));
+		var path = Assert.IsType<GanttControl2RowParams>(gantt.GetDataContext(rows[0]));
+		Assert.Equal(new[] { "Path 1", "A1020", "A1040", "A1050", "A1060", "A1060 \u2b9e SS+2d \u2b9e A1070", "A1070", "A1080", "A1090" }, rows.Skip(1).Select(r => (string)gantt.GetDataContext(r)).Prepend(path.label));
 		Assert.True(gantt.HasChildren(rows[0]));
 		// A row each for its two arrows (see BasicAnalysisTests): A1020's late finish and A1050's grown duration.
 		Assert.Equal(new[] { 0, 1 }, arrows);
+		// The path's row hands its path to the Impact command: a scenario of the path's arrows alone.
+		shown.Send(Program.demonstratePathImpact(path.pathIdx, shown.State));
+		Assert.Equal("Path 1 impact", shown.Dataset.arrowsAnalysis.viewModel.PeriodVM.CurrentScenarioOrNull.Name);
 	}
 
 	[Fact]
@@ -167,7 +193,7 @@ public class ShellSectionsTests
 			var (gantt, rows) = (model.reportSimpleAnalysisGanttController.Rows, new List<int>());
 			gantt.CollectOrderedIds(rows);
 			Assert.Same(model.dataset.Value.arrowsAnalysis.viewModel.PeriodVM, model.arrowsDetailsController.DataSource);
-			return rows.Select(row => (string)gantt.GetDataContext(row)).Where(row => !row.Contains(' ')).ToArray();
+			return rows.Select(row => gantt.GetDataContext(row) as string).Where(row => row != null && !row.Contains(' ')).ToArray();
 		}
 		try
 		{

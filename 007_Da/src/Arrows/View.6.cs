@@ -510,7 +510,7 @@ public static partial class View
                 if (!info.rowType.IsActivity)
                 {
                     pathRow = row;
-                    result.Add(new Da.Views.GanttControl2RowParams(row, null, $"Path {info.pathIdx + 1}", currentCollapsedPathNumbers.Contains(info.pathIdx)));
+                    result.Add(new Da.Views.GanttControl2RowParams(row, null, $"Path {info.pathIdx + 1}", currentCollapsedPathNumbers.Contains(info.pathIdx), info.pathIdx));
                     continue;
                 }
                 var actId = currentReportForPaths.activityRowDetail.Span[info.rowDetailIdx].actId;
