@@ -484,9 +484,9 @@ namespace Da.Core {
             switch (upstreamStatus) {
               // started -> not started
               case ActivityStatus.NotStarted: {
-                  // The actual start is clipped to no earlier than the period-start data date
-                  // here, unlike the other branches, which clip it to no later.
-                  var actualStart = Math.Max(startDataDate, startAct.actualStartR);
+                  // The actual start is clipped to no later than the period-start data date
+                  // here, as in the other branches.
+                  var actualStart = Math.Min(startDataDate, startAct.actualStartR);
                   addArrow(actId, ProgressArrowType.ActualStart, actualStart, halfStepRemStart, halfStepCal,
                            ProgressArrowFlags.IsPast | virtFlags);
                   if (halfStepRemStart != shiftedLogicalStart) {
