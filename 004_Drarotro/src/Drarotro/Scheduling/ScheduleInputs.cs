@@ -852,6 +852,8 @@ public sealed partial class ScheduleInputs<TCalendarVersion> : IEquatable<Schedu
         destination.useExpectedFinishes = this.ExpectedFinishFlag;
         destination.ignoreRetainedLogicForStartToStart = this.RetainedLogicFlag;
         destination.useProgressOverride = this.ProgressOverrideFlag;
+        destination.lagCalendarMode = this.LagCalendarModeValue;
+        destination.projectDefaultCalId = this.ProjectCalIdOption;
         destination.structure = this.StructureLevel;
         // Assigns the source array reference, so after the copy both instances share one int[]. A
         // write through either instance is seen by the other.
