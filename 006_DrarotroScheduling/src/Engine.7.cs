@@ -484,6 +484,11 @@ namespace Drarotro.Scheduling
                     remStart = logicalStart < actualStart ? actualStart : logicalStart;
                     remFinish = (logicalStart < logicalFinish ? logicalFinish : logicalStart) is var x && x < actualFinish ? actualFinish : x;
                 }
+                else if (activity.actualStartR == int.MaxValue)
+                {
+                    remStart = logicalStart < dataDate ? dataDate : logicalStart;
+                    remFinish = logicalFinish < remStart ? remStart : logicalFinish;
+                }
                 else
                 {
                     var remStart4 = (activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt & 8) != 0 ?
