@@ -124,7 +124,7 @@ namespace Da
                     var cI1 = conEnding[a];
                     if (!cI0.Equals(cI1))
                     {
-                        constraintsChanged.Add( new ConstraintChangedEvent( activity, conBeing[a], Drarotro.Helpers.mapActivityConstraint( snapshotDate, conEnding[a]), conEnding[a], Drarotro.Helpers.mapActivityConstraint( snapshotDate, conEnding[a])));
+                        constraintsChanged.Add( new ConstraintChangedEvent( activity, conBeing[a], Drarotro.Helpers.mapActivityConstraint( snapshotDate, conBeing[a]), conEnding[a], Drarotro.Helpers.mapActivityConstraint( snapshotDate, conEnding[a])));
                     }
                     
                     {
