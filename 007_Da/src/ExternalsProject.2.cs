@@ -69,6 +69,12 @@ public static partial class ExternalsProject
         // inactive snapshot is compared against earlier values but never becomes the baseline for
         // later ones.
         foreach (PoolProject pp in lineage) {
+            // The running activity dates as they stood before this snapshot, so that rows of the
+            // same snapshot sharing an activity still compare against the earlier snapshots.
+            Dictionary<int, ActXerDates> actPrevDates = new Dictionary<int, ActXerDates>();
+            foreach (KeyValuePair<int, ActXerDates> kv in actXerDates) {
+                actPrevDates.Add(kv.Key, new ActXerDates(kv.Value.remStart, kv.Value.remFinish));
+            }
             Color lightGray;
             if (pp.isInactive) {
                 lightGray = silver;
@@ -309,7 +315,7 @@ public static partial class ExternalsProject
                                         // set, remaining start is used. For example, relType 0 or
                                         // 2 uses finish, and 1 or 3 uses start.
                                         if (((int)pair.relType & 1) == 0) {
-                                            predPrev = actDates.remFinish;
+                                            predPrev = prevActDate(actPrevDates, pair.predIdx, true);
                                             // int.MinValue in predMinutes means no date. An absent
                                             // date never replaces the last known one.
                                             if (!pp.isInactive && rel.predMinutes != int.MinValue) {
@@ -319,7 +325,7 @@ public static partial class ExternalsProject
                                                 actDates.remFinish = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)rel.predMinutes));
                                             }
                                         } else {
-                                            predPrev = actDates.remStart;
+                                            predPrev = prevActDate(actPrevDates, pair.predIdx, false);
                                             if (!pp.isInactive && rel.predMinutes != int.MinValue) {
                                                 actDates.remStart = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)rel.predMinutes));
                                             }
@@ -348,12 +354,12 @@ public static partial class ExternalsProject
                                         // and above uses remaining finish; 0 and 1 use remaining
                                         // start.
                                         if ((int)pair.relType >= 2) {
-                                            succPrev = actDates.remFinish;
+                                            succPrev = prevActDate(actPrevDates, pair.succIdx, true);
                                             if (!pp.isInactive && rel.succMinutes != int.MinValue) {
                                                 actDates.remFinish = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)rel.succMinutes));
                                             }
                                         } else {
-                                            succPrev = actDates.remStart;
+                                            succPrev = prevActDate(actPrevDates, pair.succIdx, false);
                                             if (!pp.isInactive && rel.succMinutes != int.MinValue) {
                                                 actDates.remStart = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)rel.succMinutes));
                                             }
@@ -564,19 +570,18 @@ public static partial class ExternalsProject
                                 ws.Cells[r.contents, tg8].Value = v30;
 
                                 // This pass shares actXerDates and relXerDates with the first
-                                // pass. Dates written there are already the "previous" values here
-                                // for the same activity or relationship.
+                                // pass; activity dates are compared against actPrevDates, as there.
                                 FSharpValueOption<DateTime> predPrev;
                                 FSharpValueOption<ActXerDates> v31 = General.__neced109b72586d28fcac4bd5<int, ActXerDates>(actXerDates, pairValue.predIdx);
                                 if (v31.Tag != 0) {
                                     ActXerDates actDates = v31.Item;
                                     if (((int)pairValue.relType & 1) == 0) {
-                                        predPrev = actDates.remFinish;
+                                        predPrev = prevActDate(actPrevDates, pairValue.predIdx, true);
                                         if (!pp.isInactive && relValue.predMinutes != int.MinValue) {
                                             actDates.remFinish = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)relValue.predMinutes));
                                         }
                                     } else {
-                                        predPrev = actDates.remStart;
+                                        predPrev = prevActDate(actPrevDates, pairValue.predIdx, false);
                                         if (!pp.isInactive && relValue.predMinutes != int.MinValue) {
                                             actDates.remStart = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)relValue.predMinutes));
                                         }
@@ -598,12 +603,12 @@ public static partial class ExternalsProject
                                 if (v33.Tag != 0) {
                                     ActXerDates actDates = v33.Item;
                                     if ((int)pairValue.relType >= 2) {
-                                        succPrev = actDates.remFinish;
+                                        succPrev = prevActDate(actPrevDates, pairValue.succIdx, true);
                                         if (!pp.isInactive && relValue.succMinutes != int.MinValue) {
                                             actDates.remFinish = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)relValue.succMinutes));
                                         }
                                     } else {
-                                        succPrev = actDates.remStart;
+                                        succPrev = prevActDate(actPrevDates, pairValue.succIdx, false);
                                         if (!pp.isInactive && relValue.succMinutes != int.MinValue) {
                                             actDates.remStart = FSharpValueOption<DateTime>.NewValueSome(pp.project.BaseDate.AddMinutes((double)relValue.succMinutes));
                                         }
@@ -954,5 +959,13 @@ public static partial class ExternalsProject
             c.contents = arg38 + 1;
             excelWorksheet12.Column(arg38).Width = 60d;
         }
+    }
+
+    private static FSharpValueOption<DateTime> prevActDate(Dictionary<int, ActXerDates> prev, int idx, bool finish) {
+        ActXerDates d;
+        if (!prev.TryGetValue(idx, out d)) {
+            return FSharpValueOption<DateTime>.ValueNone;
+        }
+        return finish ? d.remFinish : d.remStart;
     }
 }

@@ -64,6 +64,23 @@ public class ExternalsProjectTests
 	}
 
 	[Fact]
+	public void Each_row_of_a_snapshot_marks_a_stub_date_moved_since_the_earlier_snapshot()
+	{
+		using var folder = new ToolFolder();
+		string input = folder.CopyIn("in", "ext_a.xer", "ext_b.xer");
+		// A week later BETA's stub finishes two days later and also drives A1020.
+		string later = File.ReadAllText(Path.Combine(input, "ext_a.xer")).Replace("2024-03-04 08:00", "2024-03-11 08:00").Replace("2024-03-06 16:00", "2024-03-08 16:00")
+			.Replace("%E", "%R\t2604\t2112\t2300\t2101\t2201\tPR_FS\t0\t\t\n%E");
+		File.WriteAllText(Path.Combine(input, "ext_a2.xer"), later);
+		string path = ExternalsProject.runInternal(false, CancellationToken.None, Encoding.UTF8, false, input);
+		using var package = new ExcelPackage(new FileInfo(path));
+		var alpha = package.Workbook.Worksheets["Lineage 1"];
+		var rows = Enumerable.Range(1, alpha.Dimension.End.Row).Where(r => alpha.Cells[r, 6].Value as string == "pred stub").ToArray();
+		// The later-date marker beside each B1000 date: none in the first snapshot, one on both rows of the second.
+		Assert.Equal(new object[] { null, "►", "►" }, rows.Select(r => alpha.Cells[r, 11].Value));
+	}
+
+	[Fact]
 	public void A_missing_folder_or_one_without_xer_files_is_refused_with_its_message()
 	{
 		using var folder = new ToolFolder();
