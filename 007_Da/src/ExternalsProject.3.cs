@@ -161,13 +161,13 @@ public static partial class ExternalsProject
     }
 
     /// <summary>
-    /// A nonzero incoming n that is positive is returned as is; otherwise the fields are compared
+    /// A nonzero incoming n is returned as is; otherwise the fields are compared
     /// in the same order as in compareExternalRelationshipInfo.
     /// </summary>
     internal static int compareExternalRelationshipInfoWith(IComparer comp, ExternalRelationshipInfo info,
             ExternalRelationshipInfo objTemp, int n, Unit unitVar)
     {
-        if (n > 0)
+        if (n != 0)
         {
             return n;
         }
