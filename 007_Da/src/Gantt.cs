@@ -98,7 +98,7 @@ namespace Da
                 }
                 else
                 {
-                    actLag = relDrivingDates.rawArrayUnsafe[relInputsIdx];
+                    actLag = remLags.rawArrayUnsafe[relInputsIdx];
                 }
                 
                 var relDrivingDate = relDrivingDates.rawArrayUnsafe[relInputsIdx];
@@ -153,7 +153,7 @@ namespace Da
                 }
                 else
                 {
-                    actLag = relDrivingDates.rawArrayUnsafe[succRelInputsIdx];
+                    actLag = remLags.rawArrayUnsafe[succRelInputsIdx];
                 }
 
                 var relDrivingDate = relDrivingDates.rawArrayUnsafe[succRelInputsIdx];
