@@ -267,6 +267,19 @@ public class ExportTests : IDisposable
 			Assert.Equal("HYPERLINK(\"[Report.xlsx]'P2 - Remaining Durations'!A1\",1)", ws.Cells[5, 18].Formula);
 			Assert.Null(ws.Cells[5, 17].Value);
 		}
+		// Half a day more when revised: the formula keeps its decimal point where the culture writes a comma.
+		sequences[a1050][1] = new Revisions.PeriodAtCompleteDurationEvents(1, Revisions.AtCompleteDurationEventType.RemDurRevision, 3360, 3600);
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			using var package = WriteAndReadBack("comma.xlsx", p => write(p, false));
+			Assert.Equal("HYPERLINK(\"[Report.xlsx]'P2 - Remaining Durations'!A1\",0.5)", package.Workbook.Worksheets.Single().Cells[5, 16].Formula);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

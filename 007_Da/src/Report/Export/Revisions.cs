@@ -998,7 +998,7 @@ namespace Da.Report.Export
                     {
                         // Without macros, a HYPERLINK formula points into the period's workbook by
                         // relative path, and the label column is left empty.
-                        cell.Formula = $"HYPERLINK(\"[{workbookPaths.GetPeriodPath(WorkbookPathType.Relative, reportData.periods.rawArrayUnsafe[aj.prev.period])}]'{link}'!A1\",{conv})";
+                        cell.Formula = $"HYPERLINK(\"[{workbookPaths.GetPeriodPath(WorkbookPathType.Relative, reportData.periods.rawArrayUnsafe[aj.prev.period])}]'{link}'!A1\",{conv.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                         cell.Style.Font.UnderLine = true;
                         ctr++;
                     }
@@ -1025,7 +1025,7 @@ namespace Da.Report.Export
                     }
                     else
                     {
-                        cell.Formula = $"HYPERLINK(\"[{workbookPaths.GetPeriodPath(WorkbookPathType.Relative, reportData.periods.rawArrayUnsafe[aj.next.period])}]'{link}'!A1\",{conv})";
+                        cell.Formula = $"HYPERLINK(\"[{workbookPaths.GetPeriodPath(WorkbookPathType.Relative, reportData.periods.rawArrayUnsafe[aj.next.period])}]'{link}'!A1\",{conv.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                         ctr++;
                     }
                     cell.Style.Font.UnderLine = true;
@@ -1049,7 +1049,7 @@ namespace Da.Report.Export
                     }
                     else
                     {
-                        cell.Formula = $"HYPERLINK(\"[{workbookPaths.GetPeriodPath(WorkbookPathType.Relative, reportData.periods.rawArrayUnsafe[lastEvent.period])}]'{link}'!A1\",{conv})";
+                        cell.Formula = $"HYPERLINK(\"[{workbookPaths.GetPeriodPath(WorkbookPathType.Relative, reportData.periods.rawArrayUnsafe[lastEvent.period])}]'{link}'!A1\",{conv.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
                         ctr++;
                     }
                     cell.Style.Font.UnderLine = true;
