@@ -416,7 +416,7 @@ public static partial class TimelineModule
 
     /// <summary>
     /// Compares headers field by field with ordinal, culture-independent and case-sensitive
-    /// comparison, checking gbn, then gbo, gbp, gbq and finally gbr. Under string.CompareOrdinal a
+    /// comparison, checking gbn, then gbo, gbp, gbq, gbr and finally gbm. Under string.CompareOrdinal a
     /// null sorts before any string, and two nulls are equal. Only the sign of the result is
     /// meaningful, because the magnitude is a character difference. For example, "B" against "a" is
     /// negative, since 'B' is 66 and 'a' is 97.
@@ -449,7 +449,13 @@ public static partial class TimelineModule
             return result;
         }
 
-        return string.CompareOrdinal(headers.gbr, obj.gbr);
+        result = string.CompareOrdinal(headers.gbr, obj.gbr);
+        if (result != 0)
+        {
+            return result;
+        }
+
+        return string.CompareOrdinal(headers.gbm, obj.gbm);
     }
 
     /// <summary>
@@ -503,8 +509,14 @@ public static partial class TimelineModule
             return num4;
         }
 
+        int num5 = string.CompareOrdinal(headers.gbr, objTemp.gbr);
+        if (num5 != 0)
+        {
+            return num5;
+        }
+
         // Every earlier field was equal, so the last field decides on its own.
-        return string.CompareOrdinal(headers.gbr, objTemp.gbr);
+        return string.CompareOrdinal(headers.gbm, objTemp.gbm);
     }
 
     /// <summary>
