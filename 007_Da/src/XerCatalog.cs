@@ -635,14 +635,17 @@ namespace Da
 				FSharpRef<int> filesProcessed = new FSharpRef<int>(0);
 				var results = new (string, FSharpResult<FileCatalog, ParseFileCatalogError>)[files.Length];
 				var stringsSets = new ConcurrentStack<ActivityStringsSet>();
-				OrderablePartitioner<Tuple<int, int>> partitioner = Partitioner.Create(0, files.Length);
-				ParallelOptions options = new ParallelOptions();
-				options.CancellationToken = token;
-				options.MaxDegreeOfParallelism = Math.Max(1, Environment.ProcessorCount - 1);
-				Parallel.ForEach(partitioner, options,
-					() => popOrCreateCatalogState(selectedActivityIds, stringsSets),
-					(range, loopState, index, state) => parseFileCatalogRange(this, token, progress, files, totalFiles, results, filesProcessed, range.Item1, range.Item2, state),
-					state => stringsSets.Push(state.Item2));
+				if (files.Length > 0)
+				{
+					OrderablePartitioner<Tuple<int, int>> partitioner = Partitioner.Create(0, files.Length);
+					ParallelOptions options = new ParallelOptions();
+					options.CancellationToken = token;
+					options.MaxDegreeOfParallelism = Math.Max(1, Environment.ProcessorCount - 1);
+					Parallel.ForEach(partitioner, options,
+						() => popOrCreateCatalogState(selectedActivityIds, stringsSets),
+						(range, loopState, index, state) => parseFileCatalogRange(this, token, progress, files, totalFiles, results, filesProcessed, range.Item1, range.Item2, state),
+						state => stringsSets.Push(state.Item2));
+				}
 				token.ThrowIfCancellationRequested();
 				ActivityStringsSet allStrings;
 				if (stringsSets.Count == 0)

@@ -79,5 +79,8 @@ public class XerCatalogTests
 		Assert.Equal("The folder selected in Step 1 does not contain any .xer files.", vm.ResultMessage);
 		Assert.False(vm.IsStep3Visible);
 		Assert.False(File.Exists(vm.ExportPath));
+		// The catalog step on a folder emptied after step 2 still writes the (empty) catalog.
+		vm.createCatalog(System.Threading.CancellationToken.None, new Progress<int>(), false, vm.ExportPath, new[] { "A1090" }, vm.XerDirectory, vm.XerDirectory);
+		Assert.True(File.Exists(vm.ExportPath));
 	}
 }
