@@ -160,8 +160,6 @@ namespace Controls
         /// </summary>
         private void RowsListBox_InternalRowsActivated(IReadOnlyList<(int, SuperListBox.SuperListBoxItemContentPresenter)> activatedRows)
         {
-            if (DataSource == null) return;
-
             intScratchList.Clear();
 
             foreach (var (rowId, contentPresenter) in activatedRows)
@@ -204,8 +202,6 @@ namespace Controls
                 intScratchList2.Add(colId);
             }
 
-            var cellsFromSource = DataSource.GetGridCells(intScratchList, intScratchList2);
-
             foreach (var rowId in intScratchList)
             {
                 var rowCell = rowsById[rowId];
@@ -217,6 +213,10 @@ namespace Controls
                 rowCell.UpdateViewportX(currentHorizontalViewport);
                 rowCell.AddOrUpdateCells(addOrUpdateCellsBuffer);
             }
+
+            if (DataSource == null) return;
+
+            var cellsFromSource = DataSource.GetGridCells(intScratchList, intScratchList2);
 
             // Each returned cell's rowId must be one of the rows just activated, or the dictionary
             // lookup throws.
@@ -275,6 +275,10 @@ namespace Controls
         public void ClearColumns()
         {
             columns.Clear();
+            foreach (var row in rowsById.Values)
+            {
+                row.RemoveAllCells();
+            }
             foreach (var (col, header) in activeColumnHeaderLookup.Values)
             {
                 returnColumnHeader(header);
