@@ -1,5 +1,5 @@
 // Stand-in for the Elmish.WPF library, which no registry serves: the binding declarations that
-// 007_Da makes (Binding.*, WindowState, Extensions.CmdC), with the signatures its calls imply.
+// Da makes (Binding.*, WindowState, Extensions.CmdC), with the signatures its calls imply.
 // F# optional arguments are trailing FSharpOption parameters. Written from its callers.
 using System;
 using System.Collections.Generic;

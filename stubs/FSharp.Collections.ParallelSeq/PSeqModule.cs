@@ -1,5 +1,5 @@
 // Stand-in for the FSharp.Collections.ParallelSeq library (PSeq), which no registry serves: the
-// members that 007_Da calls, over PLINQ. Written from its callers.
+// members that Da calls, over PLINQ. Written from its callers.
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
