@@ -727,7 +727,7 @@ namespace Da
     Unit unitVar) {
             var xerFile = (Da.DatasetManagement.OpenedXerFile)node;
 
-            var matchValue = UtilFs.General.__neced109b72586d28fcac4bd5<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>>(parseResults,
+            var matchValue = UtilFs.General.TryGetValueFast<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>>(parseResults,
               xerFile.nodeId);
 
             if (matchValue.IsNone)

@@ -145,7 +145,7 @@ public static partial class ExternalsProject
             rng2.Style.Font.UnderLine = true;
 
             LinkedPoolProjectTrackingInfo linkTrackingInfo3;
-            FSharpValueOption<LinkedPoolProjectTrackingInfo> v = General.__neced109b72586d28fcac4bd5<int, LinkedPoolProjectTrackingInfo>(linkTrackingInfo, pp.linkId);
+            FSharpValueOption<LinkedPoolProjectTrackingInfo> v = General.TryGetValueFast<int, LinkedPoolProjectTrackingInfo>(linkTrackingInfo, pp.linkId);
             // If this link id already has tracking info, for example because an earlier block
             // referenced it as a source, only the destination is filled in. Otherwise a new entry
             // is created with an empty source list.
@@ -242,7 +242,7 @@ public static partial class ExternalsProject
                         LinkedPoolProjectTrackingInfo linkTrackingInfo32;
                         // Records this cell as a place that refers to lp. A new entry created here
                         // has no destination yet; it is set when lp's own snapshot row is written.
-                        FSharpValueOption<LinkedPoolProjectTrackingInfo> v6 = General.__neced109b72586d28fcac4bd5<int, LinkedPoolProjectTrackingInfo>(linkTrackingInfo, lp.linkId);
+                        FSharpValueOption<LinkedPoolProjectTrackingInfo> v6 = General.TryGetValueFast<int, LinkedPoolProjectTrackingInfo>(linkTrackingInfo, lp.linkId);
                         if (v6.Tag != 0) {
                             linkTrackingInfo32 = v6.Item;
                             linkTrackingInfo32.sources.Add(new LineageWorksheetRef(lineageIdx, r.contents, contentsCopy));
@@ -307,7 +307,7 @@ public static partial class ExternalsProject
                                     // comparison below is against the earlier snapshot, not this
                                     // one.
                                     FSharpValueOption<DateTime> predPrev;
-                                    FSharpValueOption<ActXerDates> v10 = General.__neced109b72586d28fcac4bd5<int, ActXerDates>(actXerDates, pair.predIdx);
+                                    FSharpValueOption<ActXerDates> v10 = General.TryGetValueFast<int, ActXerDates>(actXerDates, pair.predIdx);
                                     if (v10.Tag != 0) {
                                         ActXerDates actDates = v10.Item;
                                         // Bit 0 of relType picks which predecessor date applies.
@@ -347,7 +347,7 @@ public static partial class ExternalsProject
                                     }
 
                                     FSharpValueOption<DateTime> succPrev;
-                                    FSharpValueOption<ActXerDates> v12 = General.__neced109b72586d28fcac4bd5<int, ActXerDates>(actXerDates, pair.succIdx);
+                                    FSharpValueOption<ActXerDates> v12 = General.TryGetValueFast<int, ActXerDates>(actXerDates, pair.succIdx);
                                     if (v12.Tag != 0) {
                                         ActXerDates actDates = v12.Item;
                                         // On the successor side the choice is by value. relType 2
@@ -382,7 +382,7 @@ public static partial class ExternalsProject
                                     // activity. Each one is replaced only when the current active
                                     // snapshot actually has a value, so a gap never erases the
                                     // previous date.
-                                    FSharpValueOption<RelXerDates> v14 = General.__neced109b72586d28fcac4bd5<RelationshipIdentity, RelXerDates>(relXerDates, pair);
+                                    FSharpValueOption<RelXerDates> v14 = General.TryGetValueFast<RelationshipIdentity, RelXerDates>(relXerDates, pair);
                                     if (v14.Tag != 0) {
                                         RelXerDates relDates = v14.Item;
                                         prevAref = relDates.aref;
@@ -572,7 +572,7 @@ public static partial class ExternalsProject
                                 // This pass shares actXerDates and relXerDates with the first
                                 // pass; activity dates are compared against actPrevDates, as there.
                                 FSharpValueOption<DateTime> predPrev;
-                                FSharpValueOption<ActXerDates> v31 = General.__neced109b72586d28fcac4bd5<int, ActXerDates>(actXerDates, pairValue.predIdx);
+                                FSharpValueOption<ActXerDates> v31 = General.TryGetValueFast<int, ActXerDates>(actXerDates, pairValue.predIdx);
                                 if (v31.Tag != 0) {
                                     ActXerDates actDates = v31.Item;
                                     if (((int)pairValue.relType & 1) == 0) {
@@ -599,7 +599,7 @@ public static partial class ExternalsProject
                                 }
 
                                 FSharpValueOption<DateTime> succPrev;
-                                FSharpValueOption<ActXerDates> v33 = General.__neced109b72586d28fcac4bd5<int, ActXerDates>(actXerDates, pairValue.succIdx);
+                                FSharpValueOption<ActXerDates> v33 = General.TryGetValueFast<int, ActXerDates>(actXerDates, pairValue.succIdx);
                                 if (v33.Tag != 0) {
                                     ActXerDates actDates = v33.Item;
                                     if ((int)pairValue.relType >= 2) {
@@ -627,7 +627,7 @@ public static partial class ExternalsProject
 
                                 FSharpValueOption<DateTime> prevAref;
                                 FSharpValueOption<DateTime> prevArls;
-                                FSharpValueOption<RelXerDates> v35 = General.__neced109b72586d28fcac4bd5<RelationshipIdentity, RelXerDates>(relXerDates, pairValue);
+                                FSharpValueOption<RelXerDates> v35 = General.TryGetValueFast<RelationshipIdentity, RelXerDates>(relXerDates, pairValue);
                                 if (v35.Tag != 0) {
                                     RelXerDates relDates = v35.Item;
                                     prevAref = relDates.aref;

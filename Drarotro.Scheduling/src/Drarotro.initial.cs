@@ -119,7 +119,7 @@ internal static void backwardPassProcessActivityP6RetainedLogic<T>(Microsoft.FSh
             succEffectiveRemDate = succIsWeaklyCritical ? succActCalendar.ToRealTimeFinishUnsafe(succActCalendar.ToWorkingTimeUnsafe(succRemEarlyFinish)) : int.MaxValue;
             // An activity with a recorded true remaining finish uses that value as its early date.
             // Its late finish is never earlier than that true finish.
-            Microsoft.FSharp.Core.FSharpValueOption<int> trueRemEarlyFinish = UtilFs.General.__neced109b72586d28fcac4bd5<int, int>(trueRemFinishesForActivitiesAffectedByP6Bug,
+            Microsoft.FSharp.Core.FSharpValueOption<int> trueRemEarlyFinish = UtilFs.General.TryGetValueFast<int, int>(trueRemFinishesForActivitiesAffectedByP6Bug,
                                                                                                                                       succId);
             if (trueRemEarlyFinish.Tag == 0) {
               succEarlyDate = succRemEarlyFinish;

@@ -468,7 +468,7 @@ namespace Drarotro.Scheduling {
           case LagCalendarMode.ProjectDefault:
             // Project-default mode needs this option to hold a value, otherwise reading .Value
             // throws.
-            return schedule.calendars.rawArrayUnsafe[schedule.__n01bb3ed62643b4c29c97791f.Value];
+            return schedule.calendars.rawArrayUnsafe[schedule.projectDefaultCalId.Value];
           default:
             throw new Exception("impossible");
         }

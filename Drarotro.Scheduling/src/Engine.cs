@@ -32,7 +32,7 @@ internal static (int, int) computeLogicalDatesP6RetainedLogic<TActivityId>(Sched
       case LagCalendarMode.TwentyFourHour:
         return schedule.calendar24hr;
       case LagCalendarMode.ProjectDefault:
-        return schedule.calendars.rawArrayUnsafe[schedule.__n01bb3ed62643b4c29c97791f.Value];
+        return schedule.calendars.rawArrayUnsafe[schedule.projectDefaultCalId.Value];
       default:
         throw new Exception("impossible");
     }

@@ -22,7 +22,7 @@ namespace Drarotro.Scheduling
                 case LagCalendarMode.TwentyFourHourDay:
                     return schedule.calendar24hr;
                 case LagCalendarMode.SpecificCalendar:
-                    return schedule.calendars.rawArrayUnsafe[schedule.__n01bb3ed62643b4c29c97791f.Value];
+                    return schedule.calendars.rawArrayUnsafe[schedule.projectDefaultCalId.Value];
                 default:
                     throw new Exception("impossible");
             }
@@ -40,7 +40,7 @@ namespace Drarotro.Scheduling
                 case LagCalendarMode.TwentyFourHourDay:
                     return schedule.calendar24hr;
                 case LagCalendarMode.SpecificCalendar:
-                    return schedule.calendars.rawArrayUnsafe[schedule.__n01bb3ed62643b4c29c97791f.Value];
+                    return schedule.calendars.rawArrayUnsafe[schedule.projectDefaultCalId.Value];
                 default:
                     throw new Exception("impossible");
             }

@@ -18,8 +18,6 @@ namespace UtilFs
         public static FSharpValueOption<V> TryGetValueFast<K, V>(Dictionary<K, V> dict, K key) =>
             dict.TryGetValue(key, out V value) ? FSharpValueOption<V>.NewValueSome(value) : FSharpValueOption<V>.ValueNone;
 
-        public static FSharpValueOption<V> __neced109b72586d28fcac4bd5<K, V>(Dictionary<K, V> dict, K key) => TryGetValueFast(dict, key);
-
         public static FSharpValueOption<V> tryGetValueV<K, V>(Dictionary<K, V> dict, K key) => TryGetValueFast(dict, key);
 
         public static FSharpValueOption<V> tryFind<K, V>(Dictionary<K, V> dict, K key) => TryGetValueFast(dict, key);

@@ -5,8 +5,6 @@ namespace Drarotro.Scheduling;
 public sealed partial class ScheduleInputs<TCalendarVersion>
 {
     // Other names under which the engine files and Da read projectDefaultCalId.
-    public FSharpValueOption<int> __n01bb3ed62643b4c29c97791f => ProjectCalIdOption;
-
     public FSharpValueOption<int> projectCalendarId => ProjectCalIdOption;
 
     public FSharpValueOption<int> defaultCalendarId => ProjectCalIdOption;
