@@ -33,7 +33,7 @@ namespace Da
             return ListModule.Exists (FSharpFunc<string, bool>.FromConverter (name => string.Equals (arg, name, StringComparison.OrdinalIgnoreCase)), names);
         }
 
-        internal static FSharpList<string> helpFlags => h.w.Headless.HelpFlags;
+        internal static FSharpList<string> helpFlags => StartupCode.Headless.HelpFlags;
 
         internal static ParsedArgs parseArgs (string[] args)
         {

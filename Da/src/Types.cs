@@ -2,9 +2,9 @@ using System;
 
 namespace Da {
   public static partial class Types {
-    public static Tuple<int, int, int> version => h.w.Types.gww;
+    public static Tuple<int, int, int> version => StartupCode.Types.version;
 
-    public static Types.FileEncoding[] encodings => h.w.Types.gwx;
+    public static Types.FileEncoding[] encodings => StartupCode.Types.encodings;
 
     /// <summary>
     /// Returns the position in encodings of the first entry matched by the predicate built from

@@ -30,7 +30,7 @@ public static partial class Core
     /// </summary>
     public static BasicAnalysisPeriodReport compilePeriodReport<a>(IBasicAnalysisPool pool, Types.UnifiedSchedule<a> unifiedSchedule, int periodId, BasicAnalysis analysis)
     {
-        var comparer = h.w.Arrows.Core.baposComparer;
+        var comparer = StartupCode.Arrows.Core.arrowComparer;
         var paths = analysis.pathsForBackPaths;
         var progressArrows = analysis.progressArrows;
         var placedActArrows = analysis.scheduledActualVsRem.actArrows.rawArrayUnsafe;

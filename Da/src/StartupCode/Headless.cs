@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Collections;
 
-namespace h.w
+namespace Da.StartupCode
 {
     static class Headless
     {

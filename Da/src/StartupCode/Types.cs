@@ -2,21 +2,21 @@ using System;
 using System.Text;
 using Da;
 
-namespace h.w
+namespace Da.StartupCode
 {
     /// <summary>Start-up values of the Types module: the program version and the file encodings offered for .xer files.</summary>
     static class Types
     {
-        internal static readonly Tuple<int, int, int> gww = new Tuple<int, int, int>(1, 0, 0);
+        internal static readonly Tuple<int, int, int> version = new Tuple<int, int, int>(1, 0, 0);
 
-        internal static readonly Da.Types.FileEncoding[] gwx;
+        internal static readonly Da.Types.FileEncoding[] encodings;
 
         static Types()
         {
             // .xer exports use the exporting machine's ANSI code page; the Windows code pages come
             // from the code-pages provider.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-            gwx = new[]
+            encodings = new[]
             {
                 new Da.Types.FileEncoding(Encoding.GetEncoding(1252), "Windows-1252", "Western European"),
                 new Da.Types.FileEncoding(new UTF8Encoding(false), "UTF-8", "Unicode"),

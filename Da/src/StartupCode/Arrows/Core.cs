@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using Da.Shared;
 
-namespace h.w.Arrows
+namespace Da.StartupCode.Arrows
 {
     internal static class Core
     {
-        internal static readonly IComparer<Arrow> baposComparer;
+        internal static readonly IComparer<Arrow> arrowComparer;
         internal static int baposNextGenerationId;
 
         /// <summary>
@@ -16,7 +16,7 @@ namespace h.w.Arrows
             Da.Arrows.Core.BasicAnalysisPeriodReport.nextId = 0;
             Da.Arrows.Core.BasicAnalysisPeriodReport.initialCapacity = 13;
             // Single shared comparer instance, reused for sorting arrows.
-            baposComparer = new Da.Arrows.Core.ArrowComparer();
+            arrowComparer = new Da.Arrows.Core.ArrowComparer();
         }
     }
 }
