@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Option = Microsoft.FSharp.Core.FSharpOption<int>;
-using CostDurationUnitsPerMinuteDict = System.Collections.Generic.Dictionary<int, int>;
 using System.Runtime.CompilerServices;
 using System.Linq.Expressions;
 using Microsoft.FSharp.Core;
-using Tuple = System.ValueTuple<int, int>;
 using static System.Math;
 using static Drarotro.Scheduling.ScheduleInputs<int>;
 using static Drarotro.ActivityType;
 using static Drarotro.Scheduling.ActivityConstraintType;
 using static Drarotro.RelationshipType;
-using ProjId = System.Int32;
 
 namespace Drarotro.Scheduling
 {
@@ -320,14 +316,14 @@ namespace Drarotro.Scheduling
         /// when present, take precedence over logical dates, and neither result ends up before the
         /// data date or the actual dates.
         /// </summary>
-        public static (int, int) forwardPassComputePreconstrainedRemDatesP6(ProjId dataDate,
+        public static (int, int) forwardPassComputePreconstrainedRemDatesP6(int dataDate,
                                                                             int logicalStart,
                                                                             int logicalFinish,
                                                                             ActivityInputs activity,
                                                                             ActivityType activityType,
                                                                             Calendars.ProcessedCalendar calendar,
                                                                             int remDuration,
-                                                                            CostDurationUnitsPerMinuteDict? trueRemFinishesForActivitiesAffectedByP6Bug)
+                                                                            Dictionary<int, int>? trueRemFinishesForActivitiesAffectedByP6Bug)
         {
             int predictedRemainingStart, remStart, remFinish;
             if (activityType == ActivityType.milestone)
@@ -423,7 +419,7 @@ namespace Drarotro.Scheduling
         /// are set, periodStartDataDate replaces the actual date.
         /// </summary>
         internal static (int, int) forwardPassComputePreconstrainedRemDatesSDA<a>(ScheduleInputs<a> schedule,
-                                                                                  ProjId dataDate,
+                                                                                  int dataDate,
                                                                                   int logicalStart,
                                                                                   int logicalFinish,
                                                                                   ActivityInputs activity,
@@ -517,7 +513,7 @@ namespace Drarotro.Scheduling
         /// anchors dates to calendar finishes, and flag bit 32 snaps them to the next start or
         /// finish boundary.
         /// </summary>
-        public static (int, int) forwardPassComputeConstrainedRemDatesRetainedLogic(ProjId dataDate,
+        public static (int, int) forwardPassComputeConstrainedRemDatesRetainedLogic(int dataDate,
                                                                                     ActivityInputs activity,
                                                                                     ActivityType activityType,
                                                                                     ActivityConstraintType constraintType,
