@@ -416,7 +416,7 @@ public static partial class TimelineModule
 
     /// <summary>
     /// Compares headers field by field with ordinal, culture-independent and case-sensitive
-    /// comparison, checking gbn, then gbo, gbp, gbq, gbr and finally gbm. Under string.CompareOrdinal a
+    /// comparison, checking column1, then column2, column3, column4, column5 and finally title. Under string.CompareOrdinal a
     /// null sorts before any string, and two nulls are equal. Only the sign of the result is
     /// meaningful, because the magnitude is a character difference. For example, "B" against "a" is
     /// negative, since 'B' is 66 and 'a' is 97.
@@ -425,37 +425,37 @@ public static partial class TimelineModule
     {
         // The first field that differs decides the result, so the field order here is the sort
         // priority.
-        int result = string.CompareOrdinal(headers.gbn, obj.gbn);
+        int result = string.CompareOrdinal(headers.column1, obj.column1);
         if (result != 0)
         {
             return result;
         }
 
-        result = string.CompareOrdinal(headers.gbo, obj.gbo);
+        result = string.CompareOrdinal(headers.column2, obj.column2);
         if (result != 0)
         {
             return result;
         }
 
-        result = string.CompareOrdinal(headers.gbp, obj.gbp);
+        result = string.CompareOrdinal(headers.column3, obj.column3);
         if (result != 0)
         {
             return result;
         }
 
-        result = string.CompareOrdinal(headers.gbq, obj.gbq);
+        result = string.CompareOrdinal(headers.column4, obj.column4);
         if (result != 0)
         {
             return result;
         }
 
-        result = string.CompareOrdinal(headers.gbr, obj.gbr);
+        result = string.CompareOrdinal(headers.column5, obj.column5);
         if (result != 0)
         {
             return result;
         }
 
-        return string.CompareOrdinal(headers.gbm, obj.gbm);
+        return string.CompareOrdinal(headers.title, obj.title);
     }
 
     /// <summary>
@@ -465,7 +465,7 @@ public static partial class TimelineModule
     /// </summary>
     internal static int CompareColumnHeadersTo(RevisionGroup3ColumnHeaders headers, RevisionGroup3ColumnHeaders objTemp, Unit unitVar)
     {
-        int num = string.CompareOrdinal(headers.gbn, objTemp.gbn);
+        int num = string.CompareOrdinal(headers.column1, objTemp.column1);
         if (num < 0)
         {
             return num;
@@ -476,7 +476,7 @@ public static partial class TimelineModule
             return num;
         }
 
-        int num2 = string.CompareOrdinal(headers.gbo, objTemp.gbo);
+        int num2 = string.CompareOrdinal(headers.column2, objTemp.column2);
         if (num2 < 0)
         {
             return num2;
@@ -487,7 +487,7 @@ public static partial class TimelineModule
             return num2;
         }
 
-        int num3 = string.CompareOrdinal(headers.gbp, objTemp.gbp);
+        int num3 = string.CompareOrdinal(headers.column3, objTemp.column3);
         if (num3 < 0)
         {
             return num3;
@@ -498,7 +498,7 @@ public static partial class TimelineModule
             return num3;
         }
 
-        int num4 = string.CompareOrdinal(headers.gbq, objTemp.gbq);
+        int num4 = string.CompareOrdinal(headers.column4, objTemp.column4);
         if (num4 < 0)
         {
             return num4;
@@ -509,31 +509,31 @@ public static partial class TimelineModule
             return num4;
         }
 
-        int num5 = string.CompareOrdinal(headers.gbr, objTemp.gbr);
+        int num5 = string.CompareOrdinal(headers.column5, objTemp.column5);
         if (num5 != 0)
         {
             return num5;
         }
 
         // Every earlier field was equal, so the last field decides on its own.
-        return string.CompareOrdinal(headers.gbm, objTemp.gbm);
+        return string.CompareOrdinal(headers.title, objTemp.title);
     }
 
     /// <summary>
     /// Folds the header strings into one hash with the same 0x9E3779B9 mixing step used for sort
-    /// keys, starting from gbr and ending at gbm. The unit argument is unused.
+    /// keys, starting from column5 and ending at title. The unit argument is unused.
     /// </summary>
     internal static int GetColumnHeadersHash(RevisionGroup3ColumnHeaders headers, Unit unitVar)
     {
         int num = 0;
         // A null field contributes 0 instead of throwing. Under .NET string hashing is randomized
         // per process, so this value must not be stored or compared across runs.
-        num = -1640531527 + ((headers.gbr?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-        num = -1640531527 + ((headers.gbq?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-        num = -1640531527 + ((headers.gbp?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-        num = -1640531527 + ((headers.gbo?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-        num = -1640531527 + ((headers.gbn?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-        num = -1640531527 + ((headers.gbm?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + ((headers.column5?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + ((headers.column4?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + ((headers.column3?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + ((headers.column2?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + ((headers.column1?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + ((headers.title?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
         // Moving any of the lines above changes the result, because each step shifts the previous
         // value before adding the next field.
         return num;

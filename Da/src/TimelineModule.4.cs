@@ -71,14 +71,14 @@ public static partial class TimelineModule
         public (RevisionKey, RevisionKeyDirection) NameChangedSortKey2 => gbd;
     }
 
-    /// <summary>The title (gbm) and column headers (gbn..gbr) of a three-column revision list.</summary>
+    /// <summary>The title and the five column headers of a revision group's list.</summary>
     [Serializable]
     public sealed class RevisionGroup3ColumnHeaders
     {
-        internal readonly string gbm, gbn, gbo, gbp, gbq, gbr;
+        internal readonly string title, column1, column2, column3, column4, column5;
 
         public RevisionGroup3ColumnHeaders(string title, string column1, string column2, string column3, string column4, string column5) =>
-            (gbm, gbn, gbo, gbp, gbq, gbr) = (title, column1, column2, column3, column4, column5);
+            (this.title, this.column1, this.column2, this.column3, this.column4, this.column5) = (title, column1, column2, column3, column4, column5);
     }
 
     /// <summary>The nodes collectProgressEventNodes found, one buffer per thread (timelines are built on worker threads); its callers clear it.</summary>
