@@ -1,5 +1,5 @@
-// The obfuscation tool of the open-schedules dialog, taken out of DatasetManagement.2, .7, .13, .14
-// and .18, over Drarotro.XerObfuscator and ByteStringSet.
+// The obfuscation tool of the open-schedules dialog, taken out of DatasetManagement.LoadHelpers, .UpdateHandlers,
+// .LoadResultClosures, .ExternalMsgCases and .LoadCmdClosures, over Drarotro.XerObfuscator and ByteStringSet.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The schedule merge tool of the open-schedules dialog, taken out of DatasetManagement.9 and
+// The schedule merge tool of the open-schedules dialog, taken out of DatasetManagement.OpenProjectModel and
 // DatasetManagement.ControlModule; its run is Streams.ScheduleMerge.mergeSchedules.
 using System;
 using System.ComponentModel;

@@ -1,6 +1,6 @@
 // The steps of the F# task builder as decompiled for DatasetManagement's stored-dataset open and
-// load-failure refresh (from DatasetManagement.13 and DatasetManagement.Persistence.2). Their await
-// step calls a task-builder member that C# cannot name; DatasetManagement.25.cs awaits the same work.
+// load-failure refresh (from DatasetManagement.LoadResultClosures and DatasetManagement.Persistence.LoadClosures). Their await
+// step calls a task-builder member that C# cannot name; DatasetManagement.LoadAndStore.cs awaits the same work.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

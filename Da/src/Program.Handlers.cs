@@ -17,7 +17,7 @@ using static Drarotro.Scheduling.Engine;
 
 namespace Da;
 
-/// <summary>The closures and tasks the handlers of Program.5, .6, .7 and .15 name.</summary>
+/// <summary>The closures and tasks the handlers of Program.EntryPoint, .UpdateHelpers, .NavigationHelpers and .StartupClosures name.</summary>
 public static partial class Program
 {
     /// <summary>

@@ -13,13 +13,13 @@ using static Drarotro.Scheduling.Engine;
 
 namespace Da;
 
-// Out of the build (README, "Not yet in the build"): the parts of Program.5, Program.15 and
-// Program.7 that call ProgramFS.2.cs' pickProgressNodeAtInstant and getNodeFromCurrentInstant
+// Out of the build (README, "Not yet in the build"): the parts of Program.EntryPoint, Program.StartupClosures and
+// Program.NavigationHelpers that call ProgramFS.TimelineNodes.cs' pickProgressNodeAtInstant and getNodeFromCurrentInstant
 // (out of the build too, and calling remapSelectedNode): the two join together. The timeline
-// look-ups they call stand in TimelineModule.6.cs.
+// look-ups they call stand in TimelineModule.NodeSearch.cs.
 public static partial class Program
 {
-    // from Program.5.cs
+    // from Program.EntryPoint.cs
     /// <summary>
     /// Finds the schedule-revised node in the new timeline that matches the old selection. It tries
     /// the same period and batch first, then the first schedule-revised node at the data date, then
@@ -241,7 +241,7 @@ public static partial class Program
         }
     }
 
-    // from Program.15.cs
+    // from Program.StartupClosures.cs
 		[Serializable]
 		internal sealed class StructureChangeHandler : FSharpFunc<ScheduleStructure.StructureChangeBatch, Unit> {
 			public VertexData[] vertices;
@@ -668,7 +668,7 @@ public static partial class Program
 			}
 		}
 
-    // from Program.7.cs
+    // from Program.NavigationHelpers.cs
         /// <summary>
         /// Turns a SetCurrentInstantParameter into a timeline node selection and keeps the list
         /// offset unchanged.

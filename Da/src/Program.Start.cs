@@ -89,7 +89,7 @@ public static partial class Program
 
     /// <summary>
     /// The revision lists' order before the user picks one, each level a key its list offers
-    /// (Program.2's tables, which the sort drop-downs look the keys up in): an activity's revisions
+    /// (Program.SortKeyTables' tables, which the sort drop-downs look the keys up in): an activity's revisions
     /// by the least float after, then by activity id; remaining durations and lags by the largest
     /// change first; relationship changes by the least float after, then the most relationships
     /// added, then removed; edited calendars by the most activities on them.

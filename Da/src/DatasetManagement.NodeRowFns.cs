@@ -8,7 +8,7 @@ using Microsoft.FSharp.Core;
 
 namespace Da;
 
-// The row functions of the dialog's tree (DatasetManagement.4), beside those of DatasetManagement.18.
+// The row functions of the dialog's tree (DatasetManagement.RowBindings), beside those of DatasetManagement.LoadCmdClosures.
 public static partial class DatasetManagement
 {
   [Serializable]

@@ -7,7 +7,7 @@ namespace Da;
 public static partial class Program
 {
     /// <summary>
-    /// The cases that stood only as records (Program.9.cs, the record form, stays out of the
+    /// The cases that stood only as records (Program.MsgRecords.cs, the record form, stays out of the
     /// build) as classes of the one union, with the factories and tests of tags 21 to 50.
     /// </summary>
     public partial class Msg

@@ -6,7 +6,7 @@ using Microsoft.FSharp.Core;
 namespace Da;
 
 // The timeline's look-ups that the shell's navigation calls (ProgramFS's nodes at an instant,
-// Program.5's remap of the selected node into a reanalysed timeline).
+// Program.EntryPoint's remap of the selected node into a reanalysed timeline).
 public static partial class TimelineModule
 {
     /// <summary>The progress intervals of every period whose span holds the instant (ends included), in time order.</summary>
