@@ -152,7 +152,7 @@ namespace Da {
                 Binding.cmd<DatasetTuple, Msg>(toggleMenubarFind.@instance, null).Invoke("ToggleIsFindActiveCommand"),
                 Binding.twoWayOpt<DatasetTuple, ElementHandle, Msg>(activityToFindHandle.@instance, set_activityToFindHandle.@instance, null).Invoke("ActivityViewToFindHandle"),
                 Binding.cmd<DatasetTuple, Msg>(viewSimDur.@instance, null).Invoke("FocusOnFoundActivityCommand"),
-                Binding.oneWay<DatasetTuple, Screen, Msg>(FuncConvert.FromFunc<DatasetTuple, Screen>(m => m.Item1.cld)).Invoke("Screen"),
+                Binding.oneWay<DatasetTuple, Screen, Msg>(FuncConvert.FromFunc<DatasetTuple, Screen>(m => m.Item1.screen)).Invoke("Screen"),
                 Binding.cmdParam<DatasetTuple, Msg>(FuncConvert.FromFunc<object, DatasetTuple, Msg>((p, m) => Msg.NewGoToUrl((string)p)), null).Invoke("GoToUrlCommand"),
                 Binding.cmdParam<DatasetTuple, Msg>(FuncConvert.FromFunc<object, DatasetTuple, Msg>((p, m) => copyText(p)), null).Invoke("CopyTextCommand"),
                 Binding.oneWay<DatasetTuple, Report.ActivityHistograms.CumAccelPeriodTotals, Msg>(FuncConvert.FromFunc<DatasetTuple, Report.ActivityHistograms.CumAccelPeriodTotals>(m => m.Item2.activityHistograms.CumAccerDetail.CumAccelPeriodTotals)).Invoke("ReportCumAccelDetailPeriodTotals"),

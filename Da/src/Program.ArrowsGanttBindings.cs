@@ -33,10 +33,10 @@ namespace Da
 
 		internal static Msg showRevisedScheduleOnGantt(AppState state) {
 			var model = state.Item1;
-			if (model.ckp.IsNone) {
+			if (model.dataset.IsNone) {
 				return Msg.NoOp;
 			}
-			var d = model.ckp.Item;
+			var d = model.dataset.Item;
 			switch (d.eic.fdp) {
 				case ReportSection.Overview:
 					return Msg.NoOp;

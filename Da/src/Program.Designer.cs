@@ -567,7 +567,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            if (model.cld.Equals(global::Da.Shared.Screen.Gantt, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer))
+            if (model.screen.Equals(global::Da.Shared.Screen.Gantt, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer))
             {
                 return Program.Msg.NewSetGanttShowExceptionLines(show);
             }
@@ -590,7 +590,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            if (model.cld.Equals(global::Da.Shared.Screen.Gantt, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer))
+            if (model.screen.Equals(global::Da.Shared.Screen.Gantt, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer))
             {
                 return Program.Msg.NewSetGanttShowExceptionLines(!gantt.eif.showExceptionLines);
             }

@@ -16,9 +16,9 @@ public static partial class Program
     /// this helper will fail to compile.
     /// </summary>
     static Model WithDataset(Model model, ModalDisplay modal, DatasetState dataset) =>
-        new Model(model.ckl, model.ckm, model.ckn, modal, FSharpValueOption<DatasetState>.NewValueSome(dataset), model.ckq, model.ckr, model.cks, model.ckt,
-            model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh,
-            model.cli, model.clj);
+        new Model(model.windowTitle, model.paneStates, model.ganttColumns, modal, FSharpValueOption<DatasetState>.NewValueSome(dataset), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController,
+            model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation,
+            model.calculationProgress, model.latestVersion);
 
     internal sealed partial class ShowAnnotationsUpdate : FSharpFunc<DatasetState, UpdateResult>
     {
@@ -38,7 +38,7 @@ public static partial class Program
             DatasetState updated;
             // Annotation visibility is kept separately per view. Only the view that is currently
             // shown is changed, and any other view returns the dataset unchanged.
-            if (model.cld.IsNetwork)
+            if (model.screen.IsNetwork)
             {
                 var network = dataset.eie;
                 var current = network.egf;
@@ -61,7 +61,7 @@ public static partial class Program
                     dataset.eig,
                     dataset.eih);
             }
-            else if (model.cld.IsGantt)
+            else if (model.screen.IsGantt)
             {
                 updated = new DatasetState(
                     dataset.ehu,
@@ -84,7 +84,7 @@ public static partial class Program
                 updated = dataset;
             }
 
-            return new UpdateResult(WithDataset(model, model.cko, updated), Commands.Empty);
+            return new UpdateResult(WithDataset(model, model.modalDisplay, updated), Commands.Empty);
         }
     }
 
@@ -132,7 +132,7 @@ public static partial class Program
                 RefreshWbsColors(dataset, null);
             }
 
-            return new UpdateResult(WithDataset(model, model.cko, updated), Commands.Empty);
+            return new UpdateResult(WithDataset(model, model.modalDisplay, updated), Commands.Empty);
         }
     }
 
@@ -158,7 +158,7 @@ public static partial class Program
             if (dataset.eih.ehi && !isActive)
             {
                 dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
-                model.ckr.SetHighlightedRow(null, true);
+                model.ganttController.SetHighlightedRow(null, true);
             }
             else if (!dataset.eih.ehi && isActive)
             {
@@ -189,7 +189,7 @@ public static partial class Program
                 dataset.eig,
                 find);
 
-            return new UpdateResult(WithDataset(model, model.cko, updated), Commands.Empty);
+            return new UpdateResult(WithDataset(model, model.modalDisplay, updated), Commands.Empty);
         }
     }
 
@@ -277,18 +277,18 @@ public static partial class Program
             // Focus follows the current view only. In the network view it also needs a network
             // layout in the structure; in the Gantt view a bar id is enough. Any other view, or a
             // missing id, does nothing.
-            if (model.cld.IsNetwork)
+            if (model.screen.IsNetwork)
             {
                 if (vertexId.IsSome && structure.IsSome)
                 {
                     dataset.eie.egg.FocusOnVertex(vertexId.Item);
                 }
             }
-            else if (model.cld.IsGantt)
+            else if (model.screen.IsGantt)
             {
                 if (barId.IsSome)
                 {
-                    model.ckr.FocusOnBar(new Da.Views.BarFocusArgs(barId.Item, Da.Views.BarFocusBehavior.FocusOnBar));
+                    model.ganttController.FocusOnBar(new Da.Views.BarFocusArgs(barId.Item, Da.Views.BarFocusBehavior.FocusOnBar));
                 }
             }
         }
@@ -368,7 +368,7 @@ public static partial class Program
         {
             // Pushes each progress report into the progress view that the calculation modal
             // displays.
-            model.cli.UpdateProperties(progress);
+            model.calculationProgress.UpdateProperties(progress);
         }
     }
 
@@ -466,7 +466,7 @@ public static partial class Program
         }
 
         /// <summary>The dataset as given becomes the model's, with no command.</summary>
-        public override UpdateResult Invoke(DatasetState dataset) => new UpdateResult(WithDataset(model, model.cko, dataset), Commands.Empty);
+        public override UpdateResult Invoke(DatasetState dataset) => new UpdateResult(WithDataset(model, model.modalDisplay, dataset), Commands.Empty);
     }
 
     /// <summary>The Gantt row and, on the network, the vertex of the found element highlighted at the node's point.</summary>
@@ -475,8 +475,8 @@ public static partial class Program
         if (handle.Tag != 1) return;
         var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
         using var inputs = dataset.eia.getInputs(dataset.ehy.fpx, simPtr);
-        var rowId = Gantt.getRowIdFromActId(model.ckr, dataset.eif.wbsActivityUnificationTree, inputs.inputs, handle.Item);
-        model.ckr.SetHighlightedRow(rowId.IsSome ? rowId.Item : null, true);
+        var rowId = Gantt.getRowIdFromActId(model.ganttController, dataset.eif.wbsActivityUnificationTree, inputs.inputs, handle.Item);
+        model.ganttController.SetHighlightedRow(rowId.IsSome ? rowId.Item : null, true);
         dataset.eie.egg.SetHighlightedVertex(foundVertex(dataset, nodePtr, handle).Item2, true);
     }
 
@@ -495,9 +495,9 @@ public static partial class Program
             highlightFoundActivity(model, dataset, nodePtr, handle);
         var (visual, vertex) = foundVertex(dataset, nodePtr, handle);
         if (focusOnActivity && handle.Tag == 1)
-            new FocusAction(model, dataset, visual, vertex, model.ckr.HighlightedRow.HasValue ? FSharpValueOption<int>.NewValueSome(model.ckr.HighlightedRow.Value) : FSharpValueOption<int>.ValueNone).Invoke();
+            new FocusAction(model, dataset, visual, vertex, model.ganttController.HighlightedRow.HasValue ? FSharpValueOption<int>.NewValueSome(model.ganttController.HighlightedRow.Value) : FSharpValueOption<int>.ValueNone).Invoke();
         var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.NewValueSome(new Annotations.ActivityToFind(handle)));
-        return new UpdateResult(WithDataset(model, model.cko, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
+        return new UpdateResult(WithDataset(model, model.modalDisplay, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
             dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
     }
 
@@ -507,10 +507,10 @@ public static partial class Program
         if (dataset.eih.ehi)
         {
             dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
-            model.ckr.SetHighlightedRow(null, true);
+            model.ganttController.SetHighlightedRow(null, true);
         }
         var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.ValueNone);
-        return new UpdateResult(WithDataset(model, model.cko, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
+        return new UpdateResult(WithDataset(model, model.modalDisplay, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
             dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
     }
 

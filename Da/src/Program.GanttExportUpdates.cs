@@ -63,7 +63,7 @@ namespace Da
                 dataset.eif.exportVM.SelectedNodePeriodNumber = (selected.cgs + 1);
                 // Only the modal display changes, to GanttExport. The export object is mutated in
                 // place rather than through the model.
-                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.GanttExport, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
+                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.GanttExport, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
             }
         }
         [Serializable]
@@ -173,7 +173,7 @@ namespace Da
             internal Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>> Invoke()
             {
                 // The export runs in a session of its own, so CancelGanttExport can cancel it.
-                return Gantt.exportSchedules(new ks(progress), dataset.ehy, dataset.ehz.eha, dataset.eia, dataset.eif.exportVM, model.clh.StartSession());
+                return Gantt.exportSchedules(new ks(progress), dataset.ehy, dataset.ehz.eha, dataset.eia, dataset.eif.exportVM, model.cancellation.StartSession());
             }
         }
         [Serializable]
@@ -316,7 +316,7 @@ namespace Da
                 // The stored export result is cleared before the modal is closed, so reopening the
                 // dialog does not show the previous outcome.
                 dataset.eif.exportVM.ClearResult();
-                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
+                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
             }
         }
         [Serializable]
@@ -358,7 +358,7 @@ namespace Da
                 network = new Annotations.NetworkViewState(this.isExpanded, dataset.eie.egd, dataset.eie.ege, dataset.eie.egf, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
                 // The dataset is rebuilt with only its network view state replaced, and the model
                 // is rebuilt with that new dataset.
-                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, model.cko, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
+                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
             }
         }
         [Serializable]
@@ -396,9 +396,9 @@ namespace Da
             {
                 global::Da.Arrows.Core.PartitionedDataset partitioned;
                 // The scheme is applied to the simulation in dataset.ehy.fpw, so earlier
-                // partitioning choices are not carried into the new result. The list box model.cky
+                // partitioning choices are not carried into the new result. The list box model.timelineController
                 // is passed in as well.
-                partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.cky, this.scheme, dataset.ehy.fpw);
+                partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.timelineController, this.scheme, dataset.ehy.fpw);
                 UtilFs.Collections.TypedIndexArray<TimelineNode> periodRoots;
                 periodRoots = partitioned.fqb.periodRoots;
                 TimelineNode firstRoot;
@@ -434,15 +434,15 @@ namespace Da
                 collapsed = TimelineModule.getCollapsedNodes(dataset.ehy.fqb);
                 // The selection offset has to be stored before Clear. Otherwise the
                 // UseStoredOffset mode built in lc would have no offset to restore.
-                model.cky.StoreCurrentSelectionOffset();
-                model.cky.Clear();
-                TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
+                model.timelineController.StoreCurrentSelectionOffset();
+                model.timelineController.Clear();
+                TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent
                 // and nothing gets selected.
                 FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned));
                 // The selection is dispatched as a separate message, so it runs after this model
                 // with the new dataset has been installed.
-                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.ckl, model.ckm, model.ckn, model.cko, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), global::Elmish.Cmd.OfFunc.result<Program.Msg>(Program.Msg.NewSelectTimelineNode(selection)));
+                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Elmish.Cmd.OfFunc.result<Program.Msg>(Program.Msg.NewSelectTimelineNode(selection)));
             }
         }
         [Serializable]
@@ -483,7 +483,7 @@ namespace Da
 
         /// <summary>The model with the dataset's network view state replaced, and no command.</summary>
         static global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> withNetwork(Program.Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Annotations.NetworkViewState network) =>
-            new(WithDataset(model, model.cko, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih)),
+            new(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih)),
                 global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
 
         /// <summary>A running task as an async the Elmish commands can await.</summary>

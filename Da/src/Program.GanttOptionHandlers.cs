@@ -105,7 +105,7 @@ namespace Da {
             // The click has an effect only while no modal is displayed. With a dialog open the
             // request is ignored rather than deferred. The comparison uses Equals on the
             // ModalDisplay value rather than reference identity.
-            if (model.cko.Equals(ModalDisplay.NoModal))
+            if (model.modalDisplay.Equals(ModalDisplay.NoModal))
                 setAllWbsRowsCollapsed(dataset, false);
             // The same model instance is returned whether or not rows were expanded, and no
             // command is issued. The expansion lives in the Gantt's own state, not in a changed
@@ -119,7 +119,7 @@ namespace Da {
         /// </summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onCollapseGanttAllClick(Model model, DatasetModel<GanttViewState> dataset) {
             // As with expand, nothing happens while any modal is displayed.
-            if (model.cko.Equals(ModalDisplay.NoModal))
+            if (model.modalDisplay.Equals(ModalDisplay.NoModal))
                 setAllWbsRowsCollapsed(dataset, true);
             // Returns the incoming model unchanged with an empty command list. The collapse is
             // carried only by the Gantt's state.
@@ -127,7 +127,7 @@ namespace Da {
         }
 
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> withGantt(Model model, DatasetModel<GanttViewState> dataset, GanttViewState gantt) =>
-            new(WithDataset(model, model.cko, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
+            new(WithDataset(model, model.modalDisplay, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
                 dataset.eib, dataset.eic, dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
         /// <summary>The selected activity's details and its links shown again at the node's point.</summary>
@@ -135,7 +135,7 @@ namespace Da {
         {
             if (dataset.eif.selectedActivity.IsSome)
                 Gantt.selectActivity(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(itemPtr)), dataset.eif,
-                    model.ckw, dataset.eif.selectedActivity.Item);
+                    model.ganttSlimController, dataset.eif.selectedActivity.Item);
             return new(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
 

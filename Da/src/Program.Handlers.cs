@@ -49,7 +49,7 @@ public static partial class Program
 
         internal Task<Cancellable<Tuple<PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, ArrowsAnalysisResults>>> Invoke()
         {
-            CancellationToken token = model.clh.StartSession();
+            CancellationToken token = model.cancellation.StartSession();
             Guid id = storedDataset.id;
             bool flag(string key) => Da.Database.tryReadDatasetSetting(appCtx.database, id, key) is var v && v.IsSome && v.Item == "true";
             FSharpValueOption<string> mode = Da.Database.tryReadDatasetSetting(appCtx.database, id, "activity progress mode (RD changes)");
@@ -57,7 +57,7 @@ public static partial class Program
                 mode.IsSome ? Serialization.ActivityProgressMode.deserialize(mode.Item) : ActivityProgressMode.DecreasesOnlyCappedToWorkingTime,
                 flag("treat irregular actuals as progress"), flag("create synthetic actuals"));
             return Task.FromResult(initialPipeline(token, progress, appCtx, services.basicAnalyzer, simParams, FSharpValueOption<string>.NewValueSome(id.ToString()),
-                model.cky, TimelinePartitionScheme.Weekly, FSharpValueOption<ArrowsAnalysisViewState>.ValueNone, loadedDataset));
+                model.timelineController, TimelinePartitionScheme.Weekly, FSharpValueOption<ArrowsAnalysisViewState>.ValueNone, loadedDataset));
         }
     }
 
@@ -70,7 +70,7 @@ public static partial class Program
         DatasetModel<GanttViewState> dataset, SimulationParameters simParams, IProgress<CalculationProgress> progress, Task stopProcessing)
     {
         await stopProcessing;
-        return reanalysisPipeline(model.clh.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.ehu, model.cky, dataset.eid, dataset.eia, dataset.ehy);
+        return reanalysisPipeline(model.cancellation.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.ehu, model.timelineController, dataset.eid, dataset.eia, dataset.ehy);
     }
 
     static SimulationParameters withParams(SimulationParameters p, BackwardPassTarget target, int nearCriticalThreshold) =>

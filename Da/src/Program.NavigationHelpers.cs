@@ -135,7 +135,7 @@ namespace Da;
             // view field is passed through as it was.
             Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.eif, dataset.eig, dataset.eih);
             // The dataset is put back as ValueSome, so this path needs a loaded dataset.
-            Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             return tuple;
         }
 
@@ -162,7 +162,7 @@ namespace Da;
             }
             Annotations.NetworkViewState networkView = dataset.eie;
             Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.eif, dataset.eig, dataset.eih);
-            Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             return tuple;
         }
 
@@ -193,28 +193,28 @@ namespace Da;
         }
 
         /// <summary>
-        /// Chooses how to activate an activity depending on the m.cld tag. Tag 3 goes straight to
+        /// Chooses how to activate an activity depending on the m.screen tag. Tag 3 goes straight to
         /// the Gantt activity, tag 2 marks its element as the one to find, and any other tag first
         /// switches to the Gantt view.
         /// </summary>
         internal static Msg cka(Model m, Annotations.DatasetModel<Gantt.GanttViewState> d, ActivateActivityCommandOptions options, FSharpValueOption<int> matchValue, Unit unitVar)
         {
             int item = matchValue.Item;
-            switch (m.cld.Tag)
+            switch (m.screen.Tag)
             {
                 case 3:
                     return Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior);
                 case 2:
                     return Msg.NewSetActivityToFind(FSharpValueOption<ElementHandle>.NewValueSome(d.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(item))), true);
                 default:
-                    FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> ckp = m.ckp;
-                    switch (ckp.Tag)
+                    FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> dataset = m.dataset;
+                    switch (dataset.Tag)
                     {
                         // With no dataset loaded there is nothing to navigate to.
                         case 0:
                             return Msg.NoOp;
                         default:
-                            Annotations.DatasetModel<Gantt.GanttViewState> item1 = ckp.Item;
+                            Annotations.DatasetModel<Gantt.GanttViewState> item1 = dataset.Item;
                             TypedIndexArray<TimelineNode> periodRoots = item1.ehy.fqb.periodRoots;
                             // The timeline node is the root of the current period (eic.fdu), and
                             // the instant is that period's cbo.gvh, so the Gantt opens on the
@@ -238,14 +238,14 @@ namespace Da;
         /// </summary>
         internal static Msg ckb(Model m, global::Drarotro.Scheduling.ForwardPassMode mode, Unit unitVar)
         {
-            FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> ckp = m.ckp;
-            switch (ckp.Tag)
+            FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> dataset = m.dataset;
+            switch (dataset.Tag)
             {
                 case 0:
                     return Msg.NoOp;
                 default:
                     {
-                        Annotations.DatasetModel<Gantt.GanttViewState> item = ckp.Item;
+                        Annotations.DatasetModel<Gantt.GanttViewState> item = dataset.Item;
                         switch (item.eic.fdp)
                         {
                             // The overview section has no single current period, so nothing

@@ -40,7 +40,7 @@ namespace Da
                 // then no message is dispatched.
                 return param is Da.Shared.FindNodeParams parameters
                     ? model.modalDisplay.Equals(ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)
-                        ? Gantt.getActIdFromRowId(model.ckr, state.eif.wbsActivityUnificationTree, parameters.BarIdx) is var actId && actId.IsSome
+                        ? Gantt.getActIdFromRowId(model.ganttController, state.eif.wbsActivityUnificationTree, parameters.BarIdx) is var actId && actId.IsSome
                             ? parameters.Screen.IsNetwork
                                 ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToNetworkActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(actId.Value)))
                                 : parameters.Screen.IsGantt
@@ -455,9 +455,9 @@ namespace Da
             /// the Gantt data, and every other screen reports false.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item1.cld.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
+                => tupledArg.Item1.screen.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
                     ? tupledArg.Item2.eie.egf.efx
-                    : tupledArg.Item1.cld.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
+                    : tupledArg.Item1.screen.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
                         ? tupledArg.Item2.eif.showHistoryAnnotations
                         : false;
 
@@ -475,8 +475,8 @@ namespace Da
             /// screen the setter is ignored with NoOp.
             /// </summary>
             public override Da.Program.Msg Invoke(bool show, System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item1.cld.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
-                || tupledArg.Item1.cld.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
+                => tupledArg.Item1.screen.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
+                || tupledArg.Item1.screen.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
                     ? Msg.NewSetShowDelayAnnotations(show)
                     : Msg.NoOp;
 
@@ -495,9 +495,9 @@ namespace Da
             /// settings flip independently. Other screens give NoOp.
             /// </summary>
             public override Da.Program.Msg Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item1.cld.IsNetwork
+                => tupledArg.Item1.screen.IsNetwork
                     ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.eie.egf.efx)
-                    : tupledArg.Item1.cld.IsGantt
+                    : tupledArg.Item1.screen.IsGantt
                         ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.eif.showHistoryAnnotations)
                         : Msg.NoOp;
 

@@ -34,7 +34,7 @@ public static partial class Program {
 			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.ehu, "create synthetic actuals", simParams.UseSyntheticActuals ? "true" : "false");
 			// Only the modal changes, to the calculation progress display; the dataset stays
 			// untouched until the reanalysis completes.
-			Program.Model newModel = new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
+			Program.Model newModel = new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.CalculationProgress, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
 			FSharpFunc<Unit, FSharpAsync<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>>> closure1 = new RecalculateSettingsAsync(appCtx, services, model, dataset, simParams);
 			// The async work result turns into a completion or cancel message, and an exception
 			// becomes ErrorOccurred, so the progress modal is always followed by a message.
@@ -55,7 +55,7 @@ public static partial class Program {
 		internal void Invoke(DelayCalculation.CalculationProgress progress) {
 			// Called from the progress reporter; progress values are copied into the existing
 			// progress object instead of building a new model.
-			this.model.cli.UpdateProperties(progress);
+			this.model.calculationProgress.UpdateProperties(progress);
 		}
 	}
 
@@ -255,12 +255,12 @@ public static partial class Program {
 			// Prefers the node that corresponds to the previous selection; when none is found the
 			// Gantt view is positioned at the start of the first period root instead.
 			TimelineNodePtr rootPtr = corrNode.IsNone ? new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot)) : corrNode.Item;
-			Gantt.GanttViewState newGanttVM = Gantt.updateViewStateAfterReanalysis(model.ckr, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(TimelineModule.convertToEventPtr(rootPtr)), dataset.eif);
+			Gantt.GanttViewState newGanttVM = Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(TimelineModule.convertToEventPtr(rootPtr)), dataset.eif);
 			Annotations.NetworkViewState network = dataset.eie;
 			// A fresh Guid replaces the second annotation state field, so anything keyed on it
 			// treats the network view as changed; the other network settings are carried over.
 			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.egc, network.egd, network.ege, new Annotations.AnnotationState(network.egf.efx, Guid.NewGuid(), network.egf.efz, network.egf.ega, network.egf.egb), network.egg, network.egh, network.egi);
-			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.clb, model.ckt, dataset.eib.activeTimeSeries, partitioned, dataset.eia);
+			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.reportActivityHistogramsTableController, model.reportCumAccelDetailTableController, dataset.eib.activeTimeSeries, partitioned, dataset.eia);
 			// Histograms are created for the new partitioning and then moved to the period the
 			// report was showing, so both views stay on the same period.
 			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.eic.__currentPeriod);
@@ -273,7 +273,7 @@ public static partial class Program {
 			Da.Report.Core.ReportData newReport2 = new Da.Report.Core.ReportData(newReport.overview, newReport.periods, dataset.eic.currentTableOfContentsIndex, dataset.eic.currentSection, dataset.eic.lastSelectedSubsections, dataset.eic.storedTimelineAdjustments, newReport.vm, newReport.exportVM, newReport.__currentPeriod, newReport.__currentPeriodComboBoxSelectedIndex).SetCurrentPeriod(dataset.eic.__currentPeriod);
 			// Builds one lazy arrowset id per analysed period, in period order, because the index
 			// passed to the factory also selects the matching cycle boundary.
-			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.eia, model.cla, model.ckq, partitioned.fpw, dataset.ehu, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.ehx.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
+			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.eia, model.reportSimpleAnalysisGanttController, model.arrowsDetailsController, partitioned.fpw, dataset.ehu, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.ehx.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
 			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, newSimulationSettings, dataset.ehx, partitioned, newTimelineState, dataset.eia, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.eig, dataset.eih);
 			// Clears the focused annotation set on the old network state, after its collection
 			// reference was copied into the new state above, so both states see the cleared set.
@@ -285,18 +285,18 @@ public static partial class Program {
 			// the reselection sent below can keep the view at the same place; the refill has to
 			// happen before SelectTimelineNode is handled, or the selected node id would not be
 			// present in the list.
-			model.cky.StoreCurrentSelectionOffset();
-			model.cky.Clear();
-			TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.ehd, partitioned.fqb);
+			model.timelineController.StoreCurrentSelectionOffset();
+			model.timelineController.Clear();
+			TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.ehd, partitioned.fqb);
 			// When no corresponding node was found, tsn is ValueNone and the SelectTimelineNode
 			// message is still sent with it.
 			FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
 			// The arrows screen is switched to the report's current period, told it is open when
 			// the report is showing the arrows section or the arrows screen shows.
-			analysisViewState.viewModel.SwitchToPeriod(newReport2.__currentPeriod, newReport2.currentSection == Da.Shared.ReportSection.Arrows || model.cld.IsArrowsAnalysis);
+			analysisViewState.viewModel.SwitchToPeriod(newReport2.__currentPeriod, newReport2.currentSection == Da.Shared.ReportSection.Arrows || model.screen.IsArrowsAnalysis);
 			// Closes the progress modal and installs the rebuilt dataset; every other model field
 			// is carried over unchanged.
-			Program.Model model2 = new Program.Model(model.ckl, model.ckm, model.ckn, Program.ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
+			Program.Model model2 = new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(newDataset), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
 			// Node selection is issued as a follow-up message, not applied here, so it runs
 			// against the model that already holds the new dataset.
 			return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model2, Cmd.OfFunc.result<Program.Msg>(Program.Msg.NewSelectTimelineNode(tsn)));

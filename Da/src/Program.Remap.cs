@@ -770,7 +770,7 @@ public static partial class Program
             // name allows the result to be negative, before the bounds clamp applies.
             int num = global::Drarotro.Scheduling.Calendars.dateTimeToMinForPotentialNegative(d.ehx.baseDate, dateTime);
             Controls.CoordinateInterval currentInstantBounds;
-            Da.Views.GanttControlSessionParams value = m.ckr.SessionParams.Value;
+            Da.Views.GanttControlSessionParams value = m.ganttController.SessionParams.Value;
             currentInstantBounds = value.currentInstantBounds;
             int num1 = (int)currentInstantBounds.Start;
             int val = (int)currentInstantBounds.Finish;

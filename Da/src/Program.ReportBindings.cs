@@ -36,7 +36,7 @@ namespace Da {
                 if (param is Drarotro.Scheduling.ForwardPassMode mode) {
                     // While the analysis runs (its progress shown) a request is dropped rather
                     // than queued.
-                    if (state.Item1.cko.IsCalculationProgress) {
+                    if (state.Item1.modalDisplay.IsCalculationProgress) {
                         return Msg.NoOp;
                     }
                     return ckb(state.Item1, mode, null);
@@ -295,7 +295,7 @@ namespace Da {
                 // The parameter must be a boxed int; a section index passed as another numeric
                 // type or as a string does not match and disables the command.
                 if (param is int sectionIdx
-                    && state.Item1.cko.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
+                    && state.Item1.modalDisplay.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
                     return FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToReportSectionIdx(sectionIdx));
                 }
                 return FSharpValueOption<Msg>.ValueNone;
@@ -309,7 +309,7 @@ namespace Da {
                 // The value is treated as a period id, not as an index into Periods; the update
                 // side resolves it.
                 if (param is int periodId
-                    && state.Item1.cko.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
+                    && state.Item1.modalDisplay.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
                     return FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToPeriodDetail(periodId));
                 }
                 return FSharpValueOption<Msg>.ValueNone;
@@ -323,7 +323,7 @@ namespace Da {
                 // Same modal and type guard as the detail command; only the resulting message
                 // differs.
                 if (param is int periodId
-                    && state.Item1.cko.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
+                    && state.Item1.modalDisplay.Equals(Program.ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)) {
                     return FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToPeriodOverview(periodId));
                 }
                 return FSharpValueOption<Msg>.ValueNone;

@@ -54,7 +54,7 @@ public static partial class Program
     }
 
     static Tuple<Model, Command> withReport(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Report.Core.ReportData reportData) =>
-        Tuple.Create(WithDataset(model, model.cko, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz,
+        Tuple.Create(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz,
             dataset.eia, dataset.eib, reportData, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih)), Command.Empty);
 
     private static Tuple<Model, Command> periodComboBoxesRefresher(Model model,

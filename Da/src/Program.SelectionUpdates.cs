@@ -64,7 +64,7 @@ public static partial class Program
       // in ValueSome.
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        WithDataset(model, model.cko, datasett),
+        WithDataset(model, model.modalDisplay, datasett),
         FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
           .Empty);
     }
@@ -243,7 +243,7 @@ public static partial class Program
     /// </summary>
     internal void Invoke()
     {
-      model.ckr.FocusOnBar(new BarFocusArgs(rowId.Value, BarFocusBehavior.FocusOnBar));
+      model.ganttController.FocusOnBar(new BarFocusArgs(rowId.Value, BarFocusBehavior.FocusOnBar));
     }
   }
 
@@ -336,7 +336,7 @@ public static partial class Program
     {
       ReportData report =
         goToSectionWithIdx(dataset.ehy.fpw,
-          model.clc, dataset.eif.laneShadingProfiles,
+          model.reportTableOfContentsController, dataset.eif.laneShadingProfiles,
           dataset.eic, dataset.eid,
           dataset.eib, index);
 
@@ -345,7 +345,7 @@ public static partial class Program
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        WithDataset(model, model.cko, newdataset),
+        WithDataset(model, model.modalDisplay, newdataset),
         FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
           .Empty);
     }
@@ -377,7 +377,7 @@ public static partial class Program
     {
       ReportData report =
         goToSection(dataset.ehy.fpw,
-          model.clc, dataset.eif.laneShadingProfiles,
+          model.reportTableOfContentsController, dataset.eif.laneShadingProfiles,
           dataset.eic, dataset.eid,
           dataset.eib, section);
 
@@ -386,7 +386,7 @@ public static partial class Program
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        WithDataset(model, model.cko, newdataset),
+        WithDataset(model, model.modalDisplay, newdataset),
         FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>
           .Empty);
     }
@@ -481,7 +481,7 @@ public static partial class Program
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        WithDataset(model, model.cko, newdataset),
+        WithDataset(model, model.modalDisplay, newdataset),
         cmd);
     }
   }
@@ -584,7 +584,7 @@ public static partial class Program
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
         Unit>>>(
-        WithDataset(model, model.cko, newdataset),
+        WithDataset(model, model.modalDisplay, newdataset),
         cmd);
     }
   }
@@ -627,7 +627,7 @@ public static partial class Program
     ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode> selection, DatasetModel<GanttViewState> dataset)
   {
     var (instantToVisit, raiseSelectionChanged, nodeId, offsetMode) = selection;
-    model.cky.Select(nodeId, offsetMode, raiseSelectionChanged);
+    model.timelineController.Select(nodeId, offsetMode, raiseSelectionChanged);
     var timeline = dataset.ehy.fqb;
     var instant = instantToVisit.IsSome ? instantToVisit.Item : TimelineModule.getStartInstant(timeline.nodesById[nodeId]);
     var nodePtr = new TimelineNodePtr(timeline, nodeId, instant);
@@ -641,9 +641,9 @@ public static partial class Program
     var forward = inputsOutputs.outputs.forwardPass;
     var targetFinish = sim.giz.git is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target ? forward.actRemEarlyFinishes.rawArrayUnsafe[target.Item] : forward.projectFinish;
     var gantt = dataset.eif;
-    if (model.ckr.SessionParams.HasValue)
+    if (model.ganttController.SessionParams.HasValue)
     {
-      ((GanttDataRepository)model.ckr.SessionParams.Value.repository).UpdateData(dataset.ehy, simPtr);
+      ((GanttDataRepository)model.ganttController.SessionParams.Value.repository).UpdateData(dataset.ehy, simPtr);
       gantt.selectedActivityDetailsManager.UpdateDataset(dataset.ehy, simPtr);
       gantt.predsTableManager.UpdateDataset(dataset.ehy, simPtr);
       gantt.succsTableManager.UpdateDataset(dataset.ehy, simPtr);
@@ -671,13 +671,13 @@ public static partial class Program
     if (args.ActId.HasValue)
     {
       using var inputs = dataset.eia.getInputs(dataset.ehy.fpx, simPtr);
-      rowId = getRowIdFromActId(model.ckr, dataset.eif.wbsActivityUnificationTree, inputs.inputs, args.ActId.Value);
+      rowId = getRowIdFromActId(model.ganttController, dataset.eif.wbsActivityUnificationTree, inputs.inputs, args.ActId.Value);
     }
-    var gantt = selectRow(dataset.eia, dataset.ehy, simPtr, dataset.eif, model.ckr, model.ckw, SuperListBoxSelectionOffsetMode.SeekCenter, rowId);
+    var gantt = selectRow(dataset.eia, dataset.ehy, simPtr, dataset.eif, model.ganttController, model.ganttSlimController, SuperListBoxSelectionOffsetMode.SeekCenter, rowId);
     if (args.FocusOnActivity && rowId.IsSome)
       new iq(model, rowId).Invoke();
     return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-      WithDataset(model, model.cko, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
+      WithDataset(model, model.modalDisplay, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
         dataset.eib, dataset.eic, dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih)),
       FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
   }

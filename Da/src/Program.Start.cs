@@ -154,15 +154,15 @@ public static partial class Program
             defaultRevisionSortKeys, model.reportTableOfContentsController, model.reportActivityHistogramsTableController,
             model.reportCumAccelDetailTableController, gantt.laneShadingProfiles);
         // The arrows screen, where it shows, on the new analysis.
-        if (model.cld.IsArrowsAnalysis) arrows.viewModel.OpenView();
+        if (model.screen.IsArrowsAnalysis) arrows.viewModel.OpenView();
         Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(dataset.timelineState.currentEvent), gantt);
         // The rows asked for at that point, as a selection does.
         Gantt.setLockFilterSortGroup(partitioned, dataset.timelineState.currentEvent, gantt.lockFilterSortGroup, gantt);
         // The timeline's list box filled, the revisions in the lists' order.
-        model.cky.Clear();
-        TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NoNodesAreCollapsed, dataset.ehz.ehd, partitioned.fqb);
-        return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset),
-            model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf,
-            model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        model.timelineController.Clear();
+        TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NoNodesAreCollapsed, dataset.ehz.ehd, partitioned.fqb);
+        return Tuple.Create(new Model(datasetTitle(datasetName), model.paneStates, model.ganttColumns, ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset),
+            model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement,
+            model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 }

@@ -507,7 +507,7 @@ namespace Da
             {
                 Model model = tupledArg.Item1;
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
-                FSharpValueOption<TimelineNode[]> prevNodes = Program.getTwoPrevNodes<Gantt.GanttViewState>(model.cky, dataset);
+                FSharpValueOption<TimelineNode[]> prevNodes = Program.getTwoPrevNodes<Gantt.GanttViewState>(model.timelineController, dataset);
                 // Tag 1 is the ValueSome case. A ValueNone result falls through to the plain
                 // scroll below, and no selection change is sent.
                 if (prevNodes.Tag == 1)
@@ -519,7 +519,7 @@ namespace Da
                         // also scrolled to its top. With two, only the selection moves.
                         if (nodes.Length == 1)
                         {
-                            model.cky.ScrollToTop();
+                            model.timelineController.ScrollToTop();
                         }
                         // The first returned node is the one selected, centred in the list. With
                         // the array [A, B], A's cge is the target and B only shows that the list
@@ -529,7 +529,7 @@ namespace Da
                 }
                 // Reached for ValueNone or an empty array. The list still scrolls to its top, but
                 // NoOp leaves the model unchanged.
-                model.cky.ScrollToTop();
+                model.timelineController.ScrollToTop();
                 return Msg.NoOp;
             }
 
@@ -548,7 +548,7 @@ namespace Da
             {
                 Model model = tupledArg.Item1;
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
-                FSharpValueOption<TimelineNode[]> nextNodes = Program.getTwoNextNodes<Gantt.GanttViewState>(model.cky, dataset);
+                FSharpValueOption<TimelineNode[]> nextNodes = Program.getTwoNextNodes<Gantt.GanttViewState>(model.timelineController, dataset);
                 // Tag 1 is the ValueSome case, and this mirrors ux in the forward direction.
                 // ScrollToBottom takes the place of ScrollToTop in both fallback spots.
                 if (nextNodes.Tag == 1)
@@ -560,14 +560,14 @@ namespace Da
                         // edge.
                         if (nodes.Length == 1)
                         {
-                            model.cky.ScrollToBottom();
+                            model.timelineController.ScrollToBottom();
                         }
                         return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].cge, SuperListBoxSelectionOffsetMode.Center)));
                     }
                 }
                 // Reached for ValueNone or an empty array. The view scrolls, and NoOp leaves the
                 // model unchanged.
-                model.cky.ScrollToBottom();
+                model.timelineController.ScrollToBottom();
                 return Msg.NoOp;
             }
 

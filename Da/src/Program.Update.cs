@@ -44,19 +44,19 @@ public static partial class Program
     }
 
     static Model withNearCriticalEdit(Model m, ModalDisplay modal, Annotations.DatasetModel<Gantt.GanttViewState> d, FSharpValueOption<double> edit) =>
-        new Model(m.ckl, m.ckm, m.ckn, modal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(d), m.ckq, m.ckr, m.cks, m.ckt, m.cku, m.ckv, m.ckw, m.ckx,
-            m.cky, m.ckz, m.cla, m.clb, m.clc, m.cld, edit, m.clf, m.clg, m.clh, m.cli, m.clj);
+        new Model(m.windowTitle, m.paneStates, m.ganttColumns, modal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(d), m.arrowsDetailsController, m.ganttController, m.ganttSelectedActivityDetailsController, m.reportCumAccelDetailTableController, m.ganttSelectedWbsNodeDetailsController, m.ganttPredecessorsController, m.ganttSlimController, m.ganttSuccessorsController,
+            m.timelineController, m.ganttScheduleDetailsController, m.reportSimpleAnalysisGanttController, m.reportActivityHistogramsTableController, m.reportTableOfContentsController, m.screen, edit, m.datasetManagement, m.isClosing, m.cancellation, m.calculationProgress, m.latestVersion);
 
     /// <summary>The near-critical edit opens on the threshold the dataset has (kept to go back to).</summary>
     internal static Tuple<Model, Command> startNearCriticalEdit(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d) =>
-        unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, true, d.ehw.ehp), FSharpValueOption<double>.NewValueSome(d.ehw.ehp)));
+        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, true, d.ehw.ehp), FSharpValueOption<double>.NewValueSome(d.ehw.ehp)));
 
     internal static Tuple<Model, Command> editNearCriticalHours(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, double hours) =>
-        unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, d.ehw.eho, hours), model.cle));
+        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, d.ehw.eho, hours), model.nearCriticalEdit));
 
     /// <summary>The edit closes with the threshold it opened on.</summary>
     internal static Tuple<Model, Command> cancelNearCriticalEdit(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d) =>
-        unchanged(withNearCriticalEdit(model, model.cko, withNearCritical(d, false, model.cle.IsSome ? model.cle.Item : d.ehw.ehp), FSharpValueOption<double>.ValueNone));
+        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, false, model.nearCriticalEdit.IsSome ? model.nearCriticalEdit.Item : d.ehw.ehp), FSharpValueOption<double>.ValueNone));
 
     /// <summary>
     /// The dataset analysed again with the threshold (hours, in whole minutes) behind the progress
@@ -77,24 +77,24 @@ public static partial class Program
     {
         var edited = d.ehw.eht;
         (edited.ActivityProgressMode, edited.TreatIrregularActualsAsProgress, edited.UseSyntheticActuals) = (d.ehw.ehq, d.ehw.ehr, d.ehw.ehs);
-        return unchanged(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.AnalysisOptions, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw,
-            model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj));
+        return unchanged(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.AnalysisOptions, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController,
+            model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion));
     }
 
     static Tuple<Model, Command> withModal(Model model, ModalDisplay modal) =>
-        unchanged(new Model(model.ckl, model.ckm, model.ckn, modal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw,
-            model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj));
+        unchanged(new Model(model.windowTitle, model.paneStates, model.ganttColumns, modal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController,
+            model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion));
 
     /// <summary>The row the Gantt's controller selected, with its details and links, at the timeline's point.</summary>
     internal static Tuple<Model, Command> ganttSelectRow(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, FSharpValueOption<int> rowId) =>
-        withGantt(model, d, Gantt.selectRow(d.eia, d.ehy, TimelineModule.convertToSimPtr(d.ehy.fpw.simulations, d.ehz.eha), d.eif, model.ckr, model.ckw,
+        withGantt(model, d, Gantt.selectRow(d.eia, d.ehy, TimelineModule.convertToSimPtr(d.ehy.fpw.simulations, d.ehz.eha), d.eif, model.ganttController, model.ganttSlimController,
             SuperListBoxSelectionOffsetMode.NoViewportTracking, rowId));
 
     /// <summary>The rows the Gantt's structure processor made ready shown, at the timeline's point.</summary>
     internal static Tuple<Model, Command> updateGanttStructure(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d)
     {
         using (var inputs = d.eia.getInputs(d.ehy.fpx, TimelineModule.convertToSimPtr(d.ehy.fpw.simulations, d.ehz.eha)))
-            Gantt.applyStructureUpdate(model.ckr, inputs.inputs, d.eif);
+            Gantt.applyStructureUpdate(model.ganttController, inputs.inputs, d.eif);
         return unchanged(model);
     }
 
@@ -108,14 +108,14 @@ public static partial class Program
         var sorted = new TimelineModule.RevisionSortKeys(keys[0], keys[1], keys[2], keys[3], keys[4], keys[5], keys[6], keys[7], keys[8], keys[9], keys[10], keys[11], keys[12],
             keys[13], keys[14], keys[15], keys[16], keys[17], keys[18], keys[19], keys[20], keys[21], keys[22], keys[23], keys[24], keys[25], keys[26], keys[27], keys[28], keys[29]);
         // The list box refilled in the new order, its collapsed rows and selection kept (the timeline and its node ids stay).
-        var (timeline, selected) = (d.ehy.fqb, model.cky.SelectedId);
+        var (timeline, selected) = (d.ehy.fqb, model.timelineController.SelectedId);
         var collapsed = TimelineModule.getCollapsedNodes(timeline);
-        model.cky.StoreCurrentSelectionOffset();
-        model.cky.Clear();
-        TimelineModule.addToListBox(model.cky, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), sorted, timeline);
-        model.cky.Select(selected, SuperListBoxSelectionOffsetMode.UseStoredOffset, false);
+        model.timelineController.StoreCurrentSelectionOffset();
+        model.timelineController.Clear();
+        TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), sorted, timeline);
+        model.timelineController.Select(selected, SuperListBoxSelectionOffsetMode.UseStoredOffset, false);
         var t = d.ehz;
-        return unchanged(WithDataset(model, model.cko, new Annotations.DatasetModel<Gantt.GanttViewState>(d.ehu, d.ehv, d.ehw, d.ehx, d.ehy,
+        return unchanged(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(d.ehu, d.ehv, d.ehw, d.ehx, d.ehy,
             new Annotations.TimelineState(t.egz, t.eha, t.ehb, t.ehc, sorted, t.ehe), d.eia, d.eib, d.eic, d.eid, d.eie, d.eif, d.eig, d.eih)));
     }
 

@@ -21,10 +21,10 @@ namespace Da;
 public static partial class Program
 {
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cio(ApplicationContext appCtx, Model model, Unit unitVar) {
-        FSharpValueOption<DatasetModel<GanttViewState>> matchValue = model.ckp;
+        FSharpValueOption<DatasetModel<GanttViewState>> matchValue = model.dataset;
         if (matchValue.Tag == 0) {
             // With no dataset loaded, nothing is persisted; the handler only closes the modal.
-            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
         else {
             DatasetModel<GanttViewState> dataset = matchValue.Item;
@@ -59,8 +59,8 @@ public static partial class Program
             }
             Da.Database.tryWriteDatasetSetting(appCtx4, item5, item6, t0);
             // The cancelled recalculation stopped the Gantt's requests; they run again.
-            Gantt.updateViewStateAfterReanalysis(model.ckr, dataset.ehy, FSharpValueOption<TimelineEventPtr>.ValueNone, dataset.eif);
-            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            Gantt.updateViewStateAfterReanalysis(model.ganttController, dataset.ehy, FSharpValueOption<TimelineEventPtr>.ValueNone, dataset.eif);
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
     }
 
@@ -71,26 +71,26 @@ public static partial class Program
             RestorationStep.RestorePrevTitle prevTitle = (RestorationStep.RestorePrevTitle)restorationStep;
             // Puts back the saved first model field taken from the cancel message and closes the
             // modal, leaving every other field as it is.
-            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(prevTitle.item, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(prevTitle.item, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
         else if (restorationStep.IsRestoreBackwardPassTarget) {
             RestorationStep.RestoreBackwardPassTarget backwardPass = (RestorationStep.RestoreBackwardPassTarget)restorationStep;
             BackwardPassTarget item = backwardPass.item1;
             ElementHandle item2 = backwardPass.item2;
-            FSharpValueOption<DatasetModel<GanttViewState>> matchValue = model.ckp;
+            FSharpValueOption<DatasetModel<GanttViewState>> matchValue = model.dataset;
             if (matchValue.Tag == 0) {
                 // The saved backward-pass target cannot be reapplied without a dataset, so the
                 // modal is simply closed.
-                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             }
             else {
                 return Program.updateBackwardPassTarget(model, item, item2, matchValue, null);
             }
         }
         else if (restorationStep.IsRestoreNearCriticalMax) {
-            FSharpValueOption<DatasetModel<GanttViewState>> matchValue0 = model.ckp;
+            FSharpValueOption<DatasetModel<GanttViewState>> matchValue0 = model.dataset;
             if (matchValue0.Tag == 0) {
-                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             }
             else {
                 return Program.resetDurationFromDataset(model, matchValue0, null);
@@ -104,14 +104,14 @@ public static partial class Program
         }
         else {
             // Tag 0 needs no restoration, so the handler only closes the modal.
-            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
     }
 
     internal static DatasetModel<GanttViewState> cis(Model model, DatasetModel<GanttViewState> dataset, Unit unitVar) {
         int? nullableArgument = null;
-        // Clears the cky list selection before the timeline state is rebuilt.
-        model.cky.Select(nullableArgument, Controls.SuperListBoxSelectionOffsetMode.None, true);
+        // Clears the timeline list selection before the timeline state is rebuilt.
+        model.timelineController.Select(nullableArgument, Controls.SuperListBoxSelectionOffsetMode.None, true);
         // Index 0 of periodRoots is read with no bounds check, so this assumes the partitioned
         // dataset has at least one period root. The timeline is reset to point at the start
         // instant of that first root.
@@ -142,7 +142,7 @@ public static partial class Program
         }
         else {
             int item = rowId.Item;
-            model.ckr.FocusOnBar(new BarFocusArgs(item, BarFocusBehavior.FocusOnBar));
+            model.ganttController.FocusOnBar(new BarFocusArgs(item, BarFocusBehavior.FocusOnBar));
         }
     }
 
@@ -180,7 +180,7 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cja(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowDown(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
+        GanttViewState newGantt = moveSelectedRowDown(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ganttController, model.ganttSlimController);
         Model model0;
         // The move returns the same GanttViewState instance when nothing changed, for example at
         // the last row. In that case the original model is returned as is, so no new Model is
@@ -189,14 +189,14 @@ public static partial class Program
             model0 = model;
         }
         else {
-            model0 = new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
+            model0 = new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
         }
         return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model0, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjb(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowUp(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckr, model.ckw);
+        GanttViewState newGantt = moveSelectedRowUp(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ganttController, model.ganttSlimController);
         Model model0;
         // If the row cannot move up, for example at the first row, the same instance comes back
         // and the model is left untouched.
@@ -204,17 +204,17 @@ public static partial class Program
             model0 = model;
         }
         else {
-            model0 = new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj);
+            model0 = new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
         }
         return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model0, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjc(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = changeSelectedActivitySubView(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ckw, subView);
+        GanttViewState newGantt = changeSelectedActivitySubView(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ganttSlimController, subView);
         // There is no identity check here, unlike the row moves, so a new Model is always built
         // even when the sub-view is unchanged.
-        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjh(Model model, DatasetModel<GanttViewState> dataset, Unit unitVar) {
@@ -223,11 +223,11 @@ public static partial class Program
         // pending ActivityToFind is reset to ValueNone either way.
         if (dataset.eih.ehi) {
             dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
-            model.ckr.SetHighlightedRow(nullableArgument, true);
+            model.ganttController.SetHighlightedRow(nullableArgument, true);
         }
         else {
         }
-        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.ckl, model.ckm, model.ckn, model.cko, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, new ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<ActivityToFind>.ValueNone))), model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, new ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<ActivityToFind>.ValueNone))), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjj(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, BackwardPassTarget newTarget, Unit unitVar0) {

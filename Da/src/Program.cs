@@ -22,7 +22,7 @@ namespace Da
             // This stops late async results, exports and dialog messages from changing state or
             // opening windows while the save runs. Only Exit sets the flag, so the save and
             // ShutDown always finish.
-            if (model.clg)
+            if (model.isClosing)
             {
                 switch (msg)
                 {
@@ -65,7 +65,7 @@ namespace Da
                         // order must match the constructor. For example, screen is 19th,
                         // datasetManagement 21st, isClosing 22nd and latestVersion last. A
                         // later detection overwrites an earlier version.
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, FSharpValueOption<string>.NewValueSome(version)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, FSharpValueOption<string>.NewValueSome(version)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.GoToVersionsWebpage gv:
                     {
@@ -116,7 +116,7 @@ namespace Da
                             return Tuple.Create(model, Cmd.OfFunc.result(Msg.Exit));
                         }
                         // This shouldn't happen, but nothing can be done if we're already opening a dataset
-                        if (model.clf.IsSome)
+                        if (model.datasetManagement.IsSome)
                         {
                             return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                         }
@@ -125,7 +125,7 @@ namespace Da
                         // DatasetManagement.update and not inline here.
                         var datasetManagement = FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(DatasetManagement.emptyOpenProjectModel(appCtx.database));
                         var cmd = Cmd.OfFunc.result(Msg.NewDatasetManagement(DatasetManagement.Msg.LoadDialog));
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, datasetManagement, model.clg, model.clh, model.cli, model.clj), cmd);
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), cmd);
                     }
                 case Msg.DatasetManagement opdMsg:
                     {
@@ -133,11 +133,11 @@ namespace Da
                         // Dialog messages that arrive after the dialog model was cleared are
                         // dropped. For example, a command still pending when an External message
                         // closed the dialog is ignored.
-                        if (model.clf.IsNone)
+                        if (model.datasetManagement.IsNone)
                         {
                             return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                         }
-                        var progress = model.clf.Item;
+                        var progress = model.datasetManagement.Item;
                         // Every External message ends the dialog session. All three branches below
                         // return datasetManagement as ValueNone, which lets a later OpenDataset
                         // pass its guard again.
@@ -159,7 +159,7 @@ namespace Da
                                         // Progress<T> captures the current synchronization context
                                         // when it is built, so reports are posted back to the UI
                                         // thread.
-                                        var progressReporter = new Progress<DelayCalculation.CalculationProgress>(p => model.cli.UpdateProperties(p));
+                                        var progressReporter = new Progress<DelayCalculation.CalculationProgress>(p => model.calculationProgress.UpdateProperties(p));
                                         // The async work takes a unit argument, passed as null.
                                         // Success maps to the message built by onDatasetAnalyzed.
                                         // Any exception becomes ErrorOccurred, so a failed
@@ -173,19 +173,19 @@ namespace Da
                                         // and datasetName; a dataset "Tower B" ends the title with
                                         // "♢  Tower B". The CalculationProgress modal stays up
                                         // until a later message replaces it.
-                                        return Tuple.Create(new Model(datasetTitle(datasetName), model.ckm, model.ckn, ModalDisplay.CalculationProgress, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), shown(cmd));
+                                        return Tuple.Create(new Model(datasetTitle(datasetName), model.paneStates, model.ganttColumns, ModalDisplay.CalculationProgress, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), shown(cmd));
                                     }
                                 // A dialog error closes the dialog first, then reports through
                                 // ErrorOccurred so it shows the same message box as other errors.
                                 case DatasetManagement.ExternalMsg.ErrorOccurred eo:
                                     {
                                         var error = eo.item;
-                                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), shown(Cmd.OfFunc.result(Msg.NewErrorOccurred(error))));
+                                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), shown(Cmd.OfFunc.result(Msg.NewErrorOccurred(error))));
                                     }
                                 // Any other external outcome just closes the dialog, with no
                                 // command but the window's.
                                 default:
-                                    return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.clg, model.clh, model.cli, model.clj), shown(Command.Empty));
+                                    return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, FSharpValueOption<DatasetManagement.OpenProjectModel>.ValueNone, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), shown(Command.Empty));
                             }
                         }
                         else
@@ -196,7 +196,7 @@ namespace Da
                             var result = DatasetManagement.update(appCtx, ignoreEvent, datasetMsg, progress);
                             var outModel = result.Item1;
                             var cmd = result.Item2;
-                            return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(outModel), model.clg, model.clh, model.cli, model.clj), Cmd.map(FuncConvert.FromFunc<DatasetManagement.Msg, Msg>(m2 => Msg.NewDatasetManagement(m2)), cmd));
+                            return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(outModel), model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), Cmd.map(FuncConvert.FromFunc<DatasetManagement.Msg, Msg>(m2 => Msg.NewDatasetManagement(m2)), cmd));
                         }
                     }
                 case Msg.DatasetInitialized di:
@@ -225,9 +225,9 @@ namespace Da
                     {
                         var screen = ss.item;
                         // The arrows screen opens on the current period's arrows and their Gantt.
-                        if (screen.IsArrowsAnalysis && model.ckp.IsSome) model.ckp.Item.eid.viewModel.OpenView();
+                        if (screen.IsArrowsAnalysis && model.dataset.IsSome) model.dataset.Item.eid.viewModel.OpenView();
                         // Switching screens is not guarded by a dataset and changes only screen.
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, screen, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.GoToReportSectionIdx g1:
                     {
@@ -331,7 +331,7 @@ namespace Da
                     {
                         // Cancellation acts on the shared cancellation object itself, so the
                         // model is returned unchanged. It is not guarded by ifDatasetExists.
-                        model.clh.TryCancelCurrentSession();
+                        model.cancellation.TryCancelCurrentSession();
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsCloseReportExport:
@@ -413,7 +413,7 @@ namespace Da
                         /// It's intentional that we don't call the Gantt model update function for this. The gantt model is
                         /// responsible for keeping track of its progress bar, and any export cancellation should be passed from
                         /// the window to preferably avoid needing to worry about the state of Cancun Operations per tab.
-                        model.clh.TryCancelCurrentSession();
+                        model.cancellation.TryCancelCurrentSession();
                         return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsCloseGanttExport:
@@ -477,7 +477,7 @@ namespace Da
                     }
                 case var m when m.IsCloseAnalysisSettings:
                     {
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case var m when m.IsUpdateAnalysisSettings:
                     {
@@ -492,7 +492,7 @@ namespace Da
                         // setting key. The model then takes the full paneStates carried in the
                         // message, so both parts must describe the same change.
                         Da.Database.tryWriteGlobalSetting(appCtx.database, setting, Serialization.ScreenPaneState.serialize(state));
-                        return Tuple.Create(new Model(model.ckl, paneStates, model.ckn, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.windowTitle, paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.UpdateGanttColumns gc:
                     {
@@ -500,7 +500,7 @@ namespace Da
                         // "gantt columns" is the stored setting name. Changing this string writes
                         // the layout under a different key.
                         Da.Database.tryWriteGlobalSetting(appCtx.database, "gantt columns", Serialization.GanttColumns.serialize(columns));
-                        return Tuple.Create(new Model(model.ckl, model.ckm, columns, model.cko, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, columns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 case Msg.ReanalysisCompletedAfterTargetChanged rc:
                     {
@@ -553,18 +553,18 @@ namespace Da
                     {
                         // A "Sending Logs" modal stays up while sendLogs runs. The int result is
                         // discarded, and FlushLogsCompleted clears the modal.
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NewSimpleMessage("Sending Logs"), model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), Cmd.OfAsync.perform<Unit, int, Msg>(sendLogs(appCtx), null, FuncConvert.FromFunc<int, Msg>(_ => Msg.FlushLogsCompleted)));
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NewSimpleMessage("Sending Logs"), model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), Cmd.OfAsync.perform<Unit, int, Msg>(sendLogs(appCtx), null, FuncConvert.FromFunc<int, Msg>(_ => Msg.FlushLogsCompleted)));
                     }
                 case var m when m.IsFlushLogsCompleted:
                     {
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NoModal, model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, model.clg, model.clh, model.cli, model.clj), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
                 // Exit sets isClosing (the 22nd constructor argument) to true and shows "Saving".
                 // ShutDown is dispatched only after saveBeforeExit completes. From here on, the
                 // guard at the top of update ignores every other message.
                 case var m when m.IsExit:
                     {
-                        return Tuple.Create(new Model(model.ckl, model.ckm, model.ckn, ModalDisplay.NewSimpleMessage("Saving"), model.ckp, model.ckq, model.ckr, model.cks, model.ckt, model.cku, model.ckv, model.ckw, model.ckx, model.cky, model.ckz, model.cla, model.clb, model.clc, model.cld, model.cle, model.clf, true, model.clh, model.cli, model.clj), Cmd.OfAsync.perform<Unit, Unit, Msg>(saveBeforeExit(appCtx), null, FuncConvert.FromFunc<Unit, Msg>(_ => Msg.ShutDown)));
+                        return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NewSimpleMessage("Saving"), model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, true, model.cancellation, model.calculationProgress, model.latestVersion), Cmd.OfAsync.perform<Unit, Unit, Msg>(saveBeforeExit(appCtx), null, FuncConvert.FromFunc<Unit, Msg>(_ => Msg.ShutDown)));
                     }
                 case var m when m.IsShutDown:
                     {

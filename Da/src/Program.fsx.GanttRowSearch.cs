@@ -43,8 +43,8 @@ namespace Da{
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> searchRowIdCore(Model model, FSharpValueOption<int> rowId, DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) =>
             selectRowOfNodeActivity(model, dataset, matchValue.Item, rowId.IsSome
-                ? model.ckr.GetRowIdsDownwardAfter(rowId.Item, SuperListBoxTreeMode.AllNodes, SuperListBoxSelectableMode.Selectable)
-                : model.ckr.VisibleRowIds);
+                ? model.ganttController.GetRowIdsDownwardAfter(rowId.Item, SuperListBoxTreeMode.AllNodes, SuperListBoxSelectableMode.Selectable)
+                : model.ganttController.VisibleRowIds);
 
         /// <summary>
         /// The rows above the Gantt's selected row, nearest first (every row from the bottom
@@ -52,8 +52,8 @@ namespace Da{
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> searchFromNodeBackwards(Model model, DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) =>
             selectRowOfNodeActivity(model, dataset, matchValue.Item, dataset.eif.selectedRow.IsSome
-                ? model.ckr.GetRowIdsUpwardBefore(dataset.eif.selectedRow.Item, SuperListBoxTreeMode.AllNodes, SuperListBoxSelectableMode.Selectable)
-                : model.ckr.VisibleRowIds.Reverse());
+                ? model.ganttController.GetRowIdsUpwardBefore(dataset.eif.selectedRow.Item, SuperListBoxTreeMode.AllNodes, SuperListBoxSelectableMode.Selectable)
+                : model.ganttController.VisibleRowIds.Reverse());
 
         /// <summary>
         /// The first of the rows holding one of the node's activities is selected; no such row
@@ -62,7 +62,7 @@ namespace Da{
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> selectRowOfNodeActivity(Model model, DatasetModel<Gantt.GanttViewState> dataset, TimelineNodePtr ptr, IEnumerable<int> rows){
             var activities = nodeActivities(dataset, ptr.Node);
             foreach (var row in rows) {
-                var actId = Gantt.getActIdFromRowId(model.ckr, dataset.eif.wbsActivityUnificationTree, row);
+                var actId = Gantt.getActIdFromRowId(model.ganttController, dataset.eif.wbsActivityUnificationTree, row);
                 if (actId.IsSome && activities.Contains(actId.Item)) {
                     return Tuple.Create(model, Cmd.ofMsg(Msg.NewGanttSelectRow(FSharpValueOption<int>.NewValueSome(row))));
                 }

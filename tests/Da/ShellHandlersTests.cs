@@ -10,8 +10,8 @@ namespace Tests.Da;
 public class ShellHandlersTests
 {
 	static Program.Model WithTitleAndModal(Program.Model m, string title, Program.ModalDisplay modal, DatasetManagement.OpenProjectModel dialog = null) =>
-		new(title, m.ckm, m.ckn, modal, m.ckp, m.ckq, m.ckr, m.cks, m.ckt, m.cku, m.ckv, m.ckw, m.ckx, m.cky, m.ckz, m.cla, m.clb, m.clc, m.cld, m.cle,
-			dialog == null ? m.clf : FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(dialog), m.clg, m.clh, m.cli, m.clj);
+		new(title, m.paneStates, m.ganttColumns, modal, m.dataset, m.arrowsDetailsController, m.ganttController, m.ganttSelectedActivityDetailsController, m.reportCumAccelDetailTableController, m.ganttSelectedWbsNodeDetailsController, m.ganttPredecessorsController, m.ganttSlimController, m.ganttSuccessorsController, m.timelineController, m.ganttScheduleDetailsController, m.reportSimpleAnalysisGanttController, m.reportActivityHistogramsTableController, m.reportTableOfContentsController, m.screen, m.nearCriticalEdit,
+			dialog == null ? m.datasetManagement : FSharpValueOption<DatasetManagement.OpenProjectModel>.NewValueSome(dialog), m.isClosing, m.cancellation, m.calculationProgress, m.latestVersion);
 
 	[Fact]
 	public void TheDatasetTheDialogLoadedIsAnalysedUnderItsNameBehindTheProgress()
