@@ -50,36 +50,36 @@ namespace Da
         [Serializable]
         public sealed class SimulationSettings
         {
-            internal readonly Engine.BackwardPassTarget ehm;
-            internal readonly ElementHandle ehn;
-            internal readonly bool eho;
-            internal readonly double ehp;
-            internal readonly ActivityProgressMode ehq;
-            internal readonly bool ehr;
-            internal readonly bool ehs;
-            internal readonly SimulationSettingsVM eht;
+            internal readonly Engine.BackwardPassTarget _backwardPassTarget;
+            internal readonly ElementHandle _targetHandle;
+            internal readonly bool _isEditingNearCritical;
+            internal readonly double _nearCriticalHours;
+            internal readonly ActivityProgressMode _activityProgressMode;
+            internal readonly bool _treatIrregularActualsAsProgress;
+            internal readonly bool _createSyntheticActuals;
+            internal readonly SimulationSettingsVM _editedSettings;
 
             public SimulationSettings(Engine.BackwardPassTarget backwardPassTarget, ElementHandle targetHandle, bool isEditingNearCritical, double nearCriticalHours,
                 ActivityProgressMode activityProgressMode, bool treatIrregularActualsAsProgress, bool createSyntheticActuals, SimulationSettingsVM editedSettings)
             {
-                ehm = backwardPassTarget;
-                ehn = targetHandle;
-                eho = isEditingNearCritical;
-                ehp = nearCriticalHours;
-                ehq = activityProgressMode;
-                ehr = treatIrregularActualsAsProgress;
-                ehs = createSyntheticActuals;
-                eht = editedSettings;
+                _backwardPassTarget = backwardPassTarget;
+                _targetHandle = targetHandle;
+                _isEditingNearCritical = isEditingNearCritical;
+                _nearCriticalHours = nearCriticalHours;
+                _activityProgressMode = activityProgressMode;
+                _treatIrregularActualsAsProgress = treatIrregularActualsAsProgress;
+                _createSyntheticActuals = createSyntheticActuals;
+                _editedSettings = editedSettings;
             }
 
-            public Engine.BackwardPassTarget backwardPassTarget => ehm;
-            public ElementHandle targetHandle => ehn;
-            public bool isEditingNearCritical => eho;
-            public double nearCriticalHours => ehp;
-            public ActivityProgressMode activityProgressMode => ehq;
-            public bool treatIrregularActualsAsProgress => ehr;
-            public bool createSyntheticActuals => ehs;
-            public SimulationSettingsVM editedSettings => eht;
+            public Engine.BackwardPassTarget backwardPassTarget => _backwardPassTarget;
+            public ElementHandle targetHandle => _targetHandle;
+            public bool isEditingNearCritical => _isEditingNearCritical;
+            public double nearCriticalHours => _nearCriticalHours;
+            public ActivityProgressMode activityProgressMode => _activityProgressMode;
+            public bool treatIrregularActualsAsProgress => _treatIrregularActualsAsProgress;
+            public bool createSyntheticActuals => _createSyntheticActuals;
+            public SimulationSettingsVM editedSettings => _editedSettings;
         }
 
         /// <summary>
@@ -89,30 +89,30 @@ namespace Da
         [Serializable]
         public sealed class TimelineState
         {
-            internal readonly FSharpValueOption<TimelineNodePtr> egz;
-            internal readonly TimelineEventPtr eha;
-            internal readonly DateTime ehb;
-            internal readonly DateTime ehc;
-            internal readonly TimelineModule.RevisionSortKeys ehd;
-            internal readonly ITimelineNodeDetails ehe;
+            internal readonly FSharpValueOption<TimelineNodePtr> _selectedNode;
+            internal readonly TimelineEventPtr _currentEvent;
+            internal readonly DateTime _renderedInstant;
+            internal readonly DateTime _renderedTargetFinish;
+            internal readonly TimelineModule.RevisionSortKeys _revisionSortKeys;
+            internal readonly ITimelineNodeDetails _selectedNodeDetails;
 
             public TimelineState(FSharpValueOption<TimelineNodePtr> selectedNode, TimelineEventPtr currentEvent, DateTime renderedInstant, DateTime renderedTargetFinish,
                 TimelineModule.RevisionSortKeys revisionSortKeys, ITimelineNodeDetails selectedNodeDetails)
             {
-                egz = selectedNode;
-                eha = currentEvent;
-                ehb = renderedInstant;
-                ehc = renderedTargetFinish;
-                ehd = revisionSortKeys;
-                ehe = selectedNodeDetails;
+                _selectedNode = selectedNode;
+                _currentEvent = currentEvent;
+                _renderedInstant = renderedInstant;
+                _renderedTargetFinish = renderedTargetFinish;
+                _revisionSortKeys = revisionSortKeys;
+                _selectedNodeDetails = selectedNodeDetails;
             }
 
-            public FSharpValueOption<TimelineNodePtr> selectedNode => egz;
-            public TimelineEventPtr currentEvent => eha;
-            public DateTime renderedInstant => ehb;
-            public DateTime renderedTargetFinish => ehc;
-            public TimelineModule.RevisionSortKeys revisionSortKeys => ehd;
-            public ITimelineNodeDetails selectedNodeDetails => ehe;
+            public FSharpValueOption<TimelineNodePtr> selectedNode => _selectedNode;
+            public TimelineEventPtr currentEvent => _currentEvent;
+            public DateTime renderedInstant => _renderedInstant;
+            public DateTime renderedTargetFinish => _renderedTargetFinish;
+            public TimelineModule.RevisionSortKeys revisionSortKeys => _revisionSortKeys;
+            public ITimelineNodeDetails selectedNodeDetails => _selectedNodeDetails;
         }
 
         public static class TimelineNodeDetailsModule
@@ -129,31 +129,31 @@ namespace Da
         [Serializable]
         public sealed class ActivityToFind
         {
-            internal readonly ElementHandle ehh;
+            internal readonly ElementHandle _Handle;
 
-            public ActivityToFind(ElementHandle handle) => ehh = handle;
+            public ActivityToFind(ElementHandle handle) => _Handle = handle;
 
-            public ElementHandle Handle => ehh;
+            public ElementHandle Handle => _Handle;
         }
 
         /// <summary>The find bar: whether it is on, whether it opens its search when shown, and the activity found.</summary>
         [Serializable]
         public sealed class ActivityFindState
         {
-            internal readonly bool ehi;
-            internal readonly bool ehj;
-            internal readonly FSharpValueOption<ActivityToFind> ehk;
+            internal readonly bool _isFindActive;
+            internal readonly bool _openSearchAutomatically;
+            internal readonly FSharpValueOption<ActivityToFind> _activityToFind;
 
             public ActivityFindState(bool isFindActive, bool openSearchAutomatically, FSharpValueOption<ActivityToFind> activityToFind)
             {
-                ehi = isFindActive;
-                ehj = openSearchAutomatically;
-                ehk = activityToFind;
+                _isFindActive = isFindActive;
+                _openSearchAutomatically = openSearchAutomatically;
+                _activityToFind = activityToFind;
             }
 
-            public bool isFindActive => ehi;
-            public bool openSearchAutomatically => ehj;
-            public FSharpValueOption<ActivityToFind> activityToFind => ehk;
+            public bool isFindActive => _isFindActive;
+            public bool openSearchAutomatically => _openSearchAutomatically;
+            public FSharpValueOption<ActivityToFind> activityToFind => _activityToFind;
         }
 
         /// <summary>
@@ -165,56 +165,56 @@ namespace Da
         [Serializable]
         public sealed class DatasetModel<T>
         {
-            internal readonly Guid ehu;
-            internal readonly string ehv;
-            internal readonly SimulationSettings ehw;
-            internal readonly Types.UnifiedSchedule<Drarotro.Scheduling.Calendars.ProcessedCalendar> ehx;
-            internal readonly Arrows.Core.PartitionedDataset ehy;
-            internal readonly TimelineState ehz;
-            internal readonly ScheduleCaching.ScheduleInputsOutputsCache eia;
-            internal readonly Report.ActivityHistograms.ActivityHistogramsView eib;
-            internal readonly Report.Core.ReportData eic;
-            internal readonly Arrows.View.ArrowsAnalysisViewState eid;
-            internal readonly NetworkViewState eie;
-            internal readonly T eif;
-            internal readonly ScheduleElementViews eig;
-            internal readonly ActivityFindState eih;
+            internal readonly Guid _datasetId;
+            internal readonly string _name;
+            internal readonly SimulationSettings _simulationSettings;
+            internal readonly Types.UnifiedSchedule<Drarotro.Scheduling.Calendars.ProcessedCalendar> _schedule;
+            internal readonly Arrows.Core.PartitionedDataset _partitioned;
+            internal readonly TimelineState _timelineState;
+            internal readonly ScheduleCaching.ScheduleInputsOutputsCache _cache;
+            internal readonly Report.ActivityHistograms.ActivityHistogramsView _activityHistograms;
+            internal readonly Report.Core.ReportData _reportData;
+            internal readonly Arrows.View.ArrowsAnalysisViewState _arrowsAnalysis;
+            internal readonly NetworkViewState _networkViewState;
+            internal readonly T _ganttViewState;
+            internal readonly ScheduleElementViews _elementViews;
+            internal readonly ActivityFindState _activityFind;
 
             public DatasetModel(Guid datasetId, string name, SimulationSettings simulationSettings, Types.UnifiedSchedule<Drarotro.Scheduling.Calendars.ProcessedCalendar> schedule,
                 Arrows.Core.PartitionedDataset partitioned, TimelineState timelineState, ScheduleCaching.ScheduleInputsOutputsCache cache,
                 Report.ActivityHistograms.ActivityHistogramsView activityHistograms, Report.Core.ReportData reportData, Arrows.View.ArrowsAnalysisViewState arrowsAnalysis,
                 NetworkViewState networkViewState, T ganttViewState, ScheduleElementViews elementViews, ActivityFindState activityFind)
             {
-                ehu = datasetId;
-                ehv = name;
-                ehw = simulationSettings;
-                ehx = schedule;
-                ehy = partitioned;
-                ehz = timelineState;
-                eia = cache;
-                eib = activityHistograms;
-                eic = reportData;
-                eid = arrowsAnalysis;
-                eie = networkViewState;
-                eif = ganttViewState;
-                eig = elementViews;
-                eih = activityFind;
+                _datasetId = datasetId;
+                _name = name;
+                _simulationSettings = simulationSettings;
+                _schedule = schedule;
+                _partitioned = partitioned;
+                _timelineState = timelineState;
+                _cache = cache;
+                _activityHistograms = activityHistograms;
+                _reportData = reportData;
+                _arrowsAnalysis = arrowsAnalysis;
+                _networkViewState = networkViewState;
+                _ganttViewState = ganttViewState;
+                _elementViews = elementViews;
+                _activityFind = activityFind;
             }
 
-            public Guid datasetId => ehu;
-            public string name => ehv;
-            public SimulationSettings simulationSettings => ehw;
-            public Types.UnifiedSchedule<Drarotro.Scheduling.Calendars.ProcessedCalendar> schedule => ehx;
-            public Arrows.Core.PartitionedDataset partitioned => ehy;
-            public TimelineState timelineState => ehz;
-            public ScheduleCaching.ScheduleInputsOutputsCache cache => eia;
-            public Report.ActivityHistograms.ActivityHistogramsView activityHistograms => eib;
-            public Report.Core.ReportData reportData => eic;
-            public Arrows.View.ArrowsAnalysisViewState arrowsAnalysis => eid;
-            public NetworkViewState networkViewState => eie;
-            public T ganttViewState => eif;
-            public ScheduleElementViews elementViews => eig;
-            public ActivityFindState activityFind => eih;
+            public Guid datasetId => _datasetId;
+            public string name => _name;
+            public SimulationSettings simulationSettings => _simulationSettings;
+            public Types.UnifiedSchedule<Drarotro.Scheduling.Calendars.ProcessedCalendar> schedule => _schedule;
+            public Arrows.Core.PartitionedDataset partitioned => _partitioned;
+            public TimelineState timelineState => _timelineState;
+            public ScheduleCaching.ScheduleInputsOutputsCache cache => _cache;
+            public Report.ActivityHistograms.ActivityHistogramsView activityHistograms => _activityHistograms;
+            public Report.Core.ReportData reportData => _reportData;
+            public Arrows.View.ArrowsAnalysisViewState arrowsAnalysis => _arrowsAnalysis;
+            public NetworkViewState networkViewState => _networkViewState;
+            public T ganttViewState => _ganttViewState;
+            public ScheduleElementViews elementViews => _elementViews;
+            public ActivityFindState activityFind => _activityFind;
         }
 
         /// <summary>

@@ -189,7 +189,7 @@ namespace Da
 			}
 
 			/// <summary>
-			/// Builds the hover model for one activity. The grouping mode in model.eie.egd picks
+			/// Builds the hover model for one activity. The grouping mode in model.networkViewState.egd picks
 			/// which colour and text slots are filled. Float is the smaller of the start and finish
 			/// floats.
 			/// </summary>
@@ -221,21 +221,21 @@ namespace Da
 
 				System.ValueTuple<Da.Shared.Color, string, string, string, string, string> hoverInfo;
 
-				switch (model.eie.egd.Tag)
+				switch (model.networkViewState.egd.Tag)
 				{
 					case 1:
 					{
 						// The WBS node is looked up twice: the activity's node first, then the
 						// node its gpw.gpr points to, and that second node supplies the colour and
 						// labels.
-						WbsTrees.WbsNodeView wbsNode = model.eig.egw.rawArrayUnsafe[model.eig.egw.rawArrayUnsafe[inputs.activityWbsNodes.rawArrayUnsafe[actId]].gpw.gpr];
+						WbsTrees.WbsNodeView wbsNode = model.elementViews.egw.rawArrayUnsafe[model.elementViews.egw.rawArrayUnsafe[inputs.activityWbsNodes.rawArrayUnsafe[actId]].gpw.gpr];
 
 						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(wbsNode.gpw.color, wbsNode.gpt, wbsNode.gpw.name, "", "", "");
 						break;
 					}
 					case 2:
 					{
-						Types.CalendarView calendar = model.eig.egt.rawArrayUnsafe[(inputs.calendarVersions.rawArrayUnsafe[activity.calendarId]).gse];
+						Types.CalendarView calendar = model.elementViews.egt.rawArrayUnsafe[(inputs.calendarVersions.rawArrayUnsafe[activity.calendarId]).gse];
 
 						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(calendar.gws, "", "", calendar.gwr.gsh, "", "");
 						break;
@@ -247,10 +247,10 @@ namespace Da
 						// Cases 4 and 5 colour and label by date band, using start or finish. A
 						// MaxValue date from a missing start or finish is still passed to GetColor
 						// and GetLabel.
-						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.eig.egy.GetColor(start), "", "", "", model.eig.egy.GetLabel(start), "");
+						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.elementViews.egy.GetColor(start), "", "", "", model.elementViews.egy.GetLabel(start), "");
 						break;
 					case 5:
-						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.eig.egy.GetColor(finish), "", "", "", model.eig.egy.GetLabel(finish), "");
+						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.elementViews.egy.GetColor(finish), "", "", "", model.elementViews.egy.GetLabel(finish), "");
 						break;
 					default:
 						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(Helpers.Colors.gray, "", "", "", "", "");
@@ -266,14 +266,14 @@ namespace Da
 				string constraintText = hoverInfo.Item6;
 
 				bool isActivityToFind = false;
-				Microsoft.FSharp.Core.FSharpValueOption<Annotations.ActivityToFind> activityToFind = model.eih.ehk;
+				Microsoft.FSharp.Core.FSharpValueOption<Annotations.ActivityToFind> activityToFind = model.activityFind.activityToFind;
 
 				// Only a search target of tag 1 carries an activity id. A match also requires
-				// model.eih.ehi to be true.
-				if (activityToFind.IsSome && activityToFind.Item.ehh.Tag == 1)
+				// model.activityFind.isFindActive to be true.
+				if (activityToFind.IsSome && activityToFind.Item.Handle.Tag == 1)
 				{
-					int foundActId = activityToFind.Item.ehh.Item;
-					isActivityToFind = model.eih.ehi && actId == foundActId;
+					int foundActId = activityToFind.Item.Handle.Item;
+					isActivityToFind = model.activityFind.isFindActive && actId == foundActId;
 				}
 
 				string activityCode = globalNetwork.gui.rawArrayUnsafe[actId];

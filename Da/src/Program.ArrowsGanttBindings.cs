@@ -37,13 +37,13 @@ namespace Da
 				return Msg.NoOp;
 			}
 			var d = model.dataset.Item;
-			switch (d.eic.fdp) {
+			switch (d.reportData.fdp) {
 				case ReportSection.Overview:
 					return Msg.NoOp;
 				default:
 					// Indexes the period array directly with the report's current period, with no
 					// bounds check, so it must already lie within the timeline's periods.
-					var nodes = System.Array.FindAll(d.ehy.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.eic.fdu].cgj.rawArrayUnsafe, n => n.cgf is TimelineNodeType.ScheduleRevisedEvent);
+					var nodes = System.Array.FindAll(d.partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportData.fdu].cgj.rawArrayUnsafe, n => n.cgf is TimelineNodeType.ScheduleRevisedEvent);
 					if (nodes.Length == 0) {
 						return Msg.NoOp;
 					}
@@ -111,7 +111,7 @@ namespace Da
 		}
 
 		internal static ArrowsAnalysisVM arrowsAnalysisVm(AppState state) {
-			return state.Item2.eid.viewModel;
+			return state.Item2.arrowsAnalysis.viewModel;
 		}
 
 		internal static Msg updateArrowsAnalysis(AppState state) {
@@ -175,11 +175,11 @@ namespace Da
 			var model = state.Item1;
 			var datasetModel = state.Item2;
 			if (model.screen.Equals(Screen.Gantt) && model.modalDisplay.Equals(ModalDisplay.NoModal)) {
-				return Msg.NewSetGanttLock(!datasetModel.eif.lockFilterSortGroup);
+				return Msg.NewSetGanttLock(!datasetModel.ganttViewState.lockFilterSortGroup);
 			}
 			if (
 				model.screen.Equals(Screen.Report) &&
-				datasetModel.eic.fdp == ReportSection.Arrows &&
+				datasetModel.reportData.fdp == ReportSection.Arrows &&
 				model.modalDisplay.Equals(ModalDisplay.NoModal)
 			) {
 				return Msg.NewForwardArrowsAnalysisAsyncMessage(ExternalMessage.UpdateAnalysis);
@@ -188,7 +188,7 @@ namespace Da
 		}
 
 		internal static bool isGanttLocked(AppState state) {
-			return state.Item2.eif.lockFilterSortGroup;
+			return state.Item2.ganttViewState.lockFilterSortGroup;
 		}
 
 		internal static Msg setGanttLock(bool isLocked, AppState state) {
@@ -206,7 +206,7 @@ namespace Da
 		internal static int selectedSortFieldIndex(AppState state) {
 			var datasetModel = state.Item2;
 			return ArrayModule.FindIndex(
-				FSharpFunc<ActivitySortField, bool>.FromConverter(mode => mode.Equals(datasetModel.eif.filterGroupSortOptions.sortField)),
+				FSharpFunc<ActivitySortField, bool>.FromConverter(mode => mode.Equals(datasetModel.ganttViewState.filterGroupSortOptions.sortField)),
 				Gantt.orderedSortFields
 			);
 		}
@@ -222,7 +222,7 @@ namespace Da
 		}
 
 		internal static bool isSortAscending(AppState state) {
-			return state.Item2.eif.filterGroupSortOptions.sortAscending;
+			return state.Item2.ganttViewState.filterGroupSortOptions.sortAscending;
 		}
 
 		internal static Msg setSortAscending(bool isAscending, AppState state) {
@@ -230,7 +230,7 @@ namespace Da
 		}
 
 		internal static bool isGroupedByWbs(AppState state) {
-			return state.Item2.eif.filterGroupSortOptions.groupByWbs;
+			return state.Item2.ganttViewState.filterGroupSortOptions.groupByWbs;
 		}
 
 		internal static Msg setGroupedByWbs(bool isGrouped, AppState state) {
@@ -238,7 +238,7 @@ namespace Da
 		}
 
 		internal static bool isFilteringEnabled(AppState state) {
-			return state.Item2.eif.filterGroupSortOptions.enableFiltering;
+			return state.Item2.ganttViewState.filterGroupSortOptions.enableFiltering;
 		}
 
 		internal static Msg setFilteringEnabled(bool isEnabled, AppState state) {
@@ -246,7 +246,7 @@ namespace Da
 		}
 
 		internal static bool mustAllFiltersMatch(AppState state) {
-			return state.Item2.eif.filterGroupSortOptions.mustMatchAllFilters;
+			return state.Item2.ganttViewState.filterGroupSortOptions.mustMatchAllFilters;
 		}
 
 		internal static Msg setMustAllFiltersMatch(bool allMustMatch, AppState state) {

@@ -16,7 +16,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.HasCustomGroupOrSort;
+            return gantt.ganttViewState.filterGroupSortOptions.HasCustomGroupOrSort;
         }
 
         internal static readonly global::Da.Program.HasCustomGroupOrSortGetter Instance = new global::Da.Program.HasCustomGroupOrSortGetter();
@@ -34,12 +34,12 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            if (!gantt.eif.exportVM.IsExporting)
+            if (!gantt.ganttViewState.exportVM.IsExporting)
             {
                 return true;
             }
 
-            return !gantt.eif.showExceptionLines;
+            return !gantt.ganttViewState.showExceptionLines;
         }
 
         internal static readonly global::Da.Program.ExceptionLinesEnabledGetter Instance = new global::Da.Program.ExceptionLinesEnabledGetter();
@@ -57,7 +57,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.exportVM;
+            return gantt.ganttViewState.exportVM;
         }
 
         internal static readonly global::Da.Program.ExportVMGetter Instance = new global::Da.Program.ExportVMGetter();
@@ -93,9 +93,9 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            gantt.eif.exportVM.ExportMode = Gantt.ExportMode.PerPeriodSnapshots;
-            gantt.eif.exportVM.ExportStartOfPeriod = false;
-            gantt.eif.exportVM.ExportHalfStep = true;
+            gantt.ganttViewState.exportVM.ExportMode = Gantt.ExportMode.PerPeriodSnapshots;
+            gantt.ganttViewState.exportVM.ExportStartOfPeriod = false;
+            gantt.ganttViewState.exportVM.ExportHalfStep = true;
             return Program.Msg.LaunchGanttExport;
         }
 
@@ -114,9 +114,9 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            gantt.eif.exportVM.ExportMode = Gantt.ExportMode.PerPeriodSnapshots;
-            gantt.eif.exportVM.ExportStartOfPeriod = true;
-            gantt.eif.exportVM.ExportHalfStep = false;
+            gantt.ganttViewState.exportVM.ExportMode = Gantt.ExportMode.PerPeriodSnapshots;
+            gantt.ganttViewState.exportVM.ExportStartOfPeriod = true;
+            gantt.ganttViewState.exportVM.ExportHalfStep = false;
             return Program.Msg.LaunchGanttExport;
         }
 
@@ -189,7 +189,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.collapseAllCommand;
+            return gantt.ganttViewState.collapseAllCommand;
         }
 
         internal static readonly global::Da.Program.ExportUndoCommandGetter Instance = new global::Da.Program.ExportUndoCommandGetter();
@@ -207,7 +207,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.expandAllCommand;
+            return gantt.ganttViewState.expandAllCommand;
         }
 
         internal static readonly global::Da.Program.ExportRedoCommandGetter Instance = new global::Da.Program.ExportRedoCommandGetter();
@@ -225,7 +225,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.DrivingPath);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.DrivingPath);
         }
 
         internal static readonly global::Da.Program.DrivingPathFilterGetter Instance = new global::Da.Program.DrivingPathFilterGetter();
@@ -259,7 +259,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.DrivingPathFromPeriod);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.DrivingPathFromPeriod);
         }
 
         internal static readonly global::Da.Program.DrivingPathFromPeriodFilterGetter Instance = new global::Da.Program.DrivingPathFromPeriodFilterGetter();
@@ -293,7 +293,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.DrivingPathFromAllPeriods);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.DrivingPathFromAllPeriods);
         }
 
         internal static readonly global::Da.Program.DrivingPathFromAllPeriodsFilterGetter Instance = new global::Da.Program.DrivingPathFromAllPeriodsFilterGetter();
@@ -327,7 +327,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.Critical);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.Critical);
         }
 
         internal static readonly global::Da.Program.CriticalFilterGetter Instance = new global::Da.Program.CriticalFilterGetter();
@@ -361,7 +361,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.NearCritical);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.NearCritical);
         }
 
         internal static readonly global::Da.Program.NearCriticalFilterGetter Instance = new global::Da.Program.NearCriticalFilterGetter();
@@ -395,7 +395,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.NonCritical);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.NonCritical);
         }
 
         internal static readonly global::Da.Program.NonCriticalFilterGetter Instance = new global::Da.Program.NonCriticalFilterGetter();
@@ -429,7 +429,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.Unstarted);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.Unstarted);
         }
 
         internal static readonly global::Da.Program.UnstartedFilterGetter Instance = new global::Da.Program.UnstartedFilterGetter();
@@ -463,7 +463,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.InProgress);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.InProgress);
         }
 
         internal static readonly global::Da.Program.InProgressFilterGetter Instance = new global::Da.Program.InProgressFilterGetter();
@@ -497,7 +497,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.Complete);
+            return gantt.ganttViewState.filterGroupSortOptions.activeFilters.inner.Contains(Gantt.BuiltInActivityFilter.Complete);
         }
 
         internal static readonly global::Da.Program.CompleteFilterGetter Instance = new global::Da.Program.CompleteFilterGetter();
@@ -531,7 +531,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.exportVM.IsExporting;
+            return gantt.ganttViewState.exportVM.IsExporting;
         }
 
         internal static readonly global::Da.Program.IsExportingGetter Instance = new global::Da.Program.IsExportingGetter();
@@ -549,7 +549,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.showExceptionLines;
+            return gantt.ganttViewState.showExceptionLines;
         }
 
         internal static readonly global::Da.Program.ShowExceptionLinesGetter Instance = new global::Da.Program.ShowExceptionLinesGetter();
@@ -592,7 +592,7 @@ public static partial class Program
             var gantt = tupledArg.Item2;
             if (model.screen.Equals(global::Da.Shared.Screen.Gantt, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer))
             {
-                return Program.Msg.NewSetGanttShowExceptionLines(!gantt.eif.showExceptionLines);
+                return Program.Msg.NewSetGanttShowExceptionLines(!gantt.ganttViewState.showExceptionLines);
             }
 
             return global::Da.Program.Msg.NoOp;
@@ -613,7 +613,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.selectedRow.Tag == 1;
+            return gantt.ganttViewState.selectedRow.Tag == 1;
         }
 
         internal static readonly global::Da.Program.HasExportScheduleDataToGetter Instance = new global::Da.Program.HasExportScheduleDataToGetter();
@@ -631,7 +631,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.selectedActivity.Tag == 1;
+            return gantt.ganttViewState.selectedActivity.Tag == 1;
         }
 
         internal static readonly global::Da.Program.HasExportBaselineScheduleToGetter Instance = new global::Da.Program.HasExportBaselineScheduleToGetter();
@@ -649,7 +649,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.selectedWbsNode.Tag == 1;
+            return gantt.ganttViewState.selectedWbsNode.Tag == 1;
         }
 
         internal static readonly global::Da.Program.HasExportSecondBaselineScheduleToGetter Instance = new global::Da.Program.HasExportSecondBaselineScheduleToGetter();
@@ -667,7 +667,7 @@ public static partial class Program
         {
             var model = tupledArg.Item1;
             var gantt = tupledArg.Item2;
-            return gantt.eif.selectedActivitySubView;
+            return gantt.ganttViewState.selectedActivitySubView;
         }
 
         internal static readonly global::Da.Program.SelectedActivityDetailsSubviewGetter Instance = new global::Da.Program.SelectedActivityDetailsSubviewGetter();

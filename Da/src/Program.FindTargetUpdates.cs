@@ -40,44 +40,44 @@ public static partial class Program
             // shown is changed, and any other view returns the dataset unchanged.
             if (model.screen.IsNetwork)
             {
-                var network = dataset.eie;
+                var network = dataset.networkViewState;
                 var current = network.egf;
                 // Only the show flag changes. The items, selection, edited item and style are
                 // passed through as they were.
                 var annotation = new Annotations.AnnotationState(show, current.efy, current.efz, current.ega, current.egb);
                 updated = new DatasetState(
-                    dataset.ehu,
-                    dataset.ehv,
-                    dataset.ehw,
-                    dataset.ehx,
-                    dataset.ehy,
-                    dataset.ehz,
-                    dataset.eia,
-                    dataset.eib,
-                    dataset.eic,
-                    dataset.eid,
+                    dataset.datasetId,
+                    dataset.name,
+                    dataset.simulationSettings,
+                    dataset.schedule,
+                    dataset.partitioned,
+                    dataset.timelineState,
+                    dataset.cache,
+                    dataset.activityHistograms,
+                    dataset.reportData,
+                    dataset.arrowsAnalysis,
                     new Annotations.NetworkViewState(network.egc, network.egd, network.ege, annotation, network.egg, network.egh, network.egi),
-                    dataset.eif,
-                    dataset.eig,
-                    dataset.eih);
+                    dataset.ganttViewState,
+                    dataset.elementViews,
+                    dataset.activityFind);
             }
             else if (model.screen.IsGantt)
             {
                 updated = new DatasetState(
-                    dataset.ehu,
-                    dataset.ehv,
-                    dataset.ehw,
-                    dataset.ehx,
-                    dataset.ehy,
-                    dataset.ehz,
-                    dataset.eia,
-                    dataset.eib,
-                    dataset.eic,
-                    dataset.eid,
-                    dataset.eie,
-                    Gantt.setShowAnnotations(appCtx.database, dataset.ehu, show, dataset.eif),
-                    dataset.eig,
-                    dataset.eih);
+                    dataset.datasetId,
+                    dataset.name,
+                    dataset.simulationSettings,
+                    dataset.schedule,
+                    dataset.partitioned,
+                    dataset.timelineState,
+                    dataset.cache,
+                    dataset.activityHistograms,
+                    dataset.reportData,
+                    dataset.arrowsAnalysis,
+                    dataset.networkViewState,
+                    Gantt.setShowAnnotations(appCtx.database, dataset.datasetId, show, dataset.ganttViewState),
+                    dataset.elementViews,
+                    dataset.activityFind);
             }
             else
             {
@@ -103,31 +103,31 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var wbsTree = WbsTrees.setIsExpanded(id, isExpanded, dataset.eig.egw);
-            var current = dataset.eig;
+            var wbsTree = WbsTrees.setIsExpanded(id, isExpanded, dataset.elementViews.egw);
+            var current = dataset.elementViews;
             // Only the Wbs tree is replaced. The activity, calendar, constraint, root node and date
             // views are reused as they are.
             var elements = new Annotations.ScheduleElementViews(current.egs, current.egt, current.egu, current.egv, wbsTree, current.egx, current.egy);
             var updated = new DatasetState(
-                dataset.ehu,
-                dataset.ehv,
-                dataset.ehw,
-                dataset.ehx,
-                dataset.ehy,
-                dataset.ehz,
-                dataset.eia,
-                dataset.eib,
-                dataset.eic,
-                dataset.eid,
-                dataset.eie,
-                dataset.eif,
+                dataset.datasetId,
+                dataset.name,
+                dataset.simulationSettings,
+                dataset.schedule,
+                dataset.partitioned,
+                dataset.timelineState,
+                dataset.cache,
+                dataset.activityHistograms,
+                dataset.reportData,
+                dataset.arrowsAnalysis,
+                dataset.networkViewState,
+                dataset.ganttViewState,
                 elements,
-                dataset.eih);
+                dataset.activityFind);
 
             // Wbs colours depend on which nodes are expanded, so they are refreshed only when the
             // network is coloured by Wbs. The refresh receives the dataset from before the
             // expansion change, not the updated one.
-            if (dataset.eie.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer))
+            if (dataset.networkViewState.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer))
             {
                 RefreshWbsColors(dataset, null);
             }
@@ -155,38 +155,38 @@ public static partial class Program
             // clears both the network and Gantt highlights. Activating highlights the pending
             // activity only when a timeline node is selected and an activity to find exists. A
             // repeated message with the same flag touches neither control.
-            if (dataset.eih.ehi && !isActive)
+            if (dataset.activityFind.isFindActive && !isActive)
             {
-                dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+                dataset.networkViewState.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
                 model.ganttController.SetHighlightedRow(null, true);
             }
-            else if (!dataset.eih.ehi && isActive)
+            else if (!dataset.activityFind.isFindActive && isActive)
             {
-                var selectedNode = dataset.ehz.egz;
-                var activityToFind = dataset.eih.ehk;
+                var selectedNode = dataset.timelineState.selectedNode;
+                var activityToFind = dataset.activityFind.activityToFind;
                 if (selectedNode.IsSome && activityToFind.IsSome)
                 {
-                    highlightFoundActivity(model, dataset, selectedNode.Item, activityToFind.Item.ehh);
+                    highlightFoundActivity(model, dataset, selectedNode.Item, activityToFind.Item.Handle);
                 }
             }
 
             // The activity to find is kept whatever the active flag is, so reactivating the search
             // can highlight it again.
-            var find = new Annotations.ActivityFindState(isActive, openSearchAutomatically, dataset.eih.ehk);
+            var find = new Annotations.ActivityFindState(isActive, openSearchAutomatically, dataset.activityFind.activityToFind);
             var updated = new DatasetState(
-                dataset.ehu,
-                dataset.ehv,
-                dataset.ehw,
-                dataset.ehx,
-                dataset.ehy,
-                dataset.ehz,
-                dataset.eia,
-                dataset.eib,
-                dataset.eic,
-                dataset.eid,
-                dataset.eie,
-                dataset.eif,
-                dataset.eig,
+                dataset.datasetId,
+                dataset.name,
+                dataset.simulationSettings,
+                dataset.schedule,
+                dataset.partitioned,
+                dataset.timelineState,
+                dataset.cache,
+                dataset.activityHistograms,
+                dataset.reportData,
+                dataset.arrowsAnalysis,
+                dataset.networkViewState,
+                dataset.ganttViewState,
+                dataset.elementViews,
                 find);
 
             return new UpdateResult(WithDataset(model, model.modalDisplay, updated), Commands.Empty);
@@ -226,7 +226,7 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var selectedNode = dataset.ehz.egz;
+            var selectedNode = dataset.timelineState.selectedNode;
             // Selection needs both a selected timeline node and a handle. If either is missing,
             // the selection is cleared instead.
             if (selectedNode.IsSome && handle.IsSome)
@@ -281,7 +281,7 @@ public static partial class Program
             {
                 if (vertexId.IsSome && structure.IsSome)
                 {
-                    dataset.eie.egg.FocusOnVertex(vertexId.Item);
+                    dataset.networkViewState.egg.FocusOnVertex(vertexId.Item);
                 }
             }
             else if (model.screen.IsGantt)
@@ -311,32 +311,32 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var activityView = dataset.eig.egs.GetActivityView(handle.Tag == 1 ? FSharpValueOption<int>.NewValueSome(handle.Item) : FSharpValueOption<int>.ValueNone);
+            var activityView = dataset.elementViews.egs.GetActivityView(handle.Tag == 1 ? FSharpValueOption<int>.NewValueSome(handle.Item) : FSharpValueOption<int>.ValueNone);
             // An activity handle with no id falls back to the project finish as the target, so
             // selecting such an element never leaves the target unset.
             var newTarget = activityView.id.IsSome
                 ? Drarotro.Scheduling.Engine.BackwardPassTarget.NewActivity(activityView.id.Item)
                 : Drarotro.Scheduling.Engine.BackwardPassTarget.ProjectFinish;
 
-            var current = dataset.ehw;
+            var current = dataset.simulationSettings;
             // Only the target and its handle change here. The near-critical edit, the progress mode
             // and the other analysis settings are carried over unchanged.
-            var simulation = new Annotations.SimulationSettings(newTarget, handle, current.eho, current.ehp, current.ehq, current.ehr, current.ehs, current.eht);
+            var simulation = new Annotations.SimulationSettings(newTarget, handle, current.isEditingNearCritical, current.nearCriticalHours, current.activityProgressMode, current.treatIrregularActualsAsProgress, current.createSyntheticActuals, current.editedSettings);
             var updated = new DatasetState(
-                dataset.ehu,
-                dataset.ehv,
+                dataset.datasetId,
+                dataset.name,
                 simulation,
-                dataset.ehx,
-                dataset.ehy,
-                dataset.ehz,
-                dataset.eia,
-                dataset.eib,
-                dataset.eic,
-                dataset.eid,
-                dataset.eie,
-                dataset.eif,
-                dataset.eig,
-                dataset.eih);
+                dataset.schedule,
+                dataset.partitioned,
+                dataset.timelineState,
+                dataset.cache,
+                dataset.activityHistograms,
+                dataset.reportData,
+                dataset.arrowsAnalysis,
+                dataset.networkViewState,
+                dataset.ganttViewState,
+                dataset.elementViews,
+                dataset.activityFind);
 
             // Reanalysis runs asynchronously. A completed run becomes
             // ReanalysisCompletedAfterTargetChanged, a cancelled run becomes a restore request,
@@ -445,7 +445,7 @@ public static partial class Program
             // target and handle from the dataset captured before the change, so cancelling
             // restores the previous backward-pass target rather than leaving the new one with
             // stale results.
-            return Msg.NewCancelDatasetProcessing(RestorationStep.NewRestoreBackwardPassTarget(dataset.ehw.ehm, dataset.ehw.ehn));
+            return Msg.NewCancelDatasetProcessing(RestorationStep.NewRestoreBackwardPassTarget(dataset.simulationSettings.backwardPassTarget, dataset.simulationSettings.targetHandle));
         }
     }
 
@@ -473,17 +473,17 @@ public static partial class Program
     static void highlightFoundActivity(Model model, DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
     {
         if (handle.Tag != 1) return;
-        var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
-        using var inputs = dataset.eia.getInputs(dataset.ehy.fpx, simPtr);
-        var rowId = Gantt.getRowIdFromActId(model.ganttController, dataset.eif.wbsActivityUnificationTree, inputs.inputs, handle.Item);
+        var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+        using var inputs = dataset.cache.getInputs(dataset.partitioned.fpx, simPtr);
+        var rowId = Gantt.getRowIdFromActId(model.ganttController, dataset.ganttViewState.wbsActivityUnificationTree, inputs.inputs, handle.Item);
         model.ganttController.SetHighlightedRow(rowId.IsSome ? rowId.Item : null, true);
-        dataset.eie.egg.SetHighlightedVertex(foundVertex(dataset, nodePtr, handle).Item2, true);
+        dataset.networkViewState.egg.SetHighlightedVertex(foundVertex(dataset, nodePtr, handle).Item2, true);
     }
 
     /// <summary>The network's visual structure at the node's point, and the vertex the found activity is drawn in.</summary>
     static (FSharpValueOption<ScheduleStructure.VisualStructure>, FSharpValueOption<int>) foundVertex(DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
     {
-        var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+        var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
         var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
         return (visual, visual.IsSome && handle.Tag == 1 ? ValueOption.Map(FoundGeometryId.Instance, UtilFs.General.tryGetValue(visual.Value.gnb, handle.Item)) : FSharpValueOption<int>.ValueNone);
     }
@@ -491,35 +491,35 @@ public static partial class Program
     /// <summary>The element becomes the activity to find: highlighted while the find bar is on, brought into view when asked.</summary>
     static UpdateResult selectFoundElement(Model model, bool focusOnActivity, DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
     {
-        if (dataset.eih.ehi)
+        if (dataset.activityFind.isFindActive)
             highlightFoundActivity(model, dataset, nodePtr, handle);
         var (visual, vertex) = foundVertex(dataset, nodePtr, handle);
         if (focusOnActivity && handle.Tag == 1)
             new FocusAction(model, dataset, visual, vertex, model.ganttController.HighlightedRow.HasValue ? FSharpValueOption<int>.NewValueSome(model.ganttController.HighlightedRow.Value) : FSharpValueOption<int>.ValueNone).Invoke();
-        var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.NewValueSome(new Annotations.ActivityToFind(handle)));
-        return new UpdateResult(WithDataset(model, model.modalDisplay, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
-            dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
+        var find = new Annotations.ActivityFindState(dataset.activityFind.isFindActive, dataset.activityFind.openSearchAutomatically, FSharpValueOption<Annotations.ActivityToFind>.NewValueSome(new Annotations.ActivityToFind(handle)));
+        return new UpdateResult(WithDataset(model, model.modalDisplay, new DatasetState(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms,
+            dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, find)), Commands.Empty);
     }
 
     /// <summary>No activity to find: the highlights go (while the find bar is on).</summary>
     static UpdateResult clearFoundElement(Model model, DatasetState dataset)
     {
-        if (dataset.eih.ehi)
+        if (dataset.activityFind.isFindActive)
         {
-            dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+            dataset.networkViewState.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
             model.ganttController.SetHighlightedRow(null, true);
         }
-        var find = new Annotations.ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<Annotations.ActivityToFind>.ValueNone);
-        return new UpdateResult(WithDataset(model, model.modalDisplay, new DatasetState(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib,
-            dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, find)), Commands.Empty);
+        var find = new Annotations.ActivityFindState(dataset.activityFind.isFindActive, dataset.activityFind.openSearchAutomatically, FSharpValueOption<Annotations.ActivityToFind>.ValueNone);
+        return new UpdateResult(WithDataset(model, model.modalDisplay, new DatasetState(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms,
+            dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, find)), Commands.Empty);
     }
 
     /// <summary>The dataset analysed again towards the new target (the near-critical threshold and the settings as they are).</summary>
     static async Task<ReanalysisOutcome> Reanalyze(Types.ApplicationContext appCtx, Services services, Model model, DatasetState dataset,
         Drarotro.Scheduling.Engine.BackwardPassTarget newTarget, IProgress<DelayCalculation.CalculationProgress> progress, Task ganttStoppingTask)
     {
-        var settings = dataset.ehw;
-        var simParams = new Simulation.SimulationParameters(newTarget, (int)Math.Round(settings.ehp * 60.0), settings.ehq, settings.ehr, settings.ehs);
+        var settings = dataset.simulationSettings;
+        var simParams = new Simulation.SimulationParameters(newTarget, (int)Math.Round(settings.nearCriticalHours * 60.0), settings.activityProgressMode, settings.treatIrregularActualsAsProgress, settings.createSyntheticActuals);
         return await reanalyze(appCtx, services, model, dataset, simParams, progress, ganttStoppingTask);
     }
 }

@@ -21,15 +21,15 @@ namespace Da
             {
                 // This reads the current event of the dataset's timeline. cgs indexes the period
                 // and cgt indexes the node within that period.
-                TimelineEventPtr selected = dataset.ehz.eha;
-                Gantt.ExportVM export = dataset.eif.exportVM;
+                TimelineEventPtr selected = dataset.timelineState.currentEvent;
+                Gantt.ExportVM export = dataset.ganttViewState.exportVM;
                 // cgu is taken as minutes from the base time gum. For example, a cgu of 2880 gives
                 // gum plus two days.
-                DateTime nodeDate = dataset.ehx.gum.AddMinutes((double)selected.cgu);
+                DateTime nodeDate = dataset.schedule.gum.AddMinutes((double)selected.cgu);
                 // The date is stored as text formatted with the current culture's month
                 // abbreviations.
                 export.SelectedNodeDataDate = nodeDate.ToString("dd-MMM-yy");
-                UtilFs.Collections.TypedIndexArray<PeriodTimelineEventNodes> periods = dataset.ehy.fqb.timelineEventNodesByPeriod;
+                UtilFs.Collections.TypedIndexArray<PeriodTimelineEventNodes> periods = dataset.partitioned.fqb.timelineEventNodesByPeriod;
                 UtilFs.Collections.TypedIndexArray<TimelineNode> periodNodes = periods.rawArrayUnsafe[selected.cgs].cgj;
                 TimelineNodeType nodeType = periodNodes.rawArrayUnsafe[selected.cgt].cgf;
                 bool fromProgress;
@@ -43,7 +43,7 @@ namespace Da
                     case 4:
                         {
                             EngineEventProps props = ((TimelineNodeType.EngineEvent)nodeType).item;
-                            UtilFs.Collections.TypedIndexArray<Simulation.DiffSimulation> simulations = dataset.ehy.fpw.simulations;
+                            UtilFs.Collections.TypedIndexArray<Simulation.DiffSimulation> simulations = dataset.partitioned.fpw.simulations;
                             // The simulation events are looked up by the same period index cgs
                             // that was used for the timeline nodes above.
                             UtilFs.Collections.TypedIndexArray<Simulation.SimulationEvent> events = simulations.rawArrayUnsafe[selected.cgs].streamedIrregularActuals;
@@ -60,7 +60,7 @@ namespace Da
                 export.IsSelectedNodeFromProgress = fromProgress;
                 // cgs is zero-based, and the period number shown is one-based. For example, cgs 0
                 // is shown as period 1.
-                dataset.eif.exportVM.SelectedNodePeriodNumber = (selected.cgs + 1);
+                dataset.ganttViewState.exportVM.SelectedNodePeriodNumber = (selected.cgs + 1);
                 // Only the modal display changes, to GanttExport. The export object is mutated in
                 // place rather than through the model.
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.GanttExport, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
@@ -84,12 +84,12 @@ namespace Da
                 global::Microsoft.FSharp.Core.FSharpValueOption<int> overwriteCount;
                 // ValueNone means the scan of the export directory failed. A ValueSome holds how
                 // many existing files the export would replace, and that count may be zero.
-                overwriteCount = Gantt.getNumberOfExportFilesToOverwrite(dataset.ehy, dataset.ehz.eha, dataset.eif.exportVM);
+                overwriteCount = Gantt.getNumberOfExportFilesToOverwrite(dataset.partitioned, dataset.timelineState.currentEvent, dataset.ganttViewState.exportVM);
                 if (overwriteCount.Tag == 0)
                 {
                     // A failed scan is reported as a completed result carrying an error. No export
                     // is started and no command is returned.
-                    dataset.eif.exportVM.SetResult(Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>>.NewComplete(global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>.NewValueSome(Gantt.ExportError.DirectoryOverwriteScanFailed)));
+                    dataset.ganttViewState.exportVM.SetResult(Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>>.NewComplete(global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>.NewValueSome(Gantt.ExportError.DirectoryOverwriteScanFailed)));
                     proceed = false;
                 }
                 else
@@ -115,7 +115,7 @@ namespace Da
                     // StartExport is called on the calling thread before the background task
                     // begins, so the export state is set before the first progress report can
                     // arrive.
-                    dataset.eif.exportVM.StartExport();
+                    dataset.ganttViewState.exportVM.StartExport();
                     global::System.IProgress<int> progress;
                     // Progress<int> captures the SynchronizationContext current at construction.
                     // Building it here makes kq's updates to PercentComplete run on that context
@@ -148,7 +148,7 @@ namespace Da
 
             internal void Invoke(int percent)
             {
-                dataset.eif.exportVM.PercentComplete = percent;
+                dataset.ganttViewState.exportVM.PercentComplete = percent;
             }
         }
         [Serializable]
@@ -173,7 +173,7 @@ namespace Da
             internal Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>> Invoke()
             {
                 // The export runs in a session of its own, so CancelGanttExport can cancel it.
-                return Gantt.exportSchedules(new ks(progress), dataset.ehy, dataset.ehz.eha, dataset.eia, dataset.eif.exportVM, model.cancellation.StartSession());
+                return Gantt.exportSchedules(new ks(progress), dataset.partitioned, dataset.timelineState.currentEvent, dataset.cache, dataset.ganttViewState.exportVM, model.cancellation.StartSession());
             }
         }
         [Serializable]
@@ -256,7 +256,7 @@ namespace Da
             {
                 // StopExport receives every outcome, whether canceled, failed or successful,
                 // before the result is inspected.
-                dataset.eif.exportVM.StopExport(result);
+                dataset.ganttViewState.exportVM.StopExport(result);
                 // Anything that is not _Canceled is treated as Complete by the cast below.
                 if (!(result is Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>>._Canceled))
                 {
@@ -270,14 +270,14 @@ namespace Da
                     {
                         // The folder is opened only when AutoOpen is set, and this check happens
                         // after the export has finished.
-                        if (dataset.eif.exportVM.AutoOpen)
+                        if (dataset.ganttViewState.exportVM.AutoOpen)
                         {
                             try
                             {
                                 string arguments;
                                 // The directory is wrapped in quotes so that a path containing
                                 // spaces reaches explorer.exe as a single argument.
-                                arguments = "\"" + dataset.eif.exportVM.ExportDirectory + "\"";
+                                arguments = "\"" + dataset.ganttViewState.exportVM.ExportDirectory + "\"";
                                 global::System.Diagnostics.ProcessStartInfo startInfo;
                                 startInfo = new global::System.Diagnostics.ProcessStartInfo("explorer.exe", arguments);
                                 startInfo.UseShellExecute = true;
@@ -315,7 +315,7 @@ namespace Da
             {
                 // The stored export result is cleared before the modal is closed, so reopening the
                 // dialog does not show the previous outcome.
-                dataset.eif.exportVM.ClearResult();
+                dataset.ganttViewState.exportVM.ClearResult();
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
             }
         }
@@ -334,7 +334,7 @@ namespace Da
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
                 // Only the labels mode changes; the network is labelled anew when it is drawn.
-                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.eie.egc, dataset.eie.egd, this.mode, dataset.eie.egf, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.egc, dataset.networkViewState.egd, this.mode, dataset.networkViewState.egf, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
                 return withNetwork(model, dataset, network);
             }
         }
@@ -355,10 +355,10 @@ namespace Da
                 Annotations.NetworkViewState network;
                 // Only the first field of the network view state is replaced with isExpanded. All
                 // others are copied unchanged.
-                network = new Annotations.NetworkViewState(this.isExpanded, dataset.eie.egd, dataset.eie.ege, dataset.eie.egf, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+                network = new Annotations.NetworkViewState(this.isExpanded, dataset.networkViewState.egd, dataset.networkViewState.ege, dataset.networkViewState.egf, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
                 // The dataset is rebuilt with only its network view state replaced, and the model
                 // is rebuilt with that new dataset.
-                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
+                return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, network, dataset.ganttViewState, dataset.elementViews, dataset.activityFind)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
             }
         }
         [Serializable]
@@ -376,7 +376,7 @@ namespace Da
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
                 // Only the colours mode changes; the network is coloured anew when it is drawn.
-                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.eie.egc, this.mode, dataset.eie.ege, dataset.eie.egf, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.egc, this.mode, dataset.networkViewState.ege, dataset.networkViewState.egf, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
                 return withNetwork(model, dataset, network);
             }
         }
@@ -395,10 +395,10 @@ namespace Da
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
                 global::Da.Arrows.Core.PartitionedDataset partitioned;
-                // The scheme is applied to the simulation in dataset.ehy.fpw, so earlier
+                // The scheme is applied to the simulation in dataset.partitioned.fpw, so earlier
                 // partitioning choices are not carried into the new result. The list box model.timelineController
                 // is passed in as well.
-                partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.timelineController, this.scheme, dataset.ehy.fpw);
+                partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.timelineController, this.scheme, dataset.partitioned.fpw);
                 UtilFs.Collections.TypedIndexArray<TimelineNode> periodRoots;
                 periodRoots = partitioned.fqb.periodRoots;
                 TimelineNode firstRoot;
@@ -409,34 +409,34 @@ namespace Da
                 // The new current event is the start instant of the first period root, because
                 // pointers into the old partition are not valid against the new one.
                 startEvent = TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, firstRoot.cge, TimelineModule.getStartInstant(firstRoot)));
-                Annotations.TimelineState oldTimeline = dataset.ehz;
+                Annotations.TimelineState oldTimeline = dataset.timelineState;
                 Annotations.TimelineState timeline;
                 // The selected node is reset to ValueNone for the same reason. The remaining
                 // timeline fields are copied from the old state unchanged.
-                timeline = new Annotations.TimelineState(global::Microsoft.FSharp.Core.FSharpValueOption<TimelineNodePtr>.ValueNone, startEvent, oldTimeline.ehb, oldTimeline.ehc, oldTimeline.ehd, oldTimeline.ehe);
-                Annotations.NetworkViewState oldNetwork = dataset.eie;
+                timeline = new Annotations.TimelineState(global::Microsoft.FSharp.Core.FSharpValueOption<TimelineNodePtr>.ValueNone, startEvent, oldTimeline.renderedInstant, oldTimeline.renderedTargetFinish, oldTimeline.revisionSortKeys, oldTimeline.selectedNodeDetails);
+                Annotations.NetworkViewState oldNetwork = dataset.networkViewState;
                 Annotations.AnnotationState annotations;
-                annotations = dataset.eie.egf;
+                annotations = dataset.networkViewState.egf;
                 Annotations.NetworkViewState network;
                 // The annotation state gets a fresh Guid, so it no longer compares equal to the
                 // previous one. All its other fields, including the egb collection, are carried
                 // over as the same references.
                 network = new Annotations.NetworkViewState(oldNetwork.egc, oldNetwork.egd, oldNetwork.ege, new Annotations.AnnotationState(annotations.efx, global::System.Guid.NewGuid(), annotations.efz, annotations.ega, annotations.egb), oldNetwork.egg, oldNetwork.egh, oldNetwork.egi);
                 Annotations.DatasetModel<Gantt.GanttViewState> newDataset;
-                newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, partitioned, timeline, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih);
+                newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, partitioned, timeline, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, network, dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
                 // egb is cleared through the old dataset. The new AnnotationState holds that same
                 // collection object, so the new dataset also sees it empty.
-                dataset.eie.egf.egb.Clear();
+                dataset.networkViewState.egf.egb.Clear();
                 bxn<global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase>>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase, bool>>, global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, SyntheticEventKind>>, global::System.Collections.Generic.HashSet<int>> collapsed;
                 // Collapsed nodes are read from the old partition, before the list box is cleared.
                 // They are then reapplied when the new partition is added, so nodes in these sets
                 // stay collapsed.
-                collapsed = TimelineModule.getCollapsedNodes(dataset.ehy.fqb);
+                collapsed = TimelineModule.getCollapsedNodes(dataset.partitioned.fqb);
                 // The selection offset has to be stored before Clear. Otherwise the
                 // UseStoredOffset mode built in lc would have no offset to restore.
                 model.timelineController.StoreCurrentSelectionOffset();
                 model.timelineController.Clear();
-                TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.ehd, partitioned.fqb);
+                TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.revisionSortKeys, partitioned.fqb);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent
                 // and nothing gets selected.
                 FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned));
@@ -483,7 +483,7 @@ namespace Da
 
         /// <summary>The model with the dataset's network view state replaced, and no command.</summary>
         static global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> withNetwork(Program.Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Annotations.NetworkViewState network) =>
-            new(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, network, dataset.eif, dataset.eig, dataset.eih)),
+            new(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, network, dataset.ganttViewState, dataset.elementViews, dataset.activityFind)),
                 global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
 
         /// <summary>A running task as an async the Elmish commands can await.</summary>

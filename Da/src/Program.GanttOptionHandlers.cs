@@ -15,7 +15,7 @@ namespace Da {
         /// queued for a later selection.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttPredecessorLink(Model model, DatasetModel<GanttViewState> dataset) =>
-            dataset.ehz.egz.IsSome ? changeGanttPredecessorLink(model, dataset, dataset.ehz.egz.Item)
+            dataset.timelineState.selectedNode.IsSome ? changeGanttPredecessorLink(model, dataset, dataset.timelineState.selectedNode.Item)
             : new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace Da {
         /// with no command.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttActivityLevelSubView(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset) =>
-            dataset.ehz.egz.IsSome ? cjc(model, subView, dataset, dataset.ehz.egz, null)
+            dataset.timelineState.selectedNode.IsSome ? cjc(model, subView, dataset, dataset.timelineState.selectedNode, null)
             : new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Da {
         /// state, the timeline anchor and the lock flag.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttLock(Model model, DatasetModel<GanttViewState> dataset, bool @lock) =>
-            withGantt(model, dataset, Gantt.setLockFilterSortGroup(dataset.ehy, dataset.ehz.eha, @lock, dataset.eif));
+            withGantt(model, dataset, Gantt.setLockFilterSortGroup(dataset.partitioned, dataset.timelineState.currentEvent, @lock, dataset.ganttViewState));
 
         /// <summary>
         /// Same copy as onChangedGanttLock, with only the view state recomputed for the new sort
@@ -47,7 +47,7 @@ namespace Da {
         /// from the new view state alone.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttSortField(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, ActivitySortField field) =>
-            withGantt(model, dataset, Gantt.setSortField(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, field, dataset.eif));
+            withGantt(model, dataset, Gantt.setSortField(appCtx.database, dataset.datasetId, dataset.partitioned, dataset.timelineState.currentEvent, field, dataset.ganttViewState));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with the sort direction changed instead of the
@@ -55,7 +55,7 @@ namespace Da {
         /// GanttViewState already holds.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsAscending(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isAscending) =>
-            withGantt(model, dataset, Gantt.setSortFieldIsAscending(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isAscending, dataset.eif));
+            withGantt(model, dataset, Gantt.setSortFieldIsAscending(appCtx.database, dataset.datasetId, dataset.partitioned, dataset.timelineState.currentEvent, isAscending, dataset.ganttViewState));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with the work-breakdown grouping flag changed. The
@@ -63,7 +63,7 @@ namespace Da {
         /// settings are inputs to the regrouped state.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsGroupedByWbs(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isGrouped) =>
-            withGantt(model, dataset, Gantt.setIsGroupedByWbs(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isGrouped, dataset.eif));
+            withGantt(model, dataset, Gantt.setIsGroupedByWbs(appCtx.database, dataset.datasetId, dataset.partitioned, dataset.timelineState.currentEvent, isGrouped, dataset.ganttViewState));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with only the filtering-enabled flag changed.
@@ -71,7 +71,7 @@ namespace Da {
         /// GanttViewState that is passed in.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttIsFilteringEnabled(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isEnabled) =>
-            withGantt(model, dataset, Gantt.setIsFilteringEnabled(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, isEnabled, dataset.eif));
+            withGantt(model, dataset, Gantt.setIsFilteringEnabled(appCtx.database, dataset.datasetId, dataset.partitioned, dataset.timelineState.currentEvent, isEnabled, dataset.ganttViewState));
 
         /// <summary>
         /// Same copy as onChangedGanttSortField, with the must-match-all-filters flag changed. Like
@@ -79,7 +79,7 @@ namespace Da {
         /// building a fresh one.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttMustMatchAllFilters(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool mustMatchAllFilters) =>
-            withGantt(model, dataset, Gantt.setMustMatchAllFilters(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, mustMatchAllFilters, dataset.eif));
+            withGantt(model, dataset, Gantt.setMustMatchAllFilters(appCtx.database, dataset.datasetId, dataset.partitioned, dataset.timelineState.currentEvent, mustMatchAllFilters, dataset.ganttViewState));
 
         /// <summary>
         /// The handler receives the flag before the filter, but Gantt.setFilterIsActive takes the
@@ -87,7 +87,7 @@ namespace Da {
         /// since swapping them compiles only if the types line up.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttFilterIsActive(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool isActive, BuiltInActivityFilter filter) =>
-            withGantt(model, dataset, Gantt.setFilterIsActive(appCtx.database, dataset.ehu, dataset.ehy, dataset.ehz.eha, filter, isActive, dataset.eif));
+            withGantt(model, dataset, Gantt.setFilterIsActive(appCtx.database, dataset.datasetId, dataset.partitioned, dataset.timelineState.currentEvent, filter, isActive, dataset.ganttViewState));
 
         /// <summary>
         /// Same model copy as the other handlers, but the new view state is built only from the two
@@ -95,7 +95,7 @@ namespace Da {
         /// timeline anchor are not inputs to this call.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onChangedGanttShowExceptionLines(ApplicationContext appCtx, Model model, DatasetModel<GanttViewState> dataset, bool show) =>
-            withGantt(model, dataset, Gantt.setShowExceptionLines(appCtx.database, dataset.ehu, show, dataset.eif));
+            withGantt(model, dataset, Gantt.setShowExceptionLines(appCtx.database, dataset.datasetId, show, dataset.ganttViewState));
 
         /// <summary>
         /// Expands every Gantt row by emptying the Gantt's collapsed WBS rows instead of producing a
@@ -127,26 +127,26 @@ namespace Da {
         }
 
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> withGantt(Model model, DatasetModel<GanttViewState> dataset, GanttViewState gantt) =>
-            new(WithDataset(model, model.modalDisplay, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
-                dataset.eib, dataset.eic, dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+            new(WithDataset(model, model.modalDisplay, new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache,
+                dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, gantt, dataset.elementViews, dataset.activityFind)), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
 
         /// <summary>The selected activity's details and its links shown again at the node's point.</summary>
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> changeGanttPredecessorLink(Model model, DatasetModel<GanttViewState> dataset, TimelineNodePtr itemPtr)
         {
-            if (dataset.eif.selectedActivity.IsSome)
-                Gantt.selectActivity(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(itemPtr)), dataset.eif,
-                    model.ganttSlimController, dataset.eif.selectedActivity.Item);
+            if (dataset.ganttViewState.selectedActivity.IsSome)
+                Gantt.selectActivity(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(itemPtr)), dataset.ganttViewState,
+                    model.ganttSlimController, dataset.ganttViewState.selectedActivity.Item);
             return new(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
 
         /// <summary>Every WBS row collapsed (or none), the rows asked for again at the timeline's point.</summary>
         static void setAllWbsRowsCollapsed(DatasetModel<GanttViewState> dataset, bool collapsed)
         {
-            var s = dataset.eif;
+            var s = dataset.ganttViewState;
             s.collapsedWbsRowIds.Clear();
             if (collapsed)
                 for (var row = 0; row < s.wbsActivityUnificationTree.wbsNodeStructure.Length; row++) s.collapsedWbsRowIds.Add(row);
-            s.structureProcessor.SubmitRequest(new StructureRequest(true, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, dataset.ehz.eha), s.filterGroupSortOptions));
+            s.structureProcessor.SubmitRequest(new StructureRequest(true, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, dataset.timelineState.currentEvent), s.filterGroupSortOptions));
         }
     }
 }

@@ -70,7 +70,7 @@ public static partial class Program
         DatasetModel<GanttViewState> dataset, SimulationParameters simParams, IProgress<CalculationProgress> progress, Task stopProcessing)
     {
         await stopProcessing;
-        return reanalysisPipeline(model.cancellation.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.ehu, model.timelineController, dataset.eid, dataset.eia, dataset.ehy);
+        return reanalysisPipeline(model.cancellation.StartSession(), progress, appCtx, services.basicAnalyzer, simParams, dataset.datasetId, model.timelineController, dataset.arrowsAnalysis, dataset.cache, dataset.partitioned);
     }
 
     static SimulationParameters withParams(SimulationParameters p, BackwardPassTarget target, int nearCriticalThreshold) =>
@@ -92,7 +92,7 @@ public static partial class Program
 
         internal Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> Invoke()
         {
-            var p = dataset.ehy.fpw.simulationParameters;
+            var p = dataset.partitioned.fpw.simulationParameters;
             return reanalyze(appCtx, services, model, dataset, withParams(p, p.backwardPassTarget, nearCriticalMaxMinutes), progress, stopProcessing);
         }
     }

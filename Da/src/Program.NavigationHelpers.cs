@@ -57,7 +57,7 @@ namespace Da;
                         case 0:
                             {
                                 int activityIndex = ((Trees.NodeType.Activity)goi).item;
-                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(activityIndex))));
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(activityIndex))));
                                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
                             }
                         case 1:
@@ -65,7 +65,7 @@ namespace Da;
                                 // Same rule as the find case: the chain's last link gives the
                                 // activity whose element handle becomes the target view.
                                 Trees.ChainLink[] links = ((Trees.NodeType.SimpleChain)goi).item;
-                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(links[links.Length - 1].gob))));
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(links[links.Length - 1].gob))));
                                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
                             }
                         case 3:
@@ -109,7 +109,7 @@ namespace Da;
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjs(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
         {
             TimelineNodePtr item1 = matchValue.Item;
-            Annotations.AnnotationState egf = dataset.eie.egf;
+            Annotations.AnnotationState egf = dataset.networkViewState.egf;
             int num1;
             // Wraps below zero to the last index. With efz.Length 4, ega 0 becomes 3 and ega 2
             // becomes 1.
@@ -130,10 +130,10 @@ namespace Da;
             {
                 egf_1.egb[item1.cgp] = num2;
             }
-            Annotations.NetworkViewState networkView = dataset.eie;
+            Annotations.NetworkViewState networkView = dataset.networkViewState;
             // Only the network view's annotation state changes; every other dataset and network
             // view field is passed through as it was.
-            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.eif, dataset.eig, dataset.eih);
+            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
             // The dataset is put back as ValueSome, so this path needs a loaded dataset.
             Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             return tuple;
@@ -146,7 +146,7 @@ namespace Da;
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjt(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
         {
             TimelineNodePtr item = matchValue.Item;
-            Annotations.AnnotationState egf = dataset.eie.egf;
+            Annotations.AnnotationState egf = dataset.networkViewState.egf;
             // Wraps past the end back to 0. With efz.Length 4, ega 3 becomes 0 and ega 1 becomes
             // 2. An empty efz makes the modulo throw DivideByZeroException.
             int num = (egf.ega + 1) % egf.efz.Length;
@@ -160,8 +160,8 @@ namespace Da;
             {
                 egf_1.egb[item.cgp] = num;
             }
-            Annotations.NetworkViewState networkView = dataset.eie;
-            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.eif, dataset.eig, dataset.eih);
+            Annotations.NetworkViewState networkView = dataset.networkViewState;
+            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
             Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             return tuple;
         }
@@ -205,7 +205,7 @@ namespace Da;
                 case 3:
                     return Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior);
                 case 2:
-                    return Msg.NewSetActivityToFind(FSharpValueOption<ElementHandle>.NewValueSome(d.eig.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(item))), true);
+                    return Msg.NewSetActivityToFind(FSharpValueOption<ElementHandle>.NewValueSome(d.elementViews.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(item))), true);
                 default:
                     FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> dataset = m.dataset;
                     switch (dataset.Tag)
@@ -215,13 +215,13 @@ namespace Da;
                             return Msg.NoOp;
                         default:
                             Annotations.DatasetModel<Gantt.GanttViewState> item1 = dataset.Item;
-                            TypedIndexArray<TimelineNode> periodRoots = item1.ehy.fqb.periodRoots;
-                            // The timeline node is the root of the current period (eic.fdu), and
+                            TypedIndexArray<TimelineNode> periodRoots = item1.partitioned.fqb.periodRoots;
+                            // The timeline node is the root of the current period (the report's current period), and
                             // the instant is that period's cbo.gvh, so the Gantt opens on the
                             // period as a whole.
-                            TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.eic.fdu];
-                            TypedIndexArray<DiffedSnapshots> frj = item1.ehy.fpz.diffs;
-                            DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.eic.fdu];
+                            TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.reportData.fdu];
+                            TypedIndexArray<DiffedSnapshots> frj = item1.partitioned.fpz.diffs;
+                            DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.reportData.fdu];
                             int gvh = diffedSnapshots.cbo.gvh;
                             // The messages run in list order: show the Gantt screen, select the
                             // period node centred, then go to the activity. Going to the activity
@@ -246,15 +246,15 @@ namespace Da;
                 default:
                     {
                         Annotations.DatasetModel<Gantt.GanttViewState> item = dataset.Item;
-                        switch (item.eic.fdp)
+                        switch (item.reportData.fdp)
                         {
                             // The overview section has no single current period, so nothing
                             // happens.
                             case ReportSection.Overview:
                                 return Msg.NoOp;
                             default:
-                                int fdu = item.eic.fdu;
-                                TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.ehy.fqb.timelineEventNodesByPeriod;
+                                int fdu = item.reportData.fdu;
+                                TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.partitioned.fqb.timelineEventNodesByPeriod;
                                 FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[fdu].cgn);
                                 // No matching event node in this period gives NoOp rather than a
                                 // partial navigation.
@@ -263,7 +263,7 @@ namespace Da;
                                     return Msg.NoOp;
                                 }
                                 TimelineNode item1 = fsharpOption.Value;
-                                TypedIndexArray<DiffedSnapshots> frj = item.ehy.fpz.diffs;
+                                TypedIndexArray<DiffedSnapshots> frj = item.partitioned.fpz.diffs;
                                 DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[fdu];
                                 // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
                                 // both the node and the instant follow the chosen mode.

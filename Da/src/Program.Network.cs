@@ -25,10 +25,10 @@ public static partial class Program
             var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
             if (visual.IsSome)
             {
-                using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
-                var others = otherSnapshots(dataset.ehy.fpx.snapshots, simPtr);
-                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs, others);
-                updateVertexLabels(dataset.ehx, dataset.eie, visual.Value, inputsOutputs, others);
+                using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.fpx, simPtr);
+                var others = otherSnapshots(dataset.partitioned.fpx.snapshots, simPtr);
+                updateVertexColors(dataset.schedule, dataset.networkViewState, dataset.elementViews, visual.Value, inputsOutputs, others);
+                updateVertexLabels(dataset.schedule, dataset.networkViewState, visual.Value, inputsOutputs, others);
                 visual.Value.networkRenderInputs.NotifyChanged();
             }
             return visual;
@@ -40,12 +40,12 @@ public static partial class Program
         /// </summary>
         internal static void RefreshWbsColors<T>(Annotations.DatasetModel<T> dataset, FSharpOption<Simulation.SimulationPtr> at)
         {
-            var simPtr = at != null ? at.Value : TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, dataset.ehz.eha);
+            var simPtr = at != null ? at.Value : TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, dataset.timelineState.currentEvent);
             var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
             if (visual.IsSome)
             {
-                using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
-                updateVertexColors(dataset.ehx, dataset.eie, dataset.eig, visual.Value, inputsOutputs, otherSnapshots(dataset.ehy.fpx.snapshots, simPtr));
+                using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.fpx, simPtr);
+                updateVertexColors(dataset.schedule, dataset.networkViewState, dataset.elementViews, visual.Value, inputsOutputs, otherSnapshots(dataset.partitioned.fpx.snapshots, simPtr));
                 visual.Value.networkRenderInputs.NotifyChanged();
             }
         }

@@ -40,7 +40,7 @@ namespace Da
                 // then no message is dispatched.
                 return param is Da.Shared.FindNodeParams parameters
                     ? model.modalDisplay.Equals(ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)
-                        ? Gantt.getActIdFromRowId(model.ganttController, state.eif.wbsActivityUnificationTree, parameters.BarIdx) is var actId && actId.IsSome
+                        ? Gantt.getActIdFromRowId(model.ganttController, state.ganttViewState.wbsActivityUnificationTree, parameters.BarIdx) is var actId && actId.IsSome
                             ? parameters.Screen.IsNetwork
                                 ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToNetworkActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(actId.Value)))
                                 : parameters.Screen.IsGantt
@@ -66,7 +66,7 @@ namespace Da
                 var state = tupledArg.Item2;
                 // The activity is found by its code among the unified schedule's activity codes;
                 // a code it doesn't hold gives no message.
-                return param is string nodeId && System.Array.IndexOf(state.ehx.network.activityCodes.rawArrayUnsafe, nodeId) is var actId && actId >= 0
+                return param is string nodeId && System.Array.IndexOf(state.schedule.network.activityCodes.rawArrayUnsafe, nodeId) is var actId && actId >= 0
                     ? model.modalDisplay.Equals(ModalDisplay.NoModal, LanguagePrimitives.GenericEqualityComparer)
                         ? Microsoft.FSharp.Core.FSharpValueOption<Msg>.NewValueSome(Msg.NewGoToGanttActivity(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(actId), Da.Shared.ActivityFocusBehavior.ZoomToBar))
                         : Microsoft.FSharp.Core.FSharpValueOption<Msg>.ValueNone
@@ -92,7 +92,7 @@ namespace Da
                 {
                     // barIdx goes straight into the row array with no range check, so callers must
                     // pass the index of an existing tree-view row.
-                    Gantt.ActivityOrWbsNode node = state.eif.wbsActivityUnificationTree.rowDirectory.rawArrayUnsafe[barIdx];
+                    Gantt.ActivityOrWbsNode node = state.ganttViewState.wbsActivityUnificationTree.rowDirectory.rawArrayUnsafe[barIdx];
                     // int.MinValue in actId marks a row without an activity, and such rows
                     // produce no navigation. For example, a bar index whose node holds
                     // int.MinValue returns ValueNone.
@@ -152,7 +152,7 @@ namespace Da
             /// The network at the timeline's current point rendered (none where the structure has no tree).
             /// </summary>
             public override Da.Shared.NetworkRenderInputs Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => renderNetwork(tupledArg.Item2, TimelineModule.convertToSimPtr(tupledArg.Item2.ehy.simulated.simulations, tupledArg.Item2.ehz.eha)) is var visual && visual.IsSome ? visual.Item.networkRenderInputs : null;
+                => renderNetwork(tupledArg.Item2, TimelineModule.convertToSimPtr(tupledArg.Item2.partitioned.simulated.simulations, tupledArg.Item2.timelineState.currentEvent)) is var visual && visual.IsSome ? visual.Item.networkRenderInputs : null;
 
             internal static readonly GetNetworkRenderInputs Instance = new GetNetworkRenderInputs();
         }
@@ -200,7 +200,7 @@ namespace Da
             internal IsCurrentLabelsMode(Annotations.DatasetModel<Gantt.GanttViewState> dataset) { this.dataset = dataset; }
 
             public override bool Invoke(Da.Shared.LabelsMode mode)
-                => mode.Equals(dataset.eie.ege, LanguagePrimitives.GenericEqualityComparer);
+                => mode.Equals(dataset.networkViewState.ege, LanguagePrimitives.GenericEqualityComparer);
         }
 
         [System.Serializable]
@@ -228,7 +228,7 @@ namespace Da
             internal GetIsLegendPaneExpanded() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.eie.egc;
+                => tupledArg.Item2.networkViewState.egc;
 
             internal static readonly GetIsLegendPaneExpanded Instance = new GetIsLegendPaneExpanded();
         }
@@ -255,7 +255,7 @@ namespace Da
             /// True for every colour mode other than NoColors.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => !tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.NoColors, LanguagePrimitives.GenericEqualityComparer);
+                => !tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.NoColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetHasColors Instance = new GetHasColors();
         }
@@ -301,7 +301,7 @@ namespace Da
             internal IsCurrentColorsMode(Annotations.DatasetModel<Gantt.GanttViewState> dataset) { this.dataset = dataset; }
 
             public override bool Invoke(Da.Shared.ColorsMode mode)
-                => mode.Equals(dataset.eie.egd, LanguagePrimitives.GenericEqualityComparer);
+                => mode.Equals(dataset.networkViewState.egd, LanguagePrimitives.GenericEqualityComparer);
         }
 
         [System.Serializable]
@@ -399,7 +399,7 @@ namespace Da
             internal GetIsWbsColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsWbsColors Instance = new GetIsWbsColors();
         }
@@ -411,7 +411,7 @@ namespace Da
             internal GetIsCalendarColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.CalendarColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.CalendarColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsCalendarColors Instance = new GetIsCalendarColors();
         }
@@ -423,7 +423,7 @@ namespace Da
             internal GetIsConstraintColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.ConstraintColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.ConstraintColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsConstraintColors Instance = new GetIsConstraintColors();
         }
@@ -438,8 +438,8 @@ namespace Da
             /// Start-date and finish-date colouring both count as date colours.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.StartDateColors, LanguagePrimitives.GenericEqualityComparer)
-                    || tupledArg.Item2.eie.egd.Equals(Da.Shared.ColorsMode.FinishDateColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.StartDateColors, LanguagePrimitives.GenericEqualityComparer)
+                    || tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.FinishDateColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsDateColors Instance = new GetIsDateColors();
         }
@@ -456,9 +456,9 @@ namespace Da
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
                 => tupledArg.Item1.screen.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
-                    ? tupledArg.Item2.eie.egf.efx
+                    ? tupledArg.Item2.networkViewState.egf.efx
                     : tupledArg.Item1.screen.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
-                        ? tupledArg.Item2.eif.showHistoryAnnotations
+                        ? tupledArg.Item2.ganttViewState.showHistoryAnnotations
                         : false;
 
             internal static readonly GetShowDelayAnnotations Instance = new GetShowDelayAnnotations();
@@ -496,9 +496,9 @@ namespace Da
             /// </summary>
             public override Da.Program.Msg Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
                 => tupledArg.Item1.screen.IsNetwork
-                    ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.eie.egf.efx)
+                    ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.networkViewState.egf.efx)
                     : tupledArg.Item1.screen.IsGantt
-                        ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.eif.showHistoryAnnotations)
+                        ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.ganttViewState.showHistoryAnnotations)
                         : Msg.NoOp;
 
             internal static readonly ToggleShowDelayAnnotationsMsg Instance = new ToggleShowDelayAnnotationsMsg();

@@ -23,7 +23,7 @@ namespace Da
                 // The tag test comes first, so an Arrows section alone never enables the command.
                 // Both conditions must hold, or the binding yields NoOp and the click or key press
                 // never reaches the arrows view.
-                bool canShowArrows = model.screen.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Arrows;
+                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.fdp == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -53,7 +53,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; only the wrapped
                 // ExternalMessage differs.
-                bool canShowArrows = model.screen.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Arrows;
+                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.fdp == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -79,7 +79,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; here a passing gate
                 // yields the NewScenario message.
-                bool canShowArrows = model.screen.Tag == 1 && sdata.eic.fdp == global::Da.Shared.ReportSection.Arrows;
+                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.fdp == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -103,7 +103,7 @@ namespace Da
             {
                 // The pages are always wrapped in ValueSome, even when the array is empty, so this
                 // getter never hands ValueNone to the view.
-                return FSharpValueOption<AnnotationPage[]>.NewValueSome(tupledArg.Item2.eie.egf.efz);
+                return FSharpValueOption<AnnotationPage[]>.NewValueSome(tupledArg.Item2.networkViewState.egf.efz);
             }
 
             internal static readonly Program.annotationsPages @instance = new Program.annotationsPages();
@@ -141,7 +141,7 @@ namespace Da
             {
                 // The index is zero-based and is not checked against Pages.Length here, so it can
                 // point past the end. Only curAnnotationPage guards against that.
-                return tupledArg.Item2.eie.egf.ega;
+                return tupledArg.Item2.networkViewState.egf.ega;
             }
 
             internal static readonly Program.curAnnotationPageIndex @instance = new Program.curAnnotationPageIndex();
@@ -153,7 +153,7 @@ namespace Da
             {
                 // Page numbers are one-based for display, so PageIndex 0 shows as page 1 and
                 // PageIndex 4 as page 5.
-                return tupledArg.Item2.eie.egf.ega+1;
+                return tupledArg.Item2.networkViewState.egf.ega+1;
             }
 
             internal static readonly Program.pageNumber @instance = new Program.pageNumber();
@@ -163,7 +163,7 @@ namespace Da
         {
             public override AnnotationPage Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                Annotations.AnnotationState activePages = tupledArg.Item2.eie.egf;
+                Annotations.AnnotationState activePages = tupledArg.Item2.networkViewState.egf;
                 int index = activePages.ega;
                 AnnotationPage[] pages = activePages.efz;
                 // This covers a negative index, an index at or past the end, and an empty Pages
@@ -220,7 +220,7 @@ namespace Da
             )
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                return sdata.ehw.ehn;
+                return sdata.simulationSettings.targetHandle;
             }
 
             internal static readonly Program.targetActivityView @instance = new Program.targetActivityView();
@@ -246,7 +246,7 @@ namespace Da
             public override bool Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                return sdata.ehw.eho;
+                return sdata.simulationSettings.isEditingNearCritical;
             }
 
             internal static readonly Program.showDates @instance = new Program.showDates();
@@ -258,7 +258,7 @@ namespace Da
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // The threshold is returned as stored, with no rounding or range check.
-                return sdata.ehw.ehp;
+                return sdata.simulationSettings.nearCriticalHours;
             }
 
             internal static readonly Program.taskSequenceNearCriticalThreshold @instance = new Program.taskSequenceNearCriticalThreshold();
@@ -334,7 +334,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // The settings object is returned directly from TaskSequenceInfo. The dialog
                 // commands below only send messages and do not touch it.
-                return sdata.ehw.eht;
+                return sdata.simulationSettings.editedSettings;
             }
 
             internal static readonly Program.analysisSettingsModel @instance = new Program.analysisSettingsModel();
@@ -376,7 +376,7 @@ namespace Da
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> x = tupledArg.Item2;
                 // The tree binding takes the sequence of top-level WBS nodes.
-                return x.eig.egv;
+                return x.elementViews.egv;
             }
 
             internal static readonly Program.nodeList @instance = new Program.nodeList();
@@ -413,7 +413,7 @@ namespace Da
             )
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                Annotations.ScheduleElementViews view = sdata.eig;
+                Annotations.ScheduleElementViews view = sdata.elementViews;
                 // The constraint array is returned as held by the Gantt view state, with no
                 // filtering or sorting here.
                 return view.egu;
@@ -429,7 +429,7 @@ namespace Da
             )
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                Annotations.ScheduleElementViews view = sdata.eig;
+                Annotations.ScheduleElementViews view = sdata.elementViews;
                 return view.egt.rawArrayUnsafe;
             }
 
@@ -443,7 +443,7 @@ namespace Da
             )
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                Annotations.ScheduleElementViews view = sdata.eig;
+                Annotations.ScheduleElementViews view = sdata.elementViews;
                 // Only the year-level ranges of the time scale are exposed through this binding.
                 return view.egx;
             }
@@ -458,7 +458,7 @@ namespace Da
             )
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                Annotations.ScheduleElementViews view = sdata.eig;
+                Annotations.ScheduleElementViews view = sdata.elementViews;
                 return view.egs;
             }
 
@@ -472,7 +472,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // IsEnabled is the availability flag. findDropdownVisible below reads the separate
                 // IsActive flag, and the two can differ.
-                return sdata.eih.ehj;
+                return sdata.activityFind.openSearchAutomatically;
             }
 
             internal static readonly Program.findActivityActive @instance = new Program.findActivityActive();
@@ -483,7 +483,7 @@ namespace Da
             public override bool Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                return sdata.eih.ehi;
+                return sdata.activityFind.isFindActive;
             }
 
             internal static readonly Program.findDropdownVisible @instance = new Program.findDropdownVisible();
@@ -507,11 +507,11 @@ namespace Da
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> x = tupledArg.Item2;
                 bool result;
-                if (x.eih.ehi)
+                if (x.activityFind.isFindActive)
                 {
                     // This is true only while the dropdown is open and an activity has been
                     // picked. With the dropdown closed, a leftover Activity value does not count.
-                    result = x.eih.ehk.IsSome;
+                    result = x.activityFind.activityToFind.IsSome;
                 }
                 else
                 {
@@ -537,7 +537,7 @@ namespace Da
                 {
                     // The current IsActive is flipped rather than set to a fixed value, so
                     // repeating the menu command alternately opens and closes the find box.
-                    return Program.Msg.NewSetIsFindActive(!sdata.eih.ehi, true);
+                    return Program.Msg.NewSetIsFindActive(!sdata.activityFind.isFindActive, true);
                 }
 
                 // While a modal is open, the menu command is swallowed as NoOp instead of changing
@@ -555,7 +555,7 @@ namespace Da
             )
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
-                FSharpValueOption<Annotations.ActivityToFind> value1 = sdata.eih.ehk;
+                FSharpValueOption<Annotations.ActivityToFind> value1 = sdata.activityFind.activityToFind;
                 // ValueNone stays ValueNone through the map; only a chosen activity yields a
                 // handle.
                 return ValueOption.Map<Annotations.ActivityToFind, global::Da.Shared.ElementHandle>(Program.activityHandle.@instance, value1);
@@ -597,7 +597,7 @@ namespace Da
             /// <summary>The found activity focused again (as the find box's choice does); nothing without one.</summary>
             public override Program.Msg Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                FSharpValueOption<global::Da.Shared.ElementHandle> handle = ValueOption.Map<Annotations.ActivityToFind, global::Da.Shared.ElementHandle>(Program.activityHandle.@instance, tupledArg.Item2.eih.ehk);
+                FSharpValueOption<global::Da.Shared.ElementHandle> handle = ValueOption.Map<Annotations.ActivityToFind, global::Da.Shared.ElementHandle>(Program.activityHandle.@instance, tupledArg.Item2.activityFind.activityToFind);
                 return handle.IsSome ? Program.Msg.NewSetActivityToFind(handle, true) : Program.Msg.NoOp;
             }
 

@@ -26,12 +26,12 @@ public static partial class Program {
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// Simulation parameters are built from the edited settings, not the applied ones, so
 			// the reanalysis uses the values the user just chose.
-			Simulation.SimulationParameters simParams = new Simulation.SimulationParameters(dataset.ehw.ehm, (int)Math.Round(dataset.ehw.ehp * 60.0), dataset.ehw.eht.ActivityProgressMode, dataset.ehw.eht.TreatIrregularActualsAsProgress, dataset.ehw.eht.UseSyntheticActuals);
+			Simulation.SimulationParameters simParams = new Simulation.SimulationParameters(dataset.simulationSettings.backwardPassTarget, (int)Math.Round(dataset.simulationSettings.nearCriticalHours * 60.0), dataset.simulationSettings.editedSettings.ActivityProgressMode, dataset.simulationSettings.editedSettings.TreatIrregularActualsAsProgress, dataset.simulationSettings.editedSettings.UseSyntheticActuals);
 			// The three settings are written under fixed key strings; values saved earlier are
 			// read back under these keys, so renaming one would lose the stored setting.
-			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.ehu, "activity progress mode (RD changes)", Serialization.ActivityProgressMode.serialize(simParams.ActivityProgressMode));
-			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.ehu, "treat irregular actuals as progress", simParams.TreatIrregularActualsAsProgress ? "true" : "false");
-			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.ehu, "create synthetic actuals", simParams.UseSyntheticActuals ? "true" : "false");
+			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.datasetId, "activity progress mode (RD changes)", Serialization.ActivityProgressMode.serialize(simParams.ActivityProgressMode));
+			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.datasetId, "treat irregular actuals as progress", simParams.TreatIrregularActualsAsProgress ? "true" : "false");
+			Da.Database.tryWriteDatasetSetting(appCtx.database, dataset.datasetId, "create synthetic actuals", simParams.UseSyntheticActuals ? "true" : "false");
 			// Only the modal changes, to the calculation progress display; the dataset stays
 			// untouched until the reanalysis completes.
 			Program.Model newModel = new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.CalculationProgress, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
@@ -161,7 +161,7 @@ public static partial class Program {
 
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// The settings the reanalysis ran with are already the dataset's.
-			return Program.installReanalysis(appCtx, model, dataset, dataset.ehw, partitioned, arrowsAnalysisResults);
+			return Program.installReanalysis(appCtx, model, dataset, dataset.simulationSettings, partitioned, arrowsAnalysisResults);
 		}
 	}
 
@@ -211,7 +211,7 @@ public static partial class Program {
 
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// The settings the reanalysis ran with are already the dataset's.
-			return Program.installReanalysis(appCtx, model, dataset, dataset.ehw, partitioned, arrowsAnalysisResults);
+			return Program.installReanalysis(appCtx, model, dataset, dataset.simulationSettings, partitioned, arrowsAnalysisResults);
 		}
 	}
 
@@ -231,10 +231,10 @@ public static partial class Program {
 		}
 
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
-			Annotations.SimulationSettings settings = dataset.ehw;
+			Annotations.SimulationSettings settings = dataset.simulationSettings;
 			// The edited analysis settings become the applied ones, while the edited copy is kept
 			// so the settings panel still shows the same values.
-			Annotations.SimulationSettings newSimulationSettings = new Annotations.SimulationSettings(settings.ehm, settings.ehn, settings.eho, settings.ehp, dataset.ehw.eht.ActivityProgressMode, dataset.ehw.eht.TreatIrregularActualsAsProgress, dataset.ehw.eht.UseSyntheticActuals, settings.eht);
+			Annotations.SimulationSettings newSimulationSettings = new Annotations.SimulationSettings(settings.backwardPassTarget, settings.targetHandle, settings.isEditingNearCritical, settings.nearCriticalHours, dataset.simulationSettings.editedSettings.ActivityProgressMode, dataset.simulationSettings.editedSettings.TreatIrregularActualsAsProgress, dataset.simulationSettings.editedSettings.UseSyntheticActuals, settings.editedSettings);
 			return Program.installReanalysis(appCtx, model, dataset, newSimulationSettings, partitioned, arrowsAnalysisResults);
 		}
 	}
@@ -248,46 +248,46 @@ public static partial class Program {
 			// Takes the first period root without a length check, so the new timeline must hold at
 			// least one period root or this throws.
 			TimelineNode periodRoot = partitioned.fqb.periodRoots.rawArrayUnsafe[0];
-			Annotations.TimelineState state = dataset.ehz;
+			Annotations.TimelineState state = dataset.timelineState;
 			// The selected event is reset to the start instant of the first period root, and the
 			// timeline node selection mode goes back to its default.
-			Annotations.TimelineState newTimelineState = new Annotations.TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot))), state.ehb, state.ehc, state.ehd, state.ehe);
+			Annotations.TimelineState newTimelineState = new Annotations.TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot))), state.renderedInstant, state.renderedTargetFinish, state.revisionSortKeys, state.selectedNodeDetails);
 			// Prefers the node that corresponds to the previous selection; when none is found the
 			// Gantt view is positioned at the start of the first period root instead.
 			TimelineNodePtr rootPtr = corrNode.IsNone ? new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot)) : corrNode.Item;
-			Gantt.GanttViewState newGanttVM = Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(TimelineModule.convertToEventPtr(rootPtr)), dataset.eif);
-			Annotations.NetworkViewState network = dataset.eie;
+			Gantt.GanttViewState newGanttVM = Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(TimelineModule.convertToEventPtr(rootPtr)), dataset.ganttViewState);
+			Annotations.NetworkViewState network = dataset.networkViewState;
 			// A fresh Guid replaces the second annotation state field, so anything keyed on it
 			// treats the network view as changed; the other network settings are carried over.
 			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.egc, network.egd, network.ege, new Annotations.AnnotationState(network.egf.efx, Guid.NewGuid(), network.egf.efz, network.egf.ega, network.egf.egb), network.egg, network.egh, network.egi);
-			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.reportActivityHistogramsTableController, model.reportCumAccelDetailTableController, dataset.eib.activeTimeSeries, partitioned, dataset.eia);
+			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.reportActivityHistogramsTableController, model.reportCumAccelDetailTableController, dataset.activityHistograms.activeTimeSeries, partitioned, dataset.cache);
 			// Histograms are created for the new partitioning and then moved to the period the
 			// report was showing, so both views stay on the same period.
-			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.eic.__currentPeriod);
+			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.reportData.__currentPeriod);
 			// The snapshot count comes from the histogram view built just above, which is why the
 			// histograms are built before the report.
-			Da.Report.Core.ReportData newReport = Da.Report.Core.compileReport(appCtx.database, dataset.eia, dataset.ehu, System.Array.Empty<int>(), partitioned.fqa.snapshots.rawArrayUnsafe.Length, FSharpValueOption<Da.Report.Core.ReportDataVM>.NewValueSome(dataset.eic.vm), partitioned);
+			Da.Report.Core.ReportData newReport = Da.Report.Core.compileReport(appCtx.database, dataset.cache, dataset.datasetId, System.Array.Empty<int>(), partitioned.fqa.snapshots.rawArrayUnsafe.Length, FSharpValueOption<Da.Report.Core.ReportDataVM>.NewValueSome(dataset.reportData.vm), partitioned);
 			// Report data is recompiled, but the table of contents position, section, remembered
 			// subsections and timeline adjustments are kept, and the previous current period is
 			// applied again.
-			Da.Report.Core.ReportData newReport2 = new Da.Report.Core.ReportData(newReport.overview, newReport.periods, dataset.eic.currentTableOfContentsIndex, dataset.eic.currentSection, dataset.eic.lastSelectedSubsections, dataset.eic.storedTimelineAdjustments, newReport.vm, newReport.exportVM, newReport.__currentPeriod, newReport.__currentPeriodComboBoxSelectedIndex).SetCurrentPeriod(dataset.eic.__currentPeriod);
+			Da.Report.Core.ReportData newReport2 = new Da.Report.Core.ReportData(newReport.overview, newReport.periods, dataset.reportData.currentTableOfContentsIndex, dataset.reportData.currentSection, dataset.reportData.lastSelectedSubsections, dataset.reportData.storedTimelineAdjustments, newReport.vm, newReport.exportVM, newReport.__currentPeriod, newReport.__currentPeriodComboBoxSelectedIndex).SetCurrentPeriod(dataset.reportData.__currentPeriod);
 			// Builds one lazy arrowset id per analysed period, in period order, because the index
 			// passed to the factory also selects the matching cycle boundary.
-			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.eia, model.reportSimpleAnalysisGanttController, model.arrowsDetailsController, partitioned.fpw, dataset.ehu, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.ehx.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
-			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, newSimulationSettings, dataset.ehx, partitioned, newTimelineState, dataset.eia, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.eig, dataset.eih);
+			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.cache, model.reportSimpleAnalysisGanttController, model.arrowsDetailsController, partitioned.fpw, dataset.datasetId, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.schedule.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
+			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, newSimulationSettings, dataset.schedule, partitioned, newTimelineState, dataset.cache, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.elementViews, dataset.activityFind);
 			// Clears the focused annotation set on the old network state, after its collection
 			// reference was copied into the new state above, so both states see the cleared set.
-			dataset.eie.egf.egb.Clear();
+			dataset.networkViewState.egf.egb.Clear();
 			// Collapsed nodes are read from the timeline before reanalysis so that matching nodes
 			// in the new timeline start collapsed too.
-			var collapsedNodes = TimelineModule.getCollapsedNodes(dataset.ehy.fqb);
+			var collapsedNodes = TimelineModule.getCollapsedNodes(dataset.partitioned.fqb);
 			// The scroll offset is stored before the list box is refilled from the new timeline, so
 			// the reselection sent below can keep the view at the same place; the refill has to
 			// happen before SelectTimelineNode is handled, or the selected node id would not be
 			// present in the list.
 			model.timelineController.StoreCurrentSelectionOffset();
 			model.timelineController.Clear();
-			TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.ehd, partitioned.fqb);
+			TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.revisionSortKeys, partitioned.fqb);
 			// When no corresponding node was found, tsn is ValueNone and the SelectTimelineNode
 			// message is still sent with it.
 			FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
@@ -326,8 +326,8 @@ public static partial class Program {
 			DateTime periodEnd = this.baseDate.AddMinutes((double)simulation.diff.post.dataDate);
 			// The arrowset is encoded by activity code, as the database keeps it, so a stored
 			// arrowset of the same period can be matched.
-			byte[] encoded = Da.Arrows.Core.encodeArrowset<Drarotro.Scheduling.Calendars.ProcessedCalendar>(this.dataset.ehx, results.arrows);
-			Da.Arrows.View.LazyArrowsetId arrowsetId = new Da.Arrows.View.LazyArrowsetId(periodStart, periodEnd, encoded, this.dataset.ehu, this.appCtx.database, results.arrows);
+			byte[] encoded = Da.Arrows.Core.encodeArrowset<Drarotro.Scheduling.Calendars.ProcessedCalendar>(this.dataset.schedule, results.arrows);
+			Da.Arrows.View.LazyArrowsetId arrowsetId = new Da.Arrows.View.LazyArrowsetId(periodStart, periodEnd, encoded, this.dataset.datasetId, this.appCtx.database, results.arrows);
 			// An arrowset already stored for this dataset and period is loaded at creation time,
 			// so its saved state is available when the arrows view opens.
 			arrowsetId.LoadIfExists();
@@ -364,7 +364,7 @@ public static partial class Program {
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// The clicked node is one of the network drawn at the timeline's point; with no
 			// network there (a large one), the click does nothing.
-			var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, dataset.ehz.eha);
+			var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, dataset.timelineState.currentEvent);
 			var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
 			if (visual.IsNone)
 				return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>.Empty);
@@ -386,12 +386,12 @@ public static partial class Program {
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// The pages shown open on the one last chosen at the selected node (the first when
 			// none was chosen there or the pages are fewer now).
-			Annotations.AnnotationState current = dataset.eie.egf;
+			Annotations.AnnotationState current = dataset.networkViewState.egf;
 			int index = annotationPages.Length == 0 ? -1 : 0;
-			if (dataset.ehz.egz.IsSome && current.egb.TryGetValue(dataset.ehz.egz.Item.cgp, out int stored) && stored < annotationPages.Length)
+			if (dataset.timelineState.selectedNode.IsSome && current.egb.TryGetValue(dataset.timelineState.selectedNode.Item.cgp, out int stored) && stored < annotationPages.Length)
 				index = stored;
 			Annotations.AnnotationState annotations = new Annotations.AnnotationState(current.efx, current.efy, annotationPages, index, current.egb);
-			Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, annotations, dataset.eie.egg, dataset.eie.egh, dataset.eie.egi);
+			Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.egc, dataset.networkViewState.egd, dataset.networkViewState.ege, annotations, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
 			return Program.withNetwork(model, dataset, network);
 		}
 	}

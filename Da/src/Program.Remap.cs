@@ -118,7 +118,7 @@ public static partial class Program
                         // Engine events are matched by their detail, read from the previous
                         // simulation at the old event index, and not by that index, because
                         // indices can differ after re-analysis.
-                        var prevEvents = prevDatasetModel.ehy.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
+                        var prevEvents = prevDatasetModel.partitioned.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
                         Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.ceh.ccs].ghq;
                         if (detail.Tag != Simulation.SimulationEventDetail.Tags.EngineEvent)
                         {
@@ -683,15 +683,15 @@ public static partial class Program
             // case.
             if (param_1.restrictedToCurrentInterval)
             {
-                FSharpValueOption<TimelineNodePtr> egz = d.ehz.egz;
-                switch (egz.Tag)
+                FSharpValueOption<TimelineNodePtr> selectedNode = d.timelineState.selectedNode;
+                switch (selectedNode.Tag)
                 {
                     case 0:
                         tuple = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, param_1.instant), param_1.instant);
                         break;
                     default:
                         {
-                            TimelineNodePtr item = egz.Item;
+                            TimelineNodePtr item = selectedNode.Item;
                             TimelineNode cgm = item.Node;
                             TimelineNode item1 = item.Node;
                             int instant = param_1.instant;
@@ -710,7 +710,7 @@ public static partial class Program
             }
             TimelineNode timelineNode = tuple.Item1;
             int num3 = tuple.Item2;
-            FSharpValueOption<TimelineNodePtr> egz_1 = d.ehz.egz;
+            FSharpValueOption<TimelineNodePtr> egz_1 = d.timelineState.selectedNode;
             if (egz_1.Tag == 1)
             {
                 TimelineNodePtr item = egz_1.Item;
@@ -737,13 +737,13 @@ public static partial class Program
                 switch (moveCurrentInstantParameter.unit)
                 {
                     case MoveCurrentInstantUnit.Day:
-                        dateTime = d.ehz.ehb.AddDays(-1.0);
+                        dateTime = d.timelineState.renderedInstant.AddDays(-1.0);
                         break;
                     case MoveCurrentInstantUnit.Hour:
-                        dateTime = d.ehz.ehb.AddHours(-1.0);
+                        dateTime = d.timelineState.renderedInstant.AddHours(-1.0);
                         break;
                     case MoveCurrentInstantUnit.Minute:
-                        dateTime = d.ehz.ehb.AddMinutes(-1.0);
+                        dateTime = d.timelineState.renderedInstant.AddMinutes(-1.0);
                         break;
                     default:
                         throw new Exception("impossible");
@@ -754,21 +754,21 @@ public static partial class Program
                 switch (moveCurrentInstantParameter.unit)
                 {
                     case MoveCurrentInstantUnit.Day:
-                        dateTime = d.ehz.ehb.AddDays(1.0);
+                        dateTime = d.timelineState.renderedInstant.AddDays(1.0);
                         break;
                     case MoveCurrentInstantUnit.Hour:
-                        dateTime = d.ehz.ehb.AddHours(1.0);
+                        dateTime = d.timelineState.renderedInstant.AddHours(1.0);
                         break;
                     case MoveCurrentInstantUnit.Minute:
-                        dateTime = d.ehz.ehb.AddMinutes(1.0);
+                        dateTime = d.timelineState.renderedInstant.AddMinutes(1.0);
                         break;
                     default:
                         throw new Exception("impossible");
                 }
             }
-            // The shifted DateTime is converted to minutes using the ehx.gum calendar. The call's
+            // The shifted DateTime is converted to minutes from the schedule's base date. The call's
             // name allows the result to be negative, before the bounds clamp applies.
-            int num = global::Drarotro.Scheduling.Calendars.dateTimeToMinForPotentialNegative(d.ehx.baseDate, dateTime);
+            int num = global::Drarotro.Scheduling.Calendars.dateTimeToMinForPotentialNegative(d.schedule.baseDate, dateTime);
             Controls.CoordinateInterval currentInstantBounds;
             Da.Views.GanttControlSessionParams value = m.ganttController.SessionParams.Value;
             currentInstantBounds = value.currentInstantBounds;
@@ -784,15 +784,15 @@ public static partial class Program
             // ckc.
             if (moveCurrentInstantParameter.restrictedToCurrentInterval)
             {
-                FSharpValueOption<TimelineNodePtr> egz = d.ehz.egz;
-                switch (egz.Tag)
+                FSharpValueOption<TimelineNodePtr> selectedNode = d.timelineState.selectedNode;
+                switch (selectedNode.Tag)
                 {
                     case 0:
                         tuple_1 = new Tuple<TimelineNode, int>(getNodeFromCurrentInstant<Gantt.GanttViewState>(d, num3), num3);
                         break;
                     default:
                         {
-                            TimelineNodePtr item = egz.Item;
+                            TimelineNodePtr item = selectedNode.Item;
                             TimelineNode cgm = item.Node;
                             TimelineNode item1 = item.Node;
                             int instant = num3;
@@ -811,7 +811,7 @@ public static partial class Program
             }
             TimelineNode timelineNode = tuple_1.Item1;
             int num6 = tuple_1.Item2;
-            FSharpValueOption<TimelineNodePtr> egz_1 = d.ehz.egz;
+            FSharpValueOption<TimelineNodePtr> egz_1 = d.timelineState.selectedNode;
             if (egz_1.Tag == 1)
             {
                 TimelineNodePtr item = egz_1.Item;

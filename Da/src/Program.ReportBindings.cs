@@ -71,14 +71,14 @@ namespace Da {
 
         internal sealed class GetReport : FSharpFunc<BindingState, ReportData> {
             public override ReportData Invoke(BindingState state) {
-                return state.Item2.eic;
+                return state.Item2.reportData;
             }
             internal static readonly GetReport Instance = new GetReport();
         }
 
         internal sealed class GetProjectFinishChartSeriesMode : FSharpFunc<BindingState, CurCumChartSeriesMode> {
             public override CurCumChartSeriesMode Invoke(BindingState state) {
-                return state.Item2.eic.overview.projectFinishChartSeriesMode;
+                return state.Item2.reportData.overview.projectFinishChartSeriesMode;
             }
             internal static readonly GetProjectFinishChartSeriesMode Instance = new GetProjectFinishChartSeriesMode();
         }
@@ -97,7 +97,7 @@ namespace Da {
 
         internal sealed class GetProjectFinishChartXAxisMode : FSharpFunc<BindingState, CurCumChartXAxisMode> {
             public override CurCumChartXAxisMode Invoke(BindingState state) {
-                return state.Item2.eic.overview.projectFinishChartXAxisMode;
+                return state.Item2.reportData.overview.projectFinishChartXAxisMode;
             }
             internal static readonly GetProjectFinishChartXAxisMode Instance = new GetProjectFinishChartXAxisMode();
         }
@@ -111,7 +111,7 @@ namespace Da {
 
         internal sealed class GetCumAccelChartSeriesMode : FSharpFunc<BindingState, CurCumChartSeriesMode> {
             public override CurCumChartSeriesMode Invoke(BindingState state) {
-                return state.Item2.eic.overview.cumAccelChartSeriesMode;
+                return state.Item2.reportData.overview.cumAccelChartSeriesMode;
             }
             internal static readonly GetCumAccelChartSeriesMode Instance = new GetCumAccelChartSeriesMode();
         }
@@ -125,7 +125,7 @@ namespace Da {
 
         internal sealed class GetCumAccelChartXAxisMode : FSharpFunc<BindingState, CurCumChartXAxisMode> {
             public override CurCumChartXAxisMode Invoke(BindingState state) {
-                return state.Item2.eic.overview.cumAccelChartXAxisMode;
+                return state.Item2.reportData.overview.cumAccelChartXAxisMode;
             }
             internal static readonly GetCumAccelChartXAxisMode Instance = new GetCumAccelChartXAxisMode();
         }
@@ -139,7 +139,7 @@ namespace Da {
 
         internal sealed class GetProjectRemDurChartSeriesMode : FSharpFunc<BindingState, CurCumChartSeriesMode> {
             public override CurCumChartSeriesMode Invoke(BindingState state) {
-                return state.Item2.eic.overview.projectRemDurChartSeriesMode;
+                return state.Item2.reportData.overview.projectRemDurChartSeriesMode;
             }
             internal static readonly GetProjectRemDurChartSeriesMode Instance = new GetProjectRemDurChartSeriesMode();
         }
@@ -153,7 +153,7 @@ namespace Da {
 
         internal sealed class GetProjectRemDurChartXAxisMode : FSharpFunc<BindingState, CurCumChartXAxisMode> {
             public override CurCumChartXAxisMode Invoke(BindingState state) {
-                return state.Item2.eic.overview.projectRemDurChartXAxisMode;
+                return state.Item2.reportData.overview.projectRemDurChartXAxisMode;
             }
             internal static readonly GetProjectRemDurChartXAxisMode Instance = new GetProjectRemDurChartXAxisMode();
         }
@@ -197,14 +197,14 @@ namespace Da {
 
         internal sealed class GetProjectOverview : FSharpFunc<BindingState, ProjectOverviewData> {
             public override ProjectOverviewData Invoke(BindingState state) {
-                return state.Item2.eic.fdm;
+                return state.Item2.reportData.fdm;
             }
             internal static readonly GetProjectOverview Instance = new GetProjectOverview();
         }
 
         internal sealed class GetPeriods : FSharpFunc<BindingState, PeriodData[]> {
             public override PeriodData[] Invoke(BindingState state) {
-                return state.Item2.eic.fdn.rawArrayUnsafe;
+                return state.Item2.reportData.fdn.rawArrayUnsafe;
             }
             internal static readonly GetPeriods Instance = new GetPeriods();
         }
@@ -213,7 +213,7 @@ namespace Da {
             public override PeriodData Invoke(BindingState state) {
                 // Report is read once so that the index and the array come from the same report
                 // value.
-                ReportData report = state.Item2.eic;
+                ReportData report = state.Item2.reportData;
                 // The index is used directly against the raw array with no bounds check, so
                 // the current period must lie within the periods; an empty period array or an
                 // out-of-range index throws here.
@@ -224,7 +224,7 @@ namespace Da {
 
         internal sealed class GetCurrentSection : FSharpFunc<BindingState, ReportSection> {
             public override ReportSection Invoke(BindingState state) {
-                return state.Item2.eic.fdp;
+                return state.Item2.reportData.fdp;
             }
             internal static readonly GetCurrentSection Instance = new GetCurrentSection();
         }
@@ -232,7 +232,7 @@ namespace Da {
         internal sealed class GetActivityTimeSeries : FSharpFunc<BindingState, ObservableCollection<ActivityTimeSeries>> {
             public override ObservableCollection<ActivityTimeSeries> Invoke(BindingState state) {
                 // A fresh collection of the histograms' active series on each read.
-                return new ObservableCollection<ActivityTimeSeries>(state.Item2.eib.activeTimeSeries);
+                return new ObservableCollection<ActivityTimeSeries>(state.Item2.activityHistograms.activeTimeSeries);
             }
             internal static readonly GetActivityTimeSeries Instance = new GetActivityTimeSeries();
         }
@@ -273,7 +273,7 @@ namespace Da {
 
         internal sealed class GetDetailPeriodId : FSharpFunc<BindingState, int> {
             public override int Invoke(BindingState state) {
-                return state.Item2.eic.fdu;
+                return state.Item2.reportData.fdu;
             }
             internal static readonly GetDetailPeriodId Instance = new GetDetailPeriodId();
         }

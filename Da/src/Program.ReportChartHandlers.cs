@@ -20,7 +20,7 @@ public static partial class Program
         {
             // A negative id clears the combo box selection, then a refresh message is queued so
             // the period combo boxes rebuild from the cleared state.
-            reportData = dataset.eic.ClearComboBoxIndex();
+            reportData = dataset.reportData.ClearComboBoxIndex();
             cmd        = Cmd.OfFunc.result(Msg.RefreshCurrentPeriodComboBoxes);
         }
         else
@@ -30,11 +30,11 @@ public static partial class Program
 
             // Compared against the stored period so that clicking the already selected period does
             // not dispatch a redundant GoToPeriodDetail.
-            var periodChanged = dataset.eic.__currentPeriod != periodId;
+            var periodChanged = dataset.reportData.__currentPeriod != periodId;
             // Inside the chart section, re-selecting the current period sends no command;
             // elsewhere the user is first navigated to the chart section, and the period detail is
             // opened only if the period differs.
-            if (dataset.eic.currentSection == ReportSection.AccelExpl)
+            if (dataset.reportData.currentSection == ReportSection.AccelExpl)
                 cmd = periodChanged ? Cmd.OfFunc.result(Msg.NewGoToPeriodDetail(periodId)) : Command.Empty;
             else if (periodChanged)
                 cmd = Cmd.batch<FSharpList<Command>, Msg>(
@@ -45,7 +45,7 @@ public static partial class Program
 
             // The report data is kept as is here; the period change itself is carried out by the
             // queued messages, not by this handler.
-            reportData = dataset.eic;
+            reportData = dataset.reportData;
         }
 
         // The dataset is replaced with an updated copy rather than mutated, so the new model holds
@@ -54,15 +54,15 @@ public static partial class Program
     }
 
     static Tuple<Model, Command> withReport(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, Report.Core.ReportData reportData) =>
-        Tuple.Create(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz,
-            dataset.eia, dataset.eib, reportData, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih)), Command.Empty);
+        Tuple.Create(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState,
+            dataset.cache, dataset.activityHistograms, reportData, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, dataset.activityFind)), Command.Empty);
 
     private static Tuple<Model, Command> periodComboBoxesRefresher(Model model,
                                                                    Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
         // Reached via RefreshCurrentPeriodComboBoxes, which the clearing branch of the drilldown
         // handler queues.
-        var reportData = dataset.eic.RefreshComboBoxIndex();
+        var reportData = dataset.reportData.RefreshComboBoxIndex();
         return withReport(model, dataset, reportData);
     }
 
@@ -71,42 +71,42 @@ public static partial class Program
     {
         // Each chart mode selector passes the application settings along with the mode and returns
         // no command; only the report data changes.
-        var reportData = Report.Core.updateProjectFinishChartSeriesMode(appCtx.database, mode, dataset.eic);
+        var reportData = Report.Core.updateProjectFinishChartSeriesMode(appCtx.database, mode, dataset.reportData);
         return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> chartXAxisModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartXAxisMode mode,
                                                                 Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateProjectFinishChartXAxisMode(appCtx.database, mode, dataset.eic);
+        var reportData = Report.Core.updateProjectFinishChartXAxisMode(appCtx.database, mode, dataset.reportData);
         return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> cumAccelChartSeriesModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartSeriesMode mode,
                                                                          Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateCumAccelChartSeriesMode(appCtx.database, mode, dataset.eic);
+        var reportData = Report.Core.updateCumAccelChartSeriesMode(appCtx.database, mode, dataset.reportData);
         return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> cumAccelChartXAxisModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartXAxisMode mode,
                                                                         Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateCumAccelChartXAxisMode(appCtx.database, mode, dataset.eic);
+        var reportData = Report.Core.updateCumAccelChartXAxisMode(appCtx.database, mode, dataset.reportData);
         return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> projectRemDurChartSeriesModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartSeriesMode mode,
                                                                               Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateProjectRemDurChartSeriesMode(appCtx.database, mode, dataset.eic);
+        var reportData = Report.Core.updateProjectRemDurChartSeriesMode(appCtx.database, mode, dataset.reportData);
         return withReport(model, dataset, reportData);
     }
 
     private static Tuple<Model, Command> projectRemDurChartXAxisModeSelector(Types.ApplicationContext appCtx, Model model, CurCumChartXAxisMode mode,
                                                                              Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
-        var reportData = Report.Core.updateProjectRemDurChartXAxisMode(appCtx.database, mode, dataset.eic);
+        var reportData = Report.Core.updateProjectRemDurChartXAxisMode(appCtx.database, mode, dataset.reportData);
         return withReport(model, dataset, reportData);
     }
 
@@ -115,7 +115,7 @@ public static partial class Program
     {
         // The histogram series collection is changed in place, so the model is returned unchanged
         // and no command is needed.
-        Report.ActivityHistograms.reorderTimeSeries(dataset.eib, args);
+        Report.ActivityHistograms.reorderTimeSeries(dataset.activityHistograms, args);
 
         return Tuple.Create(model, Command.Empty);
     }
@@ -124,7 +124,7 @@ public static partial class Program
                                                                                   Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
         // Same in-place pattern as the reorder handler: the model returned is the one received.
-        Report.ActivityHistograms.addTimeSeries(dataset.eib, timeSeries);
+        Report.ActivityHistograms.addTimeSeries(dataset.activityHistograms, timeSeries);
 
         return Tuple.Create(model, Command.Empty);
     }
@@ -133,7 +133,7 @@ public static partial class Program
                                                                                  Annotations.DatasetModel<Gantt.GanttViewState> dataset)
     {
         // Same in-place pattern as the reorder and addition handlers.
-        Report.ActivityHistograms.removeTimeSeries(dataset.eib, timeSeries);
+        Report.ActivityHistograms.removeTimeSeries(dataset.activityHistograms, timeSeries);
 
         return Tuple.Create(model, Command.Empty);
     }

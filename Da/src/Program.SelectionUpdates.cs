@@ -136,7 +136,7 @@ public static partial class Program
     public override Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
-      FSharpValueOption<TimelineNodePtr> nodePtr = dataset.ehz.egz;
+      FSharpValueOption<TimelineNodePtr> nodePtr = dataset.timelineState.selectedNode;
 
       return nodePtr.Tag == 0
         ? new
@@ -214,7 +214,7 @@ public static partial class Program
     /// </summary>
     internal void Invoke()
     {
-      dataset.eie.egg.FocusOnVertex(vertexId.Value);
+      dataset.networkViewState.egg.FocusOnVertex(vertexId.Value);
     }
   }
 
@@ -304,7 +304,7 @@ public static partial class Program
 
     public override ElementHandle Invoke(int actId)
     {
-      return dataset.eig.egs.GetActivityElementHandle(
+      return dataset.elementViews.egs.GetActivityElementHandle(
         FSharpValueOption<int>.NewValueSome(actId * 1));
     }
   }
@@ -335,12 +335,12 @@ public static partial class Program
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
       ReportData report =
-        goToSectionWithIdx(dataset.ehy.fpw,
-          model.reportTableOfContentsController, dataset.eif.laneShadingProfiles,
-          dataset.eic, dataset.eid,
-          dataset.eib, index);
+        goToSectionWithIdx(dataset.partitioned.fpw,
+          model.reportTableOfContentsController, dataset.ganttViewState.laneShadingProfiles,
+          dataset.reportData, dataset.arrowsAnalysis,
+          dataset.activityHistograms, index);
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
+      DatasetModel<GanttViewState> newdataset = new(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, report, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
@@ -376,12 +376,12 @@ public static partial class Program
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
       ReportData report =
-        goToSection(dataset.ehy.fpw,
-          model.reportTableOfContentsController, dataset.eif.laneShadingProfiles,
-          dataset.eic, dataset.eid,
-          dataset.eib, section);
+        goToSection(dataset.partitioned.fpw,
+          model.reportTableOfContentsController, dataset.ganttViewState.laneShadingProfiles,
+          dataset.reportData, dataset.arrowsAnalysis,
+          dataset.activityHistograms, section);
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
+      DatasetModel<GanttViewState> newdataset = new(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, report, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
@@ -428,9 +428,9 @@ public static partial class Program
       // show the cleared state.
       if (periodId < 0)
       {
-        report = dataset.eic.ClearComboBoxIndex();
+        report = dataset.reportData.ClearComboBoxIndex();
 
-        periodView = dataset.eib;
+        periodView = dataset.activityHistograms;
 
         cmd = Elmish.Cmd.OfFunc.result(Msg.RefreshCurrentPeriodComboBoxes);
       }
@@ -439,7 +439,7 @@ public static partial class Program
         // A non-negative period keeps the current section only when it is one that shows
         // per-period content; from any other section this also queues a jump to report section
         // index 1.
-        switch (dataset.eic.currentSection)
+        switch (dataset.reportData.currentSection)
         {
           case ReportSection.Progress:
           case ReportSection.AccelExpl:
@@ -460,9 +460,9 @@ public static partial class Program
         // with the chosen period.
         Tuple<ReportData, ActivityHistogramsView>
           tuple = setCurrentPeriod(
-            dataset.ehy.fpw,
-            dataset.eif.laneShadingProfiles, dataset.eic,
-            dataset.eid, dataset.eib,
+            dataset.partitioned.fpw,
+            dataset.ganttViewState.laneShadingProfiles, dataset.reportData,
+            dataset.arrowsAnalysis, dataset.activityHistograms,
             periodId);
 
         ReportData item = tuple.Item1;
@@ -476,7 +476,7 @@ public static partial class Program
         periodView = actsHistView;
       }
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, periodView, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
+      DatasetModel<GanttViewState> newdataset = new(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, periodView, report, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
@@ -519,7 +519,7 @@ public static partial class Program
       // the combo boxes, with no section change.
       if (periodId < 0)
       {
-        report = dataset.eic.ClearComboBoxIndex();
+        report = dataset.reportData.ClearComboBoxIndex();
 
         cmd = Elmish.Cmd.OfFunc.result(Msg.RefreshCurrentPeriodComboBoxes);
       }
@@ -528,14 +528,14 @@ public static partial class Program
         // Selecting a period always ends on the period detail section. From any other section two
         // messages are batched, the section change first and then the period detail, so the period
         // detail is loaded into the section that is about to be shown.
-        switch (dataset.eic.currentSection)
+        switch (dataset.reportData.currentSection)
         {
           case ReportSection.Progress:
             {
               // GoToPeriodDetail is queued only when the period differs from
               // ReportData.CurrentPeriod; re-selecting the shown period sends nothing, so the
               // detail is not rebuilt for the same value.
-              if (dataset.eic.__currentPeriod != periodId)
+              if (dataset.reportData.__currentPeriod != periodId)
               {
                 cmd =
                   Elmish.Cmd.OfFunc.result(Msg.NewGoToPeriodDetail(periodId));
@@ -552,7 +552,7 @@ public static partial class Program
           {
               // When the period is already current, only the section change is queued, because the
               // detail for that period is already held in ReportData.
-              if (dataset.eic.__currentPeriod != periodId)
+              if (dataset.reportData.__currentPeriod != periodId)
               {
                 cmd = Elmish.Cmd.batch<FSharpList<FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>, Msg>(ListModule.OfArray(
                   new[]
@@ -576,10 +576,10 @@ public static partial class Program
 
         // ReportData is passed through unchanged here; the period itself is changed later by the
         // queued messages, not in this step.
-        report = dataset.eic;
+        report = dataset.reportData;
       }
 
-      DatasetModel<GanttViewState> newdataset = new(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, report, dataset.eid, dataset.eie, dataset.eif, dataset.eig, dataset.eih);
+      DatasetModel<GanttViewState> newdataset = new(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, report, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
 
 
       return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>,
@@ -628,34 +628,34 @@ public static partial class Program
   {
     var (instantToVisit, raiseSelectionChanged, nodeId, offsetMode) = selection;
     model.timelineController.Select(nodeId, offsetMode, raiseSelectionChanged);
-    var timeline = dataset.ehy.fqb;
+    var timeline = dataset.partitioned.fqb;
     var instant = instantToVisit.IsSome ? instantToVisit.Item : TimelineModule.getStartInstant(timeline.nodesById[nodeId]);
     var nodePtr = new TimelineNodePtr(timeline, nodeId, instant);
     var eventPtr = TimelineModule.convertToEventPtr(nodePtr);
-    var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, eventPtr);
+    var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, eventPtr);
     var sim = simPtr.currentSimulation;
-    using var inputsOutputs = dataset.eia.getInputsAndOutputs(dataset.ehy.fpx, simPtr);
+    using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.fpx, simPtr);
     var visual = ScheduleStructure.getVisualStructure(sim.diff.mapping);
-    var details = TimelineDetails.getForNode(dataset.eia, dataset.eig, dataset.ehy, inputsOutputs, dataset.eie.egf.efy, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
+    var details = TimelineDetails.getForNode(dataset.cache, dataset.elementViews, dataset.partitioned, inputsOutputs, dataset.networkViewState.egf.efy, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
     // The target's finish in the schedule at the instant (inside an event, part of the event's move).
     var forward = inputsOutputs.outputs.forwardPass;
     var targetFinish = sim.giz.git is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target ? forward.actRemEarlyFinishes.rawArrayUnsafe[target.Item] : forward.projectFinish;
-    var gantt = dataset.eif;
+    var gantt = dataset.ganttViewState;
     if (model.ganttController.SessionParams.HasValue)
     {
-      ((GanttDataRepository)model.ganttController.SessionParams.Value.repository).UpdateData(dataset.ehy, simPtr);
-      gantt.selectedActivityDetailsManager.UpdateDataset(dataset.ehy, simPtr);
-      gantt.predsTableManager.UpdateDataset(dataset.ehy, simPtr);
-      gantt.succsTableManager.UpdateDataset(dataset.ehy, simPtr);
-      gantt.selectedWbsNodeDetailsManager.UpdateDataset(dataset.ehy, simPtr);
-      gantt.scheduleDetailsManager.UpdateDataset(dataset.ehy, simPtr);
+      ((GanttDataRepository)model.ganttController.SessionParams.Value.repository).UpdateData(dataset.partitioned, simPtr);
+      gantt.selectedActivityDetailsManager.UpdateDataset(dataset.partitioned, simPtr);
+      gantt.predsTableManager.UpdateDataset(dataset.partitioned, simPtr);
+      gantt.succsTableManager.UpdateDataset(dataset.partitioned, simPtr);
+      gantt.selectedWbsNodeDetailsManager.UpdateDataset(dataset.partitioned, simPtr);
+      gantt.scheduleDetailsManager.UpdateDataset(dataset.partitioned, simPtr);
     }
     // The rows are asked for again at the point unless the options are locked.
-    gantt = setLockFilterSortGroup(dataset.ehy, eventPtr, gantt.lockFilterSortGroup, gantt);
-    var state = new TimelineState(FSharpValueOption<TimelineNodePtr>.NewValueSome(nodePtr), eventPtr, dataset.ehx.baseDate.AddMinutes(instant),
-      dataset.ehx.baseDate.AddMinutes(targetFinish), dataset.ehz.ehd, details);
-    return new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, state, dataset.eia, dataset.eib, dataset.eic,
-      dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih);
+    gantt = setLockFilterSortGroup(dataset.partitioned, eventPtr, gantt.lockFilterSortGroup, gantt);
+    var state = new TimelineState(FSharpValueOption<TimelineNodePtr>.NewValueSome(nodePtr), eventPtr, dataset.schedule.baseDate.AddMinutes(instant),
+      dataset.schedule.baseDate.AddMinutes(targetFinish), dataset.timelineState.revisionSortKeys, details);
+    return new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, state, dataset.cache, dataset.activityHistograms, dataset.reportData,
+      dataset.arrowsAnalysis, dataset.networkViewState, gantt, dataset.elementViews, dataset.activityFind);
   }
 
 
@@ -666,19 +666,19 @@ public static partial class Program
   static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> selectActivityAt(Model model, SelectActivityArgs args,
     DatasetModel<GanttViewState> dataset, TimelineNodePtr nodePtr)
   {
-    var simPtr = TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+    var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
     var rowId = FSharpValueOption<int>.ValueNone;
     if (args.ActId.HasValue)
     {
-      using var inputs = dataset.eia.getInputs(dataset.ehy.fpx, simPtr);
-      rowId = getRowIdFromActId(model.ganttController, dataset.eif.wbsActivityUnificationTree, inputs.inputs, args.ActId.Value);
+      using var inputs = dataset.cache.getInputs(dataset.partitioned.fpx, simPtr);
+      rowId = getRowIdFromActId(model.ganttController, dataset.ganttViewState.wbsActivityUnificationTree, inputs.inputs, args.ActId.Value);
     }
-    var gantt = selectRow(dataset.eia, dataset.ehy, simPtr, dataset.eif, model.ganttController, model.ganttSlimController, SuperListBoxSelectionOffsetMode.SeekCenter, rowId);
+    var gantt = selectRow(dataset.cache, dataset.partitioned, simPtr, dataset.ganttViewState, model.ganttController, model.ganttSlimController, SuperListBoxSelectionOffsetMode.SeekCenter, rowId);
     if (args.FocusOnActivity && rowId.IsSome)
       new iq(model, rowId).Invoke();
     return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(
-      WithDataset(model, model.modalDisplay, new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia,
-        dataset.eib, dataset.eic, dataset.eid, dataset.eie, gantt, dataset.eig, dataset.eih)),
+      WithDataset(model, model.modalDisplay, new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache,
+        dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, gantt, dataset.elementViews, dataset.activityFind)),
       FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
   }
 }

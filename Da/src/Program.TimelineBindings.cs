@@ -370,7 +370,7 @@ namespace Da
             public override System.DateTime Invoke(Tuple<Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
-                return dataset.ehz.ehb;
+                return dataset.timelineState.renderedInstant;
             }
 
             internal static readonly uq cub = new uq();
@@ -387,7 +387,7 @@ namespace Da
             public override System.DateTime Invoke(Tuple<Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
-                return dataset.ehz.ehc;
+                return dataset.timelineState.renderedTargetFinish;
             }
 
             internal static readonly ur cuc = new ur();
@@ -406,13 +406,13 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
                 // A zero maximum is answered with 1 rather than divided into. Dividing by it would
                 // give an infinite scale.
-                if (dataset.ehy.fqb.maxPushPullSize == 0)
+                if (dataset.partitioned.fqb.maxPushPullSize == 0)
                 {
                     return 1d;
                 }
                 // The scale is the reciprocal of the largest push/pull size. For example, a
                 // maximum of 4 gives 0.25 and a maximum of 1 gives 1.
-                return 1d / dataset.ehy.fqb.maxPushPullSize;
+                return 1d / dataset.partitioned.fqb.maxPushPullSize;
             }
 
             internal static readonly us cud = new us();
@@ -466,7 +466,7 @@ namespace Da
 
             public override bool Invoke(Da.Shared.TimelinePartitionScheme mode)
             {
-                Da.Shared.TimelinePartitionScheme current = dataset.ehy.fqb.partitionScheme;
+                Da.Shared.TimelinePartitionScheme current = dataset.partitioned.fqb.partitionScheme;
                 return mode.Equals(current, GenericEqualityComparer);
             }
         }
@@ -585,7 +585,7 @@ namespace Da
             public override TimelineModule.RevisionSortKeys Invoke(Tuple<Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
-                return dataset.ehz.ehd;
+                return dataset.timelineState.revisionSortKeys;
             }
 
             internal static readonly uz cuj = new uz();
@@ -620,7 +620,7 @@ namespace Da
             public override Shared.GeometryCalloutData Invoke(Tuple<Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
-                FSharpValueOption<Shared.GeometryCalloutData> calloutData = dataset.ehz.ehe.CalloutData;
+                FSharpValueOption<Shared.GeometryCalloutData> calloutData = dataset.timelineState.selectedNodeDetails.CalloutData;
                 // Tag 0 is ValueNone. Only a ValueSome callout is passed on unchanged.
                 if (calloutData.Tag != 0)
                 {
@@ -645,9 +645,9 @@ namespace Da
             public override Shared.ITimelineNodeDetails Invoke(Tuple<Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
-                // The whole ehe value is exposed as node details. vb reads CalloutData from this
+                // The whole selectedNodeDetails value is exposed as node details. vb reads CalloutData from this
                 // same value.
-                return dataset.ehz.ehe;
+                return dataset.timelineState.selectedNodeDetails;
             }
 
             internal static readonly vc cum = new vc();

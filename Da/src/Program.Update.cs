@@ -38,9 +38,9 @@ public static partial class Program
     /// <summary>The dataset with other near-critical edit state (whether it is open, the hours).</summary>
     static Annotations.DatasetModel<Gantt.GanttViewState> withNearCritical(Annotations.DatasetModel<Gantt.GanttViewState> d, bool isEditing, double hours)
     {
-        var s = d.ehw;
-        return new Annotations.DatasetModel<Gantt.GanttViewState>(d.ehu, d.ehv, new Annotations.SimulationSettings(s.ehm, s.ehn, isEditing, hours, s.ehq, s.ehr, s.ehs, s.eht),
-            d.ehx, d.ehy, d.ehz, d.eia, d.eib, d.eic, d.eid, d.eie, d.eif, d.eig, d.eih);
+        var s = d.simulationSettings;
+        return new Annotations.DatasetModel<Gantt.GanttViewState>(d.datasetId, d.name, new Annotations.SimulationSettings(s.backwardPassTarget, s.targetHandle, isEditing, hours, s.activityProgressMode, s.treatIrregularActualsAsProgress, s.createSyntheticActuals, s.editedSettings),
+            d.schedule, d.partitioned, d.timelineState, d.cache, d.activityHistograms, d.reportData, d.arrowsAnalysis, d.networkViewState, d.ganttViewState, d.elementViews, d.activityFind);
     }
 
     static Model withNearCriticalEdit(Model m, ModalDisplay modal, Annotations.DatasetModel<Gantt.GanttViewState> d, FSharpValueOption<double> edit) =>
@@ -49,14 +49,14 @@ public static partial class Program
 
     /// <summary>The near-critical edit opens on the threshold the dataset has (kept to go back to).</summary>
     internal static Tuple<Model, Command> startNearCriticalEdit(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d) =>
-        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, true, d.ehw.ehp), FSharpValueOption<double>.NewValueSome(d.ehw.ehp)));
+        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, true, d.simulationSettings.nearCriticalHours), FSharpValueOption<double>.NewValueSome(d.simulationSettings.nearCriticalHours)));
 
     internal static Tuple<Model, Command> editNearCriticalHours(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, double hours) =>
-        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, d.ehw.eho, hours), model.nearCriticalEdit));
+        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, d.simulationSettings.isEditingNearCritical, hours), model.nearCriticalEdit));
 
     /// <summary>The edit closes with the threshold it opened on.</summary>
     internal static Tuple<Model, Command> cancelNearCriticalEdit(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d) =>
-        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, false, model.nearCriticalEdit.IsSome ? model.nearCriticalEdit.Item : d.ehw.ehp), FSharpValueOption<double>.ValueNone));
+        unchanged(withNearCriticalEdit(model, model.modalDisplay, withNearCritical(d, false, model.nearCriticalEdit.IsSome ? model.nearCriticalEdit.Item : d.simulationSettings.nearCriticalHours), FSharpValueOption<double>.ValueNone));
 
     /// <summary>
     /// The dataset analysed again with the threshold (hours, in whole minutes) behind the progress
@@ -75,8 +75,8 @@ public static partial class Program
     /// <summary>The settings dialog opens on the settings the dataset was analysed with.</summary>
     internal static Tuple<Model, Command> openAnalysisSettings(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d)
     {
-        var edited = d.ehw.eht;
-        (edited.ActivityProgressMode, edited.TreatIrregularActualsAsProgress, edited.UseSyntheticActuals) = (d.ehw.ehq, d.ehw.ehr, d.ehw.ehs);
+        var edited = d.simulationSettings.editedSettings;
+        (edited.ActivityProgressMode, edited.TreatIrregularActualsAsProgress, edited.UseSyntheticActuals) = (d.simulationSettings.activityProgressMode, d.simulationSettings.treatIrregularActualsAsProgress, d.simulationSettings.createSyntheticActuals);
         return unchanged(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.AnalysisOptions, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController,
             model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion));
     }
@@ -87,14 +87,14 @@ public static partial class Program
 
     /// <summary>The row the Gantt's controller selected, with its details and links, at the timeline's point.</summary>
     internal static Tuple<Model, Command> ganttSelectRow(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, FSharpValueOption<int> rowId) =>
-        withGantt(model, d, Gantt.selectRow(d.eia, d.ehy, TimelineModule.convertToSimPtr(d.ehy.fpw.simulations, d.ehz.eha), d.eif, model.ganttController, model.ganttSlimController,
+        withGantt(model, d, Gantt.selectRow(d.cache, d.partitioned, TimelineModule.convertToSimPtr(d.partitioned.fpw.simulations, d.timelineState.currentEvent), d.ganttViewState, model.ganttController, model.ganttSlimController,
             SuperListBoxSelectionOffsetMode.NoViewportTracking, rowId));
 
     /// <summary>The rows the Gantt's structure processor made ready shown, at the timeline's point.</summary>
     internal static Tuple<Model, Command> updateGanttStructure(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d)
     {
-        using (var inputs = d.eia.getInputs(d.ehy.fpx, TimelineModule.convertToSimPtr(d.ehy.fpw.simulations, d.ehz.eha)))
-            Gantt.applyStructureUpdate(model.ganttController, inputs.inputs, d.eif);
+        using (var inputs = d.cache.getInputs(d.partitioned.fpx, TimelineModule.convertToSimPtr(d.partitioned.fpw.simulations, d.timelineState.currentEvent)))
+            Gantt.applyStructureUpdate(model.ganttController, inputs.inputs, d.ganttViewState);
         return unchanged(model);
     }
 
@@ -102,21 +102,21 @@ public static partial class Program
     internal static Tuple<Model, Command> changeRevisionSortKey(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, SyntheticEventKind kind, int keyNumber,
         Func<(RevisionKey, RevisionKeyDirection), (RevisionKey, RevisionKeyDirection)> change)
     {
-        var keys = TimelineModule.allRevisionSortKeys(d.ehz.ehd);
+        var keys = TimelineModule.allRevisionSortKeys(d.timelineState.revisionSortKeys);
         var slot = TimelineModule.revisionSortKeySlots[kind.Tag] + keyNumber - 1;
         keys[slot] = change(keys[slot]);
         var sorted = new TimelineModule.RevisionSortKeys(keys[0], keys[1], keys[2], keys[3], keys[4], keys[5], keys[6], keys[7], keys[8], keys[9], keys[10], keys[11], keys[12],
             keys[13], keys[14], keys[15], keys[16], keys[17], keys[18], keys[19], keys[20], keys[21], keys[22], keys[23], keys[24], keys[25], keys[26], keys[27], keys[28], keys[29]);
         // The list box refilled in the new order, its collapsed rows and selection kept (the timeline and its node ids stay).
-        var (timeline, selected) = (d.ehy.fqb, model.timelineController.SelectedId);
+        var (timeline, selected) = (d.partitioned.fqb, model.timelineController.SelectedId);
         var collapsed = TimelineModule.getCollapsedNodes(timeline);
         model.timelineController.StoreCurrentSelectionOffset();
         model.timelineController.Clear();
         TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), sorted, timeline);
         model.timelineController.Select(selected, SuperListBoxSelectionOffsetMode.UseStoredOffset, false);
-        var t = d.ehz;
-        return unchanged(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(d.ehu, d.ehv, d.ehw, d.ehx, d.ehy,
-            new Annotations.TimelineState(t.egz, t.eha, t.ehb, t.ehc, sorted, t.ehe), d.eia, d.eib, d.eic, d.eid, d.eie, d.eif, d.eig, d.eih)));
+        var t = d.timelineState;
+        return unchanged(WithDataset(model, model.modalDisplay, new Annotations.DatasetModel<Gantt.GanttViewState>(d.datasetId, d.name, d.simulationSettings, d.schedule, d.partitioned,
+            new Annotations.TimelineState(t.selectedNode, t.currentEvent, t.renderedInstant, t.renderedTargetFinish, sorted, t.selectedNodeDetails), d.cache, d.activityHistograms, d.reportData, d.arrowsAnalysis, d.networkViewState, d.ganttViewState, d.elementViews, d.activityFind)));
     }
 
     /// <summary>The versions page (release notes), this version marked when asked.</summary>

@@ -28,19 +28,19 @@ public static partial class Program
         }
         else {
             DatasetModel<GanttViewState> dataset = matchValue.Item;
-            ActivityProgressMode settingValue = dataset.ehw.ehq;
+            ActivityProgressMode settingValue = dataset.simulationSettings.activityProgressMode;
             DatabaseMetadata appCtx2 = appCtx.database;
-            Guid item = dataset.ehu;
+            Guid item = dataset.datasetId;
             string item2 = "activity progress mode (RD changes)";
             // The three settings are written one after another with no rollback, so a failure
             // partway through leaves the earlier writes in place. The booleans are stored as the
             // lowercase text "true" or "false", not as the result of bool.ToString().
             Da.Database.tryWriteDatasetSetting(appCtx2, item, item2, Serialization.ActivityProgressMode.serialize(settingValue));
             DatabaseMetadata appCtx3 = appCtx.database;
-            Guid item3 = dataset.ehu;
+            Guid item3 = dataset.datasetId;
             string item4 = "treat irregular actuals as progress";
             string t;
-            if (dataset.ehw.ehr) {
+            if (dataset.simulationSettings.treatIrregularActualsAsProgress) {
                 t = "true";
             }
             else {
@@ -48,10 +48,10 @@ public static partial class Program
             }
             Da.Database.tryWriteDatasetSetting(appCtx3, item3, item4, t);
             DatabaseMetadata appCtx4 = appCtx.database;
-            Guid item5 = dataset.ehu;
+            Guid item5 = dataset.datasetId;
             string item6 = "create synthetic actuals";
             string t0;
-            if (dataset.ehw.ehs) {
+            if (dataset.simulationSettings.createSyntheticActuals) {
                 t0 = "true";
             }
             else {
@@ -59,7 +59,7 @@ public static partial class Program
             }
             Da.Database.tryWriteDatasetSetting(appCtx4, item5, item6, t0);
             // The cancelled recalculation stopped the Gantt's requests; they run again.
-            Gantt.updateViewStateAfterReanalysis(model.ganttController, dataset.ehy, FSharpValueOption<TimelineEventPtr>.ValueNone, dataset.eif);
+            Gantt.updateViewStateAfterReanalysis(model.ganttController, dataset.partitioned, FSharpValueOption<TimelineEventPtr>.ValueNone, dataset.ganttViewState);
             return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, ModalDisplay.NoModal, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
     }
@@ -115,16 +115,11 @@ public static partial class Program
         // Index 0 of periodRoots is read with no bounds check, so this assumes the partitioned
         // dataset has at least one period root. The timeline is reset to point at the start
         // instant of that first root.
-        TimelineEventPtr eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.ehy.fqb, dataset.ehy.fqb.periodRoots.rawArrayUnsafe[0].cge, TimelineModule.getStartInstant(dataset.ehy.fqb.periodRoots.rawArrayUnsafe[0])));
-        Guid ehu = dataset.ehu;
-        string ehv = dataset.ehv;
-        SimulationSettings ehw = dataset.ehw;
-        UnifiedSchedule<ProcessedCalendar> ehx = dataset.ehx;
-        PartitionedDataset ehy = dataset.ehy;
+        TimelineEventPtr eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.partitioned.fqb, dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0].cge, TimelineModule.getStartInstant(dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0])));
         // Resets the timeline with no selected node and both DateTime fields at MinValue. It also
         // empties the annotation pages and sets the page index to -1, meaning no current page.
         // Every other dataset field is carried over unchanged.
-        return new DatasetModel<GanttViewState>(ehu, ehv, ehw, ehx, ehy, new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.ehz.ehd, TimelineNodeDetailsModule.emptyTimelineDetails), dataset.eia, dataset.eib, dataset.eic, dataset.eid, new NetworkViewState(dataset.eie.egc, dataset.eie.egd, dataset.eie.ege, new AnnotationState(dataset.eie.egf.efx, dataset.eie.egf.efy, new AnnotationPage[0], -1, dataset.eie.egf.egb), dataset.eie.egg, dataset.eie.egh, dataset.eie.egi), dataset.eif, dataset.eig, dataset.eih);
+        return new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.timelineState.revisionSortKeys, TimelineNodeDetailsModule.emptyTimelineDetails), dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new NetworkViewState(dataset.networkViewState.egc, dataset.networkViewState.egd, dataset.networkViewState.ege, new AnnotationState(dataset.networkViewState.egf.efx, dataset.networkViewState.egf.efy, new AnnotationPage[0], -1, dataset.networkViewState.egf.egb), dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
     }
 
     internal static void cit(DatasetModel<GanttViewState> dataset, FSharpValueOption<int> vertexId, Unit unitVar0) {
@@ -132,7 +127,7 @@ public static partial class Program
         if (vertexId.Tag == 0) {
         }
         else {
-            dataset.eie.egg.FocusOnVertex(vertexId.Item);
+            dataset.networkViewState.egg.FocusOnVertex(vertexId.Item);
         }
     }
 
@@ -180,54 +175,54 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cja(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowDown(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ganttController, model.ganttSlimController);
+        GanttViewState newGantt = moveSelectedRowDown(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
         Model model0;
         // The move returns the same GanttViewState instance when nothing changed, for example at
         // the last row. In that case the original model is returned as is, so no new Model is
         // allocated.
-        if (UtilFs.General.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
+        if (UtilFs.General.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.ganttViewState)) {
             model0 = model;
         }
         else {
-            model0 = new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
+            model0 = new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, newGantt, dataset.elementViews, dataset.activityFind)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
         }
         return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model0, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjb(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowUp(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ganttController, model.ganttSlimController);
+        GanttViewState newGantt = moveSelectedRowUp(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
         Model model0;
         // If the row cannot move up, for example at the first row, the same instance comes back
         // and the model is left untouched.
-        if (UtilFs.General.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.eif)) {
+        if (UtilFs.General.isSameObject<GanttViewState>().Invoke(newGantt).Invoke(dataset.ganttViewState)) {
             model0 = model;
         }
         else {
-            model0 = new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
+            model0 = new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, newGantt, dataset.elementViews, dataset.activityFind)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion);
         }
         return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model0, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjc(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = changeSelectedActivitySubView(dataset.eia, dataset.ehy, TimelineModule.convertToSimPtr(dataset.ehy.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.eif, model.ganttSlimController, subView);
+        GanttViewState newGantt = changeSelectedActivitySubView(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttSlimController, subView);
         // There is no identity check here, unlike the row moves, so a new Model is always built
         // even when the sub-view is unchanged.
-        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, newGantt, dataset.eig, dataset.eih)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, newGantt, dataset.elementViews, dataset.activityFind)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjh(Model model, DatasetModel<GanttViewState> dataset, Unit unitVar) {
         int? nullableArgument = null;
-        // The network vertex and Gantt row highlights are cleared only when ehi is set. The
+        // The network vertex and Gantt row highlights are cleared only when isFindActive is set. The
         // pending ActivityToFind is reset to ValueNone either way.
-        if (dataset.eih.ehi) {
-            dataset.eie.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+        if (dataset.activityFind.isFindActive) {
+            dataset.networkViewState.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
             model.ganttController.SetHighlightedRow(nullableArgument, true);
         }
         else {
         }
-        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.ehu, dataset.ehv, dataset.ehw, dataset.ehx, dataset.ehy, dataset.ehz, dataset.eia, dataset.eib, dataset.eic, dataset.eid, dataset.eie, dataset.eif, dataset.eig, new ActivityFindState(dataset.eih.ehi, dataset.eih.ehj, FSharpValueOption<ActivityToFind>.ValueNone))), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
+        return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, dataset.ganttViewState, dataset.elementViews, new ActivityFindState(dataset.activityFind.isFindActive, dataset.activityFind.openSearchAutomatically, FSharpValueOption<ActivityToFind>.ValueNone))), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjj(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, BackwardPassTarget newTarget, Unit unitVar0) {
@@ -237,7 +232,7 @@ public static partial class Program
         // Pending Gantt processing requests are stopped and the queue is cleared before the
         // recalculation begins. The returned task is handed into the background work rather than
         // awaited here, so the UI thread does not block.
-        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
+        Task stopProcessing = dataset.ganttViewState.structureProcessor.StopProcessingRequestsAndClearQueue();
         return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new ReanalysisTask(appCtx, services, model, dataset, newTarget, progressReporter, stopProcessing).Invoke));
     }
 
@@ -245,13 +240,13 @@ public static partial class Program
         IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new CalculationProgressReporter(model).Invoke);
         // The same ordering applies as for the backward-pass recalculation: the Gantt queue is
         // drained first, and the stop task is passed into the background run.
-        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
+        Task stopProcessing = dataset.ganttViewState.structureProcessor.StopProcessingRequestsAndClearQueue();
         return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new Program.lz(appCtx, services, model, dataset, nearCriticalMaxMinutes, progressReporter, stopProcessing).Invoke));
     }
 
     internal static Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> cjp(ApplicationContext appCtx, Services services, Model model, DatasetModel<GanttViewState> dataset, SimulationParameters simParams, Unit unitVar0) {
         IProgress<CalculationProgress> progressReporter = new Progress<CalculationProgress>(new ProcessingProgressUpdater(model).Invoke);
-        Task stopProcessing = dataset.eif.structureProcessor.StopProcessingRequestsAndClearQueue();
+        Task stopProcessing = dataset.ganttViewState.structureProcessor.StopProcessingRequestsAndClearQueue();
         // The simulation recalculation runs on the thread pool, and the result is wrapped in
         // Cancellable so that a superseded run can report that it was cancelled.
         return Task.Run(new Func<Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>>>(new RecalculateSettingsTaskFactory(appCtx, services, model, dataset, simParams, progressReporter, stopProcessing).Invoke));

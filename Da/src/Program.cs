@@ -225,7 +225,7 @@ namespace Da
                     {
                         var screen = ss.item;
                         // The arrows screen opens on the current period's arrows and their Gantt.
-                        if (screen.IsArrowsAnalysis && model.dataset.IsSome) model.dataset.Item.eid.viewModel.OpenView();
+                        if (screen.IsArrowsAnalysis && model.dataset.IsSome) model.dataset.Item.arrowsAnalysis.viewModel.OpenView();
                         // Switching screens is not guarded by a dataset and changes only screen.
                         return Tuple.Create(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
                     }
@@ -343,9 +343,9 @@ namespace Da
                     }
                 // The selection moves from the selected timeline node's point (cja, cjb).
                 case var m when m.IsGanttMoveSelectionDown:
-                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cja(model, d, d.ehz.egz, null) : unchanged(model)), model);
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cja(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                 case var m when m.IsGanttMoveSelectionUp:
-                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cjb(model, d, d.ehz.egz, null) : unchanged(model)), model);
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cjb(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                 case Msg.GanttChangeSelectedActivitySubView sel:
                     {
                         var subView = sel.item;
@@ -466,7 +466,7 @@ namespace Da
                     }
                 case var m when m.IsSubmitNearCriticalEdit:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => submitNearCritical(appCtx, services, model, d, d.ehw.ehp)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => submitNearCritical(appCtx, services, model, d, d.simulationSettings.nearCriticalHours)), model);
                     }
                 // Clearing the threshold analyses the dataset again without one.
                 case var m when m.IsClearNearCritical:
@@ -527,15 +527,15 @@ namespace Da
                 // The annotation pages of the selected timeline node, back and forth (cjs, cjt).
                 case var m when m.IsPrevAnnotationPage:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cjs(model, d, d.ehz.egz, null) : unchanged(model)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cjs(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                     }
                 case var m when m.IsNextAnnotationPage:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.ehz.egz.IsSome ? cjt(model, d, d.ehz.egz, null) : unchanged(model)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cjt(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                     }
                 case Msg.GoToNetworkActivity gn:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => new SelectElementUpdate(model, FSharpValueOption<ElementHandle>.NewValueSome(d.eig.egs.GetActivityElementHandle(gn.item)), true).Invoke(d)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => new SelectElementUpdate(model, FSharpValueOption<ElementHandle>.NewValueSome(d.elementViews.egs.GetActivityElementHandle(gn.item)), true).Invoke(d)), model);
                     }
                 case Msg.GoToGanttActivity gg:
                     {

@@ -51,8 +51,8 @@ namespace Da{
         /// without one), searched for the first whose activity the selected node concerns.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> searchFromNodeBackwards(Model model, DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) =>
-            selectRowOfNodeActivity(model, dataset, matchValue.Item, dataset.eif.selectedRow.IsSome
-                ? model.ganttController.GetRowIdsUpwardBefore(dataset.eif.selectedRow.Item, SuperListBoxTreeMode.AllNodes, SuperListBoxSelectableMode.Selectable)
+            selectRowOfNodeActivity(model, dataset, matchValue.Item, dataset.ganttViewState.selectedRow.IsSome
+                ? model.ganttController.GetRowIdsUpwardBefore(dataset.ganttViewState.selectedRow.Item, SuperListBoxTreeMode.AllNodes, SuperListBoxSelectableMode.Selectable)
                 : model.ganttController.VisibleRowIds.Reverse());
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Da{
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> selectRowOfNodeActivity(Model model, DatasetModel<Gantt.GanttViewState> dataset, TimelineNodePtr ptr, IEnumerable<int> rows){
             var activities = nodeActivities(dataset, ptr.Node);
             foreach (var row in rows) {
-                var actId = Gantt.getActIdFromRowId(model.ganttController, dataset.eif.wbsActivityUnificationTree, row);
+                var actId = Gantt.getActIdFromRowId(model.ganttController, dataset.ganttViewState.wbsActivityUnificationTree, row);
                 if (actId.IsSome && activities.Contains(actId.Item)) {
                     return Tuple.Create(model, Cmd.ofMsg(Msg.NewGanttSelectRow(FSharpValueOption<int>.NewValueSome(row))));
                 }
@@ -77,14 +77,14 @@ namespace Da{
         /// </summary>
         static HashSet<int> nodeActivities(DatasetModel<Gantt.GanttViewState> dataset, TimelineNode node){
             var activities = new HashSet<int>();
-            foreach (var n in TimelineModule.traverseExpandedFrontierForward(dataset.ehy.fqb, true, true, node)) {
+            foreach (var n in TimelineModule.traverseExpandedFrontierForward(dataset.partitioned.fqb, true, true, node)) {
                 switch (n.cgf) {
                     case TimelineNodeType.ProgressActualsEvent progress:
                         activities.UnionWith(progress.item.startedActivities);
                         activities.UnionWith(progress.item.finishedActivities);
                         break;
                     case TimelineNodeType.EngineEvent engineEvent:
-                        var events = dataset.ehy.fpw.simulations.rawArrayUnsafe[engineEvent.item.periodId].streamedIrregularActuals;
+                        var events = dataset.partitioned.fpw.simulations.rawArrayUnsafe[engineEvent.item.periodId].streamedIrregularActuals;
                         activities.UnionWith(((Simulation.SimulationEventDetail.EngineEvent)events.rawArrayUnsafe[engineEvent.item.ceh.ccs].ghq).Item);
                         break;
                     case TimelineNodeType.ImproperProgressActual actual:
