@@ -155,33 +155,33 @@ namespace Da
         [Serializable]
         public sealed class ScheduleElementViews
         {
-            internal readonly GlobalActivityViews egs;
-            internal readonly TypedIndexArray<Types.CalendarView> egt;
-            internal readonly ActivityConstraintView[] egu;
-            internal readonly WbsTrees.WbsNodeView[] egv;
-            internal readonly TypedIndexArray<WbsTrees.WbsNodeView> egw;
-            internal readonly TimeRangeView[] egx;
-            internal readonly TimeColorer egy;
+            internal readonly GlobalActivityViews _globalActivityViews;
+            internal readonly TypedIndexArray<Types.CalendarView> _calendarViews;
+            internal readonly ActivityConstraintView[] _constraintViews;
+            internal readonly WbsTrees.WbsNodeView[] _wbsRootNodes;
+            internal readonly TypedIndexArray<WbsTrees.WbsNodeView> _wbsNodeViews;
+            internal readonly TimeRangeView[] _timeRangeViews;
+            internal readonly TimeColorer _timeColorer;
 
             public ScheduleElementViews(GlobalActivityViews globalActivityViews, TypedIndexArray<Types.CalendarView> calendarViews, ActivityConstraintView[] constraintViews,
                 WbsTrees.WbsNodeView[] wbsRootNodes, TypedIndexArray<WbsTrees.WbsNodeView> wbsNodeViews, TimeRangeView[] timeRangeViews, TimeColorer timeColorer)
             {
-                egs = globalActivityViews;
-                egt = calendarViews;
-                egu = constraintViews;
-                egv = wbsRootNodes;
-                egw = wbsNodeViews;
-                egx = timeRangeViews;
-                egy = timeColorer;
+                _globalActivityViews = globalActivityViews;
+                _calendarViews = calendarViews;
+                _constraintViews = constraintViews;
+                _wbsRootNodes = wbsRootNodes;
+                _wbsNodeViews = wbsNodeViews;
+                _timeRangeViews = timeRangeViews;
+                _timeColorer = timeColorer;
             }
 
-            public GlobalActivityViews globalActivityViews => egs;
-            public TypedIndexArray<Types.CalendarView> calendarViews => egt;
-            public ActivityConstraintView[] constraintViews => egu;
-            public WbsTrees.WbsNodeView[] wbsRootNodes => egv;
-            public TypedIndexArray<WbsTrees.WbsNodeView> wbsNodeViews => egw;
-            public TimeRangeView[] timeRangeViews => egx;
-            public TimeColorer timeColorer => egy;
+            public GlobalActivityViews globalActivityViews => _globalActivityViews;
+            public TypedIndexArray<Types.CalendarView> calendarViews => _calendarViews;
+            public ActivityConstraintView[] constraintViews => _constraintViews;
+            public WbsTrees.WbsNodeView[] wbsRootNodes => _wbsRootNodes;
+            public TypedIndexArray<WbsTrees.WbsNodeView> wbsNodeViews => _wbsNodeViews;
+            public TimeRangeView[] timeRangeViews => _timeRangeViews;
+            public TimeColorer timeColorer => _timeColorer;
         }
 
         /// <summary>The constraint legend: a colour for each kind.</summary>

@@ -14,26 +14,26 @@ namespace Da
         [Serializable]
         public sealed class AnnotationState
         {
-            internal readonly bool efx;
-            internal readonly Guid efy;
-            internal readonly AnnotationPage[] efz;
-            internal readonly int ega;
-            internal readonly Dictionary<int, int> egb;
+            internal readonly bool _showDelayAnnotations;
+            internal readonly Guid _annotationSetId;
+            internal readonly AnnotationPage[] _pages;
+            internal readonly int _pageIndex;
+            internal readonly Dictionary<int, int> _pageIndexByNode;
 
             public AnnotationState(bool showDelayAnnotations, Guid annotationSetId, AnnotationPage[] pages, int pageIndex, Dictionary<int, int> pageIndexByNode)
             {
-                efx = showDelayAnnotations;
-                efy = annotationSetId;
-                efz = pages;
-                ega = pageIndex;
-                egb = pageIndexByNode;
+                _showDelayAnnotations = showDelayAnnotations;
+                _annotationSetId = annotationSetId;
+                _pages = pages;
+                _pageIndex = pageIndex;
+                _pageIndexByNode = pageIndexByNode;
             }
 
-            public bool showDelayAnnotations => efx;
-            public Guid annotationSetId => efy;
-            public AnnotationPage[] pages => efz;
-            public int pageIndex => ega;
-            public Dictionary<int, int> pageIndexByNode => egb;
+            public bool showDelayAnnotations => _showDelayAnnotations;
+            public Guid annotationSetId => _annotationSetId;
+            public AnnotationPage[] pages => _pages;
+            public int pageIndex => _pageIndex;
+            public Dictionary<int, int> pageIndexByNode => _pageIndexByNode;
         }
 
         /// <summary>
@@ -44,33 +44,33 @@ namespace Da
         [Serializable]
         public sealed class NetworkViewState
         {
-            internal readonly bool egc;
-            internal readonly ColorsMode egd;
-            internal readonly LabelsMode ege;
-            internal readonly AnnotationState egf;
-            internal readonly Da.Views.NetworkViewController egg;
-            internal readonly Dictionary<ValueTuple<int, int>, string> egh;
-            internal readonly Dictionary<ValueTuple<int, int, int>, string> egi;
+            internal readonly bool _isLegendPaneExpanded;
+            internal readonly ColorsMode _colorMode;
+            internal readonly LabelsMode _labelsMode;
+            internal readonly AnnotationState _annotationState;
+            internal readonly Da.Views.NetworkViewController _controller;
+            internal readonly Dictionary<ValueTuple<int, int>, string> _chainLabels;
+            internal readonly Dictionary<ValueTuple<int, int, int>, string> _chainFullLabels;
 
             public NetworkViewState(bool isLegendPaneExpanded, ColorsMode colorMode, LabelsMode labelsMode, AnnotationState annotationState, Da.Views.NetworkViewController controller,
                 Dictionary<ValueTuple<int, int>, string> chainLabels, Dictionary<ValueTuple<int, int, int>, string> chainFullLabels)
             {
-                egc = isLegendPaneExpanded;
-                egd = colorMode;
-                ege = labelsMode;
-                egf = annotationState;
-                egg = controller;
-                egh = chainLabels;
-                egi = chainFullLabels;
+                _isLegendPaneExpanded = isLegendPaneExpanded;
+                _colorMode = colorMode;
+                _labelsMode = labelsMode;
+                _annotationState = annotationState;
+                _controller = controller;
+                _chainLabels = chainLabels;
+                _chainFullLabels = chainFullLabels;
             }
 
-            public bool isLegendPaneExpanded => egc;
-            public ColorsMode colorMode => egd;
-            public LabelsMode labelsMode => ege;
-            public AnnotationState annotationState => egf;
-            public Da.Views.NetworkViewController controller => egg;
-            public Dictionary<ValueTuple<int, int>, string> chainLabels => egh;
-            public Dictionary<ValueTuple<int, int, int>, string> chainFullLabels => egi;
+            public bool isLegendPaneExpanded => _isLegendPaneExpanded;
+            public ColorsMode colorMode => _colorMode;
+            public LabelsMode labelsMode => _labelsMode;
+            public AnnotationState annotationState => _annotationState;
+            public Da.Views.NetworkViewController controller => _controller;
+            public Dictionary<ValueTuple<int, int>, string> chainLabels => _chainLabels;
+            public Dictionary<ValueTuple<int, int, int>, string> chainFullLabels => _chainFullLabels;
         }
     }
 }

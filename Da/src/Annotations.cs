@@ -189,7 +189,7 @@ namespace Da
 			}
 
 			/// <summary>
-			/// Builds the hover model for one activity. The grouping mode in model.networkViewState.egd picks
+			/// Builds the hover model for one activity. The grouping mode in model.networkViewState.colorMode picks
 			/// which colour and text slots are filled. Float is the smaller of the start and finish
 			/// floats.
 			/// </summary>
@@ -221,21 +221,21 @@ namespace Da
 
 				System.ValueTuple<Da.Shared.Color, string, string, string, string, string> hoverInfo;
 
-				switch (model.networkViewState.egd.Tag)
+				switch (model.networkViewState.colorMode.Tag)
 				{
 					case 1:
 					{
 						// The WBS node is looked up twice: the activity's node first, then the
 						// node its gpw.gpr points to, and that second node supplies the colour and
 						// labels.
-						WbsTrees.WbsNodeView wbsNode = model.elementViews.egw.rawArrayUnsafe[model.elementViews.egw.rawArrayUnsafe[inputs.activityWbsNodes.rawArrayUnsafe[actId]].gpw.gpr];
+						WbsTrees.WbsNodeView wbsNode = model.elementViews.wbsNodeViews.rawArrayUnsafe[model.elementViews.wbsNodeViews.rawArrayUnsafe[inputs.activityWbsNodes.rawArrayUnsafe[actId]].gpw.gpr];
 
 						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(wbsNode.gpw.color, wbsNode.gpt, wbsNode.gpw.name, "", "", "");
 						break;
 					}
 					case 2:
 					{
-						Types.CalendarView calendar = model.elementViews.egt.rawArrayUnsafe[(inputs.calendarVersions.rawArrayUnsafe[activity.calendarId]).gse];
+						Types.CalendarView calendar = model.elementViews.calendarViews.rawArrayUnsafe[(inputs.calendarVersions.rawArrayUnsafe[activity.calendarId]).gse];
 
 						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(calendar.gws, "", "", calendar.gwr.gsh, "", "");
 						break;
@@ -247,10 +247,10 @@ namespace Da
 						// Cases 4 and 5 colour and label by date band, using start or finish. A
 						// MaxValue date from a missing start or finish is still passed to GetColor
 						// and GetLabel.
-						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.elementViews.egy.GetColor(start), "", "", "", model.elementViews.egy.GetLabel(start), "");
+						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.elementViews.timeColorer.GetColor(start), "", "", "", model.elementViews.timeColorer.GetLabel(start), "");
 						break;
 					case 5:
-						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.elementViews.egy.GetColor(finish), "", "", "", model.elementViews.egy.GetLabel(finish), "");
+						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(model.elementViews.timeColorer.GetColor(finish), "", "", "", model.elementViews.timeColorer.GetLabel(finish), "");
 						break;
 					default:
 						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(Helpers.Colors.gray, "", "", "", "", "");

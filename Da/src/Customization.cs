@@ -31,9 +31,9 @@ namespace Da
         [Serializable]
         public sealed class CustomizedDiff
         {
-            internal readonly int gkt;
-            internal readonly Types.ScheduleSnapshot gku;
-            internal readonly Types.ScheduleSnapshot gkv;
+            internal readonly int _periodId;
+            internal readonly Types.ScheduleSnapshot _pre;
+            internal readonly Types.ScheduleSnapshot _post;
 
             public CustomizedDiff(int periodId, Types.ScheduleSnapshot pre, Types.ScheduleSnapshot post, ScheduleStructure.Structure mapping,
                 ActivityStartedEvent[] activityStartedEvents, ActivityFinishedEvent[] activityFinishedEvents,
@@ -41,9 +41,9 @@ namespace Da
                 ActivityIrregularStartEvent[] remainingIrregularStartEvents, ActivityIrregularFinishEvent[] remainingIrregularFinishEvents,
                 int[] unfinishedActivities, CustomizedDurations durations, HashSet<int> zeroRemainingDurationActIdSetHash, HashSet<int> addedActivityRelationships)
             {
-                gkt = periodId;
-                gku = pre;
-                gkv = post;
+                _periodId = periodId;
+                _pre = pre;
+                _post = post;
                 this.mapping = mapping;
                 this.activityStartedEvents = activityStartedEvents;
                 this.activityFinishedEvents = activityFinishedEvents;
@@ -57,9 +57,9 @@ namespace Da
                 this.addedActivityRelationships = addedActivityRelationships;
             }
 
-            public int periodId => gkt;
-            public Types.ScheduleSnapshot pre => gku;
-            public Types.ScheduleSnapshot post => gkv;
+            public int periodId => _periodId;
+            public Types.ScheduleSnapshot pre => _pre;
+            public Types.ScheduleSnapshot post => _post;
             public ScheduleStructure.Structure mapping { get; }
             public ActivityStartedEvent[] activityStartedEvents { get; }
             public ActivityFinishedEvent[] activityFinishedEvents { get; }

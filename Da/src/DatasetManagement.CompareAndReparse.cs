@@ -121,7 +121,7 @@ namespace Da
         }
 
         /// <summary>
-        /// Orders StoredDataset by dts, then dtt ordinally, then dtu and dtv, and leaves ties on
+        /// Orders StoredDataset by encodingIdx, then name ordinally, then firstLoad and lastLoad, and leaves ties on
         /// these to dql.
         /// </summary>
         internal static int dqm(
@@ -129,8 +129,8 @@ namespace Da
     StoredDataset obj,
     Microsoft.FSharp.Core.Unit unitVar) {
             int a;
-            var arg0 = @this.dts;
-            var arg1 = obj.dts;
+            var arg0 = @this.encodingIdx;
+            var arg1 = obj.encodingIdx;
             a = ((arg0 > arg1) ? 1 : 0) - ((arg0 < arg1) ? 1 : 0);
             int b;
             if (a < 0)
@@ -145,7 +145,7 @@ namespace Da
                 }
                 else
                 {
-                    b = string.CompareOrdinal(@this.dtt, obj.dtt);
+                    b = string.CompareOrdinal(@this.name, obj.name);
                     if (b < 0)
                     {
                         return b;
@@ -158,7 +158,7 @@ namespace Da
                         }
                         else
                         {
-                            int a_1 = System.DateTime.Compare(@this.dtu, obj.dtu);
+                            int a_1 = System.DateTime.Compare(@this.firstLoad, obj.firstLoad);
                             if (a_1 < 0)
                             {
                                 return a_1;
@@ -171,7 +171,7 @@ namespace Da
                                 }
                                 else
                                 {
-                                    int a_2 = System.DateTime.Compare(@this.dtv, obj.dtv);
+                                    int a_2 = System.DateTime.Compare(@this.lastLoad, obj.lastLoad);
                                     if (a_2 < 0)
                                     {
                                         return a_2;
@@ -211,8 +211,8 @@ namespace Da
             else
             {
                 int a;
-                var arg0 = @this.dts;
-                var arg1 = objTemp.dts;
+                var arg0 = @this.encodingIdx;
+                var arg1 = objTemp.encodingIdx;
                 a = ((arg0 > arg1) ? 1 : 0) - ((arg0 < arg1) ? 1 : 0);
                 int b;
                 if (a < 0)
@@ -227,7 +227,7 @@ namespace Da
                     }
                     else
                     {
-                        b = string.CompareOrdinal(@this.dtt, objTemp.dtt);
+                        b = string.CompareOrdinal(@this.name, objTemp.name);
                         if (b < 0)
                         {
                             return b;
@@ -240,7 +240,7 @@ namespace Da
                             }
                             else
                             {
-                                int a_1 = System.DateTime.Compare(@this.dtu, objTemp.dtu);
+                                int a_1 = System.DateTime.Compare(@this.firstLoad, objTemp.firstLoad);
                                 if (a_1 < 0)
                                 {
                                     return a_1;
@@ -253,7 +253,7 @@ namespace Da
                                     }
                                     else
                                     {
-                                        int a_2 = System.DateTime.Compare(@this.dtv, objTemp.dtv);
+                                        int a_2 = System.DateTime.Compare(@this.lastLoad, objTemp.lastLoad);
                                         if (a_2 < 0)
                                         {
                                             return a_2;
@@ -279,22 +279,22 @@ namespace Da
         }
 
         /// <summary>
-        /// Combines the fields from dtx back to dtp. Each step shifts the running value before
+        /// Combines the fields from migratedVersion back to id. Each step shifts the running value before
         /// mixing, so field order changes the result. Arithmetic wraps on overflow in the default
         /// unchecked context, and null strings hash as 0. Fields that dqr treats as equal must hash
         /// equally here.
         /// </summary>
         internal static int dqp(global::System.Collections.IEqualityComparer comp, StoredDataset @this, global::Microsoft.FSharp.Core.Unit unitVar) {
             int num = 0;
-            num = -1640531527 + (hashIntTriple(@this.dtx) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (hashIntTriple(@this.dtw) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.DateTime>(comp, @this.dtv) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.DateTime>(comp, @this.dtu) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + ((@this.dtt != null ? @this.dtt.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + ((int)@this.dts + ((num << 6) + (num >> 2)));
-            num = -1640531527 + ((@this.dtr != null ? @this.dtr.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + ((int)@this.dtq + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.Guid>(comp, @this.dtp) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (hashIntTriple(@this.migratedVersion) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (hashIntTriple(@this.createdVersion) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.DateTime>(comp, @this.lastLoad) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.DateTime>(comp, @this.firstLoad) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((@this.name != null ? @this.name.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((int)@this.encodingIdx + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((@this.path != null ? @this.path.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((int)@this.datasetNumber + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.Guid>(comp, @this.id) + ((num << 6) + (num >> 2)));
             return num;
         }
 
@@ -309,14 +309,14 @@ namespace Da
         }
 
         /// <summary>
-        /// Returns false for a null obj. dtx is compared only after every other field matches.
+        /// Returns false for a null obj. migratedVersion is compared only after every other field matches.
         /// </summary>
         internal static bool dqr(StoredDataset @this, StoredDataset obj, Unit unitVar)
         {
             bool result;
-            if (obj != null && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Guid>(@this.dtp, obj.dtp) && @this.dtq == obj.dtq && string.Equals(@this.dtr, obj.dtr) && @this.dts == obj.dts && string.Equals(@this.dtt, obj.dtt) && System.DateTime.Equals(@this.dtu, obj.dtu) && System.DateTime.Equals(@this.dtv, obj.dtv) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Tuple<int, int, int>>(@this.dtw, obj.dtw))
+            if (obj != null && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Guid>(@this.id, obj.id) && @this.datasetNumber == obj.datasetNumber && string.Equals(@this.path, obj.path) && @this.encodingIdx == obj.encodingIdx && string.Equals(@this.name, obj.name) && System.DateTime.Equals(@this.firstLoad, obj.firstLoad) && System.DateTime.Equals(@this.lastLoad, obj.lastLoad) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Tuple<int, int, int>>(@this.createdVersion, obj.createdVersion))
             {
-                result = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Tuple<int, int, int>>(@this.dtx, obj.dtx);
+                result = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Tuple<int, int, int>>(@this.migratedVersion, obj.migratedVersion);
             }
             else
             {

@@ -99,16 +99,16 @@ namespace Da
                 // included, and excluded nested folders are listed.
                 foreach (var node in openProjectModel.rootNodes)
                     collectInfoAboutOpenedNodesRecursively(openProjectModel, rootFolders, rootXerFiles, nestedXerFiles, inactiveNestedFolders, node, true);
-                var serializedDataset = new SerializedDataset(new Guid?(storedDataset.dtp), rootFolders.ToArray(), rootXerFiles.ToArray(), nestedXerFiles.ToArray(), openProjectModel.alignActivities, inactiveNestedFolders.ToArray());
+                var serializedDataset = new SerializedDataset(new Guid?(storedDataset.id), rootFolders.ToArray(), rootXerFiles.ToArray(), nestedXerFiles.ToArray(), openProjectModel.alignActivities, inactiveNestedFolders.ToArray());
                 await Task.Run(() =>
                 {
                     // create the dataset folder if it doesn't exist yet
-                    if (!Directory.Exists(storedDataset.dtr))
-                        Directory.CreateDirectory(storedDataset.dtr);
+                    if (!Directory.Exists(storedDataset.path))
+                        Directory.CreateDirectory(storedDataset.path);
                     // Writes to a file named "files" with no extension inside the dataset folder,
                     // replacing any earlier save. The JSON is built before this lambda, so only
                     // the disk work leaves the calling thread.
-                    File.WriteAllText(Path.Combine(storedDataset.dtr, "files"), JsonConvert.SerializeObject(serializedDataset));
+                    File.WriteAllText(Path.Combine(storedDataset.path, "files"), JsonConvert.SerializeObject(serializedDataset));
                 });
             }
         }

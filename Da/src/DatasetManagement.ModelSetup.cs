@@ -23,39 +23,39 @@ public static partial class DatasetManagement
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class StoredDataset
     {
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal Guid dtp;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal int dtq;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal string dtr;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal int dts;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal string dtt;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal DateTime dtu;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal DateTime dtv;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal Tuple<int, int, int> dtw;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal Tuple<int, int, int> dtx;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal Guid _id;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal int _datasetNumber;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal string _path;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal int _encodingIdx;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal string _name;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal DateTime _firstLoad;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal DateTime _lastLoad;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal Tuple<int, int, int> _createdVersion;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal Tuple<int, int, int> _migratedVersion;
 
         public StoredDataset(Guid id, int datasetNumber, string path, int encodingIdx, string name, DateTime firstLoad, DateTime lastLoad, Tuple<int, int, int> createdVersion, Tuple<int, int, int> migratedVersion)
         {
-            dtp = id;
-            dtq = datasetNumber;
-            dtr = path;
-            dts = encodingIdx;
-            dtt = name;
-            dtu = firstLoad;
-            dtv = lastLoad;
-            dtw = createdVersion;
-            dtx = migratedVersion;
+            _id = id;
+            _datasetNumber = datasetNumber;
+            _path = path;
+            _encodingIdx = encodingIdx;
+            _name = name;
+            _firstLoad = firstLoad;
+            _lastLoad = lastLoad;
+            _createdVersion = createdVersion;
+            _migratedVersion = migratedVersion;
         }
 
-        [CompilationMapping(SourceConstructFlags.Field, 0)] public Guid id => dtp;
+        [CompilationMapping(SourceConstructFlags.Field, 0)] public Guid id => _id;
         /// <summary>The set's number in this run of the program: its id in the dialog's lists.</summary>
-        [CompilationMapping(SourceConstructFlags.Field, 1)] public int datasetNumber => dtq;
-        [CompilationMapping(SourceConstructFlags.Field, 2)] public string path => dtr;
-        [CompilationMapping(SourceConstructFlags.Field, 3)] public int encodingIdx => dts;
-        [CompilationMapping(SourceConstructFlags.Field, 4)] public string name => dtt;
-        [CompilationMapping(SourceConstructFlags.Field, 5)] public DateTime firstLoad => dtu;
-        [CompilationMapping(SourceConstructFlags.Field, 6)] public DateTime lastLoad => dtv;
-        [CompilationMapping(SourceConstructFlags.Field, 7)] public Tuple<int, int, int> createdVersion => dtw;
-        [CompilationMapping(SourceConstructFlags.Field, 8)] public Tuple<int, int, int> migratedVersion => dtx;
+        [CompilationMapping(SourceConstructFlags.Field, 1)] public int datasetNumber => _datasetNumber;
+        [CompilationMapping(SourceConstructFlags.Field, 2)] public string path => _path;
+        [CompilationMapping(SourceConstructFlags.Field, 3)] public int encodingIdx => _encodingIdx;
+        [CompilationMapping(SourceConstructFlags.Field, 4)] public string name => _name;
+        [CompilationMapping(SourceConstructFlags.Field, 5)] public DateTime firstLoad => _firstLoad;
+        [CompilationMapping(SourceConstructFlags.Field, 6)] public DateTime lastLoad => _lastLoad;
+        [CompilationMapping(SourceConstructFlags.Field, 7)] public Tuple<int, int, int> createdVersion => _createdVersion;
+        [CompilationMapping(SourceConstructFlags.Field, 8)] public Tuple<int, int, int> migratedVersion => _migratedVersion;
 
         public int GetHashCode(System.Collections.IEqualityComparer comp) => dqp(comp, this, null);
 
@@ -65,8 +65,8 @@ public static partial class DatasetManagement
     /// <summary>Orders stored sets with equal numbers, paths, names and load times by their versions.</summary>
     internal static int dql(StoredDataset @this, StoredDataset obj, Unit unitVar)
     {
-        var c = LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(@this.dtw, obj.dtw);
-        return c != 0 ? c : LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(@this.dtx, obj.dtx);
+        var c = LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(@this._createdVersion, obj.createdVersion);
+        return c != 0 ? c : LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(@this._migratedVersion, obj.migratedVersion);
     }
 
     internal static int dqn(StoredDataset @this, StoredDataset objTemp, Unit unitVar) => dql(@this, objTemp, unitVar);

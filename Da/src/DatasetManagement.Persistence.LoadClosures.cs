@@ -147,12 +147,12 @@ internal sealed class StoredDatasetNewestFirstComparer : global::Microsoft.FShar
 	}
 
 	/// <summary>
-	/// The arguments are reversed, b before a, so a later dtv sorts first. For example, 2 Mar and 1
+	/// The arguments are reversed, b before a, so a later lastLoad sorts first. For example, 2 Mar and 1
 	/// Mar compare to -1 here, which places the 2 Mar dataset ahead.
 	/// </summary>
 	public override int Invoke(global::Da.DatasetManagement.StoredDataset a, global::Da.DatasetManagement.StoredDataset b)
 	{
-		return global::System.DateTime.Compare(b.dtv, a.dtv);
+		return global::System.DateTime.Compare(b.lastLoad, a.lastLoad);
 	}
 
 	internal static readonly global::Da.DatasetManagement.Persistence.StoredDatasetNewestFirstComparer Instance = new global::Da.DatasetManagement.Persistence.StoredDatasetNewestFirstComparer();
@@ -175,8 +175,8 @@ internal sealed class ReadSerializedDatasetClosure
 	internal global::Da.DatasetManagement.Persistence.SerializedDataset Invoke()
 	{
 		// The description is always stored in a file named "files" inside the dataset's directory,
-		// dtr.
-		string text = global::System.IO.Path.Combine(this.storedDataset.dtr, "files");
+		// path.
+		string text = global::System.IO.Path.Combine(this.storedDataset.path, "files");
 		// DeserializeObject can return null for empty or "null" content, in which case the
 		// IsMissingData access below throws a NullReferenceException.
 		global::Da.DatasetManagement.Persistence.SerializedDataset serializedDataset = global::Newtonsoft.Json.JsonConvert.DeserializeObject<global::Da.DatasetManagement.Persistence.SerializedDataset>(global::System.IO.File.ReadAllText(text));

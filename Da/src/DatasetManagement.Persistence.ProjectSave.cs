@@ -25,10 +25,10 @@ namespace Da
 
                 await Task.Run(() =>
                 {
-                    if (!Directory.Exists(dataset.dtr))
-                        Directory.CreateDirectory(dataset.dtr);
+                    if (!Directory.Exists(dataset.path))
+                        Directory.CreateDirectory(dataset.path);
 
-                    File.WriteAllText(Path.Combine(dataset.dtr, "info"), JsonConvert.SerializeObject(serializedDatasetInfo));
+                    File.WriteAllText(Path.Combine(dataset.path, "info"), JsonConvert.SerializeObject(serializedDatasetInfo));
                 });
             }
 
@@ -113,7 +113,7 @@ namespace Da
                 // Reading back what was just written keeps the fields set by saveDataset. Only the
                 // four lists below are overwritten.
                 var serializedDatasetInfo = JsonDocument
-                    .Parse(File.ReadAllText(Path.Combine(storedDataset.dtr, "info")))
+                    .Parse(File.ReadAllText(Path.Combine(storedDataset.path, "info")))
                     .RootElement
                     .Deserialize<SerializedDatasetInfo>();
 
@@ -124,7 +124,7 @@ namespace Da
                 serializedDatasetInfo.ActiveNestedXerFiles = nestedXerFiles.ToArray();
                 serializedDatasetInfo.InactiveNestedFolders = inactiveNestedFolders.ToArray();
 
-                File.WriteAllText(Path.Combine(storedDataset.dtr, "info"), JsonConvert.SerializeObject(serializedDatasetInfo));
+                File.WriteAllText(Path.Combine(storedDataset.path, "info"), JsonConvert.SerializeObject(serializedDatasetInfo));
             }
         }
     }

@@ -13,7 +13,7 @@ public static partial class DatasetManagement {
         saveDatasetDebouncer.TryExecute(async ct => {
           await Persistence.saveDataset(dataset, newModel);
           return null;
-        }, dataset.dtp);
+        }, dataset.id);
     }
 
     /// <summary>

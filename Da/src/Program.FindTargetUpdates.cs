@@ -41,10 +41,10 @@ public static partial class Program
             if (model.screen.IsNetwork)
             {
                 var network = dataset.networkViewState;
-                var current = network.egf;
+                var current = network.annotationState;
                 // Only the show flag changes. The items, selection, edited item and style are
                 // passed through as they were.
-                var annotation = new Annotations.AnnotationState(show, current.efy, current.efz, current.ega, current.egb);
+                var annotation = new Annotations.AnnotationState(show, current.annotationSetId, current.pages, current.pageIndex, current.pageIndexByNode);
                 updated = new DatasetState(
                     dataset.datasetId,
                     dataset.name,
@@ -56,7 +56,7 @@ public static partial class Program
                     dataset.activityHistograms,
                     dataset.reportData,
                     dataset.arrowsAnalysis,
-                    new Annotations.NetworkViewState(network.egc, network.egd, network.ege, annotation, network.egg, network.egh, network.egi),
+                    new Annotations.NetworkViewState(network.isLegendPaneExpanded, network.colorMode, network.labelsMode, annotation, network.controller, network.chainLabels, network.chainFullLabels),
                     dataset.ganttViewState,
                     dataset.elementViews,
                     dataset.activityFind);
@@ -103,11 +103,11 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var wbsTree = WbsTrees.setIsExpanded(id, isExpanded, dataset.elementViews.egw);
+            var wbsTree = WbsTrees.setIsExpanded(id, isExpanded, dataset.elementViews.wbsNodeViews);
             var current = dataset.elementViews;
             // Only the Wbs tree is replaced. The activity, calendar, constraint, root node and date
             // views are reused as they are.
-            var elements = new Annotations.ScheduleElementViews(current.egs, current.egt, current.egu, current.egv, wbsTree, current.egx, current.egy);
+            var elements = new Annotations.ScheduleElementViews(current.globalActivityViews, current.calendarViews, current.constraintViews, current.wbsRootNodes, wbsTree, current.timeRangeViews, current.timeColorer);
             var updated = new DatasetState(
                 dataset.datasetId,
                 dataset.name,
@@ -127,7 +127,7 @@ public static partial class Program
             // Wbs colours depend on which nodes are expanded, so they are refreshed only when the
             // network is coloured by Wbs. The refresh receives the dataset from before the
             // expansion change, not the updated one.
-            if (dataset.networkViewState.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer))
+            if (dataset.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer))
             {
                 RefreshWbsColors(dataset, null);
             }
@@ -157,7 +157,7 @@ public static partial class Program
             // repeated message with the same flag touches neither control.
             if (dataset.activityFind.isFindActive && !isActive)
             {
-                dataset.networkViewState.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+                dataset.networkViewState.controller.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
                 model.ganttController.SetHighlightedRow(null, true);
             }
             else if (!dataset.activityFind.isFindActive && isActive)
@@ -281,7 +281,7 @@ public static partial class Program
             {
                 if (vertexId.IsSome && structure.IsSome)
                 {
-                    dataset.networkViewState.egg.FocusOnVertex(vertexId.Item);
+                    dataset.networkViewState.controller.FocusOnVertex(vertexId.Item);
                 }
             }
             else if (model.screen.IsGantt)
@@ -311,7 +311,7 @@ public static partial class Program
 
         public override UpdateResult Invoke(DatasetState dataset)
         {
-            var activityView = dataset.elementViews.egs.GetActivityView(handle.Tag == 1 ? FSharpValueOption<int>.NewValueSome(handle.Item) : FSharpValueOption<int>.ValueNone);
+            var activityView = dataset.elementViews.globalActivityViews.GetActivityView(handle.Tag == 1 ? FSharpValueOption<int>.NewValueSome(handle.Item) : FSharpValueOption<int>.ValueNone);
             // An activity handle with no id falls back to the project finish as the target, so
             // selecting such an element never leaves the target unset.
             var newTarget = activityView.id.IsSome
@@ -477,7 +477,7 @@ public static partial class Program
         using var inputs = dataset.cache.getInputs(dataset.partitioned.fpx, simPtr);
         var rowId = Gantt.getRowIdFromActId(model.ganttController, dataset.ganttViewState.wbsActivityUnificationTree, inputs.inputs, handle.Item);
         model.ganttController.SetHighlightedRow(rowId.IsSome ? rowId.Item : null, true);
-        dataset.networkViewState.egg.SetHighlightedVertex(foundVertex(dataset, nodePtr, handle).Item2, true);
+        dataset.networkViewState.controller.SetHighlightedVertex(foundVertex(dataset, nodePtr, handle).Item2, true);
     }
 
     /// <summary>The network's visual structure at the node's point, and the vertex the found activity is drawn in.</summary>
@@ -506,7 +506,7 @@ public static partial class Program
     {
         if (dataset.activityFind.isFindActive)
         {
-            dataset.networkViewState.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+            dataset.networkViewState.controller.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
             model.ganttController.SetHighlightedRow(null, true);
         }
         var find = new Annotations.ActivityFindState(dataset.activityFind.isFindActive, dataset.activityFind.openSearchAutomatically, FSharpValueOption<Annotations.ActivityToFind>.ValueNone);

@@ -334,7 +334,7 @@ namespace Da
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
                 // Only the labels mode changes; the network is labelled anew when it is drawn.
-                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.egc, dataset.networkViewState.egd, this.mode, dataset.networkViewState.egf, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
+                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.isLegendPaneExpanded, dataset.networkViewState.colorMode, this.mode, dataset.networkViewState.annotationState, dataset.networkViewState.controller, dataset.networkViewState.chainLabels, dataset.networkViewState.chainFullLabels);
                 return withNetwork(model, dataset, network);
             }
         }
@@ -355,7 +355,7 @@ namespace Da
                 Annotations.NetworkViewState network;
                 // Only the first field of the network view state is replaced with isExpanded. All
                 // others are copied unchanged.
-                network = new Annotations.NetworkViewState(this.isExpanded, dataset.networkViewState.egd, dataset.networkViewState.ege, dataset.networkViewState.egf, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
+                network = new Annotations.NetworkViewState(this.isExpanded, dataset.networkViewState.colorMode, dataset.networkViewState.labelsMode, dataset.networkViewState.annotationState, dataset.networkViewState.controller, dataset.networkViewState.chainLabels, dataset.networkViewState.chainFullLabels);
                 // The dataset is rebuilt with only its network view state replaced, and the model
                 // is rebuilt with that new dataset.
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, global::Microsoft.FSharp.Core.FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, network, dataset.ganttViewState, dataset.elementViews, dataset.activityFind)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
@@ -376,7 +376,7 @@ namespace Da
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
                 // Only the colours mode changes; the network is coloured anew when it is drawn.
-                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.egc, this.mode, dataset.networkViewState.ege, dataset.networkViewState.egf, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
+                Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.isLegendPaneExpanded, this.mode, dataset.networkViewState.labelsMode, dataset.networkViewState.annotationState, dataset.networkViewState.controller, dataset.networkViewState.chainLabels, dataset.networkViewState.chainFullLabels);
                 return withNetwork(model, dataset, network);
             }
         }
@@ -416,17 +416,17 @@ namespace Da
                 timeline = new Annotations.TimelineState(global::Microsoft.FSharp.Core.FSharpValueOption<TimelineNodePtr>.ValueNone, startEvent, oldTimeline.renderedInstant, oldTimeline.renderedTargetFinish, oldTimeline.revisionSortKeys, oldTimeline.selectedNodeDetails);
                 Annotations.NetworkViewState oldNetwork = dataset.networkViewState;
                 Annotations.AnnotationState annotations;
-                annotations = dataset.networkViewState.egf;
+                annotations = dataset.networkViewState.annotationState;
                 Annotations.NetworkViewState network;
                 // The annotation state gets a fresh Guid, so it no longer compares equal to the
-                // previous one. All its other fields, including the egb collection, are carried
+                // previous one. All its other fields, including the pageIndexByNode collection, are carried
                 // over as the same references.
-                network = new Annotations.NetworkViewState(oldNetwork.egc, oldNetwork.egd, oldNetwork.ege, new Annotations.AnnotationState(annotations.efx, global::System.Guid.NewGuid(), annotations.efz, annotations.ega, annotations.egb), oldNetwork.egg, oldNetwork.egh, oldNetwork.egi);
+                network = new Annotations.NetworkViewState(oldNetwork.isLegendPaneExpanded, oldNetwork.colorMode, oldNetwork.labelsMode, new Annotations.AnnotationState(annotations.showDelayAnnotations, global::System.Guid.NewGuid(), annotations.pages, annotations.pageIndex, annotations.pageIndexByNode), oldNetwork.controller, oldNetwork.chainLabels, oldNetwork.chainFullLabels);
                 Annotations.DatasetModel<Gantt.GanttViewState> newDataset;
                 newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, partitioned, timeline, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, network, dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
-                // egb is cleared through the old dataset. The new AnnotationState holds that same
+                // pageIndexByNode is cleared through the old dataset. The new AnnotationState holds that same
                 // collection object, so the new dataset also sees it empty.
-                dataset.networkViewState.egf.egb.Clear();
+                dataset.networkViewState.annotationState.pageIndexByNode.Clear();
                 bxn<global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase>>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase, bool>>, global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, SyntheticEventKind>>, global::System.Collections.Generic.HashSet<int>> collapsed;
                 // Collapsed nodes are read from the old partition, before the list box is cleared.
                 // They are then reapplied when the new partition is added, so nodes in these sets

@@ -57,7 +57,7 @@ namespace Da;
                         case 0:
                             {
                                 int activityIndex = ((Trees.NodeType.Activity)goi).item;
-                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(activityIndex))));
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.globalActivityViews.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(activityIndex))));
                                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
                             }
                         case 1:
@@ -65,7 +65,7 @@ namespace Da;
                                 // Same rule as the find case: the chain's last link gives the
                                 // activity whose element handle becomes the target view.
                                 Trees.ChainLink[] links = ((Trees.NodeType.SimpleChain)goi).item;
-                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(links[links.Length - 1].gob))));
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.globalActivityViews.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(links[links.Length - 1].gob))));
                                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
                             }
                         case 3:
@@ -109,31 +109,31 @@ namespace Da;
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjs(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
         {
             TimelineNodePtr item1 = matchValue.Item;
-            Annotations.AnnotationState egf = dataset.networkViewState.egf;
+            Annotations.AnnotationState annotationState = dataset.networkViewState.annotationState;
             int num1;
-            // Wraps below zero to the last index. With efz.Length 4, ega 0 becomes 3 and ega 2
+            // Wraps below zero to the last index. With pages.Length 4, pageIndex 0 becomes 3 and pageIndex 2
             // becomes 1.
-            if (egf.ega - 1 < 0)
-                num1 = egf.efz.Length - 1;
+            if (annotationState.pageIndex - 1 < 0)
+                num1 = annotationState.pages.Length - 1;
             else
-                num1 = egf.ega - 1;
+                num1 = annotationState.pageIndex - 1;
             int num2 = num1;
-            Annotations.AnnotationState egf_1 = new Annotations.AnnotationState(egf.efx, egf.efy, egf.efz, num2, egf.egb);
-            // Index 0 is never stored in egb. Removing the node's entry is how index 0 is
-            // represented, so egb holds only non-zero indices.
+            Annotations.AnnotationState newAnnotationState = new Annotations.AnnotationState(annotationState.showDelayAnnotations, annotationState.annotationSetId, annotationState.pages, num2, annotationState.pageIndexByNode);
+            // Index 0 is never stored in pageIndexByNode. Removing the node's entry is how index 0 is
+            // represented, so pageIndexByNode holds only non-zero indices.
             if (num2 == 0)
             {
-                if (egf_1.egb.ContainsKey(item1.cgp))
-                    egf_1.egb.Remove(item1.cgp);
+                if (newAnnotationState.pageIndexByNode.ContainsKey(item1.cgp))
+                    newAnnotationState.pageIndexByNode.Remove(item1.cgp);
             }
             else
             {
-                egf_1.egb[item1.cgp] = num2;
+                newAnnotationState.pageIndexByNode[item1.cgp] = num2;
             }
             Annotations.NetworkViewState networkView = dataset.networkViewState;
             // Only the network view's annotation state changes; every other dataset and network
             // view field is passed through as it was.
-            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
+            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new Annotations.NetworkViewState(networkView.isLegendPaneExpanded, networkView.colorMode, networkView.labelsMode, newAnnotationState, networkView.controller, networkView.chainLabels, networkView.chainFullLabels), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
             // The dataset is put back as ValueSome, so this path needs a loaded dataset.
             Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             return tuple;
@@ -141,27 +141,27 @@ namespace Da;
 
         /// <summary>
         /// Forward counterpart of cjs, with the same rule that index 0 removes the node's entry
-        /// from egb.
+        /// from pageIndexByNode.
         /// </summary>
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjt(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
         {
             TimelineNodePtr item = matchValue.Item;
-            Annotations.AnnotationState egf = dataset.networkViewState.egf;
-            // Wraps past the end back to 0. With efz.Length 4, ega 3 becomes 0 and ega 1 becomes
-            // 2. An empty efz makes the modulo throw DivideByZeroException.
-            int num = (egf.ega + 1) % egf.efz.Length;
-            Annotations.AnnotationState egf_1 = new Annotations.AnnotationState(egf.efx, egf.efy, egf.efz, num, egf.egb);
+            Annotations.AnnotationState annotationState = dataset.networkViewState.annotationState;
+            // Wraps past the end back to 0. With pages.Length 4, pageIndex 3 becomes 0 and pageIndex 1 becomes
+            // 2. An empty pages makes the modulo throw DivideByZeroException.
+            int num = (annotationState.pageIndex + 1) % annotationState.pages.Length;
+            Annotations.AnnotationState newAnnotationState = new Annotations.AnnotationState(annotationState.showDelayAnnotations, annotationState.annotationSetId, annotationState.pages, num, annotationState.pageIndexByNode);
             if (num == 0)
             {
-                if (egf_1.egb.ContainsKey(item.cgp))
-                    egf_1.egb.Remove(item.cgp);
+                if (newAnnotationState.pageIndexByNode.ContainsKey(item.cgp))
+                    newAnnotationState.pageIndexByNode.Remove(item.cgp);
             }
             else
             {
-                egf_1.egb[item.cgp] = num;
+                newAnnotationState.pageIndexByNode[item.cgp] = num;
             }
             Annotations.NetworkViewState networkView = dataset.networkViewState;
-            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new Annotations.NetworkViewState(networkView.egc, networkView.egd, networkView.ege, egf_1, networkView.egg, networkView.egh, networkView.egi), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
+            Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new Annotations.NetworkViewState(networkView.isLegendPaneExpanded, networkView.colorMode, networkView.labelsMode, newAnnotationState, networkView.controller, networkView.chainLabels, networkView.chainFullLabels), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
             Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> tuple = new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset_1), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
             return tuple;
         }
@@ -205,7 +205,7 @@ namespace Da;
                 case 3:
                     return Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior);
                 case 2:
-                    return Msg.NewSetActivityToFind(FSharpValueOption<ElementHandle>.NewValueSome(d.elementViews.egs.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(item))), true);
+                    return Msg.NewSetActivityToFind(FSharpValueOption<ElementHandle>.NewValueSome(d.elementViews.globalActivityViews.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(item))), true);
                 default:
                     FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> dataset = m.dataset;
                     switch (dataset.Tag)

@@ -200,7 +200,7 @@ namespace Da
             internal IsCurrentLabelsMode(Annotations.DatasetModel<Gantt.GanttViewState> dataset) { this.dataset = dataset; }
 
             public override bool Invoke(Da.Shared.LabelsMode mode)
-                => mode.Equals(dataset.networkViewState.ege, LanguagePrimitives.GenericEqualityComparer);
+                => mode.Equals(dataset.networkViewState.labelsMode, LanguagePrimitives.GenericEqualityComparer);
         }
 
         [System.Serializable]
@@ -228,7 +228,7 @@ namespace Da
             internal GetIsLegendPaneExpanded() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.networkViewState.egc;
+                => tupledArg.Item2.networkViewState.isLegendPaneExpanded;
 
             internal static readonly GetIsLegendPaneExpanded Instance = new GetIsLegendPaneExpanded();
         }
@@ -255,7 +255,7 @@ namespace Da
             /// True for every colour mode other than NoColors.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => !tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.NoColors, LanguagePrimitives.GenericEqualityComparer);
+                => !tupledArg.Item2.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.NoColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetHasColors Instance = new GetHasColors();
         }
@@ -301,7 +301,7 @@ namespace Da
             internal IsCurrentColorsMode(Annotations.DatasetModel<Gantt.GanttViewState> dataset) { this.dataset = dataset; }
 
             public override bool Invoke(Da.Shared.ColorsMode mode)
-                => mode.Equals(dataset.networkViewState.egd, LanguagePrimitives.GenericEqualityComparer);
+                => mode.Equals(dataset.networkViewState.colorMode, LanguagePrimitives.GenericEqualityComparer);
         }
 
         [System.Serializable]
@@ -399,7 +399,7 @@ namespace Da
             internal GetIsWbsColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsWbsColors Instance = new GetIsWbsColors();
         }
@@ -411,7 +411,7 @@ namespace Da
             internal GetIsCalendarColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.CalendarColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.CalendarColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsCalendarColors Instance = new GetIsCalendarColors();
         }
@@ -423,7 +423,7 @@ namespace Da
             internal GetIsConstraintColors() { }
 
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.ConstraintColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.ConstraintColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsConstraintColors Instance = new GetIsConstraintColors();
         }
@@ -438,8 +438,8 @@ namespace Da
             /// Start-date and finish-date colouring both count as date colours.
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
-                => tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.StartDateColors, LanguagePrimitives.GenericEqualityComparer)
-                    || tupledArg.Item2.networkViewState.egd.Equals(Da.Shared.ColorsMode.FinishDateColors, LanguagePrimitives.GenericEqualityComparer);
+                => tupledArg.Item2.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.StartDateColors, LanguagePrimitives.GenericEqualityComparer)
+                    || tupledArg.Item2.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.FinishDateColors, LanguagePrimitives.GenericEqualityComparer);
 
             internal static readonly GetIsDateColors Instance = new GetIsDateColors();
         }
@@ -456,7 +456,7 @@ namespace Da
             /// </summary>
             public override bool Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
                 => tupledArg.Item1.screen.Equals(Da.Shared.Screen.Network, LanguagePrimitives.GenericEqualityComparer)
-                    ? tupledArg.Item2.networkViewState.egf.efx
+                    ? tupledArg.Item2.networkViewState.annotationState.showDelayAnnotations
                     : tupledArg.Item1.screen.Equals(Da.Shared.Screen.Gantt, LanguagePrimitives.GenericEqualityComparer)
                         ? tupledArg.Item2.ganttViewState.showHistoryAnnotations
                         : false;
@@ -496,7 +496,7 @@ namespace Da
             /// </summary>
             public override Da.Program.Msg Invoke(System.Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
                 => tupledArg.Item1.screen.IsNetwork
-                    ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.networkViewState.egf.efx)
+                    ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.networkViewState.annotationState.showDelayAnnotations)
                     : tupledArg.Item1.screen.IsGantt
                         ? Msg.NewSetShowDelayAnnotations(!tupledArg.Item2.ganttViewState.showHistoryAnnotations)
                         : Msg.NoOp;

@@ -103,7 +103,7 @@ namespace Da
             {
                 // The pages are always wrapped in ValueSome, even when the array is empty, so this
                 // getter never hands ValueNone to the view.
-                return FSharpValueOption<AnnotationPage[]>.NewValueSome(tupledArg.Item2.networkViewState.egf.efz);
+                return FSharpValueOption<AnnotationPage[]>.NewValueSome(tupledArg.Item2.networkViewState.annotationState.pages);
             }
 
             internal static readonly Program.annotationsPages @instance = new Program.annotationsPages();
@@ -141,7 +141,7 @@ namespace Da
             {
                 // The index is zero-based and is not checked against Pages.Length here, so it can
                 // point past the end. Only curAnnotationPage guards against that.
-                return tupledArg.Item2.networkViewState.egf.ega;
+                return tupledArg.Item2.networkViewState.annotationState.pageIndex;
             }
 
             internal static readonly Program.curAnnotationPageIndex @instance = new Program.curAnnotationPageIndex();
@@ -153,7 +153,7 @@ namespace Da
             {
                 // Page numbers are one-based for display, so PageIndex 0 shows as page 1 and
                 // PageIndex 4 as page 5.
-                return tupledArg.Item2.networkViewState.egf.ega+1;
+                return tupledArg.Item2.networkViewState.annotationState.pageIndex+1;
             }
 
             internal static readonly Program.pageNumber @instance = new Program.pageNumber();
@@ -163,9 +163,9 @@ namespace Da
         {
             public override AnnotationPage Invoke(Tuple<Program.Model, Annotations.DatasetModel<Gantt.GanttViewState>> tupledArg)
             {
-                Annotations.AnnotationState activePages = tupledArg.Item2.networkViewState.egf;
-                int index = activePages.ega;
-                AnnotationPage[] pages = activePages.efz;
+                Annotations.AnnotationState activePages = tupledArg.Item2.networkViewState.annotationState;
+                int index = activePages.pageIndex;
+                AnnotationPage[] pages = activePages.pages;
                 // This covers a negative index, an index at or past the end, and an empty Pages
                 // array. For example, with 3 pages, indices 0 to 2 return a page, and index 3 or
                 // -1 falls back.
@@ -376,7 +376,7 @@ namespace Da
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> x = tupledArg.Item2;
                 // The tree binding takes the sequence of top-level WBS nodes.
-                return x.elementViews.egv;
+                return x.elementViews.wbsRootNodes;
             }
 
             internal static readonly Program.nodeList @instance = new Program.nodeList();
@@ -416,7 +416,7 @@ namespace Da
                 Annotations.ScheduleElementViews view = sdata.elementViews;
                 // The constraint array is returned as held by the Gantt view state, with no
                 // filtering or sorting here.
-                return view.egu;
+                return view.constraintViews;
             }
 
             internal static readonly Program.taskSequenceActivityConstraintViews @instance = new Program.taskSequenceActivityConstraintViews();
@@ -430,7 +430,7 @@ namespace Da
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 Annotations.ScheduleElementViews view = sdata.elementViews;
-                return view.egt.rawArrayUnsafe;
+                return view.calendarViews.rawArrayUnsafe;
             }
 
             internal static readonly Program.taskSequenceCalendarViews @instance = new Program.taskSequenceCalendarViews();
@@ -445,7 +445,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 Annotations.ScheduleElementViews view = sdata.elementViews;
                 // Only the year-level ranges of the time scale are exposed through this binding.
-                return view.egx;
+                return view.timeRangeViews;
             }
 
             internal static readonly Program.taskSequenceYearViews @instance = new Program.taskSequenceYearViews();
@@ -459,7 +459,7 @@ namespace Da
             {
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 Annotations.ScheduleElementViews view = sdata.elementViews;
-                return view.egs;
+                return view.globalActivityViews;
             }
 
             internal static readonly Program.globalActivityViews @instance = new Program.globalActivityViews();

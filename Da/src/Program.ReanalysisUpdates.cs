@@ -259,7 +259,7 @@ public static partial class Program {
 			Annotations.NetworkViewState network = dataset.networkViewState;
 			// A fresh Guid replaces the second annotation state field, so anything keyed on it
 			// treats the network view as changed; the other network settings are carried over.
-			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.egc, network.egd, network.ege, new Annotations.AnnotationState(network.egf.efx, Guid.NewGuid(), network.egf.efz, network.egf.ega, network.egf.egb), network.egg, network.egh, network.egi);
+			Annotations.NetworkViewState newNetworkViewState = new Annotations.NetworkViewState(network.isLegendPaneExpanded, network.colorMode, network.labelsMode, new Annotations.AnnotationState(network.annotationState.showDelayAnnotations, Guid.NewGuid(), network.annotationState.pages, network.annotationState.pageIndex, network.annotationState.pageIndexByNode), network.controller, network.chainLabels, network.chainFullLabels);
 			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsView = Da.Report.ActivityHistograms.createView(model.reportActivityHistogramsTableController, model.reportCumAccelDetailTableController, dataset.activityHistograms.activeTimeSeries, partitioned, dataset.cache);
 			// Histograms are created for the new partitioning and then moved to the period the
 			// report was showing, so both views stay on the same period.
@@ -277,7 +277,7 @@ public static partial class Program {
 			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, newSimulationSettings, dataset.schedule, partitioned, newTimelineState, dataset.cache, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.elementViews, dataset.activityFind);
 			// Clears the focused annotation set on the old network state, after its collection
 			// reference was copied into the new state above, so both states see the cleared set.
-			dataset.networkViewState.egf.egb.Clear();
+			dataset.networkViewState.annotationState.pageIndexByNode.Clear();
 			// Collapsed nodes are read from the timeline before reanalysis so that matching nodes
 			// in the new timeline start collapsed too.
 			var collapsedNodes = TimelineModule.getCollapsedNodes(dataset.partitioned.fqb);
@@ -386,12 +386,12 @@ public static partial class Program {
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// The pages shown open on the one last chosen at the selected node (the first when
 			// none was chosen there or the pages are fewer now).
-			Annotations.AnnotationState current = dataset.networkViewState.egf;
+			Annotations.AnnotationState current = dataset.networkViewState.annotationState;
 			int index = annotationPages.Length == 0 ? -1 : 0;
-			if (dataset.timelineState.selectedNode.IsSome && current.egb.TryGetValue(dataset.timelineState.selectedNode.Item.cgp, out int stored) && stored < annotationPages.Length)
+			if (dataset.timelineState.selectedNode.IsSome && current.pageIndexByNode.TryGetValue(dataset.timelineState.selectedNode.Item.cgp, out int stored) && stored < annotationPages.Length)
 				index = stored;
-			Annotations.AnnotationState annotations = new Annotations.AnnotationState(current.efx, current.efy, annotationPages, index, current.egb);
-			Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.egc, dataset.networkViewState.egd, dataset.networkViewState.ege, annotations, dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi);
+			Annotations.AnnotationState annotations = new Annotations.AnnotationState(current.showDelayAnnotations, current.annotationSetId, annotationPages, index, current.pageIndexByNode);
+			Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.isLegendPaneExpanded, dataset.networkViewState.colorMode, dataset.networkViewState.labelsMode, annotations, dataset.networkViewState.controller, dataset.networkViewState.chainLabels, dataset.networkViewState.chainFullLabels);
 			return Program.withNetwork(model, dataset, network);
 		}
 	}

@@ -214,7 +214,7 @@ public static partial class Program
     /// </summary>
     internal void Invoke()
     {
-      dataset.networkViewState.egg.FocusOnVertex(vertexId.Value);
+      dataset.networkViewState.controller.FocusOnVertex(vertexId.Value);
     }
   }
 
@@ -304,7 +304,7 @@ public static partial class Program
 
     public override ElementHandle Invoke(int actId)
     {
-      return dataset.elementViews.egs.GetActivityElementHandle(
+      return dataset.elementViews.globalActivityViews.GetActivityElementHandle(
         FSharpValueOption<int>.NewValueSome(actId * 1));
     }
   }
@@ -636,7 +636,7 @@ public static partial class Program
     var sim = simPtr.currentSimulation;
     using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.fpx, simPtr);
     var visual = ScheduleStructure.getVisualStructure(sim.diff.mapping);
-    var details = TimelineDetails.getForNode(dataset.cache, dataset.elementViews, dataset.partitioned, inputsOutputs, dataset.networkViewState.egf.efy, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
+    var details = TimelineDetails.getForNode(dataset.cache, dataset.elementViews, dataset.partitioned, inputsOutputs, dataset.networkViewState.annotationState.annotationSetId, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
     // The target's finish in the schedule at the instant (inside an event, part of the event's move).
     var forward = inputsOutputs.outputs.forwardPass;
     var targetFinish = sim.giz.git is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target ? forward.actRemEarlyFinishes.rawArrayUnsafe[target.Item] : forward.projectFinish;

@@ -119,7 +119,7 @@ public static partial class Program
         // Resets the timeline with no selected node and both DateTime fields at MinValue. It also
         // empties the annotation pages and sets the page index to -1, meaning no current page.
         // Every other dataset field is carried over unchanged.
-        return new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.timelineState.revisionSortKeys, TimelineNodeDetailsModule.emptyTimelineDetails), dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new NetworkViewState(dataset.networkViewState.egc, dataset.networkViewState.egd, dataset.networkViewState.ege, new AnnotationState(dataset.networkViewState.egf.efx, dataset.networkViewState.egf.efy, new AnnotationPage[0], -1, dataset.networkViewState.egf.egb), dataset.networkViewState.egg, dataset.networkViewState.egh, dataset.networkViewState.egi), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
+        return new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, eventPtr, DateTime.MinValue, DateTime.MinValue, dataset.timelineState.revisionSortKeys, TimelineNodeDetailsModule.emptyTimelineDetails), dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new NetworkViewState(dataset.networkViewState.isLegendPaneExpanded, dataset.networkViewState.colorMode, dataset.networkViewState.labelsMode, new AnnotationState(dataset.networkViewState.annotationState.showDelayAnnotations, dataset.networkViewState.annotationState.annotationSetId, new AnnotationPage[0], -1, dataset.networkViewState.annotationState.pageIndexByNode), dataset.networkViewState.controller, dataset.networkViewState.chainLabels, dataset.networkViewState.chainFullLabels), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
     }
 
     internal static void cit(DatasetModel<GanttViewState> dataset, FSharpValueOption<int> vertexId, Unit unitVar0) {
@@ -127,7 +127,7 @@ public static partial class Program
         if (vertexId.Tag == 0) {
         }
         else {
-            dataset.networkViewState.egg.FocusOnVertex(vertexId.Item);
+            dataset.networkViewState.controller.FocusOnVertex(vertexId.Item);
         }
     }
 
@@ -217,7 +217,7 @@ public static partial class Program
         // The network vertex and Gantt row highlights are cleared only when isFindActive is set. The
         // pending ActivityToFind is reset to ValueNone either way.
         if (dataset.activityFind.isFindActive) {
-            dataset.networkViewState.egg.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
+            dataset.networkViewState.controller.SetHighlightedVertex(FSharpValueOption<int>.ValueNone, true);
             model.ganttController.SetHighlightedRow(nullableArgument, true);
         }
         else {

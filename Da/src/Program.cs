@@ -535,7 +535,7 @@ namespace Da
                     }
                 case Msg.GoToNetworkActivity gn:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => new SelectElementUpdate(model, FSharpValueOption<ElementHandle>.NewValueSome(d.elementViews.egs.GetActivityElementHandle(gn.item)), true).Invoke(d)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => new SelectElementUpdate(model, FSharpValueOption<ElementHandle>.NewValueSome(d.elementViews.globalActivityViews.GetActivityElementHandle(gn.item)), true).Invoke(d)), model);
                     }
                 case Msg.GoToGanttActivity gg:
                     {

@@ -1727,14 +1727,14 @@ public static partial class ScheduleCaching
         /// </summary>
         internal ScheduleInputs<Types.UnifiedCalendarVersion> createInputsAtSimPtr(CustomizedDataset dataset, Simulation.SimulationPtr simPtr)
         {
-            var inputs = createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[simPtr.gkq.giy.gkt].gku.gve);
+            var inputs = createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[simPtr.gkq.giy.periodId].pre.gve);
             Simulation.playBackSimulation(unifiedSchedule, dataset.snapshots, dataset.analyzed.structures, simPtr, inputs);
             return inputs;
         }
 
         internal ScheduleInputs<Types.UnifiedCalendarVersion> createInputsAtPeriodStart(CustomizedDataset dataset, int periodId)
         {
-            return createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[periodId].gku.gve);
+            return createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[periodId].pre.gve);
         }
 
         /// <summary>
@@ -1744,7 +1744,7 @@ public static partial class ScheduleCaching
         /// </summary>
         internal ScheduleInputs<Types.UnifiedCalendarVersion> setInputsToSimPtr(CustomizedDataset dataset, Simulation.SimulationPtr simPtr, ScheduleInputs<Types.UnifiedCalendarVersion> inputs)
         {
-            rewindScheduleInputs(dataset, simPtr.gkq.giy.gkt, inputs);
+            rewindScheduleInputs(dataset, simPtr.gkq.giy.periodId, inputs);
             Simulation.playBackSimulation(unifiedSchedule, dataset.snapshots, dataset.analyzed.structures, simPtr, inputs);
             return inputs;
         }

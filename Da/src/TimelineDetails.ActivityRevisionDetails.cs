@@ -31,7 +31,7 @@ public static partial class TimelineDetails
 		int remainingDuration = diff.durations.effectiveActRemainingDurations.rawArrayUnsafe[activityIndex];
 		// Negative when the remaining duration shrank relative to the event's previous duration.
 		int deltaPrevious = remainingDuration - matched.@event.previousDurationMinutes;
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(activityIndex)), IconMode.End, RelationshipType.FinishStart);
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(activityIndex)), IconMode.End, RelationshipType.FinishStart);
 		double previousHours = matched.@event.previousDurationMinutes / 60.0;
 		double previousWorkDays = matched.@event.previousDurationMinutes / minutesPerDay;
 		double forecastHours = matched.@event.forecastDurationMinutes / 60.0;
@@ -73,7 +73,7 @@ public static partial class TimelineDetails
 		// An absent date prints as "N/A" rather than an empty string, so the arrow text still
 		// reads in both directions.
 		string toText(FSharpValueOption<int> day) => day.IsSome ? toDate(day).Value.ToShortDateString() : "N/A";
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
 		string activityInfo;
 		FSharpValueOption<string> fsharpValueOption;
 		if (matched.@event.previousSuspendDate.Equals(matched.@event.currentSuspendDate))
@@ -146,7 +146,7 @@ public static partial class TimelineDetails
 		var dActivityMatch = ((AnnotatedSyntheticEvent.AnnotatedActivityExternalPredecessorModified)matchValue);
 		var matched = dActivityMatch.item;
 		DateTime? toDate(FSharpValueOption<int> day) => day.IsSome ? DateOnly.FromDateTime(baseDate.AddMinutes(day.Item)).ToDateTime(TimeOnly.MinValue) : (DateTime?)null;
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
 		var source = matched.@event.changeDetails;
 		(ExternalRelationshipDetails, ExternalRelationshipDetails, string) tuple;
 		// Added has no before value and removed has no after value; the null on that side is what
@@ -223,7 +223,7 @@ public static partial class TimelineDetails
 	{
 		var dActivityMatch = ((AnnotatedSyntheticEvent.AnnotatedActivityWbsNodeChanged)matchValue);
 		var matched = dActivityMatch.item;
-		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
+		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
 		// fromId and toId index the unified WBS array directly and must be in range.
 		Types.UnifiedWbsNode originalWbs = partitioned.fqa.frd.wbs.nodes.rawArrayUnsafe[matched.@event.fromId];
 		Types.UnifiedWbsNode assignedWbs = partitioned.fqa.frd.wbs.nodes.rawArrayUnsafe[matched.@event.toId];
@@ -231,15 +231,15 @@ public static partial class TimelineDetails
 		// matches beforeWbsName and afterWbsName below.
 		string activityInfo = String.Concat(
 			"WBS: ",
-			partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gku.wbsNodeName.rawArrayUnsafe[originalWbs.id]],
+			partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.pre.wbsNodeName.rawArrayUnsafe[originalWbs.id]],
 			" → ",
-			partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gkv.wbsNodeName.rawArrayUnsafe[assignedWbs.id]]);
+			partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.post.wbsNodeName.rawArrayUnsafe[assignedWbs.id]]);
 		// Each side keeps both the node's own name and the name looked up through the diff side,
 		// since the two may differ.
 		string originalWbsName = originalWbs.fullCode;
-		string beforeWbsName = partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gku.wbsNodeName.rawArrayUnsafe[originalWbs.id]];
+		string beforeWbsName = partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.pre.wbsNodeName.rawArrayUnsafe[originalWbs.id]];
 		string assignedWbsName = assignedWbs.fullCode;
-		string afterWbsName = partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.gkv.wbsNodeName.rawArrayUnsafe[assignedWbs.id]];
+		string afterWbsName = partitioned.fqa.frd.wbs.names.rawArrayUnsafe[diff.post.wbsNodeName.rawArrayUnsafe[assignedWbs.id]];
 		GeometryCalloutData calloutData;
 		if (activityGeometryLookup.IsSome)
 		{

@@ -29,7 +29,7 @@ namespace Da {
 
             NetworkRevisionDetailActivityDataContext newRevisionDetailDataContext
                 = new NetworkRevisionDetailActivityDataContext(
-                    views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(calendarEvent.activityIdx)),
+                    views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(calendarEvent.activityIdx)),
                     Shared.IconMode.Null, Drarotro.RelationshipType.StartFinish);
             CalendarAssigmentRevisedRootNodeDataContext calendarReassignmentDataContext
                 = new CalendarAssigmentRevisedRootNodeDataContext(
@@ -240,7 +240,7 @@ namespace Da {
             ActualFinishImproperlyChangedEvent finishEvent = eventTuple.@event;
             NetworkRevisionDetailActivityDataContext revisionDetailDataContext
                 = new NetworkRevisionDetailActivityDataContext(
-                    views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(finishEvent.activityIdx)),
+                    views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(finishEvent.activityIdx)),
                     Shared.IconMode.Null, Drarotro.RelationshipType.StartFinish);
             Da.Shared.ActualDateImproperlyChangedDescription actualDateImproperlyChangedDescription
                 = new Da.Shared.ActualDateImproperlyChangedDescription(

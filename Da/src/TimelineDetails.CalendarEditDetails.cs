@@ -43,7 +43,7 @@ namespace Da {
             NetworkRevisionDetailActivityDataContext
                 activityDataContext =
                   new NetworkRevisionDetailActivityDataContext(
-                    views.egs.GetActivityView(
+                    views.globalActivityViews.GetActivityView(
                       FSharpValueOption<int>.NewValueSome(actIdx)),
                     IconMode.Successor,
                     RelationshipType.FF

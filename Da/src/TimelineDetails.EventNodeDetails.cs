@@ -33,7 +33,7 @@ namespace Da
       // The last customized diff has no following period, so it gets -1 as the next period number.
       // Otherwise the next period is periodNum + 1. This assumes the diff array is non-empty, or
       // the index below is -1 and the lookup throws.
-      int nextPeriodNum = diff.gkt == sequence.rawArrayUnsafe[index].gkt ? -1 : periodNum + 1;
+      int nextPeriodNum = diff.periodId == sequence.rawArrayUnsafe[index].periodId ? -1 : periodNum + 1;
       DateTime prevDate = baseDate.AddMinutes((double)simulation.gjt);
       // The day shift is the difference in minutes divided by 1440. For example, a difference of
       // 2880 minutes gives 2.0 days.
@@ -56,7 +56,7 @@ namespace Da
     {
       TimelineNodeType.ImproperProgressActual improperProgressEvent = (TimelineNodeType.ImproperProgressActual) matchValue;
       ImproperProgressActualProps obj = improperProgressEvent.item;
-      TimelineDetails.NetworkRevisionDetailActivityDataContext activityDataContext = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(obj.cez)), default(IconMode), default(RelationshipType));
+      TimelineDetails.NetworkRevisionDetailActivityDataContext activityDataContext = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(obj.cez)), default(IconMode), default(RelationshipType));
       bool inGroup = false;
       // The activity counts as in a group only when its parent is an improper-progress group whose
       // own kind has tag 0. This line assumes the node has a parent.
@@ -99,7 +99,7 @@ namespace Da
     {
       TimelineNodeType.DurationAdjustment durationAdjustment = (TimelineNodeType.DurationAdjustment) matchValue;
       DurationAdjustmentProps obj = durationAdjustment.item;
-      TimelineDetails.NetworkRevisionDetailActivityDataContext activityDataContext = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(obj.cfq)), default(IconMode), default(RelationshipType));
+      TimelineDetails.NetworkRevisionDetailActivityDataContext activityDataContext = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(obj.cfq)), default(IconMode), default(RelationshipType));
       // The activity's own calendar decides the hours per workday, so equal minutes can show as
       // different workday counts on different activities.
       int calendarId = inputs.activities.rawArrayUnsafe[obj.cfq].calendarId;
@@ -159,7 +159,7 @@ namespace Da
           return new ActivityNameRevisedGroupDetails(obj.count);
         case 12:
           // Only the external early start kind also takes a value from the diff itself.
-          return new ExternalEarlyStartRevisedGroupDetails(obj.count, !diff.gkv.ignoreExternalRelationships);
+          return new ExternalEarlyStartRevisedGroupDetails(obj.count, !diff.post.ignoreExternalRelationships);
         case 13:
           return new ExternalPredecessorModifiedGroupDetails(obj.count);
         case 14:

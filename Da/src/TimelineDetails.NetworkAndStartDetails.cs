@@ -25,8 +25,8 @@ public static partial class TimelineDetails
         var rels = partitioned.fqa.frd.network.unifiedRels.rawArrayUnsafe;
         var relationships = batch.relationships.Select(r => (object)new[]
         {
-            new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(rels[r].predActId)), IconMode.Null, default),
-            new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(rels[r].succActId)), IconMode.Successor, rels[r].relType),
+            new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(rels[r].predActId)), IconMode.Null, default),
+            new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(rels[r].succActId)), IconMode.Successor, rels[r].relType),
         }).ToArray();
         return new NetworkRevisedDetails(batch.isAddition, getActivityDataContexts(views, batch.activities), relationships);
     }
@@ -37,8 +37,8 @@ public static partial class TimelineDetails
         FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Unit unitVar)
     {
         var startEvent = ((AnnotatedSyntheticEvent.AnnotatedActualStartImproperlyChanged)matchValue).item.@event;
-        var activity = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(startEvent.activityIdx)), IconMode.Null, default);
-        var before = diff.gku.activityActualStart.rawArrayUnsafe[startEvent.activityIdx];
+        var activity = new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(startEvent.activityIdx)), IconMode.Null, default);
+        var before = diff.pre.activityActualStart.rawArrayUnsafe[startEvent.activityIdx];
         DateTime? beforeStart = before == int.MaxValue ? null : baseDate.AddMinutes(before);
         DateTime? afterStart = startEvent.afterStartDay.IsSome ? baseDate.AddMinutes(startEvent.afterStartDay.Value) : null;
         var description = new ActualDateImproperlyChangedDescription(true, beforeStart, afterStart, beforeDate, afterDate);
@@ -57,7 +57,7 @@ public static partial class TimelineDetails
         FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Unit unitVar)
     {
         var change = ((AnnotatedSyntheticEvent.AnnotatedActivityExternalEarlyStartChanged)matchValue).item.@event;
-        var activity = new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(change.activity)), IconMode.End, default);
+        var activity = new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(change.activity)), IconMode.End, default);
         DateTime? toDate(FSharpValueOption<Drarotro.Scheduling.ExternalEarlyStartDate> d) => d.IsSome ? baseDate.AddMinutes(d.Value.Date) : null;
         var (before, after) = (toDate(change.beforeEarlyStart), toDate(change.afterEarlyStart));
         string label = $"External Early Start: {(before.HasValue ? before.Value.ToString() : "N/A")} → {(after.HasValue ? after.Value.ToString() : "N/A")}";

@@ -64,9 +64,9 @@ public static partial class TimelineDetails
         // The predecessor uses the default icon mode and relationship type. Only the successor row
         // carries the Successor icon and the relationship type, so the pair reads as pred → type →
         // succ.
-        var predView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.can)),
+        var predView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.can)),
             default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-        var succView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.cao)),
+        var succView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.cao)),
             Da.Shared.IconMode.Successor, relType);
 
         // The lag fields are treated as minutes: dividing by 60 gives hours and dividing by
@@ -146,7 +146,7 @@ public static partial class TimelineDetails
             case 4:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedActivityTypeChanged)syntheticEvent).item;
-                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byq)),
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byq)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
                 var beforeType = Annotations.getActivityTypeLabel(change.@event.byr);
                 var afterType = Annotations.getActivityTypeLabel(change.@event.bys);
@@ -162,7 +162,7 @@ public static partial class TimelineDetails
             case 5:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedConstraintChanged)syntheticEvent).item;
-                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byt)),
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byt)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
                 var label = string.Concat("Constraint: ", Helpers.printConstraintAbbrev(change.@event.byu), " → ",
                     Helpers.printConstraintAbbrev(change.@event.byw));
@@ -190,7 +190,7 @@ public static partial class TimelineDetails
             case 11:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedActivityNameChanged)syntheticEvent).item;
-                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.bzr)),
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.bzr)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
                 var activityNames = partitioned.fqa.frd.network.activityNames;
                 // bzs and bzt are indices into the shared activity-name table, not the names
@@ -214,10 +214,10 @@ public static partial class TimelineDetails
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
                 var wbs = partitioned.fqa.frd.guq;
                 var nodeName = wbs.gtc.rawArrayUnsafe[change.car].gsx;
-                // The parent is read from the after snapshot (gkv) when cat is set and from the
-                // before snapshot (gku) otherwise, so a removed node still resolves the parent it
+                // The parent is read from the after snapshot (post) when cat is set and from the
+                // before snapshot (pre) otherwise, so a removed node still resolves the parent it
                 // had before removal.
-                var snapshot = change.cat ? diff.gkv : diff.gku;
+                var snapshot = change.cat ? diff.post : diff.pre;
                 var parentNameIndex = snapshot.gvk.rawArrayUnsafe[change.car];
                 return new Da.Shared.WbsNodeAddedOrRemovedDetails(nodeName, wbs.gtf.rawArrayUnsafe[parentNameIndex], change.cat);
             }
@@ -242,9 +242,9 @@ public static partial class TimelineDetails
                 var items = new System.Collections.Generic.List<Controls.SuperListBoxItem>();
                 // Rows list the externals from the after snapshot only. Their dates are minute
                 // offsets from baseDate, so a value of 1440 is baseDate plus one day.
-                foreach (var external in diff.gkv.gvz)
+                foreach (var external in diff.post.gvz)
                 {
-                    var activityView = views.egs.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(external.Key));
+                    var activityView = views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(external.Key));
                     var row = new bxl<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
                         new System.Nullable<System.DateTime>(baseDate.AddMinutes((double)external.Value.Date)), !change.cba, activityView);
                     // Each item's index is the list count before it is added, giving sequential

@@ -546,7 +546,7 @@ public static partial class TimelineDetails
 
     /// <summary>The data contexts of activities' rows in the details.</summary>
     internal static object[] getActivityDataContexts(ScheduleElementViews views, IEnumerable<int> activities) =>
-        activities.Select(a => (object)new NetworkRevisionDetailActivityDataContext(views.egs.GetActivityView(FSharpValueOption<int>.NewValueSome(a)), Shared.IconMode.Null, default)).ToArray();
+        activities.Select(a => (object)new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(a)), Shared.IconMode.Null, default)).ToArray();
 
     /// <summary>
     /// The details of a timeline node for the details pane: the node's period, its dates, how its
@@ -572,8 +572,8 @@ public static partial class TimelineDetails
         int periodNumber = TimelineModule.getPeriodNumber(timelineNode);
         var simulationResult = partitioned.fpw.simulations.rawArrayUnsafe[diffId];
         var periodDiff = simulationResult.giy;
-        var startBeforeTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.gku.dataDate);
-        var startAfterTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.gkv.dataDate);
+        var startBeforeTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.pre.dataDate);
+        var startAfterTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.post.dataDate);
         var backwardPassIsProject = simulationResult.giz.git.Equals(BackwardPassTarget.ProjectFinish);
         // Scale factor used to normalize push/pull sizes. A maximum of 0 gives 1.0 instead of
         // dividing by zero.
@@ -608,7 +608,7 @@ public static partial class TimelineDetails
                 // the interval pushed and pulled it by; the summary only where it moved.
                 var target = simulationResult.giz.git is BackwardPassTarget.Activity activity
                     ? FSharpValueOption<int>.NewValueSome(activity.Item) : FSharpValueOption<int>.ValueNone;
-                var line1 = new ProgressIntervalLine1DataContext(views.egs.GetActivityView(target),
+                var line1 = new ProgressIntervalLine1DataContext(views.globalActivityViews.GetActivityView(target),
                     new Shared.PushPullSummary(props.stats.pushed, props.stats.pulled, props.stats.net), props.pushPullSize > 0);
                 return new Shared.ProgressIntervalDetails(periodNumber, timeZeroTimestamp.AddMinutes(props.partition.Start_Minute),
                     timeZeroTimestamp.AddMinutes(props.partition.Finish_Minute), backwardPassIsProject, getMoves(timeZeroTimestamp, props.stats), line1);

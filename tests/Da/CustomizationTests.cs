@@ -47,10 +47,10 @@ public class CustomizationTests
 
 		Assert.Same(d.unified.snapshots, d.snapshots);
 		Assert.Equal(3, d.virtualNetworkSnapshots.rawArrayUnsafe.Length);
-		Assert.Equal(new[] { 0, 1 }, d.diffs.rawArrayUnsafe.Select(diff => diff.gkt));
+		Assert.Equal(new[] { 0, 1 }, d.diffs.rawArrayUnsafe.Select(diff => diff.periodId));
 		Assert.All(d.diffs.rawArrayUnsafe, diff =>
 		{
-			Assert.Same(d.snapshots[diff.periodId], diff.gku);
+			Assert.Same(d.snapshots[diff.periodId], diff.pre);
 			Assert.Same(d.snapshots[diff.periodId + 1], diff.post);
 			Assert.Same(d.analyzed.structures[0], diff.mapping);
 		});

@@ -33,12 +33,12 @@ public class ShellValuesTests
 		Assert.Equal(new[] { LabelsMode.NoLabel, LabelsMode.ActCodeOnly, LabelsMode.ActCodeAndName }, Program.GetLabelModes.Instance.Invoke(state));
 		Assert.Equal(1, Program.GetSelectedLabelModeIndex.Instance.Invoke(state));
 		var model = Program.update(ctx, null, Program.SetLabelModeByIndexMsg.Instance.Invoke(2, state), window.model).Item1;
-		Assert.Same(LabelsMode.ActCodeAndName, model.dataset.Value.networkViewState.ege);
+		Assert.Same(LabelsMode.ActCodeAndName, model.dataset.Value.networkViewState.labelsMode);
 		// the colours: none at first, then the calendar's
 		Assert.Equal(ColorsMode.AllModes, Program.GetColorModes.Instance.Invoke(state));
 		Assert.Equal(0, Program.GetSelectedColorModeIndex.Instance.Invoke(state));
 		model = Program.update(ctx, null, Program.SetColorModeByIndexMsg.Instance.Invoke(2, state), model).Item1;
-		Assert.Same(ColorsMode.CalendarColors, model.dataset.Value.networkViewState.egd);
+		Assert.Same(ColorsMode.CalendarColors, model.dataset.Value.networkViewState.colorMode);
 		// the partition schemes: weekly, then daily by its index
 		Assert.Equal(new[] { TimelinePartitionScheme.Compressed, TimelinePartitionScheme.Daily, TimelinePartitionScheme.Weekly }, Program.ut.cue.Invoke(state));
 		Assert.Equal(2, Program.uu.cuf.Invoke(state));

@@ -351,37 +351,37 @@ namespace Da.Arrows
         [Serializable]
         public readonly partial struct ActivityRowDetailInfo : IEquatable<ActivityRowDetailInfo>, IStructuralEquatable, IComparable<ActivityRowDetailInfo>, IComparable, IStructuralComparable
         {
-            internal readonly int fng;
-            internal readonly int fnh;
-            internal readonly int fni;
-            internal readonly int fnj;
-            internal readonly int fnk;
-            internal readonly int fnl;
-            internal readonly int fnm;
-            internal readonly int fnn;
+            internal readonly int _actId;
+            internal readonly int _prevInstanceRow;
+            internal readonly int _predRow;
+            internal readonly int _predRel;
+            internal readonly int _succRow;
+            internal readonly int _succRel;
+            internal readonly int _arrowOffset;
+            internal readonly int _numArrows;
             /// <summary>
             /// Records whether this row lies on a unique path segment, and if it is a boundary,
             /// whether it starts or finishes that segment.
             /// </summary>
-            internal readonly UniquenessToPath fno;
+            internal readonly UniquenessToPath _uniqueness;
 
-            public int actId => fng;
+            public int actId => _actId;
 
-            public int prevInstanceRow => fnh;
+            public int prevInstanceRow => _prevInstanceRow;
 
-            public int predRow => fni;
+            public int predRow => _predRow;
 
-            public int predRel => fnj;
+            public int predRel => _predRel;
 
-            public int succRow => fnk;
+            public int succRow => _succRow;
 
-            public int succRel => fnl;
+            public int succRel => _succRel;
 
-            public int arrowOffset => fnm;
+            public int arrowOffset => _arrowOffset;
 
-            public int numArrows => fnn;
+            public int numArrows => _numArrows;
 
-            public UniquenessToPath uniqueness => fno;
+            public UniquenessToPath uniqueness => _uniqueness;
         }
     }
 }

@@ -132,15 +132,15 @@ public static partial class Core{
             int numArrows,
             UniquenessToPath uniqueness)
         {
-            fng = actId;
-            fnh = prevInstanceRow;
-            fni = predRow;
-            fnj = predRel;
-            fnk = succRow;
-            fnl = succRel;
-            fnm = arrowOffset;
-            fnn = numArrows;
-            fno = uniqueness;
+            _actId = actId;
+            _prevInstanceRow = prevInstanceRow;
+            _predRow = predRow;
+            _predRel = predRel;
+            _succRow = succRow;
+            _succRel = succRel;
+            _arrowOffset = arrowOffset;
+            _numArrows = numArrows;
+            _uniqueness = uniqueness;
         }
 
         /// <summary>
@@ -157,17 +157,17 @@ public static partial class Core{
         /// </summary>
         private int CompareWith(ActivityRowDetailInfo other, IComparer comp)
         {
-            int result = fng.CompareTo(other.fng);
-            if (result == 0) result = fnh.CompareTo(other.fnh);
-            if (result == 0) result = fni.CompareTo(other.fni);
-            if (result == 0) result = fnj.CompareTo(other.fnj);
-            if (result == 0) result = fnk.CompareTo(other.fnk);
-            if (result == 0) result = fnl.CompareTo(other.fnl);
-            if (result == 0) result = fnm.CompareTo(other.fnm);
-            if (result == 0) result = fnn.CompareTo(other.fnn);
+            int result = _actId.CompareTo(other.actId);
+            if (result == 0) result = _prevInstanceRow.CompareTo(other.prevInstanceRow);
+            if (result == 0) result = _predRow.CompareTo(other.predRow);
+            if (result == 0) result = _predRel.CompareTo(other.predRel);
+            if (result == 0) result = _succRow.CompareTo(other.succRow);
+            if (result == 0) result = _succRel.CompareTo(other.succRel);
+            if (result == 0) result = _arrowOffset.CompareTo(other.arrowOffset);
+            if (result == 0) result = _numArrows.CompareTo(other.numArrows);
             // Only the uniqueness value goes through the supplied comparer; the int fields always
             // use their natural order.
-            if (result == 0) result = fno.CompareTo((object)other.fno, comp);
+            if (result == 0) result = _uniqueness.CompareTo((object)other.uniqueness, comp);
             return result;
         }
 
@@ -189,9 +189,9 @@ public static partial class Core{
         {
             // Folds uniqueness first and then the int fields in reverse constructor order. This
             // order must stay the same for any hashes that are stored or compared across builds.
-            int hash = CombineHash(0, fno.GetHashCode(comp));
+            int hash = CombineHash(0, _uniqueness.GetHashCode(comp));
             // Allocates a small array on every hash call.
-            foreach (int field in new[] { fnn, fnm, fnl, fnk, fnj, fni, fnh, fng })
+            foreach (int field in new[] { _numArrows, _arrowOffset, _succRel, _succRow, _predRel, _predRow, _prevInstanceRow, _actId })
             {
                 hash = CombineHash(hash, field);
             }
@@ -201,11 +201,11 @@ public static partial class Core{
         public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
         private bool IntFieldsEqual(ActivityRowDetailInfo other) =>
-            fng == other.fng && fnh == other.fnh && fni == other.fni && fnj == other.fnj
-            && fnk == other.fnk && fnl == other.fnl && fnm == other.fnm && fnn == other.fnn;
+            _actId == other.actId && _prevInstanceRow == other.prevInstanceRow && _predRow == other.predRow && _predRel == other.predRel
+            && _succRow == other.succRow && _succRel == other.succRel && _arrowOffset == other.arrowOffset && _numArrows == other.numArrows;
 
         public bool Equals(ActivityRowDetailInfo obj, IEqualityComparer comp) =>
-            IntFieldsEqual(obj) && fno.Equals(obj.fno, comp);
+            IntFieldsEqual(obj) && _uniqueness.Equals(obj.uniqueness, comp);
 
         public bool Equals(object? obj, IEqualityComparer comp) =>
             obj is ActivityRowDetailInfo other && Equals(other, comp);
@@ -215,7 +215,7 @@ public static partial class Core{
         /// uniqueness.
         /// </summary>
         public bool Equals(ActivityRowDetailInfo obj) =>
-            IntFieldsEqual(obj) && fno.Equals(obj.fno);
+            IntFieldsEqual(obj) && _uniqueness.Equals(obj.uniqueness);
 
         public override bool Equals(object? obj) =>
             obj is ActivityRowDetailInfo other && Equals(other);
