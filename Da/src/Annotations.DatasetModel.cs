@@ -236,7 +236,7 @@ namespace Da
             var root = partitioned.timeline.periodRoots.rawArrayUnsafe[0];
             var start = TimelineModule.getStartInstant(root);
             var simulations = partitioned.simulated.simulations.rawArrayUnsafe;
-            var timeline = new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.timeline, root.cge, start)),
+            var timeline = new TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.timeline, root.Id, start)),
                 schedule.baseDate.AddMinutes(start), schedule.baseDate.AddMinutes(simulations[0].initialTargetFinish), revisionSortKeys, TimelineNodeDetailsModule.emptyTimelineDetails);
             var report = Report.Core.compileReport(database, cache, datasetId, Array.Empty<int>(), partitioned.unified.snapshots.rawArrayUnsafe.Length,
                 FSharpValueOption<Report.Core.ReportDataVM>.ValueNone, partitioned);

@@ -612,7 +612,7 @@ namespace Da
             }
             public override bool Invoke(global::Da.WbsNodeAddedOrRemovedEvent props)
             {
-                return props.cat;
+                return props.isAdded;
             }
             internal static readonly global::Da.DelayCalculation.WbsNodeEventFlag Instance = new global::Da.DelayCalculation.WbsNodeEventFlag();
         }

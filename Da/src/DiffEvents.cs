@@ -48,21 +48,21 @@ public sealed class CalendarEditedEvent
 public sealed class ActivityStartedEvent
 {
     internal int bxq;
-    internal int bxr;
+    internal int _date;
 
     public ActivityStartedEvent(int activity, int date, bool isIrregular)
     {
         this.bxq = isIrregular ? activity | int.MinValue : activity;
-        this.bxr = date;
+        this._date = date;
     }
 
     public int activity => bxq & int.MaxValue;
 
-    public int date => bxr;
+    public int date => _date;
 
     public bool isIrregular => bxq < 0;
 
-    internal int ves => bxr;
+    internal int ves => _date;
 }
 
 /// <summary>
@@ -73,21 +73,21 @@ public sealed class ActivityStartedEvent
 public sealed class ActivityFinishedEvent
 {
     internal int bxs;
-    internal int bxt;
+    internal int _date;
 
     public ActivityFinishedEvent(int activity, int date, bool isIrregular)
     {
         this.bxs = isIrregular ? activity | int.MinValue : activity;
-        this.bxt = date;
+        this._date = date;
     }
 
     public int activity => bxs & int.MaxValue;
 
-    public int date => bxt;
+    public int date => _date;
 
     public bool isIrregular => bxs < 0;
 
-    internal int veu => bxt;
+    internal int veu => _date;
 }
 
 /// <summary>
@@ -174,26 +174,26 @@ public sealed class ActivityCalendarReassignedEvent
 [Serializable]
 public sealed class ActivityTypeChangedEvent
 {
-    internal int byp;
-    internal int byq;
-    internal Drarotro.ActivityType byr;
-    internal Drarotro.ActivityType bys;
+    internal int _snapshotId;
+    internal int _activity;
+    internal Drarotro.ActivityType _beforeType;
+    internal Drarotro.ActivityType _afterType;
 
     public ActivityTypeChangedEvent(int snapshotId, int activity, Drarotro.ActivityType beforeType, Drarotro.ActivityType afterType)
     {
-        this.byp = snapshotId;
-        this.byq = activity;
-        this.byr = beforeType;
-        this.bys = afterType;
+        this._snapshotId = snapshotId;
+        this._activity = activity;
+        this._beforeType = beforeType;
+        this._afterType = afterType;
     }
 
-    public int snapshotId => byp;
+    public int snapshotId => _snapshotId;
 
-    public int activity => byq;
+    public int activity => _activity;
 
-    public Drarotro.ActivityType beforeType => byr;
+    public Drarotro.ActivityType beforeType => _beforeType;
 
-    public Drarotro.ActivityType afterType => bys;
+    public Drarotro.ActivityType afterType => _afterType;
 }
 
 /// <summary>
@@ -203,31 +203,31 @@ public sealed class ActivityTypeChangedEvent
 [Serializable]
 public sealed class ConstraintChangedEvent
 {
-    internal int byt;
-    internal Drarotro.ActivityConstraint byu;
-    internal int byv;
-    internal Drarotro.ActivityConstraint byw;
-    internal int byx;
+    internal int _activity;
+    internal Drarotro.ActivityConstraint _previousActivityConstraint;
+    internal int _previousConstraintDate_mustCalcPhysPcOnFin;
+    internal Drarotro.ActivityConstraint _newActivityConstraint;
+    internal int _latestConstraintDate_mustCalcPhysPcOnFin;
 
     public ConstraintChangedEvent(int activity, Drarotro.ActivityConstraint previousActivityConstraint, int previousConstraintDate_mustCalcPhysPcOnFin,
         Drarotro.ActivityConstraint newActivityConstraint, int latestConstraintDate_mustCalcPhysPcOnFin)
     {
-        this.byt = activity;
-        this.byu = previousActivityConstraint;
-        this.byv = previousConstraintDate_mustCalcPhysPcOnFin;
-        this.byw = newActivityConstraint;
-        this.byx = latestConstraintDate_mustCalcPhysPcOnFin;
+        this._activity = activity;
+        this._previousActivityConstraint = previousActivityConstraint;
+        this._previousConstraintDate_mustCalcPhysPcOnFin = previousConstraintDate_mustCalcPhysPcOnFin;
+        this._newActivityConstraint = newActivityConstraint;
+        this._latestConstraintDate_mustCalcPhysPcOnFin = latestConstraintDate_mustCalcPhysPcOnFin;
     }
 
-    public int activity => byt;
+    public int activity => _activity;
 
-    public Drarotro.ActivityConstraint previousActivityConstraint => byu;
+    public Drarotro.ActivityConstraint previousActivityConstraint => _previousActivityConstraint;
 
-    public int previousConstraintDate_mustCalcPhysPcOnFin => byv;
+    public int previousConstraintDate_mustCalcPhysPcOnFin => _previousConstraintDate_mustCalcPhysPcOnFin;
 
-    public Drarotro.ActivityConstraint newActivityConstraint => byw;
+    public Drarotro.ActivityConstraint newActivityConstraint => _newActivityConstraint;
 
-    public int latestConstraintDate_mustCalcPhysPcOnFin => byx;
+    public int latestConstraintDate_mustCalcPhysPcOnFin => _latestConstraintDate_mustCalcPhysPcOnFin;
 }
 
 /// <summary>
@@ -465,22 +465,22 @@ public sealed class ActivityWbsNodeChangedEvent
 [Serializable]
 public sealed class ActivityNameChangedEvent
 {
-    internal int bzr;
-    internal int bzs;
-    internal int bzt;
+    internal int _activity;
+    internal int _beforeName;
+    internal int _afterName;
 
     public ActivityNameChangedEvent(int activity, int beforeName, int afterName)
     {
-        this.bzr = activity;
-        this.bzs = beforeName;
-        this.bzt = afterName;
+        this._activity = activity;
+        this._beforeName = beforeName;
+        this._afterName = afterName;
     }
 
-    public int activity => bzr;
+    public int activity => _activity;
 
-    public int beforeName => bzs;
+    public int beforeName => _beforeName;
 
-    public int afterName => bzt;
+    public int afterName => _afterName;
 }
 
 /// <summary>
@@ -489,30 +489,30 @@ public sealed class ActivityNameChangedEvent
 [Serializable]
 public sealed class LagChangedEvent
 {
-    internal int cam;
-    internal int can;
-    internal int cao;
-    internal int cap;
-    internal int caq;
+    internal int _relId;
+    internal int _predActId;
+    internal int _succActId;
+    internal int _beforeLag;
+    internal int _afterLag;
 
     public LagChangedEvent(int relId, int predActId, int succActId, int beforeLag, int afterLag)
     {
-        this.cam = relId;
-        this.can = predActId;
-        this.cao = succActId;
-        this.cap = beforeLag;
-        this.caq = afterLag;
+        this._relId = relId;
+        this._predActId = predActId;
+        this._succActId = succActId;
+        this._beforeLag = beforeLag;
+        this._afterLag = afterLag;
     }
 
-    public int relId => cam;
+    public int relId => _relId;
 
-    public int predActId => can;
+    public int predActId => _predActId;
 
-    public int succActId => cao;
+    public int succActId => _succActId;
 
-    public int beforeLag => cap;
+    public int beforeLag => _beforeLag;
 
-    public int afterLag => caq;
+    public int afterLag => _afterLag;
 }
 
 /// <summary>
@@ -521,24 +521,24 @@ public sealed class LagChangedEvent
 [Serializable]
 public sealed class WbsNodeAddedOrRemovedEvent
 {
-    internal int car;
-    internal int cas;
-    internal bool cat;
+    internal int _wbsNode;
+    internal int _snapshotId;
+    internal bool _isAdded;
 
     public WbsNodeAddedOrRemovedEvent(int wbsNode, int snapshotId, bool isAdded)
     {
-        this.car = wbsNode;
-        this.cas = snapshotId;
-        this.cat = isAdded;
+        this._wbsNode = wbsNode;
+        this._snapshotId = snapshotId;
+        this._isAdded = isAdded;
     }
 
-    public int wbsNode => car;
+    public int wbsNode => _wbsNode;
 
-    public int snapshotId => cas;
+    public int snapshotId => _snapshotId;
 
-    public bool isAdded => cat;
+    public bool isAdded => _isAdded;
 
-    internal bool vwc => cat;
+    internal bool vwc => _isAdded;
 }
 
 /// <summary>
@@ -547,39 +547,39 @@ public sealed class WbsNodeAddedOrRemovedEvent
 [Serializable]
 public sealed class WbsNodeNameChangedEvent
 {
-    internal int cau;
-    internal int cav;
-    internal int caw;
+    internal int _wbsNode;
+    internal int _beforeName;
+    internal int _afterName;
 
     public WbsNodeNameChangedEvent(int wbsNode, int beforeName, int afterName)
     {
-        this.cau = wbsNode;
-        this.cav = beforeName;
-        this.caw = afterName;
+        this._wbsNode = wbsNode;
+        this._beforeName = beforeName;
+        this._afterName = afterName;
     }
 
-    public int wbsNode => cau;
+    public int wbsNode => _wbsNode;
 
-    public int beforeName => cav;
+    public int beforeName => _beforeName;
 
-    public int afterName => caw;
+    public int afterName => _afterName;
 }
 
 [Serializable]
 public sealed class StartToStartLagModeChangedEvent
 {
-    internal Drarotro.StartToStartLagMode cax;
-    internal Drarotro.StartToStartLagMode cay;
+    internal Drarotro.StartToStartLagMode _beforeMode;
+    internal Drarotro.StartToStartLagMode _afterMode;
 
     public StartToStartLagModeChangedEvent(Drarotro.StartToStartLagMode beforeMode, Drarotro.StartToStartLagMode afterMode)
     {
-        this.cax = beforeMode;
-        this.cay = afterMode;
+        this._beforeMode = beforeMode;
+        this._afterMode = afterMode;
     }
 
-    public Drarotro.StartToStartLagMode beforeMode => cax;
+    public Drarotro.StartToStartLagMode beforeMode => _beforeMode;
 
-    public Drarotro.StartToStartLagMode afterMode => cay;
+    public Drarotro.StartToStartLagMode afterMode => _afterMode;
 }
 
 /// <summary>
@@ -589,77 +589,77 @@ public sealed class StartToStartLagModeChangedEvent
 [Serializable]
 public sealed class AreExternalRelationshipsActiveChangedEvent
 {
-    internal bool caz;
-    internal bool cba;
-    internal int cbb;
-    internal int cbc;
+    internal bool _beforeActive;
+    internal bool _afterActive;
+    internal int _predecessorCount;
+    internal int _successorCount;
 
     public AreExternalRelationshipsActiveChangedEvent(bool beforeActive, bool afterActive, int predecessorCount, int successorCount)
     {
-        this.caz = beforeActive;
-        this.cba = afterActive;
-        this.cbb = predecessorCount;
-        this.cbc = successorCount;
+        this._beforeActive = beforeActive;
+        this._afterActive = afterActive;
+        this._predecessorCount = predecessorCount;
+        this._successorCount = successorCount;
     }
 
-    public bool beforeActive => caz;
+    public bool beforeActive => _beforeActive;
 
-    public bool afterActive => cba;
+    public bool afterActive => _afterActive;
 
-    public int predecessorCount => cbb;
+    public int predecessorCount => _predecessorCount;
 
-    public int successorCount => cbc;
+    public int successorCount => _successorCount;
 }
 
 [Serializable]
 public sealed class ProgressedSchedulingModeChangedEvent
 {
-    internal Drarotro.ProgressedSchedulingMode cbd;
-    internal Drarotro.ProgressedSchedulingMode cbe;
+    internal Drarotro.ProgressedSchedulingMode _beforeMode;
+    internal Drarotro.ProgressedSchedulingMode _afterMode;
 
     public ProgressedSchedulingModeChangedEvent(Drarotro.ProgressedSchedulingMode beforeMode, Drarotro.ProgressedSchedulingMode afterMode)
     {
-        this.cbd = beforeMode;
-        this.cbe = afterMode;
+        this._beforeMode = beforeMode;
+        this._afterMode = afterMode;
     }
 
-    public Drarotro.ProgressedSchedulingMode beforeMode => cbd;
+    public Drarotro.ProgressedSchedulingMode beforeMode => _beforeMode;
 
-    public Drarotro.ProgressedSchedulingMode afterMode => cbe;
+    public Drarotro.ProgressedSchedulingMode afterMode => _afterMode;
 }
 
 [Serializable]
 public sealed class LagCalendarModeChangedEvent
 {
-    internal Drarotro.LagCalendarMode cbf;
-    internal Drarotro.LagCalendarMode cbg;
+    internal Drarotro.LagCalendarMode _beforeMode;
+    internal Drarotro.LagCalendarMode _afterMode;
 
     public LagCalendarModeChangedEvent(Drarotro.LagCalendarMode beforeMode, Drarotro.LagCalendarMode afterMode)
     {
-        this.cbf = beforeMode;
-        this.cbg = afterMode;
+        this._beforeMode = beforeMode;
+        this._afterMode = afterMode;
     }
 
-    public Drarotro.LagCalendarMode beforeMode => cbf;
+    public Drarotro.LagCalendarMode beforeMode => _beforeMode;
 
-    public Drarotro.LagCalendarMode afterMode => cbg;
+    public Drarotro.LagCalendarMode afterMode => _afterMode;
 }
 
 [Serializable]
 public sealed class ProjectDefaultCalendarChangedEvent
 {
-    internal FSharpValueOption<int> cbh;
-    internal FSharpValueOption<int> cbi;
+    internal FSharpValueOption<int> _beforeCalendarId;
+    internal FSharpValueOption<int> _afterCalendarId;
 
     public ProjectDefaultCalendarChangedEvent(FSharpValueOption<int> beforeCalendarId, FSharpValueOption<int> afterCalendarId)
     {
-        this.cbh = beforeCalendarId;
-        this.cbi = afterCalendarId;
+        this._beforeCalendarId = beforeCalendarId;
+        this._afterCalendarId = afterCalendarId;
     }
 
-    public FSharpValueOption<int> beforeCalendarId => cbh;
+    public FSharpValueOption<int> beforeCalendarId => _beforeCalendarId;
 
-    public FSharpValueOption<int> afterCalendarId => cbi;
+    public FSharpValueOption<int> afterCalendarId => _afterCalendarId;
 }
 
 /// <summary>
@@ -750,36 +750,36 @@ public abstract class ExternalRelationshipChange
 [Serializable]
 public sealed class DiffedSnapshots
 {
-    internal int cbn;
-    internal Types.ScheduleSnapshot cbo;
-    internal Types.ScheduleSnapshot cbp;
-    internal ScheduleStructure.StructureChangeBatch[] cbq;
-    internal CalendarEditedEvent[] cbr;
-    internal ActivityStartedEvent[] cbs;
-    internal ActivityFinishedEvent[] cbt;
-    internal ActivityIrregularStartEvent[] cbu;
-    internal ActivityIrregularFinishEvent[] cbv;
-    internal ActivityIrregularStartEvent[] cbw;
-    internal ActivityIrregularFinishEvent[] cbx;
-    internal ActivityCalendarReassignedEvent[] cby;
-    internal ActivityTypeChangedEvent[] cbz;
-    internal ConstraintChangedEvent[] cca;
-    internal ActualStartImproperlyChangedEvent[] ccb;
-    internal ActualFinishImproperlyChangedEvent[] ccc;
-    internal SuspendResumeChangedEvent[] ccd;
-    internal ActivityExternalEarlyStartChangedEvent[] cce;
-    internal ActivityExternalPredecessorModifiedEvent[] ccf;
-    internal ActivityExternalSuccessorModifiedEvent[] ccg;
-    internal ActivityWbsNodeChangedEvent[] cch;
-    internal ActivityNameChangedEvent[] cci;
-    internal LagChangedEvent[] ccj;
-    internal WbsNodeAddedOrRemovedEvent[] cck;
-    internal WbsNodeNameChangedEvent[] ccl;
-    internal FSharpValueOption<StartToStartLagModeChangedEvent> ccm;
-    internal FSharpValueOption<AreExternalRelationshipsActiveChangedEvent> ccn;
-    internal FSharpValueOption<ProgressedSchedulingModeChangedEvent> cco;
-    internal FSharpValueOption<LagCalendarModeChangedEvent> ccp;
-    internal FSharpValueOption<ProjectDefaultCalendarChangedEvent> ccq;
+    internal int _id;
+    internal Types.ScheduleSnapshot _before;
+    internal Types.ScheduleSnapshot _after;
+    internal ScheduleStructure.StructureChangeBatch[] _changes;
+    internal CalendarEditedEvent[] _calendarsEdited;
+    internal ActivityStartedEvent[] _startedActivities;
+    internal ActivityFinishedEvent[] _finishedActivities;
+    internal ActivityIrregularStartEvent[] _irregularActivityStarts;
+    internal ActivityIrregularFinishEvent[] _irregularActivityEnds;
+    internal ActivityIrregularStartEvent[] _irregularActivityProspectiveStarts;
+    internal ActivityIrregularFinishEvent[] _irregularActivityProspectiveEnds;
+    internal ActivityCalendarReassignedEvent[] _calendarsReassigned;
+    internal ActivityTypeChangedEvent[] _activityTypesChanged;
+    internal ConstraintChangedEvent[] _constraintsChanged;
+    internal ActualStartImproperlyChangedEvent[] _actualStartsImproperlyChanged;
+    internal ActualFinishImproperlyChangedEvent[] _actualFinishesImproperlyChanged;
+    internal SuspendResumeChangedEvent[] _suspendResumeChanged;
+    internal ActivityExternalEarlyStartChangedEvent[] _externalEarlyStartChanged;
+    internal ActivityExternalPredecessorModifiedEvent[] _externalRelationshipsModified;
+    internal ActivityExternalSuccessorModifiedEvent[] _externalOutgoingRelationshipsModified;
+    internal ActivityWbsNodeChangedEvent[] _wbsNodeChanged;
+    internal ActivityNameChangedEvent[] _nameChanged;
+    internal LagChangedEvent[] _lagChanged;
+    internal WbsNodeAddedOrRemovedEvent[] _wbsNodesAddedOrRemoved;
+    internal WbsNodeNameChangedEvent[] _wbsNodeNamesChanged;
+    internal FSharpValueOption<StartToStartLagModeChangedEvent> _startToStartLagModeChanged;
+    internal FSharpValueOption<AreExternalRelationshipsActiveChangedEvent> _externalRelationshipsChanged;
+    internal FSharpValueOption<ProgressedSchedulingModeChangedEvent> _progressedSchedulingModeChanged;
+    internal FSharpValueOption<LagCalendarModeChangedEvent> _lagCalendarModeChanged;
+    internal FSharpValueOption<ProjectDefaultCalendarChangedEvent> _defaultCalendarChanged;
 
     public DiffedSnapshots(int id, Types.ScheduleSnapshot before, Types.ScheduleSnapshot after,
         ScheduleStructure.StructureChangeBatch[] changes,
@@ -811,98 +811,98 @@ public sealed class DiffedSnapshots
         FSharpValueOption<ProjectDefaultCalendarChangedEvent> defaultCalendarChanged,
         ForecastDurationChangedEvent[] forecastDurationsChanged)
     {
-        this.cbn = id;
-        this.cbo = before;
-        this.cbp = after;
-        this.cbq = changes;
-        this.cbr = calendarsEdited;
-        this.cbs = startedActivities;
-        this.cbt = finishedActivities;
-        this.cbu = irregularActivityStarts;
-        this.cbv = irregularActivityEnds;
-        this.cbw = irregularActivityProspectiveStarts;
-        this.cbx = irregularActivityProspectiveEnds;
-        this.cby = calendarsReassigned;
-        this.cbz = activityTypesChanged;
-        this.cca = constraintsChanged;
-        this.ccb = actualStartsImproperlyChanged;
-        this.ccc = actualFinishesImproperlyChanged;
-        this.ccd = suspendResumeChanged;
-        this.cce = externalEarlyStartChanged;
-        this.ccf = externalRelationshipsModified;
-        this.ccg = externalOutgoingRelationshipsModified;
-        this.cch = wbsNodeChanged;
-        this.cci = nameChanged;
-        this.ccj = lagChanged;
-        this.cck = wbsNodesAddedOrRemoved;
-        this.ccl = wbsNodeNamesChanged;
-        this.ccm = startToStartLagModeChanged;
-        this.ccn = externalRelationshipsChanged;
-        this.cco = progressedSchedulingModeChanged;
-        this.ccp = lagCalendarModeChanged;
-        this.ccq = defaultCalendarChanged;
+        this._id = id;
+        this._before = before;
+        this._after = after;
+        this._changes = changes;
+        this._calendarsEdited = calendarsEdited;
+        this._startedActivities = startedActivities;
+        this._finishedActivities = finishedActivities;
+        this._irregularActivityStarts = irregularActivityStarts;
+        this._irregularActivityEnds = irregularActivityEnds;
+        this._irregularActivityProspectiveStarts = irregularActivityProspectiveStarts;
+        this._irregularActivityProspectiveEnds = irregularActivityProspectiveEnds;
+        this._calendarsReassigned = calendarsReassigned;
+        this._activityTypesChanged = activityTypesChanged;
+        this._constraintsChanged = constraintsChanged;
+        this._actualStartsImproperlyChanged = actualStartsImproperlyChanged;
+        this._actualFinishesImproperlyChanged = actualFinishesImproperlyChanged;
+        this._suspendResumeChanged = suspendResumeChanged;
+        this._externalEarlyStartChanged = externalEarlyStartChanged;
+        this._externalRelationshipsModified = externalRelationshipsModified;
+        this._externalOutgoingRelationshipsModified = externalOutgoingRelationshipsModified;
+        this._wbsNodeChanged = wbsNodeChanged;
+        this._nameChanged = nameChanged;
+        this._lagChanged = lagChanged;
+        this._wbsNodesAddedOrRemoved = wbsNodesAddedOrRemoved;
+        this._wbsNodeNamesChanged = wbsNodeNamesChanged;
+        this._startToStartLagModeChanged = startToStartLagModeChanged;
+        this._externalRelationshipsChanged = externalRelationshipsChanged;
+        this._progressedSchedulingModeChanged = progressedSchedulingModeChanged;
+        this._lagCalendarModeChanged = lagCalendarModeChanged;
+        this._defaultCalendarChanged = defaultCalendarChanged;
         this.forecastDurationsChanged = forecastDurationsChanged;
     }
 
-    public int id => cbn;
+    public int id => _id;
 
-    public Types.ScheduleSnapshot before => cbo;
+    public Types.ScheduleSnapshot before => _before;
 
-    public Types.ScheduleSnapshot after => cbp;
+    public Types.ScheduleSnapshot after => _after;
 
-    public ScheduleStructure.StructureChangeBatch[] changes => cbq;
+    public ScheduleStructure.StructureChangeBatch[] changes => _changes;
 
-    public CalendarEditedEvent[] calendarsEdited => cbr;
+    public CalendarEditedEvent[] calendarsEdited => _calendarsEdited;
 
-    public ActivityStartedEvent[] startedActivities => cbs;
+    public ActivityStartedEvent[] startedActivities => _startedActivities;
 
-    public ActivityFinishedEvent[] finishedActivities => cbt;
+    public ActivityFinishedEvent[] finishedActivities => _finishedActivities;
 
-    public ActivityIrregularStartEvent[] irregularActivityStarts => cbu;
+    public ActivityIrregularStartEvent[] irregularActivityStarts => _irregularActivityStarts;
 
-    public ActivityIrregularFinishEvent[] irregularActivityEnds => cbv;
+    public ActivityIrregularFinishEvent[] irregularActivityEnds => _irregularActivityEnds;
 
-    public ActivityIrregularStartEvent[] irregularActivityProspectiveStarts => cbw;
+    public ActivityIrregularStartEvent[] irregularActivityProspectiveStarts => _irregularActivityProspectiveStarts;
 
-    public ActivityIrregularFinishEvent[] irregularActivityProspectiveEnds => cbx;
+    public ActivityIrregularFinishEvent[] irregularActivityProspectiveEnds => _irregularActivityProspectiveEnds;
 
-    public ActivityCalendarReassignedEvent[] calendarsReassigned => cby;
+    public ActivityCalendarReassignedEvent[] calendarsReassigned => _calendarsReassigned;
 
-    public ActivityTypeChangedEvent[] activityTypesChanged => cbz;
+    public ActivityTypeChangedEvent[] activityTypesChanged => _activityTypesChanged;
 
-    public ConstraintChangedEvent[] constraintsChanged => cca;
+    public ConstraintChangedEvent[] constraintsChanged => _constraintsChanged;
 
-    public ActualStartImproperlyChangedEvent[] actualStartsImproperlyChanged => ccb;
+    public ActualStartImproperlyChangedEvent[] actualStartsImproperlyChanged => _actualStartsImproperlyChanged;
 
-    public ActualFinishImproperlyChangedEvent[] actualFinishesImproperlyChanged => ccc;
+    public ActualFinishImproperlyChangedEvent[] actualFinishesImproperlyChanged => _actualFinishesImproperlyChanged;
 
-    public SuspendResumeChangedEvent[] suspendResumeChanged => ccd;
+    public SuspendResumeChangedEvent[] suspendResumeChanged => _suspendResumeChanged;
 
-    public ActivityExternalEarlyStartChangedEvent[] externalEarlyStartChanged => cce;
+    public ActivityExternalEarlyStartChangedEvent[] externalEarlyStartChanged => _externalEarlyStartChanged;
 
-    public ActivityExternalPredecessorModifiedEvent[] externalRelationshipsModified => ccf;
+    public ActivityExternalPredecessorModifiedEvent[] externalRelationshipsModified => _externalRelationshipsModified;
 
-    public ActivityExternalSuccessorModifiedEvent[] externalOutgoingRelationshipsModified => ccg;
+    public ActivityExternalSuccessorModifiedEvent[] externalOutgoingRelationshipsModified => _externalOutgoingRelationshipsModified;
 
-    public ActivityWbsNodeChangedEvent[] wbsNodeChanged => cch;
+    public ActivityWbsNodeChangedEvent[] wbsNodeChanged => _wbsNodeChanged;
 
-    public ActivityNameChangedEvent[] nameChanged => cci;
+    public ActivityNameChangedEvent[] nameChanged => _nameChanged;
 
-    public LagChangedEvent[] lagChanged => ccj;
+    public LagChangedEvent[] lagChanged => _lagChanged;
 
-    public WbsNodeAddedOrRemovedEvent[] wbsNodesAddedOrRemoved => cck;
+    public WbsNodeAddedOrRemovedEvent[] wbsNodesAddedOrRemoved => _wbsNodesAddedOrRemoved;
 
-    public WbsNodeNameChangedEvent[] wbsNodeNamesChanged => ccl;
+    public WbsNodeNameChangedEvent[] wbsNodeNamesChanged => _wbsNodeNamesChanged;
 
-    public FSharpValueOption<StartToStartLagModeChangedEvent> startToStartLagModeChanged => ccm;
+    public FSharpValueOption<StartToStartLagModeChangedEvent> startToStartLagModeChanged => _startToStartLagModeChanged;
 
-    public FSharpValueOption<AreExternalRelationshipsActiveChangedEvent> externalRelationshipsChanged => ccn;
+    public FSharpValueOption<AreExternalRelationshipsActiveChangedEvent> externalRelationshipsChanged => _externalRelationshipsChanged;
 
-    public FSharpValueOption<ProgressedSchedulingModeChangedEvent> progressedSchedulingModeChanged => cco;
+    public FSharpValueOption<ProgressedSchedulingModeChangedEvent> progressedSchedulingModeChanged => _progressedSchedulingModeChanged;
 
-    public FSharpValueOption<LagCalendarModeChangedEvent> lagCalendarModeChanged => ccp;
+    public FSharpValueOption<LagCalendarModeChangedEvent> lagCalendarModeChanged => _lagCalendarModeChanged;
 
-    public FSharpValueOption<ProjectDefaultCalendarChangedEvent> defaultCalendarChanged => ccq;
+    public FSharpValueOption<ProjectDefaultCalendarChangedEvent> defaultCalendarChanged => _defaultCalendarChanged;
 
     public ForecastDurationChangedEvent[] forecastDurationsChanged { get; }
 }

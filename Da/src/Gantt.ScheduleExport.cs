@@ -108,7 +108,7 @@ public static partial class Gantt
         public override FSharpValueOption<ExportError> Invoke(Unit _)
         {
             var ptr = TimelineModule.convertToSimPtr(partitioned.simulated.simulations, selectedTimelineEventPtr);
-            var path = Path.Combine(directory, getSelectedInstantFileName(selectedTimelineEventPtr.cgs + 1, baseDate.AddMinutes(selectedTimelineEventPtr.cgu)));
+            var path = Path.Combine(directory, getSelectedInstantFileName(selectedTimelineEventPtr.PeriodIdx + 1, baseDate.AddMinutes(selectedTimelineEventPtr.Instant)));
             var result = exportScheduleAt(partitioned, inputsOutpusCache, ptr, ptr.currentSimulation.diff.pre, path, linkedCts.Token);
             reportProgressPercent.Invoke(100);
             return result;
@@ -173,7 +173,7 @@ public static partial class Gantt
     internal static string[] exportFileNames(PartitionedDataset partitioned, TimelineEventPtr selected, ExportVM vm)
     {
         var baseDate = partitioned.unified.schedule.baseDate;
-        if (vm.ExportMode.IsSelectedTimelineNode) return new[] { getSelectedInstantFileName(selected.cgs + 1, baseDate.AddMinutes(selected.cgu)) };
+        if (vm.ExportMode.IsSelectedTimelineNode) return new[] { getSelectedInstantFileName(selected.PeriodIdx + 1, baseDate.AddMinutes(selected.Instant)) };
         return partitioned.simulated.simulations.rawArrayUnsafe.SelectMany(s => new[]
         {
             vm.ExportStartOfPeriod ? getStartOfPeriodExportFileName(s.diff.periodId + 1, baseDate.AddMinutes(s.diff.pre.dataDate)) : null,

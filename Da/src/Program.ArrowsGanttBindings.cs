@@ -43,13 +43,13 @@ namespace Da
 				default:
 					// Indexes the period array directly with the report's current period, with no
 					// bounds check, so it must already lie within the timeline's periods.
-					var nodes = System.Array.FindAll(d.partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportData.fdu].cgj.rawArrayUnsafe, n => n.cgf is TimelineNodeType.ScheduleRevisedEvent);
+					var nodes = System.Array.FindAll(d.partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportData.fdu].Events.rawArrayUnsafe, n => n.NodeType is TimelineNodeType.ScheduleRevisedEvent);
 					if (nodes.Length == 0) {
 						return Msg.NoOp;
 					}
 					// The period's schedule-revised event (a period has at most one).
 					var node = nodes[0];
-					if (node.cgf is TimelineNodeType.ScheduleRevisedEvent) {
+					if (node.NodeType is TimelineNodeType.ScheduleRevisedEvent) {
 						// Switching to the Gantt comes first in the list, then the node is
 						// selected at its instant, scrolling the list to the selected
 						// item.
@@ -57,7 +57,7 @@ namespace Da
 							Msg.NewSelectScreen(Screen.Gantt),
 							FSharpList<Msg>.Cons(
 								Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(
-									new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(TimelineModule.getStartInstant(node)), true, node.cge, SuperListBoxSelectionOffsetMode.ToSelectedItem))),
+									new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(TimelineModule.getStartInstant(node)), true, node.Id, SuperListBoxSelectionOffsetMode.ToSelectedItem))),
 								FSharpList<Msg>.Empty
 							)
 						));

@@ -19,19 +19,19 @@ namespace Da
 
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
-                // This reads the current event of the dataset's timeline. cgs indexes the period
-                // and cgt indexes the node within that period.
+                // This reads the current event of the dataset's timeline. PeriodIdx indexes the period
+                // and EventNodeIdx indexes the node within that period.
                 TimelineEventPtr selected = dataset.timelineState.currentEvent;
                 Gantt.ExportVM export = dataset.ganttViewState.exportVM;
-                // cgu is taken as minutes from the base time gum. For example, a cgu of 2880 gives
+                // Instant is taken as minutes from the base time gum. For example, an Instant of 2880 gives
                 // gum plus two days.
-                DateTime nodeDate = dataset.schedule.gum.AddMinutes((double)selected.cgu);
+                DateTime nodeDate = dataset.schedule.gum.AddMinutes((double)selected.Instant);
                 // The date is stored as text formatted with the current culture's month
                 // abbreviations.
                 export.SelectedNodeDataDate = nodeDate.ToString("dd-MMM-yy");
                 UtilFs.Collections.TypedIndexArray<PeriodTimelineEventNodes> periods = dataset.partitioned.fqb.timelineEventNodesByPeriod;
-                UtilFs.Collections.TypedIndexArray<TimelineNode> periodNodes = periods.rawArrayUnsafe[selected.cgs].cgj;
-                TimelineNodeType nodeType = periodNodes.rawArrayUnsafe[selected.cgt].cgf;
+                UtilFs.Collections.TypedIndexArray<TimelineNode> periodNodes = periods.rawArrayUnsafe[selected.PeriodIdx].Events;
+                TimelineNodeType nodeType = periodNodes.rawArrayUnsafe[selected.EventNodeIdx].NodeType;
                 bool fromProgress;
                 // Only tag 2 is always counted as from progress. Tag 4 counts only when its
                 // simulation event matches, and every other tag does not.
@@ -44,10 +44,10 @@ namespace Da
                         {
                             EngineEventProps props = ((TimelineNodeType.EngineEvent)nodeType).item;
                             UtilFs.Collections.TypedIndexArray<Simulation.DiffSimulation> simulations = dataset.partitioned.fpw.simulations;
-                            // The simulation events are looked up by the same period index cgs
+                            // The simulation events are looked up by the same period index PeriodIdx
                             // that was used for the timeline nodes above.
-                            UtilFs.Collections.TypedIndexArray<Simulation.SimulationEvent> events = simulations.rawArrayUnsafe[selected.cgs].streamedIrregularActuals;
-                            Simulation.SimulationEventDetail detail = events.rawArrayUnsafe[props.ceh.ccs].ghq;
+                            UtilFs.Collections.TypedIndexArray<Simulation.SimulationEvent> events = simulations.rawArrayUnsafe[selected.PeriodIdx].streamedIrregularActuals;
+                            Simulation.SimulationEventDetail detail = events.rawArrayUnsafe[props.partition.Event_idx_start].ghq;
                             // Tag 4 qualifies only when the event detail has tag 5 and the mode it
                             // was changed to has tag 1.
                             fromProgress = detail.Tag == 5 && ((Simulation.SimulationEventDetail.ForwardPassModeChangedTo)detail).item.Tag == 1;
@@ -58,9 +58,9 @@ namespace Da
                         break;
                 }
                 export.IsSelectedNodeFromProgress = fromProgress;
-                // cgs is zero-based, and the period number shown is one-based. For example, cgs 0
+                // PeriodIdx is zero-based, and the period number shown is one-based. For example, PeriodIdx 0
                 // is shown as period 1.
-                dataset.ganttViewState.exportVM.SelectedNodePeriodNumber = (selected.cgs + 1);
+                dataset.ganttViewState.exportVM.SelectedNodePeriodNumber = (selected.PeriodIdx + 1);
                 // Only the modal display changes, to GanttExport. The export object is mutated in
                 // place rather than through the model.
                 return new global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>>(new Program.Model(model.windowTitle, model.paneStates, model.ganttColumns, Program.ModalDisplay.GanttExport, model.dataset, model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
@@ -408,7 +408,7 @@ namespace Da
                 TimelineEventPtr startEvent;
                 // The new current event is the start instant of the first period root, because
                 // pointers into the old partition are not valid against the new one.
-                startEvent = TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, firstRoot.cge, TimelineModule.getStartInstant(firstRoot)));
+                startEvent = TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, firstRoot.Id, TimelineModule.getStartInstant(firstRoot)));
                 Annotations.TimelineState oldTimeline = dataset.timelineState;
                 Annotations.TimelineState timeline;
                 // The selected node is reset to ValueNone for the same reason. The remaining
@@ -454,9 +454,9 @@ namespace Da
 
             public override ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode> Invoke(TimelineNodePtr nodePtr)
             {
-                // The selection uses cgq as the node index, false for the flag, and cgp, with
+                // The selection uses VisitedInstant as the node index, false for the flag, and NodeId, with
                 // offset mode UseStoredOffset.
-                return new ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(global::Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(nodePtr.cgq), false, nodePtr.cgp, Controls.SuperListBoxSelectionOffsetMode.UseStoredOffset);
+                return new ValueTuple<global::Microsoft.FSharp.Core.FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(global::Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(nodePtr.VisitedInstant), false, nodePtr.NodeId, Controls.SuperListBoxSelectionOffsetMode.UseStoredOffset);
             }
 
             internal static readonly lc Instance = new lc();

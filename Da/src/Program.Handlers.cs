@@ -130,7 +130,7 @@ public static partial class Program
         internal vf(Drarotro.Scheduling.ForwardPassMode mode) => this.mode = mode;
 
         public override bool Invoke(TimelineNode node) =>
-            node.cgf is TimelineNodeType.TimelineInstant i && i.item.isPeriodStart == (mode.Tag != 0);
+            node.NodeType is TimelineNodeType.TimelineInstant i && i.item.isPeriodStart == (mode.Tag != 0);
     }
 
     /// <summary>

@@ -123,12 +123,12 @@ namespace Da;
             // represented, so pageIndexByNode holds only non-zero indices.
             if (num2 == 0)
             {
-                if (newAnnotationState.pageIndexByNode.ContainsKey(item1.cgp))
-                    newAnnotationState.pageIndexByNode.Remove(item1.cgp);
+                if (newAnnotationState.pageIndexByNode.ContainsKey(item1.NodeId))
+                    newAnnotationState.pageIndexByNode.Remove(item1.NodeId);
             }
             else
             {
-                newAnnotationState.pageIndexByNode[item1.cgp] = num2;
+                newAnnotationState.pageIndexByNode[item1.NodeId] = num2;
             }
             Annotations.NetworkViewState networkView = dataset.networkViewState;
             // Only the network view's annotation state changes; every other dataset and network
@@ -153,12 +153,12 @@ namespace Da;
             Annotations.AnnotationState newAnnotationState = new Annotations.AnnotationState(annotationState.showDelayAnnotations, annotationState.annotationSetId, annotationState.pages, num, annotationState.pageIndexByNode);
             if (num == 0)
             {
-                if (newAnnotationState.pageIndexByNode.ContainsKey(item.cgp))
-                    newAnnotationState.pageIndexByNode.Remove(item.cgp);
+                if (newAnnotationState.pageIndexByNode.ContainsKey(item.NodeId))
+                    newAnnotationState.pageIndexByNode.Remove(item.NodeId);
             }
             else
             {
-                newAnnotationState.pageIndexByNode[item.cgp] = num;
+                newAnnotationState.pageIndexByNode[item.NodeId] = num;
             }
             Annotations.NetworkViewState networkView = dataset.networkViewState;
             Annotations.DatasetModel<Gantt.GanttViewState> dataset_1 = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, new Annotations.NetworkViewState(networkView.isLegendPaneExpanded, networkView.colorMode, networkView.labelsMode, newAnnotationState, networkView.controller, networkView.chainLabels, networkView.chainFullLabels), dataset.ganttViewState, dataset.elementViews, dataset.activityFind);
@@ -222,11 +222,11 @@ namespace Da;
                             TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.reportData.fdu];
                             TypedIndexArray<DiffedSnapshots> frj = item1.partitioned.fpz.diffs;
                             DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.reportData.fdu];
-                            int gvh = diffedSnapshots.cbo.gvh;
+                            int gvh = diffedSnapshots.before.gvh;
                             // The messages run in list order: show the Gantt screen, select the
                             // period node centred, then go to the activity. Going to the activity
                             // before its screen and node are set would target the wrong view.
-                            FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Cons(Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior), FSharpList<Msg>.Empty)));
+                            FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), false, timelineNode.Id, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Cons(Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior), FSharpList<Msg>.Empty)));
                             return Msg.NewCompoundMsg(cmds);
                     }
             }
@@ -255,7 +255,7 @@ namespace Da;
                             default:
                                 int fdu = item.reportData.fdu;
                                 TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.partitioned.fqb.timelineEventNodesByPeriod;
-                                FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[fdu].cgn);
+                                FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[fdu].Instants);
                                 // No matching event node in this period gives NoOp rather than a
                                 // partial navigation.
                                 if (fsharpOption == null)
@@ -267,9 +267,9 @@ namespace Da;
                                 DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[fdu];
                                 // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
                                 // both the node and the instant follow the chosen mode.
-                                int gvh = (mode.Tag == 0) ? diffedSnapshots.cbp.gvh : diffedSnapshots.cbo.gvh;
+                                int gvh = (mode.Tag == 0) ? diffedSnapshots.after.gvh : diffedSnapshots.before.gvh;
                                 // The true flag here differs from the false passed in cka.
-                                FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), true, item1.cge, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
+                                FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), true, item1.Id, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
                                 return Msg.NewCompoundMsg(cmds);
                         }
                     }

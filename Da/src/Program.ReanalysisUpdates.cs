@@ -388,7 +388,7 @@ public static partial class Program {
 			// none was chosen there or the pages are fewer now).
 			Annotations.AnnotationState current = dataset.networkViewState.annotationState;
 			int index = annotationPages.Length == 0 ? -1 : 0;
-			if (dataset.timelineState.selectedNode.IsSome && current.pageIndexByNode.TryGetValue(dataset.timelineState.selectedNode.Item.cgp, out int stored) && stored < annotationPages.Length)
+			if (dataset.timelineState.selectedNode.IsSome && current.pageIndexByNode.TryGetValue(dataset.timelineState.selectedNode.Item.NodeId, out int stored) && stored < annotationPages.Length)
 				index = stored;
 			Annotations.AnnotationState annotations = new Annotations.AnnotationState(current.showDelayAnnotations, current.annotationSetId, annotationPages, index, current.pageIndexByNode);
 			Annotations.NetworkViewState network = new Annotations.NetworkViewState(dataset.networkViewState.isLegendPaneExpanded, dataset.networkViewState.colorMode, dataset.networkViewState.labelsMode, annotations, dataset.networkViewState.controller, dataset.networkViewState.chainLabels, dataset.networkViewState.chainFullLabels);

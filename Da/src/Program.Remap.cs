@@ -46,7 +46,7 @@ public static partial class Program
             node = matchValue.Item;
         }
 
-        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(nextPartitionedDataset.fqb, node.cge, dataDate));
+        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(nextPartitionedDataset.fqb, node.Id, dataDate));
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ public static partial class Program
     internal static TimelineNode findNodeInPeriod(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int prevSelectedNodePeriodId, FSharpFunc<TimelineNodeType, bool> pred)
     {
         FSharpOption<TimelineNode> found = SeqModule.TryFind<TimelineNode>(new NodeTypePredicate(pred), TimelineModule.traverseExpandedFrontierForward(nextPartitionedDataset.fqb, true, true, nextPartitionedDataset.fqb.periodRoots.rawArrayUnsafe[prevSelectedNodePeriodId]));
-        TimelineNode[] periodEvents = nextPartitionedDataset.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[prevSelectedNodePeriodId].cgj.rawArrayUnsafe;
+        TimelineNode[] periodEvents = nextPartitionedDataset.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[prevSelectedNodePeriodId].Events.rawArrayUnsafe;
         return UtilFs.Option.getOrElse<TimelineNode>(periodEvents[periodEvents.Length - 1], found);
     }
 
@@ -87,17 +87,17 @@ public static partial class Program
         var periodId = TimelineModule.getPeriodId(node);
         var timeline = nextPartitionedDataset.fqb;
         {
-            var nodeType = node.cgf;
+            var nodeType = node.NodeType;
             switch (nodeType.Tag)
             {
                 case TimelineNodeType.Tags.TimelineInstant:
                     {
                         var props = ((TimelineNodeType.TimelineInstant)nodeType).item;
-                        FSharpValueOption<TimelineNode> found = UtilFs.Collections.Array.tryFindv<TimelineNode>(new MatchesTimelineInstant(props), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].cgn);
+                        FSharpValueOption<TimelineNode> found = UtilFs.Collections.Array.tryFindv<TimelineNode>(new MatchesTimelineInstant(props), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].Instants);
                         // If the instant has gone, the selection falls back to the progress node
                         // at the instant the user last visited.
                         TimelineNode target = found.IsNone ? pickProgressNodeAtInstant(timeline, tnp.VisitedInstant) : found.Item;
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, tnp.VisitedInstant));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, tnp.VisitedInstant));
                     }
                 case TimelineNodeType.Tags.ProgressInterval:
                     {
@@ -105,7 +105,7 @@ public static partial class Program
                         TimelineNode[] intervals = timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].progressIntervals;
                         FSharpValueOption<TimelineNode> found = UtilFs.Collections.Array.tryFindv<TimelineNode>(new MatchesPartition(props.partition), intervals);
                         TimelineNode target = found.IsNone ? pickProgressNodeAtInstant(timeline, tnp.VisitedInstant) : found.Item;
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, tnp.VisitedInstant));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, tnp.VisitedInstant));
                     }
                 case TimelineNodeType.Tags.ScheduleRevisedEvent:
                     {
@@ -119,7 +119,7 @@ public static partial class Program
                         // simulation at the old event index, and not by that index, because
                         // indices can differ after re-analysis.
                         var prevEvents = prevDatasetModel.partitioned.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
-                        Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.ceh.ccs].ghq;
+                        Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.partition.Event_idx_start].ghq;
                         if (detail.Tag != Simulation.SimulationEventDetail.Tags.EngineEvent)
                         {
                             // Timeline engine-event nodes are expected to point only at
@@ -130,59 +130,59 @@ public static partial class Program
                         // ArrayModule.Find throws when no engine event in the new period matches,
                         // so a vanished engine event raises instead of falling back.
                         TimelineNode target = ArrayModule.Find<TimelineNode>(new MatchesSimulationEventDetail(detail, nextEvents), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].EngineEvents);
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, tnp.VisitedInstant));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, tnp.VisitedInstant));
                     }
                 case TimelineNodeType.Tags.ImproperProgressActualsEvent:
                     {
                         var props = ((TimelineNodeType.ImproperProgressActualsEvent)nodeType).item;
-                        TimelineNode target = props.cem.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals
+                        TimelineNode target = props.phase.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals
                             ? findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter2.Instance)
                             : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter1.Instance);
                         // Actuals nodes are re-anchored at their own start instant rather than the
                         // visited instant, because the old instant may fall outside the new node.
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ProgressActualsEvent:
                     {
                         TimelineNode target = findNodeInPeriod(nextPartitionedDataset, periodId, new ProgressActualsAt(TimelineModule.getStartInstant(node)));
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ImproperProgressActualsGroup:
                     {
                         var props = ((TimelineNodeType.ImproperProgressActualsGroup)nodeType).item;
                         TimelineNode target;
-                        if (props.ceu.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals)
+                        if (props.phase.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals)
                         {
-                            target = props.cev
+                            target = props.isStarts
                                 ? findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter6.Instance)
                                 : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter7.Instance);
                         }
                         else
                         {
-                            target = props.cev
+                            target = props.isStarts
                                 ? findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter4.Instance)
                                 : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter5.Instance);
                         }
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ImproperProgressActual:
                     {
                         var props = ((TimelineNodeType.ImproperProgressActual)nodeType).item;
                         // An improper actual is expected to sit under an improper-actuals group,
                         // and the group's phase tells the early and late matches apart.
-                        TimelineNodeType parentType = node.cgg.Value.cgf;
+                        TimelineNodeType parentType = node.Parent.Value.NodeType;
                         if (parentType.Tag != TimelineNodeType.Tags.ImproperProgressActualsGroup)
                         {
                             throw new Exception("impossible");
                         }
-                        Simulation.IrregularActualsPhase phase = ((TimelineNodeType.ImproperProgressActualsGroup)parentType).item.ceu;
+                        Simulation.IrregularActualsPhase phase = ((TimelineNodeType.ImproperProgressActualsGroup)parentType).item.phase;
                         FSharpOption<TimelineNode> group = SeqModule.TryFind<TimelineNode>(new MatchesActualsGroup(props, phase), TimelineModule.traverseExpandedFrontierForward(timeline, true, true, timeline.periodRoots.rawArrayUnsafe[periodId]));
                         // Searches the matching group's children first; if the group or the child
                         // is missing, the first node of the same phase in the period is used
                         // instead.
                         FSharpOption<TimelineNode> found = group == null
                             ? null
-                            : SeqModule.TryFind<TimelineNode>(new MatchesImproperProgressActual(props), group.Value.cgi);
+                            : SeqModule.TryFind<TimelineNode>(new MatchesImproperProgressActual(props), group.Value.Children);
                         TimelineNode target;
                         if (found != null)
                         {
@@ -190,13 +190,13 @@ public static partial class Program
                         }
                         else if (phase.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals)
                         {
-                            target = findNodeInPeriod(nextPartitionedDataset, periodId, props.cey ? NodeTypeFilter6.Instance : NodeTypeFilter7.Instance);
+                            target = findNodeInPeriod(nextPartitionedDataset, periodId, props.isStart ? NodeTypeFilter6.Instance : NodeTypeFilter7.Instance);
                         }
                         else
                         {
-                            target = findNodeInPeriod(nextPartitionedDataset, periodId, props.cey ? NodeTypeFilter4.Instance : NodeTypeFilter5.Instance);
+                            target = findNodeInPeriod(nextPartitionedDataset, periodId, props.isStart ? NodeTypeFilter4.Instance : NodeTypeFilter5.Instance);
                         }
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.DurationAdjustment:
                     {
@@ -204,23 +204,23 @@ public static partial class Program
                         FSharpOption<TimelineNode> group = SeqModule.TryFind<TimelineNode>(new NodeTypePredicate(NodeTypeFilter3.Instance), TimelineModule.traverseExpandedFrontierForward(timeline, true, true, timeline.periodRoots.rawArrayUnsafe[periodId]));
                         FSharpOption<TimelineNode> found = group == null
                             ? null
-                            : SeqModule.TryFind<TimelineNode>(new MatchesDurationAdjustment(props), group.Value.cgi);
+                            : SeqModule.TryFind<TimelineNode>(new MatchesDurationAdjustment(props), group.Value.Children);
                         TimelineNode target = found != null
                             ? found.Value
                             : findNodeInPeriod(nextPartitionedDataset, periodId, NodeTypeFilter3.Instance);
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.cge, TimelineModule.getStartInstant(target)));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, target.Id, TimelineModule.getStartInstant(target)));
                     }
                 case TimelineNodeType.Tags.ScheduleRevisionGroup:
                     {
                         var visitedInstant = tnp.VisitedInstant;
                         // Schedule revision groups are expected to carry a batch id, and Value
                         // throws when they do not.
-                        return findScheduleRevisionNodePtr(nextPartitionedDataset, periodId, visitedInstant, TimelineModule.tryGetBatchId(node).Value, ((TimelineNodeType.ScheduleRevisionGroup)nodeType).item.cfz);
+                        return findScheduleRevisionNodePtr(nextPartitionedDataset, periodId, visitedInstant, TimelineModule.tryGetBatchId(node).Value, ((TimelineNodeType.ScheduleRevisionGroup)nodeType).item.kind);
                     }
                 case TimelineNodeType.Tags.ScheduleRevision:
                     {
                         var props = ((TimelineNodeType.ScheduleRevision)nodeType).item;
-                        FSharpValueOption<TimelineNodePtr> revised = Microsoft.FSharp.Core.ValueOption.Map<TimelineNode, TimelineNodePtr>(new TimelineNodePointer(nextPartitionedDataset, tnp.cgq), TimelineModule.getScheduleRevisionNodeWithKindAndTarget(props.cgc, timeline.periodRoots.rawArrayUnsafe[periodId]));
+                        FSharpValueOption<TimelineNodePtr> revised = Microsoft.FSharp.Core.ValueOption.Map<TimelineNode, TimelineNodePtr>(new TimelineNodePointer(nextPartitionedDataset, tnp.VisitedInstant), TimelineModule.getScheduleRevisionNodeWithKindAndTarget(props.cgc, timeline.periodRoots.rawArrayUnsafe[periodId]));
                         int batchId = TimelineModule.tryGetBatchId(node).Value;
                         SyntheticEventKind kind = AnnotatedSyntheticEventModule.getKind(props.cgc);
                         // An exact match on the revision event wins, otherwise the search widens
@@ -235,7 +235,7 @@ public static partial class Program
                     {
                         // Other node kinds fall back to the period root at the visited instant.
                         TimelineNode root = timeline.periodRoots.rawArrayUnsafe[periodId];
-                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, root.cge, tnp.VisitedInstant));
+                        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(timeline, root.Id, tnp.VisitedInstant));
                     }
             }
         }
@@ -297,10 +297,10 @@ public static partial class Program
 
 			/// <summary>
 			/// Every node mapped by one instance gets the same dataset fqb and the same dataDate.
-			/// Only cge varies per node.
+			/// Only Id varies per node.
 			/// </summary>
 			public override TimelineNodePtr Invoke(TimelineNode newNode)
-				=> new TimelineNodePtr(this.nextPartitionedDataset.fqb, newNode.cge, this.dataDate);
+				=> new TimelineNodePtr(this.nextPartitionedDataset.fqb, newNode.Id, this.dataDate);
 		}
 
 		[Serializable]
@@ -313,7 +313,7 @@ public static partial class Program
 			}
 
 			public override bool Invoke(TimelineNode node)
-				=> this.pred.Invoke(node.cgf);
+				=> this.pred.Invoke(node.NodeType);
 		}
 
 		[Serializable]
@@ -326,14 +326,14 @@ public static partial class Program
 			}
 
 			/// <summary>
-			/// Only timeline-instant nodes (tag 1) can match, and only on cdm. Every other field of
+			/// Only timeline-instant nodes (tag 1) can match, and only on instant. Every other field of
 			/// the props is ignored.
 			/// </summary>
 			public override bool Invoke(TimelineNode node) {
-				TimelineNodeType nodeType = node.cgf;
+				TimelineNodeType nodeType = node.NodeType;
 				if (nodeType.Tag == 1) {
 					TimelineInstantProps props2 = ((TimelineNodeType.TimelineInstant)nodeType).item;
-					return this.props.cdm == props2.cdm;
+					return this.props.instant == props2.instant;
 				} else {
 					return false;
 				}
@@ -354,7 +354,7 @@ public static partial class Program
 			/// only one end does not match.
 			/// </summary>
 			public override bool Invoke(TimelineNode node)
-				=> this.prevPartition.ccq == TimelineModule.getStartInstant(node) && this.prevPartition.ccr == TimelineModule.getFinishInstant(node);
+				=> this.prevPartition.Start_Minute == TimelineModule.getStartInstant(node) && this.prevPartition.Finish_Minute == TimelineModule.getFinishInstant(node);
 		}
 
 		[Serializable]
@@ -373,10 +373,10 @@ public static partial class Program
 			/// so callers must pass only nodes already narrowed to that type.
 			/// </summary>
 			public override bool Invoke(TimelineNode node) {
-				TimelineNodeType nodeType = node.cgf;
+				TimelineNodeType nodeType = node.NodeType;
 				if (nodeType.Tag == 4) {
 					EngineEventProps engineProps = ((TimelineNodeType.EngineEvent)nodeType).item;
-					int simEvtId = engineProps.ceh.ccs;
+					int simEvtId = engineProps.partition.Event_idx_start;
 					TypedIndexArray<Simulation.SimulationEvent> x = this.nextSimEvts;
 					Simulation.SimulationEvent rec = x.rawArrayUnsafe[simEvtId];
 					// The simulation event is looked up in nextSimEvts by the id held on the node.
@@ -422,7 +422,7 @@ public static partial class Program
 			}
 
 			/// <summary>
-			/// Tags 3 and 6 always pass. Tag 5 passes only when cem has tag 1. All other tags fail.
+			/// Tags 3 and 6 always pass. Tag 5 passes only when phase has tag 1. All other tags fail.
 			/// </summary>
 			public override bool Invoke(TimelineNodeType nodeType) {
 				switch (nodeType.Tag) {
@@ -431,7 +431,7 @@ public static partial class Program
 						return true;
 					case 5: {
 						ImproperProgressActualsProps props = ((TimelineNodeType.ImproperProgressActualsEvent)nodeType).item;
-						return props.cem.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals;
+						return props.phase.Tag == Simulation.IrregularActualsPhase.Tags.FutureActuals;
 					}
 					default:
 						return false;
@@ -471,7 +471,7 @@ public static partial class Program
 
 			/// <summary>
 			/// This filter differs from NodeTypeFilter5 only on tag 7 groups: here a group in phase
-			/// tag 0 passes when cev is true.
+			/// tag 0 passes when isStarts is true.
 			/// </summary>
 			public override bool Invoke(TimelineNodeType nodeType) {
 				switch (nodeType.Tag) {
@@ -485,7 +485,7 @@ public static partial class Program
 						return true;
 					case 7: {
 						ImproperProgressActualsGroupProps groupProps = ((TimelineNodeType.ImproperProgressActualsGroup)nodeType).item;
-						return groupProps.ceu.Tag == 0 && groupProps.cev;
+						return groupProps.phase.Tag == 0 && groupProps.isStarts;
 					}
 					default:
 						return false;
@@ -503,7 +503,7 @@ public static partial class Program
 
 			/// <summary>
 			/// This filter differs from NodeTypeFilter4 only on tag 7 groups: here a group in phase
-			/// tag 0 passes when cev is false.
+			/// tag 0 passes when isStarts is false.
 			/// </summary>
 			public override bool Invoke(TimelineNodeType nodeType) {
 				switch (nodeType.Tag) {
@@ -517,7 +517,7 @@ public static partial class Program
 						return true;
 					case 7: {
 						ImproperProgressActualsGroupProps groupProps = ((TimelineNodeType.ImproperProgressActualsGroup)nodeType).item;
-						return groupProps.ceu.Tag == 0 && !groupProps.cev;
+						return groupProps.phase.Tag == 0 && !groupProps.isStarts;
 					}
 					default:
 						return false;
@@ -535,7 +535,7 @@ public static partial class Program
 
 			/// <summary>
 			/// Tags 3 and 6 pass, and so does any tag 7 group whose phase has tag 1, whatever its
-			/// cev.
+			/// isStarts.
 			/// </summary>
 			public override bool Invoke(TimelineNodeType nodeType) {
 				switch (nodeType.Tag) {
@@ -544,7 +544,7 @@ public static partial class Program
 						return true;
 					case 7: {
 						ImproperProgressActualsGroupProps groupProps = ((TimelineNodeType.ImproperProgressActualsGroup)nodeType).item;
-						return groupProps.ceu.Tag == 1;
+						return groupProps.phase.Tag == 1;
 					}
 					default:
 						return false;
@@ -561,7 +561,7 @@ public static partial class Program
 			}
 
 			/// <summary>
-			/// This is the same as NodeTypeFilter6, except that a tag 7 group must also have cev
+			/// This is the same as NodeTypeFilter6, except that a tag 7 group must also have isStarts
 			/// false.
 			/// </summary>
 			public override bool Invoke(TimelineNodeType nodeType) {
@@ -571,7 +571,7 @@ public static partial class Program
 						return true;
 					case 7: {
 						ImproperProgressActualsGroupProps showSummaryGroupProps = ((TimelineNodeType.ImproperProgressActualsGroup)nodeType).item;
-						return showSummaryGroupProps.ceu.Tag == 1 && !showSummaryGroupProps.cev;
+						return showSummaryGroupProps.phase.Tag == 1 && !showSummaryGroupProps.isStarts;
 					}
 					default:
 						return false;
@@ -618,7 +618,7 @@ public static partial class Program
 
 			/// <summary>The remaining duration set on the same activity.</summary>
 			public override bool Invoke(TimelineNode node)
-				=> node.cgf is TimelineNodeType.DurationAdjustment adjustment && adjustment.item.cfq == this.props.cfq;
+				=> node.NodeType is TimelineNodeType.DurationAdjustment adjustment && adjustment.item.activity == this.props.activity;
 		}
 
 		[Serializable]
@@ -633,13 +633,13 @@ public static partial class Program
 			}
 
 			public override bool Invoke(TimelineNode node) {
-				TimelineNodeType nodeType = node.cgf;
+				TimelineNodeType nodeType = node.NodeType;
 				if (nodeType.Tag == 7) {
 					ImproperProgressActualsGroupProps groupProps = ((TimelineNodeType.ImproperProgressActualsGroup)nodeType).item;
 					// A group matches only when both its phase (by structural equality) and its
-					// cev flag agree with the captured values. Nodes of any type other than 7
+					// isStarts flag agree with the captured values. Nodes of any type other than 7
 					// never match.
-					return groupProps.ceu.Tag == this.phase.Tag && groupProps.cev == this.props.cey;
+					return groupProps.phase.Tag == this.phase.Tag && groupProps.isStarts == this.props.isStart;
 				} else {
 					return false;
 				}
@@ -656,12 +656,12 @@ public static partial class Program
 			}
 
 			public override bool Invoke(TimelineNode node) {
-				TimelineNodeType nodeType = node.cgf;
+				TimelineNodeType nodeType = node.NodeType;
 				if (nodeType.Tag == 8) {
 					ImproperProgressActualProps props2 = ((TimelineNodeType.ImproperProgressActual)nodeType).item;
 					// The static String.Equals compares ordinally and accepts null, so two nulls
 					// count as a match.
-					return System.String.Equals(this.props.cfd, props2.cfd);
+					return System.String.Equals(this.props.code, props2.code);
 				} else {
 					return false;
 				}
@@ -716,12 +716,12 @@ public static partial class Program
                 TimelineNodePtr item = egz_1.Item;
                 // Reselecting the same node at the same instant is skipped, which avoids a
                 // redundant update.
-                if (item.cgp == timelineNode.cge ? item.cgq == num3 : false)
+                if (item.NodeId == timelineNode.Id ? item.VisitedInstant == num3 : false)
                 {
                     return Msg.NoOp;
                 }
             }
-            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num3), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
+            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num3), false, timelineNode.Id, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
         }
 
         /// <summary>
@@ -817,11 +817,11 @@ public static partial class Program
                 TimelineNodePtr item = egz_1.Item;
                 // No message is sent when the step changes neither the node nor the instant, for
                 // example when it is held at a bound.
-                if (item.cgp == timelineNode.cge ? item.cgq == num6 : false)
+                if (item.NodeId == timelineNode.Id ? item.VisitedInstant == num6 : false)
                 {
                     return Msg.NoOp;
                 }
             }
-            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num6), false, timelineNode.cge, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
+            return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(num6), false, timelineNode.Id, Controls.SuperListBoxSelectionOffsetMode.KeepOffset)));
         }
 }

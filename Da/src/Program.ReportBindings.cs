@@ -60,7 +60,7 @@ namespace Da {
             }
             public override bool Invoke(TimelineNode node) {
                 // Nodes of any other type never match, whatever their mode.
-                if (node.cgf is TimelineNodeType.EngineEvent engineEvent) {
+                if (node.NodeType is TimelineNodeType.EngineEvent engineEvent) {
                     // Structural F# equality is used, so two mode values with the same case and
                     // fields count as equal even when they are distinct objects.
                     return engineEvent.item.mode.Equals(mode, LanguagePrimitives.GenericEqualityComparer);

@@ -84,7 +84,7 @@ public static partial class Program
 
     public override int Invoke(TimelineNodePtr nodePtr)
     {
-      return nodePtr.cgp;
+      return nodePtr.NodeId;
     }
 
     internal static readonly ij cnf = new();

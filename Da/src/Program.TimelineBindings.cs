@@ -522,9 +522,9 @@ namespace Da
                             model.timelineController.ScrollToTop();
                         }
                         // The first returned node is the one selected, centred in the list. With
-                        // the array [A, B], A's cge is the target and B only shows that the list
+                        // the array [A, B], A's Id is the target and B only shows that the list
                         // has more to go.
-                        return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].cge, SuperListBoxSelectionOffsetMode.Center)));
+                        return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].Id, SuperListBoxSelectionOffsetMode.Center)));
                     }
                 }
                 // Reached for ValueNone or an empty array. The list still scrolls to its top, but
@@ -562,7 +562,7 @@ namespace Da
                         {
                             model.timelineController.ScrollToBottom();
                         }
-                        return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].cge, SuperListBoxSelectionOffsetMode.Center)));
+                        return Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.ValueNone, false, nodes[0].Id, SuperListBoxSelectionOffsetMode.Center)));
                     }
                 }
                 // Reached for ValueNone or an empty array. The view scrolls, and NoOp leaves the

@@ -115,7 +115,7 @@ public static partial class Program
         // Index 0 of periodRoots is read with no bounds check, so this assumes the partitioned
         // dataset has at least one period root. The timeline is reset to point at the start
         // instant of that first root.
-        TimelineEventPtr eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.partitioned.fqb, dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0].cge, TimelineModule.getStartInstant(dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0])));
+        TimelineEventPtr eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.partitioned.fqb, dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0].Id, TimelineModule.getStartInstant(dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0])));
         // Resets the timeline with no selected node and both DateTime fields at MinValue. It also
         // empties the annotation pages and sets the page index to -1, meaning no current page.
         // Every other dataset field is carried over unchanged.

@@ -78,20 +78,20 @@ namespace Da{
         static HashSet<int> nodeActivities(DatasetModel<Gantt.GanttViewState> dataset, TimelineNode node){
             var activities = new HashSet<int>();
             foreach (var n in TimelineModule.traverseExpandedFrontierForward(dataset.partitioned.fqb, true, true, node)) {
-                switch (n.cgf) {
+                switch (n.NodeType) {
                     case TimelineNodeType.ProgressActualsEvent progress:
                         activities.UnionWith(progress.item.startedActivities);
                         activities.UnionWith(progress.item.finishedActivities);
                         break;
                     case TimelineNodeType.EngineEvent engineEvent:
                         var events = dataset.partitioned.fpw.simulations.rawArrayUnsafe[engineEvent.item.periodId].streamedIrregularActuals;
-                        activities.UnionWith(((Simulation.SimulationEventDetail.EngineEvent)events.rawArrayUnsafe[engineEvent.item.ceh.ccs].ghq).Item);
+                        activities.UnionWith(((Simulation.SimulationEventDetail.EngineEvent)events.rawArrayUnsafe[engineEvent.item.partition.Event_idx_start].ghq).Item);
                         break;
                     case TimelineNodeType.ImproperProgressActual actual:
-                        activities.Add(actual.item.cez);
+                        activities.Add(actual.item.activity);
                         break;
                     case TimelineNodeType.DurationAdjustment adjustment:
-                        activities.Add(adjustment.item.cfq);
+                        activities.Add(adjustment.item.activity);
                         break;
                 }
             }

@@ -18,56 +18,56 @@ namespace Da
     [Serializable]
     public readonly struct SimulationEventPartition
     {
-        internal readonly int ccq;
-        internal readonly int ccr;
-        internal readonly int ccs;
-        internal readonly int cct;
+        internal readonly int _Start_Minute;
+        internal readonly int _Finish_Minute;
+        internal readonly int _Event_idx_start;
+        internal readonly int _Event_idx_end;
 
         public SimulationEventPartition(int startMinute, int finishMinute, int eventIdxStart, int eventIdxEnd)
         {
-            ccq = startMinute;
-            ccr = finishMinute;
-            ccs = eventIdxStart;
-            cct = eventIdxEnd;
+            _Start_Minute = startMinute;
+            _Finish_Minute = finishMinute;
+            _Event_idx_start = eventIdxStart;
+            _Event_idx_end = eventIdxEnd;
         }
 
-        public int Start_Minute => ccq;
-        public int Finish_Minute => ccr;
-        public int Event_idx_start => ccs;
-        public int Event_idx_end => cct;
+        public int Start_Minute => _Start_Minute;
+        public int Finish_Minute => _Finish_Minute;
+        public int Event_idx_start => _Event_idx_start;
+        public int Event_idx_end => _Event_idx_end;
     }
 
     /// <summary>
-    /// How a node's events moved the target finish: the target finish before them (ccu), the
-    /// minutes they pushed it later and pulled it earlier by progress (ccv, ccx) and by the
-    /// schedule revision (ccw, ccy), and the net move (ccz).
+    /// How a node's events moved the target finish: the target finish before them (_initialTargetFinish), the
+    /// minutes they pushed it later and pulled it earlier by progress (_pushed, _pulled) and by the
+    /// schedule revision (_revisionPushed, _revisionPulled), and the net move (_net).
     /// </summary>
     [Serializable]
     public sealed class TargetFinishStats
     {
-        internal readonly int ccu;
-        internal readonly int ccv;
-        internal readonly int ccw;
-        internal readonly int ccx;
-        internal readonly int ccy;
-        internal readonly int ccz;
+        internal readonly int _initialTargetFinish;
+        internal readonly int _pushed;
+        internal readonly int _revisionPushed;
+        internal readonly int _pulled;
+        internal readonly int _revisionPulled;
+        internal readonly int _net;
 
         public TargetFinishStats(int initialTargetFinish, int pushed, int revisionPushed, int pulled, int revisionPulled, int net)
         {
-            ccu = initialTargetFinish;
-            ccv = pushed;
-            ccw = revisionPushed;
-            ccx = pulled;
-            ccy = revisionPulled;
-            ccz = net;
+            _initialTargetFinish = initialTargetFinish;
+            _pushed = pushed;
+            _revisionPushed = revisionPushed;
+            _pulled = pulled;
+            _revisionPulled = revisionPulled;
+            _net = net;
         }
 
-        public int initialTargetFinish => ccu;
-        public int pushed => ccv;
-        public int revisionPushed => ccw;
-        public int pulled => ccx;
-        public int revisionPulled => ccy;
-        public int net => ccz;
+        public int initialTargetFinish => _initialTargetFinish;
+        public int pushed => _pushed;
+        public int revisionPushed => _revisionPushed;
+        public int pulled => _pulled;
+        public int revisionPulled => _revisionPulled;
+        public int net => _net;
     }
 
     /// <summary>A node's text: the short form, a tooltip (null: none) and the long form.</summary>
@@ -103,20 +103,20 @@ namespace Da
     [Serializable]
     public sealed class TimelinePeriodProps
     {
-        internal readonly TargetFinishStats cdj;
+        internal readonly TargetFinishStats _stats;
 
         public TimelinePeriodProps(int periodId, SimulationEventPartition partition, TargetFinishStats stats, int pushPullSize, TimelineNodeDescription description)
         {
             this.periodId = periodId;
             this.partition = partition;
-            cdj = stats;
+            _stats = stats;
             this.pushPullSize = pushPullSize;
             this.description = description;
         }
 
         public int periodId { get; }
         public SimulationEventPartition partition { get; }
-        public TargetFinishStats stats => cdj;
+        public TargetFinishStats stats => _stats;
         public int pushPullSize { get; }
         public TimelineNodeDescription description { get; }
     }
@@ -125,18 +125,18 @@ namespace Da
     [Serializable]
     public sealed class TimelineInstantProps
     {
-        internal readonly int cdm;
+        internal readonly int _instant;
 
         public TimelineInstantProps(int periodId, int instant, bool isPeriodStart, TimelineNodeDescription description)
         {
             this.periodId = periodId;
-            cdm = instant;
+            _instant = instant;
             this.isPeriodStart = isPeriodStart;
             this.description = description;
         }
 
         public int periodId { get; }
-        public int instant => cdm;
+        public int instant => _instant;
         public bool isPeriodStart { get; }
         public TimelineNodeDescription description { get; }
     }
@@ -164,19 +164,19 @@ namespace Da
     }
 
     /// <summary>
-    /// The part of an engine event that lies in a progress interval (ceh), with the forward pass
+    /// The part of an engine event that lies in a progress interval (_partition), with the forward pass
     /// mode the simulation ran in when it raised the event.
     /// </summary>
     [Serializable]
     public sealed class EngineEventProps
     {
-        internal readonly SimulationEventPartition ceh;
+        internal readonly SimulationEventPartition _partition;
 
         public EngineEventProps(int periodId, SimulationEventPartition partition, TargetFinishStats stats, int pushPullSize, TimelineNodeDescription description,
             Drarotro.Scheduling.ForwardPassMode mode)
         {
             this.periodId = periodId;
-            ceh = partition;
+            _partition = partition;
             this.stats = stats;
             this.pushPullSize = pushPullSize;
             this.description = description;
@@ -184,7 +184,7 @@ namespace Da
         }
 
         public int periodId { get; }
-        public SimulationEventPartition partition => ceh;
+        public SimulationEventPartition partition => _partition;
         public TargetFinishStats stats { get; }
         public int pushPullSize { get; }
         public TimelineNodeDescription description { get; }
@@ -240,22 +240,22 @@ namespace Da
         public TimelineNodeDescription description { get; }
     }
 
-    /// <summary>The revisions of one kind (cfz) in a schedule revision.</summary>
+    /// <summary>The revisions of one kind (_kind) in a schedule revision.</summary>
     [Serializable]
     public sealed class ScheduleRevisionGroupProps
     {
-        internal readonly SyntheticEventKind cfz;
+        internal readonly SyntheticEventKind _kind;
 
         public ScheduleRevisionGroupProps(int periodId, SyntheticEventKind kind, int count, TimelineNodeDescription description)
         {
             this.periodId = periodId;
-            cfz = kind;
+            _kind = kind;
             this.count = count;
             this.description = description;
         }
 
         public int periodId { get; }
-        public SyntheticEventKind kind => cfz;
+        public SyntheticEventKind kind => _kind;
         public int count { get; }
         public TimelineNodeDescription description { get; }
     }
@@ -279,19 +279,19 @@ namespace Da
     }
 
     /// <summary>
-    /// The irregular actuals of one phase (cem): timelineEventIdx is the node's index among the
+    /// The irregular actuals of one phase (_phase): timelineEventIdx is the node's index among the
     /// period's event nodes.
     /// </summary>
     [Serializable]
     public sealed class ImproperProgressActualsProps
     {
-        internal readonly Simulation.IrregularActualsPhase cem;
+        internal readonly Simulation.IrregularActualsPhase _phase;
 
         public ImproperProgressActualsProps(int timelineEventIdx, int periodId, Simulation.IrregularActualsPhase phase, int count, TimelineNodeDescription description, SimulationEventPartition partition, TargetFinishStats stats, int pushPullSize)
         {
             this.timelineEventIdx = timelineEventIdx;
             this.periodId = periodId;
-            cem = phase;
+            _phase = phase;
             this.count = count;
             this.description = description;
             this.partition = partition;
@@ -301,7 +301,7 @@ namespace Da
 
         public int timelineEventIdx { get; }
         public int periodId { get; }
-        public Simulation.IrregularActualsPhase phase => cem;
+        public Simulation.IrregularActualsPhase phase => _phase;
         public int count { get; }
         public TimelineNodeDescription description { get; }
         public SimulationEventPartition partition { get; }
@@ -309,59 +309,59 @@ namespace Da
         public int pushPullSize { get; }
     }
 
-    /// <summary>The irregular actual starts (cev) or finishes of one phase (ceu).</summary>
+    /// <summary>The irregular actual starts (_isStarts) or finishes of one phase (_phase).</summary>
     [Serializable]
     public sealed class ImproperProgressActualsGroupProps
     {
-        internal readonly Simulation.IrregularActualsPhase ceu;
-        internal readonly bool cev;
+        internal readonly Simulation.IrregularActualsPhase _phase;
+        internal readonly bool _isStarts;
 
         public ImproperProgressActualsGroupProps(int id, int periodId, Simulation.IrregularActualsPhase phase, bool isStarts, int count, TimelineNodeDescription description)
         {
             this.id = id;
             this.periodId = periodId;
-            ceu = phase;
-            cev = isStarts;
+            _phase = phase;
+            _isStarts = isStarts;
             this.count = count;
             this.description = description;
         }
 
         public int id { get; }
         public int periodId { get; }
-        public Simulation.IrregularActualsPhase phase => ceu;
-        public bool isStarts => cev;
+        public Simulation.IrregularActualsPhase phase => _phase;
+        public bool isStarts => _isStarts;
         public int count { get; }
         public TimelineNodeDescription description { get; }
     }
 
     /// <summary>
-    /// One irregular actual: a start (cey) or finish of activity cez set to newDate (cfa) where
-    /// the period's first snapshot had origDate (cfb); Int32.MaxValue is no date.
+    /// One irregular actual: a start (_isStart) or finish of activity _activity set to newDate (_newDate) where
+    /// the period's first snapshot had origDate (_origDate); Int32.MaxValue is no date.
     /// </summary>
     [Serializable]
     public sealed class ImproperProgressActualProps
     {
-        internal readonly bool cey;
-        internal readonly int cez;
-        internal readonly int cfa;
-        internal readonly int cfb;
-        internal readonly string cfd;
+        internal readonly bool _isStart;
+        internal readonly int _activity;
+        internal readonly int _newDate;
+        internal readonly int _origDate;
+        internal readonly string _code;
 
         public ImproperProgressActualProps(bool isStart, int activity, int newDate, int origDate, string code, string name)
         {
-            cey = isStart;
-            cez = activity;
-            cfa = newDate;
-            cfb = origDate;
-            cfd = code;
+            _isStart = isStart;
+            _activity = activity;
+            _newDate = newDate;
+            _origDate = origDate;
+            _code = code;
             this.name = name;
         }
 
-        public bool isStart => cey;
-        public int activity => cez;
-        public int newDate => cfa;
-        public int origDate => cfb;
-        public string code => cfd;
+        public bool isStart => _isStart;
+        public int activity => _activity;
+        public int newDate => _newDate;
+        public int origDate => _origDate;
+        public string code => _code;
         public string name { get; }
     }
 
@@ -391,26 +391,26 @@ namespace Da
         public int pushPullSize { get; }
     }
 
-    /// <summary>One activity's (cfq) remaining duration set from durationBefore (cfr) to newRemainingDuration (cfs).</summary>
+    /// <summary>One activity's (_activity) remaining duration set from durationBefore (_durationBefore) to newRemainingDuration (_newRemainingDuration).</summary>
     [Serializable]
     public sealed class DurationAdjustmentProps
     {
-        internal readonly int cfq;
-        internal readonly int cfr;
-        internal readonly int cfs;
+        internal readonly int _activity;
+        internal readonly int _durationBefore;
+        internal readonly int _newRemainingDuration;
 
         public DurationAdjustmentProps(int activity, int durationBefore, int newRemainingDuration, string code, string name)
         {
-            cfq = activity;
-            cfr = durationBefore;
-            cfs = newRemainingDuration;
+            _activity = activity;
+            _durationBefore = durationBefore;
+            _newRemainingDuration = newRemainingDuration;
             this.code = code;
             this.name = name;
         }
 
-        public int activity => cfq;
-        public int durationBefore => cfr;
-        public int newRemainingDuration => cfs;
+        public int activity => _activity;
+        public int durationBefore => _durationBefore;
+        public int newRemainingDuration => _newRemainingDuration;
         public string code { get; }
         public string name { get; }
     }
@@ -547,57 +547,57 @@ namespace Da
     }
 
     /// <summary>
-    /// A node of the timeline: its id (cge, also its list box item's), what it is (cgf), its
-    /// parent (cgg; none for a period root), its index among its parent's children (cgh) and its
-    /// children (cgi).
+    /// A node of the timeline: its id (_Id, also its list box item's), what it is (_NodeType), its
+    /// parent (_Parent; none for a period root), its index among its parent's children (cgh) and its
+    /// children (_Children).
     /// </summary>
     [Serializable]
     public sealed class TimelineNode
     {
-        internal readonly int cge;
-        internal readonly TimelineNodeType cgf;
-        internal readonly FSharpValueOption<TimelineNode> cgg;
+        internal readonly int _Id;
+        internal readonly TimelineNodeType _NodeType;
+        internal readonly FSharpValueOption<TimelineNode> _Parent;
         internal readonly int cgh;
-        internal readonly IReadOnlyList<TimelineNode> cgi;
+        internal readonly IReadOnlyList<TimelineNode> _Children;
 
         public TimelineNode(int id, TimelineNodeType nodeType, FSharpValueOption<TimelineNode> parent, int siblingIdx, IReadOnlyList<TimelineNode> children)
         {
-            cge = id;
-            cgf = nodeType;
-            cgg = parent;
+            _Id = id;
+            _NodeType = nodeType;
+            _Parent = parent;
             cgh = siblingIdx;
-            cgi = children;
+            _Children = children;
         }
 
-        public int Id => cge;
-        public TimelineNodeType NodeType => cgf;
-        public FSharpValueOption<TimelineNode> Parent => cgg;
-        public IReadOnlyList<TimelineNode> Children => cgi;
+        public int Id => _Id;
+        public TimelineNodeType NodeType => _NodeType;
+        public FSharpValueOption<TimelineNode> Parent => _Parent;
+        public IReadOnlyList<TimelineNode> Children => _Children;
     }
 
     /// <summary>
-    /// A period's nodes in time order: its event nodes (cgj; the ones a TimelineEventPtr
-    /// indexes), its progress intervals and its two instants (cgn).
+    /// A period's nodes in time order: its event nodes (_Events; the ones a TimelineEventPtr
+    /// indexes), its progress intervals and its two instants (_Instants).
     /// </summary>
     [Serializable]
     public sealed class PeriodTimelineEventNodes
     {
-        internal readonly TypedIndexArray<TimelineNode> cgj;
-        internal readonly TimelineNode[] cgn;
+        internal readonly TypedIndexArray<TimelineNode> _Events;
+        internal readonly TimelineNode[] _Instants;
 
         public PeriodTimelineEventNodes(TypedIndexArray<TimelineNode> events, TimelineNode[] progressIntervals, TimelineNode[] instants)
         {
-            cgj = events;
+            _Events = events;
             this.progressIntervals = progressIntervals;
-            cgn = instants;
+            _Instants = instants;
         }
 
-        public TypedIndexArray<TimelineNode> Events => cgj;
+        public TypedIndexArray<TimelineNode> Events => _Events;
         public TimelineNode[] progressIntervals { get; }
-        public TimelineNode[] Instants => cgn;
+        public TimelineNode[] Instants => _Instants;
 
         /// <summary>The engine events' nodes among the event nodes.</summary>
-        public TimelineNode[] EngineEvents => System.Array.FindAll(cgj.rawArrayUnsafe, n => n.cgf.Tag == TimelineNodeType.Tags.EngineEvent);
+        public TimelineNode[] EngineEvents => System.Array.FindAll(_Events.rawArrayUnsafe, n => n.NodeType.Tag == TimelineNodeType.Tags.EngineEvent);
     }
 
     /// <summary>
@@ -628,50 +628,50 @@ namespace Da
         [NonSerialized] internal Dictionary<int, Controls.SuperListBoxItem> listBoxRows;
     }
 
-    /// <summary>A node of a timeline (nodeId, cgp) as visited at an instant (cgq).</summary>
+    /// <summary>A node of a timeline (nodeId, _NodeId) as visited at an instant (_VisitedInstant).</summary>
     [Serializable]
     public sealed class TimelineNodePtr
     {
         internal readonly Timeline timeline;
-        internal readonly int cgp;
-        internal readonly int cgq;
+        internal readonly int _NodeId;
+        internal readonly int _VisitedInstant;
 
         public TimelineNodePtr(Timeline timeline, int nodeId, int visitedInstant)
         {
             this.timeline = timeline;
-            cgp = nodeId;
-            cgq = visitedInstant;
+            _NodeId = nodeId;
+            _VisitedInstant = visitedInstant;
         }
 
-        public TimelineNode Node => timeline.nodesById[cgp];
-        public int NodeId => cgp;
-        public int VisitedInstant => cgq;
+        public TimelineNode Node => timeline.nodesById[_NodeId];
+        public int NodeId => _NodeId;
+        public int VisitedInstant => _VisitedInstant;
     }
 
     /// <summary>
-    /// A point of a timeline as the screens show it: the timeline (cgr), the period (cgs), the
-    /// period's event node (cgt, an index of its cgj) and the instant (cgu).
+    /// A point of a timeline as the screens show it: the timeline (_Timeline), the period (_PeriodIdx), the
+    /// period's event node (_EventNodeIdx, an index of its _Events) and the instant (_Instant).
     /// </summary>
     [Serializable]
     public sealed class TimelineEventPtr
     {
-        internal readonly Timeline cgr;
-        internal readonly int cgs;
-        internal readonly int cgt;
-        internal readonly int cgu;
+        internal readonly Timeline _Timeline;
+        internal readonly int _PeriodIdx;
+        internal readonly int _EventNodeIdx;
+        internal readonly int _Instant;
 
         public TimelineEventPtr(Timeline timeline, int periodIdx, int eventNodeIdx, int instant)
         {
-            cgr = timeline;
-            cgs = periodIdx;
-            cgt = eventNodeIdx;
-            cgu = instant;
+            _Timeline = timeline;
+            _PeriodIdx = periodIdx;
+            _EventNodeIdx = eventNodeIdx;
+            _Instant = instant;
         }
 
-        public Timeline Timeline => cgr;
-        public int PeriodIdx => cgs;
-        public int EventNodeIdx => cgt;
-        public int Instant => cgu;
+        public Timeline Timeline => _Timeline;
+        public int PeriodIdx => _PeriodIdx;
+        public int EventNodeIdx => _EventNodeIdx;
+        public int Instant => _Instant;
     }
 
     public static partial class TimelineAggregation

@@ -11,7 +11,7 @@ public static partial class TimelineDetails
     internal static Da.Shared.GeometryCalloutData getLagCalloutData(System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, bxc<int, int, LagChangedEvent> props, Drarotro.RelationshipType relType, TimelineDetails.NetworkRevisionDetailActivityDataContext predView, TimelineDetails.NetworkRevisionDetailActivityDataContext succView, double beforeLagHours, double beforeLagWorkDays, double afterLagHours, double afterLagWorkDays, Microsoft.FSharp.Core.Unit unitVar)
     {
         var structure = visualStructure.Item;
-        var relationshipGeometry = structure.gnc[props.@event.cam];
+        var relationshipGeometry = structure.gnc[props.@event.relId];
         int geometryId;
         Da.Shared.GeometryType geometryType;
         System.Windows.Point position;
@@ -49,7 +49,7 @@ public static partial class TimelineDetails
             default(Da.Shared.GeometrySubannotationIcon),
             new Da.Shared.GeometrySubannotationItem[] { new Da.Shared.GeometrySubannotationItem(lagText, Da.Shared.GeometrySubannotationMeasurement.NewContribution(0)) });
         var annotation = new Da.Shared.GeometryAnnotation(geometryId, geometryType, position, new Da.Shared.GeometrySubannotation[] { subannotation });
-        return new Da.Shared.GeometryCalloutData(rendering.Id, annotationSetId, node.cge, calloutBarScalar, new Da.Shared.GeometryAnnotation[] { annotation });
+        return new Da.Shared.GeometryCalloutData(rendering.Id, annotationSetId, node.Id, calloutBarScalar, new Da.Shared.GeometryAnnotation[] { annotation });
     }
 
     internal static Da.Shared.ITimelineNodeDetails getLagRevisedDetails(Annotations.ScheduleElementViews views, Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar)
@@ -57,27 +57,27 @@ public static partial class TimelineDetails
         var lagChange = ((AnnotatedSyntheticEvent.AnnotatedLagChanged)matchValue).item;
         // The calendar is looked up through the predecessor activity (can), not the successor
         // (cao).
-        var calendarId = inputs.activities.rawArrayUnsafe[lagChange.@event.can].calendarId;
+        var calendarId = inputs.activities.rawArrayUnsafe[lagChange.@event.predActId].calendarId;
         var factors = inputs.calendars.rawArrayUnsafe[calendarId].SourceCalendar.ConversionFactors;
-        var relType = partitioned.fqa.frd.network.unifiedRels.rawArrayUnsafe[lagChange.@event.cam].relType;
+        var relType = partitioned.fqa.frd.network.unifiedRels.rawArrayUnsafe[lagChange.@event.relId].relType;
 
         // The predecessor uses the default icon mode and relationship type. Only the successor row
         // carries the Successor icon and the relationship type, so the pair reads as pred → type →
         // succ.
-        var predView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.can)),
+        var predView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.predActId)),
             default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-        var succView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.cao)),
+        var succView = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(lagChange.@event.succActId)),
             Da.Shared.IconMode.Successor, relType);
 
         // The lag fields are treated as minutes: dividing by 60 gives hours and dividing by
         // HoursPerDay * 60 gives work days. With an 8-hour day, 960 minutes becomes 16 h and 2 wd.
-        double beforeLagHours = lagChange.@event.cap / 60d;
+        double beforeLagHours = lagChange.@event.beforeLag / 60d;
         // The work-day figure uses the hours-per-day factor of the predecessor's calendar, so the
         // same lag reads differently under calendars with different day lengths. A zero
         // HoursPerDay gives infinity, or NaN when the lag is also zero.
-        double beforeLagWorkDays = lagChange.@event.cap / (factors.HoursPerDay * 60d);
-        double afterLagHours = lagChange.@event.caq / 60d;
-        double afterLagWorkDays = lagChange.@event.caq / (factors.HoursPerDay * 60d);
+        double beforeLagWorkDays = lagChange.@event.beforeLag / (factors.HoursPerDay * 60d);
+        double afterLagHours = lagChange.@event.afterLag / 60d;
+        double afterLagWorkDays = lagChange.@event.afterLag / (factors.HoursPerDay * 60d);
 
         // A callout is built only when a visual structure exists, because getLagCalloutData reads
         // visualStructure.Item without checking it. Otherwise the empty callout is used and the
@@ -146,34 +146,34 @@ public static partial class TimelineDetails
             case 4:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedActivityTypeChanged)syntheticEvent).item;
-                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byq)),
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.activity)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-                var beforeType = Annotations.getActivityTypeLabel(change.@event.byr);
-                var afterType = Annotations.getActivityTypeLabel(change.@event.bys);
+                var beforeType = Annotations.getActivityTypeLabel(change.@event.beforeType);
+                var afterType = Annotations.getActivityTypeLabel(change.@event.afterType);
                 var label = string.Concat("Activity Type: ", beforeType, " → ", afterType);
                 // The activity-type, constraint and name cases show a callout only when the
                 // geometry lookup exists. Indexing the lookup throws KeyNotFoundException if the
                 // activity has no geometry entry.
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byq].gow, calloutBarScalar, activity.activityView, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].gow, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ActivityTypeRevisedDetails(activity, beforeType, afterType, callout);
             }
             case 5:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedConstraintChanged)syntheticEvent).item;
-                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.byt)),
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.activity)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-                var label = string.Concat("Constraint: ", Helpers.printConstraintAbbrev(change.@event.byu), " → ",
-                    Helpers.printConstraintAbbrev(change.@event.byw));
+                var label = string.Concat("Constraint: ", Helpers.printConstraintAbbrev(change.@event.previousActivityConstraint), " → ",
+                    Helpers.printConstraintAbbrev(change.@event.newActivityConstraint));
                 // AsSoonAsPossible counts as having no constraint, so the flag is false when the
                 // before or after value is ASAP, even though a printed label is still produced.
-                var hasBeforeConstraint = !change.@event.byu.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
-                var beforeConstraint = Helpers.printConstraint(change.@event.byu);
-                var hasAfterConstraint = !change.@event.byw.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
-                var afterConstraint = Helpers.printConstraint(change.@event.byw);
+                var hasBeforeConstraint = !change.@event.previousActivityConstraint.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+                var beforeConstraint = Helpers.printConstraint(change.@event.previousActivityConstraint);
+                var hasAfterConstraint = !change.@event.newActivityConstraint.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+                var afterConstraint = Helpers.printConstraint(change.@event.newActivityConstraint);
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.byt].gow, calloutBarScalar, activity.activityView, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].gow, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ConstraintRevisedDetails(activity, hasBeforeConstraint, beforeConstraint, hasAfterConstraint, afterConstraint, callout);
             }
@@ -190,16 +190,16 @@ public static partial class TimelineDetails
             case 11:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedActivityNameChanged)syntheticEvent).item;
-                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.bzr)),
+                var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.activity)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
                 var activityNames = partitioned.fqa.frd.network.activityNames;
                 // bzs and bzt are indices into the shared activity-name table, not the names
                 // themselves.
-                var beforeName = activityNames.rawArrayUnsafe[change.@event.bzs];
-                var afterName = activityNames.rawArrayUnsafe[change.@event.bzt];
+                var beforeName = activityNames.rawArrayUnsafe[change.@event.beforeName];
+                var afterName = activityNames.rawArrayUnsafe[change.@event.afterName];
                 var label = string.Concat("Name: ", beforeName, " → ", afterName);
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.bzr].gow, calloutBarScalar, activity.activityView, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].gow, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ActivityNameRevisedDetails(activity, beforeName, afterName, callout);
             }
@@ -213,28 +213,28 @@ public static partial class TimelineDetails
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
                 var wbs = partitioned.fqa.frd.guq;
-                var nodeName = wbs.gtc.rawArrayUnsafe[change.car].gsx;
+                var nodeName = wbs.gtc.rawArrayUnsafe[change.wbsNode].gsx;
                 // The parent is read from the after snapshot (post) when cat is set and from the
                 // before snapshot (pre) otherwise, so a removed node still resolves the parent it
                 // had before removal.
-                var snapshot = change.cat ? diff.post : diff.pre;
-                var parentNameIndex = snapshot.gvk.rawArrayUnsafe[change.car];
-                return new Da.Shared.WbsNodeAddedOrRemovedDetails(nodeName, wbs.gtf.rawArrayUnsafe[parentNameIndex], change.cat);
+                var snapshot = change.isAdded ? diff.post : diff.pre;
+                var parentNameIndex = snapshot.gvk.rawArrayUnsafe[change.wbsNode];
+                return new Da.Shared.WbsNodeAddedOrRemovedDetails(nodeName, wbs.gtf.rawArrayUnsafe[parentNameIndex], change.isAdded);
             }
             case 16:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeNameChanged)syntheticEvent).item;
                 var wbs = partitioned.fqa.frd.guq;
-                var nodeName = wbs.gtc.rawArrayUnsafe[change.cau].gsx;
+                var nodeName = wbs.gtc.rawArrayUnsafe[change.wbsNode].gsx;
                 // cav and caw index the WBS name table (gtf). cau indexes the node table (gtc),
                 // whose gsx gives the node's current name.
-                var beforeName = wbs.gtf.rawArrayUnsafe[change.cav];
-                return new Da.Shared.WbsNodeNameRevisedDetails(nodeName, beforeName, wbs.gtf.rawArrayUnsafe[change.caw]);
+                var beforeName = wbs.gtf.rawArrayUnsafe[change.beforeName];
+                return new Da.Shared.WbsNodeNameRevisedDetails(nodeName, beforeName, wbs.gtf.rawArrayUnsafe[change.afterName]);
             }
             case 17:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedStartToStartLagModeChanged)syntheticEvent).item;
-                return new Da.Shared.StartToStartLagModeRevisedRevisedDetails(change.cax, change.cay);
+                return new Da.Shared.StartToStartLagModeRevisedRevisedDetails(change.beforeMode, change.afterMode);
             }
             case 18:
             {
@@ -246,24 +246,24 @@ public static partial class TimelineDetails
                 {
                     var activityView = views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(external.Key));
                     var row = new bxl<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
-                        new System.Nullable<System.DateTime>(baseDate.AddMinutes((double)external.Value.Date)), !change.cba, activityView);
+                        new System.Nullable<System.DateTime>(baseDate.AddMinutes((double)external.Value.Date)), !change.afterActive, activityView);
                     // Each item's index is the list count before it is added, giving sequential
                     // ids 0, 1, 2 in iteration order.
                     items.Add(new Controls.SuperListBoxItem(items.Count, row, default(int?), 0, false, false, false, false,
                         false));
                 }
 
-                return new Da.Shared.IgnoreExternalsOptionRevisedDetails(!change.cba, items.ToArray());
+                return new Da.Shared.IgnoreExternalsOptionRevisedDetails(!change.afterActive, items.ToArray());
             }
             case 19:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedProgressedSchedulingModeChanged)syntheticEvent).item;
-                return new Da.Shared.ProgressedSchedulingModeRevisedRevisedDetails(change.cbd, change.cbe);
+                return new Da.Shared.ProgressedSchedulingModeRevisedRevisedDetails(change.beforeMode, change.afterMode);
             }
             case 20:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedLagCalendarModeChanged)syntheticEvent).item;
-                return new Da.Shared.LagCalendarModeRevisedDetails(change.cbf, change.cbg);
+                return new Da.Shared.LagCalendarModeRevisedDetails(change.beforeMode, change.afterMode);
             }
             case 21:
             {
@@ -272,7 +272,7 @@ public static partial class TimelineDetails
                 // only when no snapshot in fre uses the project calendar for lags.
                 var usesProjectCalendarLags = System.Array.Exists(partitioned.fqa.snapshots.rawArrayUnsafe,
                     snapshot => snapshot.gwl == Drarotro.LagCalendarMode.UseProjectCalendar);
-                return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.cbh), printCalendarName(partitioned, change.cbi), !usesProjectCalendarLags);
+                return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.beforeCalendarId), printCalendarName(partitioned, change.afterCalendarId), !usesProjectCalendarLags);
             }
             default:
                 return edo(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);

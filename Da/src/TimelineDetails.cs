@@ -585,9 +585,9 @@ public static partial class TimelineDetails
         var activityGeometryByElementId = visualStructure.IsSome ?
             FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.NewValueSome(visualStructure.Value.gnb)
             : FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.ValueNone;
-        int nodeId = timelineNode.cge;
+        int nodeId = timelineNode.Id;
 
-        switch (timelineNode.cgf)
+        switch (timelineNode.NodeType)
         {
             case TimelineNodeType.TimelinePeriod periodNode:
             {
@@ -647,20 +647,20 @@ public static partial class TimelineDetails
             }
             case { Tag: TimelineNodeType.Tags.ScheduleRevisedEvent }:
                 return edk(partitioned, timeZeroTimestamp, timelineNode, periodNumber, periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, backwardPassIsProject,
-                    timelineNode.cgf, null);
+                    timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.ImproperProgressActual }:
-                return edl(views, annotationSetId, rendering, timeZeroTimestamp, timelineNode, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.cgf, null);
+                return edl(views, annotationSetId, rendering, timeZeroTimestamp, timelineNode, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.DurationAdjustment }:
-                return edm(views, annotationSetId, rendering, scheduleInputs, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.cgf, null);
+                return edm(views, annotationSetId, rendering, scheduleInputs, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.ScheduleRevisionGroup }:
-                return edn(timelineNode, periodNumber, periodDiff, timelineNode.cgf, null);
+                return edn(timelineNode, periodNumber, periodDiff, timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.ScheduleRevision }:
                 return getScheduleRevisionDetails(scheduleCache, views, partitioned, annotationSetId, rendering, timeZeroTimestamp, scheduleInputs, timelineNode, periodNumber,
-                    periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, pushPullSizeFlip, visualStructure, activityGeometryByElementId, nodeId, timelineNode.cgf, null);
+                    periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, pushPullSizeFlip, visualStructure, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);
             default:
                 // Every node type is expected to match a case above. A type added without a case
                 // here shows up as a runtime exception, not as a silently empty panel.
-                throw new Exception($"Unexpected value {timelineNode.cgf}");
+                throw new Exception($"Unexpected value {timelineNode.NodeType}");
         };
     }
 }

@@ -89,7 +89,7 @@ public static partial class TimelineModule
     internal static int fym(TargetFinishStats stats) => Math.Max(stats.pushed + stats.revisionPushed, stats.pulled + stats.revisionPulled);
 
     /// <summary>The span of a node: its own partition or instant; a group or a revision spans its event.</summary>
-    static SimulationEventPartition spanOf(TimelineNode node) => node.cgf switch
+    static SimulationEventPartition spanOf(TimelineNode node) => node.NodeType switch
     {
         TimelineNodeType.TimelinePeriod x => x.item.partition,
         TimelineNodeType.TimelineInstant x => new SimulationEventPartition(x.item.instant, x.item.instant, 0, -1),
@@ -99,7 +99,7 @@ public static partial class TimelineModule
         TimelineNodeType.ImproperProgressActualsEvent x => x.item.partition,
         TimelineNodeType.DurationAdjustmentsEvent x => x.item.partition,
         TimelineNodeType.ProgressActualsEvent x => x.item.partition,
-        _ => spanOf(node.cgg.Value)
+        _ => spanOf(node.Parent.Value)
     };
 
     internal static int getStartInstant(TimelineNode node) => spanOf(node).Start_Minute;
@@ -114,12 +114,12 @@ public static partial class TimelineModule
     public static TimelineEventPtr convertToEventPtr(TimelineNodePtr ptr)
     {
         var root = ptr.Node;
-        while (root.cgg.IsSome) root = root.cgg.Value;
+        while (root.Parent.IsSome) root = root.Parent.Value;
         var period = System.Array.IndexOf(ptr.timeline.periodRoots.rawArrayUnsafe, root);
-        var events = ptr.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[period].cgj.rawArrayUnsafe;
+        var events = ptr.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[period].Events.rawArrayUnsafe;
         var idx = System.Array.IndexOf(events, ptr.Node);
-        if (idx < 0) idx = Math.Max(0, System.Array.FindLastIndex(events, e => getStartInstant(e) <= ptr.cgq));
-        return new TimelineEventPtr(ptr.timeline, period, idx, ptr.cgq);
+        if (idx < 0) idx = Math.Max(0, System.Array.FindLastIndex(events, e => getStartInstant(e) <= ptr.VisitedInstant));
+        return new TimelineEventPtr(ptr.timeline, period, idx, ptr.VisitedInstant);
     }
 
     internal static bool containsInstantInclusive(int instant, TimelineNode node) => getStartInstant(node) <= instant && instant <= getFinishInstant(node);
@@ -173,11 +173,11 @@ public static partial class TimelineModule
 
     static void addById(Dictionary<int, TimelineNode> nodesById, TimelineNode node)
     {
-        nodesById.Add(node.cge, node);
-        foreach (var child in node.cgi) addById(nodesById, child);
+        nodesById.Add(node.Id, node);
+        foreach (var child in node.Children) addById(nodesById, child);
     }
 
-    static int pushPullSizeOf(TimelineNode node) => node.cgf switch
+    static int pushPullSizeOf(TimelineNode node) => node.NodeType switch
     {
         TimelineNodeType.TimelinePeriod x => x.item.pushPullSize,
         TimelineNodeType.ProgressInterval x => x.item.pushPullSize,

@@ -80,7 +80,7 @@ public static partial class TimelineModule
         var sets = new CollapsedNodes(new(), new(), new(), new(), new(), new());
         foreach (var node in timeline.nodesById.Values)
         {
-            if (timeline.listBoxRows != null && timeline.listBoxRows.TryGetValue(node.cge, out var row) && row.IsCollapsed) inSets(sets, node, true);
+            if (timeline.listBoxRows != null && timeline.listBoxRows.TryGetValue(node.Id, out var row) && row.IsCollapsed) inSets(sets, node, true);
         }
         return sets;
     }
@@ -99,9 +99,9 @@ public static partial class TimelineModule
         void add(TimelineNode node)
         {
             var isCollapsed = collapsedChoice is IsCollapsedChoice.NodesInSetsAreCollapsed sets && inSets(sets.item, node, false);
-            items.Add(rows[node.cge] = new Controls.SuperListBoxItem(node.cge, node, node.cgg.IsSome ? node.cgg.Value.cge : null, node.cgf.Tag, isCollapsed: isCollapsed));
-            foreach (var child in node.cgf is TimelineNodeType.ScheduleRevisionGroup g && revisionSortKeys != null
-                ? sortRevisions(node.cgi, revisionSortLevels(revisionSortKeys, g.item.cfz)) : node.cgi) add(child);
+            items.Add(rows[node.Id] = new Controls.SuperListBoxItem(node.Id, node, node.Parent.IsSome ? node.Parent.Value.Id : null, node.NodeType.Tag, isCollapsed: isCollapsed));
+            foreach (var child in node.NodeType is TimelineNodeType.ScheduleRevisionGroup g && revisionSortKeys != null
+                ? sortRevisions(node.Children, revisionSortLevels(revisionSortKeys, g.item.kind)) : node.Children) add(child);
         }
         foreach (var root in timeline.periodRoots.rawArrayUnsafe) add(root);
         timeline.listBoxRows = rows;
@@ -109,13 +109,13 @@ public static partial class TimelineModule
     }
 
     /// <summary>Whether the node's key is in its set (add: put it there first); a node of another kind is in none.</summary>
-    static bool inSets(CollapsedNodes sets, TimelineNode node, bool add) => node.cgf switch
+    static bool inSets(CollapsedNodes sets, TimelineNode node, bool add) => node.NodeType switch
     {
         TimelineNodeType.TimelinePeriod x => addOrHas(sets.periods, x.item.periodId, add),
-        TimelineNodeType.ImproperProgressActualsEvent x => addOrHas(sets.improperActualsEvents, (x.item.periodId, x.item.cem), add),
-        TimelineNodeType.ImproperProgressActualsGroup x => addOrHas(sets.improperActualsGroups, (x.item.periodId, x.item.ceu, x.item.cev), add),
+        TimelineNodeType.ImproperProgressActualsEvent x => addOrHas(sets.improperActualsEvents, (x.item.periodId, x.item.phase), add),
+        TimelineNodeType.ImproperProgressActualsGroup x => addOrHas(sets.improperActualsGroups, (x.item.periodId, x.item.phase, x.item.isStarts), add),
         TimelineNodeType.DurationAdjustmentsEvent x => addOrHas(sets.durationAdjustmentsEvents, x.item.periodId, add),
-        TimelineNodeType.ScheduleRevisionGroup x => addOrHas(sets.revisionGroups, (x.item.periodId, x.item.cfz), add),
+        TimelineNodeType.ScheduleRevisionGroup x => addOrHas(sets.revisionGroups, (x.item.periodId, x.item.kind), add),
         TimelineNodeType.ScheduleRevisedEvent x => addOrHas(sets.scheduleRevisedEvents, x.item.periodId, add),
         _ => false
     };
@@ -157,7 +157,7 @@ public static partial class TimelineModule
     /// </summary>
     static IComparable revisionKeyValue(TimelineNode node, RevisionKey key)
     {
-        var revision = ((TimelineNodeType.ScheduleRevision)node.cgf).item;
+        var revision = ((TimelineNodeType.ScheduleRevision)node.NodeType).item;
         var floats = revisionFloats(revision.cgc);
         var batch = revision.cgc is AnnotatedSyntheticEvent.AnnotatedStructureChanged structure ? structure.item.@event.batch : null;
         return key switch

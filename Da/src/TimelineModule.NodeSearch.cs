@@ -25,8 +25,8 @@ public static partial class TimelineModule
     internal static bool containsInstantExclusive(int instant, TimelineNode node) => getStartInstant(node) < instant && instant < getFinishInstant(node);
 
     static IEnumerable<TimelineNode> scheduleRevisedEventNodesAt(int instant, Timeline timeline) =>
-        timeline.timelineEventNodesByPeriod.rawArrayUnsafe.SelectMany(p => p.cgj.rawArrayUnsafe)
-            .Where(n => n.cgf.Tag == TimelineNodeType.Tags.ScheduleRevisedEvent && getStartInstant(n) == instant);
+        timeline.timelineEventNodesByPeriod.rawArrayUnsafe.SelectMany(p => p.Events.rawArrayUnsafe)
+            .Where(n => n.NodeType.Tag == TimelineNodeType.Tags.ScheduleRevisedEvent && getStartInstant(n) == instant);
 
     static FSharpValueOption<TimelineNode> someIfAny(TimelineNode node) =>
         node == null ? FSharpValueOption<TimelineNode>.ValueNone : FSharpValueOption<TimelineNode>.NewValueSome(node);
@@ -44,9 +44,9 @@ public static partial class TimelineModule
     /// </summary>
     internal static TimelineNode bubbleUpCollapsed(Timeline timeline, TimelineNode node)
     {
-        while (node.cgg.IsSome && node.cgf.Tag is TimelineNodeType.Tags.ImproperProgressActualsGroup or TimelineNodeType.Tags.ImproperProgressActual
+        while (node.Parent.IsSome && node.NodeType.Tag is TimelineNodeType.Tags.ImproperProgressActualsGroup or TimelineNodeType.Tags.ImproperProgressActual
                    or TimelineNodeType.Tags.DurationAdjustment or TimelineNodeType.Tags.ScheduleRevisionGroup or TimelineNodeType.Tags.ScheduleRevision)
-            node = node.cgg.Value;
+            node = node.Parent.Value;
         return node;
     }
 
@@ -58,44 +58,44 @@ public static partial class TimelineModule
     internal static IEnumerable<TimelineNode> traverseExpandedFrontierForward(Timeline timeline, bool includeStart, bool withinSubtree, TimelineNode node)
     {
         if (includeStart) yield return node;
-        foreach (var child in node.cgi)
+        foreach (var child in node.Children)
         {
             foreach (var n in traverseExpandedFrontierForward(timeline, true, true, child)) yield return n;
         }
         if (withinSubtree) yield break;
-        for (var n = node; ; n = n.cgg.Value)
+        for (var n = node; ; n = n.Parent.Value)
         {
-            var siblings = n.cgg.IsSome ? n.cgg.Value.cgi : (IReadOnlyList<TimelineNode>)timeline.periodRoots.rawArrayUnsafe;
+            var siblings = n.Parent.IsSome ? n.Parent.Value.Children : (IReadOnlyList<TimelineNode>)timeline.periodRoots.rawArrayUnsafe;
             for (var i = n.cgh + 1; i < siblings.Count; i++)
             {
                 foreach (var x in traverseExpandedFrontierForward(timeline, true, true, siblings[i])) yield return x;
             }
-            if (n.cgg.IsNone) yield break;
+            if (n.Parent.IsNone) yield break;
         }
     }
 
     /// <summary>The schedule revision's batch of a schedule revised event or of a node below one.</summary>
     internal static FSharpValueOption<int> tryGetBatchId(TimelineNode node)
     {
-        for (var n = node; ; n = n.cgg.Value)
+        for (var n = node; ; n = n.Parent.Value)
         {
-            if (n.cgf is TimelineNodeType.ScheduleRevisedEvent revised) return FSharpValueOption<int>.NewValueSome(revised.item.batchId);
-            if (n.cgg.IsNone) return FSharpValueOption<int>.ValueNone;
+            if (n.NodeType is TimelineNodeType.ScheduleRevisedEvent revised) return FSharpValueOption<int>.NewValueSome(revised.item.batchId);
+            if (n.Parent.IsNone) return FSharpValueOption<int>.ValueNone;
         }
     }
 
     internal static FSharpValueOption<TimelineNode> getScheduleRevisedEventNodeWithSyntheticBatchId(int periodId, int batchId, Timeline timeline) =>
-        someIfAny(timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].cgj.rawArrayUnsafe
-            .FirstOrDefault(n => n.cgf is TimelineNodeType.ScheduleRevisedEvent revised && revised.item.batchId == batchId));
+        someIfAny(timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].Events.rawArrayUnsafe
+            .FirstOrDefault(n => n.NodeType is TimelineNodeType.ScheduleRevisedEvent revised && revised.item.batchId == batchId));
 
     internal static FSharpValueOption<TimelineNode> getScheduleRevisionGroupNodeOfKind(SyntheticEventKind kind, TimelineNode scheduleRevisedNode) =>
-        someIfAny(scheduleRevisedNode.cgi.FirstOrDefault(n => n.cgf is TimelineNodeType.ScheduleRevisionGroup group && group.item.cfz.Tag == kind.Tag));
+        someIfAny(scheduleRevisedNode.Children.FirstOrDefault(n => n.NodeType is TimelineNodeType.ScheduleRevisionGroup group && group.item.kind.Tag == kind.Tag));
 
     /// <summary>The revision under the node (a period root) of the same kind and on the same target as the event.</summary>
     internal static FSharpValueOption<TimelineNode> getScheduleRevisionNodeWithKindAndTarget(AnnotatedSyntheticEvent revision, TimelineNode node)
     {
         var target = targetOf(revision);
-        return someIfAny(traverseExpandedFrontierForward(null, true, true, node).FirstOrDefault(n => n.cgf is TimelineNodeType.ScheduleRevision r
+        return someIfAny(traverseExpandedFrontierForward(null, true, true, node).FirstOrDefault(n => n.NodeType is TimelineNodeType.ScheduleRevision r
             && AnnotatedSyntheticEventModule.getKind(r.item.cgc).Tag == AnnotatedSyntheticEventModule.getKind(revision).Tag && targetOf(r.item.cgc).SequenceEqual(target)));
     }
 

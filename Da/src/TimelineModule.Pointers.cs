@@ -14,22 +14,22 @@ public static partial class TimelineModule
     /// </summary>
     public static Simulation.SimulationPtr convertToSimPtr(TypedIndexArray<Simulation.DiffSimulation> simulations, TimelineEventPtr ptr)
     {
-        var events = ptr.cgr.timelineEventNodesByPeriod.rawArrayUnsafe[ptr.cgs].cgj.rawArrayUnsafe;
-        var simEventIdx = ptr.cgt >= 0 && ptr.cgt < events.Length && getStartInstant(events[ptr.cgt]) <= ptr.cgu
-            ? FSharpValueOption<int>.NewValueSome(spanOf(events[ptr.cgt]).Event_idx_end)
+        var events = ptr.Timeline.timelineEventNodesByPeriod.rawArrayUnsafe[ptr.PeriodIdx].Events.rawArrayUnsafe;
+        var simEventIdx = ptr.EventNodeIdx >= 0 && ptr.EventNodeIdx < events.Length && getStartInstant(events[ptr.EventNodeIdx]) <= ptr.Instant
+            ? FSharpValueOption<int>.NewValueSome(spanOf(events[ptr.EventNodeIdx]).Event_idx_end)
             : FSharpValueOption<int>.ValueNone;
-        return new Simulation.SimulationPtr(simulations.rawArrayUnsafe[ptr.cgs], simEventIdx, ptr.cgu);
+        return new Simulation.SimulationPtr(simulations.rawArrayUnsafe[ptr.PeriodIdx], simEventIdx, ptr.Instant);
     }
 
     /// <summary>The period root a node stands under (itself for a root).</summary>
     public static TimelineNode getRoot(TimelineNode node)
     {
-        while (node.cgg.IsSome) node = node.cgg.Value;
+        while (node.Parent.IsSome) node = node.Parent.Value;
         return node;
     }
 
     /// <summary>The period (its index among the simulations) of a node.</summary>
-    public static int getPeriodId(TimelineNode node) => ((TimelineNodeType.TimelinePeriod)getRoot(node).cgf).item.periodId;
+    public static int getPeriodId(TimelineNode node) => ((TimelineNodeType.TimelinePeriod)getRoot(node).NodeType).item.periodId;
 
     /// <summary>The period's number as the screens show it: 1 for the first.</summary>
     public static int getPeriodNumber(TimelineNode node) => getPeriodId(node) + 1;

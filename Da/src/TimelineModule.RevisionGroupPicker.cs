@@ -14,7 +14,7 @@ public static partial class TimelineModule
 
 		public override FSharpValueOption<(TimelineNode, ScheduleRevisionGroupProps)> Invoke(TimelineNode categoryNode)
 		{
-			TimelineNodeType nodeType = categoryNode.cgf;
+			TimelineNodeType nodeType = categoryNode.NodeType;
 			// Tag 10 marks the ScheduleRevisionGroup case, making the cast below valid.
 			if (nodeType.Tag == 10)
 			{
