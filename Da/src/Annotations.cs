@@ -226,11 +226,11 @@ namespace Da
 					case 1:
 					{
 						// The WBS node is looked up twice: the activity's node first, then the
-						// node its gpw.gpr points to, and that second node supplies the colour and
+						// node its vm.colorNodeId points to, and that second node supplies the colour and
 						// labels.
-						WbsTrees.WbsNodeView wbsNode = model.elementViews.wbsNodeViews.rawArrayUnsafe[model.elementViews.wbsNodeViews.rawArrayUnsafe[inputs.activityWbsNodes.rawArrayUnsafe[actId]].gpw.gpr];
+						WbsTrees.WbsNodeView wbsNode = model.elementViews.wbsNodeViews.rawArrayUnsafe[model.elementViews.wbsNodeViews.rawArrayUnsafe[inputs.activityWbsNodes.rawArrayUnsafe[actId]].vm.colorNodeId];
 
-						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(wbsNode.gpw.color, wbsNode.gpt, wbsNode.gpw.name, "", "", "");
+						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(wbsNode.vm.color, wbsNode.code, wbsNode.vm.name, "", "", "");
 						break;
 					}
 					case 2:

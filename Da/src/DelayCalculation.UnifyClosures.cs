@@ -151,7 +151,7 @@ namespace Da
             {
             }
             /// <summary>
-            /// Projects the gsx-free date field grx of ProjectInfoSDA. This value may be absent.
+            /// Projects the date field grx of ProjectInfoSDA. This value may be absent.
             /// </summary>
             public override global::Microsoft.FSharp.Core.FSharpValueOption<global::System.DateTime> Invoke(global::Da.Types.ProjectInfoSDA info)
             {
@@ -653,13 +653,13 @@ namespace Da
             }
             /// <summary>
             /// Looks up the activity's WBS node by its global activity id, then returns that node's
-            /// gsx field. Both indexes go straight into the raw arrays, so the activity id and the
+            /// fullCode field. Both indexes go straight into the raw arrays, so the activity id and the
             /// stored node id must be in range.
             /// </summary>
             public override string Invoke(int globalActId)
             {
                 int wbsNodeId = actWbsNodes.rawArrayUnsafe[globalActId];
-                return globalWbsNodes.rawArrayUnsafe[wbsNodeId].gsx;
+                return globalWbsNodes.rawArrayUnsafe[wbsNodeId].fullCode;
             }
         }
         [global::System.Serializable]
@@ -679,9 +679,9 @@ namespace Da
             /// </summary>
             public override string Invoke(global::Da.Trees.ChainLink[] chainLinks)
             {
-                int activityId = chainLinks[0].gob;
+                int activityId = chainLinks[0].activity;
                 int wbsNodeId = actWbsNodes.rawArrayUnsafe[activityId];
-                return globalWbsNodes.rawArrayUnsafe[wbsNodeId].gsx;
+                return globalWbsNodes.rawArrayUnsafe[wbsNodeId].fullCode;
             }
         }
         [global::System.Serializable]

@@ -199,7 +199,7 @@ public static partial class Program
     /// </summary>
     internal sealed class FoundGeometryId : FSharpFunc<Trees.ActivityGeometry, int>
     {
-        public override int Invoke(Trees.ActivityGeometry geom) => geom.gow;
+        public override int Invoke(Trees.ActivityGeometry geom) => geom.geometry;
 
         internal static readonly FoundGeometryId Instance = new FoundGeometryId();
     }
@@ -243,7 +243,7 @@ public static partial class Program
     /// </summary>
     internal sealed class SelectedGeometryId : FSharpFunc<Trees.ActivityGeometry, int>
     {
-        public override int Invoke(Trees.ActivityGeometry geom) => geom.gow;
+        public override int Invoke(Trees.ActivityGeometry geom) => geom.geometry;
 
         internal static readonly SelectedGeometryId Instance = new SelectedGeometryId();
     }
@@ -485,7 +485,7 @@ public static partial class Program
     {
         var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
         var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
-        return (visual, visual.IsSome && handle.Tag == 1 ? ValueOption.Map(FoundGeometryId.Instance, UtilFs.General.tryGetValue(visual.Value.gnb, handle.Item)) : FSharpValueOption<int>.ValueNone);
+        return (visual, visual.IsSome && handle.Tag == 1 ? ValueOption.Map(FoundGeometryId.Instance, UtilFs.General.tryGetValue(visual.Value.activityGeometry, handle.Item)) : FSharpValueOption<int>.ValueNone);
     }
 
     /// <summary>The element becomes the activity to find: highlighted while the find bar is on, brought into view when asked.</summary>

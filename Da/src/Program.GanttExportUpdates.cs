@@ -47,7 +47,7 @@ namespace Da
                             // The simulation events are looked up by the same period index PeriodIdx
                             // that was used for the timeline nodes above.
                             UtilFs.Collections.TypedIndexArray<Simulation.SimulationEvent> events = simulations.rawArrayUnsafe[selected.PeriodIdx].streamedIrregularActuals;
-                            Simulation.SimulationEventDetail detail = events.rawArrayUnsafe[props.partition.Event_idx_start].ghq;
+                            Simulation.SimulationEventDetail detail = events.rawArrayUnsafe[props.partition.Event_idx_start].detail;
                             // Tag 4 qualifies only when the event detail has tag 5 and the mode it
                             // was changed to has tag 1.
                             fromProgress = detail.Tag == 5 && ((Simulation.SimulationEventDetail.ForwardPassModeChangedTo)detail).item.Tag == 1;

@@ -17,7 +17,7 @@ namespace Da;
         internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjr(Model model, int nodeId, NodeClickType clickType, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<ScheduleStructure.VisualStructure> matchValue, Unit unitVar)
         {
             ScheduleStructure.VisualStructure item = matchValue.Item;
-            TypedIndexArray<Trees.TreeNode> treeNodes = item.gmz.treeNodeByKeyIndex;
+            TypedIndexArray<Trees.TreeNode> treeNodes = item.tree.treeNodeByKeyIndex;
             // nodeId indexes the raw array directly, so it must be a valid index into the current
             // visual structure's tree nodes.
             Trees.TreeNode treeNode = treeNodes.rawArrayUnsafe[nodeId];
@@ -41,7 +41,7 @@ namespace Da;
                                 // A simple chain stands for its last link's activity. An empty
                                 // links array would throw here, so chains must hold at least one
                                 // link.
-                                FindActivityArgs args = new FindActivityArgs(new int?(links[links.Length - 1].gob));
+                                FindActivityArgs args = new FindActivityArgs(new int?(links[links.Length - 1].activity));
                                 args.FocusOnActivity = true;
                                 FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewFindActivity(args));
                                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
@@ -65,7 +65,7 @@ namespace Da;
                                 // Same rule as the find case: the chain's last link gives the
                                 // activity whose element handle becomes the target view.
                                 Trees.ChainLink[] links = ((Trees.NodeType.SimpleChain)goi).item;
-                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.globalActivityViews.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(links[links.Length - 1].gob))));
+                                FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSetTargetActivityView(dataset.elementViews.globalActivityViews.GetActivityElementHandle(FSharpValueOption<int>.NewValueSome(links[links.Length - 1].activity))));
                                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);
                             }
                         case 3:
@@ -89,7 +89,7 @@ namespace Da;
                         case 1:
                             {
                                 Trees.ChainLink[] links = ((Trees.NodeType.SimpleChain)goi).item;
-                                SelectActivityArgs args = new SelectActivityArgs(new int?(links[links.Length - 1].gob));
+                                SelectActivityArgs args = new SelectActivityArgs(new int?(links[links.Length - 1].activity));
                                 args.FocusOnActivity = false;
                                 FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> cmds = Elmish.Cmd.OfFunc.result<Msg>(Msg.NewSelectActivity(args));
                                 return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model, cmds);

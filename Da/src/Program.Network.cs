@@ -413,10 +413,10 @@ public static partial class Program
             }
 
             /// <summary>
-            /// The colour is chosen only by the link's gob value, through the supplied lookup.
+            /// The colour is chosen only by the link's activity value, through the supplied lookup.
             /// </summary>
             public override Color Invoke(Trees.ChainLink chainLink)
-                => colorSetIdLookup.Invoke(chainLink.gob);
+                => colorSetIdLookup.Invoke(chainLink.activity);
         }
 
         [Serializable]
@@ -464,11 +464,11 @@ public static partial class Program
 
             /// <summary>
             /// Three lookups are chained: the activity id gives a WBS node id, that node the node
-            /// whose colour it takes (gpr, by the tree's expansion), and that node's view the colour.
+            /// whose colour it takes (colorNodeId, by the tree's expansion), and that node's view the colour.
             /// </summary>
             public override Color Invoke(int actId) {
                 int wbsNodeId = wbsNodeIds.rawArrayUnsafe[actId];
-                return wbsNodeViews.rawArrayUnsafe[wbsNodeViews.rawArrayUnsafe[wbsNodeId].gpw.gpr].gpw.color;
+                return wbsNodeViews.rawArrayUnsafe[wbsNodeViews.rawArrayUnsafe[wbsNodeId].vm.colorNodeId].vm.color;
             }
         }
 

@@ -119,7 +119,7 @@ public static partial class Program
                         // simulation at the old event index, and not by that index, because
                         // indices can differ after re-analysis.
                         var prevEvents = prevDatasetModel.partitioned.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
-                        Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.partition.Event_idx_start].ghq;
+                        Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.partition.Event_idx_start].detail;
                         if (detail.Tag != Simulation.SimulationEventDetail.Tags.EngineEvent)
                         {
                             // Timeline engine-event nodes are expected to point only at
@@ -382,7 +382,7 @@ public static partial class Program
 					// The simulation event is looked up in nextSimEvts by the id held on the node.
 					// A match is decided by F# structural equality of its detail against the
 					// captured detail.
-					return rec.ghq is Simulation.SimulationEventDetail.EngineEvent engineEvent && engineEvent.Item.AsSpan().SequenceEqual(((Simulation.SimulationEventDetail.EngineEvent)this.detail).Item);
+					return rec.detail is Simulation.SimulationEventDetail.EngineEvent engineEvent && engineEvent.Item.AsSpan().SequenceEqual(((Simulation.SimulationEventDetail.EngineEvent)this.detail).Item);
 				} else {
 					throw new System.Exception("impossible");
 				}

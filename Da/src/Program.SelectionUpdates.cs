@@ -182,7 +182,7 @@ public static partial class Program
 
     public override int Invoke(Trees.ActivityGeometry geom)
     {
-      return geom.gow;
+      return geom.geometry;
     }
 
     internal static readonly io cni = new();
@@ -639,7 +639,7 @@ public static partial class Program
     var details = TimelineDetails.getForNode(dataset.cache, dataset.elementViews, dataset.partitioned, inputsOutputs, dataset.networkViewState.annotationState.annotationSetId, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
     // The target's finish in the schedule at the instant (inside an event, part of the event's move).
     var forward = inputsOutputs.outputs.forwardPass;
-    var targetFinish = sim.giz.git is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target ? forward.actRemEarlyFinishes.rawArrayUnsafe[target.Item] : forward.projectFinish;
+    var targetFinish = sim.giz.backwardPassTarget is Drarotro.Scheduling.Engine.BackwardPassTarget.Activity target ? forward.actRemEarlyFinishes.rawArrayUnsafe[target.Item] : forward.projectFinish;
     var gantt = dataset.ganttViewState;
     if (model.ganttController.SessionParams.HasValue)
     {

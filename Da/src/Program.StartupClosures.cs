@@ -118,10 +118,10 @@ namespace Da {
 			}
 
 			/// <summary>
-			/// This projects a geometry to its gow value, for use as a key or sort value.
+			/// This projects a geometry to its geometry value, for use as a key or sort value.
 			/// </summary>
 			public override int Invoke(Trees.ActivityGeometry geom)
-				=> geom.gow;
+				=> geom.geometry;
 
 			internal static readonly ActivityGeometryId Instance = new ActivityGeometryId();
 		}
@@ -133,7 +133,7 @@ namespace Da {
 			}
 
 			public override int Invoke(Trees.ActivityGeometry geom)
-				=> geom.gow;
+				=> geom.geometry;
 
 			internal static readonly ActivityGeometryId2 Instance = new ActivityGeometryId2();
 		}

@@ -85,7 +85,7 @@ namespace Da{
                         break;
                     case TimelineNodeType.EngineEvent engineEvent:
                         var events = dataset.partitioned.fpw.simulations.rawArrayUnsafe[engineEvent.item.periodId].streamedIrregularActuals;
-                        activities.UnionWith(((Simulation.SimulationEventDetail.EngineEvent)events.rawArrayUnsafe[engineEvent.item.partition.Event_idx_start].ghq).Item);
+                        activities.UnionWith(((Simulation.SimulationEventDetail.EngineEvent)events.rawArrayUnsafe[engineEvent.item.partition.Event_idx_start].detail).Item);
                         break;
                     case TimelineNodeType.ImproperProgressActual actual:
                         activities.Add(actual.item.activity);

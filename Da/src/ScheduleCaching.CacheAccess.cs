@@ -137,7 +137,7 @@ public static partial class ScheduleCaching
             lock (this) outputs = addReader(outputsKind, key, spare =>
             {
                 using var inputs = getInputs(dataset, simPtr);
-                return spare == null ? createUpdatedOutputs(dataset, simPtr.gkq, inputs.inputs) : updateOutputs(simPtr.gkq, inputs.inputs, spare);
+                return spare == null ? createUpdatedOutputs(dataset, simPtr.currentSimulation, inputs.inputs) : updateOutputs(simPtr.currentSimulation, inputs.inputs, spare);
             });
             return new CachedScheduleOutputs(outputs.Value, FuncConvert.FromAction<CachedScheduleOutputs>(_ => { lock (this) removeReader(outputsKind, FSharpValueOption<(int, int)>.NewValueSome(key)); }));
         }
@@ -154,8 +154,8 @@ public static partial class ScheduleCaching
             var wbs = unifiedSchedule.wbs;
             Lazy<WbsOutputs> wbsOutputs;
             lock (this) wbsOutputs = addReader(wbsOutputsKind, key, spare => spare == null
-                ? createUpdatedWbsOutputs(wbs, simPtr.gkq.giz.giu, inputs.inputs, outputs.outputs)
-                : updateWbsOutputs(wbs, simPtr.gkq.giz.giu, inputs.inputs, outputs.outputs, spare));
+                ? createUpdatedWbsOutputs(wbs, simPtr.currentSimulation.giz.giu, inputs.inputs, outputs.outputs)
+                : updateWbsOutputs(wbs, simPtr.currentSimulation.giz.giu, inputs.inputs, outputs.outputs, spare));
             return new CachedScheduleInputsAndOutputs(wbsOutputs.Value, outputs.outputs, FuncConvert.FromAction<CachedScheduleInputsAndOutputs>(_ =>
             {
                 inputs.Dispose();

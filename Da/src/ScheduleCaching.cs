@@ -29,16 +29,16 @@ public static partial class ScheduleCaching
     {
         // A node that never receives a start keeps int.MaxValue, so readers must treat that value
         // as "no start" rather than as a date.
-        var node_remStarts = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.gtc.rawArrayUnsafe.Length, int.MaxValue));
+        var node_remStarts = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.nodes.rawArrayUnsafe.Length, int.MaxValue));
         // A node that never receives a finish keeps int.MinValue, the mirror of the start default.
-        var node_remFinishes = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.gtc.rawArrayUnsafe.Length, int.MinValue));
-        var node_actualStarts = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.gtc.rawArrayUnsafe.Length, int.MaxValue));
-        var node_actualFinishes = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.gtc.rawArrayUnsafe.Length, int.MinValue));
+        var node_remFinishes = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.nodes.rawArrayUnsafe.Length, int.MinValue));
+        var node_actualStarts = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.nodes.rawArrayUnsafe.Length, int.MaxValue));
+        var node_actualFinishes = new TypedIndexArray<int>(ArrayModule.Create(unifiedWbs.nodes.rawArrayUnsafe.Length, int.MinValue));
         // Each node gets its own list from the initializer. One list shared by every slot would
         // mix the driving paths of all nodes together.
         var node_drivingPathsBuffers =
             new TypedIndexArray<List<CriticalInterval>>(
-                ArrayModule.Initialize(unifiedWbs.gtc.rawArrayUnsafe.Length,
+                ArrayModule.Initialize(unifiedWbs.nodes.rawArrayUnsafe.Length,
                                        FSharpFunc<int, List<CriticalInterval>>.FromConverter(_ => new List<CriticalInterval>())));
         // The final list is a scratch buffer for the whole WBS and is separate from the per-node
         // buffers.
@@ -185,7 +185,7 @@ public static partial class ScheduleCaching
     /// </summary>
     internal static ProcessedCalendar processedCalendarOf(Types.UnifiedSchedule<ProcessedCalendar> schedule, Types.UnifiedCalendarVersion calVersion)
     {
-        return schedule.gup.gst.rawArrayUnsafe[calVersion.gsg];
+        return schedule.gup.processedCalendars.rawArrayUnsafe[calVersion.gsg];
     }
 
     /// <summary>
@@ -1713,12 +1713,12 @@ public static partial class ScheduleCaching
         #region ScheduleInputsOutputs
 
         /// <summary>
-        /// Builds the cache key. A missing gkr becomes -1, so keys with and without that value stay
+        /// Builds the cache key. A missing atIndexOrDefault becomes -1, so keys with and without that value stay
         /// distinct from any non-negative value.
         /// </summary>
         internal (int, int) simPtrToKey(Simulation.SimulationPtr simPtr)
         {
-            return (UtilFs.ValueOption.getOrElse(-1, simPtr.gkr), simPtr.gks);
+            return (UtilFs.ValueOption.getOrElse(-1, simPtr.atIndexOrDefault), simPtr.currentEventIndexOrHotIndexOtherwise);
         }
 
         /// <summary>
@@ -1727,7 +1727,7 @@ public static partial class ScheduleCaching
         /// </summary>
         internal ScheduleInputs<Types.UnifiedCalendarVersion> createInputsAtSimPtr(CustomizedDataset dataset, Simulation.SimulationPtr simPtr)
         {
-            var inputs = createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[simPtr.gkq.giy.periodId].pre.gve);
+            var inputs = createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[simPtr.currentSimulation.diff.periodId].pre.gve);
             Simulation.playBackSimulation(unifiedSchedule, dataset.snapshots, dataset.analyzed.structures, simPtr, inputs);
             return inputs;
         }
@@ -1744,7 +1744,7 @@ public static partial class ScheduleCaching
         /// </summary>
         internal ScheduleInputs<Types.UnifiedCalendarVersion> setInputsToSimPtr(CustomizedDataset dataset, Simulation.SimulationPtr simPtr, ScheduleInputs<Types.UnifiedCalendarVersion> inputs)
         {
-            rewindScheduleInputs(dataset, simPtr.gkq.giy.periodId, inputs);
+            rewindScheduleInputs(dataset, simPtr.currentSimulation.diff.periodId, inputs);
             Simulation.playBackSimulation(unifiedSchedule, dataset.snapshots, dataset.analyzed.structures, simPtr, inputs);
             return inputs;
         }
@@ -1770,7 +1770,7 @@ public static partial class ScheduleCaching
                                                              ScheduleInputs<T> inputs,
                                                              ScheduleCalculationOutputs outputs)
         {
-            var backwardPassTarget = simulation.giz.git;
+            var backwardPassTarget = simulation.giz.backwardPassTarget;
             var buffers = outputs.buffers;
             var fwdPassOutput = outputs.forwardPass;
             var bwdPassOutput = outputs.backwardPass;
@@ -1789,7 +1789,7 @@ public static partial class ScheduleCaching
         {
             var network = unifiedSchedule.gun;
             var outputs = createScheduleOutputs(network.gua, network.gub);
-            var backwardPassTarget = simulation.giz.git;
+            var backwardPassTarget = simulation.giz.backwardPassTarget;
             var buffers = outputs.buffers;
             var fwdPassOutput = outputs.forwardPass;
             var bwdPassOutput = outputs.backwardPass;

@@ -16,24 +16,24 @@ public static partial class ScheduleStructure
     [Serializable]
     public sealed class VisualStructure
     {
-        internal readonly Trees.TreeifiedSchedule gmz;
-        internal readonly NetworkRenderInputs gna;
-        internal readonly Dictionary<int, Trees.ActivityGeometry> gnb;
-        internal readonly Dictionary<int, Trees.RelationshipGeometry> gnc;
+        internal readonly Trees.TreeifiedSchedule _tree;
+        internal readonly NetworkRenderInputs _networkRenderInputs;
+        internal readonly Dictionary<int, Trees.ActivityGeometry> _activityGeometry;
+        internal readonly Dictionary<int, Trees.RelationshipGeometry> _relationshipGeometry;
 
         public VisualStructure(Trees.TreeifiedSchedule tree, NetworkRenderInputs networkRenderInputs, Dictionary<int, Trees.ActivityGeometry> activityGeometry,
             Dictionary<int, Trees.RelationshipGeometry> relationshipGeometry)
         {
-            gmz = tree;
-            gna = networkRenderInputs;
-            gnb = activityGeometry;
-            gnc = relationshipGeometry;
+            _tree = tree;
+            _networkRenderInputs = networkRenderInputs;
+            _activityGeometry = activityGeometry;
+            _relationshipGeometry = relationshipGeometry;
         }
 
-        public Trees.TreeifiedSchedule tree => gmz;
-        public NetworkRenderInputs networkRenderInputs => gna;
-        public Dictionary<int, Trees.ActivityGeometry> activityGeometry => gnb;
-        public Dictionary<int, Trees.RelationshipGeometry> relationshipGeometry => gnc;
+        public Trees.TreeifiedSchedule tree => _tree;
+        public NetworkRenderInputs networkRenderInputs => _networkRenderInputs;
+        public Dictionary<int, Trees.ActivityGeometry> activityGeometry => _activityGeometry;
+        public Dictionary<int, Trees.RelationshipGeometry> relationshipGeometry => _relationshipGeometry;
     }
 
     // Horizontal and vertical distance between vertex centres.

@@ -68,34 +68,34 @@ namespace Da
     public static partial class Simulation
     {
         /// <summary>
-        /// What the simulation runs with: the backward pass target (git), the near-critical
-        /// threshold in minutes (giu), how remaining durations move (giv), whether irregular actual
-        /// changes count as progress (giw) and whether activities the next update deletes get
-        /// synthetic actuals (gix).
+        /// What the simulation runs with: the backward pass target (_backwardPassTarget), the near-critical
+        /// threshold in minutes (giu), how remaining durations move (_ActivityProgressMode), whether irregular actual
+        /// changes count as progress (_TreatIrregularActualsAsProgress) and whether activities the next update deletes get
+        /// synthetic actuals (_UseSyntheticActuals).
         /// </summary>
         [Serializable]
         public sealed class SimulationParameters
         {
-            internal readonly BackwardPassTarget git;
+            internal readonly BackwardPassTarget _backwardPassTarget;
             internal readonly int giu;
-            internal readonly ActivityProgressMode giv;
-            internal readonly bool giw;
-            internal readonly bool gix;
+            internal readonly ActivityProgressMode _ActivityProgressMode;
+            internal readonly bool _TreatIrregularActualsAsProgress;
+            internal readonly bool _UseSyntheticActuals;
 
             public SimulationParameters(BackwardPassTarget backwardPassTarget, int nearCriticalThreshold, ActivityProgressMode activityProgressMode,
                 bool treatIrregularActualsAsProgress, bool useSyntheticActuals)
             {
-                git = backwardPassTarget;
+                _backwardPassTarget = backwardPassTarget;
                 giu = nearCriticalThreshold;
-                giv = activityProgressMode;
-                giw = treatIrregularActualsAsProgress;
-                gix = useSyntheticActuals;
+                _ActivityProgressMode = activityProgressMode;
+                _TreatIrregularActualsAsProgress = treatIrregularActualsAsProgress;
+                _UseSyntheticActuals = useSyntheticActuals;
             }
 
-            public BackwardPassTarget backwardPassTarget => git;
-            public ActivityProgressMode ActivityProgressMode => giv;
-            public bool TreatIrregularActualsAsProgress => giw;
-            public bool UseSyntheticActuals => gix;
+            public BackwardPassTarget backwardPassTarget => _backwardPassTarget;
+            public ActivityProgressMode ActivityProgressMode => _ActivityProgressMode;
+            public bool TreatIrregularActualsAsProgress => _TreatIrregularActualsAsProgress;
+            public bool UseSyntheticActuals => _UseSyntheticActuals;
         }
 
         /// <summary>An actual date set on an activity at an instant; the top bit of instant marks a synthetic actual.</summary>
@@ -288,23 +288,23 @@ namespace Da
         }
 
         /// <summary>
-        /// The next update's revisions: its structure changes (ggq, which the inputs keep to the
+        /// The next update's revisions: its structure changes (_changes, which the inputs keep to the
         /// earlier network), the suspend and resume dates it records (synthetic_events) and its
         /// constraint changes (forward_synthetic_events), in the order the playback applies them.
         /// </summary>
         [Serializable]
         public sealed class RevisionBatch
         {
-            internal readonly ScheduleStructure.StructureChangeBatch[] ggq;
+            internal readonly ScheduleStructure.StructureChangeBatch[] _changes;
 
             public RevisionBatch(ScheduleStructure.StructureChangeBatch[] changes, RevisionSyntheticEvents synthetic_events, SyntheticEvent[] forward_synthetic_events)
             {
-                ggq = changes;
+                _changes = changes;
                 this.synthetic_events = synthetic_events;
                 this.forward_synthetic_events = forward_synthetic_events;
             }
 
-            public ScheduleStructure.StructureChangeBatch[] changes => ggq;
+            public ScheduleStructure.StructureChangeBatch[] changes => _changes;
             public RevisionSyntheticEvents synthetic_events { get; }
             public SyntheticEvent[] forward_synthetic_events { get; }
         }
@@ -411,7 +411,7 @@ namespace Da
         [Serializable]
         public sealed class SimulationEvent
         {
-            internal readonly SimulationEventDetail ghq;
+            internal readonly SimulationEventDetail _detail;
 
             public SimulationEvent(int evtId, int go_instant, int end_instant, int amount, SimulationEventDetail detail)
             {
@@ -419,14 +419,14 @@ namespace Da
                 this.go_instant = go_instant;
                 this.end_instant = end_instant;
                 this.amount = amount;
-                ghq = detail;
+                _detail = detail;
             }
 
             public int evtId { get; }
             public int go_instant { get; }
             public int end_instant { get; }
             public int amount { get; }
-            public SimulationEventDetail detail => ghq;
+            public SimulationEventDetail detail => _detail;
         }
 
         /// <summary>Driving path driving_path_index from the start event to the end event (none: the timeline's start).</summary>
@@ -522,7 +522,7 @@ namespace Da
         }
 
         /// <summary>
-        /// One period's simulation (see simulateDataset): its customized diff (giy) and
+        /// One period's simulation (see simulateDataset): its customized diff (_diff) and
         /// parameters (giz); its events (streamedIrregularActuals) with the driving paths and
         /// their sequence; the changes the playback applies at an instant (hotSimulation's and
         /// the early actual dates, the consumption schedule, the out-of-band consumptions and the
@@ -533,7 +533,7 @@ namespace Da
         [Serializable]
         public sealed class DiffSimulation
         {
-            internal readonly Customization.CustomizedDiff giy;
+            internal readonly Customization.CustomizedDiff _diff;
             internal readonly SimulationParameters giz;
             internal readonly (int, RevisionBatch)[] gje;
             internal readonly int gjn;
@@ -551,7 +551,7 @@ namespace Da
                 int activityPhysicalPercentCompletesHereInclusiveLowerBound, int activityPhysicalPercentCompletesHereInclusiveGrouped,
                 int eventTimelineStartIndexInclusive, int eventTimelineLength, int initialTargetFinish, int maxProjectFinish)
             {
-                giy = diff;
+                _diff = diff;
                 giz = parameters;
                 this.streamedIrregularActuals = streamedIrregularActuals;
                 this.drivingPaths = drivingPaths;
@@ -583,7 +583,7 @@ namespace Da
                 this.maxProjectFinish = maxProjectFinish;
             }
 
-            public Customization.CustomizedDiff diff => giy;
+            public Customization.CustomizedDiff diff => _diff;
             /// <summary>Every event of the simulation, in time order.</summary>
             public TypedIndexArray<SimulationEvent> streamedIrregularActuals { get; }
             public TypedIndexArray<int[]> drivingPaths { get; }
@@ -626,20 +626,20 @@ namespace Da
         [Serializable]
         public sealed class SimulationPtr
         {
-            internal readonly DiffSimulation gkq;
-            internal readonly FSharpValueOption<int> gkr;
-            internal readonly int gks;
+            internal readonly DiffSimulation _currentSimulation;
+            internal readonly FSharpValueOption<int> _atIndexOrDefault;
+            internal readonly int _currentEventIndexOrHotIndexOtherwise;
 
             public SimulationPtr(DiffSimulation currentSimulation, FSharpValueOption<int> atIndexOrDefault, int currentEventIndexOrHotIndexOtherwise)
             {
-                gkq = currentSimulation;
-                gkr = atIndexOrDefault;
-                gks = currentEventIndexOrHotIndexOtherwise;
+                _currentSimulation = currentSimulation;
+                _atIndexOrDefault = atIndexOrDefault;
+                _currentEventIndexOrHotIndexOtherwise = currentEventIndexOrHotIndexOtherwise;
             }
 
-            public DiffSimulation currentSimulation => gkq;
-            public FSharpValueOption<int> atIndexOrDefault => gkr;
-            public int currentEventIndexOrHotIndexOtherwise => gks;
+            public DiffSimulation currentSimulation => _currentSimulation;
+            public FSharpValueOption<int> atIndexOrDefault => _atIndexOrDefault;
+            public int currentEventIndexOrHotIndexOtherwise => _currentEventIndexOrHotIndexOtherwise;
         }
     }
 }

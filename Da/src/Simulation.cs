@@ -663,9 +663,9 @@ namespace Da
         internal static void calculatePhysicalPercentCompletes_ancient(
             ScheduleInputs<Types.UnifiedCalendarVersion> scheduleInputs, Simulation.DiffSimulation simulation, TypedIndexArray<ActivityInputs> activities, Unit unitVar)
         {
-            var (pre, post) = (simulation.giy.pre, simulation.giy.post);
+            var (pre, post) = (simulation.diff.pre, simulation.diff.post);
             var pcs = scheduleInputs.activityPhysicalPercentCompletes.rawArrayUnsafe;
-            var effective = simulation.giy.durations.effectiveActRemainingDurations.rawArrayUnsafe;
+            var effective = simulation.diff.durations.effectiveActRemainingDurations.rawArrayUnsafe;
             for (var a = 0; a < pcs.Length; a++)
             {
                 var act = activities.rawArrayUnsafe[a];
@@ -687,7 +687,7 @@ namespace Da
         {
             calculatePhysicalPercentCompletes_ancient(scheduleInputs, simulation, activities, unitVar);
             var grouped = ((Simulation.SimulationEventDetail.IrregularActuals)simulation.streamedIrregularActuals.rawArrayUnsafe[simulation.groupedActualsHereInclusiveLowerBound].detail).Item;
-            var postPcs = simulation.giy.post.activityPhysicalPercentComplete.rawArrayUnsafe;
+            var postPcs = simulation.diff.post.activityPhysicalPercentComplete.rawArrayUnsafe;
             foreach (var a in grouped.irregularActualStarts.Select(s => s.actual.activity).Concat(grouped.irregularActualFinishes.Select(f => f.actual.activity)))
             {
                 scheduleInputs.activityPhysicalPercentCompletes.rawArrayUnsafe[a] = postPcs[a];

@@ -54,18 +54,18 @@ namespace Da {
         }
       }
       UnifiedCalendar unifiedCalendar =
-        partitioned.fqa.frd.gup.gsr.rawArrayUnsafe[tripIdx];
+        partitioned.fqa.frd.gup.items.rawArrayUnsafe[tripIdx];
       UnifiedCalendarVersion prevVersion =
-        partitioned.fqa.frd.gup.gss.rawArrayUnsafe[
+        partitioned.fqa.frd.gup.versions.rawArrayUnsafe[
           annotation.@event.prevVIdx];
       UnifiedCalendarVersion currVersion =
-        partitioned.fqa.frd.gup.gss.rawArrayUnsafe[
+        partitioned.fqa.frd.gup.versions.rawArrayUnsafe[
           annotation.@event.currVIdx];
       Calendar prevCalendar =
-        partitioned.fqa.frd.gup.gst.rawArrayUnsafe[
+        partitioned.fqa.frd.gup.processedCalendars.rawArrayUnsafe[
           prevVersion.processedId].SourceCalendar;
       Calendar currCalendar =
-        partitioned.fqa.frd.gup.gst.rawArrayUnsafe[
+        partitioned.fqa.frd.gup.processedCalendars.rawArrayUnsafe[
           currVersion.processedId].SourceCalendar;
       List<Controls.SuperListBoxItem> list2 =
         new List<Controls.SuperListBoxItem>();
@@ -313,7 +313,7 @@ namespace Da {
       list2[exceptionsIdx] = new Controls.SuperListBoxItem(exceptionsIdx, buf6, rootIdx, 3, false,
         false, false, exceptionsEdited == 0, false);
       return new CalendarDefinitionRevisedDetails(
-        partitioned.fqa.frd.gup.gsr.rawArrayUnsafe[tripIdx].name, addedDays,
+        partitioned.fqa.frd.gup.items.rawArrayUnsafe[tripIdx].name, addedDays,
         removedDays, editedDays, addedExceptionIdxs.Count,
         removedExceptionIdxs.Count, updatedCount,
         list2, activityItems.Count, activityItems);

@@ -344,7 +344,7 @@ public static partial class TimelineDetails
         }
         public override Dictionary<int, Trees.ActivityGeometry> Invoke(ScheduleStructure.VisualStructure visual)
         {
-            return visual.gnb;
+            return visual.activityGeometry;
         }
     }
     /// <summary>

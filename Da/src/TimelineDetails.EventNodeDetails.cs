@@ -19,7 +19,7 @@ namespace Da
       TimelineNodeType.ScheduleRevisedEvent scheduleRevisedEvent = (TimelineNodeType.ScheduleRevisedEvent)matchValue;
       ScheduleRevisedEventProps obj = scheduleRevisedEvent.item;
       // This counts every entry in every simulated group, not the number of groups.
-      int num = simulation.gje.Sum(tuple => tuple.Item2.ggq.Length);
+      int num = simulation.gje.Sum(tuple => tuple.Item2.changes.Length);
       TimelinePeriodProps timelinePeriodProps;
       TimelineNodeType root = TimelineModule.getRoot(node).NodeType;
       // The root of a schedule event is expected to be a timeline period (tag 0). Any other root
@@ -90,7 +90,7 @@ namespace Da
       // A callout is built only when geometry is present. The activity index must be a key of the
       // lookup, or the indexer throws.
       GeometryCalloutData geometryCalloutData = activityGeometryLookup.IsValueSome
-        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.activity].gow, calloutBarScalar, activityDataContext.activityView, addendum)
+        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.activity].geometry, calloutBarScalar, activityDataContext.activityView, addendum)
         : GeometryCalloutDataModule.empty;
       return new ImproperProgressActualDetails((object) activityDataContext, inGroup, obj.isStart, newDate, origDate, geometryCalloutData);
     }
@@ -120,7 +120,7 @@ namespace Da
         num3.ToString("0.#")
       }, null));
       GeometryCalloutData geometryCalloutData = activityGeometryLookup.IsValueSome
-        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.activity].gow, calloutBarScalar, activityDataContext.activityView, addendum)
+        ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[obj.activity].geometry, calloutBarScalar, activityDataContext.activityView, addendum)
         : GeometryCalloutDataModule.empty;
       return new DurationAdjustmentDetails((object) activityDataContext, num1, num2, num3, num4, geometryCalloutData);
     }

@@ -46,7 +46,7 @@ public static partial class TimelineDetails
         return new ActualStartRevisedDetails(activity, beforeStart, afterStart, description,
             activityGeometryLookup.IsNone
                 ? GeometryCalloutDataModule.empty
-                : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[startEvent.activityIdx].gow, calloutBarScalar, activity.activityView, label));
+                : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[startEvent.activityIdx].geometry, calloutBarScalar, activity.activityView, label));
     }
 }
 
@@ -64,7 +64,7 @@ public static partial class TimelineDetails
         return new ExternalEarlyStartRevisedDetails(activity, before, after, change.relationshipChanges.Length,
             activityGeometryLookup.IsNone
                 ? GeometryCalloutDataModule.empty
-                : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.activity].gow, calloutBarScalar, activity.activityView, label));
+                : getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.activity].geometry, calloutBarScalar, activity.activityView, label));
     }
 }
 

@@ -11,7 +11,7 @@ public static partial class TimelineDetails
     internal static Da.Shared.GeometryCalloutData getLagCalloutData(System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, TimelineNode node, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, bxc<int, int, LagChangedEvent> props, Drarotro.RelationshipType relType, TimelineDetails.NetworkRevisionDetailActivityDataContext predView, TimelineDetails.NetworkRevisionDetailActivityDataContext succView, double beforeLagHours, double beforeLagWorkDays, double afterLagHours, double afterLagWorkDays, Microsoft.FSharp.Core.Unit unitVar)
     {
         var structure = visualStructure.Item;
-        var relationshipGeometry = structure.gnc[props.@event.relId];
+        var relationshipGeometry = structure.relationshipGeometry[props.@event.relId];
         int geometryId;
         Da.Shared.GeometryType geometryType;
         System.Windows.Point position;
@@ -96,7 +96,7 @@ public static partial class TimelineDetails
     {
         if (cal.IsSome)
         {
-            var calendar = partitioned.fqa.frd.gup.gsr.rawArrayUnsafe[cal.Value];
+            var calendar = partitioned.fqa.frd.gup.items.rawArrayUnsafe[cal.Value];
             if (calendar.gso)
             {
                 string scope;
@@ -155,7 +155,7 @@ public static partial class TimelineDetails
                 // geometry lookup exists. Indexing the lookup throws KeyNotFoundException if the
                 // activity has no geometry entry.
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].gow, calloutBarScalar, activity.activityView, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].geometry, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ActivityTypeRevisedDetails(activity, beforeType, afterType, callout);
             }
@@ -173,7 +173,7 @@ public static partial class TimelineDetails
                 var hasAfterConstraint = !change.@event.newActivityConstraint.Equals(Drarotro.ActivityConstraint.AsSoonAsPossible, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
                 var afterConstraint = Helpers.printConstraint(change.@event.newActivityConstraint);
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].gow, calloutBarScalar, activity.activityView, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].geometry, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ConstraintRevisedDetails(activity, hasBeforeConstraint, beforeConstraint, hasAfterConstraint, afterConstraint, callout);
             }
@@ -199,7 +199,7 @@ public static partial class TimelineDetails
                 var afterName = activityNames.rawArrayUnsafe[change.@event.afterName];
                 var label = string.Concat("Name: ", beforeName, " → ", afterName);
                 Da.Shared.GeometryCalloutData callout = activityGeometryLookup.IsSome
-                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].gow, calloutBarScalar, activity.activityView, label)
+                    ? getSimpleActivityCalloutData(rendering, annotationSetId, calloutId, activityGeometryLookup.Value[change.@event.activity].geometry, calloutBarScalar, activity.activityView, label)
                     : Da.Shared.GeometryCalloutDataModule.empty;
                 return new Da.Shared.ActivityNameRevisedDetails(activity, beforeName, afterName, callout);
             }
@@ -213,23 +213,23 @@ public static partial class TimelineDetails
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
                 var wbs = partitioned.fqa.frd.guq;
-                var nodeName = wbs.gtc.rawArrayUnsafe[change.wbsNode].gsx;
+                var nodeName = wbs.nodes.rawArrayUnsafe[change.wbsNode].fullCode;
                 // The parent is read from the after snapshot (post) when cat is set and from the
                 // before snapshot (pre) otherwise, so a removed node still resolves the parent it
                 // had before removal.
                 var snapshot = change.isAdded ? diff.post : diff.pre;
                 var parentNameIndex = snapshot.gvk.rawArrayUnsafe[change.wbsNode];
-                return new Da.Shared.WbsNodeAddedOrRemovedDetails(nodeName, wbs.gtf.rawArrayUnsafe[parentNameIndex], change.isAdded);
+                return new Da.Shared.WbsNodeAddedOrRemovedDetails(nodeName, wbs.names.rawArrayUnsafe[parentNameIndex], change.isAdded);
             }
             case 16:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeNameChanged)syntheticEvent).item;
                 var wbs = partitioned.fqa.frd.guq;
-                var nodeName = wbs.gtc.rawArrayUnsafe[change.wbsNode].gsx;
-                // cav and caw index the WBS name table (gtf). cau indexes the node table (gtc),
-                // whose gsx gives the node's current name.
-                var beforeName = wbs.gtf.rawArrayUnsafe[change.beforeName];
-                return new Da.Shared.WbsNodeNameRevisedDetails(nodeName, beforeName, wbs.gtf.rawArrayUnsafe[change.afterName]);
+                var nodeName = wbs.nodes.rawArrayUnsafe[change.wbsNode].fullCode;
+                // beforeName and afterName index the WBS name table (names). wbsNode indexes the node table (nodes),
+                // whose fullCode gives the node's current name.
+                var beforeName = wbs.names.rawArrayUnsafe[change.beforeName];
+                return new Da.Shared.WbsNodeNameRevisedDetails(nodeName, beforeName, wbs.names.rawArrayUnsafe[change.afterName]);
             }
             case 17:
             {

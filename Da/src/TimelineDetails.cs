@@ -571,10 +571,10 @@ public static partial class TimelineDetails
         int diffId = TimelineModule.getPeriodId(timelineNode);
         int periodNumber = TimelineModule.getPeriodNumber(timelineNode);
         var simulationResult = partitioned.fpw.simulations.rawArrayUnsafe[diffId];
-        var periodDiff = simulationResult.giy;
+        var periodDiff = simulationResult.diff;
         var startBeforeTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.pre.dataDate);
         var startAfterTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.post.dataDate);
-        var backwardPassIsProject = simulationResult.giz.git.Equals(BackwardPassTarget.ProjectFinish);
+        var backwardPassIsProject = simulationResult.giz.backwardPassTarget.Equals(BackwardPassTarget.ProjectFinish);
         // Scale factor used to normalize push/pull sizes. A maximum of 0 gives 1.0 instead of
         // dividing by zero.
         var pushPullSizeFlip = (nodePtr.timeline.maxPushPullSize == 0) ? 1.0 : (1.0 / nodePtr.timeline.maxPushPullSize);
@@ -583,7 +583,7 @@ public static partial class TimelineDetails
         // When the schedule structure has no visual structure, no geometry is given, and the
         // detail builders have to handle the ValueNone case.
         var activityGeometryByElementId = visualStructure.IsSome ?
-            FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.NewValueSome(visualStructure.Value.gnb)
+            FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.NewValueSome(visualStructure.Value.activityGeometry)
             : FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>>.ValueNone;
         int nodeId = timelineNode.Id;
 
@@ -593,7 +593,7 @@ public static partial class TimelineDetails
             {
                 // Adds up the revisions of every revision batch in this period's simulation, to
                 // get one total count.
-                int revisionCount = simulationResult.gje.Sum(item => item.Item2.ggq.Length);
+                int revisionCount = simulationResult.gje.Sum(item => item.Item2.changes.Length);
                 return new Shared.TimelinePeriodDetails(periodNumber, startBeforeTimestamp, startAfterTimestamp, backwardPassIsProject,
                     getMoves(timeZeroTimestamp, periodNode.item.stats), revisionCount);
             }
@@ -606,7 +606,7 @@ public static partial class TimelineDetails
                 var props = intervalNode.item;
                 // The first line shows the target (an activity, or the project finish) with what
                 // the interval pushed and pulled it by; the summary only where it moved.
-                var target = simulationResult.giz.git is BackwardPassTarget.Activity activity
+                var target = simulationResult.giz.backwardPassTarget is BackwardPassTarget.Activity activity
                     ? FSharpValueOption<int>.NewValueSome(activity.Item) : FSharpValueOption<int>.ValueNone;
                 var line1 = new ProgressIntervalLine1DataContext(views.globalActivityViews.GetActivityView(target),
                     new Shared.PushPullSummary(props.stats.pushed, props.stats.pulled, props.stats.net), props.pushPullSize > 0);

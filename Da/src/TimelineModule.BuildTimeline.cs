@@ -512,7 +512,7 @@ public static partial class TimelineModule
         internal void AddWorkingIntervals(List<CalendarWorkingInterval> working)
         {
             var (pre, calendars) = (sim.diff.pre, dataset.unified.schedule.calendars);
-            var calendarId = sim.giz.git is Engine.BackwardPassTarget.Activity target ? pre.activityCalendarId.rawArrayUnsafe[target.Item]
+            var calendarId = sim.giz.backwardPassTarget is Engine.BackwardPassTarget.Activity target ? pre.activityCalendarId.rawArrayUnsafe[target.Item]
                 : pre.defaultCalendarId.IsSome ? pre.defaultCalendarId.Value : calendars.dummyCalendarId;
             var calendar = calendars.processedCalendars.rawArrayUnsafe[pre.calendarVersion.rawArrayUnsafe[calendarId].processedId];
             for (var t = dd0; ;)

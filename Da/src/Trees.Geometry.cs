@@ -8,11 +8,11 @@ public static partial class Trees
     [Serializable]
     public sealed class ActivityGeometry
     {
-        internal readonly int gow;
+        internal readonly int _geometry;
 
-        public ActivityGeometry(int geometry) => gow = geometry;
+        public ActivityGeometry(int geometry) => _geometry = geometry;
 
-        public int geometry => gow;
+        public int geometry => _geometry;
     }
 
     /// <summary>

@@ -17,17 +17,17 @@ public static partial class Trees
     [Serializable]
     public sealed class ChainLink
     {
-        internal readonly int gob;
-        internal readonly FSharpValueOption<int> goc;
+        internal readonly int _activity;
+        internal readonly FSharpValueOption<int> _relationship;
 
         public ChainLink(int activity, FSharpValueOption<int> relationship)
         {
-            this.gob = activity;
-            this.goc = relationship;
+            this._activity = activity;
+            this._relationship = relationship;
         }
 
-        public int activity => gob;
-        public FSharpValueOption<int> relationship => goc;
+        public int activity => _activity;
+        public FSharpValueOption<int> relationship => _relationship;
     }
 
     /// <summary>What a tree node stands for: one activity, a simple chain of two or more, or the root.</summary>

@@ -28,7 +28,7 @@ namespace Da
             {
                 // Nothing checks the offset or count here; a handle describes a slice only if
                 // offset plus count stays within the relationship array it indexes.
-                this.gtg = offset;
+                this._offset = offset;
                 this.gth = count;
             }
 
@@ -45,7 +45,7 @@ namespace Da
             {
                 // Handles order by offset first and then by count, so slices sort by where they
                 // start in the relationship array.
-                int result = this.gtg.CompareTo(obj.gtg);
+                int result = this.offset.CompareTo(obj.offset);
                 if (result != 0)
                 {
                     return result;
@@ -77,7 +77,7 @@ namespace Da
                 num = -1640531527 + (this.gth + (num << 6) + (num >> 2));
                 // The fields are folded last to first, so swapping this line with the previous one
                 // changes every hash value while equality stays the same.
-                num = -1640531527 + (this.gtg + (num << 6) + (num >> 2));
+                num = -1640531527 + (this.offset + (num << 6) + (num >> 2));
                 return num;
             }
 
@@ -92,7 +92,7 @@ namespace Da
             /// </summary>
             public bool Equals(RelsHandle obj, System.Collections.IEqualityComparer comp)
             {
-                return this.gtg == obj.gtg && this.gth == obj.gth;
+                return this.offset == obj.offset && this.gth == obj.gth;
             }
 
             public bool Equals(object obj, System.Collections.IEqualityComparer comp)
@@ -102,7 +102,7 @@ namespace Da
 
             public bool Equals(RelsHandle obj)
             {
-                return this.gtg == obj.gtg && this.gth == obj.gth;
+                return this.offset == obj.offset && this.gth == obj.gth;
             }
 
             public override bool Equals(object obj)

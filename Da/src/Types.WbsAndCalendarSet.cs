@@ -98,32 +98,32 @@ namespace Da
         [Serializable]
         public sealed class UnifiedCalendars<TProcessedCalendar> : IEquatable<UnifiedCalendars<TProcessedCalendar>>, IStructuralEquatable
         {
-            internal readonly int gsq;
-            internal readonly TypedIndexArray<UnifiedCalendar> gsr;
-            internal readonly TypedIndexArray<UnifiedCalendarVersion> gss;
-            internal readonly TypedIndexArray<TProcessedCalendar> gst;
+            internal readonly int _dummyCalendarId;
+            internal readonly TypedIndexArray<UnifiedCalendar> _items;
+            internal readonly TypedIndexArray<UnifiedCalendarVersion> _versions;
+            internal readonly TypedIndexArray<TProcessedCalendar> _processedCalendars;
 
             public UnifiedCalendars(int dummyCalendarId, TypedIndexArray<UnifiedCalendar> items, TypedIndexArray<UnifiedCalendarVersion> versions, TypedIndexArray<TProcessedCalendar> processedCalendars)
             {
-                gsq = dummyCalendarId;
-                gsr = items;
-                gss = versions;
-                gst = processedCalendars;
+                _dummyCalendarId = dummyCalendarId;
+                _items = items;
+                _versions = versions;
+                _processedCalendars = processedCalendars;
             }
 
-            public int dummyCalendarId => gsq;
-            public TypedIndexArray<UnifiedCalendar> items => gsr;
-            public TypedIndexArray<UnifiedCalendarVersion> versions => gss;
-            public TypedIndexArray<TProcessedCalendar> processedCalendars => gst;
+            public int dummyCalendarId => _dummyCalendarId;
+            public TypedIndexArray<UnifiedCalendar> items => _items;
+            public TypedIndexArray<UnifiedCalendarVersion> versions => _versions;
+            public TypedIndexArray<TProcessedCalendar> processedCalendars => _processedCalendars;
 
             public int GetHashCode(IEqualityComparer comp) =>
-                HashCode.Combine(gsq, GenericHashWithComparerIntrinsic(comp, gsr), GenericHashWithComparerIntrinsic(comp, gss));
+                HashCode.Combine(_dummyCalendarId, GenericHashWithComparerIntrinsic(comp, _items), GenericHashWithComparerIntrinsic(comp, _versions));
 
             public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
             public bool Equals(UnifiedCalendars<TProcessedCalendar> obj, IEqualityComparer comp) =>
-                obj is not null && gsq == obj.gsq && GenericEqualityWithComparerIntrinsic(comp, gsr, obj.gsr)
-                && GenericEqualityWithComparerIntrinsic(comp, gss, obj.gss) && GenericEqualityWithComparerIntrinsic(comp, gst, obj.gst);
+                obj is not null && _dummyCalendarId == obj.dummyCalendarId && GenericEqualityWithComparerIntrinsic(comp, _items, obj.items)
+                && GenericEqualityWithComparerIntrinsic(comp, _versions, obj.versions) && GenericEqualityWithComparerIntrinsic(comp, _processedCalendars, obj.processedCalendars);
 
             public bool Equals(object obj, IEqualityComparer comp) => obj is UnifiedCalendars<TProcessedCalendar> other && Equals(other, comp);
 
@@ -139,32 +139,32 @@ namespace Da
         [Serializable]
         public sealed class UnifiedWbsNode : IEquatable<UnifiedWbsNode>, IStructuralEquatable
         {
-            internal readonly int gsv;
-            internal readonly string gsw;
-            internal readonly string gsx;
-            internal readonly int gsy;
-            internal readonly int gsz;
-            internal readonly FSharpValueOption<UnifiedWbsNode> gta;
-            internal readonly List<UnifiedWbsNode> gtb;
+            internal readonly int _id;
+            internal readonly string _shortCode;
+            internal readonly string _fullCode;
+            internal readonly int _name;
+            internal readonly int _depth;
+            internal readonly FSharpValueOption<UnifiedWbsNode> _parent;
+            internal readonly List<UnifiedWbsNode> _children;
 
             public UnifiedWbsNode(int id, string shortCode, string fullCode, int name, int depth, FSharpValueOption<UnifiedWbsNode> parent, List<UnifiedWbsNode> children)
             {
-                gsv = id;
-                gsw = shortCode;
-                gsx = fullCode;
-                gsy = name;
-                gsz = depth;
-                gta = parent;
-                gtb = children;
+                _id = id;
+                _shortCode = shortCode;
+                _fullCode = fullCode;
+                _name = name;
+                _depth = depth;
+                _parent = parent;
+                _children = children;
             }
 
-            public int id => gsv;
-            public string shortCode => gsw;
-            public string fullCode => gsx;
-            public int name => gsy;
-            public int depth => gsz;
-            public FSharpValueOption<UnifiedWbsNode> parent => gta;
-            public List<UnifiedWbsNode> children => gtb;
+            public int id => _id;
+            public string shortCode => _shortCode;
+            public string fullCode => _fullCode;
+            public int name => _name;
+            public int depth => _depth;
+            public FSharpValueOption<UnifiedWbsNode> parent => _parent;
+            public List<UnifiedWbsNode> children => _children;
 
             public int GetHashCode(IEqualityComparer comp) => hashUnifiedWbsNode(comp, this, null);
 
@@ -179,7 +179,7 @@ namespace Da
             public bool Equals(object obj, IEqualityComparer comp) => obj is UnifiedWbsNode other && Equals(other);
 
             public bool Equals(UnifiedWbsNode obj) =>
-                obj is not null && gsv == obj.gsv && string.Equals(gsw, obj.gsw) && string.Equals(gsx, obj.gsx) && gsy == obj.gsy && gsz == obj.gsz;
+                obj is not null && _id == obj.id && string.Equals(_shortCode, obj.shortCode) && string.Equals(_fullCode, obj.fullCode) && _name == obj.name && _depth == obj.depth;
 
             public override bool Equals(object obj) => obj is UnifiedWbsNode other && Equals(other);
         }
@@ -188,25 +188,25 @@ namespace Da
         [Serializable]
         public sealed class UnifiedWbs : IEquatable<UnifiedWbs>, IStructuralEquatable
         {
-            internal readonly TypedIndexArray<UnifiedWbsNode> gtc;
-            internal readonly TypedIndexArray<string> gtf;
+            internal readonly TypedIndexArray<UnifiedWbsNode> _nodes;
+            internal readonly TypedIndexArray<string> _names;
 
             public UnifiedWbs(TypedIndexArray<UnifiedWbsNode> nodes, TypedIndexArray<string> names)
             {
-                gtc = nodes;
-                gtf = names;
+                _nodes = nodes;
+                _names = names;
             }
 
-            public TypedIndexArray<UnifiedWbsNode> nodes => gtc;
-            public TypedIndexArray<string> names => gtf;
+            public TypedIndexArray<UnifiedWbsNode> nodes => _nodes;
+            public TypedIndexArray<string> names => _names;
 
             public int GetHashCode(IEqualityComparer comp) =>
-                HashCode.Combine(GenericHashWithComparerIntrinsic(comp, gtc), GenericHashWithComparerIntrinsic(comp, gtf));
+                HashCode.Combine(GenericHashWithComparerIntrinsic(comp, _nodes), GenericHashWithComparerIntrinsic(comp, _names));
 
             public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
             public bool Equals(UnifiedWbs obj, IEqualityComparer comp) =>
-                obj is not null && GenericEqualityWithComparerIntrinsic(comp, gtc, obj.gtc) && GenericEqualityWithComparerIntrinsic(comp, gtf, obj.gtf);
+                obj is not null && GenericEqualityWithComparerIntrinsic(comp, _nodes, obj.nodes) && GenericEqualityWithComparerIntrinsic(comp, _names, obj.names);
 
             public bool Equals(object obj, IEqualityComparer comp) => obj is UnifiedWbs other && Equals(other, comp);
 
@@ -217,10 +217,10 @@ namespace Da
 
         public readonly partial struct RelsHandle
         {
-            internal readonly int gtg;
+            internal readonly int _offset;
             internal readonly int gth;
 
-            public int offset => gtg;
+            public int offset => _offset;
         }
 
         public readonly partial struct UnifiedRel

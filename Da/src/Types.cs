@@ -157,13 +157,13 @@ namespace Da {
 
     internal static int hashUnifiedWbsNode(System.Collections.IEqualityComparer comp, Types.UnifiedWbsNode @this, Microsoft.FSharp.Core.Unit unitVar) {
       int hash = 0;
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IReadOnlyList<Types.UnifiedWbsNode>>(comp, @this.gtb));
-      hash = combineHash(hash, @this.gta.GetHashCode(comp));
-      hash = combineHash(hash, @this.gsz);
-      hash = combineHash(hash, @this.gsy);
-      hash = combineHash(hash, hashOfString(@this.gsx));
-      hash = combineHash(hash, hashOfString(@this.gsw));
-      hash = combineHash(hash, @this.gsv);
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IReadOnlyList<Types.UnifiedWbsNode>>(comp, @this.children));
+      hash = combineHash(hash, @this.parent.GetHashCode(comp));
+      hash = combineHash(hash, @this.depth);
+      hash = combineHash(hash, @this.name);
+      hash = combineHash(hash, hashOfString(@this.fullCode));
+      hash = combineHash(hash, hashOfString(@this.shortCode));
+      hash = combineHash(hash, @this.id);
       return hash;
     }
 

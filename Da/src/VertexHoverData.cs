@@ -29,9 +29,9 @@ namespace Da
                 for (int i = 0; i < act.Length; ++i)
                 {
                     var link = chain[i];
-                    var actInps = inputs.activities.rawArrayUnsafe[link.gob];
-                    var es = earlyStarts.rawArrayUnsafe[link.gob];
-                    var ef = earlyFinishes.rawArrayUnsafe[link.gob];
+                    var actInps = inputs.activities.rawArrayUnsafe[link.activity];
+                    var es = earlyStarts.rawArrayUnsafe[link.activity];
+                    var ef = earlyFinishes.rawArrayUnsafe[link.activity];
                     // min is the smaller of early start and early finish; for an unfinished
                     // activity, a value of zero or less gives the Desaturate glow.
                     int min;
@@ -56,7 +56,7 @@ namespace Da
                         glow = (OverlayNodeGlowStyle.Default);
                     }
                     OverlayEdgeStyle edgeStyle;
-                    var style = link.goc;
+                    var style = link.relationship;
                     // A link without a relationship id gets the Suppressed edge style.
                     if (style.IsSome)
                     {
@@ -81,7 +81,7 @@ namespace Da
                     }
                     act[i] = CreateActivityViewModel(model, baseDate, globalNetwork, inputs,
                         earlyStarts, earlyFinishes, actRemStarts, actRemFinishes,
-                        glow, edgeStyle, link.gob);
+                        glow, edgeStyle, link.activity);
                 }
                 // The views are built in chain order and then reversed, so the chain view lists
                 // the links in the opposite order.
@@ -133,7 +133,7 @@ namespace Da
                         // fallback pair below.
                         return null;
                     }
-                    successorIdPairs.Add(new VertexEdgeIdPair(visual.gmz.treeNodeByKeyIndex.rawArrayUnsafe[0].key, null));
+                    successorIdPairs.Add(new VertexEdgeIdPair(visual.tree.treeNodeByKeyIndex.rawArrayUnsafe[0].key, null));
                     return null;
                 }
             }

@@ -33,25 +33,25 @@ public static partial class WbsTrees
 public static partial class WbsTrees
 {
     /// <summary>
-    /// What the network legend shows of a WBS node: its colour, name and expansion, and gpr, the
+    /// What the network legend shows of a WBS node: its colour, name and expansion, and _colorNodeId, the
     /// node whose colour its activities take in the WBS colour mode (the highest collapsed node
     /// on its path from the root, else itself).
     /// </summary>
     [Serializable]
     public sealed class WbsNodeVM
     {
-        internal int gpr;
+        internal int _colorNodeId;
         internal bool isExpanded;
 
         public WbsNodeVM(int colorNodeId, bool isExpanded, Da.Shared.Color color, string name)
         {
-            gpr = colorNodeId;
+            _colorNodeId = colorNodeId;
             this.isExpanded = isExpanded;
             this.color = color;
             this.name = name;
         }
 
-        public int colorNodeId => gpr;
+        public int colorNodeId => _colorNodeId;
         public bool IsExpanded => isExpanded;
         public Da.Shared.Color color { get; }
         public string name { get; }
@@ -61,23 +61,23 @@ public static partial class WbsTrees
     [Serializable]
     public sealed class WbsNodeView
     {
-        internal readonly string gpt;
-        internal readonly Types.UnifiedWbsNode gpu;
-        internal WbsNodeView[] gpv;
-        internal readonly WbsNodeVM gpw;
+        internal readonly string _code;
+        internal readonly Types.UnifiedWbsNode _node;
+        internal WbsNodeView[] _children;
+        internal readonly WbsNodeVM _vm;
 
         public WbsNodeView(string code, Types.UnifiedWbsNode node, WbsNodeView[] children, WbsNodeVM vm)
         {
-            gpt = code;
-            gpu = node;
-            gpv = children;
-            gpw = vm;
+            _code = code;
+            _node = node;
+            _children = children;
+            _vm = vm;
         }
 
-        public string code => gpt;
-        public Types.UnifiedWbsNode node => gpu;
-        public WbsNodeView[] children => gpv;
-        public WbsNodeVM vm => gpw;
+        public string code => _code;
+        public Types.UnifiedWbsNode node => _node;
+        public WbsNodeView[] children => _children;
+        public WbsNodeVM vm => _vm;
     }
 
     /// <summary>
@@ -98,7 +98,7 @@ public static partial class WbsTrees
             {
                 create(child);
             }
-            views[node.id].gpv = node.children.Select(c => views[c.id]).ToArray();
+            views[node.id]._children = node.children.Select(c => views[c.id]).ToArray();
         }
         foreach (var root in nodes.Where(n => n.parent.IsNone))
         {
@@ -115,9 +115,9 @@ public static partial class WbsTrees
     /// <summary>Points the node at colorNodeId, and those under it at the same while it or one above is closed, else each at itself.</summary>
     static void setColorNodes(WbsNodeView view, int colorNodeId)
     {
-        view.gpw.gpr = colorNodeId;
-        var under = colorNodeId != view.gpu.id || !view.gpw.isExpanded ? colorNodeId : -1;
-        foreach (var child in view.gpv)
+        view.vm._colorNodeId = colorNodeId;
+        var under = colorNodeId != view.node.id || !view.vm.isExpanded ? colorNodeId : -1;
+        foreach (var child in view.children)
         {
             setColorNodes(child, under < 0 ? child.node.id : under);
         }
@@ -130,8 +130,8 @@ public static partial class WbsTrees
     public static TypedIndexArray<WbsNodeView> setIsExpanded(int id, bool isExpanded, TypedIndexArray<WbsNodeView> views)
     {
         var view = views.rawArrayUnsafe[id];
-        view.gpw.isExpanded = isExpanded;
-        setColorNodes(view, view.gpw.gpr);
+        view.vm.isExpanded = isExpanded;
+        setColorNodes(view, view.vm.colorNodeId);
         return views;
     }
 }

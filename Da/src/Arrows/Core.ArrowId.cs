@@ -115,7 +115,7 @@ public static partial class Core
         }
         // The first input takes the schedule-wide default value from the unified schedule, not
         // anything derived from the constraint.
-        int scheduleDefault = unifiedSchedule.gup.gsq;
+        int scheduleDefault = unifiedSchedule.gup.dummyCalendarId;
         int constraintOffset;
         // The offset is the number of date units from the data date to a future constraint date,
         // and 0 for one already reached. For example, data date 100 and constraint 130 give 30.

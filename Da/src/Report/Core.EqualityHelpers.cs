@@ -60,13 +60,13 @@ namespace Da.Report
 
         }
         /// <summary>
-        /// Lexicographic order over faf, then fag, then fah, then fai. Each step returns at the
+        /// Lexicographic order over periodStartXerDates, then periodFinishXerDates, then dateAlignment, then numErrors. Each step returns at the
         /// first nonzero result, so an earlier field always outranks a later one.
         /// </summary>
         internal static int PeriodValidationErrorsCompare( Core.PeriodValidationErrors @this, Core.PeriodValidationErrors obj, global::Microsoft.FSharp.Core.Unit unitVar) { 
           global::System.Collections.IComparer comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-          FSharpValueOption<Core.XerDateValidationError> left = @this.faf;
-          FSharpValueOption<Core.XerDateValidationError> right = obj.faf;
+          FSharpValueOption<Core.XerDateValidationError> left = @this.periodStartXerDates;
+          FSharpValueOption<Core.XerDateValidationError> right = obj.periodStartXerDates;
           int result = left.CompareTo((object) right, comp);
           if (result < 0) {
             return result;
@@ -77,8 +77,8 @@ namespace Da.Report
             }
             else {
               comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-              left = @this.fag;
-              right = obj.fag;
+              left = @this.periodFinishXerDates;
+              right = obj.periodFinishXerDates;
               int secondResult = left.CompareTo((object) right, comp);
               if (secondResult < 0) {
                 return secondResult;
@@ -89,8 +89,8 @@ namespace Da.Report
                 }
                 else {
                   comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-                  FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.fah;
-                  FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = obj.fah;
+                  FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.dateAlignment;
+                  FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = obj.dateAlignment;
                   int thirdResult = leftAlignment.CompareTo((object) rightAlignment, comp);
                   if (thirdResult < 0) {
                     return thirdResult;
@@ -101,8 +101,8 @@ namespace Da.Report
                     }
                     else {
                       comp = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-                      int leftValue = @this.fai;
-                      int rightValue = obj.fai;
+                      int leftValue = @this.numErrors;
+                      int rightValue = obj.numErrors;
                       // Yields exactly -1, 0 or 1 without subtracting the values, so it cannot
                       // overflow: for int.MinValue against 1, plain subtraction wraps to a
                       // positive number, while this gives -1.
@@ -127,8 +127,8 @@ namespace Da.Report
             return n;
           }
           else {
-            FSharpValueOption<Core.XerDateValidationError> left = @this.faf;
-            FSharpValueOption<Core.XerDateValidationError> right = objTemp.faf;
+            FSharpValueOption<Core.XerDateValidationError> left = @this.periodStartXerDates;
+            FSharpValueOption<Core.XerDateValidationError> right = objTemp.periodStartXerDates;
             int result = left.CompareTo((object) right, comp);
             if (result < 0) {
               return result;
@@ -138,8 +138,8 @@ namespace Da.Report
                 return result;
               }
               else {
-                left = @this.fag;
-                right = objTemp.fag;
+                left = @this.periodFinishXerDates;
+                right = objTemp.periodFinishXerDates;
                 int secondResult = left.CompareTo((object) right, comp);
                 if (secondResult < 0) {
                   return secondResult;
@@ -149,8 +149,8 @@ namespace Da.Report
                     return secondResult;
                   }
                   else {
-                    FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.fah;
-                    FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = objTemp.fah;
+                    FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.dateAlignment;
+                    FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = objTemp.dateAlignment;
                     int thirdResult = leftAlignment.CompareTo((object) rightAlignment, comp);
                     if (thirdResult < 0) {
                       return thirdResult;
@@ -160,8 +160,8 @@ namespace Da.Report
                         return thirdResult;
                       }
                       else {
-                        int leftValue = @this.fai;
-                        int rightValue = objTemp.fai;
+                        int leftValue = @this.numErrors;
+                        int rightValue = objTemp.numErrors;
                         return (
                           leftValue > rightValue ? 1 :
                           0) - (
@@ -176,54 +176,54 @@ namespace Da.Report
           }
         }
         /// <summary>
-        /// Fields fold in from fai back to fac, the reverse of declaration order. Each step is
+        /// Fields fold in from numErrors back to progressImpactError, the reverse of declaration order. Each step is
         /// constant + field hash + (hash &lt;&lt; 6) + (hash &gt;&gt; 2) in unchecked int
         /// arithmetic, so overflow wraps instead of throwing. Reordering the steps changes every
         /// hash value.
         /// </summary>
         internal static int PeriodValidationErrorsHash( global::System.Collections.IEqualityComparer comp, Core.PeriodValidationErrors @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
           int hash = 0;
-          // Starting from 0 with fai = 5, this step gives -1640531527 + 5 + 0 = -1640531522.
-          hash = -1640531527 + (@this.fai + ((hash << 6) + (hash >> 2)));
-          FSharpValueOption<Core.DateAligmentValidationError> alignment = @this.fah;
+          // Starting from 0 with numErrors = 5, this step gives -1640531527 + 5 + 0 = -1640531522.
+          hash = -1640531527 + (@this.numErrors + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<Core.DateAligmentValidationError> alignment = @this.dateAlignment;
           hash = -1640531527 + (alignment.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          FSharpValueOption<Core.XerDateValidationError> dates = @this.fag;
+          FSharpValueOption<Core.XerDateValidationError> dates = @this.periodFinishXerDates;
           hash = -1640531527 + (dates.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          dates = @this.faf;
+          dates = @this.periodStartXerDates;
           hash = -1640531527 + (dates.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          FSharpValueOption<Core.ImpactValidationError> impact = @this.fae;
+          FSharpValueOption<Core.ImpactValidationError> impact = @this.netImpactError;
           hash = -1640531527 + (impact.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          impact = @this.fad;
+          impact = @this.revisionImpactError;
           hash = -1640531527 + (impact.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          impact = @this.fac;
+          impact = @this.progressImpactError;
           hash = -1640531527 + (impact.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
           return hash;
         }
         /// <summary>
-        /// Compares fac through fai in declaration order and stops at the first mismatch. Every
+        /// Compares progressImpactError through numErrors in declaration order and stops at the first mismatch. Every
         /// field folded into PeriodValidationErrorsHash is compared here, so equal values always
         /// hash equal.
         /// </summary>
         internal static bool PeriodValidationErrorsEquals( Core.PeriodValidationErrors @this, Core.PeriodValidationErrors obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
-          FSharpValueOption<Core.ImpactValidationError> leftImpact = @this.fac;
-          FSharpValueOption<Core.ImpactValidationError> rightImpact = obj.fac;
+          FSharpValueOption<Core.ImpactValidationError> leftImpact = @this.progressImpactError;
+          FSharpValueOption<Core.ImpactValidationError> rightImpact = obj.progressImpactError;
           if (leftImpact.Equals((object) rightImpact, comp)) {
-            leftImpact = @this.fad;
-            rightImpact = obj.fad;
+            leftImpact = @this.revisionImpactError;
+            rightImpact = obj.revisionImpactError;
             if (leftImpact.Equals((object) rightImpact, comp)) {
-              leftImpact = @this.fae;
-              rightImpact = obj.fae;
+              leftImpact = @this.netImpactError;
+              rightImpact = obj.netImpactError;
               if (leftImpact.Equals((object) rightImpact, comp)) {
-                FSharpValueOption<Core.XerDateValidationError> leftDates = @this.faf;
-                FSharpValueOption<Core.XerDateValidationError> rightDates = obj.faf;
+                FSharpValueOption<Core.XerDateValidationError> leftDates = @this.periodStartXerDates;
+                FSharpValueOption<Core.XerDateValidationError> rightDates = obj.periodStartXerDates;
                 if (leftDates.Equals((object) rightDates, comp)) {
-                  leftDates = @this.fag;
-                  rightDates = obj.fag;
+                  leftDates = @this.periodFinishXerDates;
+                  rightDates = obj.periodFinishXerDates;
                   if (leftDates.Equals((object) rightDates, comp)) {
-                    FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.fah;
-                    FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = obj.fah;
+                    FSharpValueOption<Core.DateAligmentValidationError> leftAlignment = @this.dateAlignment;
+                    FSharpValueOption<Core.DateAligmentValidationError> rightAlignment = obj.dateAlignment;
                     if (leftAlignment.Equals((object) rightAlignment, comp)) {
-                      return @this.fai == obj.fai;
+                      return @this.numErrors == obj.numErrors;
                     }
                     else {
                       return false;
@@ -251,52 +251,52 @@ namespace Da.Report
 
         }
         /// <summary>
-        /// Folds fbm back to fbe with the same mixing step as the other hashes. The strings use
+        /// Folds vm back to isImpactful with the same mixing step as the other hashes. The strings use
         /// string.GetHashCode rather than comp, and a null string adds 0. .NET randomizes string
         /// hashes per process, so these values must not be stored or compared across runs.
         /// </summary>
         internal static int ProgressTableEntryHash( global::System.Collections.IEqualityComparer comp, Core.ProgressTableEntry @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
           int hash = 0;
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.fbm) + ((hash << 6) + (hash >> 2)));
-          FSharpValueOption<string> label = @this.fbl;
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.vm) + ((hash << 6) + (hash >> 2)));
+          FSharpValueOption<string> label = @this.note;
           hash = -1640531527 + (label.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          Da.Shared.ActivityTimelineData timeline = @this.fbk;
+          Da.Shared.ActivityTimelineData timeline = @this.timeline;
           hash = -1640531527 + (timeline.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          TimelineAggregation.ActivityProgressStats stats = @this.fbj;
+          TimelineAggregation.ActivityProgressStats stats = @this.stats;
           hash = -1640531527 + (stats.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.fbi) + ((hash << 6) + (hash >> 2)));
-          string text = @this.fbh;
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.workDays) + ((hash << 6) + (hash >> 2)));
+          string text = @this.name;
           hash = -1640531527 + ((text == null ? 0 : text.GetHashCode()) + ((hash << 6) + (hash >> 2)));
-          text = @this.fbg;
+          text = @this.code;
           hash = -1640531527 + ((text == null ? 0 : text.GetHashCode()) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (@this.fbf + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.actId + ((hash << 6) + (hash >> 2)));
           // A bool enters the mix as 1 or 0.
           hash = -1640531527 + ((
-            @this.fbe ? 1 :
+            @this.isImpactful ? 1 :
             0) + ((hash << 6) + (hash >> 2)));
           return hash;
         }
         /// <summary>
-        /// Field order fbf through fbm, returning false at the first mismatch. The strings compare
+        /// Field order actId through vm, returning false at the first mismatch. The strings compare
         /// ordinally through string.Equals, where two nulls are equal.
         /// </summary>
         internal static bool ProgressTableEntryEqualsWith( Core.ProgressTableEntry @this, Core.ProgressTableEntry obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
-          if (@this.fbf == obj.fbf) {
-            if (string.Equals(@this.fbg, obj.fbg)) {
-              if (string.Equals(@this.fbh, obj.fbh)) {
-                // Plain == on a double, so a NaN in fbi makes two entries unequal here, even an
+          if (@this.actId == obj.actId) {
+            if (string.Equals(@this.code, obj.code)) {
+              if (string.Equals(@this.name, obj.name)) {
+                // Plain == on a double, so a NaN in workDays makes two entries unequal here, even an
                 // entry compared with itself.
-                if (@this.fbi == obj.fbi) {
-                  TimelineAggregation.ActivityProgressStats leftStats = @this.fbj;
-                  TimelineAggregation.ActivityProgressStats rightStats = obj.fbj;
+                if (@this.workDays == obj.workDays) {
+                  TimelineAggregation.ActivityProgressStats leftStats = @this.stats;
+                  TimelineAggregation.ActivityProgressStats rightStats = obj.stats;
                   if (leftStats.Equals(rightStats, comp)) {
-                    Da.Shared.ActivityTimelineData leftTimeline = @this.fbk;
-                    Da.Shared.ActivityTimelineData rightTimeline = obj.fbk;
+                    Da.Shared.ActivityTimelineData leftTimeline = @this.timeline;
+                    Da.Shared.ActivityTimelineData rightTimeline = obj.timeline;
                     if (leftTimeline.Equals((object) rightTimeline, comp)) {
-                      global::Microsoft.FSharp.Core.FSharpValueOption<string> leftLabel = @this.fbl;
-                      global::Microsoft.FSharp.Core.FSharpValueOption<string> rightLabel = obj.fbl;
+                      global::Microsoft.FSharp.Core.FSharpValueOption<string> leftLabel = @this.note;
+                      global::Microsoft.FSharp.Core.FSharpValueOption<string> rightLabel = obj.note;
                       if (leftLabel.Equals((object) rightLabel, comp)) {
-                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.fbm, obj.fbm);
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.vm, obj.vm);
                       }
                       else {
                         return false;
@@ -327,19 +327,19 @@ namespace Da.Report
           }
         }
         internal static bool ProgressTableEntryEquals( Core.ProgressTableEntry @this, Core.ProgressTableEntry obj, global::Microsoft.FSharp.Core.Unit unitVar) { 
-          if (@this.fbf == obj.fbf) {
-            if (string.Equals(@this.fbg, obj.fbg)) {
-              if (string.Equals(@this.fbh, obj.fbh)) {
-                double leftValue = @this.fbi;
-                double rightValue = obj.fbi;
+          if (@this.actId == obj.actId) {
+            if (string.Equals(@this.code, obj.code)) {
+              if (string.Equals(@this.name, obj.name)) {
+                double leftValue = @this.workDays;
+                double rightValue = obj.workDays;
                 // Unlike ProgressTableEntryEqualsWith, two NaNs count as equal, so an entry
-                // holding NaN in fbi still equals itself.
+                // holding NaN in workDays still equals itself.
                 bool sameValue = leftValue == rightValue || (double.IsNaN(leftValue) && double.IsNaN(rightValue));
                 if (sameValue) {
-                  if (@this.fbj.Equals(obj.fbj)) {
-                    if (@this.fbk.Equals(obj.fbk)) {
-                      if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<string>>(@this.fbl, obj.fbl)) {
-                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Core.ReportDataVM>(@this.fbm, obj.fbm);
+                  if (@this.stats.Equals(obj.stats)) {
+                    if (@this.timeline.Equals(obj.timeline)) {
+                      if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<string>>(@this.note, obj.note)) {
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Core.ReportDataVM>(@this.vm, obj.vm);
                       }
                       else {
                         return false;
@@ -682,9 +682,9 @@ namespace Da.Report
           // Everything else is copied from last.
           Simulation.PostprocessedDrivingPathsInterval beforeRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, last.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn - 1), last.gie, last.gif, last.gig, last.gih);
           // A one-index interval at gjn. Its fourth and fifth arguments both come from
-          // simulation.giy.post.gvh, and its last two are true.
-          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.giy.post.gvh, simulation.giy.post.gvh, true, true);
-          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.giy.post.gvh, simulation.giy.post.gvh, true, true);
+          // simulation.diff.post.gvh, and its last two are true.
+          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
           // Take copies every interval before the last, so raw itself is never modified.
           Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 1).ToArray();
           return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{beforeRevisions, revisions, afterRevisions});
@@ -697,7 +697,7 @@ namespace Da.Report
         internal static Simulation.PostprocessedDrivingPathsInterval[] CloseLastIntervalAfterRevisions( Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
           Simulation.PostprocessedDrivingPathsInterval last = raw[raw.Length - 1];
           Simulation.PostprocessedDrivingPathsInterval closed = new Simulation.PostprocessedDrivingPathsInterval(last.gib, last.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn), last.gie, last.gif, last.gig, last.gih);
-          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.giy.post.gvh, simulation.giy.post.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
           Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 1).ToArray();
           return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{closed, afterRevisions});
         }
@@ -708,7 +708,7 @@ namespace Da.Report
         internal static Simulation.PostprocessedDrivingPathsInterval[] SplitSecondLastInterval( Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, global::Microsoft.FSharp.Core.Unit unitVar) { 
           Simulation.PostprocessedDrivingPathsInterval secondLast = raw[raw.Length - 2];
           Simulation.PostprocessedDrivingPathsInterval beforeRevisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, secondLast.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn - 1), secondLast.gie, secondLast.gif, secondLast.gig, secondLast.gih);
-          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.giy.post.gvh, simulation.giy.post.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
           Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 2).ToArray();
           // The original last element is reused at the end, not rebuilt.
           return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{beforeRevisions, revisions, raw[raw.Length - 1]});

@@ -68,34 +68,34 @@ namespace Da.Report
         [Serializable]
         public sealed class PeriodValidationErrors
         {
-            internal FSharpValueOption<ImpactValidationError> fac;
-            internal FSharpValueOption<ImpactValidationError> fad;
-            internal FSharpValueOption<ImpactValidationError> fae;
-            internal FSharpValueOption<XerDateValidationError> faf;
-            internal FSharpValueOption<XerDateValidationError> fag;
-            internal FSharpValueOption<DateAligmentValidationError> fah;
-            internal int fai;
+            internal FSharpValueOption<ImpactValidationError> _progressImpactError;
+            internal FSharpValueOption<ImpactValidationError> _revisionImpactError;
+            internal FSharpValueOption<ImpactValidationError> _netImpactError;
+            internal FSharpValueOption<XerDateValidationError> _periodStartXerDates;
+            internal FSharpValueOption<XerDateValidationError> _periodFinishXerDates;
+            internal FSharpValueOption<DateAligmentValidationError> _dateAlignment;
+            internal int _numErrors;
 
             public PeriodValidationErrors(FSharpValueOption<ImpactValidationError> progressImpactError, FSharpValueOption<ImpactValidationError> revisionImpactError,
                 FSharpValueOption<ImpactValidationError> netImpactError, FSharpValueOption<XerDateValidationError> periodStartXerDates,
                 FSharpValueOption<XerDateValidationError> periodFinishXerDates, FSharpValueOption<DateAligmentValidationError> dateAlignment, int numErrors)
             {
-                fac = progressImpactError;
-                fad = revisionImpactError;
-                fae = netImpactError;
-                faf = periodStartXerDates;
-                fag = periodFinishXerDates;
-                fah = dateAlignment;
-                fai = numErrors;
+                _progressImpactError = progressImpactError;
+                _revisionImpactError = revisionImpactError;
+                _netImpactError = netImpactError;
+                _periodStartXerDates = periodStartXerDates;
+                _periodFinishXerDates = periodFinishXerDates;
+                _dateAlignment = dateAlignment;
+                _numErrors = numErrors;
             }
 
-            public FSharpValueOption<ImpactValidationError> progressImpactError => fac;
-            public FSharpValueOption<ImpactValidationError> revisionImpactError => fad;
-            public FSharpValueOption<ImpactValidationError> netImpactError => fae;
-            public FSharpValueOption<XerDateValidationError> periodStartXerDates => faf;
-            public FSharpValueOption<XerDateValidationError> periodFinishXerDates => fag;
-            public FSharpValueOption<DateAligmentValidationError> dateAlignment => fah;
-            public int numErrors => fai;
+            public FSharpValueOption<ImpactValidationError> progressImpactError => _progressImpactError;
+            public FSharpValueOption<ImpactValidationError> revisionImpactError => _revisionImpactError;
+            public FSharpValueOption<ImpactValidationError> netImpactError => _netImpactError;
+            public FSharpValueOption<XerDateValidationError> periodStartXerDates => _periodStartXerDates;
+            public FSharpValueOption<XerDateValidationError> periodFinishXerDates => _periodFinishXerDates;
+            public FSharpValueOption<DateAligmentValidationError> dateAlignment => _dateAlignment;
+            public int numErrors => _numErrors;
         }
 
         /// <summary>Impact of a period that its causes don't account for, with the message that explains it.</summary>
@@ -116,39 +116,39 @@ namespace Da.Report
         [Serializable]
         public sealed class ProgressTableEntry
         {
-            internal bool fbe;
-            internal int fbf;
-            internal string fbg;
-            internal string fbh;
-            internal double fbi;
-            internal TimelineAggregation.ActivityProgressStats fbj;
-            internal ActivityTimelineData fbk;
-            internal FSharpValueOption<string> fbl;
-            internal ReportDataVM fbm;
+            internal bool _isImpactful;
+            internal int _actId;
+            internal string _code;
+            internal string _name;
+            internal double _workDays;
+            internal TimelineAggregation.ActivityProgressStats _stats;
+            internal ActivityTimelineData _timeline;
+            internal FSharpValueOption<string> _note;
+            internal ReportDataVM _vm;
 
             public ProgressTableEntry(bool isImpactful, int actId, string code, string name, double workDays, TimelineAggregation.ActivityProgressStats stats,
                 ActivityTimelineData timeline, FSharpValueOption<string> note, ReportDataVM vm)
             {
-                fbe = isImpactful;
-                fbf = actId;
-                fbg = code;
-                fbh = name;
-                fbi = workDays;
-                fbj = stats;
-                fbk = timeline;
-                fbl = note;
-                fbm = vm;
+                _isImpactful = isImpactful;
+                _actId = actId;
+                _code = code;
+                _name = name;
+                _workDays = workDays;
+                _stats = stats;
+                _timeline = timeline;
+                _note = note;
+                _vm = vm;
             }
 
-            public bool isImpactful => fbe;
-            public int actId => fbf;
-            public string code => fbg;
-            public string name => fbh;
-            public double workDays => fbi;
-            public TimelineAggregation.ActivityProgressStats stats => fbj;
-            public ActivityTimelineData timeline => fbk;
-            public FSharpValueOption<string> note => fbl;
-            public ReportDataVM vm => fbm;
+            public bool isImpactful => _isImpactful;
+            public int actId => _actId;
+            public string code => _code;
+            public string name => _name;
+            public double workDays => _workDays;
+            public TimelineAggregation.ActivityProgressStats stats => _stats;
+            public ActivityTimelineData timeline => _timeline;
+            public FSharpValueOption<string> note => _note;
+            public ReportDataVM vm => _vm;
         }
 
         /// <summary>A period's impact chart: a bar per activity of its progress table, in working days.</summary>

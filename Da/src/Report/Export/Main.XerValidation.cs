@@ -250,7 +250,7 @@ public static partial class Main
         FSharpRef<int> col = new FSharpRef<int>(2);
         Color color = Color.FromArgb(224, 224, 224);
 
-        BackwardPassTarget analysisTarget = partitioned.simulated.simulationParameters.git;
+        BackwardPassTarget analysisTarget = partitioned.simulated.simulationParameters.backwardPassTarget;
         string targetText;
         // Any target other than an activity is reported as the project finish.
         if (analysisTarget is not BackwardPassTarget.Activity activity)
@@ -276,7 +276,7 @@ public static partial class Main
         }
         // Tag 0 means all changes and 1 means decreases only. Every other tag falls to the capped
         // variant.
-        int remainingDurationMode = partitioned.simulated.simulationParameters.giv.Tag;
+        int remainingDurationMode = partitioned.simulated.simulationParameters.ActivityProgressMode.Tag;
         string remainingDurationText;
         if (remainingDurationMode != 0)
         {
@@ -294,8 +294,8 @@ public static partial class Main
             remainingDurationText = "All RD changes";
         }
         AddSettingRow(ws, color, row, col, "Half Step: Remaining Durations", remainingDurationText);
-        AddSettingRow(ws, color, row, col, "Half Step: Actual Dates", (partitioned.simulated.simulationParameters.giw ? "All actual date changes" : "\"Regular\" actual date changes only"));
-        AddSettingRow(ws, color, row, col, "Half Step: Deleted Activities", partitioned.simulated.simulationParameters.gix ? "Create synthetic actuals" : "Do not create synthetic actuals");
+        AddSettingRow(ws, color, row, col, "Half Step: Actual Dates", (partitioned.simulated.simulationParameters.TreatIrregularActualsAsProgress ? "All actual date changes" : "\"Regular\" actual date changes only"));
+        AddSettingRow(ws, color, row, col, "Half Step: Deleted Activities", partitioned.simulated.simulationParameters.UseSyntheticActuals ? "Create synthetic actuals" : "Do not create synthetic actuals");
         ExcelColumn excelColumn = ws.Column(col.contents++);
         excelColumn.Style.Indent = 1;
         // AutoFit runs before the header is written, so the header text does not affect the fitted
