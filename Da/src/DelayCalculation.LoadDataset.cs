@@ -90,11 +90,6 @@ namespace Da
             public CachedSnapshot<Guid, ScheduleCaching.SnapshotToLoad>[] sortedSnapshots;
         }
 
-        public sealed partial class UnificationActivity
-        {
-            internal DateTime fhu => earliestActualFinishValue;
-        }
-
         internal sealed partial class DiffSnapshots
         {
             public override DiffedSnapshots Invoke(int idx, Tuple<Types.ScheduleSnapshot, Types.ScheduleSnapshot> pair) =>

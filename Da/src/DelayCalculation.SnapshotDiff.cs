@@ -50,7 +50,7 @@ namespace Da
             var wbsNodeNamesChanged = new List<WbsNodeNameChangedEvent>();
             var forecastDurationsChanged = new List<ForecastDurationChangedEvent>();
             // Only the constraint mapping reads this date.
-            var snapshotDate = dataset.frd.gum;
+            var snapshotDate = dataset.schedule.gum;
             var schBeing = before.gvm.rawArrayUnsafe;
             var schEnding = after.gvm.rawArrayUnsafe;
             var calBeing = before.gvn.rawArrayUnsafe;
@@ -735,7 +735,7 @@ namespace Da
             var relationsEndingLags = after.gwd.rawArrayUnsafe;
             // Lag events take the relationship's gti, gtj and gtk from the dataset, indexed by r,
             // not from either snapshot.
-            TypedIndexArray<UnifiedRel> relationsAfter = dataset.frd.gun.guc;
+            TypedIndexArray<UnifiedRel> relationsAfter = dataset.schedule.gun.guc;
             for ( var r = 0; r < relationsBeingActive.Length; r++)
             {
                 var a = relationsBeingActive[r];
@@ -760,15 +760,15 @@ namespace Da
             }
             // Removed activities are grouped with the before snapshot and inserted ones with the
             // after snapshot. batchStructureChanges takes post before pre.
-            var pre = getFragnets(removedActivities, dataset.frd.gun, before);
-            var post = getFragnets(insertedActivities, dataset.frd.gun, after);
-            var changes = batchStructureChanges( dataset.frd.gun, post, pre, insertedRelationships, removedRelationships);
+            var pre = getFragnets(removedActivities, dataset.schedule.gun, before);
+            var post = getFragnets(insertedActivities, dataset.schedule.gun, after);
+            var changes = batchStructureChanges( dataset.schedule.gun, post, pre, insertedRelationships, removedRelationships);
             // Sorting happens only after all events are collected. Started and finished events are
-            // ordered by ves and veu.
-            ResizeArray.sortBy(FSharpFunc<ActivityStartedEvent, int>.FromConverter((x) => x.ves), startedActivities);
-            ResizeArray.sortBy(FSharpFunc<ActivityFinishedEvent, int>.FromConverter((x) => x.veu), finishedActivities);
+            // ordered by date.
+            ResizeArray.sortBy(FSharpFunc<ActivityStartedEvent, int>.FromConverter((x) => x.date), startedActivities);
+            ResizeArray.sortBy(FSharpFunc<ActivityFinishedEvent, int>.FromConverter((x) => x.date), finishedActivities);
             // Sorting on a bool puts false first, so removals come before additions.
-            ResizeArray.sortBy(FSharpFunc<WbsNodeAddedOrRemovedEvent, bool>.FromConverter((x) => x.vwc), wbsNodesAddedOrRemoved);
+            ResizeArray.sortBy(FSharpFunc<WbsNodeAddedOrRemovedEvent, bool>.FromConverter((x) => x.isAdded), wbsNodesAddedOrRemoved);
             // Each project-level setting yields an event only when it differs between the
             // snapshots.
             var startToStartLagModeChanged = before.gwj == after.gwj ? FSharpValueOption<StartToStartLagModeChangedEvent>.ValueNone : FSharpValueOption<StartToStartLagModeChangedEvent>.NewValueSome( new StartToStartLagModeChangedEvent(before.gwj, after.gwj));

@@ -30,7 +30,7 @@ namespace Da
                 int snapshotIndex = item.Item1;
                 // The snapshot is picked by the index carried in the item. The index must be valid
                 // for sortedSnapshots, or the array access throws.
-                var projectsById = sortedSnapshots[snapshotIndex].snapshot.fqq.gsd;
+                var projectsById = sortedSnapshots[snapshotIndex].snapshot.projectInfo.gsd;
                 // Start at DateTime.MaxValue so that any real date lowers it. With no external
                 // relationships at all, MaxValue is what comes back, so callers must treat it as
                 // "no driving date".
@@ -266,14 +266,14 @@ namespace Da
         {
             /// <summary>
             /// Compares only the activities in each pair; the relationship type is ignored. The
-            /// negation reverses the natural order of fhu, so a sort using this comparer puts
+            /// negation reverses the natural order of earliestActualFinishValue, so a sort using this comparer puts
             /// larger values first.
             /// </summary>
             internal static int Invoke(global::System.ValueTuple<global::Da.DelayCalculation.UnificationActivity, global::Drarotro.RelationshipType> left, global::System.ValueTuple<global::Da.DelayCalculation.UnificationActivity, global::Drarotro.RelationshipType> right)
             {
                 global::Da.DelayCalculation.UnificationActivity leftActivity = left.Item1;
                 global::Da.DelayCalculation.UnificationActivity rightActivity = right.Item1;
-                return -leftActivity.fhu.CompareTo(rightActivity.fhu);
+                return -leftActivity.earliestActualFinishValue.CompareTo(rightActivity.earliestActualFinishValue);
             }
         }
         [global::System.Serializable]

@@ -61,8 +61,6 @@ public sealed class ActivityStartedEvent
     public int date => _date;
 
     public bool isIrregular => bxq < 0;
-
-    internal int ves => _date;
 }
 
 /// <summary>
@@ -86,8 +84,6 @@ public sealed class ActivityFinishedEvent
     public int date => _date;
 
     public bool isIrregular => bxs < 0;
-
-    internal int veu => _date;
 }
 
 /// <summary>
@@ -537,8 +533,6 @@ public sealed class WbsNodeAddedOrRemovedEvent
     public int snapshotId => _snapshotId;
 
     public bool isAdded => _isAdded;
-
-    internal bool vwc => _isAdded;
 }
 
 /// <summary>

@@ -289,7 +289,7 @@ public static partial class ExternalsProject
                                     // through slot tables. The id comes from the activity index
                                     // and the name from the name index carried on the
                                     // relationship.
-                                    string v8 = encoding.GetString(actStrings.strings.ids[actStrings.idSlots[pair.predIdx]]);
+                                    string v8 = encoding.GetString(actStrings.strings.activityIds[actStrings.idSlots[pair.predIdx]]);
                                     string v9 = encoding.GetString(actStrings.strings.names[actStrings.nameSlots[rel.predNameIdx]]);
                                     int arg4 = c.contents;
                                     c.contents = arg4 + 1;
@@ -505,7 +505,7 @@ public static partial class ExternalsProject
                                     // groups. With id and name (2), four three-column date groups
                                     // (12) and the type (1), the successor id sits 15 columns
                                     // after the predecessor id.
-                                    string v27 = encoding.GetString(actStrings.strings.ids[actStrings.idSlots[pair.succIdx]]);
+                                    string v27 = encoding.GetString(actStrings.strings.activityIds[actStrings.idSlots[pair.succIdx]]);
                                     string strVal = encoding.GetString(actStrings.strings.names[actStrings.nameSlots[rel.succNameIdx]]);
                                     int arg6 = c.contents;
                                     c.contents = arg6 + 1;
@@ -558,7 +558,7 @@ public static partial class ExternalsProject
                                 if (pp.isInactive) {
                                     ws.Cells[r.contents, c.contents, r.contents, c.contents + 15].Style.Font.Color.SetColor(c4);
                                 }
-                                string v29 = encoding.GetString(actStrings.strings.ids[actStrings.idSlots[pairValue.predIdx]]);
+                                string v29 = encoding.GetString(actStrings.strings.activityIds[actStrings.idSlots[pairValue.predIdx]]);
                                 string v30 = encoding.GetString(actStrings.strings.names[actStrings.nameSlots[relValue.predNameIdx]]);
                                 int arg8 = c.contents;
                                 c.contents = arg8 + 1;
@@ -733,7 +733,7 @@ public static partial class ExternalsProject
                                     c.contents = c.contents + 1;
                                 }
 
-                                string v46 = encoding.GetString(actStrings.strings.ids[actStrings.idSlots[pairValue.succIdx]]);
+                                string v46 = encoding.GetString(actStrings.strings.activityIds[actStrings.idSlots[pairValue.succIdx]]);
                                 string v47 = encoding.GetString(actStrings.strings.names[actStrings.nameSlots[relValue.succNameIdx]]);
                                 int arg10 = c.contents;
                                 c.contents = arg10 + 1;

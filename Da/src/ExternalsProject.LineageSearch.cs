@@ -53,8 +53,6 @@ namespace Da
                 this.activityIdNames = activityIdNames;
             }
 
-            public ByteStringSet2 ids => activityIds;
-
             public ByteStringSet2 names => activityNames;
         }
 

@@ -565,7 +565,7 @@ public static partial class TimelineDetails
         TimelineNodePtr nodePtr
     )
     {
-        var timeZeroTimestamp = partitioned.fqa.frd.baseDate;
+        var timeZeroTimestamp = partitioned.fqa.schedule.baseDate;
         var scheduleInputs = inputsOutputs.inputs;
         var timelineNode = nodePtr.Node;
         int diffId = TimelineModule.getPeriodId(timelineNode);

@@ -43,7 +43,7 @@ public class TimelineDetailsTests
 	{
 		var (partitioned, cache) = (analysis.Item1, analysis.Item2);
 		var ptr = new TimelineNodePtr(partitioned.timeline, node.Id, TimelineModule.getStartInstant(node));
-		var views = Annotations.createScheduleElementViews(partitioned.unified.frd, partitioned.customized.snapshots, Jan1.AddDays(60));
+		var views = Annotations.createScheduleElementViews(partitioned.unified.schedule, partitioned.customized.snapshots, Jan1.AddDays(60));
 		using var inputsOutputs = cache.getInputsAndOutputs(partitioned.customized, TimelineModule.convertToSimPtr(partitioned.simulated.simulations, TimelineModule.convertToEventPtr(ptr)));
 		return TimelineDetails.getForNode(cache, views, partitioned, inputsOutputs, Guid.NewGuid(), null, ptr);
 	}

@@ -336,8 +336,6 @@ public static partial class Core {
     public readonly partial struct RelationshipProgressArrows : IEquatable<RelationshipProgressArrows>, IStructuralEquatable, IComparable<RelationshipProgressArrows>, IComparable, IStructuralComparable {
         public int startIdx { get; }
         public int count { get; }
-        internal int fme => startIdx;
-        internal int fmf => count;
 
         public RelationshipProgressArrows(int startIdx, int count) {
             this.startIdx = startIdx;

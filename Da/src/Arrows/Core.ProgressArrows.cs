@@ -203,11 +203,11 @@ namespace Da.Arrows
                 RelationshipProgressArrows other = (RelationshipProgressArrows)obj;
                 RelationshipProgressArrows thisFast = this;
                 int num = 0;
-                // This gives -1, 0 or 1 without subtracting, so large or negative fme values
-                // cannot overflow. For example, fme 7 against 3 gives 1 - 0 = 1.
-                num = ((thisFast.fme > other.fme) ? 1 : 0) - ((thisFast.fme < other.fme) ? 1 : 0);
-                // fme decides the order, and fmf is compared only when fme values are equal. For
-                // example, (fme 2, fmf 9) sorts before (fme 3, fmf 0).
+                // This gives -1, 0 or 1 without subtracting, so large or negative startIdx values
+                // cannot overflow. For example, startIdx 7 against 3 gives 1 - 0 = 1.
+                num = ((thisFast.startIdx > other.startIdx) ? 1 : 0) - ((thisFast.startIdx < other.startIdx) ? 1 : 0);
+                // startIdx decides the order, and count is compared only when startIdx values are equal. For
+                // example, (startIdx 2, count 9) sorts before (startIdx 3, count 0).
                 if (num < 0)
                 {
                     return num;
@@ -216,21 +216,21 @@ namespace Da.Arrows
                 {
                     return num;
                 }
-                // The result uses the same -1/0/1 form as the fme step, so the result is always in
+                // The result uses the same -1/0/1 form as the startIdx step, so the result is always in
                 // that range.
-                return ((thisFast.fmf > other.fmf) ? 1 : 0) - ((thisFast.fmf < other.fmf) ? 1 : 0);
+                return ((thisFast.count > other.count) ? 1 : 0) - ((thisFast.count < other.count) ? 1 : 0);
             }
 
             public int GetHashCode(global::System.Collections.IEqualityComparer comp)
             {
                 RelationshipProgressArrows thisFast = this;
                 int num = 0;
-                // Starting from 0, the first step leaves only the constant plus the hash of fmf.
-                // The second step mixes fme into that value with shifts, so swapping fme and fmf
+                // Starting from 0, the first step leaves only the constant plus the hash of count.
+                // The second step mixes startIdx into that value with shifts, so swapping startIdx and count
                 // usually changes the hash.
-                num = -1640531527 + ((((num << 6) + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int>(comp, thisFast.fmf)) + (num >> 2)));
+                num = -1640531527 + ((((num << 6) + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int>(comp, thisFast.count)) + (num >> 2)));
                 // Both fields used by Equals are folded in, so equal values always hash equal.
-                return -1640531527 + ((((num << 6) + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int>(comp, thisFast.fme)) + (num >> 2)));
+                return -1640531527 + ((((num << 6) + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int>(comp, thisFast.startIdx)) + (num >> 2)));
             }
 
             public override int GetHashCode()
@@ -244,9 +244,9 @@ namespace Da.Arrows
             /// </summary>
             public bool Equals(RelationshipProgressArrows obj, global::System.Collections.IEqualityComparer comp)
             {
-                if (fme == obj.fme)
+                if (startIdx == obj.startIdx)
                 {
-                    return fmf == obj.fmf;
+                    return count == obj.count;
                 }
                 return false;
             }
@@ -264,9 +264,9 @@ namespace Da.Arrows
 
             public bool Equals(RelationshipProgressArrows obj)
             {
-                if (fme == obj.fme)
+                if (startIdx == obj.startIdx)
                 {
-                    return fmf == obj.fmf;
+                    return count == obj.count;
                 }
                 return false;
             }
