@@ -235,9 +235,9 @@ namespace Da
 					}
 					case 2:
 					{
-						Types.CalendarView calendar = model.elementViews.calendarViews.rawArrayUnsafe[(inputs.calendarVersions.rawArrayUnsafe[activity.calendarId]).gse];
+						Types.CalendarView calendar = model.elementViews.calendarViews.rawArrayUnsafe[(inputs.calendarVersions.rawArrayUnsafe[activity.calendarId]).id];
 
-						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(calendar.gws, "", "", calendar.gwr.gsh, "", "");
+						hoverInfo = new System.ValueTuple<Da.Shared.Color, string, string, string, string, string>(calendar.gws, "", "", calendar.gwr.verName, "", "");
 						break;
 					}
 					case 3:
@@ -276,8 +276,8 @@ namespace Da
 					isActivityToFind = model.activityFind.isFindActive && actId == foundActId;
 				}
 
-				string activityCode = globalNetwork.gui.rawArrayUnsafe[actId];
-				string activityName = globalNetwork.guk.rawArrayUnsafe[inputs.activityNames.rawArrayUnsafe[actId]];
+				string activityCode = globalNetwork.activityCodes.rawArrayUnsafe[actId];
+				string activityName = globalNetwork.activityNames.rawArrayUnsafe[inputs.activityNames.rawArrayUnsafe[actId]];
 
 				// The MaxValue check keeps a milestone's missing side from being shown as actual
 				// even when an actual value was recorded.

@@ -50,27 +50,27 @@ namespace Da
             var wbsNodeNamesChanged = new List<WbsNodeNameChangedEvent>();
             var forecastDurationsChanged = new List<ForecastDurationChangedEvent>();
             // Only the constraint mapping reads this date.
-            var snapshotDate = dataset.schedule.gum;
-            var schBeing = before.gvm.rawArrayUnsafe;
-            var schEnding = after.gvm.rawArrayUnsafe;
-            var calBeing = before.gvn.rawArrayUnsafe;
-            var calEnding = after.gvn.rawArrayUnsafe;
-            var typBeing = before.gvo.rawArrayUnsafe;
-            var typEnding = after.gvo.rawArrayUnsafe;
-            var conBeing = before.gvp.rawArrayUnsafe;
-            var conEnding = after.gvp.rawArrayUnsafe;
-            var sttBeing = before.gvu.rawArrayUnsafe;
-            var sttEnding = after.gvu.rawArrayUnsafe;
-            var finBeing = before.gvv.rawArrayUnsafe;
-            var finEnding = after.gvv.rawArrayUnsafe;
-            var wbsBeing = before.gvw.rawArrayUnsafe;
-            var wbsEnding = after.gvw.rawArrayUnsafe;
-            var namBeing = before.gvx.rawArrayUnsafe;
-            var namEnding = after.gvx.rawArrayUnsafe;
+            var snapshotDate = dataset.schedule.baseDate;
+            var schBeing = before.activityExists.rawArrayUnsafe;
+            var schEnding = after.activityExists.rawArrayUnsafe;
+            var calBeing = before.activityCalendarId.rawArrayUnsafe;
+            var calEnding = after.activityCalendarId.rawArrayUnsafe;
+            var typBeing = before.activityType.rawArrayUnsafe;
+            var typEnding = after.activityType.rawArrayUnsafe;
+            var conBeing = before.activityConstraint.rawArrayUnsafe;
+            var conEnding = after.activityConstraint.rawArrayUnsafe;
+            var sttBeing = before.activityActualStart.rawArrayUnsafe;
+            var sttEnding = after.activityActualStart.rawArrayUnsafe;
+            var finBeing = before.activityActualFinish.rawArrayUnsafe;
+            var finEnding = after.activityActualFinish.rawArrayUnsafe;
+            var wbsBeing = before.activityWbsNode.rawArrayUnsafe;
+            var wbsEnding = after.activityWbsNode.rawArrayUnsafe;
+            var namBeing = before.activityName.rawArrayUnsafe;
+            var namEnding = after.activityName.rawArrayUnsafe;
 
 
-            var beforeCalendars = before.gvl.rawArrayUnsafe;
-            var afterCalendars = after.gvl.rawArrayUnsafe;
+            var beforeCalendars = before.calendarVersion.rawArrayUnsafe;
+            var afterCalendars = after.calendarVersion.rawArrayUnsafe;
 
             for (var c = 0; c < beforeCalendars.Length; c++)
             {
@@ -80,7 +80,7 @@ namespace Da
                 var afterCalendar = afterCalendars[c]; 
                 if (!beforeCalendar.Equals(afterCalendar))
                 {
-                    calendarsEdited.Add( new CalendarEditedEvent(c*1, beforeCalendars[c].gse, beforeCalendars[c].gsg, afterCalendars[c].gse, afterCalendars[c].gsg));
+                    calendarsEdited.Add( new CalendarEditedEvent(c*1, beforeCalendars[c].id, beforeCalendars[c].processedId, afterCalendars[c].id, afterCalendars[c].processedId));
                 }
             }
             // new0 and new1 bound the reporting window. A date d is inside it when new0 <= d <=
@@ -408,16 +408,16 @@ namespace Da
             // Suspend/resume pairs are keyed by activity. Events take the before pair first and
             // the after pair second, and Int32.MinValue means no date, unlike the Int32.MaxValue
             // used for actuals.
-            foreach ( var key in before.gvy)
+            foreach ( var key in before.activitySuspendResume)
             {
                 var actStart = key.Value.Item1;
                 var actEnd = key.Value.Item2;
-                var info = UtilFs.General.findValue( after.gvy, key.Key);
+                var info = UtilFs.General.findValue( after.activitySuspendResume, key.Key);
                 if (info.IsNone)
                 {
                     // A vanished pair counts only when the activity still exists after. A deleted
                     // activity is reported only through removedActivities.
-                    if ( after.gvm[key.Key])
+                    if ( after.activityExists[key.Key])
                     {
                         suspendResumeChanged.Add( new SuspendResumeChangedEvent( key.Key, (actStart == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(actStart)), (actEnd == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(actEnd)), FSharpValueOption<int>.ValueNone, FSharpValueOption<int>.ValueNone));
                     }
@@ -431,21 +431,21 @@ namespace Da
                     suspendResumeChanged.Add( new SuspendResumeChangedEvent( key.Key, (actStart == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(actStart)), (actEnd == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(actEnd)), (before1 == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(before1)), (before2 == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(before2))));
                 }
             }
-            foreach ( var key in after.gvy)
+            foreach ( var key in after.activitySuspendResume)
             {
                 var actStart = key.Value.Item1;
                 var actEnd = key.Value.Item2;
                 // Only pairs new in after are handled here; pairs present in both were compared
                 // above. The activity must already exist before, so inserted activities add no
                 // event.
-                if ( !before.gvy.ContainsKey(key.Key) && before.gvm[key.Key])
+                if ( !before.activitySuspendResume.ContainsKey(key.Key) && before.activityExists[key.Key])
                 {
                     suspendResumeChanged.Add( new SuspendResumeChangedEvent( key.Key, FSharpValueOption<int>.ValueNone, FSharpValueOption<int>.ValueNone, (actStart == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(actStart)), (actEnd == Int32.MinValue ? FSharpValueOption<int>.ValueNone : FSharpValueOption<int>.NewValueSome(actEnd))));
                 }
             }
 
 
-            var inUse = !after.gwh;
+            var inUse = !after.ignoreExternalRelationships;
 
             // These scratch lookups are reused for every activity and cleared before each use.
             // matching is keyed exactly on (gur, guu, gva), while matchingWeak ignores gur and
@@ -455,12 +455,12 @@ namespace Da
             var externalAnalysis = new MultiValueDictionary<int, ExternalRelationshipChange>();
             var externalRelationshipsRaw = new MultiValueDictionary<int, ExternalRelationshipWithDrivingDate>();
 
-            foreach ( var asPair in before.gwe)
+            foreach ( var asPair in before.externalActivityPredecessors)
             {
                 var actId = asPair.Key;
-                var sched = findValue(before.gvz, actId);
-                var after1 = findValue(after.gvz, actId);
-                var afterRelationships = findValue(after.gwe, actId);
+                var sched = findValue(before.activityExternalEarlyStarts, actId);
+                var after1 = findValue(after.activityExternalEarlyStarts, actId);
+                var afterRelationships = findValue(after.externalActivityPredecessors, actId);
                 if ( afterRelationships.IsSome)
                 {
                     var asArray = afterRelationships.Value;
@@ -544,7 +544,7 @@ namespace Da
                         externalAnalysis.Add( actId, mod);
                     }
                 }
-                else if ( after.gvm[actId])
+                else if ( after.activityExists[actId])
                 {
                     // remove all
                     var rels = asPair.Value;
@@ -560,14 +560,14 @@ namespace Da
             }
             // Activities with before relationships were fully handled above. This loop only covers
             // activities that gained their first relationships and already existed before.
-            foreach ( var asPair in after.gwe)
+            foreach ( var asPair in after.externalActivityPredecessors)
             {
                 var actId = asPair.Key;
-                var sched = findValue(before.gvz, actId);
+                var sched = findValue(before.activityExternalEarlyStarts, actId);
                 // if previous relationships didn't exist
-                var rr0 = findValue(before.gwe, actId) ; if ( rr0.IsSome) { continue; }
-                var after1 = findValue(after.gvz, actId);
-                if ( before.gvm[actId])
+                var rr0 = findValue(before.externalActivityPredecessors, actId) ; if ( rr0.IsSome) { continue; }
+                var after1 = findValue(after.activityExternalEarlyStarts, actId);
+                if ( before.activityExists[actId])
                 {
                     var rels = asPair.Value;
                     for ( var a = 0; a < rels.Length; a++)
@@ -584,11 +584,11 @@ namespace Da
             // Outgoing relationships use the same exact-then-weak matching, but matched entries
             // stay in matching and leftovers are not reported. For an activity with entries in
             // both snapshots, only removals and modifications are recorded here. Additions come
-            // only from the loop over after.gwf, for activities with no before entry.
-            foreach ( var asPair in before.gwf)
+            // only from the loop over after.externalActivitySuccessors, for activities with no before entry.
+            foreach ( var asPair in before.externalActivitySuccessors)
             {
                 var actId = asPair.Key;
-                var afterRelationships = findValue(after.gwf, actId);
+                var afterRelationships = findValue(after.externalActivitySuccessors, actId);
                 if ( afterRelationships.IsSome)
                 {
                     matching.Clear();
@@ -637,7 +637,7 @@ namespace Da
                         }
                     }
                 }
-                else if ( after.gvm[actId])
+                else if ( after.activityExists[actId])
                 {
                     // remove all
                     var rels = asPair.Value;
@@ -648,13 +648,13 @@ namespace Da
                     }
                 }
             }
-            foreach ( var asPair in after.gwf)
+            foreach ( var asPair in after.externalActivitySuccessors)
             {
                 var actId = asPair.Key;
                 // As for incoming relationships, only activities with no before entry that already
                 // existed before are handled.
-                var rr0 = findValue(before.gwf, actId) ; if ( rr0.IsSome) { continue; }
-                if ( before.gvm[actId])
+                var rr0 = findValue(before.externalActivitySuccessors, actId) ; if ( rr0.IsSome) { continue; }
+                if ( before.activityExists[actId])
                 {
                     var rels = asPair.Value;
                     for ( var a = 0; a < rels.Length; a++)
@@ -667,45 +667,45 @@ namespace Da
             // This must run after the relationship loops. Each event attaches this activity's
             // entries from externalAnalysis and externalRelationshipsRaw, or an empty array when
             // it has none.
-            foreach ( var asPair in before.gvz)
+            foreach ( var asPair in before.activityExternalEarlyStarts)
             {
                 var actId = asPair.Key;
-                var after1 = findValue(after.gvz, actId);
+                var after1 = findValue(after.activityExternalEarlyStarts, actId);
                 if (after1.IsSome)
                 {
                     var value = after1.Value;
                     if ( !asPair.Value.Equals(value))
                     {
                         // changed
-                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(value), findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
+                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.NewValueSome(value), findValue(before.activityExplicitExternalEarlyStarts, actId), findValue(after.activityExplicitExternalEarlyStarts, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.ignoreExternalRelationships, !after.ignoreExternalRelationships));
                     }
                 }
-                else if ( after.gvm[actId])
+                else if ( after.activityExists[actId])
                 {
-                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.ValueNone, findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
+                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), FSharpValueOption<ExternalEarlyStartDate>.ValueNone, findValue(before.activityExplicitExternalEarlyStarts, actId), findValue(after.activityExplicitExternalEarlyStarts, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.ignoreExternalRelationships, !after.ignoreExternalRelationships));
                 }
             }
             // Only dates new in after are handled, and the activity must have existed before.
-            foreach ( var asPair in after.gvz)
+            foreach ( var asPair in after.activityExternalEarlyStarts)
             {
                 var actId = asPair.Key;
-                var before1 = findValue(before.gvz, actId);
+                var before1 = findValue(before.activityExternalEarlyStarts, actId);
                 if ( before1.IsNone )
                 {
-                    if (before.gvm[actId])
+                    if (before.activityExists[actId])
                     {
-                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.ValueNone, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), findValue(before.gwa, actId), findValue(after.gwa, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.gwh, !after.gwh));
+                        externalEarlyStartChanged.Add(new ActivityExternalEarlyStartChangedEvent(actId, FSharpValueOption<ExternalEarlyStartDate>.ValueNone, FSharpValueOption<ExternalEarlyStartDate>.NewValueSome( asPair.Value), findValue(before.activityExplicitExternalEarlyStarts, actId), findValue(after.activityExplicitExternalEarlyStarts, actId), UtilFs.ValueOption.getOrElse<ExternalRelationshipChange[]>( System.Array.Empty<ExternalRelationshipChange>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipChange>, ExternalRelationshipChange[]>.FromConverter((x) => x.ToArray()), externalAnalysis.getOrNone(actId))), UtilFs.ValueOption.getOrElse<ExternalRelationshipWithDrivingDate[]>( System.Array.Empty<ExternalRelationshipWithDrivingDate>(), Microsoft.FSharp.Core.ValueOption.Map(FSharpFunc<IReadOnlyCollection<ExternalRelationshipWithDrivingDate>, ExternalRelationshipWithDrivingDate[]>.FromConverter((x) => x.ToArray()), externalRelationshipsRaw.getOrNone(actId))), !before.ignoreExternalRelationships, !after.ignoreExternalRelationships));
                     }
                 }
             }
-            // At most one event, and only when gwh flips. It carries the after-snapshot counts of
-            // gwe and gwf entries.
-            var externalRelationshipsChanged = before.gwh != after.gwh ? FSharpValueOption<AreExternalRelationshipsActiveChangedEvent>.NewValueSome( new AreExternalRelationshipsActiveChangedEvent( !before.gwh, !after.gwh, after.gwe.Count, after.gwf.Count)) : FSharpValueOption<AreExternalRelationshipsActiveChangedEvent>.ValueNone;
+            // At most one event, and only when ignoreExternalRelationships flips. It carries the after-snapshot counts of
+            // externalActivityPredecessors and externalActivitySuccessors entries.
+            var externalRelationshipsChanged = before.ignoreExternalRelationships != after.ignoreExternalRelationships ? FSharpValueOption<AreExternalRelationshipsActiveChangedEvent>.NewValueSome( new AreExternalRelationshipsActiveChangedEvent( !before.ignoreExternalRelationships, !after.ignoreExternalRelationships, after.externalActivityPredecessors.Count, after.externalActivitySuccessors.Count)) : FSharpValueOption<AreExternalRelationshipsActiveChangedEvent>.ValueNone;
 
-            var wbsBeingExisting = before.gvj.rawArrayUnsafe;
-            var wbsEndingExisting = after.gvj.rawArrayUnsafe;
-            var wbsPredicesorsBeing = before.gvk.rawArrayUnsafe;
-            var wbsPredicessorsEnding = after.gvk.rawArrayUnsafe;
+            var wbsBeingExisting = before.wbsNodeExists.rawArrayUnsafe;
+            var wbsEndingExisting = after.wbsNodeExists.rawArrayUnsafe;
+            var wbsPredicesorsBeing = before.wbsNodeName.rawArrayUnsafe;
+            var wbsPredicessorsEnding = after.wbsNodeName.rawArrayUnsafe;
             // Same four-way comparison as for activities, indexed by WBS node.
             for ( var a = 0; a < wbsBeingExisting.Length; a++)
             {
@@ -729,13 +729,13 @@ namespace Da
                     wbsNodesAddedOrRemoved.Add(new WbsNodeAddedOrRemovedEvent( a*1, after.gve, true));
                 }
             }
-            var relationsBeingActive = before.gwc.rawArrayUnsafe;
-            var relationsEndingActive = after.gwc.rawArrayUnsafe;
-            var relationsBeingLags = before.gwd.rawArrayUnsafe;
-            var relationsEndingLags = after.gwd.rawArrayUnsafe;
-            // Lag events take the relationship's gti, gtj and gtk from the dataset, indexed by r,
+            var relationsBeingActive = before.relationshipExists.rawArrayUnsafe;
+            var relationsEndingActive = after.relationshipExists.rawArrayUnsafe;
+            var relationsBeingLags = before.relationshipLag.rawArrayUnsafe;
+            var relationsEndingLags = after.relationshipLag.rawArrayUnsafe;
+            // Lag events take the relationship's id, predActId and succActId from the dataset, indexed by r,
             // not from either snapshot.
-            TypedIndexArray<UnifiedRel> relationsAfter = dataset.schedule.gun.guc;
+            TypedIndexArray<UnifiedRel> relationsAfter = dataset.schedule.network.unifiedRels;
             for ( var r = 0; r < relationsBeingActive.Length; r++)
             {
                 var a = relationsBeingActive[r];
@@ -746,7 +746,7 @@ namespace Da
                     {
                         var rx = r*1; 
                         var rel = relationsAfter[rx];
-                        lagChanged.Add(new LagChangedEvent(rel.gti, rel.gtj, rel.gtk, relationsBeingLags[r], relationsEndingLags[r]));
+                        lagChanged.Add(new LagChangedEvent(rel.id, rel.predActId, rel.succActId, relationsBeingLags[r], relationsEndingLags[r]));
                     }                
                 }
                 else if ( a && !b)
@@ -760,9 +760,9 @@ namespace Da
             }
             // Removed activities are grouped with the before snapshot and inserted ones with the
             // after snapshot. batchStructureChanges takes post before pre.
-            var pre = getFragnets(removedActivities, dataset.schedule.gun, before);
-            var post = getFragnets(insertedActivities, dataset.schedule.gun, after);
-            var changes = batchStructureChanges( dataset.schedule.gun, post, pre, insertedRelationships, removedRelationships);
+            var pre = getFragnets(removedActivities, dataset.schedule.network, before);
+            var post = getFragnets(insertedActivities, dataset.schedule.network, after);
+            var changes = batchStructureChanges( dataset.schedule.network, post, pre, insertedRelationships, removedRelationships);
             // Sorting happens only after all events are collected. Started and finished events are
             // ordered by date.
             ResizeArray.sortBy(FSharpFunc<ActivityStartedEvent, int>.FromConverter((x) => x.date), startedActivities);
@@ -771,10 +771,10 @@ namespace Da
             ResizeArray.sortBy(FSharpFunc<WbsNodeAddedOrRemovedEvent, bool>.FromConverter((x) => x.isAdded), wbsNodesAddedOrRemoved);
             // Each project-level setting yields an event only when it differs between the
             // snapshots.
-            var startToStartLagModeChanged = before.gwj == after.gwj ? FSharpValueOption<StartToStartLagModeChangedEvent>.ValueNone : FSharpValueOption<StartToStartLagModeChangedEvent>.NewValueSome( new StartToStartLagModeChangedEvent(before.gwj, after.gwj));
-            var progressedSchedulingModeChanged = before.gwk == after.gwk ? FSharpValueOption<ProgressedSchedulingModeChangedEvent>.ValueNone : FSharpValueOption<ProgressedSchedulingModeChangedEvent>.NewValueSome( new ProgressedSchedulingModeChangedEvent(before.gwk, after.gwk));
-            var lagCalendarModeChanged = before.gwl == after.gwl ? FSharpValueOption<LagCalendarModeChangedEvent>.ValueNone : FSharpValueOption<LagCalendarModeChangedEvent>.NewValueSome( new LagCalendarModeChangedEvent(before.gwl, after.gwl));
-            var defaultCalendarChanged = before.gwm.Equals( after.gwm) ? FSharpValueOption<ProjectDefaultCalendarChangedEvent>.ValueNone : FSharpValueOption<ProjectDefaultCalendarChangedEvent>.NewValueSome( new ProjectDefaultCalendarChangedEvent(before.gwm, after.gwm));
+            var startToStartLagModeChanged = before.startToStartLagMode == after.startToStartLagMode ? FSharpValueOption<StartToStartLagModeChangedEvent>.ValueNone : FSharpValueOption<StartToStartLagModeChangedEvent>.NewValueSome( new StartToStartLagModeChangedEvent(before.startToStartLagMode, after.startToStartLagMode));
+            var progressedSchedulingModeChanged = before.progressedSchedulingMode == after.progressedSchedulingMode ? FSharpValueOption<ProgressedSchedulingModeChangedEvent>.ValueNone : FSharpValueOption<ProgressedSchedulingModeChangedEvent>.NewValueSome( new ProgressedSchedulingModeChangedEvent(before.progressedSchedulingMode, after.progressedSchedulingMode));
+            var lagCalendarModeChanged = before.lagCalendarMode == after.lagCalendarMode ? FSharpValueOption<LagCalendarModeChangedEvent>.ValueNone : FSharpValueOption<LagCalendarModeChangedEvent>.NewValueSome( new LagCalendarModeChangedEvent(before.lagCalendarMode, after.lagCalendarMode));
+            var defaultCalendarChanged = before.defaultCalendarId.Equals( after.defaultCalendarId) ? FSharpValueOption<ProjectDefaultCalendarChangedEvent>.ValueNone : FSharpValueOption<ProjectDefaultCalendarChangedEvent>.NewValueSome( new ProjectDefaultCalendarChangedEvent(before.defaultCalendarId, after.defaultCalendarId));
             // Arguments are positional and must stay in the DiffedSnapshots constructor's order.
             return new DiffedSnapshots( id, before, after, changes, calendarsEdited.ToArray(), startedActivities.ToArray(), finishedActivities.ToArray(), irregularActivityStarts.ToArray(), irregularActivityEnds.ToArray(), irregularActivityProspectiveStarts.ToArray(), irregularActivityProspectiveEnds.ToArray(), calendarsReassigned.ToArray(), activityTypesChanged.ToArray(), constraintsChanged.ToArray(), actualStartsImproperlyChanged.ToArray(), actualFinishesImproperlyChanged.ToArray(), suspendResumeChanged.ToArray(), externalEarlyStartChanged.ToArray(), externalRelationshipsModified.ToArray(), externalOutgoingRelationshipsModified.ToArray(), wbsNodeChanged.ToArray(), nameChanged.ToArray(), lagChanged.ToArray(), wbsNodesAddedOrRemoved.ToArray(), wbsNodeNamesChanged.ToArray(), startToStartLagModeChanged, externalRelationshipsChanged, progressedSchedulingModeChanged, lagCalendarModeChanged, defaultCalendarChanged, forecastDurationsChanged.ToArray());
         }

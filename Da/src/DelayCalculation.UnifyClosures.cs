@@ -225,12 +225,12 @@ namespace Da
             {
             }
             /// <summary>
-            /// Pairs the (name, type) key with the calendar's gsl value. The key is kept unchanged,
+            /// Pairs the (name, type) key with the calendar's id. The key is kept unchanged,
             /// so duplicate keys in the source stay duplicated in the output.
             /// </summary>
             public override global::System.Tuple<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int> Invoke(global::System.Collections.Generic.KeyValuePair<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, global::Da.Types.UnifiedCalendar> kvp)
             {
-                return new global::System.Tuple<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int>(kvp.Key, kvp.Value.gsl);
+                return new global::System.Tuple<global::System.ValueTuple<string, global::Da.Types.UnifiedCalendarType>, int>(kvp.Key, kvp.Value.id);
             }
             internal static readonly global::Da.DelayCalculation.CalendarIdByNameAndType Instance = new global::Da.DelayCalculation.CalendarIdByNameAndType();
         }

@@ -8,8 +8,8 @@ namespace Da;
 // means no date. Fields read under a short generated name are declared under that name.
 
 /// <summary>
-/// A calendar whose version differs between the snapshots: the version id (gse) and processed
-/// calendar id (gsg) on each side.
+/// A calendar whose version differs between the snapshots: the version id and processed
+/// calendar id (processedId) on each side.
 /// </summary>
 [Serializable]
 public sealed class CalendarEditedEvent

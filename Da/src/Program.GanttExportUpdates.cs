@@ -23,9 +23,9 @@ namespace Da
                 // and EventNodeIdx indexes the node within that period.
                 TimelineEventPtr selected = dataset.timelineState.currentEvent;
                 Gantt.ExportVM export = dataset.ganttViewState.exportVM;
-                // Instant is taken as minutes from the base time gum. For example, an Instant of 2880 gives
-                // gum plus two days.
-                DateTime nodeDate = dataset.schedule.gum.AddMinutes((double)selected.Instant);
+                // Instant is taken as minutes from the base time baseDate. For example, an Instant of 2880 gives
+                // baseDate plus two days.
+                DateTime nodeDate = dataset.schedule.baseDate.AddMinutes((double)selected.Instant);
                 // The date is stored as text formatted with the current culture's month
                 // abbreviations.
                 export.SelectedNodeDataDate = nodeDate.ToString("dd-MMM-yy");

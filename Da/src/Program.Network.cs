@@ -486,12 +486,12 @@ public static partial class Program
             }
 
             /// <summary>
-            /// Three lookups are chained: activity to calendar id, calendar version to gse, then
-            /// gse to a view's gws colour. Each id must lie within the next array.
+            /// Three lookups are chained: activity to calendar id, calendar version to its id, then
+            /// that id to a view's gws colour. Each id must lie within the next array.
             /// </summary>
             public override Color Invoke(int actId) {
                 int calendarId = activities.rawArrayUnsafe[actId].calendarId;
-                int collectionId = calendarVersions.rawArrayUnsafe[calendarId].gse;
+                int collectionId = calendarVersions.rawArrayUnsafe[calendarId].id;
                 return calendarVersionViews.rawArrayUnsafe[collectionId].gws;
             }
         }

@@ -185,7 +185,7 @@ public static partial class ScheduleCaching
     /// </summary>
     internal static ProcessedCalendar processedCalendarOf(Types.UnifiedSchedule<ProcessedCalendar> schedule, Types.UnifiedCalendarVersion calVersion)
     {
-        return schedule.gup.processedCalendars.rawArrayUnsafe[calVersion.gsg];
+        return schedule.calendars.processedCalendars.rawArrayUnsafe[calVersion.processedId];
     }
 
     /// <summary>
@@ -1787,8 +1787,8 @@ public static partial class ScheduleCaching
                                                                     Simulation.DiffSimulation simulation,
                                                                     ScheduleInputs<T> inputs)
         {
-            var network = unifiedSchedule.gun;
-            var outputs = createScheduleOutputs(network.gua, network.gub);
+            var network = unifiedSchedule.network;
+            var outputs = createScheduleOutputs(network.numActivities, network.numRelationships);
             var backwardPassTarget = simulation.giz.backwardPassTarget;
             var buffers = outputs.buffers;
             var fwdPassOutput = outputs.forwardPass;

@@ -54,18 +54,18 @@ namespace Da {
         }
       }
       UnifiedCalendar unifiedCalendar =
-        partitioned.fqa.schedule.gup.items.rawArrayUnsafe[tripIdx];
+        partitioned.fqa.schedule.calendars.items.rawArrayUnsafe[tripIdx];
       UnifiedCalendarVersion prevVersion =
-        partitioned.fqa.schedule.gup.versions.rawArrayUnsafe[
+        partitioned.fqa.schedule.calendars.versions.rawArrayUnsafe[
           annotation.@event.prevVIdx];
       UnifiedCalendarVersion currVersion =
-        partitioned.fqa.schedule.gup.versions.rawArrayUnsafe[
+        partitioned.fqa.schedule.calendars.versions.rawArrayUnsafe[
           annotation.@event.currVIdx];
       Calendar prevCalendar =
-        partitioned.fqa.schedule.gup.processedCalendars.rawArrayUnsafe[
+        partitioned.fqa.schedule.calendars.processedCalendars.rawArrayUnsafe[
           prevVersion.processedId].SourceCalendar;
       Calendar currCalendar =
-        partitioned.fqa.schedule.gup.processedCalendars.rawArrayUnsafe[
+        partitioned.fqa.schedule.calendars.processedCalendars.rawArrayUnsafe[
           currVersion.processedId].SourceCalendar;
       List<Controls.SuperListBoxItem> list2 =
         new List<Controls.SuperListBoxItem>();
@@ -313,7 +313,7 @@ namespace Da {
       list2[exceptionsIdx] = new Controls.SuperListBoxItem(exceptionsIdx, buf6, rootIdx, 3, false,
         false, false, exceptionsEdited == 0, false);
       return new CalendarDefinitionRevisedDetails(
-        partitioned.fqa.schedule.gup.items.rawArrayUnsafe[tripIdx].name, addedDays,
+        partitioned.fqa.schedule.calendars.items.rawArrayUnsafe[tripIdx].name, addedDays,
         removedDays, editedDays, addedExceptionIdxs.Count,
         removedExceptionIdxs.Count, updatedCount,
         list2, activityItems.Count, activityItems);

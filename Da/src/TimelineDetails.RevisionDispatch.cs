@@ -89,18 +89,18 @@ public static partial class TimelineDetails
     }
 
     /// <summary>
-    /// Returns "[none]" when no calendar is given. Calendars flagged with gso get a scope suffix in
+    /// Returns "[none]" when no calendar is given. Calendars flagged with sharesNameWithOtherCalType get a scope suffix in
     /// brackets, and all others show their bare name.
     /// </summary>
     internal static string printCalendarName(Da.Arrows.Core.PartitionedDataset partitioned, Microsoft.FSharp.Core.FSharpValueOption<int> cal)
     {
         if (cal.IsSome)
         {
-            var calendar = partitioned.fqa.schedule.gup.items.rawArrayUnsafe[cal.Value];
-            if (calendar.gso)
+            var calendar = partitioned.fqa.schedule.calendars.items.rawArrayUnsafe[cal.Value];
+            if (calendar.sharesNameWithOtherCalType)
             {
                 string scope;
-                switch (calendar.gsm.Tag)
+                switch (calendar.calType.Tag)
                 {
                     // Tag 0 leaves an empty scope, which prints as "Name []". Tag 1 and any
                     // unlisted tag fall through to "global".
@@ -117,10 +117,10 @@ public static partial class TimelineDetails
                         scope = "global";
                         break;
                 }
-                return string.Concat(calendar.gsn, " [", scope, "]");
+                return string.Concat(calendar.name, " [", scope, "]");
             }
 
-            return calendar.gsn;
+            return calendar.name;
         }
 
         return "[none]";
@@ -212,19 +212,19 @@ public static partial class TimelineDetails
             case 15:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
-                var wbs = partitioned.fqa.schedule.guq;
+                var wbs = partitioned.fqa.schedule.wbs;
                 var nodeName = wbs.nodes.rawArrayUnsafe[change.wbsNode].fullCode;
                 // The parent is read from the after snapshot (post) when cat is set and from the
                 // before snapshot (pre) otherwise, so a removed node still resolves the parent it
                 // had before removal.
                 var snapshot = change.isAdded ? diff.post : diff.pre;
-                var parentNameIndex = snapshot.gvk.rawArrayUnsafe[change.wbsNode];
+                var parentNameIndex = snapshot.wbsNodeName.rawArrayUnsafe[change.wbsNode];
                 return new Da.Shared.WbsNodeAddedOrRemovedDetails(nodeName, wbs.names.rawArrayUnsafe[parentNameIndex], change.isAdded);
             }
             case 16:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeNameChanged)syntheticEvent).item;
-                var wbs = partitioned.fqa.schedule.guq;
+                var wbs = partitioned.fqa.schedule.wbs;
                 var nodeName = wbs.nodes.rawArrayUnsafe[change.wbsNode].fullCode;
                 // beforeName and afterName index the WBS name table (names). wbsNode indexes the node table (nodes),
                 // whose fullCode gives the node's current name.
@@ -242,7 +242,7 @@ public static partial class TimelineDetails
                 var items = new System.Collections.Generic.List<Controls.SuperListBoxItem>();
                 // Rows list the externals from the after snapshot only. Their dates are minute
                 // offsets from baseDate, so a value of 1440 is baseDate plus one day.
-                foreach (var external in diff.post.gvz)
+                foreach (var external in diff.post.activityExternalEarlyStarts)
                 {
                     var activityView = views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(external.Key));
                     var row = new bxl<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
@@ -271,7 +271,7 @@ public static partial class TimelineDetails
                 // The new default-calendar details report that the change does not affect lags
                 // only when no snapshot in fre uses the project calendar for lags.
                 var usesProjectCalendarLags = System.Array.Exists(partitioned.fqa.snapshots.rawArrayUnsafe,
-                    snapshot => snapshot.gwl == Drarotro.LagCalendarMode.UseProjectCalendar);
+                    snapshot => snapshot.lagCalendarMode == Drarotro.LagCalendarMode.UseProjectCalendar);
                 return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.beforeCalendarId), printCalendarName(partitioned, change.afterCalendarId), !usesProjectCalendarLags);
             }
             default:

@@ -33,15 +33,15 @@ public sealed partial class ConnectionStrings
     , IComparable<ConnectionStrings>, IComparable, IStructuralComparable
 {
     /// <summary>
-    /// Orders by grf, then grg, both ordinally. A null argument sorts before this instance, and
+    /// Orders by mainField, then cacheField, both ordinally. A null argument sorts before this instance, and
     /// CompareOrdinal puts a null field before any string.
     /// </summary>
     public int CompareTo(ConnectionStrings obj)
     {
         if (obj is null) return 1;
-        var result = string.CompareOrdinal(grf, obj.grf);
+        var result = string.CompareOrdinal(mainField, obj.mainField);
         if (result != 0) return result;
-        return string.CompareOrdinal(grg, obj.grg);
+        return string.CompareOrdinal(cacheField, obj.cacheField);
     }
 
     /// <summary>
@@ -58,9 +58,9 @@ public sealed partial class ConnectionStrings
     {
         var other = (ConnectionStrings)obj;
         if (other is null) return 1;
-        var result = string.CompareOrdinal(grf, other.grf);
+        var result = string.CompareOrdinal(mainField, other.mainField);
         if (result != 0) return result;
-        return string.CompareOrdinal(grg, other.grg);
+        return string.CompareOrdinal(cacheField, other.cacheField);
     }
 
     public int GetHashCode(IEqualityComparer comp)
@@ -69,8 +69,8 @@ public sealed partial class ConnectionStrings
         // lines changes every hash. Starting from 0, a first field hashing to 5 gives -1640531527
         // + 5 + (0 + 0) = -1640531522.
         var hash = 0;
-        hash = CombineHash(hash, grg?.GetHashCode() ?? 0);
-        hash = CombineHash(hash, grf?.GetHashCode() ?? 0);
+        hash = CombineHash(hash, cacheField?.GetHashCode() ?? 0);
+        hash = CombineHash(hash, mainField?.GetHashCode() ?? 0);
         return hash;
     }
 
@@ -82,16 +82,16 @@ public sealed partial class ConnectionStrings
     /// </summary>
     public bool Equals(ConnectionStrings obj, IEqualityComparer comp) =>
         obj is not null
-        && string.Equals(grf, obj.grf)
-        && string.Equals(grg, obj.grg);
+        && string.Equals(mainField, obj.mainField)
+        && string.Equals(cacheField, obj.cacheField);
 
     public bool Equals(object obj, IEqualityComparer comp) =>
         obj is ConnectionStrings other && Equals(other, comp);
 
     public bool Equals(ConnectionStrings obj) =>
         obj is not null
-        && string.Equals(grf, obj.grf)
-        && string.Equals(grg, obj.grg);
+        && string.Equals(mainField, obj.mainField)
+        && string.Equals(cacheField, obj.cacheField);
 
     public override bool Equals(object obj) =>
         obj is ConnectionStrings other && Equals(other);

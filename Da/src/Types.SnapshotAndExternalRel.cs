@@ -31,108 +31,6 @@ namespace Da
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
             internal Microsoft.FSharp.Core.FSharpValueOption<int> gvi;
 
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<bool> gvj => wbsNodeExists;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvk => wbsNodeName;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<Types.UnifiedCalendarVersion> gvl => calendarVersion;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<bool> gvm => activityExists;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvn => activityCalendarId;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<ActivityType> gvo => activityType;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<ActivityConstraint> gvp => activityConstraint;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvq => activityCalculationConstraint;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvr => activityOriginalDuration;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvs => activityRemainingDuration;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<double> gvt => activityPhysicalPercentComplete;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvu => activityActualStart;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvv => activityActualFinish;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvw => activityWbsNode;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gvx => activityName;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, System.ValueTuple<int, int>> gvy => activitySuspendResume;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, Drarotro.Scheduling.ExternalEarlyStartDate> gvz => activityExternalEarlyStarts;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, int> gwa => activityExplicitExternalEarlyStarts;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int[] gwb => alapActivities;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<bool> gwc => relationshipExists;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gwd => relationshipLag;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwe => externalActivityPredecessors;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal System.Collections.Generic.Dictionary<int, Types.ExternalRelationshipWithDrivingDate[]> gwf => externalActivitySuccessors;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int[] gwg => externalProjects;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal bool gwh => ignoreExternalRelationships;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal bool gwi => useExpectedFinishes;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Drarotro.StartToStartLagMode gwj => startToStartLagMode;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal ProgressedSchedulingMode gwk => progressedSchedulingMode;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal LagCalendarMode gwl => lagCalendarMode;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> gwm => defaultCalendarId;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int[] gwn => migratedResourceDependentActivities;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal AlignedActivity<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[] gwo => alignedActivities;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gwp => activityXerIds;
-
-            [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal TypedIndexArray<int> gwq => activityXerFinishes;
-
             /// <summary>
             /// Only gve through gvi are exposed, as record fields 0 to 4. The index gives F#
             /// reflection the field order, so it must stay unique and in sequence.
@@ -533,22 +431,22 @@ namespace Da
                 else
                 {
                     int num = 0;
-                    // Field hashes are combined in the reverse of the order Equals tests them, guq
-                    // first and gum last. Every field Equals compares is hashed, so equal
+                    // Field hashes are combined in the reverse of the order Equals tests them, wbs
+                    // first and baseDate last. Every field Equals compares is hashed, so equal
                     // schedules get equal hashes; keep the two lists in step when adding a field.
                     // Each step adds the constant, the field hash and shifted copies of the
-                    // running value. Starting from 0 with a guq hash of 5, both shifts give 0 and
+                    // running value. Starting from 0 with a wbs hash of 5, both shifts give 0 and
                     // num becomes -1640531527 + 5 = -1640531522; the next step mixes in (num << 6)
                     // + (num >> 2), where >> keeps the sign of a negative num. This relies on
                     // unchecked int arithmetic: with overflow checking turned on, these sums would
                     // throw.
-                    num = -1640531527 + (this.guq.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.gup.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.guo.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.gun.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    // gum is a DateTime, which has no GetHashCode(comparer) overload, so it goes
+                    num = -1640531527 + (this.wbs.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this.calendars.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this.virtualNetwork.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this.network.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    // baseDate is a DateTime, which has no GetHashCode(comparer) overload, so it goes
                     // through F#'s generic hash with the comparer instead.
-                    num = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.gum) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.baseDate) + ((num << 6) + (num >> 2)));
                     return num;
                 }
             }
@@ -574,31 +472,31 @@ namespace Da
                     }
                     else
                     {
-                        // DateTime.Equals compares ticks only, so two gum values with the same
+                        // DateTime.Equals compares ticks only, so two baseDate values with the same
                         // ticks but a different Kind count as equal here. DateTime's hash also
                         // ignores Kind, which keeps it consistent with GetHashCode.
-                        if (System.DateTime.Equals(this.gum, obj.gum))
+                        if (System.DateTime.Equals(this.baseDate, obj.baseDate))
                         {
-                            var thisNetwork = this.gun;
-                            var otherNetwork = obj.gun;
+                            var thisNetwork = this.network;
+                            var otherNetwork = obj.network;
 
-                            // gun, guo, gup and guq are dereferenced directly here and in
+                            // network, virtualNetwork, calendars and wbs are dereferenced directly here and in
                             // GetHashCode, so each must be non-null on this instance. The comparer
                             // is passed down so nested values follow the same equality rules. The
                             // first mismatch returns false without testing later fields.
                             if (thisNetwork.Equals(otherNetwork, comp))
                             {
-                                var thisVirtualNetwork = this.guo;
-                                var otherVirtualNetwork = obj.guo;
+                                var thisVirtualNetwork = this.virtualNetwork;
+                                var otherVirtualNetwork = obj.virtualNetwork;
                                 if (thisVirtualNetwork.Equals(otherVirtualNetwork, comp))
                                 {
-                                    var thisCalendars = this.gup;
-                                    var otherCalendars = obj.gup;
+                                    var thisCalendars = this.calendars;
+                                    var otherCalendars = obj.calendars;
 
                                     if (thisCalendars.Equals(otherCalendars, comp))
                                     {
-                                        var thisWbs = this.guq;
-                                        var otherWbs = obj.guq;
+                                        var thisWbs = this.wbs;
+                                        var otherWbs = obj.wbs;
                                         return thisWbs.Equals(otherWbs, comp);
                                     }
                                     else
@@ -654,16 +552,16 @@ namespace Da
                     }
                     else
                     {
-                        if (System.DateTime.Equals(this.gum, obj.gum))
+                        if (System.DateTime.Equals(this.baseDate, obj.baseDate))
                         {
                             // This overload uses each field's own Equals rather than a comparer.
-                            if (this.gun.Equals(obj.gun))
+                            if (this.network.Equals(obj.network))
                             {
-                                if (this.guo.Equals(obj.guo))
+                                if (this.virtualNetwork.Equals(obj.virtualNetwork))
                                 {
-                                    if (this.gup.Equals(obj.gup))
+                                    if (this.calendars.Equals(obj.calendars))
                                     {
-                                        return this.guq.Equals(obj.guq);
+                                        return this.wbs.Equals(obj.wbs);
                                     }
                                     else
                                     {

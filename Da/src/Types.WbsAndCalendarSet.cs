@@ -17,25 +17,25 @@ namespace Da
         /// given comparer.
         /// </summary>
         internal static bool equalsUnifiedNetworkTailWithComparer(UnifiedNetwork @this, UnifiedNetwork obj, IEqualityComparer comp, Unit unitVar) =>
-            GenericEqualityWithComparerIntrinsic(comp, @this.gue, obj.gue)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.guf, obj.guf)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.gug, obj.gug)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.guh, obj.guh)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.gui, obj.gui)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.guj, obj.guj)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.guk, obj.guk)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.gul, obj.gul);
+            GenericEqualityWithComparerIntrinsic(comp, @this.unifiedSuccRels, obj.unifiedSuccRels)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.unifiedRelIdToSuccRelIdx, obj.unifiedRelIdToSuccRelIdx)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.unifiedPredHandles, obj.unifiedPredHandles)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.unifiedSuccHandles, obj.unifiedSuccHandles)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.activityCodes, obj.activityCodes)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.activityCodeToId, obj.activityCodeToId)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.activityNames, obj.activityNames)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.activityFirstNames, obj.activityFirstNames);
 
         /// <summary>Equality of every UnifiedNetwork field after the two counts.</summary>
         internal static bool equalsUnifiedNetworkTail(UnifiedNetwork @this, UnifiedNetwork obj, Unit unitVar) =>
-            GenericEqualityERIntrinsic(@this.guc, obj.guc)
-            && GenericEqualityERIntrinsic(@this.gud, obj.gud)
+            GenericEqualityERIntrinsic(@this.unifiedRels, obj.unifiedRels)
+            && GenericEqualityERIntrinsic(@this.unifiedPredRels, obj.unifiedPredRels)
             && equalsUnifiedNetworkTailWithComparer(@this, obj, LanguagePrimitives.GenericEqualityERComparer, null);
 
         public sealed partial class ConnectionStrings
         {
-            internal string grf => mainField;
-            internal string grg => cacheField;
+
+
         }
 
         public sealed partial class ProjectInfoSDA
@@ -60,22 +60,20 @@ namespace Da
 
         public sealed partial class UnifiedCalendarVersion
         {
-            internal int gse => id;
-            internal int gsf => calId;
-            internal int gsg => processedId;
-            internal string gsh => verName;
-            internal string gsi => calName;
-            internal TimeConversionFactors gsj => conversionFactors;
-            internal int gsk => firstProject;
+
+
+
+
+
+
         }
 
         public sealed partial class UnifiedCalendar
         {
-            internal int gsl => id;
-            internal UnifiedCalendarType gsm => calType;
-            internal string gsn => name;
-            internal bool gso => sharesNameWithOtherCalType;
-            internal TypedIndexArray<int> gsp => versions;
+
+
+
+
 
             public bool Equals(UnifiedCalendar obj, IEqualityComparer comp) =>
                 obj is not null && id == obj.id && calType.Equals(obj.calType, comp) && string.Equals(name, obj.name)
@@ -225,10 +223,9 @@ namespace Da
 
         public readonly partial struct UnifiedRel
         {
-            internal int gti => id;
-            internal int gtj => predActId;
-            internal int gtk => succActId;
-            internal RelationshipType gtl => relType;
+
+
+
         }
 
         public sealed partial class VirtualNetwork
@@ -243,27 +240,27 @@ namespace Da
 
         public sealed partial class UnifiedNetwork
         {
-            internal int gua => _numActivities;
-            internal int gub => _numRelationships;
-            internal TypedIndexArray<UnifiedRel> guc => _unifiedRels;
-            internal TypedIndexArray<UnifiedRel> gud => _unifiedPredRels;
-            internal UnifiedRel[] gue => _unifiedSuccRels;
-            internal TypedIndexArray<int> guf => _unifiedRelIdToSuccRelIdx;
-            internal TypedIndexArray<RelsHandle> gug => _unifiedPredHandles;
-            internal TypedIndexArray<RelsHandle> guh => _unifiedSuccHandles;
-            internal TypedIndexArray<string> gui => _activityCodes;
-            internal Dictionary<string, int> guj => _activityCodeToId;
-            internal TypedIndexArray<string> guk => _activityNames;
-            internal TypedIndexArray<int> gul => _activityFirstNames;
+
+
+
+
+
+
+
+
+
+
+
+
         }
 
         public sealed partial class UnifiedSchedule<TProcessedCalendar>
         {
-            internal DateTime gum => _baseDate;
-            internal UnifiedNetwork gun => _network;
-            internal VirtualNetwork guo => _virtualNetwork;
-            internal UnifiedCalendars<TProcessedCalendar> gup => _calendars;
-            internal UnifiedWbs guq => _wbs;
+
+
+
+
+
         }
 
         /// <summary>

@@ -145,13 +145,13 @@ namespace Da {
 
     internal static int hashUnifiedCalendarVersion(System.Collections.IEqualityComparer comp, Types.UnifiedCalendarVersion @this, Microsoft.FSharp.Core.Unit unitVar) {
       int hash = 0;
-      hash = combineHash(hash, @this.gsk);
-      hash = combineHash(hash, @this.gsj.GetHashCode(comp));
-      hash = combineHash(hash, hashOfString(@this.gsi));
-      hash = combineHash(hash, hashOfString(@this.gsh));
-      hash = combineHash(hash, @this.gsg);
-      hash = combineHash(hash, @this.gsf);
-      hash = combineHash(hash, @this.gse);
+      hash = combineHash(hash, @this.firstProject);
+      hash = combineHash(hash, @this.conversionFactors.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.calName));
+      hash = combineHash(hash, hashOfString(@this.verName));
+      hash = combineHash(hash, @this.processedId);
+      hash = combineHash(hash, @this.calId);
+      hash = combineHash(hash, @this.id);
       return hash;
     }
 
@@ -170,18 +170,18 @@ namespace Da {
     internal static int hashUnifiedNetwork(System.Collections.IEqualityComparer comp, Types.UnifiedNetwork @this, Microsoft.FSharp.Core.Unit unitVar) {
       int hash = 0;
       // Twelve fields are folded in this order, and reordering them changes every resulting hash.
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gul));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<string>>(comp, @this.guk));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.Dictionary<string, int>>(comp, @this.guj));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<string>>(comp, @this.gui));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.RelsHandle>>(comp, @this.guh));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.RelsHandle>>(comp, @this.gug));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.guf));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Types.UnifiedRel[]>(comp, @this.gue));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.UnifiedRel>>(comp, @this.gud));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.UnifiedRel>>(comp, @this.guc));
-      hash = combineHash(hash, @this.gub);
-      hash = combineHash(hash, @this.gua);
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.activityFirstNames));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<string>>(comp, @this.activityNames));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.Dictionary<string, int>>(comp, @this.activityCodeToId));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<string>>(comp, @this.activityCodes));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.RelsHandle>>(comp, @this.unifiedSuccHandles));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.RelsHandle>>(comp, @this.unifiedPredHandles));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.unifiedRelIdToSuccRelIdx));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Types.UnifiedRel[]>(comp, @this.unifiedSuccRels));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.UnifiedRel>>(comp, @this.unifiedPredRels));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Types.UnifiedRel>>(comp, @this.unifiedRels));
+      hash = combineHash(hash, @this.numRelationships);
+      hash = combineHash(hash, @this.numActivities);
       return hash;
     }
 
@@ -552,21 +552,21 @@ namespace Da {
     }
 
     /// <summary>
-    /// gwj, gwk, gwl and gwm are compared before the arrays, so the element-by-element checks run
+    /// startToStartLagMode, progressedSchedulingMode, lagCalendarMode and defaultCalendarId are compared before the arrays, so the element-by-element checks run
     /// only when those scalars already match. F# generic equality compares arrays structurally,
     /// requiring the same length and equal elements in order.
     /// </summary>
     internal static bool equalsScheduleSnapshot(Types.ScheduleSnapshot @this, Types.ScheduleSnapshot obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
-      if (@this.gwj == obj.gwj) {
-        if (@this.gwk == obj.gwk) {
-          if (@this.gwl == obj.gwl) {
-            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gwm;
-            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.gwm;
+      if (@this.startToStartLagMode == obj.startToStartLagMode) {
+        if (@this.progressedSchedulingMode == obj.progressedSchedulingMode) {
+          if (@this.lagCalendarMode == obj.lagCalendarMode) {
+            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.defaultCalendarId;
+            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.defaultCalendarId;
             if (thisValue.Equals((object)objValue, comp)) {
-              if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int[]>(comp, @this.gwn, obj.gwn)) {
-                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<AlignedActivity<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[]>(comp, @this.gwo, obj.gwo)) {
-                  if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gwp, obj.gwp)) {
-                    return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.gwq, obj.gwq);
+              if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int[]>(comp, @this.migratedResourceDependentActivities, obj.migratedResourceDependentActivities)) {
+                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<AlignedActivity<int, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>, Microsoft.FSharp.Core.FSharpValueOption<int>>[]>(comp, @this.alignedActivities, obj.alignedActivities)) {
+                  if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.activityXerIds, obj.activityXerIds)) {
+                    return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<int>>(comp, @this.activityXerFinishes, obj.activityXerFinishes);
                   }
                   return false;
                 }

@@ -61,12 +61,12 @@ namespace Da
                     if (style.IsSome)
                     {
                         var rel = globalRels.rawArrayUnsafe[style.Value];
-                        var actEss = actWeakCriticality.rawArrayUnsafe[rel.gtj];
+                        var actEss = actWeakCriticality.rawArrayUnsafe[rel.predActId];
                         // The relationship is styled Data only when both of its end activities
                         // have a bit of mask 12 set in their weak criticality; if either end lacks
                         // it, the style is Highlight.
                         if (((actEss.data & 12) != 0) &&
-                            (((actWeakCriticality.rawArrayUnsafe[rel.gtk].data & 12) != 0)))
+                            (((actWeakCriticality.rawArrayUnsafe[rel.succActId].data & 12) != 0)))
                         {
                             edgeStyle = (OverlayEdgeStyle.Data);
                         }

@@ -115,7 +115,7 @@ public static partial class Core
         }
         // The first input takes the schedule-wide default value from the unified schedule, not
         // anything derived from the constraint.
-        int scheduleDefault = unifiedSchedule.gup.dummyCalendarId;
+        int scheduleDefault = unifiedSchedule.calendars.dummyCalendarId;
         int constraintOffset;
         // The offset is the number of date units from the data date to a future constraint date,
         // and 0 for one already reached. For example, data date 100 and constraint 130 give 30.
@@ -157,11 +157,11 @@ public static partial class Core
         };
 
         // The low 22 bits of _word index the virtual activity descriptors.
-        Types.VirtualActivityDesc virtualActivityDesc = unifiedSchedule.guo.gtu.rawArrayUnsafe[activityProgressArrow._word & 4194303];
+        Types.VirtualActivityDesc virtualActivityDesc = unifiedSchedule.virtualNetwork.gtu.rawArrayUnsafe[activityProgressArrow._word & 4194303];
         // gtm packs a kind in its top 8 bits and an index in its low 24 bits. For example,
         // 0x01000005 is kind 1 with index 5. The index is read differently for each kind.
         int index = virtualActivityDesc.gtm & 16777215;
-        TypedIndexArray<string> nativeActCodes = unifiedSchedule.gun.gui;
+        TypedIndexArray<string> nativeActCodes = unifiedSchedule.network.activityCodes;
 
         switch (virtualActivityDesc.gtm >> 24)
         {
@@ -171,12 +171,12 @@ public static partial class Core
             // ends' codes and the relationship type, for example "A->FS->B lag start".
             case 1:
                 {
-                    Types.UnifiedRel unifiedRel = unifiedSchedule.gun.guc.rawArrayUnsafe[index];
+                    Types.UnifiedRel unifiedRel = unifiedSchedule.network.unifiedRels.rawArrayUnsafe[index];
 
                     object[] printfArgs = new object[4];
-                    printfArgs[0] = nativeActCodes.rawArrayUnsafe[unifiedRel.gtj];
-                    printfArgs[1] = Da.Helpers.printRelTypeAbbrev(unifiedRel.gtl);
-                    printfArgs[2] = nativeActCodes.rawArrayUnsafe[unifiedRel.gtk];
+                    printfArgs[0] = nativeActCodes.rawArrayUnsafe[unifiedRel.predActId];
+                    printfArgs[1] = Da.Helpers.printRelTypeAbbrev(unifiedRel.relType);
+                    printfArgs[2] = nativeActCodes.rawArrayUnsafe[unifiedRel.succActId];
                     printfArgs[3] = category;
 
                     return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, string, string, string>>("%P()->%P()->%P() lag %P()", printfArgs, null));
@@ -213,10 +213,10 @@ public static partial class Core
         };
 
         // The low 22 bits of _word index the virtual relationships.
-        Types.VirtualRel virtualRel = unifiedSchedule.guo.gtx.rawArrayUnsafe[relationshipProgressArrow._word & 4194303];
-        TypedIndexArray<Types.VirtualActivityDesc> virtualActivityDescs = unifiedSchedule.guo.gtu;
-        TypedIndexArray<string> nativeActCodes = unifiedSchedule.gun.gui;
-        TypedIndexArray<Types.UnifiedRel> unifiedRels = unifiedSchedule.gun.guc;
+        Types.VirtualRel virtualRel = unifiedSchedule.virtualNetwork.gtx.rawArrayUnsafe[relationshipProgressArrow._word & 4194303];
+        TypedIndexArray<Types.VirtualActivityDesc> virtualActivityDescs = unifiedSchedule.virtualNetwork.gtu;
+        TypedIndexArray<string> nativeActCodes = unifiedSchedule.network.activityCodes;
+        TypedIndexArray<Types.UnifiedRel> unifiedRels = unifiedSchedule.network.unifiedRels;
 
         // predActId is the from end of the virtual relationship and succActId the to end. Each is
         // described by its own kind.
@@ -228,10 +228,10 @@ public static partial class Core
             case 0:
                 fromText = nativeActCodes.rawArrayUnsafe[index];
                 break;
-            // A lag activity is named after the predecessor (gtj) of its relationship when it is
-            // the from end, and after the successor (gtk) when it is the to end.
+            // A lag activity is named after the predecessor (predActId) of its relationship when it is
+            // the from end, and after the successor (succActId) when it is the to end.
             case 1:
-                fromText = string.Concat(nativeActCodes.rawArrayUnsafe[unifiedRels.rawArrayUnsafe[index].gtj], " lag");
+                fromText = string.Concat(nativeActCodes.rawArrayUnsafe[unifiedRels.rawArrayUnsafe[index].predActId], " lag");
                 break;
             case 2:
                 fromText = string.Concat(nativeActCodes.rawArrayUnsafe[index], " constraint");
@@ -256,7 +256,7 @@ public static partial class Core
                 toText = nativeActCodes.rawArrayUnsafe[index];
                 break;
             case 1:
-                toText = "lag to " + nativeActCodes.rawArrayUnsafe[unifiedRels.rawArrayUnsafe[index].gtk];
+                toText = "lag to " + nativeActCodes.rawArrayUnsafe[unifiedRels.rawArrayUnsafe[index].succActId];
                 break;
             case 2:
                 toText = string.Concat(nativeActCodes.rawArrayUnsafe[index], " constraint");
@@ -301,16 +301,16 @@ public static partial class Core
             case 1:
                 {
                     // A lag activity writes both relationship ends and then a single type byte, so
-                    // a reader must read two strings and a byte for kind 1. It reads from gun.gud,
-                    // while the describe methods read from gun.guc.
+                    // a reader must read two strings and a byte for kind 1. It reads from network.unifiedPredRels,
+                    // while the describe methods read from network.unifiedRels.
                     writer.Write((arrowTypeByte << 24) | (arrowFlagsByte << 8) | 1);
-                    Types.UnifiedRel unifiedRel = unifiedSchedule.gun.gud.rawArrayUnsafe[actDesc.gtm & 16777215];
+                    Types.UnifiedRel unifiedRel = unifiedSchedule.network.unifiedPredRels.rawArrayUnsafe[actDesc.gtm & 16777215];
 
-                    writer.Write(actCodes.rawArrayUnsafe[unifiedRel.gtj]);
-                    writer.Write(actCodes.rawArrayUnsafe[unifiedRel.gtk]);
+                    writer.Write(actCodes.rawArrayUnsafe[unifiedRel.predActId]);
+                    writer.Write(actCodes.rawArrayUnsafe[unifiedRel.succActId]);
                     // The byte codes 0-3 are part of the stream format. Reordering them changes
                     // how existing streams read.
-                    switch (unifiedRel.gtl)
+                    switch (unifiedRel.relType)
                     {
                         case RelationshipType.finishToStart:
                             writer.Write((byte)0);

@@ -654,11 +654,11 @@ namespace Da.Report
           try {
             while (enumerator.MoveNext()) {
               int act = enumerator.Current;
-              // The activity code is read straight from gui by activity id. The name takes two
-              // steps: activityNames maps the id to an index into guk.
-              string code = ((network.gui).rawArrayUnsafe[(act)]);
+              // The activity code is read straight from activityCodes by activity id. The name takes two
+              // steps: activityNames maps the id to an index into activityNames.
+              string code = ((network.activityCodes).rawArrayUnsafe[(act)]);
               int nameIdx = inputsAndOutputs.inputs.activityNames.rawArrayUnsafe[act];
-              pathStrings.Add(new PathFragment<string, string>(code, network.guk.rawArrayUnsafe[nameIdx]));
+              pathStrings.Add(new PathFragment<string, string>(code, network.activityNames.rawArrayUnsafe[nameIdx]));
 
             }
 
