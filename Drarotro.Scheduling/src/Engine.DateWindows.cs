@@ -626,7 +626,7 @@ public static partial class Engine
     public bool Equals(Engine.ImpulseData obj, IEqualityComparer comp)
     {
       if (this != null)
-        return obj != null && Engine.cw(this, obj, comp, null);
+        return obj != null && Engine.impulseDataEquals(this, obj, comp, null);
       return obj == null;
     }
   }

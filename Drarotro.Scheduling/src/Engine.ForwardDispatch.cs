@@ -89,7 +89,7 @@ namespace Drarotro.Scheduling
         /// run since the predecessor's actual finish (FF) or actual start (SS, SF) up to the data
         /// date, never below 0; none once both ends are done.
         /// </summary>
-        internal static int cy<T>(ScheduleInputs<T> schedule, ActivityInputs activity, int lag, ActivityInputs pred, RelationshipType relType, Calendars.ProcessedCalendar lagCalendar, Unit unitVar)
+        internal static int remainingLagAfterActuals<T>(ScheduleInputs<T> schedule, ActivityInputs activity, int lag, ActivityInputs pred, RelationshipType relType, Calendars.ProcessedCalendar lagCalendar, Unit unitVar)
         {
             int predActual = relType == RelationshipType.FF ? pred.actualFinishR : pred.actualStartR;
             if (activity.actualFinishR < int.MaxValue && predActual < int.MaxValue)
@@ -100,16 +100,16 @@ namespace Drarotro.Scheduling
         }
 
         /// <summary>Structural equality of impulse data, field by field; the hash is hashImpulseData.</summary>
-        internal static bool cw(ImpulseData @this, ImpulseData obj, IEqualityComparer comp, Unit unitVar)
+        internal static bool impulseDataEquals(ImpulseData @this, ImpulseData obj, IEqualityComparer comp, Unit unitVar)
         {
             return obj != null
-                && @this.eb == obj.eb && @this.ec == obj.ec && @this.ed == obj.ed
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.ee, obj.ee)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.ef, obj.ef)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.eg, obj.eg)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.eh, obj.eh)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.ei, obj.ei)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.ej, obj.ej);
+                && @this.NextShiftingChangeMinutes == obj.NextShiftingChangeMinutes && @this.NextStartJumpMinutes == obj.NextStartJumpMinutes && @this.NextFinishJumpMinutes == obj.NextFinishJumpMinutes
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.MinRemainingBeforeStall, obj.MinRemainingBeforeStall)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.EligibleForFinishImpulse, obj.EligibleForFinishImpulse)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.IsBeingPushed, obj.IsBeingPushed)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.ShiftingStatuses, obj.ShiftingStatuses)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.PseudoShiftingAlapActs, obj.PseudoShiftingAlapActs)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.StableOnFinishSwitchbacks, obj.StableOnFinishSwitchbacks);
         }
 
         /// <summary>Allocates the outputs and buffers of one calculation for the given network size.</summary>
@@ -135,34 +135,10 @@ namespace Drarotro.Scheduling
                 ShiftingFlags = (byte)((isStartShifting ? 4 : 0) | (isFinishShifting ? 2 : 0) | (isLogicalStartShifting ? 1 : 0));
             }
 
-            // The flag byte under the names other files read it by.
-            internal byte ea => ShiftingFlags;
-
+            // The flag byte under the name other files read it by.
             internal byte shiftFlags => ShiftingFlags;
 
             internal bool IsInProgress() => IsStartOrFinishShifting;
-        }
-
-        public sealed partial class ImpulseData
-        {
-            // Short names other files use for the fields, in field order.
-            internal int eb => NextShiftingChangeMinutes;
-
-            internal int ec => NextStartJumpMinutes;
-
-            internal int ed => NextFinishJumpMinutes;
-
-            internal Dictionary<int, int> ee => MinRemainingBeforeStall;
-
-            internal TypedIndexArray<bool> ef => EligibleForFinishImpulse;
-
-            internal TypedIndexArray<bool> eg => IsBeingPushed;
-
-            internal TypedIndexArray<ActShiftingStatus> eh => ShiftingStatuses;
-
-            internal HashSet<int> ei => PseudoShiftingAlapActs;
-
-            internal List<StableOnFinishMinuteSwitchback> ej => StableOnFinishSwitchbacks;
         }
 
         public abstract partial class CriticalSetCalculationMode

@@ -52,7 +52,7 @@ namespace Drarotro.Scheduling {
         case Impulse.Forward:
           // Only a forward impulse rebuilds the impulse activity set; the other modes keep it as
           // it is.
-          impulseData.ei.Clear();
+          impulseData.PseudoShiftingAlapActs.Clear();
           (isBackwardPass, isForwardPass) = (false, true);
 
           break;
@@ -60,12 +60,12 @@ namespace Drarotro.Scheduling {
           throw new Exception("impossible");
       }
 
-      Dictionary<int, int> pendingCounts = impulseData.ee;
-      UtilFs.Collections.TypedIndexArray<bool> isPinned = impulseData.ef;
-      UtilFs.Collections.TypedIndexArray<bool> isOnJump = impulseData.eg;
-      UtilFs.Collections.TypedIndexArray<ActShiftingStatus> actShiftingStatus = impulseData.eh;
-      HashSet<int> impulseActivityIds = impulseData.ei;
-      List<StableOnFinishMinuteSwitchback> stableOnFinishMinuteSwitchbacks = impulseData.ej;
+      Dictionary<int, int> pendingCounts = impulseData.MinRemainingBeforeStall;
+      UtilFs.Collections.TypedIndexArray<bool> isPinned = impulseData.EligibleForFinishImpulse;
+      UtilFs.Collections.TypedIndexArray<bool> isOnJump = impulseData.IsBeingPushed;
+      UtilFs.Collections.TypedIndexArray<ActShiftingStatus> actShiftingStatus = impulseData.ShiftingStatuses;
+      HashSet<int> impulseActivityIds = impulseData.PseudoShiftingAlapActs;
+      List<StableOnFinishMinuteSwitchback> stableOnFinishMinuteSwitchbacks = impulseData.StableOnFinishSwitchbacks;
       var minUntilNextPotentialIsShiftingChange = int.MaxValue;
       var minUntilNextStartJump = int.MaxValue;
       var minUntilNextFinishJump = int.MaxValue;
@@ -95,7 +95,7 @@ namespace Drarotro.Scheduling {
         var isStarted = actInputs.actualStartR < int.MaxValue;
         var isFinished = actInputs.actualFinishR < int.MaxValue;
         var isShifting = isBackwardPass
-                         && (actShiftingStatus.rawArrayUnsafe[actInputs.id].ea & ShiftingBits) != 0;
+                         && (actShiftingStatus.rawArrayUnsafe[actInputs.id].ShiftingFlags & ShiftingBits) != 0;
 
         // Started or finished sides begin at int.MinValue so the Math.Max calls below take the
         // actual date or the progress result.
@@ -224,7 +224,7 @@ namespace Drarotro.Scheduling {
               var relFlags = rel.exists_ignored_hasLag_unused_isFinal_relType_id;
               if ((relFlags & RelStateMask) != RelActive)
                 continue;
-              if ((actShiftingStatus.rawArrayUnsafe[rel.relatedId].ea & ShiftingBits) == 0)
+              if ((actShiftingStatus.rawArrayUnsafe[rel.relatedId].ShiftingFlags & ShiftingBits) == 0)
                 continue;
 
               var relIndex = relFlags & RelIdMask;
@@ -318,7 +318,7 @@ namespace Drarotro.Scheduling {
                 var relFlags = rel.exists_ignored_hasLag_unused_isFinal_relType_id;
                 if ((relFlags & RelStateMask) != RelActive)
                   continue;
-                if ((actShiftingStatus.rawArrayUnsafe[rel.relatedId].ea & ShiftingBits) == 0)
+                if ((actShiftingStatus.rawArrayUnsafe[rel.relatedId].ShiftingFlags & ShiftingBits) == 0)
                   continue;
 
                 var relIndex = relFlags & RelIdMask;

@@ -30,7 +30,7 @@ public static partial class Engine {
       case Engine.Impulse.Forward:
         // Only the Forward impulse clears alapActivityIds, so under other impulses entries from an
         // earlier run stay in the list passed to ALAP finalization.
-        impulseData.ei.Clear();
+        impulseData.PseudoShiftingAlapActs.Clear();
         impulseFlags = new System.ValueTuple<bool, bool>(false, true);
         break;
       default:
@@ -40,12 +40,12 @@ public static partial class Engine {
     // helpers read the previous shifting status (Backward only).
     var shouldComputeIsShifting = impulseFlags.Item2;
     var shouldTrackShiftingStatusChanges = impulseFlags.Item1;
-    var shiftCounts = impulseData.ee;
-    var stableOnFinishFlags = impulseData.ef;
-    var zeroSlackFlags = impulseData.eg;
-    var shiftingStatuses = impulseData.eh;
-    var alapActivityIds = impulseData.ei;
-    var switchbacks = impulseData.ej;
+    var shiftCounts = impulseData.MinRemainingBeforeStall;
+    var stableOnFinishFlags = impulseData.EligibleForFinishImpulse;
+    var zeroSlackFlags = impulseData.IsBeingPushed;
+    var shiftingStatuses = impulseData.ShiftingStatuses;
+    var alapActivityIds = impulseData.PseudoShiftingAlapActs;
+    var switchbacks = impulseData.StableOnFinishSwitchbacks;
     // int.MaxValue means no bound was found; these stay at MaxValue if nothing limits how far the
     // status date can advance.
     var minUntilNextPotentialIsShiftingChange = int.MaxValue;
@@ -68,7 +68,7 @@ public static partial class Engine {
       var activityConstraintType = (ActivityConstraintType)(activityInputs.exists_activityConstraint & 7);
       var calendar = schedule.calendars.rawArrayUnsafe[activityInputs.calendarId];
       var remDuration = activityInputs.rd;
-      var isShifting = shouldTrackShiftingStatusChanges && (shiftingStatuses.rawArrayUnsafe[activityInputs.id].ea & 6) != 0;
+      var isShifting = shouldTrackShiftingStatusChanges && (shiftingStatuses.rawArrayUnsafe[activityInputs.id].ShiftingFlags & 6) != 0;
       var flags = activityInputs.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt;
       var isStarted = activityInputs.actualStartR < int.MaxValue;
       var isFinished = activityInputs.actualFinishR < int.MaxValue;
@@ -217,7 +217,7 @@ public static partial class Engine {
               continue;
             }
             // Only predecessors that are themselves shifting can make this activity shift.
-            if ((shiftingStatuses.rawArrayUnsafe[relationship.relatedId].ea & 6) == 0) {
+            if ((shiftingStatuses.rawArrayUnsafe[relationship.relatedId].ShiftingFlags & 6) == 0) {
               continue;
             }
             var relIndex = bits & 33554431;
@@ -323,7 +323,7 @@ public static partial class Engine {
               if ((bits & -1073741824) != int.MinValue) {
                 continue;
               }
-              if ((shiftingStatuses.rawArrayUnsafe[relationship.relatedId].ea & 6) == 0) {
+              if ((shiftingStatuses.rawArrayUnsafe[relationship.relatedId].ShiftingFlags & 6) == 0) {
                 continue;
               }
               var relIndex = bits & 33554431;

@@ -55,7 +55,7 @@ namespace Drarotro.Scheduling
                     forwardPassIsAfterAForwardOne = false;
                     break;
                 case Impulse.Forward:
-                    impulseData.ei.Clear();
+                    impulseData.PseudoShiftingAlapActs.Clear();
                     forwardPassIsAfterABackwardOne = false;
                     forwardPassIsAfterAForwardOne = true;
                     break;
@@ -63,12 +63,12 @@ namespace Drarotro.Scheduling
                     throw new Exception("impossible");
             }
             
-            var volatileElementsByActivityId = impulseData.ee;
-            var volatileElementIsUnmovableByActivityId = impulseData.ef;
-            var shiftingDistanceIsZeroByActivityId = impulseData.eg;
-            var shiftingStatusesByActivityId = impulseData.eh;
-            var potentialIsShiftingActivityIds = impulseData.ei;
-            var switchbacksCache = impulseData.ej;
+            var volatileElementsByActivityId = impulseData.MinRemainingBeforeStall;
+            var volatileElementIsUnmovableByActivityId = impulseData.EligibleForFinishImpulse;
+            var shiftingDistanceIsZeroByActivityId = impulseData.IsBeingPushed;
+            var shiftingStatusesByActivityId = impulseData.ShiftingStatuses;
+            var potentialIsShiftingActivityIds = impulseData.PseudoShiftingAlapActs;
+            var switchbacksCache = impulseData.StableOnFinishSwitchbacks;
 
             // Int32.MaxValue stands for "no change ahead", and Int32.MinValue marks that no finish
             // has been seen yet.
@@ -105,7 +105,7 @@ namespace Drarotro.Scheduling
                     // Only after a backward impulse does the previous finish or potential-start
                     // shifting status alter how dates are placed on the calendar.
                     var wasPotentialIsShifting = forwardPassIsAfterABackwardOne
-                        && (shiftingStatusesByActivityId.rawArrayUnsafe[flattenedActivity.id].ea & (FinishIsShifting | PotentialStartIsShifting)) != 0;
+                        && (shiftingStatusesByActivityId.rawArrayUnsafe[flattenedActivity.id].ShiftingFlags & (FinishIsShifting | PotentialStartIsShifting)) != 0;
                     
                     int logicalStartWithRetainedLogic;
                     int logicalFinishWithRetainedLogic;
@@ -381,7 +381,7 @@ namespace Drarotro.Scheduling
                                                 // can carry the shift through an FS link. Otherwise
                                                 // the distance stays Int32.MaxValue, which never
                                                 // lowers a minimum.
-                                                if ((predActShiftingStatus.ea & FinishIsShifting) == 0)
+                                                if ((predActShiftingStatus.ShiftingFlags & FinishIsShifting) == 0)
                                                     (relConditionProceeds, relDist, relStableDist) = (false, Int32.MaxValue, Int32.MaxValue);
                                                 else if (relatedActivity.actualFinishR < Int32.MaxValue)
                                                 {
@@ -437,7 +437,7 @@ namespace Drarotro.Scheduling
                                                     (relConditionProceeds, relDist, relStableDist) = (false, Int32.MaxValue, Int32.MaxValue);
                                                 else if (relatedActivity.actualStartR < Int32.MaxValue)
                                                 {
-                                                    if ((predActShiftingStatus.ea & StartIsShifting) != 0)
+                                                    if ((predActShiftingStatus.ShiftingFlags & StartIsShifting) != 0)
                                                     {
                                                         var predLogicalStart = actualLogicalEarlyStartsByActivityId.rawArrayUnsafe[relatedActivityId];
                                                         var remainingLag = remainingLagsByRelId.rawArrayUnsafe[relIndex];
@@ -461,7 +461,7 @@ namespace Drarotro.Scheduling
                                                     else
                                                         (relConditionProceeds, relDist, relStableDist) = (false, Int32.MaxValue, Int32.MaxValue);
                                                 }
-                                                else if ((predActShiftingStatus.ea & PotentialStartIsShifting) != 0)
+                                                else if ((predActShiftingStatus.ShiftingFlags & PotentialStartIsShifting) != 0)
                                                 {
                                                     relConditionProceeds = true;
                                                     relDist = relatedActivityCalendar.GetWorkingMinutesBetweenForPotentialNegativeStart(relDrivingDate, logicalStartWithRetainedLogic);
@@ -475,7 +475,7 @@ namespace Drarotro.Scheduling
                                             }
                                         case RelationshipType.FF:
                                             {
-                                                if ((predActShiftingStatus.ea & FinishIsShifting) == 0)
+                                                if ((predActShiftingStatus.ShiftingFlags & FinishIsShifting) == 0)
                                                     (relConditionProceeds, relDist, relStableDist) = (false, Int32.MaxValue, Int32.MaxValue);
                                                 else if (relatedActivity.actualFinishR < Int32.MaxValue)
                                                 {
@@ -497,7 +497,7 @@ namespace Drarotro.Scheduling
                                             {
                                                 if (relatedActivity.actualStartR < Int32.MaxValue)
                                                 {
-                                                    if ((predActShiftingStatus.ea & StartIsShifting) != 0)
+                                                    if ((predActShiftingStatus.ShiftingFlags & StartIsShifting) != 0)
                                                     {
                                                         var predLogicalStart = actualLogicalEarlyStartsByActivityId.rawArrayUnsafe[relatedActivityId];
                                                         var remainingLag = remainingLagsByRelId.rawArrayUnsafe[relIndex];
@@ -513,7 +513,7 @@ namespace Drarotro.Scheduling
                                                     else
                                                         (relConditionProceeds, relDist, relStableDist) = (false, Int32.MaxValue, Int32.MaxValue);
                                                 }
-                                                else if ((predActShiftingStatus.ea & PotentialStartIsShifting) != 0)
+                                                else if ((predActShiftingStatus.ShiftingFlags & PotentialStartIsShifting) != 0)
                                                     (relConditionProceeds, relDist, relStableDist) = (true, relatedActivityCalendar.GetWorkingMinutesBetweenForPotentialNegativeStart(relDrivingDate, logicalFinishWithRetainedLogic), Int32.MaxValue);
                                                 else
                                                     (relConditionProceeds, relDist, relStableDist) = (false, Int32.MaxValue, Int32.MaxValue);
@@ -645,7 +645,7 @@ namespace Drarotro.Scheduling
                                                     var relatedActivityDrivingDate = drivingDatesByRelIndex.rawArrayUnsafe[relIndex];
                                                     var relatedActShiftingStatus = shiftingStatusesByActivityId.rawArrayUnsafe[relatedActivityId];
                                                     int newDistBetween;
-                                                    if ((relatedActShiftingStatus.ea & FinishIsShifting) == 0)
+                                                    if ((relatedActShiftingStatus.ShiftingFlags & FinishIsShifting) == 0)
                                                         newDistBetween = Int32.MaxValue;
                                                     else if (relatedActivity.actualFinishR < Int32.MaxValue)
                                                     {
@@ -670,7 +670,7 @@ namespace Drarotro.Scheduling
                                                     int newDistBetween;
                                                     if (relatedActivity.actualStartR < Int32.MaxValue)
                                                     {
-                                                        if ((relatedActShiftingStatus.ea & StartIsShifting) != 0 && !schedule.ignoreRetainedLogicForStartToStart)
+                                                        if ((relatedActShiftingStatus.ShiftingFlags & StartIsShifting) != 0 && !schedule.ignoreRetainedLogicForStartToStart)
                                                         {
                                                             var predLogicalStart = actualLogicalEarlyStartsByActivityId.rawArrayUnsafe[relatedActivityId];
                                                             var remainingLag = remainingLagsByRelId.rawArrayUnsafe[relIndex];
@@ -683,7 +683,7 @@ namespace Drarotro.Scheduling
                                                         else
                                                             newDistBetween = Int32.MaxValue;
                                                     }
-                                                    else if ((relatedActShiftingStatus.ea & PotentialStartIsShifting) != 0)
+                                                    else if ((relatedActShiftingStatus.ShiftingFlags & PotentialStartIsShifting) != 0)
                                                         newDistBetween = relatedActivityCalendar.GetWorkingMinutesBetweenForPotentialNegativeStart(relatedActivityDrivingDate, newActualLogicalStart);
                                                     else
                                                         newDistBetween = Int32.MaxValue;
@@ -697,7 +697,7 @@ namespace Drarotro.Scheduling
                                                     var relatedActivityDrivingDate = drivingDatesByRelIndex.rawArrayUnsafe[relIndex];
                                                     var relatedActShiftingStatus = shiftingStatusesByActivityId.rawArrayUnsafe[relatedActivityId];
                                                     int newDistBetween;
-                                                    if ((relatedActShiftingStatus.ea & FinishIsShifting) == 0)
+                                                    if ((relatedActShiftingStatus.ShiftingFlags & FinishIsShifting) == 0)
                                                         newDistBetween = Int32.MaxValue;
                                                     else if (relatedActivity.actualFinishR < Int32.MaxValue)
                                                     {
@@ -722,7 +722,7 @@ namespace Drarotro.Scheduling
                                                     int newDistBetween;
                                                     if (relatedActivity.actualStartR < Int32.MaxValue)
                                                     {
-                                                        if ((relatedActShiftingStatus.ea & StartIsShifting) != 0)
+                                                        if ((relatedActShiftingStatus.ShiftingFlags & StartIsShifting) != 0)
                                                         {
                                                             var predLogicalStart = actualLogicalEarlyStartsByActivityId.rawArrayUnsafe[relatedActivityId];
                                                             var remainingLag = remainingLagsByRelId.rawArrayUnsafe[relIndex];
@@ -735,7 +735,7 @@ namespace Drarotro.Scheduling
                                                         else
                                                             newDistBetween = Int32.MaxValue;
                                                     }
-                                                    else if ((relatedActShiftingStatus.ea & PotentialStartIsShifting) != 0)
+                                                    else if ((relatedActShiftingStatus.ShiftingFlags & PotentialStartIsShifting) != 0)
                                                         newDistBetween = relatedActivityCalendar.GetWorkingMinutesBetweenForPotentialNegativeStart(relatedActivityDrivingDate, newActualLogicalFinish);
                                                     else
                                                         newDistBetween = Int32.MaxValue;

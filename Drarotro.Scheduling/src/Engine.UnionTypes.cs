@@ -25,9 +25,9 @@ namespace Drarotro.Scheduling
             public bool Equals(ImpulseData obj)
             {
                 // A null receiver equals only null. Otherwise equality goes through
-                // Engine.__equals__ with no comparer, so this overload and the comparer overload
+                // Engine.impulseDataEquals with no comparer, so this overload and the comparer overload
                 // can differ only by what that helper does with a null comparer.
-                return this is null ? obj is null : Engine.cw(this, obj, LanguagePrimitives.GenericEqualityERComparer, null);
+                return this is null ? obj is null : Engine.impulseDataEquals(this, obj, LanguagePrimitives.GenericEqualityERComparer, null);
             }
 
             public sealed override bool Equals(object obj)

@@ -38,7 +38,7 @@ public static partial class Engine
         // progress-override late dates; every other active activity has its backward-pass output
         // cleared instead of keeping stale values.
         if ((uint)(activity.exists_activityConstraint & int.MinValue) > 0)
-          Engine.backwardPassProcessActivityProgressOverride(fOption, schedule, flag, impulseData.ei, forwardOutput, output, activity);
+          Engine.backwardPassProcessActivityProgressOverride(fOption, schedule, flag, impulseData.PseudoShiftingAlapActs, forwardOutput, output, activity);
         else
           Engine.backwardPassClearActivityOutput(schedule, activity, output);
       }
@@ -119,17 +119,17 @@ public static partial class Engine
     static int combine(int current, int value) => -1640531527 + (value + ((current << 6) + (current >> 2)));
 
     var hash = 0;
-    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.ej));
-    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.ei));
-    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.eh));
-    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.eg));
-    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.ef));
-    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.ee));
+    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.StableOnFinishSwitchbacks));
+    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.PseudoShiftingAlapActs));
+    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.ShiftingStatuses));
+    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.IsBeingPushed));
+    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.EligibleForFinishImpulse));
+    hash = combine(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, impulseData.MinRemainingBeforeStall));
     // The last three fields are combined as raw ints, without going through the comparer; only the
     // first six fields use the structural comparer.
-    hash = combine(hash, impulseData.ed);
-    hash = combine(hash, impulseData.ec);
-    hash = combine(hash, impulseData.eb);
+    hash = combine(hash, impulseData.NextFinishJumpMinutes);
+    hash = combine(hash, impulseData.NextStartJumpMinutes);
+    hash = combine(hash, impulseData.NextShiftingChangeMinutes);
     return hash;
   }
 

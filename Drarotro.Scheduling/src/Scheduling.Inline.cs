@@ -90,8 +90,8 @@ namespace Drarotro.Scheduling
                 }
                 else
                 {
-                    // Every relationship type other than FS is handled by cy.
-                    return cy(schedule, activity, lag, pred, relType, lagCalendar, null);
+                    // Every relationship type other than FS is handled by remainingLagAfterActuals.
+                    return remainingLagAfterActuals(schedule, activity, lag, pred, relType, lagCalendar, null);
                 }
             }
             else
