@@ -62,9 +62,9 @@ internal static void backwardPassProcessActivityP6RetainedLogic<T>(Microsoft.FSh
         int succId = succRel.relatedId;
         ActivityInputs succActivity = schedule.activities.rawArrayUnsafe[succId];
         ActivityConstraintType succConstraint = (ActivityConstraintType)(succActivity.exists_activityConstraint & 7);
-        // A successor constrained to start on or finish on a date is fixed, so its late date does
+        // A successor with a mandatory start or finish is fixed, so its late date does
         // not flow back through this link. The link's float stays infinite.
-        if ((succConstraint == ActivityConstraintType.StartOn) || (succConstraint == ActivityConstraintType.FinishOn)) {
+        if ((succConstraint == ActivityConstraintType.MandatoryStart) || (succConstraint == ActivityConstraintType.MandatoryFinish)) {
           relTotalFloat.rawArrayUnsafe[relId] = int.MaxValue;
           relIsDriving.rawArrayUnsafe[relId] = false;
         }

@@ -14,7 +14,7 @@ namespace Drarotro.Scheduling
     public static partial class Engine
     {
         /// <summary>
-        /// Pushes each unstarted activity with a finish-on-or-before constraint later by the
+        /// Pushes each unstarted activity with an as-late-as-possible constraint later by the
         /// working minutes its successors and the project finish leave free, and also fills the
         /// backward-start buffer that later activities in topological order read. Updates early
         /// starts and finishes in place and stores the resulting finish in postALAPProjectFinish.
@@ -40,7 +40,7 @@ namespace Drarotro.Scheduling
                 var activity = schedule.activities.rawArrayUnsafe[schedule.topoSortedActivityIds[index]];
                 // The low three bits of exists_activityConstraint hold the constraint type; the
                 // remaining bits above them hold the constraint date.
-                var isBCChangeRemainingLate = (ActivityConstraintType)(activity.exists_activityConstraint & 7) == activityConstraintFinishOnOrBefore;
+                var isBCChangeRemainingLate = (ActivityConstraintType)(activity.exists_activityConstraint & 7) == ALAP;
                 var calendar = schedule.calendars.rawArrayUnsafe[activity.calendarId];
                 // int.MaxValue means no successor limited the value. Because Min is used
                 // throughout, an activity with no qualifying successors is limited only by the
@@ -204,7 +204,7 @@ namespace Drarotro.Scheduling
         /// <summary>
         /// Same shifting as the function above, but it reads successor early starts directly
         /// instead of a backward-start buffer. Because of that, it needs no buffers and skips every
-        /// activity that is not an unstarted finish-on-or-before activity.
+        /// activity that is not an unstarted as-late-as-possible activity.
         /// </summary>
         internal static void doALAPFinalizationAlternate<a>(ScheduleInputs<a> schedule, bool isForwardImpulse, HashSet<int> pseudoShiftingActsOutput, ForwardPassOutput output)
         {
@@ -220,7 +220,7 @@ namespace Drarotro.Scheduling
             {
 
                 var activity = schedule.activities.rawArrayUnsafe[schedule.topoSortedActivityIds[index]];
-                var isBCChangeRemainingLate = (ActivityConstraintType)(activity.exists_activityConstraint & 7) == activityConstraintFinishOnOrBefore;
+                var isBCChangeRemainingLate = (ActivityConstraintType)(activity.exists_activityConstraint & 7) == ALAP;
                 if (!isBCChangeRemainingLate)
                 {
                     continue;
@@ -525,7 +525,7 @@ namespace Drarotro.Scheduling
         {
             switch (constraintType)
             {
-                case activityConstraintStartOn:
+                case MandatoryStart:
                 {
                     // Masking with int.MaxValue drops the sign bit before the shift, so the
                     // decoded constraint date is never negative.
@@ -549,7 +549,7 @@ namespace Drarotro.Scheduling
 
                     break;
                 }
-                case activityConstraintStartOnOrAfter:
+                case MandatoryFinish:
                 {
                     int constraintDate = (activity.exists_activityConstraint & (int.MaxValue)) >> 3;
                     if (activityType == ActivityType.milestone)
@@ -576,7 +576,7 @@ namespace Drarotro.Scheduling
 
                     break;
                 }
-                case activityConstraintStartOnOrBefore:
+                case StartOnOrAfter:
                 {
                     int constraintDate = (activity.exists_activityConstraint & (int.MaxValue)) >> 3;
                     // The constraint applies only when it is later than the current start, which
@@ -600,7 +600,7 @@ namespace Drarotro.Scheduling
 
                     break;
                 }
-                case activityConstraintFinishOn:
+                case FinishOnOrAfter:
                 {
                     int constraintDate = (activity.exists_activityConstraint & (int.MaxValue)) >> 3;
                     int workingConstraintDate = calendar.ToWorkingTime(constraintDate);
@@ -636,7 +636,7 @@ namespace Drarotro.Scheduling
 
                     break;
                 }
-                // All other constraint types, including finish-on-or-before, leave the dates as
+                // All other constraint types, including as late as possible, leave the dates as
                 // they are here.
                 default:
                     break;

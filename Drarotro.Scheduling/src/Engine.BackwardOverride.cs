@@ -61,9 +61,9 @@ public static partial class Engine
                 var relatedId = rel.relatedId;
                 var related = schedule.activities.rawArrayUnsafe[relatedId];
                 var constraintType = (ActivityConstraintType)(related.exists_activityConstraint & 7);
-                // A successor placed as late as possible does not constrain this activity, so the
-                // link carries no float.
-                if (constraintType == ActivityConstraintType.AsLateAsPossible || constraintType == ActivityConstraintType.AsLateAsPossibleAndPlannedStart)
+                // A successor with a mandatory start or finish does not take its dates from this
+                // activity, so the link carries no float.
+                if (constraintType == ActivityConstraintType.MandatoryStart || constraintType == ActivityConstraintType.MandatoryFinish)
                 {
                     relTotFlts.rawArrayUnsafe[relTotFltId] = int.MaxValue;
                     relIsDrvgs.rawArrayUnsafe[relDrvDatId] = false;

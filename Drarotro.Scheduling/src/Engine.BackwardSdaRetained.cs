@@ -69,9 +69,9 @@ namespace Drarotro.Scheduling {
           var successorActivity = schedule.activities.rawArrayUnsafe[relRelatedActivityIndex];
           var successorConstraint = (ActivityConstraintType)(successorActivity.exists_activityConstraint & 7);
 
-          if (successorConstraint == ActivityConstraintType.Expected_Finish_null || successorConstraint == ActivityConstraintType.Expected_Finish) {
+          if (successorConstraint == ActivityConstraintType.MandatoryStart || successorConstraint == ActivityConstraintType.MandatoryFinish) {
 
-            // ignore expected finishes.
+            // ignore successors with a mandatory start or finish.
             relTotalFloats.rawArrayUnsafe[relId] = int.MaxValue;
             areRelationshipsDriving.rawArrayUnsafe[relId] = false;
           } else {
@@ -276,10 +276,10 @@ namespace Drarotro.Scheduling {
       // start-side links.
       activityLogicalLateStarts.rawArrayUnsafe[activity.id] = actLLstart;
 
-      // An unstarted activity with a Mandatory Finish constraint is pushed later by its smallest
+      // An unstarted activity with an As Late As Possible constraint is pushed later by its smallest
       // free float, capped by its working minutes to project finish. The push happens only when
       // that amount is positive.
-      if ((ActivityConstraintType)(activity.exists_activityConstraint & 7) == ActivityConstraintType.Mandatory_Finish &&
+      if ((ActivityConstraintType)(activity.exists_activityConstraint & 7) == ActivityConstraintType.ALAP &&
         activity.actualStartR >= int.MaxValue) {
         var floatToProjectFinish = calendarOfActivity.GetWorkingMinutesBetween(
           activityEarlyFinishes.rawArrayUnsafe[activity.id], forwardOutput.projectFinish);

@@ -136,14 +136,14 @@ namespace Drarotro.Scheduling {
         // constraints
         if ((flags & IsConstrained) != 0
             && (!isStarted
-                || constraintType == ActivityConstraintType.StartOn
-                || constraintType == ActivityConstraintType.FinishOn)) {
+                || constraintType == ActivityConstraintType.MandatoryStart
+                || constraintType == ActivityConstraintType.MandatoryFinish)) {
           // The constraint date sits in bits 3..30: masking with int.MaxValue drops the exists bit
           // and the shift drops the 3-bit type. Example: a field of int.MinValue | (1000 << 3) | 2
           // gives date 1000 and type 2.
           var constraintDate = (actInputs.exists_activityConstraint & int.MaxValue) >> 3;
           switch (constraintType) {
-            case ActivityConstraintType.StartOn:
+            case ActivityConstraintType.MandatoryStart:
             // Start On Or After applies only when it is later than the early start; a Start On
             // (mandatory start) always applies.
             case ActivityConstraintType.StartOnOrAfter when constraintDate > earlyStart: {
@@ -161,7 +161,7 @@ namespace Drarotro.Scheduling {
 
               break;
             }
-            case ActivityConstraintType.FinishOn:
+            case ActivityConstraintType.MandatoryFinish:
               if (actType == ActivityType.FinishMilestone) {
                 var milestone = actCal.ShiftToNextStartOrFinish(Math.Max(constraintDate, dataDate));
                 earlyStart = milestone;
@@ -211,8 +211,8 @@ namespace Drarotro.Scheduling {
           // activities driving links are not checked.
           var checkDrivers = !isFinished
                              && ((flags & IsConstrained) == 0
-                                 || (constraintType != ActivityConstraintType.StartOn
-                                     && constraintType != ActivityConstraintType.FinishOn));
+                                 || (constraintType != ActivityConstraintType.MandatoryStart
+                                     && constraintType != ActivityConstraintType.MandatoryFinish));
           var startsAtDataDate = earlyStart == dataDate && mayPin;
           var pinnedAtDataDate = startsAtDataDate;
           var startSlack = int.MaxValue;

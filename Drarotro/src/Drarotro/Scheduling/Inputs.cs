@@ -99,28 +99,15 @@ namespace Drarotro.Scheduling
     /// <summary>
     /// The packed constraint code in the low 3 bits of ActivityInputs.exists_activityConstraint:
     /// 1 mandatory start, 2 mandatory finish (both hold even after the start, and cut the logic in
-    /// the backward pass), 3 start on or after, 4 finish on or after, 5 as late as possible. The
-    /// other members are the names the engine files give the same codes.
+    /// the backward pass), 3 start on or after, 4 finish on or after, 5 as late as possible.
     /// </summary>
     public enum ActivityConstraintType
     {
         MandatoryStart = 1,
-        StartOn = 1,
-        Expected_Finish_null = 1,
-        AsLateAsPossible = 1,
-        activityConstraintStartOn = 1,
         MandatoryFinish = 2,
-        FinishOn = 2,
-        Expected_Finish = 2,
-        AsLateAsPossibleAndPlannedStart = 2,
-        activityConstraintStartOnOrAfter = 2,
         StartOnOrAfter = 3,
-        activityConstraintStartOnOrBefore = 3,
         FinishOnOrAfter = 4,
-        activityConstraintFinishOn = 4,
         ALAP = 5,
-        Mandatory_Finish = 5,
-        activityConstraintFinishOnOrBefore = 5,
     }
 
     /// <summary>
