@@ -113,7 +113,7 @@ namespace Da
 				// Recalculates only when something changed. The forward pass must run first
 				// because the backward pass reads its output.
 				PriSchedulingEngine.forwardPass(scheduleInputs, engineBuffers, forwardPassOutput, false);
-				PriSchedulingEngine.backwardPass(backwardPassTarget, scheduleInputs, engineBuffers, PriSchedulingEngine.Impulse.IsImpulse, PriSchedulingEngine.ImpulseDataModule.empty, forwardPassOutput, backwardPassOutputNext);
+				PriSchedulingEngine.backwardPass(backwardPassTarget, scheduleInputs, engineBuffers, PriSchedulingEngine.Impulse.None, PriSchedulingEngine.ImpulseDataModule.empty, forwardPassOutput, backwardPassOutputNext);
 
 				updateMaxProjectFinish(maxProjectFinish, forwardPassOutput);
 

@@ -98,7 +98,7 @@ public static partial class Simulation
         void calculate()
         {
             forwardPass(inputs, outputs.buffers, outputs.forwardPass, false);
-            backwardPass(parameters.backwardPassTarget, inputs, outputs.buffers, Impulse.IsImpulse, ImpulseDataModule.empty, outputs.forwardPass, bwdB.contents);
+            backwardPass(parameters.backwardPassTarget, inputs, outputs.buffers, Impulse.None, ImpulseDataModule.empty, outputs.forwardPass, bwdB.contents);
             updateMaxProjectFinish(maxProjectFinish, outputs.forwardPass);
             (bwdA.contents, bwdB.contents) = (bwdB.contents, bwdA.contents);
         }

@@ -62,14 +62,13 @@ namespace Drarotro.Scheduling
                     {
                         switch (relationshipType)
                         {
-                            case none:
+                            case FS:
                             case f2f:
                                 if (isBCChangeRemainingLate)
                                 {
-                                    // For none and f2f this always picks the finish, because the
-                                    // test is for none or s2s and f2f is not in it; none picks the
-                                    // backward start.
-                                    var succEarlyDate = relationshipType is none or s2s
+                                    // FS picks the successor's backward start, and f2f its
+                                    // early finish.
+                                    var succEarlyDate = relationshipType is FS or s2s
                                         ? actRemBackwardStarts.rawArrayUnsafe[relationship.relatedId]
                                         : actRemEarlyFinishes.rawArrayUnsafe[relationship.relatedId];
 
@@ -92,7 +91,7 @@ namespace Drarotro.Scheduling
                                     break;
                                 }
 
-                                var succEarlyDate = relationshipType is none or s2s
+                                var succEarlyDate = relationshipType is FS or s2s
                                     ? actRemBackwardStarts.rawArrayUnsafe[relationship.relatedId]
                                     : actRemEarlyFinishes.rawArrayUnsafe[relationship.relatedId];
 
@@ -110,7 +109,7 @@ namespace Drarotro.Scheduling
                                 break;
                             default:
                             {
-                                var succEarlyDate = relationshipType is none or s2s
+                                var succEarlyDate = relationshipType is FS or s2s
                                     ? actRemBackwardStarts.rawArrayUnsafe[relationship.relatedId]
                                     : actRemEarlyFinishes.rawArrayUnsafe[relationship.relatedId];
 
@@ -243,20 +242,20 @@ namespace Drarotro.Scheduling
                         // This is read from actRemEarlyStarts, which may already have been shifted
                         // earlier in this same loop, so the order of the topological sort affects
                         // the result.
-                        var succEarlyDate = relationshipType is none or s2s
+                        var succEarlyDate = relationshipType is FS or s2s
                             ? actRemEarlyStarts.rawArrayUnsafe[relationship.relatedId]
                             : actRemEarlyFinishes.rawArrayUnsafe[relationship.relatedId];
 
                         switch (relationshipType)
                         {
-                            case none:
+                            case FS:
                             case f2f:
                             {
                                 var driverDate = relDrivingDates.rawArrayUnsafe[(relationship.exists_ignored_hasLag_unused_isFinal_relType_id & ((1 << 25) - 1)) * 1];
                                 lateFinish = Min(lateFinish, calendar.GetWorkingMinutesBetweenForPotentialNegativeStart(driverDate, succEarlyDate));
                             }
                                 break;
-                            // Every type except none and f2f, including s2s, goes into
+                            // Every type except FS and f2f, including s2s, goes into
                             // earlyIfNotStarted. Only the smaller of the two values matters in the
                             // end.
                             default:
@@ -326,7 +325,7 @@ namespace Drarotro.Scheduling
                                                                             Dictionary<int, int>? trueRemFinishesForActivitiesAffectedByP6Bug)
         {
             int predictedRemainingStart, remStart, remFinish;
-            if (activityType == ActivityType.milestone)
+            if (activityType == ActivityType.FinishMilestone)
             {
                 // A finished milestone keeps its logical finish unless that is earlier than the
                 // actual finish or the data date, whichever is earlier.
@@ -429,7 +428,7 @@ namespace Drarotro.Scheduling
                                                                                   bool hasBackwardImpulse)
         {
             int predictedRemainingStart, remStart, remFinish;
-            if (activityType == ActivityType.milestone)
+            if (activityType == ActivityType.FinishMilestone)
             {
                 if (activity.actualFinishR < int.MaxValue)
                 {
@@ -552,7 +551,7 @@ namespace Drarotro.Scheduling
                 case MandatoryFinish:
                 {
                     int constraintDate = (activity.exists_activityConstraint & (int.MaxValue)) >> 3;
-                    if (activityType == ActivityType.milestone)
+                    if (activityType == ActivityType.FinishMilestone)
                     {
                         remStart = (calendar.ShiftToNextStartOrFinish(constraintDate < dataDate ? dataDate : constraintDate));
                         remFinish = remStart;
@@ -605,7 +604,7 @@ namespace Drarotro.Scheduling
                     int constraintDate = (activity.exists_activityConstraint & (int.MaxValue)) >> 3;
                     int workingConstraintDate = calendar.ToWorkingTime(constraintDate);
                     int constrainedStart;
-                    if (activityType == ActivityType.milestone)
+                    if (activityType == ActivityType.FinishMilestone)
                     {
                         constrainedStart = calendar.ShiftToNextStartOrFinish(constraintDate);
                     }

@@ -19,17 +19,8 @@ namespace Drarotro.Scheduling
         {
             None = 0,
             Default = 0,
-            IsImpulse = 0,
             Backward = 1,
-            Impulse1 = 1,
-            Finish = 1,
-            FinishToStart = 1,
-            StartedActivitiesFirstDayOfRemaining = 1,
             Forward = 2,
-            Impulse2 = 2,
-            Start = 2,
-            SDA = 2,
-            StartedActivitiesStartOfRemaining = 2,
         }
 
         /// <summary>

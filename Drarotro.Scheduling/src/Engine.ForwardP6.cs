@@ -91,7 +91,7 @@ namespace Drarotro.Scheduling
                         }
 
                         int earlyStartFinal_1, earlyFinishFinal_1;
-                        if (actType == Drarotro.ActivityType.DanglingEnd)
+                        if (actType == Drarotro.ActivityType.FinishMilestone)
                         {
                             // When a milestone of this type is already finished, its actual finish
                             // is capped at the data date but never placed before the logical
@@ -143,7 +143,7 @@ namespace Drarotro.Scheduling
                                     }
 
                                 case 2:
-                                    if (actType == Drarotro.ActivityType.DanglingEnd)
+                                    if (actType == Drarotro.ActivityType.FinishMilestone)
                                     {
                                         var newSDC = pc.ShiftToNextStartOrFinish(Math.Max(constraintDate, dataDate));
                                         earlyStartFinal = newSDC;
@@ -183,7 +183,7 @@ namespace Drarotro.Scheduling
                                     {
                                         var esMfoConstrainedToWorkingTime = pc.ToWorkingTime(constraintDate);
                                         int esAdjusted;
-                                        if (actType == Drarotro.ActivityType.DanglingEnd)
+                                        if (actType == Drarotro.ActivityType.FinishMilestone)
                                         {
                                             esAdjusted = pc.ShiftToNextStartOrFinish(constraintDate);
                                         }

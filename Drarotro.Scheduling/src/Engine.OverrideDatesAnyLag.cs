@@ -146,7 +146,7 @@ public static partial class Engine
                             var lagLogicalEndpoint = relatedActivityRemEarlyFinish;
                             switch (impulse)
                             {
-                                case Impulse.FinishToStart:
+                                case Impulse.Backward:
 
                                     // This holds only when the date converts to working time and
                                     // back unchanged after stepping one unit forward, that is,
@@ -164,7 +164,7 @@ public static partial class Engine
                                     }
                                     break;
 
-                                case Impulse.SDA:
+                                case Impulse.Forward:
 
                                     // This uses the same boundary test as the FinishToStart
                                     // impulse, but SDA applies the lag through the start-endpoint
@@ -300,7 +300,7 @@ public static partial class Engine
                                 var lagLogicalEndpoint = relatedActivityRemEarlyStart;
                                 switch (impulse)
                                 {
-                                    case Impulse.FinishToStart:
+                                    case Impulse.Backward:
 
                                         if (actImpulse[relatedActivityId].IsInProgress() &&
                                             (calendar.ToRealTimeFinish(calendar.ToWorkingTime(relatedActivityRemEarlyStart) + 1) - 1) == relatedActivityRemEarlyStart)
@@ -313,7 +313,7 @@ public static partial class Engine
                                         }
                                         break;
 
-                                    case Impulse.SDA:
+                                    case Impulse.Forward:
 
                                         if (actImpulse[relatedActivityId].IsInProgress() &&
                                             (calendar.ToRealTimeFinish(calendar.ToWorkingTime(relatedActivityRemEarlyStart) + 1) - 1) == relatedActivityRemEarlyStart)

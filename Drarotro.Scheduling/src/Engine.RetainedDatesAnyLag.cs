@@ -298,17 +298,17 @@ namespace Drarotro.Scheduling
 
             // shiftMask picks the flag checked for this use: 1 for a logical start, 2 for a
             // remaining finish, 4 for a remaining start. The endpoint-aware lag applies only under
-            // the two started-activities impulses, and only when the date is exactly one tick
+            // a backward or forward impulse, and only when the date is exactly one tick
             // before the end of a working unit.
             int applyImpulseLag(int date, int lag, Calendars.ProcessedCalendar calendar, int relatedId, int shiftMask)
             {
-                bool shiftsOnEndpoint = impulse == Engine.Impulse.StartedActivitiesFirstDayOfRemaining
-                    || impulse == Engine.Impulse.StartedActivitiesStartOfRemaining;
+                bool shiftsOnEndpoint = impulse == Engine.Impulse.Backward
+                    || impulse == Engine.Impulse.Forward;
                 if (shiftsOnEndpoint
                     && (actImpulse.rawArrayUnsafe[relatedId].shiftFlags & shiftMask) != 0
                     && calendar.ToRealTimeFinish(calendar.ToWorkingTime(date) + 1) - 1 == date)
                 {
-                    return impulse == Engine.Impulse.StartedActivitiesFirstDayOfRemaining
+                    return impulse == Engine.Impulse.Backward
                         ? applyLagWithFinishEndpoint(date, lag, calendar)
                         : applyLagWithStartEndpoint(date, lag, calendar);
                 }

@@ -86,10 +86,10 @@ int remLag=remLags.rawArrayUnsafe[relIndex];
 bool finishShifted=(actImpulse.rawArrayUnsafe[relatedActIndex].ShiftingFlags&2)!=0;
 if(pred.actualFinishR == int.MaxValue){
 int driverRemEarlyDateRealTime_1;
-if(impulse == Impulse.Impulse1 && finishShifted){
+if(impulse == Impulse.Backward && finishShifted){
 driverRemEarlyDateRealTime_1=applyLagWithFinishEndpoint(driverRemEarlyDateRealTime,remLag,predcal);
 }else{
-if(impulse == Impulse.Impulse2 && finishShifted){
+if(impulse == Impulse.Forward && finishShifted){
 driverRemEarlyDateRealTime_1=applyLagWithStartEndpoint(driverRemEarlyDateRealTime,remLag,predcal);
 }else{
 driverRemEarlyDateRealTime_1=applyLag(driverRemEarlyDateRealTime,remLag,predcal);
@@ -101,10 +101,10 @@ relIsDrivenByActive=true;
 int startAtt;
 // The finish-endpoint or start-endpoint lag variants are used only when the date is unchanged by
 // the working-time round trip on the predecessor calendar.
-if(impulse == Impulse.Impulse1 && finishShifted && predcal.ToRealTimeFinish(predcal.ToWorkingTime(driverRemEarlyDateRealTime)+1)-1==driverRemEarlyDateRealTime){
+if(impulse == Impulse.Backward && finishShifted && predcal.ToRealTimeFinish(predcal.ToWorkingTime(driverRemEarlyDateRealTime)+1)-1==driverRemEarlyDateRealTime){
 startAtt=applyLagWithFinishEndpoint(driverRemEarlyDateRealTime,remLag,predcal);
 }else{
-if(impulse == Impulse.Impulse2 && finishShifted && predcal.ToRealTimeFinish(predcal.ToWorkingTime(driverRemEarlyDateRealTime)+1)-1==driverRemEarlyDateRealTime){
+if(impulse == Impulse.Forward && finishShifted && predcal.ToRealTimeFinish(predcal.ToWorkingTime(driverRemEarlyDateRealTime)+1)-1==driverRemEarlyDateRealTime){
 startAtt=applyLagWithStartEndpoint(driverRemEarlyDateRealTime,remLag,predcal);
 }else{
 startAtt=applyLag(driverRemEarlyDateRealTime,remLag,predcal);
@@ -187,10 +187,10 @@ int transformedProjStartRealTime;
 if(projStartRealTime == int.MinValue){
 transformedProjStartRealTime=int.MinValue;
 }else{
-if(impulse == Impulse.Impulse1 && startShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(projStartRealTime)+1)-1==projStartRealTime){
+if(impulse == Impulse.Backward && startShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(projStartRealTime)+1)-1==projStartRealTime){
 transformedProjStartRealTime=applyLagWithFinishEndpoint(projStartRealTime,remLag_1,predcal_2);
 }else{
-if(impulse == Impulse.Impulse2 && startShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(projStartRealTime)+1)-1==projStartRealTime){
+if(impulse == Impulse.Forward && startShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(projStartRealTime)+1)-1==projStartRealTime){
 transformedProjStartRealTime=applyLagWithStartEndpoint(projStartRealTime,remLag_1,predcal_2);
 }else{
 transformedProjStartRealTime=applyLag(projStartRealTime,remLag_1,predcal_2);
@@ -212,10 +212,10 @@ bool naturalEndShifted=(actImpulse.rawArrayUnsafe[relatedActIndex].ShiftingFlags
 if(pred.actualStartR == int.MaxValue){
 //Not started yet, we have to consider its remaining early start date
 int tmpDate_5;
-if(impulse == Impulse.Impulse1 && naturalEndShifted){
+if(impulse == Impulse.Backward && naturalEndShifted){
 tmpDate_5=applyLagWithFinishEndpoint(driverRemEarlyDateRealTime_6,remLag_1,predcal_2);
 }else{
-if(impulse == Impulse.Impulse2 && naturalEndShifted){
+if(impulse == Impulse.Forward && naturalEndShifted){
 tmpDate_5=applyLagWithStartEndpoint(driverRemEarlyDateRealTime_6,remLag_1,predcal_2);
 }else{
 tmpDate_5=applyLag(driverRemEarlyDateRealTime_6,remLag_1,predcal_2);
@@ -226,10 +226,10 @@ relIsDrivenByActive=true;
 }else{
 //Already started and finished
 int startAtt_1;
-if(impulse == Impulse.Impulse1 && naturalEndShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(driverRemEarlyDateRealTime_6)+1)-1==driverRemEarlyDateRealTime_6){
+if(impulse == Impulse.Backward && naturalEndShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(driverRemEarlyDateRealTime_6)+1)-1==driverRemEarlyDateRealTime_6){
 startAtt_1=applyLagWithFinishEndpoint(driverRemEarlyDateRealTime_6,remLag_1,predcal_2);
 }else{
-if(impulse == Impulse.Impulse2 && naturalEndShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(driverRemEarlyDateRealTime_6)+1)-1==driverRemEarlyDateRealTime_6){
+if(impulse == Impulse.Forward && naturalEndShifted && predcal_2.ToRealTimeFinish(predcal_2.ToWorkingTime(driverRemEarlyDateRealTime_6)+1)-1==driverRemEarlyDateRealTime_6){
 startAtt_1=applyLagWithStartEndpoint(driverRemEarlyDateRealTime_6,remLag_1,predcal_2);
 }else{
 startAtt_1=applyLag(driverRemEarlyDateRealTime_6,remLag_1,predcal_2);

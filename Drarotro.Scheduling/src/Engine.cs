@@ -242,9 +242,9 @@ internal static (int, int) computeLogicalDatesSDAProgressOverride<TActivityId>(I
   {
     // When the predecessor's shifting status has bit 1 or 2 set, the lag is applied with the
     // endpoint convention that matches the current impulse. Otherwise the ordinary lag is used.
-    if (impulse == Impulse.Finish && (actImpulse.rawArrayUnsafe[predId].ShiftingFlags & 6) != 0)
+    if (impulse == Impulse.Backward && (actImpulse.rawArrayUnsafe[predId].ShiftingFlags & 6) != 0)
       return applyLagWithFinishEndpoint(date, lag, calendar);
-    if (impulse == Impulse.Start && (actImpulse.rawArrayUnsafe[predId].ShiftingFlags & 6) != 0)
+    if (impulse == Impulse.Forward && (actImpulse.rawArrayUnsafe[predId].ShiftingFlags & 6) != 0)
       return applyLagWithStartEndpoint(date, lag, calendar);
     return applyLag(date, lag, calendar);
   }
