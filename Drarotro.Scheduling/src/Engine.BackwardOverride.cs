@@ -295,7 +295,7 @@ public static partial class Engine
         var erlyStrt = arlErlyStrt.rawArrayUnsafe[activity.id];
         var erlyFin = arlErlyFin.rawArrayUnsafe[activity.id];
         // The chosen target activity is pinned as fully critical with zero float. Its late dates
-        // come from processActualFinishHelper, or are MaxValue once it has finished.
+        // come from getForwardPassDates, or are MaxValue once it has finished.
         if (targetActivityId.IsSome && targetActivityId.Value == activity.id)
         {
             actTotFltIsDrvbPrjFin.rawArrayUnsafe[activity.id] = false;

@@ -293,7 +293,7 @@ namespace Drarotro.Scheduling {
             calendarOfActivity, diff, null);
       }
 
-      // Early dates are read only here, after dc may have moved them.
+      // Early dates are read only here, after shiftActivityAndTrackPseudoShifting may have moved them.
       var startEarly = activityEarlyStarts.rawArrayUnsafe[
         activity.id];
       var finishEarly = activityEarlyFinishes.rawArrayUnsafe[
@@ -315,7 +315,7 @@ namespace Drarotro.Scheduling {
           actStartWeakCriticalityCutoff.rawArrayUnsafe[activity.id] =
             calendarOfActivity.ToRealTimeFinishUnsafe(calendarOfActivity.ToWorkingTimeUnsafe(startEarly));
 
-          // A finished target has no late dates. Otherwise dd derives them from its early start.
+          // A finished target has no late dates. Otherwise getForwardPassDates derives them from its early start.
           var targetLateDates =
             activity.actualFinishR < int.MaxValue ?
               (InstantWithStability.MaxValue, InstantWithStability.MaxValue) :

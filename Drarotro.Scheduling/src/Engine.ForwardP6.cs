@@ -21,8 +21,8 @@ namespace Drarotro.Scheduling
             var efns = output.actRemEarlyFinishes;
             var actStatuses = output.actStatuses;
             var bugTruePDefins = output.trueRemFinishesForActivitiesAffectedByP6Bug;
-            // This set is filled during the pass by forwardPassP6_treatCriticalPath. It is cleared
-            // first so entries left over from a previous run are not carried forward.
+            // This map is filled during the pass by ShiftedFinishWindow and ComputeP6BugAdjustedWindow.
+            // It is cleared first so entries left over from a previous run are not carried forward.
             bugTruePDefins.Clear();
 
             var fwpProjectFinish = int.MinValue;
