@@ -8,7 +8,7 @@ using UtilFs.Collections;
 using Array = System.Array;
 using static Da.Arrows.Core;
 using static Drarotro.Scheduling.Calendars;
-using ActivityTypeModule = global::Drarotro.ActivityType;
+using ActivityType = global::Drarotro.ActivityType;
 
 namespace Da.Core {
 
@@ -16,10 +16,10 @@ namespace Da.Core {
 
     #region Scheduling on the virtual network
 
-    internal static ActivityTypeModule typeOf(ActivityInputs act) => (ActivityTypeModule)(act.predsOffset_activityType & 0x7);
+    internal static ActivityType typeOf(ActivityInputs act) => (ActivityType)(act.predsOffset_activityType & 0x7);
 
-    static bool isMilestone(ActivityTypeModule actType) =>
-      actType == ActivityTypeModule.StartMilestone || actType == ActivityTypeModule.FinishMilestone;
+    static bool isMilestone(ActivityType actType) =>
+      actType == ActivityType.StartMilestone || actType == ActivityType.FinishMilestone;
 
     /// <summary>A relationship (milestone corrected) that leaves its predecessor's finish: FS, FF.</summary>
     static bool fromFinish(RelationshipType relType) => relType == RelationshipType.FS || relType == RelationshipType.FF;

@@ -11,7 +11,7 @@ using Drarotro;
 using Drarotro.Scheduling;
 using static Drarotro.Scheduling.Calendars;
 using static Da.Arrows.Core;
-using ActivityTypeModule = global::Drarotro.ActivityType;
+using ActivityType = global::Drarotro.ActivityType;
 
 namespace Da.Core {
 
@@ -24,14 +24,14 @@ namespace Da.Core {
     /// Returns the "effective" rel type relevant for pred date calculations.
     /// </summary>
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
-    internal static RelationshipType correctRelTypeForPredType(ActivityTypeModule predActType, RelationshipType relType,
-                                                              ActivityTypeModule succActType) {
+    internal static RelationshipType correctRelTypeForPredType(ActivityType predActType, RelationshipType relType,
+                                                              ActivityType succActType) {
       // First normalise the relationship to the predecessor's type: a start milestone has no
       // separate finish, so its FS/FF act like SS/SF; a finish milestone has no separate start, so
       // its SS/SF act like FS/FF.
       RelationshipType correction;
       switch (predActType) {
-        case ActivityTypeModule.StartMilestone:
+        case ActivityType.StartMilestone:
           if (relType == RelationshipType.FS)
             correction = RelationshipType.SS;
           else if (relType == RelationshipType.FF)
@@ -39,7 +39,7 @@ namespace Da.Core {
           else
             correction = relType;
           break;
-        case ActivityTypeModule.FinishMilestone:
+        case ActivityType.FinishMilestone:
           if (relType == RelationshipType.SS)
             correction = RelationshipType.FS;
           else if (relType == RelationshipType.SF)
@@ -57,7 +57,7 @@ namespace Da.Core {
       // finish-side ones (FS becomes FF, SS becomes SF). Example: FS from a start milestone to a
       // finish milestone becomes SS and then SF.
       switch (succActType) {
-        case ActivityTypeModule.StartMilestone:
+        case ActivityType.StartMilestone:
           switch (correction) {
             case RelationshipType.FF:
               return RelationshipType.FS;
@@ -66,7 +66,7 @@ namespace Da.Core {
             default:
               return correction;
           }
-        case ActivityTypeModule.FinishMilestone:
+        case ActivityType.FinishMilestone:
           switch (correction) {
             case RelationshipType.FS:
               return RelationshipType.FF;
@@ -136,8 +136,8 @@ namespace Da.Core {
           // Milestone ends make FS/FF and SS/SF interchangeable, so the effective type chooses
           // whether the lag is measured from the predecessor's finish or its start.
           var effectiveRelType =
-            correctRelTypeForPredType((ActivityTypeModule)(predAct.predsOffset_activityType & 0x7), relType,
-                                      (ActivityTypeModule)(act.predsOffset_activityType & 0x7));
+            correctRelTypeForPredType((ActivityType)(predAct.predsOffset_activityType & 0x7), relType,
+                                      (ActivityType)(act.predsOffset_activityType & 0x7));
           var relId = word & 0x1FFFFFF;
           var lag = lags.rawArrayUnsafe[relId];
           var remLag = remLags.rawArrayUnsafe[relId];
@@ -288,7 +288,7 @@ namespace Da.Core {
       }
 
       static bool isFinishMilestone(ActivityInputs act) =>
-        (ActivityTypeModule)(act.predsOffset_activityType & 0x7) == ActivityTypeModule.FinishMilestone;
+        (ActivityType)(act.predsOffset_activityType & 0x7) == ActivityType.FinishMilestone;
 
       foreach (var actId in halfStepInputsOutputs.Network.activityIds) {
         var halfStepAct = halfStepActs[actId];
@@ -1411,7 +1411,7 @@ namespace Da.Core {
                                                int pastSyntheticStartOffsetArrowId, int logicalStart) {
       var start = Math.Max(periodStartDataDate, logicalStart);
       var startWT = cal.ToWorkingTime(start);
-      var isFinishMilestone = (ActivityTypeModule)(beforeAct.predsOffset_activityType & 0x7) == ActivityTypeModule.FinishMilestone;
+      var isFinishMilestone = (ActivityType)(beforeAct.predsOffset_activityType & 0x7) == ActivityType.FinishMilestone;
       if (pastSyntheticStartOffsetArrowId < 0) {
         if (isFinishMilestone) {
           var finish = cal.ToRealTimeFinishForPotentialNegative(startWT);
@@ -1443,7 +1443,7 @@ namespace Da.Core {
       var start = Math.Max(halfStepDataDate, logicalStart);
       var startWT = cal.ToWorkingTime(start);
       int x1;
-      if ((ActivityTypeModule)(act.predsOffset_activityType & 0x7) == ActivityTypeModule.FinishMilestone) {
+      if ((ActivityType)(act.predsOffset_activityType & 0x7) == ActivityType.FinishMilestone) {
         var finish = cal.ToRealTimeFinishForPotentialNegative(startWT);
         x1 = finish >= start ? finish : cal.ToRealTimeStart(startWT);
       } else {
@@ -1460,9 +1460,9 @@ namespace Da.Core {
     internal static void addFinishArrow(List<ActivityProgressArrow> activityArrows, int actVirtId, ActivityInputs act,
                                         ProcessedCalendar cal, ProgressArrowFlags virtualSyntheticFlags, ProgressArrowType arrowType,
                                         int beforeStart, int beforeFinish, int afterStart, int afterFinish, ProgressArrowFlags flags) {
-      var actType = (ActivityTypeModule)(act.predsOffset_activityType & 0x7);
+      var actType = (ActivityType)(act.predsOffset_activityType & 0x7);
       // Milestones have no duration, so they never get finish arrows.
-      if (actType == ActivityTypeModule.StartMilestone || actType == ActivityTypeModule.FinishMilestone) {
+      if (actType == ActivityType.StartMilestone || actType == ActivityType.FinishMilestone) {
         return;
       }
       var arrowFlags = flags | virtualSyntheticFlags;
@@ -1535,8 +1535,8 @@ namespace Da.Core {
       VirtualScheduleInputsOutputs afterInputsOutputs, int dataDate, int actId, ActivityInputs act, ProcessedCalendar calendar,
       FSharpRef<int> logicalStart, FSharpRef<int> logicalFinish, int start, int proposedRemStart, int finish, int pastSplit) {
       var logicalDate = Math.Max(logicalStart.contents, logicalFinish.contents);
-      switch ((ActivityTypeModule)(act.predsOffset_activityType & 0x7)) {
-        case ActivityTypeModule.StartMilestone: {
+      switch ((ActivityType)(act.predsOffset_activityType & 0x7)) {
+        case ActivityType.StartMilestone: {
             var milestoneDate = Math.Max(start, logicalDate);
             // A start milestone exactly at the data date counts as actual if it was actually
             // started there, or if it is not on a working-minute start.
@@ -1551,7 +1551,7 @@ namespace Da.Core {
               Int32.MaxValue, Int32.MaxValue, milestoneDate, milestoneDate, 0,
               new ScheduledActivitySegments(start, start, Int32.MinValue, start, Int32.MinValue));
           }
-        case ActivityTypeModule.FinishMilestone: {
+        case ActivityType.FinishMilestone: {
             var milestoneDate = Math.Max(start, logicalDate);
             bool isActual;
             if (start < dataDate) {
