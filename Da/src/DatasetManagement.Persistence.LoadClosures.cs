@@ -27,7 +27,7 @@ public sealed partial class SerializedDataset : global::System.IEquatable<global
 	{
 		get
 		{
-			// A record is incomplete when the value at ebo is absent or the path array at ebp is
+			// A record is incomplete when the id is absent or the root folder array is
 			// null; either makes it unusable for restoring a project.
 			if (!this._id.HasValue || this._rootFolders == null)
 			{
@@ -39,14 +39,14 @@ public sealed partial class SerializedDataset : global::System.IEquatable<global
 			{
 				return true;
 			}
-			// Each entry in ebq needs a non-null path, and every nested snapshot must itself be
+			// Each root .xer file entry needs a non-null path, and every nested snapshot must itself be
 			// complete. The check recurses into SerializedSnapshot.IsMissingData, so one bad
 			// snapshot fails the whole dataset.
 			if (this._rootXerFiles == null || global::System.Array.Exists(this._rootXerFiles, entry => entry.Item1 == null || global::System.Array.Exists(entry.Item2, snapshot => snapshot.IsMissingData)))
 			{
 				return true;
 			}
-			// Entries in ebr carry three parts. The path must be non-null, the middle value must
+			// Nested .xer file entries carry three parts. The path must be non-null, the middle value must
 			// be present, and every snapshot must be complete.
 			if (this._nestedXerFiles == null || global::System.Array.Exists(this._nestedXerFiles, entry => entry.Item1 == null || !entry.Item2.HasValue || global::System.Array.Exists(entry.Item3, snapshot => snapshot.IsMissingData)))
 			{
@@ -56,8 +56,8 @@ public sealed partial class SerializedDataset : global::System.IEquatable<global
 			{
 				return true;
 			}
-			// The last check mirrors the one on ebp. A null array or any null element in ebt marks
-			// the record as incomplete.
+			// The last check mirrors the one on the root folders. A null array or any null element in the
+			// inactive nested folders marks the record as incomplete.
 			return global::System.Array.Exists(this._inactiveNestedFolders, path => path == null);
 		}
 	}

@@ -28,10 +28,10 @@ namespace Da
             if (selection != null)
             {
                 string[] selectedPaths = selection.Value;
-                // Every path starts as Unknown; WorkspaceManagement.dsq receives them untyped.
+                // Every path starts as Unknown; addFilesAndFolders receives them untyped.
                 ValueTuple<string, PathType>[] paths = selectedPaths.Select((path) => new ValueTuple<string, PathType>(path, PathType.Unknown)).ToArray();
-                // A successful load arrives as WorkspaceLoaded, and any exception arrives as
-                // WorkspaceLoadError.
+                // A successful load arrives as OperationCompleted, and any exception arrives as
+                // an External ErrorOccurred.
                 FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>> command = OfAsync.either<Unit, OpenProjectModel, Msg>(
                       FuncConvert.FromFunc<Unit, FSharpAsync<OpenProjectModel>>((_) => FSharpAsync.AwaitTask(addFilesAndFolders(paths, model)))
                     , null

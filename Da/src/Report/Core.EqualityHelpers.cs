@@ -12,8 +12,8 @@ namespace Da.Report
     {
         /// <summary>
         /// Structural equality over all eight fields in declaration order, returning false at the
-        /// first mismatch. The optional DateTime fields and the ezr array go through comp, so two
-        /// ezr arrays are equal when their elements match one by one, not only when they are the
+        /// first mismatch. The optional DateTime fields and the firstMismatchingActivities array go through comp, so two
+        /// such arrays are equal when their elements match one by one, not only when they are the
         /// same array.
         /// </summary>
         internal static bool XerDateValidationErrorEquals( Core.XerDateValidationError @this, Core.XerDateValidationError obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) { 
@@ -370,7 +370,7 @@ namespace Da.Report
           }
         }
         /// <summary>
-        /// Orders by fbv, then fbw, then fbx, then fby. Ties on all four go to eys.
+        /// Orders by finish, then startIdx, then finishIdx, then startInstant. Ties on all four go to eys.
         /// DateTime.Compare looks only at ticks, so two values with different Kind but the same
         /// ticks tie here.
         /// </summary>

@@ -33,7 +33,7 @@ public static partial class Main
         }
         int index = 0;
         // The scan stops at the first entry whose id matches the target activity, so targetListed
-        // is true as soon as the target appears in ezr.
+        // is true as soon as the target appears in firstMismatchingActivities.
         while (!targetListed && index < array.Length)
         {
             var mapping = array[index];
@@ -48,7 +48,7 @@ public static partial class Main
         else
         {
             // The target finish adds one to the count only when it is mismatched, is not the
-            // project finish and is not already in ezr. This matches the condition that writes the
+            // project finish and is not already in firstMismatchingActivities. This matches the condition that writes the
             // extra target row further down, so the heading count agrees with the rows below.
             discrepancyCount = (xerValidationErrors.IsTargetFinishMismatch ? (reportData.overview.projectFinishChartData.isProjectFinish ? 0 : 1) : 0) + xerValidationErrors.firstMismatchingActivities.Length;
         }
