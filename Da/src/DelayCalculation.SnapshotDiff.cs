@@ -85,9 +85,9 @@ namespace Da
             }
             // new0 and new1 bound the reporting window. A date d is inside it when new0 <= d <=
             // new1, with both ends inclusive.
-            var new0 = before.gvh;
-            var new1 = after.gvh;
-            var last = after.gve;
+            var new0 = before.dataDate;
+            var new1 = after.dataDate;
+            var last = after.projectId;
 
             // Each index takes one of four paths. Present in both means property and progress
             // comparison; only before means removed; only after means inserted; in neither records
@@ -448,7 +448,7 @@ namespace Da
             var inUse = !after.ignoreExternalRelationships;
 
             // These scratch lookups are reused for every activity and cleared before each use.
-            // matching is keyed exactly on (gur, guu, gva), while matchingWeak ignores gur and
+            // matching is keyed exactly on (externalProjectId, externalActId, relType), while matchingWeak ignores externalProjectId and
             // serves as a fallback.
             var matching = new Dictionary<(string, string, Drarotro.RelationshipType), ExternalRelationshipWithDrivingDate>();
             var matchingWeak = new MultiValueDictionary<(string, Drarotro.RelationshipType), ExternalRelationshipWithDrivingDate>();
@@ -469,19 +469,19 @@ namespace Da
                     for ( var a = 0; a < asArray.Length; a++)
                     {
                         var rel1 = asArray[a];
-                        var key1 = (rel1.gur, rel1.guu, rel1.gva);
+                        var key1 = (rel1.externalProjectId, rel1.externalActId, rel1.relType);
                         // Dictionary.Add throws ArgumentException on a repeated key. One
                         // activity's after-snapshot relationships must therefore be unique in
-                        // (gur, guu, gva).
+                        // (externalProjectId, externalActId, relType).
                         matching.Add( key1, rel1);
-                        var weakKey1 = (rel1.guu, rel1.gva);
+                        var weakKey1 = (rel1.externalActId, rel1.relType);
                         matchingWeak.Add( weakKey1, rel1);
                     }
                     var rels = asPair.Value;
                     for ( var a = 0; a < rels.Length; a++)
                     {
                         var item1 = rels[a];
-                        var key2 = (item1.gur, item1.guu, item1.gva);
+                        var key2 = (item1.externalProjectId, item1.externalActId, item1.relType);
                         var matchingCandidate = FSharpValueOption<ExternalRelationshipWithDrivingDate>.ValueNone;
                         var candidate = findValue(matching, key2);
                         if (candidate.IsSome)
@@ -494,27 +494,27 @@ namespace Da
                         }
                         else
                         {
-                            var weakKey2 = (item1.guu, item1.gva);
+                            var weakKey2 = (item1.externalActId, item1.relType);
                             var weakCandidates = matchingWeak.getOrNone(weakKey2);
                             // The weak key is used only when it is unambiguous, meaning exactly
-                            // one after relationship shares (guu, gva). With two or more, the
+                            // one after relationship shares (externalActId, relType). With two or more, the
                             // before relationship is treated as removed.
                             if (weakCandidates.IsSome && weakCandidates.Value.Count == 1)
                             {
                                 var driving = SeqModule.Head(weakCandidates.Value);
-                                // Removes the weak candidate under its own gur so it is not also
+                                // Removes the weak candidate under its own externalProjectId so it is not also
                                 // reported as added. Remove returns false without throwing if that
                                 // entry is already gone.
-                                matching.Remove((driving.gur, item1.guu, item1.gva));
+                                matching.Remove((driving.externalProjectId, item1.externalActId, item1.relType));
                                 matchingCandidate = FSharpValueOption<ExternalRelationshipWithDrivingDate>.NewValueSome(driving);
                             }
                         }
                         if (matchingCandidate.IsSome)
                         {
                             var matchingValue = matchingCandidate.Value;
-                            // A matched pair counts as modified when gvb differs or gvd is not
+                            // A matched pair counts as modified when lag differs or drivingDate is not
                             // equal. Other fields are not compared.
-                            if ( matchingValue.gvb != item1.gvb || !item1.gvd.Equals(matchingValue.gvd))
+                            if ( matchingValue.lag != item1.lag || !item1.drivingDate.Equals(matchingValue.drivingDate))
                             {
                                 var mod = ExternalRelationshipChange.NewExternalRelModified(new Pair<ExternalRelationshipWithDrivingDate, ExternalRelationshipWithDrivingDate>(matchingValue, item1));
                                 externalRelationshipsModified.Add( new ActivityExternalPredecessorModifiedEvent( actId, mod, sched.IsSome ? FSharpValueOption<int>.NewValueSome(sched.Value.Date) : FSharpValueOption<int>.ValueNone, after1.IsSome ? FSharpValueOption<int>.NewValueSome(after1.Value.Date) : FSharpValueOption<int>.ValueNone, inUse));
@@ -598,9 +598,9 @@ namespace Da
                         for ( var a = 0; a < asArray.Length; a++)
                         {
                             var rel1 = asArray[a];
-                            var key1 = (rel1.gur, rel1.guu, rel1.gva);
+                            var key1 = (rel1.externalProjectId, rel1.externalActId, rel1.relType);
                             matching.Add( key1, rel1);
-                            var weakKey1 = (rel1.guu, rel1.gva);
+                            var weakKey1 = (rel1.externalActId, rel1.relType);
                             matchingWeak.Add( weakKey1, rel1);
                         }
                     }
@@ -608,11 +608,11 @@ namespace Da
                     for ( var a = 0; a < rels.Length; a++)
                     {
                         var item1 = rels[a];
-                        var key2 = (item1.gur, item1.guu, item1.gva);
+                        var key2 = (item1.externalProjectId, item1.externalActId, item1.relType);
                         var candidate = findValue(matching, key2);
                         if (candidate.IsNone)
                         {
-                            var weakKey2 = (item1.guu, item1.gva);
+                            var weakKey2 = (item1.externalActId, item1.relType);
                             var weakCandidates = matchingWeak.getOrNone(weakKey2);
                             if (weakCandidates.IsSome && weakCandidates.Value.Count == 1)
                             {
@@ -626,7 +626,7 @@ namespace Da
                             continue;
                         }
                         var value = candidate.Value;
-                        if ( value.gvb != item1.gvb || !item1.gvd.Equals(value.gvd))
+                        if ( value.lag != item1.lag || !item1.drivingDate.Equals(value.drivingDate))
                         {
                             externalOutgoingRelationshipsModified.Add(new ActivityExternalSuccessorModifiedEvent(actId, ExternalRelationshipChange.NewExternalRelModified(new Pair<ExternalRelationshipWithDrivingDate, ExternalRelationshipWithDrivingDate>(value, item1)), inUse));
                         }
@@ -722,11 +722,11 @@ namespace Da
                 else if ( b0)
                 {
                     // The bool marks an addition (true) or a removal (false).
-                    wbsNodesAddedOrRemoved.Add(new WbsNodeAddedOrRemovedEvent( a*1, after.gve, false));
+                    wbsNodesAddedOrRemoved.Add(new WbsNodeAddedOrRemovedEvent( a*1, after.projectId, false));
                 }
                 else if ( b1)
                 {
-                    wbsNodesAddedOrRemoved.Add(new WbsNodeAddedOrRemovedEvent( a*1, after.gve, true));
+                    wbsNodesAddedOrRemoved.Add(new WbsNodeAddedOrRemovedEvent( a*1, after.projectId, true));
                 }
             }
             var relationsBeingActive = before.relationshipExists.rawArrayUnsafe;

@@ -217,16 +217,16 @@ namespace Da;
                             Annotations.DatasetModel<Gantt.GanttViewState> item1 = dataset.Item;
                             TypedIndexArray<TimelineNode> periodRoots = item1.partitioned.fqb.periodRoots;
                             // The timeline node is the root of the current period (the report's current period), and
-                            // the instant is that period's cbo.gvh, so the Gantt opens on the
+                            // the instant is that period's cbo.dataDate, so the Gantt opens on the
                             // period as a whole.
                             TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.reportData.fdu];
                             TypedIndexArray<DiffedSnapshots> frj = item1.partitioned.fpz.diffs;
                             DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.reportData.fdu];
-                            int gvh = diffedSnapshots.before.gvh;
+                            int dataDate = diffedSnapshots.before.dataDate;
                             // The messages run in list order: show the Gantt screen, select the
                             // period node centred, then go to the activity. Going to the activity
                             // before its screen and node are set would target the wrong view.
-                            FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), false, timelineNode.Id, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Cons(Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior), FSharpList<Msg>.Empty)));
+                            FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(dataDate), false, timelineNode.Id, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Cons(Msg.NewGoToGanttActivity(FSharpValueOption<int>.NewValueSome(item), options.focusBehavior), FSharpList<Msg>.Empty)));
                             return Msg.NewCompoundMsg(cmds);
                     }
             }
@@ -267,9 +267,9 @@ namespace Da;
                                 DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[fdu];
                                 // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
                                 // both the node and the instant follow the chosen mode.
-                                int gvh = (mode.Tag == 0) ? diffedSnapshots.after.gvh : diffedSnapshots.before.gvh;
+                                int dataDate = (mode.Tag == 0) ? diffedSnapshots.after.dataDate : diffedSnapshots.before.dataDate;
                                 // The true flag here differs from the false passed in cka.
-                                FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(gvh), true, item1.Id, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
+                                FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(dataDate), true, item1.Id, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
                                 return Msg.NewCompoundMsg(cmds);
                         }
                     }

@@ -1727,14 +1727,14 @@ public static partial class ScheduleCaching
         /// </summary>
         internal ScheduleInputs<Types.UnifiedCalendarVersion> createInputsAtSimPtr(CustomizedDataset dataset, Simulation.SimulationPtr simPtr)
         {
-            var inputs = createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[simPtr.currentSimulation.diff.periodId].pre.gve);
+            var inputs = createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[simPtr.currentSimulation.diff.periodId].pre.projectId);
             Simulation.playBackSimulation(unifiedSchedule, dataset.snapshots, dataset.analyzed.structures, simPtr, inputs);
             return inputs;
         }
 
         internal ScheduleInputs<Types.UnifiedCalendarVersion> createInputsAtPeriodStart(CustomizedDataset dataset, int periodId)
         {
-            return createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[periodId].pre.gve);
+            return createScheduleInputs(dataset, dataset.diffs.rawArrayUnsafe[periodId].pre.projectId);
         }
 
         /// <summary>

@@ -17,38 +17,38 @@ namespace Da
             /// values.
             /// </summary>
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int gve;
+            internal int _projectId;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Types.ProjectInfoSDA gvf;
+            internal Types.ProjectInfoSDA _xerProject;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Guid gvg;
+            internal Guid _snapshotId;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int gvh;
+            internal int _dataDate;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> gvi;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _xerProjectFinish;
 
             /// <summary>
-            /// Only gve through gvi are exposed, as record fields 0 to 4. The index gives F#
+            /// Only _projectId through _xerProjectFinish are exposed, as record fields 0 to 4. The index gives F#
             /// reflection the field order, so it must stay unique and in sequence.
             /// </summary>
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
-            public int projectId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gve; } }
+            public int projectId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _projectId; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
-            public Types.ProjectInfoSDA xerProject { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvf; } }
+            public Types.ProjectInfoSDA xerProject { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _xerProject; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
-            public Guid snapshotId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvg; } }
+            public Guid snapshotId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _snapshotId; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
-            public int dataDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvh; } }
+            public int dataDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _dataDate; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> xerProjectFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvi; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> xerProjectFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _xerProjectFinish; } }
         }
 
         /// <summary>
@@ -60,89 +60,89 @@ namespace Da
         public sealed class ExternalRelationshipWithDrivingDate : System.IEquatable<ExternalRelationshipWithDrivingDate>, IStructuralEquatable, System.IComparable<ExternalRelationshipWithDrivingDate>, System.IComparable, IStructuralComparable
         {
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal string gur;
+            internal string _externalProjectId;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal string gus;
+            internal string _externalProjectName;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> gut;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _externalProjectDataDate;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal string guu;
+            internal string _externalActId;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal string guv;
+            internal string _externalActName;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> guw;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _externalActRemStart;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> gux;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _externalActRemFinish;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> guy;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _externalActActualStart;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> guz;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _externalActActualFinish;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Drarotro.RelationshipType gva;
+            internal Drarotro.RelationshipType _relType;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal int gvb;
+            internal int _lag;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> gvc;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _lagCalendar;
 
             [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-            internal Microsoft.FSharp.Core.FSharpValueOption<int> gvd;
+            internal Microsoft.FSharp.Core.FSharpValueOption<int> _drivingDate;
 
             /// <summary>
             /// Field indexes 0 to 12 match the constructor's parameter order. F# reflection reads
             /// and builds the record by these indexes, so reorder both together.
             /// </summary>
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
-            public string externalProjectId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gur; } }
+            public string externalProjectId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalProjectId; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
-            public string externalProjectName { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gus; } }
+            public string externalProjectName { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalProjectName; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> externalProjectDataDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gut; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalProjectDataDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalProjectDataDate; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
-            public string externalActId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guu; } }
+            public string externalActId { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalActId; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
-            public string externalActName { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guv; } }
+            public string externalActName { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalActName; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemStart { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guw; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemStart { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalActRemStart; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gux; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActRemFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalActRemFinish; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualStart { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guy; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualStart { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalActActualStart; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 8)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return guz; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> externalActActualFinish { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _externalActActualFinish; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
-            public Drarotro.RelationshipType relType { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gva; } }
+            public Drarotro.RelationshipType relType { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _relType; } }
 
             /// <summary>
             /// lag is a plain int and is never optional, unlike the dates and lagCalendar.
             /// </summary>
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 10)]
-            public int lag { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvb; } }
+            public int lag { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _lag; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 11)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> lagCalendar { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvc; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> lagCalendar { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _lagCalendar; } }
 
             [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 12)]
-            public Microsoft.FSharp.Core.FSharpValueOption<int> drivingDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return gvd; } }
+            public Microsoft.FSharp.Core.FSharpValueOption<int> drivingDate { [System.Diagnostics.DebuggerNonUserCodeAttribute]get { return _drivingDate; } }
 
             /// <summary>
             /// The trimmer is told to keep all public and non-public fields and properties of this
@@ -154,19 +154,19 @@ namespace Da
             {
                 // Arguments are stored as given, with no null or range checks. Strings may be null
                 // and dates may be ValueNone; the equality and ordering above accept both.
-                this.gur = externalProjectId;
-                this.gus = externalProjectName;
-                this.gut = externalProjectDataDate;
-                this.guu = externalActId;
-                this.guv = externalActName;
-                this.guw = externalActRemStart;
-                this.gux = externalActRemFinish;
-                this.guy = externalActActualStart;
-                this.guz = externalActActualFinish;
-                this.gva = relType;
-                this.gvb = lag;
-                this.gvc = lagCalendar;
-                this.gvd = drivingDate;
+                this._externalProjectId = externalProjectId;
+                this._externalProjectName = externalProjectName;
+                this._externalProjectDataDate = externalProjectDataDate;
+                this._externalActId = externalActId;
+                this._externalActName = externalActName;
+                this._externalActRemStart = externalActRemStart;
+                this._externalActRemFinish = externalActRemFinish;
+                this._externalActActualStart = externalActActualStart;
+                this._externalActActualFinish = externalActActualFinish;
+                this._relType = relType;
+                this._lag = lag;
+                this._lagCalendar = lagCalendar;
+                this._drivingDate = drivingDate;
             }
 
             public override String ToString()

@@ -60,13 +60,13 @@ namespace Da
                 // Arrays and dictionaries are stored by reference, not copied. A caller that later
                 // writes into one of them changes what this snapshot holds, and with it the
                 // snapshot's equality and hash.
-                this.gve = projectId;
-                this.gvf = xerProject;
+                this._projectId = projectId;
+                this._xerProject = xerProject;
                 // The id takes part in equality and hashing like any other field. Two captures of
                 // the same schedule data under different ids are therefore unequal.
-                this.gvg = snapshotId;
-                this.gvh = dataDate;
-                this.gvi = xerProjectFinish;
+                this._snapshotId = snapshotId;
+                this._dataDate = dataDate;
+                this._xerProjectFinish = xerProjectFinish;
                 this.wbsNodeExists = wbsNodeExists;
                 this.wbsNodeName = wbsNodeName;
                 this.calendarVersion = calendarVersion;

@@ -186,12 +186,12 @@ namespace Da {
     }
 
     /// <summary>
-    /// Last keys of the ordering: gva by its numeric enum value, then gvb, then gvc and gvd through
+    /// Last keys of the ordering: relType by its numeric enum value, then lag, then lagCalendar and drivingDate through
     /// the F# generic comparer.
     /// </summary>
     internal static int compareExternalRelationshipTail(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
-      Drarotro.RelationshipType thisType = @this.gva;
-      Drarotro.RelationshipType objType = obj.gva;
+      Drarotro.RelationshipType thisType = @this.relType;
+      Drarotro.RelationshipType objType = obj.relType;
       // (a > b) - (a < b) yields exactly -1, 0 or 1 and cannot overflow the way a - b can. For
       // example, int.MinValue - 1 wraps to a positive number, while this form gives -1.
       int typeResult = ((int)thisType > (int)objType ? 1 : 0) - ((int)thisType < (int)objType ? 1 : 0);
@@ -202,8 +202,8 @@ namespace Da {
         return typeResult;
       }
       else {
-        int thisNumber = @this.gvb;
-        int objNumber = obj.gvb;
+        int thisNumber = @this.lag;
+        int objNumber = obj.lag;
         int numberResult = (thisNumber > objNumber ? 1 : 0) - (thisNumber < objNumber ? 1 : 0);
         if (numberResult < 0) {
           return numberResult;
@@ -213,8 +213,8 @@ namespace Da {
         }
         else {
           System.Collections.IComparer comparer = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gvc;
-          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.gvc;
+          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.lagCalendar;
+          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.lagCalendar;
           // In F# structural comparison, ValueNone sorts before any ValueSome, and two ValueSome
           // values compare by their ints.
           int valueResult = thisValue.CompareTo((object)objValue, comparer);
@@ -225,8 +225,8 @@ namespace Da {
             return valueResult;
           }
           else {
-            thisValue = @this.gvd;
-            objValue = obj.gvd;
+            thisValue = @this.drivingDate;
+            objValue = obj.drivingDate;
             return thisValue.CompareTo((object)objValue, comparer);
           }
         }
@@ -234,12 +234,12 @@ namespace Da {
     }
 
     /// <summary>
-    /// Middle keys are guw, gux, guy and guz, each with ValueNone first, followed by the tail.
+    /// Middle keys are externalActRemStart, externalActRemFinish, externalActActualStart and externalActActualFinish, each with ValueNone first, followed by the tail.
     /// </summary>
     internal static int compareExternalRelationshipMiddle(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
       System.Collections.IComparer comparer = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-      Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.guw;
-      Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.guw;
+      Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.externalActRemStart;
+      Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.externalActRemStart;
       int firstResult = thisValue.CompareTo((object)objValue, comparer);
       if (firstResult < 0) {
         return firstResult;
@@ -248,8 +248,8 @@ namespace Da {
         return firstResult;
       }
       else {
-        thisValue = @this.gux;
-        objValue = obj.gux;
+        thisValue = @this.externalActRemFinish;
+        objValue = obj.externalActRemFinish;
         int secondResult = thisValue.CompareTo((object)objValue, comparer);
         if (secondResult < 0) {
           return secondResult;
@@ -258,8 +258,8 @@ namespace Da {
           return secondResult;
         }
         else {
-          thisValue = @this.guy;
-          objValue = obj.guy;
+          thisValue = @this.externalActActualStart;
+          objValue = obj.externalActActualStart;
           int thirdResult = thisValue.CompareTo((object)objValue, comparer);
           if (thirdResult < 0) {
             return thirdResult;
@@ -268,8 +268,8 @@ namespace Da {
             return thirdResult;
           }
           else {
-            thisValue = @this.guz;
-            objValue = obj.guz;
+            thisValue = @this.externalActActualFinish;
+            objValue = obj.externalActActualFinish;
             int fourthResult = thisValue.CompareTo((object)objValue, comparer);
             if (fourthResult < 0) {
               return fourthResult;
@@ -286,13 +286,13 @@ namespace Da {
     }
 
     /// <summary>
-    /// Orders records by gus, gut, guu and guv, with strings compared ordinally, then by the middle
+    /// Orders records by externalProjectName, externalProjectDataDate, externalActId and externalActName, with strings compared ordinally, then by the middle
     /// keys and the tail keys. The first key that differs decides the result.
     /// </summary>
     internal static int compareExternalRelationship(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
       // CompareOrdinal is culture-independent and sorts null before any string. It can return any
       // negative or positive number, not just -1 or 1, so callers must test only the sign.
-      int firstResult = string.CompareOrdinal(@this.gus, obj.gus);
+      int firstResult = string.CompareOrdinal(@this.externalProjectName, obj.externalProjectName);
       if (firstResult < 0) {
         return firstResult;
       }
@@ -301,8 +301,8 @@ namespace Da {
       }
       else {
         System.Collections.IComparer comparer = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-        Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gut;
-        Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.gut;
+        Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.externalProjectDataDate;
+        Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.externalProjectDataDate;
         int valueResult = thisValue.CompareTo((object)objValue, comparer);
         if (valueResult < 0) {
           return valueResult;
@@ -311,7 +311,7 @@ namespace Da {
           return valueResult;
         }
         else {
-          int thirdResult = string.CompareOrdinal(@this.guu, obj.guu);
+          int thirdResult = string.CompareOrdinal(@this.externalActId, obj.externalActId);
           if (thirdResult < 0) {
             return thirdResult;
           }
@@ -319,7 +319,7 @@ namespace Da {
             return thirdResult;
           }
           else {
-            int fourthResult = string.CompareOrdinal(@this.guv, obj.guv);
+            int fourthResult = string.CompareOrdinal(@this.externalActName, obj.externalActName);
             if (fourthResult < 0) {
               return fourthResult;
             }
@@ -344,8 +344,8 @@ namespace Da {
         return n;
       }
       else {
-        Drarotro.RelationshipType thisType = @this.gva;
-        Drarotro.RelationshipType objType = objTemp.gva;
+        Drarotro.RelationshipType thisType = @this.relType;
+        Drarotro.RelationshipType objType = objTemp.relType;
         int typeResult = ((int)thisType > (int)objType ? 1 : 0) - ((int)thisType < (int)objType ? 1 : 0);
         if (typeResult < 0) {
           return typeResult;
@@ -354,8 +354,8 @@ namespace Da {
           return typeResult;
         }
         else {
-          int thisNumber = @this.gvb;
-          int objNumber = objTemp.gvb;
+          int thisNumber = @this.lag;
+          int objNumber = objTemp.lag;
           int numberResult = (thisNumber > objNumber ? 1 : 0) - (thisNumber < objNumber ? 1 : 0);
           if (numberResult < 0) {
             return numberResult;
@@ -364,8 +364,8 @@ namespace Da {
             return numberResult;
           }
           else {
-            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gvc;
-            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.gvc;
+            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.lagCalendar;
+            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.lagCalendar;
             int valueResult = thisValue.CompareTo((object)objValue, comp);
             if (valueResult < 0) {
               return valueResult;
@@ -374,8 +374,8 @@ namespace Da {
               return valueResult;
             }
             else {
-              thisValue = @this.gvd;
-              objValue = objTemp.gvd;
+              thisValue = @this.drivingDate;
+              objValue = objTemp.drivingDate;
               return thisValue.CompareTo((object)objValue, comp);
             }
           }
@@ -384,8 +384,8 @@ namespace Da {
     }
 
     internal static int compareExternalRelationshipMiddleWithComparer(System.Collections.IComparer comp, Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate objTemp, Microsoft.FSharp.Core.Unit unitVar) {
-      Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.guw;
-      Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.guw;
+      Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.externalActRemStart;
+      Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.externalActRemStart;
       int firstResult = thisValue.CompareTo((object)objValue, comp);
       if (firstResult < 0) {
         return firstResult;
@@ -394,8 +394,8 @@ namespace Da {
         return firstResult;
       }
       else {
-        thisValue = @this.gux;
-        objValue = objTemp.gux;
+        thisValue = @this.externalActRemFinish;
+        objValue = objTemp.externalActRemFinish;
         int secondResult = thisValue.CompareTo((object)objValue, comp);
         if (secondResult < 0) {
           return secondResult;
@@ -404,8 +404,8 @@ namespace Da {
           return secondResult;
         }
         else {
-          thisValue = @this.guy;
-          objValue = objTemp.guy;
+          thisValue = @this.externalActActualStart;
+          objValue = objTemp.externalActActualStart;
           int thirdResult = thisValue.CompareTo((object)objValue, comp);
           if (thirdResult < 0) {
             return thirdResult;
@@ -414,15 +414,15 @@ namespace Da {
             return thirdResult;
           }
           else {
-            thisValue = @this.guz;
-            objValue = objTemp.guz;
+            thisValue = @this.externalActActualFinish;
+            objValue = objTemp.externalActActualFinish;
             int fourthResult = thisValue.CompareTo((object)objValue, comp);
             if (fourthResult < 0) {
               return fourthResult;
             }
             else {
               // fourthResult is zero or positive here. The callee returns a positive value
-              // straight back through its n check, and zero goes on to gva.
+              // straight back through its n check, and zero goes on to relType.
               return compareExternalRelationshipTailWithComparer(comp, @this, objTemp, fourthResult, null);
             }
           }
@@ -439,7 +439,7 @@ namespace Da {
         return n;
       }
       else {
-        int firstResult = string.CompareOrdinal(@this.gus, objTemp.gus);
+        int firstResult = string.CompareOrdinal(@this.externalProjectName, objTemp.externalProjectName);
         if (firstResult < 0) {
           return firstResult;
         }
@@ -447,8 +447,8 @@ namespace Da {
           return firstResult;
         }
         else {
-          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.gut;
-          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.gut;
+          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.externalProjectDataDate;
+          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = objTemp.externalProjectDataDate;
           int valueResult = thisValue.CompareTo((object)objValue, comp);
           if (valueResult < 0) {
             return valueResult;
@@ -457,7 +457,7 @@ namespace Da {
             return valueResult;
           }
           else {
-            int thirdResult = string.CompareOrdinal(@this.guu, objTemp.guu);
+            int thirdResult = string.CompareOrdinal(@this.externalActId, objTemp.externalActId);
             if (thirdResult < 0) {
               return thirdResult;
             }
@@ -465,7 +465,7 @@ namespace Da {
               return thirdResult;
             }
             else {
-              int fourthResult = string.CompareOrdinal(@this.guv, objTemp.guv);
+              int fourthResult = string.CompareOrdinal(@this.externalActName, objTemp.externalActName);
               if (fourthResult < 0) {
                 return fourthResult;
               }
@@ -482,55 +482,55 @@ namespace Da {
     }
 
     /// <summary>
-    /// Folds the fields from gvd back to gur, the reverse of the comparison order. Ordering and
+    /// Folds the fields from drivingDate back to externalProjectId, the reverse of the comparison order. Ordering and
     /// hashing are independent; only equality has to agree with this hash.
     /// </summary>
     internal static int hashExternalRelationship(System.Collections.IEqualityComparer comp, Types.ExternalRelationshipWithDrivingDate @this, Microsoft.FSharp.Core.Unit unitVar) {
       int hash = 0;
-      hash = combineHash(hash, @this.gvd.GetHashCode(comp));
-      hash = combineHash(hash, @this.gvc.GetHashCode(comp));
-      hash = combineHash(hash, @this.gvb);
-      hash = combineHash(hash, (int)@this.gva);
-      hash = combineHash(hash, @this.guz.GetHashCode(comp));
-      hash = combineHash(hash, @this.guy.GetHashCode(comp));
-      hash = combineHash(hash, @this.gux.GetHashCode(comp));
-      hash = combineHash(hash, @this.guw.GetHashCode(comp));
-      hash = combineHash(hash, hashOfString(@this.guv));
-      hash = combineHash(hash, hashOfString(@this.guu));
-      hash = combineHash(hash, @this.gut.GetHashCode(comp));
-      hash = combineHash(hash, hashOfString(@this.gus));
-      hash = combineHash(hash, hashOfString(@this.gur));
+      hash = combineHash(hash, @this.drivingDate.GetHashCode(comp));
+      hash = combineHash(hash, @this.lagCalendar.GetHashCode(comp));
+      hash = combineHash(hash, @this.lag);
+      hash = combineHash(hash, (int)@this.relType);
+      hash = combineHash(hash, @this.externalActActualFinish.GetHashCode(comp));
+      hash = combineHash(hash, @this.externalActActualStart.GetHashCode(comp));
+      hash = combineHash(hash, @this.externalActRemFinish.GetHashCode(comp));
+      hash = combineHash(hash, @this.externalActRemStart.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.externalActName));
+      hash = combineHash(hash, hashOfString(@this.externalActId));
+      hash = combineHash(hash, @this.externalProjectDataDate.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.externalProjectName));
+      hash = combineHash(hash, hashOfString(@this.externalProjectId));
       return hash;
     }
 
     /// <summary>
-    /// Checks only gux through gvd; the earlier fields are left to the caller.
+    /// Checks only externalActRemFinish through drivingDate; the earlier fields are left to the caller.
     /// </summary>
     internal static bool equalsExternalRelationshipTailWithComparer(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
-      return @this.gux.Equals((object)obj.gux, comp)
-        && @this.guy.Equals((object)obj.guy, comp)
-        && @this.guz.Equals((object)obj.guz, comp)
-        && @this.gva == obj.gva
-        && @this.gvb == obj.gvb
-        && @this.gvc.Equals((object)obj.gvc, comp)
-        && @this.gvd.Equals((object)obj.gvd, comp);
+      return @this.externalActRemFinish.Equals((object)obj.externalActRemFinish, comp)
+        && @this.externalActActualStart.Equals((object)obj.externalActActualStart, comp)
+        && @this.externalActActualFinish.Equals((object)obj.externalActActualFinish, comp)
+        && @this.relType == obj.relType
+        && @this.lag == obj.lag
+        && @this.lagCalendar.Equals((object)obj.lagCalendar, comp)
+        && @this.drivingDate.Equals((object)obj.drivingDate, comp);
     }
 
     /// <summary>
-    /// Starts at guu; fields before it are not checked here. ER equality behaves the same as the
+    /// Starts at externalActId; fields before it are not checked here. ER equality behaves the same as the
     /// comparer-based form for these int value options.
     /// </summary>
     internal static bool equalsExternalRelationshipTail(Types.ExternalRelationshipWithDrivingDate @this, Types.ExternalRelationshipWithDrivingDate obj, Microsoft.FSharp.Core.Unit unitVar) {
-      if (string.Equals(@this.guu, obj.guu)) {
-        if (string.Equals(@this.guv, obj.guv)) {
-          if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.guw, obj.guw)) {
-            if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.gux, obj.gux)) {
-              if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.guy, obj.guy)) {
-                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.guz, obj.guz)) {
-                  if (@this.gva == obj.gva) {
-                    if (@this.gvb == obj.gvb) {
-                      if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.gvc, obj.gvc)) {
-                        return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.gvd, obj.gvd);
+      if (string.Equals(@this.externalActId, obj.externalActId)) {
+        if (string.Equals(@this.externalActName, obj.externalActName)) {
+          if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.externalActRemStart, obj.externalActRemStart)) {
+            if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.externalActRemFinish, obj.externalActRemFinish)) {
+              if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.externalActActualStart, obj.externalActActualStart)) {
+                if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.externalActActualFinish, obj.externalActActualFinish)) {
+                  if (@this.relType == obj.relType) {
+                    if (@this.lag == obj.lag) {
+                      if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.lagCalendar, obj.lagCalendar)) {
+                        return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Core.FSharpValueOption<int>>(@this.drivingDate, obj.drivingDate);
                       }
                       return false;
                     }

@@ -682,9 +682,9 @@ namespace Da.Report
           // Everything else is copied from last.
           Simulation.PostprocessedDrivingPathsInterval beforeRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, last.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn - 1), last.gie, last.gif, last.gig, last.gih);
           // A one-index interval at gjn. Its fourth and fifth arguments both come from
-          // simulation.diff.post.gvh, and its last two are true.
-          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
-          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
+          // simulation.diff.post.dataDate, and its last two are true.
+          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.diff.post.dataDate, simulation.diff.post.dataDate, true, true);
+          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.diff.post.dataDate, simulation.diff.post.dataDate, true, true);
           // Take copies every interval before the last, so raw itself is never modified.
           Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 1).ToArray();
           return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{beforeRevisions, revisions, afterRevisions});
@@ -697,7 +697,7 @@ namespace Da.Report
         internal static Simulation.PostprocessedDrivingPathsInterval[] CloseLastIntervalAfterRevisions( Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, int afterRevisionsIdx, global::Microsoft.FSharp.Core.Unit unitVar) { 
           Simulation.PostprocessedDrivingPathsInterval last = raw[raw.Length - 1];
           Simulation.PostprocessedDrivingPathsInterval closed = new Simulation.PostprocessedDrivingPathsInterval(last.gib, last.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn), last.gie, last.gif, last.gig, last.gih);
-          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval afterRevisions = new Simulation.PostprocessedDrivingPathsInterval(last.gib, FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), FSharpValueOption<int>.NewValueSome(afterRevisionsIdx), simulation.diff.post.dataDate, simulation.diff.post.dataDate, true, true);
           Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 1).ToArray();
           return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{closed, afterRevisions});
         }
@@ -708,7 +708,7 @@ namespace Da.Report
         internal static Simulation.PostprocessedDrivingPathsInterval[] SplitSecondLastInterval( Simulation.DiffSimulation simulation, Simulation.PostprocessedDrivingPathsInterval[] raw, global::Microsoft.FSharp.Core.Unit unitVar) { 
           Simulation.PostprocessedDrivingPathsInterval secondLast = raw[raw.Length - 2];
           Simulation.PostprocessedDrivingPathsInterval beforeRevisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, secondLast.gic, FSharpValueOption<int>.NewValueSome(simulation.gjn - 1), secondLast.gie, secondLast.gif, secondLast.gig, secondLast.gih);
-          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.diff.post.gvh, simulation.diff.post.gvh, true, true);
+          Simulation.PostprocessedDrivingPathsInterval revisions = new Simulation.PostprocessedDrivingPathsInterval(secondLast.gib, FSharpValueOption<int>.NewValueSome(simulation.gjn), FSharpValueOption<int>.NewValueSome(simulation.gjn), simulation.diff.post.dataDate, simulation.diff.post.dataDate, true, true);
           Simulation.PostprocessedDrivingPathsInterval[] earlier = raw.Take(raw.Length - 2).ToArray();
           // The original last element is reused at the end, not rebuilt.
           return Microsoft.FSharp.Collections.ArrayModule.Append<Simulation.PostprocessedDrivingPathsInterval>(earlier, new Simulation.PostprocessedDrivingPathsInterval[]{beforeRevisions, revisions, raw[raw.Length - 1]});
@@ -736,10 +736,10 @@ namespace Da.Report
         /// faded.
         /// </summary>
         internal static Da.Shared.TextFragment[] DiffDateRange( global::System.DateTime baseDate, int idx, Customization.CustomizedDiff diff) { 
-          // The gvh values are offsets in minutes from baseDate: 1440 lands exactly one day after
+          // The dataDate values are offsets in minutes from baseDate: 1440 lands exactly one day after
           // it, and 90 lands 1 h 30 min later.
-          System.DateTime start = baseDate.AddMinutes((double) diff.pre.gvh);
-          System.DateTime finish = baseDate.AddMinutes((double) diff.post.gvh);
+          System.DateTime start = baseDate.AddMinutes((double) diff.pre.dataDate);
+          System.DateTime finish = baseDate.AddMinutes((double) diff.post.dataDate);
           // The backslash makes the apostrophe a literal, and "yy" gives a two-digit year. The
           // trailing space in "d MMM " separates the day and month from the year fragment. Month
           // names follow the current culture.
