@@ -455,11 +455,11 @@ namespace Da
                         }
                         else
                         {
-                            snapshotNames.Add(snapshot.projectInfo.grs);
+                            snapshotNames.Add(snapshot.projectInfo.ProjectName);
 
                             // Several snapshots may share a data date; the multi-value dictionary
                             // keeps every id under that date.
-                            activeIdsByDataDate.Add(snapshot.projectInfo.gru, snapshot.nodeId);
+                            activeIdsByDataDate.Add(snapshot.projectInfo.DataDate, snapshot.nodeId);
 
                             numActiveSnapshots.contents++;
 

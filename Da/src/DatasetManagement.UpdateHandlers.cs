@@ -108,7 +108,7 @@ namespace Da
                     // entry.Key indexes projectInfos and schedules in parallel, and the values index that
                     // schedule's activities.
                     Types.ProjectInfoSDA proj = dataset.projectInfos.rawArrayUnsafe[entry.Key];
-                    list.Add(new Controls.SuperListBoxItem(list.Count, new Tuple<int, string, string>(unalignedCount, proj.grr, proj.grs), (int?)null, 0, false, false, false, false, false));
+                    list.Add(new Controls.SuperListBoxItem(list.Count, new Tuple<int, string, string>(unalignedCount, proj.ProjectId, proj.ProjectName), (int?)null, 0, false, false, false, false, false));
                     Drarotro.Schedule schedule = dataset.schedules.rawArrayUnsafe[entry.Key];
                     int index = 0;
                     int num = 0;
@@ -214,7 +214,7 @@ namespace Da
                 int projectIndex = rdaToAdd.Item1;
                 int additionalRdaCount = rdaToAdd.Item2;
                 Types.ProjectInfoSDA project = dataset.projectInfos.rawArrayUnsafe[projectIndex];
-                list.Add(new Controls.SuperListBoxItem(list.Count, new Tuple<int, string, string>(additionalRdaCount, project.grr, project.grs), (int?)null, 0, false, false, false, false, false));
+                list.Add(new Controls.SuperListBoxItem(list.Count, new Tuple<int, string, string>(additionalRdaCount, project.ProjectId, project.ProjectName), (int?)null, 0, false, false, false, false, false));
                 Drarotro.Schedule schedule = dataset.schedules.rawArrayUnsafe[projectIndex];
                 int index = 0;
                 int num = 0;

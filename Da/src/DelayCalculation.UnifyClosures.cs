@@ -30,7 +30,7 @@ namespace Da
                 int snapshotIndex = item.Item1;
                 // The snapshot is picked by the index carried in the item. The index must be valid
                 // for sortedSnapshots, or the array access throws.
-                var projectsById = sortedSnapshots[snapshotIndex].snapshot.projectInfo.gsd;
+                var projectsById = sortedSnapshots[snapshotIndex].snapshot.projectInfo.AllFileProjects;
                 // Start at DateTime.MaxValue so that any real date lowers it. With no external
                 // relationships at all, MaxValue is what comes back, so callers must treat it as
                 // "no driving date".
@@ -151,11 +151,11 @@ namespace Da
             {
             }
             /// <summary>
-            /// Projects the date field grx of ProjectInfoSDA. This value may be absent.
+            /// Projects the date field CurrentFinish of ProjectInfoSDA. This value may be absent.
             /// </summary>
             public override global::Microsoft.FSharp.Core.FSharpValueOption<global::System.DateTime> Invoke(global::Da.Types.ProjectInfoSDA info)
             {
-                return info.grx;
+                return info.CurrentFinish;
             }
             internal static readonly global::Da.DelayCalculation.ProjectDate Instance = new global::Da.DelayCalculation.ProjectDate();
         }

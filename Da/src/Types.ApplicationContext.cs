@@ -281,22 +281,22 @@ public sealed class ApplicationContext : IEquatable<ApplicationContext>, IStruct
 [Serializable]
 public sealed partial class ProjectInfoSDA : IEquatable<ProjectInfoSDA>, IStructuralEquatable
 {
-    public int XerId => gro;
-    public string ContainingFile => grp;
-    public Encoding FileEncoding => grq;
-    public string ProjectId => grr;
-    public string ProjectName => grs;
-    public FSharpValueOption<int> RootWbsXerId => grt;
-    public DateTime DataDate => gru;
-    public FSharpValueOption<DateTime> RawDataDate => grv;
-    public FSharpValueOption<DateTime> PlannedStart => grw;
-    public FSharpValueOption<DateTime> CurrentFinish => grx;
-    public FSharpValueOption<DateTime> MustFinishBy => gry;
-    public FSharpValueOption<int> DefaultCalendarXerId => grz;
-    public CriticalPathType CriticalPathType => gsa;
-    public bool IsExternalStub => gsb;
-    public bool IsInMergeMode => gsc;
-    public Dictionary<int, ProjectInfo> AllFileProjects => gsd;
+    public int XerId => _XerId;
+    public string ContainingFile => _ContainingFile;
+    public Encoding FileEncoding => _FileEncoding;
+    public string ProjectId => _ProjectId;
+    public string ProjectName => _ProjectName;
+    public FSharpValueOption<int> RootWbsXerId => _RootWbsXerId;
+    public DateTime DataDate => _DataDate;
+    public FSharpValueOption<DateTime> RawDataDate => _RawDataDate;
+    public FSharpValueOption<DateTime> PlannedStart => _PlannedStart;
+    public FSharpValueOption<DateTime> CurrentFinish => _CurrentFinish;
+    public FSharpValueOption<DateTime> MustFinishBy => _MustFinishBy;
+    public FSharpValueOption<int> DefaultCalendarXerId => _DefaultCalendarXerId;
+    public CriticalPathType CriticalPathType => _CriticalPathType;
+    public bool IsExternalStub => _IsExternalStub;
+    public bool IsInMergeMode => _IsInMergeMode;
+    public Dictionary<int, ProjectInfo> AllFileProjects => _AllFileProjects;
 }
 #endregion Domain types
 } // end class Types

@@ -37,22 +37,22 @@ namespace Da
                                   , bool isExternalStub, bool isInMergeMode
                                   , Dictionary<int, ProjectInfo> allFileProjects)
             {
-                this.gro = xerId;
-                this.grp = containingFile;
-                this.grq = fileEncoding;
-                this.grr = projectId;
-                this.grs = projectName;
-                this.grt = rootWbsXerId;
-                this.gru = dataDate;
-                this.grv = rawDataDate;
-                this.grw = plannedStart;
-                this.grx = currentFinish;
-                this.gry = mustFinishBy;
-                this.grz = defaultCalendarXerId;
-                this.gsa = criticalPathType;
-                this.gsb = isExternalStub;
-                this.gsc = isInMergeMode;
-                this.gsd = allFileProjects;
+                this._XerId = xerId;
+                this._ContainingFile = containingFile;
+                this._FileEncoding = fileEncoding;
+                this._ProjectId = projectId;
+                this._ProjectName = projectName;
+                this._RootWbsXerId = rootWbsXerId;
+                this._DataDate = dataDate;
+                this._RawDataDate = rawDataDate;
+                this._PlannedStart = plannedStart;
+                this._CurrentFinish = currentFinish;
+                this._MustFinishBy = mustFinishBy;
+                this._DefaultCalendarXerId = defaultCalendarXerId;
+                this._CriticalPathType = criticalPathType;
+                this._IsExternalStub = isExternalStub;
+                this._IsInMergeMode = isInMergeMode;
+                this._AllFileProjects = allFileProjects;
             }
 
             public override string ToString()
@@ -87,23 +87,23 @@ namespace Da
                 // check must agree with StructuralHash in GetHashCode, or dictionary lookups keyed
                 // on this type will miss.
                 if (!(obj is null))
-                    return gro == obj.gro
-                           && string.Equals(grp, obj.grp)
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, grq, obj.grq)
-                           && string.Equals(grr, obj.grr)
-                           && string.Equals(grs, obj.grs)
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, grt, obj.grt)
-                           && gru == obj.gru
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, grv, obj.grv)
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, grw, obj.grw)
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, grx, obj.grx)
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, gry, obj.gry)
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, grz,
-                                                                                obj.grz)
-                           && gsa.Equals(obj.gsa)
-                           && gsb == obj.gsb
-                           && gsc == obj.gsc
-                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, gsd, obj.gsd);
+                    return _XerId == obj.XerId
+                           && string.Equals(_ContainingFile, obj.ContainingFile)
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _FileEncoding, obj.FileEncoding)
+                           && string.Equals(_ProjectId, obj.ProjectId)
+                           && string.Equals(_ProjectName, obj.ProjectName)
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _RootWbsXerId, obj.RootWbsXerId)
+                           && _DataDate == obj.DataDate
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _RawDataDate, obj.RawDataDate)
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _PlannedStart, obj.PlannedStart)
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _CurrentFinish, obj.CurrentFinish)
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _MustFinishBy, obj.MustFinishBy)
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _DefaultCalendarXerId,
+                                                                                obj.DefaultCalendarXerId)
+                           && _CriticalPathType.Equals(obj.CriticalPathType)
+                           && _IsExternalStub == obj.IsExternalStub
+                           && _IsInMergeMode == obj.IsInMergeMode
+                           && HashCompare.GenericEqualityWithComparerIntrinsic(comp, _AllFileProjects, obj.AllFileProjects);
 
                 // A non-null instance never equals null.
                 return false;
@@ -123,24 +123,24 @@ namespace Da
                 // This is the ER (equivalence-relation) form of the same field-by-field check. It
                 // differs from the comparer overload in how float NaN compares inside nested
                 // values. The rule is that the two forms must list the same fields.
-                return !(obj is null) && gro == obj.gro
-                                      && string.Equals(grp, obj.grp)
-                                      && HashCompare.GenericEqualityERIntrinsic(grq, obj.grq)
-                                      && string.Equals(grr, obj.grr)
-                                      && string.Equals(grs, obj.grs)
-                                      && HashCompare.GenericEqualityERIntrinsic(grt, obj.grt)
-                                      && gru == obj.gru
-                                      && HashCompare.GenericEqualityERIntrinsic(grv, obj.grv)
-                                      && HashCompare.GenericEqualityERIntrinsic(grw, obj.grw)
-                                      && HashCompare.GenericEqualityERIntrinsic(grx, obj.grx)
-                                      && HashCompare.GenericEqualityERIntrinsic(gry, obj.gry)
-                                      && HashCompare.GenericEqualityERIntrinsic(grz,
-                                                                                obj.grz)
-                                      && gsa.Equals(obj.gsa)
-                                      && gsb == obj.gsb
-                                      && gsc == obj.gsc
-                                      && HashCompare.GenericEqualityERIntrinsic(gsd,
-                                                                                obj.gsd);
+                return !(obj is null) && _XerId == obj.XerId
+                                      && string.Equals(_ContainingFile, obj.ContainingFile)
+                                      && HashCompare.GenericEqualityERIntrinsic(_FileEncoding, obj.FileEncoding)
+                                      && string.Equals(_ProjectId, obj.ProjectId)
+                                      && string.Equals(_ProjectName, obj.ProjectName)
+                                      && HashCompare.GenericEqualityERIntrinsic(_RootWbsXerId, obj.RootWbsXerId)
+                                      && _DataDate == obj.DataDate
+                                      && HashCompare.GenericEqualityERIntrinsic(_RawDataDate, obj.RawDataDate)
+                                      && HashCompare.GenericEqualityERIntrinsic(_PlannedStart, obj.PlannedStart)
+                                      && HashCompare.GenericEqualityERIntrinsic(_CurrentFinish, obj.CurrentFinish)
+                                      && HashCompare.GenericEqualityERIntrinsic(_MustFinishBy, obj.MustFinishBy)
+                                      && HashCompare.GenericEqualityERIntrinsic(_DefaultCalendarXerId,
+                                                                                obj.DefaultCalendarXerId)
+                                      && _CriticalPathType.Equals(obj.CriticalPathType)
+                                      && _IsExternalStub == obj.IsExternalStub
+                                      && _IsInMergeMode == obj.IsInMergeMode
+                                      && HashCompare.GenericEqualityERIntrinsic(_AllFileProjects,
+                                                                                obj.AllFileProjects);
             }
 
             public sealed override bool Equals(object obj)

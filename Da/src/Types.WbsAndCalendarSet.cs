@@ -40,22 +40,22 @@ namespace Da
 
         public sealed partial class ProjectInfoSDA
         {
-            internal readonly int gro;
-            internal readonly string grp;
-            internal readonly Encoding grq;
-            internal readonly string grr;
-            internal readonly string grs;
-            internal readonly FSharpValueOption<int> grt;
-            internal readonly DateTime gru;
-            internal readonly FSharpValueOption<DateTime> grv;
-            internal readonly FSharpValueOption<DateTime> grw;
-            internal readonly FSharpValueOption<DateTime> grx;
-            internal readonly FSharpValueOption<DateTime> gry;
-            internal readonly FSharpValueOption<int> grz;
-            internal readonly CriticalPathType gsa;
-            internal readonly bool gsb;
-            internal readonly bool gsc;
-            internal readonly Dictionary<int, ProjectInfo> gsd;
+            internal readonly int _XerId;
+            internal readonly string _ContainingFile;
+            internal readonly Encoding _FileEncoding;
+            internal readonly string _ProjectId;
+            internal readonly string _ProjectName;
+            internal readonly FSharpValueOption<int> _RootWbsXerId;
+            internal readonly DateTime _DataDate;
+            internal readonly FSharpValueOption<DateTime> _RawDataDate;
+            internal readonly FSharpValueOption<DateTime> _PlannedStart;
+            internal readonly FSharpValueOption<DateTime> _CurrentFinish;
+            internal readonly FSharpValueOption<DateTime> _MustFinishBy;
+            internal readonly FSharpValueOption<int> _DefaultCalendarXerId;
+            internal readonly CriticalPathType _CriticalPathType;
+            internal readonly bool _IsExternalStub;
+            internal readonly bool _IsInMergeMode;
+            internal readonly Dictionary<int, ProjectInfo> _AllFileProjects;
         }
 
         public sealed partial class UnifiedCalendarVersion

@@ -44,52 +44,52 @@ namespace Da {
     }
 
     /// <summary>
-    /// Folds the fields in a fixed order, from gsd to gro, with each boolean contributing 1 or 0.
+    /// Folds the fields in a fixed order, from AllFileProjects to XerId, with each boolean contributing 1 or 0.
     /// Any field that takes part in equality must also be hashed here, or equal records could land
     /// in different buckets.
     /// </summary>
     internal static int hashProjectInfoSda(System.Collections.IEqualityComparer comp, Types.ProjectInfoSDA @this, Microsoft.FSharp.Core.Unit unitVar) {
       int hash = 0;
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.Dictionary<int, Drarotro.ProjectInfo>>(comp, @this.gsd));
-      hash = combineHash(hash, @this.gsc ? 1 : 0);
-      hash = combineHash(hash, @this.gsb ? 1 : 0);
-      hash = combineHash(hash, @this.gsa.GetHashCode(comp));
-      hash = combineHash(hash, @this.grz.GetHashCode(comp));
-      hash = combineHash(hash, @this.gry.GetHashCode(comp));
-      hash = combineHash(hash, @this.grx.GetHashCode(comp));
-      hash = combineHash(hash, @this.grw.GetHashCode(comp));
-      hash = combineHash(hash, @this.grv.GetHashCode(comp));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.DateTime>(comp, @this.gru));
-      hash = combineHash(hash, @this.grt.GetHashCode(comp));
-      hash = combineHash(hash, hashOfString(@this.grs));
-      hash = combineHash(hash, hashOfString(@this.grr));
-      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Text.Encoding>(comp, @this.grq));
-      hash = combineHash(hash, hashOfString(@this.grp));
-      hash = combineHash(hash, @this.gro);
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.Dictionary<int, Drarotro.ProjectInfo>>(comp, @this.AllFileProjects));
+      hash = combineHash(hash, @this.IsInMergeMode ? 1 : 0);
+      hash = combineHash(hash, @this.IsExternalStub ? 1 : 0);
+      hash = combineHash(hash, @this.CriticalPathType.GetHashCode(comp));
+      hash = combineHash(hash, @this.DefaultCalendarXerId.GetHashCode(comp));
+      hash = combineHash(hash, @this.MustFinishBy.GetHashCode(comp));
+      hash = combineHash(hash, @this.CurrentFinish.GetHashCode(comp));
+      hash = combineHash(hash, @this.PlannedStart.GetHashCode(comp));
+      hash = combineHash(hash, @this.RawDataDate.GetHashCode(comp));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.DateTime>(comp, @this.DataDate));
+      hash = combineHash(hash, @this.RootWbsXerId.GetHashCode(comp));
+      hash = combineHash(hash, hashOfString(@this.ProjectName));
+      hash = combineHash(hash, hashOfString(@this.ProjectId));
+      hash = combineHash(hash, Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Text.Encoding>(comp, @this.FileEncoding));
+      hash = combineHash(hash, hashOfString(@this.ContainingFile));
+      hash = combineHash(hash, @this.XerId);
       return hash;
     }
 
     /// <summary>
     /// Second half of the field-by-field equality, reached only after equalsProjectInfoSdaMiddle
-    /// has matched grq through grw. The scalar fields and both flags are checked first, so gsd is
+    /// has matched FileEncoding through PlannedStart. The scalar fields and both flags are checked first, so AllFileProjects is
     /// compared only when all of them already match.
     /// </summary>
     internal static bool equalsProjectInfoSdaTail(Types.ProjectInfoSDA @this, Types.ProjectInfoSDA obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
-      Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> thisDate = @this.grx;
-      Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> objDate = obj.grx;
+      Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> thisDate = @this.CurrentFinish;
+      Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> objDate = obj.CurrentFinish;
       if (thisDate.Equals((object)objDate, comp)) {
-        thisDate = @this.gry;
-        objDate = obj.gry;
+        thisDate = @this.MustFinishBy;
+        objDate = obj.MustFinishBy;
         if (thisDate.Equals((object)objDate, comp)) {
-          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.grz;
-          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.grz;
+          Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.DefaultCalendarXerId;
+          Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.DefaultCalendarXerId;
           if (thisValue.Equals((object)objValue, comp)) {
-            Drarotro.CriticalPathType thisCriticalPath = @this.gsa;
-            Drarotro.CriticalPathType objCriticalPath = obj.gsa;
+            Drarotro.CriticalPathType thisCriticalPath = @this.CriticalPathType;
+            Drarotro.CriticalPathType objCriticalPath = obj.CriticalPathType;
             if (thisCriticalPath.Equals((object)objCriticalPath, comp)) {
-              if (@this.gsb == obj.gsb) {
-                if (@this.gsc == obj.gsc) {
-                  return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.Dictionary<int, Drarotro.ProjectInfo>>(comp, @this.gsd, obj.gsd);
+              if (@this.IsExternalStub == obj.IsExternalStub) {
+                if (@this.IsInMergeMode == obj.IsInMergeMode) {
+                  return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.Dictionary<int, Drarotro.ProjectInfo>>(comp, @this.AllFileProjects, obj.AllFileProjects);
                 }
                 return false;
               }
@@ -110,21 +110,21 @@ namespace Da {
     /// at later fields.
     /// </summary>
     internal static bool equalsProjectInfoSdaMiddle(Types.ProjectInfoSDA @this, Types.ProjectInfoSDA obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
-      if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Text.Encoding>(comp, @this.grq, obj.grq)) {
+      if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Text.Encoding>(comp, @this.FileEncoding, obj.FileEncoding)) {
         // string.Equals is ordinal and case-sensitive. Two nulls are equal; null and "" are not.
-        if (string.Equals(@this.grr, obj.grr)) {
-          if (string.Equals(@this.grs, obj.grs)) {
-            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.grt;
-            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.grt;
+        if (string.Equals(@this.ProjectId, obj.ProjectId)) {
+          if (string.Equals(@this.ProjectName, obj.ProjectName)) {
+            Microsoft.FSharp.Core.FSharpValueOption<int> thisValue = @this.RootWbsXerId;
+            Microsoft.FSharp.Core.FSharpValueOption<int> objValue = obj.RootWbsXerId;
             if (thisValue.Equals((object)objValue, comp)) {
               // DateTime.Equals compares ticks only, so two values with the same ticks but a
               // different Kind count as equal.
-              if (System.DateTime.Equals(@this.gru, obj.gru)) {
-                Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> thisDate = @this.grv;
-                Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> objDate = obj.grv;
+              if (System.DateTime.Equals(@this.DataDate, obj.DataDate)) {
+                Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> thisDate = @this.RawDataDate;
+                Microsoft.FSharp.Core.FSharpValueOption<System.DateTime> objDate = obj.RawDataDate;
                 if (thisDate.Equals((object)objDate, comp)) {
-                  thisDate = @this.grw;
-                  objDate = obj.grw;
+                  thisDate = @this.PlannedStart;
+                  objDate = obj.PlannedStart;
                   if (thisDate.Equals((object)objDate, comp)) {
                     return equalsProjectInfoSdaTail(@this, obj, comp, null);
                   }
