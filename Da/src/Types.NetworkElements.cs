@@ -545,28 +545,28 @@ namespace Da
             /// Gets the number of activities in the base project (i.e. the second
             /// lower bound to the minimum virtual activity count).
             /// </summary>
-            public int numActivities => gts;
+            public int numActivities => _numActivities;
 
             /// <summary>
             /// Gets the number of relationships in the base project.
             /// </summary>
-            public int numRelationships => gtt;
+            public int numRelationships => _numRelationships;
 
 
             /// <summary>
             /// Gets the description of each virtual activity in the network.
             /// </summary>
-            public TypedIndexArray<VirtualActivityDesc> activityDescriptions => gtu;
+            public TypedIndexArray<VirtualActivityDesc> activityDescriptions => _activityDescriptions;
 
             /// <summary>
             /// If this VAN has been constructed "backwards", gets the virtual ID of each virtual activity
             /// in the order of construction of the VAN: i.e. [| 0..this.numActivities |]
             /// </summary>
-            public TypedIndexArray<int> activityVirtualIds => gtv;
+            public TypedIndexArray<int> activityVirtualIds => _activityVirtualIds;
             /// <summary>
             /// Gets the 'RelsHandle' for each predecessor relationship list in the network.
             /// </summary>
-            public TypedIndexArray<RelsHandle> predHandles => gtw;
+            public TypedIndexArray<RelsHandle> predHandles => _predHandles;
         }
     }
 }

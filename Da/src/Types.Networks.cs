@@ -15,7 +15,7 @@ public static partial class Types {
   /// The logical concept of a network (as opposed to its physical representation).
   /// </summary>
   public sealed partial class VirtualNetwork : IEquatable<VirtualNetwork?>, IStructuralEquatable {
-    public TypedIndexArray<VirtualRel> predRels => this.gtx;
+    public TypedIndexArray<VirtualRel> predRels => this._predRels;
 
     /// <summary>
     /// Keeps every field and property of this type from being trimmed, since the "%+A" formatting
@@ -23,12 +23,12 @@ public static partial class Types {
     /// </summary>
     [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(VirtualNetwork))]
     public VirtualNetwork(int numActivities, int numRelationships, TypedIndexArray<VirtualActivityDesc> activityDescriptions, TypedIndexArray<int> activityVirtualIds, TypedIndexArray<RelsHandle> predHandles, TypedIndexArray<VirtualRel> predRels) {
-      this.gts = numActivities;
-      this.gtt = numRelationships;
-      this.gtu = activityDescriptions;
-      this.gtv = activityVirtualIds;
-      this.gtw = predHandles;
-      this.gtx = predRels;
+      this._numActivities = numActivities;
+      this._numRelationships = numRelationships;
+      this._activityDescriptions = activityDescriptions;
+      this._activityVirtualIds = activityVirtualIds;
+      this._predHandles = predHandles;
+      this._predRels = predRels;
     }
 
     /// <summary>
@@ -44,12 +44,12 @@ public static partial class Types {
         // Each field is folded in with the constant -1640531527 plus shifts of the running value,
         // in reverse declaration order. Keep this order and field list matched with Equals, or
         // equal networks could hash differently.
-        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.gtx) + ((hashValue << 6) + (hashValue >> 2));
-        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.gtw) + ((hashValue << 6) + (hashValue >> 2));
-        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.gtv) + ((hashValue << 6) + (hashValue >> 2));
-        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.gtu) + ((hashValue << 6) + (hashValue >> 2));
-        hashValue = -1640531527 + this.gtt + ((hashValue << 6) + (hashValue >> 2));
-        hashValue = -1640531527 + this.gts + ((hashValue << 6) + (hashValue >> 2));
+        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this._predRels) + ((hashValue << 6) + (hashValue >> 2));
+        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.predHandles) + ((hashValue << 6) + (hashValue >> 2));
+        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.activityVirtualIds) + ((hashValue << 6) + (hashValue >> 2));
+        hashValue = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.activityDescriptions) + ((hashValue << 6) + (hashValue >> 2));
+        hashValue = -1640531527 + this.numRelationships + ((hashValue << 6) + (hashValue >> 2));
+        hashValue = -1640531527 + this.numActivities + ((hashValue << 6) + (hashValue >> 2));
       }
       return hashValue;
     }
@@ -65,24 +65,24 @@ public static partial class Types {
     /// </summary>
     public bool Equals(VirtualNetwork? obj, IEqualityComparer comp) =>
       obj is not null
-      && this.gts == obj.gts
-      && this.gtt == obj.gtt
-      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.gtu, obj.gtu)
-      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.gtv, obj.gtv)
-      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.gtw, obj.gtw)
-      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.gtx, obj.gtx);
+      && this.numActivities == obj.numActivities
+      && this.numRelationships == obj.numRelationships
+      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.activityDescriptions, obj.activityDescriptions)
+      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.activityVirtualIds, obj.activityVirtualIds)
+      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.predHandles, obj.predHandles)
+      && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this._predRels, obj.predRels);
     public bool Equals(object? obj, IEqualityComparer comp) => obj is VirtualNetwork v ? this.Equals(v, comp) : false;
     /// <summary>
     /// ER equality treats NaN as equal to itself, unlike the comparer-based overload above.
     /// </summary>
     public bool Equals(VirtualNetwork? obj) =>
       obj is not null
-      && this.gts == obj.gts
-      && this.gtt == obj.gtt
-      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.gtu, obj.gtu)
-      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.gtv, obj.gtv)
-      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.gtw, obj.gtw)
-      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.gtx, obj.gtx);
+      && this.numActivities == obj.numActivities
+      && this.numRelationships == obj.numRelationships
+      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.activityDescriptions, obj.activityDescriptions)
+      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.activityVirtualIds, obj.activityVirtualIds)
+      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this.predHandles, obj.predHandles)
+      && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(this._predRels, obj.predRels);
     public override bool Equals(object? obj) => obj is VirtualNetwork v ? this.Equals(v) : false;
   }
 

@@ -230,12 +230,12 @@ namespace Da
 
         public sealed partial class VirtualNetwork
         {
-            internal readonly int gts;
-            internal readonly int gtt;
-            internal readonly TypedIndexArray<VirtualActivityDesc> gtu;
-            internal readonly TypedIndexArray<int> gtv;
-            internal readonly TypedIndexArray<RelsHandle> gtw;
-            internal readonly TypedIndexArray<VirtualRel> gtx;
+            internal readonly int _numActivities;
+            internal readonly int _numRelationships;
+            internal readonly TypedIndexArray<VirtualActivityDesc> _activityDescriptions;
+            internal readonly TypedIndexArray<int> _activityVirtualIds;
+            internal readonly TypedIndexArray<RelsHandle> _predHandles;
+            internal readonly TypedIndexArray<VirtualRel> _predRels;
         }
 
         public sealed partial class UnifiedNetwork

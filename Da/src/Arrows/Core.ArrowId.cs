@@ -157,7 +157,7 @@ public static partial class Core
         };
 
         // The low 22 bits of _word index the virtual activity descriptors.
-        Types.VirtualActivityDesc virtualActivityDesc = unifiedSchedule.virtualNetwork.gtu.rawArrayUnsafe[activityProgressArrow._word & 4194303];
+        Types.VirtualActivityDesc virtualActivityDesc = unifiedSchedule.virtualNetwork.activityDescriptions.rawArrayUnsafe[activityProgressArrow._word & 4194303];
         // gtm packs a kind in its top 8 bits and an index in its low 24 bits. For example,
         // 0x01000005 is kind 1 with index 5. The index is read differently for each kind.
         int index = virtualActivityDesc.gtm & 16777215;
@@ -213,8 +213,8 @@ public static partial class Core
         };
 
         // The low 22 bits of _word index the virtual relationships.
-        Types.VirtualRel virtualRel = unifiedSchedule.virtualNetwork.gtx.rawArrayUnsafe[relationshipProgressArrow._word & 4194303];
-        TypedIndexArray<Types.VirtualActivityDesc> virtualActivityDescs = unifiedSchedule.virtualNetwork.gtu;
+        Types.VirtualRel virtualRel = unifiedSchedule.virtualNetwork.predRels.rawArrayUnsafe[relationshipProgressArrow._word & 4194303];
+        TypedIndexArray<Types.VirtualActivityDesc> virtualActivityDescs = unifiedSchedule.virtualNetwork.activityDescriptions;
         TypedIndexArray<string> nativeActCodes = unifiedSchedule.network.activityCodes;
         TypedIndexArray<Types.UnifiedRel> unifiedRels = unifiedSchedule.network.unifiedRels;
 
