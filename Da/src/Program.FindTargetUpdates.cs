@@ -421,7 +421,7 @@ public static partial class Program
         public override Microsoft.FSharp.Control.FSharpAsync<ReanalysisOutcome> Invoke(Unit x)
         {
             // Wraps the task-based reanalysis as an F# async so the Elmish command can run it.
-            return cjd(cjj(appCtx, services, model, dataset, newTarget, null));
+            return awaitTask(cjj(appCtx, services, model, dataset, newTarget, null));
         }
     }
 

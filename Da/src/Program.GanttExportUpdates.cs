@@ -206,9 +206,9 @@ namespace Da
 
             public override global::Microsoft.FSharp.Control.FSharpAsync<Types.Cancellable<global::Microsoft.FSharp.Core.FSharpValueOption<Gantt.ExportError>>> Invoke(global::Microsoft.FSharp.Core.Unit x)
             {
-                // The task is not started here. It is already running, and cjd only exposes it to
+                // The task is not started here. It is already running, and awaitTask only exposes it to
                 // the async command.
-                return Program.cjd(task);
+                return Program.awaitTask(task);
             }
         }
         [Serializable]
@@ -487,7 +487,7 @@ namespace Da
                 global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>.Empty);
 
         /// <summary>A running task as an async the Elmish commands can await.</summary>
-        internal static global::Microsoft.FSharp.Control.FSharpAsync<T> cjd<T>(global::System.Threading.Tasks.Task<T> task) =>
+        internal static global::Microsoft.FSharp.Control.FSharpAsync<T> awaitTask<T>(global::System.Threading.Tasks.Task<T> task) =>
             global::Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
     }
 }

@@ -111,12 +111,12 @@ public static partial class Program
         }
     }
 
-    /// <summary>The hung-simulation test (cjz) as a function value, for an aggregate's inner exceptions.</summary>
+    /// <summary>The hung-simulation test (isHungSimulationException) as a function value, for an aggregate's inner exceptions.</summary>
     internal sealed class nn : FSharpFunc<Exception, bool>
     {
         internal static readonly nn Instance = new nn();
 
-        public override bool Invoke(Exception exn) => cjz(exn);
+        public override bool Invoke(Exception exn) => isHungSimulationException(exn);
     }
 
     /// <summary>

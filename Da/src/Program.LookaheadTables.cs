@@ -12,32 +12,25 @@ namespace Da {
         /// The cases' order fixes each kind's index, e.g. Weeks2 is 0. Reordering
         /// changes every stored index.
         /// </summary>
-        internal static Tuple<Dictionary<Lookahead, int>, Lookahead[], Dictionary<Lookahead, string>> hha { get; } =
+        internal static Tuple<Dictionary<Lookahead, int>, Lookahead[], Dictionary<Lookahead, string>> lookaheadTables { get; } =
             BuildLookaheadTables(SimpleUnionCaseReflection.AllCases<Lookahead>());
         /// <summary>
-        /// ToList makes a separate copy, so changes to hhb never reach indexToLookahead or the
+        /// ToList makes a separate copy, so changes to lookaheadList never reach indexToLookahead or the
         /// dictionaries.
         /// </summary>
-        internal static List<Lookahead> hhb { get; } = Program.hha.Item2.ToList<Lookahead>();
-        internal static Dictionary<Lookahead, string> hhc => Program.hha.Item3;
-        internal static Dictionary<Lookahead, int> hhd => Program.hha.Item1;
-        internal static Lookahead[] hhe => Program.hha.Item2;
+        internal static List<Lookahead> lookaheadList { get; } = Program.lookaheadTables.Item2.ToList<Lookahead>();
         /// <summary>
-        /// Curried setter: given an index and a kind, it replaces that slot in hhb only. The array
+        /// Curried setter: given an index and a kind, it replaces that slot in lookaheadList only. The array
         /// and both dictionaries keep their original values. An index outside 0 to 7 throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        internal static FSharpFunc<int, FSharpFunc<Lookahead, Unit>> hhf { get; } =
-            FuncConvert.FromFunc<int, FSharpFunc<Lookahead, Unit>>(lk => FuncConvert.FromAction<Lookahead>(l => Program.hhb[lk] = l));
-        /// <summary>
-        /// hhe, hhg and indexToLookahead all return the same array instance, so writing through one
-        /// is seen by all.
-        /// </summary>
-        internal static Lookahead[] hhg => Program.hha.Item2;
-        public static Dictionary<Lookahead, string> lookaheadToString => Program.hha.Item3;
-        public static Dictionary<Lookahead, int> lookaheadToIndex => Program.hha.Item1;
+        internal static FSharpFunc<int, FSharpFunc<Lookahead, Unit>> setLookaheadListItem { get; } =
+            FuncConvert.FromFunc<int, FSharpFunc<Lookahead, Unit>>(lk => FuncConvert.FromAction<Lookahead>(l => Program.lookaheadList[lk] = l));
+        public static Dictionary<Lookahead, string> lookaheadToString => Program.lookaheadTables.Item3;
+        public static Dictionary<Lookahead, int> lookaheadToIndex => Program.lookaheadTables.Item1;
 
-        public static Lookahead[] indexToLookahead => Program.hha.Item2;
+        /// <summary>The same array instance as lookaheadTables' own, so a write through it is seen by both.</summary>
+        public static Lookahead[] indexToLookahead => Program.lookaheadTables.Item2;
 
         /// <summary>
         /// A duplicate item keeps its last index in the dictionary while the array holds both.

@@ -106,7 +106,7 @@ namespace Da;
         /// Steps the annotation index back by one with wraparound, records it for the clicked
         /// timeline node, and returns the model with the rebuilt dataset and no commands.
         /// </summary>
-        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjs(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> stepAnnotationPageBack(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
         {
             TimelineNodePtr item1 = matchValue.Item;
             Annotations.AnnotationState annotationState = dataset.networkViewState.annotationState;
@@ -140,10 +140,10 @@ namespace Da;
         }
 
         /// <summary>
-        /// Forward counterpart of cjs, with the same rule that index 0 removes the node's entry
+        /// Forward counterpart of stepAnnotationPageBack, with the same rule that index 0 removes the node's entry
         /// from pageIndexByNode.
         /// </summary>
-        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjt(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
+        internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> stepAnnotationPageForward(Model model, Annotations.DatasetModel<Gantt.GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar)
         {
             TimelineNodePtr item = matchValue.Item;
             Annotations.AnnotationState annotationState = dataset.networkViewState.annotationState;
@@ -166,7 +166,7 @@ namespace Da;
             return tuple;
         }
 
-        internal static System.Threading.Tasks.Task<int> cjv(Types.ApplicationContext appCtx, Unit unitVar0)
+        internal static System.Threading.Tasks.Task<int> sendQueuedLogs(Types.ApplicationContext appCtx, Unit unitVar0)
         {
             // Runs the nh work on the thread pool, so its result is observed only through the
             // returned task.
@@ -178,7 +178,7 @@ namespace Da;
         /// test holds for any of its direct inner exceptions; nested aggregates are not unwrapped
         /// here.
         /// </summary>
-        internal static bool cjz(Exception exn)
+        internal static bool isHungSimulationException(Exception exn)
         {
             FSharpFunc<Exception, bool> isHungSimulation = Program.nn.Instance;
             if (exn is Simulation.HungSimulation)
@@ -197,7 +197,7 @@ namespace Da;
         /// the Gantt activity, tag 2 marks its element as the one to find, and any other tag first
         /// switches to the Gantt view.
         /// </summary>
-        internal static Msg cka(Model m, Annotations.DatasetModel<Gantt.GanttViewState> d, ActivateActivityCommandOptions options, FSharpValueOption<int> matchValue, Unit unitVar)
+        internal static Msg activateActivityMsg(Model m, Annotations.DatasetModel<Gantt.GanttViewState> d, ActivateActivityCommandOptions options, FSharpValueOption<int> matchValue, Unit unitVar)
         {
             int item = matchValue.Item;
             switch (m.screen.Tag)
@@ -236,7 +236,7 @@ namespace Da;
         /// Jumps to the first timeline event node of the current period that the vf test accepts
         /// for this mode.
         /// </summary>
-        internal static Msg ckb(Model m, global::Drarotro.Scheduling.ForwardPassMode mode, Unit unitVar)
+        internal static Msg goToForwardPassModeMsg(Model m, global::Drarotro.Scheduling.ForwardPassMode mode, Unit unitVar)
         {
             FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> dataset = m.dataset;
             switch (dataset.Tag)
@@ -268,7 +268,7 @@ namespace Da;
                                 // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
                                 // both the node and the instant follow the chosen mode.
                                 int dataDate = (mode.Tag == 0) ? diffedSnapshots.after.dataDate : diffedSnapshots.before.dataDate;
-                                // The true flag here differs from the false passed in cka.
+                                // The true flag here differs from the false passed in activateActivityMsg.
                                 FSharpList<Msg> cmds = FSharpList<Msg>.Cons(Msg.NewSelectScreen(Screen.Gantt), FSharpList<Msg>.Cons(Msg.NewSelectTimelineNode(FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>.NewValueSome(new ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>(FSharpValueOption<int>.NewValueSome(dataDate), true, item1.Id, Controls.SuperListBoxSelectionOffsetMode.Center))), FSharpList<Msg>.Empty));
                                 return Msg.NewCompoundMsg(cmds);
                         }

@@ -106,7 +106,7 @@ public static partial class Program {
 		}
 
 		public override FSharpAsync<Types.Cancellable<Tuple<Da.Arrows.Core.PartitionedDataset, Da.Arrows.View.ArrowsAnalysisResults>>> Invoke(Unit x) {
-			return Program.cjd(Program.cjp(appCtx, services, model, dataset, simParams, null));
+			return Program.awaitTask(Program.cjp(appCtx, services, model, dataset, simParams, null));
 		}
 	}
 

@@ -22,7 +22,7 @@ namespace Da {
                         // The model and the dataset are passed separately because the message is
                         // built from both halves of the binding state rather than from the options
                         // alone.
-                        return cka(state.Item1, state.Item2, options, actId, null);
+                        return activateActivityMsg(state.Item1, state.Item2, options, actId, null);
                     }
                 }
                 return Msg.NoOp;
@@ -39,7 +39,7 @@ namespace Da {
                     if (state.Item1.modalDisplay.IsCalculationProgress) {
                         return Msg.NoOp;
                     }
-                    return ckb(state.Item1, mode, null);
+                    return goToForwardPassModeMsg(state.Item1, mode, null);
                 }
                 // A parameter that is not a ForwardPassMode yields NoOp instead of throwing, so an
                 // unbound or mistyped command parameter from the view is silently ignored.

@@ -347,10 +347,10 @@ namespace Da
             {
                 // Each lookahead is added to three collections at once: the plain list, its
                 // ToString text and its position idx. All three have to stay in step. Registering
-                // the same lookahead twice may fail on Add, depending on what hhc and hhd are.
-                Program.hhb.Add(lookahead);
-                Program.hhc.Add(lookahead, lookahead.ToString());
-                Program.hhd.Add(lookahead, idx);
+                // the same lookahead twice may fail on Add, depending on what lookaheadToString and lookaheadToIndex are.
+                Program.lookaheadList.Add(lookahead);
+                Program.lookaheadToString.Add(lookahead, lookahead.ToString());
+                Program.lookaheadToIndex.Add(lookahead, idx);
                 // F# unit is represented by null, so returning null is the normal way to finish a
                 // unit-returning closure.
                 return null;

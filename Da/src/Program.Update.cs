@@ -29,9 +29,9 @@ public static partial class Program
         FuncConvert.FromFunc<Unit, FSharpAsync<Types.Cancellable<Tuple<Arrows.Core.PartitionedDataset, ScheduleCaching.ScheduleInputsOutputsCache, Arrows.View.ArrowsAnalysisResults>>>>(u =>
             FSharpAsync.AwaitTask(startDatasetAnalysis(appCtx, services, model, openProjectModel, storedDataset, loadedDataset, progress, u)));
 
-    /// <summary>The queued logs sent (cjv), as the loop's async work.</summary>
+    /// <summary>The queued logs sent (sendQueuedLogs), as the loop's async work.</summary>
     internal static FSharpFunc<Unit, FSharpAsync<int>> sendLogs(Types.ApplicationContext appCtx) =>
-        FuncConvert.FromFunc<Unit, FSharpAsync<int>>(u => FSharpAsync.AwaitTask(cjv(appCtx, u)));
+        FuncConvert.FromFunc<Unit, FSharpAsync<int>>(u => FSharpAsync.AwaitTask(sendQueuedLogs(appCtx, u)));
 
     static Tuple<Model, Command> unchanged(Model model) => Tuple.Create(model, Command.Empty);
 
@@ -149,12 +149,12 @@ public static partial class Program
         Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => appCtx.mainWindow.Show()), DispatcherPriority.Background);
 
     /// <summary>
-    /// The error's message box, which blocks until dismissed: a hung simulation (cjz) gets a fixed
+    /// The error's message box, which blocks until dismissed: a hung simulation (isHungSimulationException) gets a fixed
     /// message, anything else the exception's text.
     /// </summary>
     internal static void showError(Exception e)
     {
-        if (cjz(e)) MessageBox.Show("The simulation is hung in one or more periods. Please contact Belrovel.");
+        if (isHungSimulationException(e)) MessageBox.Show("The simulation is hung in one or more periods. Please contact Belrovel.");
         else MessageBox.Show(e.ToString());
     }
 

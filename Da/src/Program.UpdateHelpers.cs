@@ -20,7 +20,7 @@ namespace Da;
 
 public static partial class Program
 {
-    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cio(ApplicationContext appCtx, Model model, Unit unitVar) {
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> saveSimulationSettings(ApplicationContext appCtx, Model model, Unit unitVar) {
         FSharpValueOption<DatasetModel<GanttViewState>> matchValue = model.dataset;
         if (matchValue.Tag == 0) {
             // With no dataset loaded, nothing is persisted; the handler only closes the modal.
@@ -64,7 +64,7 @@ public static partial class Program
         }
     }
 
-    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cip(ApplicationContext appCtx, Msg msg, Model model, Unit unitVar) {
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cancelDatasetProcessing(ApplicationContext appCtx, Msg msg, Model model, Unit unitVar) {
         Msg.CancelDatasetProcessing cancel = (Msg.CancelDatasetProcessing)msg;
         RestorationStep restorationStep = cancel.item;
         if (restorationStep.IsRestorePrevTitle) {
@@ -100,7 +100,7 @@ public static partial class Program
             // Any step other than the three named restore cases and tag 0 falls through to here
             // and saves the current simulation settings. A new RestorationStep case therefore ends
             // up on this path unless it is matched above.
-            return Program.cio(appCtx, model, null);
+            return Program.saveSimulationSettings(appCtx, model, null);
         }
         else {
             // Tag 0 needs no restoration, so the handler only closes the modal.
@@ -173,7 +173,7 @@ public static partial class Program
         }
     }
 
-    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cja(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> moveGanttSelectionDown(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
         GanttViewState newGantt = moveSelectedRowDown(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
         Model model0;
@@ -189,7 +189,7 @@ public static partial class Program
         return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(model0, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
     }
 
-    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjb(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
+    internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> moveGanttSelectionUp(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
         GanttViewState newGantt = moveSelectedRowUp(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
         Model model0;

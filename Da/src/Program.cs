@@ -203,7 +203,7 @@ namespace Da
                     // The analysed dataset becomes the one shown (datasetInitialized).
                     return datasetInitialized(appCtx, model, di.item1, di.item2, di.item3, di.item4, di.item5, di.item6);
                 case Msg.CancelDatasetProcessing:
-                    return cip(appCtx, msg, model, null);
+                    return cancelDatasetProcessing(appCtx, msg, model, null);
                 case Msg.SelectTimelineNode tn:
                     {
                         var data = tn.item;
@@ -341,11 +341,11 @@ namespace Da
                         var opt = sel.item;
                         return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => ganttSelectRow(model, d, opt)), model);
                     }
-                // The selection moves from the selected timeline node's point (cja, cjb).
+                // The selection moves from the selected timeline node's point (moveGanttSelectionDown, moveGanttSelectionUp).
                 case var m when m.IsGanttMoveSelectionDown:
-                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cja(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? moveGanttSelectionDown(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                 case var m when m.IsGanttMoveSelectionUp:
-                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cjb(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
+                    return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? moveGanttSelectionUp(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                 case Msg.GanttChangeSelectedActivitySubView sel:
                     {
                         var subView = sel.item;
@@ -524,14 +524,14 @@ namespace Da
                     {
                         return ifDatasetExists<Msg>(new AnnotationPagesUpdate(model, ap.item), model);
                     }
-                // The annotation pages of the selected timeline node, back and forth (cjs, cjt).
+                // The annotation pages of the selected timeline node, back and forth (stepAnnotationPageBack, stepAnnotationPageForward).
                 case var m when m.IsPrevAnnotationPage:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cjs(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? stepAnnotationPageBack(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                     }
                 case var m when m.IsNextAnnotationPage:
                     {
-                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? cjt(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
+                        return ifDatasetExists<Msg>(FuncConvert.FromFunc((Annotations.DatasetModel<Gantt.GanttViewState> d) => d.timelineState.selectedNode.IsSome ? stepAnnotationPageForward(model, d, d.timelineState.selectedNode, null) : unchanged(model)), model);
                     }
                 case Msg.GoToNetworkActivity gn:
                     {

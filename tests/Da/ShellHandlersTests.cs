@@ -81,7 +81,7 @@ public class ShellHandlersTests
 	public void AHungSimulationIsFoundInsideAnAggregate()
 	{
 		var hung = new Simulation.HungSimulation("period 1");
-		Assert.True(Program.cjz(new AggregateException(new InvalidOperationException(), new AggregateException(hung))));
-		Assert.False(Program.cjz(new AggregateException(new InvalidOperationException())));
+		Assert.True(Program.isHungSimulationException(new AggregateException(new InvalidOperationException(), new AggregateException(hung))));
+		Assert.False(Program.isHungSimulationException(new AggregateException(new InvalidOperationException())));
 	}
 }
