@@ -11,11 +11,11 @@ namespace Da
     public static partial class DatasetManagement
     {
         /// <summary>
-        /// Orders NodeStats by numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors, snapshotsWithDuplicateDataDates, removableNodes, then nameSuggestion by ordinal comparison; dqk must keep
+        /// Orders NodeStats by numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors, snapshotsWithDuplicateDataDates, removableNodes, then nameSuggestion by ordinal comparison; compareNodeStatsWith must keep
         /// the same field order. Each (x &gt; y) - (x &lt; y) yields only -1, 0 or 1 and cannot
         /// overflow the way a subtraction could. Example: numActiveNodesWithStorageErrors 5 against 3 gives 1.
         /// </summary>
-        internal static int dqj(
+        internal static int compareNodeStats(
     NodeStats @this,
     NodeStats obj,
     Microsoft.FSharp.Core.Unit unitVar) {
@@ -89,10 +89,10 @@ namespace Da
         }
 
         /// <summary>
-        /// Uses the same field order as dqj, but compares the sets with the comparer passed in
+        /// Uses the same field order as compareNodeStats, but compares the sets with the comparer passed in
         /// rather than the generic comparer.
         /// </summary>
-        internal static int dqk(System.Collections.IComparer comp, NodeStats @this, NodeStats objTemp, global::Microsoft.FSharp.Core.Unit unitVar) {
+        internal static int compareNodeStatsWith(System.Collections.IComparer comp, NodeStats @this, NodeStats objTemp, global::Microsoft.FSharp.Core.Unit unitVar) {
             int a = ((@this.numActiveNodesWithStorageErrors > objTemp.numActiveNodesWithStorageErrors) ? 1 : 0) - ((@this.numActiveNodesWithStorageErrors < objTemp.numActiveNodesWithStorageErrors) ? 1 : 0);
             if (a != 0)
             {
@@ -122,9 +122,9 @@ namespace Da
 
         /// <summary>
         /// Orders StoredDataset by encodingIdx, then name ordinally, then firstLoad and lastLoad, and leaves ties on
-        /// these to dql.
+        /// these to compareStoredDatasetVersions.
         /// </summary>
-        internal static int dqm(
+        internal static int compareStoredDatasets(
     StoredDataset @this,
     StoredDataset obj,
     Microsoft.FSharp.Core.Unit unitVar) {
@@ -184,7 +184,7 @@ namespace Da
                                         }
                                         else
                                         {
-                                            return DatasetManagement.dql(@this, obj, null);
+                                            return DatasetManagement.compareStoredDatasetVersions(@this, obj, null);
                                         }
                                     }
                                 }
@@ -196,10 +196,10 @@ namespace Da
         }
 
         /// <summary>
-        /// A positive n is returned without comparing. Otherwise this uses the same order as dqm,
-        /// with ties going to dqn.
+        /// A positive n is returned without comparing. Otherwise this uses the same order as compareStoredDatasets,
+        /// with ties going to compareStoredDatasetVersionsWith.
         /// </summary>
-        internal static int dqo(
+        internal static int compareStoredDatasetsWith(
     StoredDataset @this,
     StoredDataset objTemp,
     int n,
@@ -266,7 +266,7 @@ namespace Da
                                             }
                                             else
                                             {
-                                                return DatasetManagement.dqn(@this, objTemp, null);
+                                                return DatasetManagement.compareStoredDatasetVersionsWith(@this, objTemp, null);
                                             }
                                         }
                                     }
@@ -281,10 +281,10 @@ namespace Da
         /// <summary>
         /// Combines the fields from migratedVersion back to id. Each step shifts the running value before
         /// mixing, so field order changes the result. Arithmetic wraps on overflow in the default
-        /// unchecked context, and null strings hash as 0. Fields that dqr treats as equal must hash
+        /// unchecked context, and null strings hash as 0. Fields that equalsStoredDataset treats as equal must hash
         /// equally here.
         /// </summary>
-        internal static int dqp(global::System.Collections.IEqualityComparer comp, StoredDataset @this, global::Microsoft.FSharp.Core.Unit unitVar) {
+        internal static int hashStoredDataset(global::System.Collections.IEqualityComparer comp, StoredDataset @this, global::Microsoft.FSharp.Core.Unit unitVar) {
             int num = 0;
             num = -1640531527 + (hashIntTriple(@this.migratedVersion) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (hashIntTriple(@this.createdVersion) + ((num << 6) + (num >> 2)));
@@ -311,7 +311,7 @@ namespace Da
         /// <summary>
         /// Returns false for a null obj. migratedVersion is compared only after every other field matches.
         /// </summary>
-        internal static bool dqr(StoredDataset @this, StoredDataset obj, Unit unitVar)
+        internal static bool equalsStoredDataset(StoredDataset @this, StoredDataset obj, Unit unitVar)
         {
             bool result;
             if (obj != null && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Guid>(@this.id, obj.id) && @this.datasetNumber == obj.datasetNumber && string.Equals(@this.path, obj.path) && @this.encodingIdx == obj.encodingIdx && string.Equals(@this.name, obj.name) && System.DateTime.Equals(@this.firstLoad, obj.firstLoad) && System.DateTime.Equals(@this.lastLoad, obj.lastLoad) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Tuple<int, int, int>>(@this.createdVersion, obj.createdVersion))
@@ -328,7 +328,7 @@ namespace Da
         /// <summary>
         /// All eight fields must match, and the check stops at the first difference.
         /// </summary>
-        internal static bool dqs(OpenProjectModel @this, OpenProjectModel obj, System.Collections.IEqualityComparer comp, Unit unitVar)
+        internal static bool equalsOpenProjectModel(OpenProjectModel @this, OpenProjectModel obj, System.Collections.IEqualityComparer comp, Unit unitVar)
         {
             return @this.unalignedActivitiesItems.Equals(obj.unalignedActivitiesItems, comp) && @this.rdaConversionItems.Equals(obj.rdaConversionItems, comp) && @this.exportXerCatalogVM.Equals(obj.exportXerCatalogVM, comp) && @this.xerCatalogEncodingIdx == obj.xerCatalogEncodingIdx && @this.scheduleMergeVM.Equals(obj.scheduleMergeVM, comp) && @this.scheduleMergeEncodingIdx == obj.scheduleMergeEncodingIdx && @this.encodingIdx == obj.encodingIdx && @this.defaultEncodingIdx == obj.defaultEncodingIdx;
         }
@@ -338,7 +338,7 @@ namespace Da
         /// least one string; an empty list throws at strs[0]. Example: "abcd" and "abxy" give "ab",
         /// and a single string is returned whole.
         /// </summary>
-        internal static string dqu(IReadOnlyList<string> strs, Unit unitVar) {
+        internal static string longestCommonPrefix(IReadOnlyList<string> strs, Unit unitVar) {
             int minLength = strs[0].Length;
             for (int k = 1; k < strs.Count; k++)
             {
@@ -376,7 +376,7 @@ namespace Da
         /// and only grow, so they must be reset between walks. Inactive nodes are not descended
         /// into, so their snapshots are neither counted nor listed.
         /// </summary>
-        internal static bool dqv<TStorageError, TDataError>(
+        internal static bool visitNodeForStats<TStorageError, TDataError>(
     FSharpSet<int> inactiveIds,
     FSharpMap<int, TStorageError> storageErrors,
     FSharpMap<int, TDataError> dataErrors,
@@ -388,7 +388,7 @@ namespace Da
     FSharpRef<int> numActiveSnapshotsWithDataErrors,
     bool isRoot,
     IOpenedDatasetNode node) {
-            Microsoft.FSharp.Core.FSharpFunc<bool, Microsoft.FSharp.Core.FSharpFunc<IOpenedDatasetNode, bool>> next = FuncConvert.FromFunc<bool, IOpenedDatasetNode, bool>((isRootNode, child) => dqv(inactiveIds, storageErrors, dataErrors, activeIdsByDataDate, snapshotNames, removableNodes, numActiveSnapshots, numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors, isRootNode, child));
+            Microsoft.FSharp.Core.FSharpFunc<bool, Microsoft.FSharp.Core.FSharpFunc<IOpenedDatasetNode, bool>> next = FuncConvert.FromFunc<bool, IOpenedDatasetNode, bool>((isRootNode, child) => visitNodeForStats(inactiveIds, storageErrors, dataErrors, activeIdsByDataDate, snapshotNames, removableNodes, numActiveSnapshots, numActiveNodesWithStorageErrors, numActiveSnapshotsWithDataErrors, isRootNode, child));
 
             bool removable;
 
@@ -508,7 +508,7 @@ namespace Da
         /// <param name="existing"></param>
         /// <param name="fresh"></param>
         /// <returns>The merged snapshot array</returns>
-        internal static DatasetManagement.OpenedSnapshot[] dqw(
+        internal static DatasetManagement.OpenedSnapshot[] mergeReparsedSnapshots(
     OpenProjectModel projectModel,
     List<int> errorsToRemove,
     List<Tuple<int, Tuple<string, string>>> storageErrorsToAdd,
@@ -629,7 +629,7 @@ namespace Da
         /// must hold at least n nodes. An n of 0 gives an empty array and leaves the stack
         /// untouched.
         /// </summary>
-        internal static IOpenedDatasetNode[] dqx(Stack<IOpenedDatasetNode> tempNodeStack, int n) {
+        internal static IOpenedDatasetNode[] popNodes(Stack<IOpenedDatasetNode> tempNodeStack, int n) {
             IOpenedDatasetNode[] array = Microsoft.FSharp.Collections.ArrayModule.ZeroCreate<IOpenedDatasetNode>(n);
             int i = n - 1;
             int num = 0;
@@ -646,7 +646,7 @@ namespace Da
         /// <summary>
         /// Discards the top n nodes without building an array.
         /// </summary>
-        internal static void dqy(Stack<IOpenedDatasetNode> tempNodeStack, int n) {
+        internal static void dropNodes(Stack<IOpenedDatasetNode> tempNodeStack, int n) {
             int num = 0;
             for (int i = n - 1; i >= num; i--) {
                 tempNodeStack.Pop();
@@ -657,7 +657,7 @@ namespace Da
         /// Records one storage error on the file listing every project missing a data date. It also
         /// queues all the file's snapshots for removal and empties its snapshot list.
         /// </summary>
-        internal static IOpenedDatasetNode dqz(
+        internal static IOpenedDatasetNode markMissingDataDates(
     List<int> snapshotsToRemove,
     List<Tuple<int, Tuple<string, string>>> storageErrorsToAdd,
     IOpenedDatasetNode node,
@@ -715,7 +715,7 @@ namespace Da
         /// parseResults is returned as is. A successful parse always returns a new node, so every
         /// enclosing folder is rebuilt.
         /// </summary>
-        internal static IOpenedDatasetNode dra(
+        internal static IOpenedDatasetNode reparseXerFileNode(
     OpenProjectModel projectModel,
     Dictionary<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>> parseResults,
     List<int> snapshotsToRemove,
@@ -782,7 +782,7 @@ namespace Da
                     // snapshots are merged.
                     if (projectInfosMissingDataDates.Length > 0)
                     {
-                        return DatasetManagement.dqz(snapshotsToRemove, storageErrorsToAdd, node, xerFile, fileProjects, projectInfosMissingDataDates, null);
+                        return DatasetManagement.markMissingDataDates(snapshotsToRemove, storageErrorsToAdd, node, xerFile, fileProjects, projectInfosMissingDataDates, null);
                     }
                     else
                     {
@@ -795,14 +795,14 @@ namespace Da
                         if (projectModel.storageErrors.ContainsKey(xerFile.nodeId) ||
                             projectModel.dataErrors.ContainsKey(xerFile.nodeId))
                         {
-                            // The file's own error is queued before dqw queues its snapshots'
+                            // The file's own error is queued before mergeReparsedSnapshots queues its snapshots'
                             // errors.
                             errorsToRemove.Add(xerFile.nodeId);
                         }
                         else
                         { }
 
-                        // dqw requires fresh to be sorted. This sort must order project infos the
+                        // mergeReparsedSnapshots requires fresh to be sorted. This sort must order project infos the
                         // same way compareProjectInfos does, or matches are missed.
                         Microsoft.FSharp.Collections.ArrayModule.SortInPlaceWith<Types.ProjectInfoSDA>(FuncConvert.FromFunc<Types.ProjectInfoSDA, Types.ProjectInfoSDA, int>(compareProjectInfos), array);
 
@@ -810,7 +810,7 @@ namespace Da
                             xerFile.nodeId,
                             xerFile.path,
                             xerFile.displayPath,
-                            dqw(projectModel, errorsToRemove, storageErrorsToAdd, mergeBuffer, nextNodeId, xerFile.snapshots, array));
+                            mergeReparsedSnapshots(projectModel, errorsToRemove, storageErrorsToAdd, mergeBuffer, nextNodeId, xerFile.snapshots, array));
                     }
                 }
             }
@@ -820,7 +820,7 @@ namespace Da
         /// Rebuilds the subtree under node from parseResults. An unchanged subtree is returned as
         /// the same reference, so callers can detect no change by identity.
         /// </summary>
-        internal static IOpenedDatasetNode drb(
+        internal static IOpenedDatasetNode rebuildSubtree(
     OpenProjectModel projectModel,
     Dictionary<int, FSharpResult<Drarotro.XerFileProjects, Drarotro.XerParser.ParseProjectInfosError>> parseResults,
     List<int> snapshotsToRemove,
@@ -842,7 +842,7 @@ namespace Da
                 // folder's new children, in order.
                 foreach (var n in folder.children)
                 {
-                    var newN = drb(projectModel, parseResults, snapshotsToRemove, errorsToRemove, storageErrorsToAdd, mergeBuffer, tempNodeStack, nextNodeId, n);
+                    var newN = rebuildSubtree(projectModel, parseResults, snapshotsToRemove, errorsToRemove, storageErrorsToAdd, mergeBuffer, tempNodeStack, nextNodeId, n);
 
                     tempNodeStack.Push(newN);
 
@@ -853,18 +853,18 @@ namespace Da
 
                 if (flag)
                 {
-                    return new DatasetManagement.OpenedFolder(folder.nodeId, folder.normalizedPath, folder.displayPath, dqx(tempNodeStack, folder.children.Length));
+                    return new DatasetManagement.OpenedFolder(folder.nodeId, folder.normalizedPath, folder.displayPath, popNodes(tempNodeStack, folder.children.Length));
                 }
 
                 // The children are still popped so the shared stack stays balanced for the parent
                 // level.
-                dqy(tempNodeStack, folder.children.Length);
+                dropNodes(tempNodeStack, folder.children.Length);
                 return node;
             }
             else
             if (node is Da.DatasetManagement.OpenedXerFile)
             {
-                return dra(projectModel, parseResults, snapshotsToRemove, errorsToRemove, storageErrorsToAdd, mergeBuffer, node, nextNodeId, null);
+                return reparseXerFileNode(projectModel, parseResults, snapshotsToRemove, errorsToRemove, storageErrorsToAdd, mergeBuffer, node, nextNodeId, null);
             }
             else
             {
@@ -876,7 +876,7 @@ namespace Da
         /// Lets the user pick one or more .xer files. ShowDialog returns a nullable bool, so only
         /// an explicit true counts as confirmation.
         /// </summary>
-        internal static Microsoft.FSharp.Core.FSharpOption<string[]> drc(Microsoft.FSharp.Core.Unit unitVar0) {
+        internal static Microsoft.FSharp.Core.FSharpOption<string[]> showOpenXerFileDialog(Microsoft.FSharp.Core.Unit unitVar0) {
             var dialog = new Microsoft.Win32.OpenFileDialog();
             dialog.Multiselect = true;
             dialog.DefaultExt = ".xer";

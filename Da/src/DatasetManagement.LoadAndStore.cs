@@ -234,7 +234,7 @@ public static partial class DatasetManagement
             return Tuple.Create(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         var (storedDataset, name, dataset) = model.loadedDataset.Item;
         saveDatasetDebouncer.TryExecute(token => Persistence.saveDataset(storedDataset, model), storedDataset.id);
-        return dso(model, FSharpValueOption<Tuple<StoredDataset, string, LoadedDataset>>.NewValueSome(
+        return closeUnalignedActivities(model, FSharpValueOption<Tuple<StoredDataset, string, LoadedDataset>>.NewValueSome(
             Tuple.Create(storedDataset, name, withShouldAlignActivities(dataset, model.alignActivities))), null);
     }
 

@@ -57,19 +57,19 @@ public static partial class DatasetManagement
         [CompilationMapping(SourceConstructFlags.Field, 7)] public Tuple<int, int, int> createdVersion => _createdVersion;
         [CompilationMapping(SourceConstructFlags.Field, 8)] public Tuple<int, int, int> migratedVersion => _migratedVersion;
 
-        public int GetHashCode(System.Collections.IEqualityComparer comp) => dqp(comp, this, null);
+        public int GetHashCode(System.Collections.IEqualityComparer comp) => hashStoredDataset(comp, this, null);
 
-        public bool Equals(StoredDataset obj, System.Collections.IEqualityComparer comp) => dqr(this, obj, null);
+        public bool Equals(StoredDataset obj, System.Collections.IEqualityComparer comp) => equalsStoredDataset(this, obj, null);
     }
 
     /// <summary>Orders stored sets with equal numbers, paths, names and load times by their versions.</summary>
-    internal static int dql(StoredDataset @this, StoredDataset obj, Unit unitVar)
+    internal static int compareStoredDatasetVersions(StoredDataset @this, StoredDataset obj, Unit unitVar)
     {
         var c = LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(@this._createdVersion, obj.createdVersion);
         return c != 0 ? c : LanguagePrimitives.HashCompare.GenericComparisonIntrinsic(@this._migratedVersion, obj.migratedVersion);
     }
 
-    internal static int dqn(StoredDataset @this, StoredDataset objTemp, Unit unitVar) => dql(@this, objTemp, unitVar);
+    internal static int compareStoredDatasetVersionsWith(StoredDataset @this, StoredDataset objTemp, Unit unitVar) => compareStoredDatasetVersions(@this, objTemp, unitVar);
 
     public static partial class Persistence
     {

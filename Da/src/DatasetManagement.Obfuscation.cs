@@ -626,7 +626,7 @@ namespace Da
         /// <summary>
         /// Runs the anonymizing pass on a thread-pool thread so the UI thread stays free. The
         /// tuple's first item comes back as the output folder and the second as the count of failed
-        /// files; dst reads them that way.
+        /// files; onObfuscateDatasetCompleted reads them that way.
         /// </summary>
         internal static Task<Tuple<string, int>> dsq(
               string[] files

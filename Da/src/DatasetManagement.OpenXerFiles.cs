@@ -52,7 +52,7 @@ public static partial class DatasetManagement
         {
             var openedNodes =
                 projectModel.rootNodes.Select(
-                    x => drb(projectModel, parseResults, snapshotsToRemove, errorsToRemove, snapshots, openedSnapshots, toProcess, currentId, x)).ToArray();
+                    x => rebuildSubtree(projectModel, parseResults, snapshotsToRemove, errorsToRemove, snapshots, openedSnapshots, toProcess, currentId, x)).ToArray();
 
             // Ids that the node pass marked for removal are dropped from the pending removal set,
             // so they are not removed a second time later.
@@ -130,7 +130,7 @@ public static partial class DatasetManagement
     /// <summary>
     /// Passing null leaves the dialog without an owner window.
     /// </summary>
-    public static FSharpOption<string[]> openXerFileDialog() => drc(null);
+    public static FSharpOption<string[]> openXerFileDialog() => showOpenXerFileDialog(null);
 
     public static FSharpOption<string> openDatabaseDialog() => showOpenDatabaseDialog(null);
 }

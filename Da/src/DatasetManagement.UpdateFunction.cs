@@ -165,7 +165,7 @@ public static partial class DatasetManagement
                         FuncConvert.FromFunc<Exception, Msg>(e => Msg.NewExternal(ExternalMsg.NewErrorOccurred(e)))));
 
             case 5: // BrowseForFilesCompleted
-                return dsc(msg, model, null);
+                return onBrowseForFilesCompleted(msg, model, null);
 
             case 6: // BrowseForFolderCompleted
                 {
@@ -724,7 +724,7 @@ public static partial class DatasetManagement
                 }
 
             case 19: // MakeCurrentEncodingDefault
-                return dsj(model, null);
+                return makeCurrentEncodingDefault(model, null);
 
             case 20: // LoadDataset
                 {
@@ -830,7 +830,7 @@ public static partial class DatasetManagement
                 }
 
             case 23: // ShowUnalignedActivitiesDialog
-                return dsn(msg, model, null);
+                return showUnalignedActivities(msg, model, null);
 
             case 24: // SetShouldAlignActivities
                 {
@@ -903,7 +903,7 @@ public static partial class DatasetManagement
                 return submitUnalignedActivities(model);
 
             case 27: // ShowRdaConversionDialog
-                return dsp(msg, model, null);
+                return showRdaConversion(msg, model, null);
 
             case 28: // CancelRdaConversion
                 model = selectStoredDatasetOfPendingLoad(model);
@@ -974,7 +974,7 @@ public static partial class DatasetManagement
                 }
 
             case 35: // ObfuscateDatasetCompleted
-                return dst(msg, model, null);
+                return onObfuscateDatasetCompleted(msg, model, null);
 
             case 36: // OperationCompleted
                 {

@@ -17,7 +17,7 @@ namespace Da
         /// <summary>
         /// A cancelled browse leaves the model unchanged and issues no command.
         /// </summary>
-        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dsc(
+        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onBrowseForFilesCompleted(
               Msg msg
             , OpenProjectModel model
             , Unit unitVar)
@@ -53,7 +53,7 @@ namespace Da
         /// last model field. Having the export catalog and the schedule merge open together is
         /// treated as an impossible state.
         /// </summary>
-        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dsj(
+        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> makeCurrentEncodingDefault(
               OpenProjectModel model
             , Unit unitVar)
         {
@@ -88,7 +88,7 @@ namespace Da
         /// across the whole list. Example: 14 unaligned activities give a header, 10 rows and a
         /// trailer holding 4.
         /// </summary>
-        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dsn(
+        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> showUnalignedActivities(
               Msg msg
             , OpenProjectModel model
             , Unit unitVar)
@@ -180,7 +180,7 @@ namespace Da
         /// unaligned-activity list. If any project still needs resource-dependent conversion (schedulesWithUnconvertedRdas
         /// non-empty), that dialog comes next. Otherwise the dataset is reported as loaded.
         /// </summary>
-        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dso(
+        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> closeUnalignedActivities(
               OpenProjectModel model
             , FSharpValueOption<Tuple<StoredDataset, string, ScheduleCaching.LoadedDataset>> matchValue
             , Unit unitVar)
@@ -199,7 +199,7 @@ namespace Da
         /// count still to add. Rows are the first 10 ResourceDependent activities found by scanning
         /// from the start of the schedule. The list goes in rdaConversionItems, and loadedDataset keeps the dataset.
         /// </summary>
-        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dsp(
+        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> showRdaConversion(
               Msg msg
             , OpenProjectModel model
             , Unit unitVar)
@@ -246,7 +246,7 @@ namespace Da
         /// Reports how many files failed, pointing to the log in the output folder, then opens the
         /// folder and clears the busy flag (isBusy) and the status.
         /// </summary>
-        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> dst(
+        internal static Tuple<OpenProjectModel, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> onObfuscateDatasetCompleted(
               Msg msg
             , OpenProjectModel model
             , Unit unitVar)

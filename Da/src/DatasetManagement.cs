@@ -219,11 +219,11 @@ namespace Da
             var ids = new List<int>();
             // The true argument marks these as root-level nodes for the recursive count.
             for (int idx = 0; idx < roots.Length; idx++)
-                dqv(inactiveIds, storageErrors, dataErrors, datesModifiedDescByIds, filePaths, ids, inactiveCount, errorCount, warningCount, true, roots[idx]);
+                visitNodeForStats(inactiveIds, storageErrors, dataErrors, datesModifiedDescByIds, filePaths, ids, inactiveCount, errorCount, warningCount, true, roots[idx]);
             // The set is built from the values grouped by date. An FSharpSet is sorted by ID, so
             // the date order is not kept in the set.
             var datasetIdsByDateModifiedDesc = new FSharpSet<int>(datesModifiedDescByIds.Where(pair => pair.Value.Count > 1).SelectMany(pair => pair.Value));
-            string folderPathPrefix = filePaths.Count == 0 ? "" : dqu(filePaths, null);
+            string folderPathPrefix = filePaths.Count == 0 ? "" : longestCommonPrefix(filePaths, null);
             string folderOfProjectFilesPath = "";
             // An empty common prefix, for example with no files or no shared start, leaves
             // folderOfProjectFilesPath empty.

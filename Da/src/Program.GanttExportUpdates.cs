@@ -427,7 +427,7 @@ namespace Da
                 // pageIndexByNode is cleared through the old dataset. The new AnnotationState holds that same
                 // collection object, so the new dataset also sees it empty.
                 dataset.networkViewState.annotationState.pageIndexByNode.Clear();
-                bxn<global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase>>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase, bool>>, global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, SyntheticEventKind>>, global::System.Collections.Generic.HashSet<int>> collapsed;
+                CollapsedNodeKeys<global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase>>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, Simulation.IrregularActualsPhase, bool>>, global::System.Collections.Generic.HashSet<int>, global::System.Collections.Generic.HashSet<global::System.ValueTuple<int, SyntheticEventKind>>, global::System.Collections.Generic.HashSet<int>> collapsed;
                 // Collapsed nodes are read from the old partition, before the list box is cleared.
                 // They are then reapplied when the new partition is added, so nodes in these sets
                 // stay collapsed.

@@ -11,7 +11,7 @@ namespace Da {
 
     public static partial class TimelineDetails {
 
-        internal static Da.Shared.ITimelineNodeDetails edr(Annotations.ScheduleElementViews views, Da.Arrows.Core.PartitionedDataset partitioned, Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, Customization.CustomizedDiff diff, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar) {
+        internal static Da.Shared.ITimelineNodeDetails calendarAssignmentRevisedDetails(Annotations.ScheduleElementViews views, Da.Arrows.Core.PartitionedDataset partitioned, Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, Customization.CustomizedDiff diff, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar) {
             AnnotatedSyntheticEvent.AnnotatedCalendarReassigned annotatedCalendarReassigned = (AnnotatedSyntheticEvent.AnnotatedCalendarReassigned)matchValue;
             var eventTuple = annotatedCalendarReassigned.item;
             ActivityCalendarReassignedEvent calendarEvent = eventTuple.@event;
@@ -234,7 +234,7 @@ namespace Da {
                         newRevisionDetailDataContext.activityView, idealDescriptorComment));
         }
 
-        internal static Da.Shared.ITimelineNodeDetails edt(Annotations.ScheduleElementViews views, Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, DateTime baseDate, DateTime beforeDate, DateTime afterDate, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar) {
+        internal static Da.Shared.ITimelineNodeDetails actualFinishRevisedDetails(Annotations.ScheduleElementViews views, Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, DateTime baseDate, DateTime beforeDate, DateTime afterDate, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Microsoft.FSharp.Core.Unit unitVar) {
             AnnotatedSyntheticEvent.AnnotatedActualFinishImproperlyChanged annotatedActualFinishImproperlyChanged = (AnnotatedSyntheticEvent.AnnotatedActualFinishImproperlyChanged)matchValue;
             var eventTuple = annotatedActualFinishImproperlyChanged.item;
             ActualFinishImproperlyChangedEvent finishEvent = eventTuple.@event;

@@ -16,7 +16,7 @@ namespace Da {
     /// Builds the detail view for a calendar-edited timeline event. Throws InvalidCastException if
     /// matchValue is any other event case.
     /// </summary>
-    internal static ITimelineNodeDetails edq(
+    internal static ITimelineNodeDetails calendarDefinitionRevisedDetails(
       ScheduleElementViews views, PartitionedDataset partitioned,
       ScheduleInputs<UnifiedCalendarVersion>
         inputs, AnnotatedSyntheticEvent matchValue, Unit unitVar

@@ -309,13 +309,13 @@ namespace Da {
         // Hashing and comparer-based equality for this record go through TimelineDetails helpers
         // rather than inline field code. Whatever fields those helpers cover must stay consistent
         // with the IEquatable overload below.
-        return (this == null)? 0: TimelineDetails.edg(comp, this, null);
+        return (this == null)? 0: TimelineDetails.labeledShiftsHash(comp, this, null);
       }
       public sealed override int GetHashCode() {
         return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
       }
       public bool Equals(CalendarDiffLabeledShiftsDataContext obj, IEqualityComparer comp) {
-        return (this == null)? obj == null: TimelineDetails.edh(this, obj, comp, null);
+        return (this == null)? obj == null: TimelineDetails.labeledShiftsEquals(this, obj, comp, null);
       }
       public bool Equals(object obj, IEqualityComparer comp) {
         var o = this;
@@ -324,7 +324,7 @@ namespace Da {
       public bool Equals(CalendarDiffLabeledShiftsDataContext? obj) {
         // Labels are compared first with ordinal, null-tolerant string equality, so a mismatch
         // there skips the remaining field comparison.
-        return (this == null)? obj == null: (obj != null)? string.Equals(eel, obj.eel)? TimelineDetails.edi(this, obj, null): false: false;
+        return (this == null)? obj == null: (obj != null)? string.Equals(eel, obj.eel)? TimelineDetails.labeledShiftsEqualsExceptLabel(this, obj, null): false: false;
       }
       public sealed override bool Equals(object? obj) {
         return (obj as CalendarDiffLabeledShiftsDataContext is CalendarDiffLabeledShiftsDataContext other)? Equals(other): false;

@@ -14,7 +14,7 @@ namespace Da
 {
   public static partial class TimelineDetails
   {
-    internal static ITimelineNodeDetails edk(PartitionedDataset partitioned, DateTime baseDate, TimelineNode node, int periodNum, Customization.CustomizedDiff diff, Simulation.DiffSimulation simulation, DateTime beforeDate, DateTime afterDate, bool projectFinishIsTarget, TimelineNodeType matchValue, Unit unitVar)
+    internal static ITimelineNodeDetails scheduleRevisedEventDetails(PartitionedDataset partitioned, DateTime baseDate, TimelineNode node, int periodNum, Customization.CustomizedDiff diff, Simulation.DiffSimulation simulation, DateTime beforeDate, DateTime afterDate, bool projectFinishIsTarget, TimelineNodeType matchValue, Unit unitVar)
     {
       TimelineNodeType.ScheduleRevisedEvent scheduleRevisedEvent = (TimelineNodeType.ScheduleRevisedEvent)matchValue;
       ScheduleRevisedEventProps obj = scheduleRevisedEvent.item;
@@ -52,7 +52,7 @@ namespace Da
       return new ScheduleRevisedEventDetails(periodNum, nextPeriodNum, beforeDate, afterDate, projectFinishIsTarget, prevDate, num5, currDate, num8, nextDate, num, reason);
     }
 
-    internal static ITimelineNodeDetails edl(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, DateTime baseDate, TimelineNode node, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Unit unitVar)
+    internal static ITimelineNodeDetails improperProgressActualDetails(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, DateTime baseDate, TimelineNode node, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Unit unitVar)
     {
       TimelineNodeType.ImproperProgressActual improperProgressEvent = (TimelineNodeType.ImproperProgressActual) matchValue;
       ImproperProgressActualProps obj = improperProgressEvent.item;
@@ -95,7 +95,7 @@ namespace Da
       return new ImproperProgressActualDetails((object) activityDataContext, inGroup, obj.isStart, newDate, origDate, geometryCalloutData);
     }
 
-    internal static ITimelineNodeDetails edm(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, ScheduleInputs<Types.UnifiedCalendarVersion> inputs, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Unit unitVar)
+    internal static ITimelineNodeDetails durationAdjustmentDetails(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, ScheduleInputs<Types.UnifiedCalendarVersion> inputs, double calloutBarScalar, FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Unit unitVar)
     {
       TimelineNodeType.DurationAdjustment durationAdjustment = (TimelineNodeType.DurationAdjustment) matchValue;
       DurationAdjustmentProps obj = durationAdjustment.item;
@@ -125,7 +125,7 @@ namespace Da
       return new DurationAdjustmentDetails((object) activityDataContext, num1, num2, num3, num4, geometryCalloutData);
     }
 
-    internal static ITimelineNodeDetails edn(TimelineNode node, int periodNum, Customization.CustomizedDiff diff, TimelineNodeType matchValue, Unit unitVar)
+    internal static ITimelineNodeDetails revisionGroupDetails(TimelineNode node, int periodNum, Customization.CustomizedDiff diff, TimelineNodeType matchValue, Unit unitVar)
     {
       TimelineNodeType.ScheduleRevisionGroup scheduleRevisionGroup = (TimelineNodeType.ScheduleRevisionGroup) matchValue;
       ScheduleRevisionGroupProps obj = scheduleRevisionGroup.item;

@@ -13,11 +13,11 @@ public static partial class TimelineDetails
     /// removed relationship as its predecessor and successor rows (the successor's with the link
     /// type).
     /// </summary>
-    internal static ITimelineNodeDetails edo(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar) =>
+    internal static ITimelineNodeDetails structureChangedDetails(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar) =>
         networkRevisedDetails(views, partitioned, ((AnnotatedSyntheticEvent.AnnotatedStructureChanged)matchValue).item.@event.batch);
 
-    /// <summary>The details of a structure revision that inverts relationships (reverses the link between two activities): as edo's.</summary>
-    internal static ITimelineNodeDetails edp(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar) =>
+    /// <summary>The details of a structure revision that inverts relationships (reverses the link between two activities): as structureChangedDetails's.</summary>
+    internal static ITimelineNodeDetails structureChangedWithInversionDetails(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleRevisionProps revision, AnnotatedSyntheticEvent matchValue, Unit unitVar) =>
         networkRevisedDetails(views, partitioned, ((AnnotatedSyntheticEvent.AnnotatedStructureChangedWithInversion)matchValue).item.@event.batch);
 
     static ITimelineNodeDetails networkRevisedDetails(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleStructure.StructureChangeBatch batch)
@@ -32,7 +32,7 @@ public static partial class TimelineDetails
     }
 
     /// <summary>An actual start changed by the next update: the period's start snapshot's (none: not started) and the new one.</summary>
-    internal static ITimelineNodeDetails eds(ScheduleCaching.ScheduleInputsOutputsCache scheduleCache, Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, Guid annotationSetId,
+    internal static ITimelineNodeDetails actualStartRevisedDetails(ScheduleCaching.ScheduleInputsOutputsCache scheduleCache, Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, Guid annotationSetId,
         NetworkRenderInputs rendering, DateTime baseDate, Customization.CustomizedDiff diff, Simulation.DiffSimulation simulation, DateTime beforeDate, DateTime afterDate, double calloutBarScalar,
         FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Unit unitVar)
     {
@@ -53,7 +53,7 @@ public static partial class TimelineDetails
 public static partial class TimelineDetails
 {
     /// <summary>An activity's external early start revised: the dates before and after (none: N/A) and its external relationships changed.</summary>
-    internal static ITimelineNodeDetails edw(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, DateTime baseDate, double calloutBarScalar,
+    internal static ITimelineNodeDetails externalEarlyStartRevisedDetails(Annotations.ScheduleElementViews views, Guid annotationSetId, NetworkRenderInputs rendering, DateTime baseDate, double calloutBarScalar,
         FSharpValueOption<Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, AnnotatedSyntheticEvent matchValue, Unit unitVar)
     {
         var change = ((AnnotatedSyntheticEvent.AnnotatedActivityExternalEarlyStartChanged)matchValue).item.@event;
@@ -70,9 +70,9 @@ public static partial class TimelineDetails
 
 /// <summary>A row of the external early starts: the date, whether externals are ignored, the activity.</summary>
 [Serializable]
-public sealed class bxl<TDate, TIgnored, TActivity>
+public sealed class ExternalEarlyStartRow<TDate, TIgnored, TActivity>
 {
-    public bxl(TDate date, TIgnored ignored, TActivity activityView)
+    public ExternalEarlyStartRow(TDate date, TIgnored ignored, TActivity activityView)
     {
         this.date = date;
         this.ignored = ignored;
@@ -87,7 +87,7 @@ public sealed class bxl<TDate, TIgnored, TActivity>
 public static partial class TimelineDetails
 {
     /// <summary>The hash of a labelled shifts row by the comparer, over every field.</summary>
-    internal static int edg(System.Collections.IEqualityComparer comp, CalendarDiffLabeledShiftsDataContext x, Unit unitVar)
+    internal static int labeledShiftsHash(System.Collections.IEqualityComparer comp, CalendarDiffLabeledShiftsDataContext x, Unit unitVar)
     {
         int hash = 0;
         foreach (var h in new[] { x.eet ? 1 : 0, x.eer.GetHashCode(), x.eeq ? 1 : 0, x.eep is null ? 0 : x.eep.Aggregate(0, (n, l) => n * 31 + comp.GetHashCode(l)),
@@ -97,11 +97,11 @@ public static partial class TimelineDetails
     }
 
     /// <summary>Labelled shifts rows equal by the comparer: the same label and fields, the shift labels equal in order.</summary>
-    internal static bool edh(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, System.Collections.IEqualityComparer comp, Unit unitVar) =>
-        y != null && string.Equals(x.eel, y.eel) && edi(x, y, null) && (x.eep == null ? y.eep == null : y.eep != null && x.eep.SequenceEqual(y.eep, new ComparerOf(comp)));
+    internal static bool labeledShiftsEquals(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, System.Collections.IEqualityComparer comp, Unit unitVar) =>
+        y != null && string.Equals(x.eel, y.eel) && labeledShiftsEqualsExceptLabel(x, y, null) && (x.eep == null ? y.eep == null : y.eep != null && x.eep.SequenceEqual(y.eep, new ComparerOf(comp)));
 
     /// <summary>Labelled shifts rows equal in every field but the label, the shift labels equal in order.</summary>
-    internal static bool edi(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, Unit unitVar) =>
+    internal static bool labeledShiftsEqualsExceptLabel(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, Unit unitVar) =>
         x.eem == y.eem && x.een == y.een && x.eeo == y.eeo && x.eeq == y.eeq && x.eer == y.eer && x.eet == y.eet &&
         (x.eep == null ? y.eep == null : y.eep != null && x.eep.SequenceEqual(y.eep));
 

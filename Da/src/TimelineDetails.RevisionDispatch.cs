@@ -129,7 +129,7 @@ public static partial class TimelineDetails
     /// <summary>
     /// Routes a schedule-revision timeline node to the details builder for its synthetic event tag.
     /// Simple activity-level changes (type, constraint, name) and the WBS and option changes are
-    /// built inline. Any tag not listed, including 0, goes to edo.
+    /// built inline. Any tag not listed, including 0, goes to structureChangedDetails.
     /// </summary>
     internal static Da.Shared.ITimelineNodeDetails getScheduleRevisionDetails(ScheduleCaching.ScheduleInputsOutputsCache scheduleCache, Annotations.ScheduleElementViews views, Da.Arrows.Core.PartitionedDataset partitioned, System.Guid annotationSetId, Da.Shared.NetworkRenderInputs rendering, System.DateTime baseDate, Drarotro.Scheduling.ScheduleInputs<Types.UnifiedCalendarVersion> inputs, TimelineNode node, int periodNum, Customization.CustomizedDiff diff, Simulation.DiffSimulation simulation, System.DateTime beforeDate, System.DateTime afterDate, double calloutBarScalar, Microsoft.FSharp.Core.FSharpValueOption<ScheduleStructure.VisualStructure> visualStructure, Microsoft.FSharp.Core.FSharpValueOption<System.Collections.Generic.Dictionary<int, Trees.ActivityGeometry>> activityGeometryLookup, int calloutId, TimelineNodeType matchValue, Microsoft.FSharp.Core.Unit unitVar)
     {
@@ -138,11 +138,11 @@ public static partial class TimelineDetails
         switch (syntheticEvent.Tag)
         {
             case 1:
-                return edp(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return structureChangedWithInversionDetails(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 2:
-                return edq(views, partitioned, inputs, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return calendarDefinitionRevisedDetails(views, partitioned, inputs, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 3:
-                return edr(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return calendarAssignmentRevisedDetails(views, partitioned, annotationSetId, rendering, diff, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 4:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedActivityTypeChanged)syntheticEvent).item;
@@ -178,9 +178,9 @@ public static partial class TimelineDetails
                 return new Da.Shared.ConstraintRevisedDetails(activity, hasBeforeConstraint, beforeConstraint, hasAfterConstraint, afterConstraint, callout);
             }
             case 6:
-                return eds(scheduleCache, views, partitioned, annotationSetId, rendering, baseDate, diff, simulation, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return actualStartRevisedDetails(scheduleCache, views, partitioned, annotationSetId, rendering, baseDate, diff, simulation, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 7:
-                return edt(views, annotationSetId, rendering, baseDate, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return actualFinishRevisedDetails(views, annotationSetId, rendering, baseDate, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 8:
                 return remainingDurationDetails(views, annotationSetId, rendering, inputs, periodNum, diff, beforeDate, afterDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 9:
@@ -204,7 +204,7 @@ public static partial class TimelineDetails
                 return new Da.Shared.ActivityNameRevisedDetails(activity, beforeName, afterName, callout);
             }
             case 12:
-                return edw(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return externalEarlyStartRevisedDetails(views, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 13:
                 return externalPredecessorDetails(views, partitioned, annotationSetId, rendering, baseDate, calloutBarScalar, activityGeometryLookup, calloutId, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
             case 14:
@@ -245,7 +245,7 @@ public static partial class TimelineDetails
                 foreach (var external in diff.post.activityExternalEarlyStarts)
                 {
                     var activityView = views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(external.Key));
-                    var row = new bxl<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
+                    var row = new ExternalEarlyStartRow<System.Nullable<System.DateTime>, bool, Types.GlobalActivityView>(
                         new System.Nullable<System.DateTime>(baseDate.AddMinutes((double)external.Value.Date)), !change.afterActive, activityView);
                     // Each item's index is the list count before it is added, giving sequential
                     // ids 0, 1, 2 in iteration order.
@@ -275,7 +275,7 @@ public static partial class TimelineDetails
                 return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.beforeCalendarId), printCalendarName(partitioned, change.afterCalendarId), !usesProjectCalendarLags);
             }
             default:
-                return edo(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
+                return structureChangedDetails(views, partitioned, revision, syntheticEvent, (Microsoft.FSharp.Core.Unit)null);
         }
     }
 

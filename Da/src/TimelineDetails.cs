@@ -646,14 +646,14 @@ public static partial class TimelineDetails
                 return new Shared.ImproperProgressActualsGroupDetails(periodNumber, props.phase.Equals(Simulation.IrregularActualsPhase.PastActuals), props.isStarts, props.count);
             }
             case { Tag: TimelineNodeType.Tags.ScheduleRevisedEvent }:
-                return edk(partitioned, timeZeroTimestamp, timelineNode, periodNumber, periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, backwardPassIsProject,
+                return scheduleRevisedEventDetails(partitioned, timeZeroTimestamp, timelineNode, periodNumber, periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, backwardPassIsProject,
                     timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.ImproperProgressActual }:
-                return edl(views, annotationSetId, rendering, timeZeroTimestamp, timelineNode, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);
+                return improperProgressActualDetails(views, annotationSetId, rendering, timeZeroTimestamp, timelineNode, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.DurationAdjustment }:
-                return edm(views, annotationSetId, rendering, scheduleInputs, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);
+                return durationAdjustmentDetails(views, annotationSetId, rendering, scheduleInputs, pushPullSizeFlip, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.ScheduleRevisionGroup }:
-                return edn(timelineNode, periodNumber, periodDiff, timelineNode.NodeType, null);
+                return revisionGroupDetails(timelineNode, periodNumber, periodDiff, timelineNode.NodeType, null);
             case { Tag: TimelineNodeType.Tags.ScheduleRevision }:
                 return getScheduleRevisionDetails(scheduleCache, views, partitioned, annotationSetId, rendering, timeZeroTimestamp, scheduleInputs, timelineNode, periodNumber,
                     periodDiff, simulationResult, startBeforeTimestamp, startAfterTimestamp, pushPullSizeFlip, visualStructure, activityGeometryByElementId, nodeId, timelineNode.NodeType, null);

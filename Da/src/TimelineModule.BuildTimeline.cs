@@ -86,7 +86,7 @@ public static partial class TimelineModule
     internal static List<TimelineNode> progressEventNodesBuf => progressEventNodesBufOfThread ??= new();
 
     /// <summary>The length of a node's bar: the larger of how far it pushed and pulled the target finish.</summary>
-    internal static int fym(TargetFinishStats stats) => Math.Max(stats.pushed + stats.revisionPushed, stats.pulled + stats.revisionPulled);
+    internal static int pushPullBarSize(TargetFinishStats stats) => Math.Max(stats.pushed + stats.revisionPushed, stats.pulled + stats.revisionPulled);
 
     /// <summary>The span of a node: its own partition or instant; a group or a revision spans its event.</summary>
     static SimulationEventPartition spanOf(TimelineNode node) => node.NodeType switch
@@ -277,7 +277,7 @@ public static partial class TimelineModule
             var periodStats = periodTargetFinishStats();
             var periodText = text(($"Period {periodId + 1}  ", TextFragmentEmphasis.Strong)).Concat(describeEventSpan(periodEvents, dt(dd0), dt(dd1)).Item1.shortText).ToArray();
             var periodChildren = new List<TimelineNode>();
-            var root = node(TimelineNodeType.NewTimelinePeriod(new TimelinePeriodProps(periodId, periodEvents, periodStats, fym(periodStats), describe(periodText))), null, null, periodChildren);
+            var root = node(TimelineNodeType.NewTimelinePeriod(new TimelinePeriodProps(periodId, periodEvents, periodStats, pushPullBarSize(periodStats), describe(periodText))), null, null, periodChildren);
 
             var startChildren = new List<TimelineNode>();
             var start = node(TimelineNodeType.NewTimelineInstant(new TimelineInstantProps(periodId, dd0, true,
@@ -356,7 +356,7 @@ public static partial class TimelineModule
                 var stats = computeTargetFinishStats(sim, targetFinishBefore[first[i]], partition);
                 var (description, durationType) = describeEventSpan(partition, dt(cuts[i]), dt(cuts[i + 1]));
                 children[i] = new List<TimelineNode>();
-                intervals[i] = node(TimelineNodeType.NewProgressInterval(new ProgressIntervalProps(periodId, partition, stats, fym(stats), description, durationType)), root, siblings, children[i]);
+                intervals[i] = node(TimelineNodeType.NewProgressInterval(new ProgressIntervalProps(periodId, partition, stats, pushPullBarSize(stats), description, durationType)), root, siblings, children[i]);
             }
             return (intervals, children);
         }
@@ -376,7 +376,7 @@ public static partial class TimelineModule
                     // The simulation's events between its switch to SDA and its switch back to P6
                     // (ForwardPassModeChangedTo) ran in SDA, as playing the simulation back does.
                     var mode = sim.sdaRangeStartInclusive <= e && e < sim.sdaRangeEndExclusive ? ForwardPassMode.SDA : ForwardPassMode.P6;
-                    pending[i].Add((part.Start_Minute, part.Finish_Minute, TimelineNodeType.NewEngineEvent(new EngineEventProps(periodId, part, stats, fym(stats),
+                    pending[i].Add((part.Start_Minute, part.Finish_Minute, TimelineNodeType.NewEngineEvent(new EngineEventProps(periodId, part, stats, pushPullBarSize(stats),
                         describeEventSpan(part, dt(part.Start_Minute), dt(part.Finish_Minute)).Item1, mode))));
                 }
             }
@@ -422,7 +422,7 @@ public static partial class TimelineModule
                 }
                 if (starts.Count + finishes.Count == 0) fragments.AddRange(text(("  Progress", TextFragmentEmphasis.Medium)));
                 pending[System.Array.IndexOf(intervals, interval)].Add((t, t, TimelineNodeType.NewProgressActualsEvent(new ProgressActualsProps(periodId, partition, starts.ToArray(),
-                    finishes.ToArray(), stats, fym(stats), describe(fragments.ToArray())))));
+                    finishes.ToArray(), stats, pushPullBarSize(stats), describe(fragments.ToArray())))));
             }
         }
 
@@ -497,7 +497,7 @@ public static partial class TimelineModule
 
             var e = sim.gjn;
             var (stats, count, children) = (eventStats(e), groups.Sum(g => g.revisions.Length), new List<TimelineNode>());
-            eventNodes.Add(node(TimelineNodeType.NewScheduleRevisedEvent(new ScheduleRevisedEventProps(periodId, 0, eventPartition(e), stats, fym(stats),
+            eventNodes.Add(node(TimelineNodeType.NewScheduleRevisedEvent(new ScheduleRevisedEventProps(periodId, 0, eventPartition(e), stats, pushPullBarSize(stats),
                 describe(text(("Schedule Revised", TextFragmentEmphasis.Medium), ($" ({count})", TextFragmentEmphasis.None))))), parent, siblings, children));
             foreach (var (kind, label, revisions) in groups)
             {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Da.Shared;
-using CollapsedNodes = Da.bxn<System.Collections.Generic.HashSet<int>, System.Collections.Generic.HashSet<(int, Da.Simulation.IrregularActualsPhase)>,
+using CollapsedNodes = Da.CollapsedNodeKeys<System.Collections.Generic.HashSet<int>, System.Collections.Generic.HashSet<(int, Da.Simulation.IrregularActualsPhase)>,
     System.Collections.Generic.HashSet<(int, Da.Simulation.IrregularActualsPhase, bool)>, System.Collections.Generic.HashSet<int>,
     System.Collections.Generic.HashSet<(int, Da.SyntheticEventKind)>, System.Collections.Generic.HashSet<int>>;
 
@@ -15,9 +15,9 @@ namespace Da;
 /// (period, kind) and the schedule revised events, each period by its id.
 /// </summary>
 [Serializable]
-public sealed class bxn<TPeriods, TImproperActualsEvents, TImproperActualsGroups, TDurationAdjustmentsEvents, TRevisionGroups, TScheduleRevisedEvents>
+public sealed class CollapsedNodeKeys<TPeriods, TImproperActualsEvents, TImproperActualsGroups, TDurationAdjustmentsEvents, TRevisionGroups, TScheduleRevisedEvents>
 {
-    public bxn(TPeriods periods, TImproperActualsEvents improperActualsEvents, TImproperActualsGroups improperActualsGroups,
+    public CollapsedNodeKeys(TPeriods periods, TImproperActualsEvents improperActualsEvents, TImproperActualsGroups improperActualsGroups,
         TDurationAdjustmentsEvents durationAdjustmentsEvents, TRevisionGroups revisionGroups, TScheduleRevisedEvents scheduleRevisedEvents)
     {
         this.periods = periods;

@@ -281,7 +281,7 @@ namespace Da
             TextFragment[] groupFragments = new TextFragment[] {new Shared.TextFragment(direction + " Actual Date Adjustments", Shared.TextFragmentEmphasis.Medium), new Shared.TextFragment($" ({actuals.irregularActualStarts.Length + actuals.irregularActualFinishes.Length})", Shared.TextFragmentEmphasis.None)};
             // The group's count is the starts plus the finishes. Subgroups are added only when
             // their list is non-empty, so the group can have zero, one or two children.
-            ImproperProgressActualsProps eventProps = new ImproperProgressActualsProps(timelineEventIdx, periodId, actuals.dir, actuals.irregularActualStarts.Length + actuals.irregularActualFinishes.Length, new TimelineNodeDescription(groupFragments, null, groupFragments), partition, stats, TimelineModule.fym(stats));
+            ImproperProgressActualsProps eventProps = new ImproperProgressActualsProps(timelineEventIdx, periodId, actuals.dir, actuals.irregularActualStarts.Length + actuals.irregularActualFinishes.Length, new TimelineNodeDescription(groupFragments, null, groupFragments), partition, stats, TimelineModule.pushPullBarSize(stats));
             // timelineNodeId is a shared counter. Each node takes the next value, so calls must
             // not interleave, and ids follow creation order.
             timelineNodeId.contents = timelineNodeId.contents + 1;
@@ -357,7 +357,7 @@ namespace Da
             // As with the subgroups, the props receive the id after the node's own id, which
             // consumes two counter values.
             timelineNodeId.contents = timelineNodeId.contents + 1;
-            DurationAdjustmentsProps groupProps = new DurationAdjustmentsProps(timelineEventIdx, timelineNodeId.contents, periodId, adjustments.Length, new TimelineNodeDescription(groupFragments, null, groupFragments), partition, stats, TimelineModule.fym(stats));
+            DurationAdjustmentsProps groupProps = new DurationAdjustmentsProps(timelineEventIdx, timelineNodeId.contents, periodId, adjustments.Length, new TimelineNodeDescription(groupFragments, null, groupFragments), partition, stats, TimelineModule.pushPullBarSize(stats));
             TimelineNode groupNode = new TimelineNode(groupNodeId, TimelineNodeType.NewDurationAdjustmentsEvent(groupProps), FSharpValueOption<TimelineNode>.NewValueSome(parentNode), siblingIdx, childNodes);
             Simulation.DurationAdjustment[] operators = adjustments;
             int numOperators = 0;

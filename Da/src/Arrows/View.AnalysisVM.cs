@@ -74,11 +74,11 @@ public static partial class View
             HoverDetailRow x => x._rowId, _ => null
         };
 
-        static int fju(IEqualityComparer comp, ExternalMessage m, Unit _) => m._tag * 31 + (payload(m) is { } p ? comp.GetHashCode(p) : 0);
+        static int payloadHash(IEqualityComparer comp, ExternalMessage m, Unit _) => m._tag * 31 + (payload(m) is { } p ? comp.GetHashCode(p) : 0);
 
-        static bool fjv(ExternalMessage a, ExternalMessage b, IEqualityComparer comp, Unit _) => payload(a) is { } p ? comp.Equals(p, payload(b)) : payload(b) == null;
+        static bool payloadEqualsWith(ExternalMessage a, ExternalMessage b, IEqualityComparer comp, Unit _) => payload(a) is { } p ? comp.Equals(p, payload(b)) : payload(b) == null;
 
-        static bool fjw(ExternalMessage a, ExternalMessage b, Unit _) => Equals(payload(a), payload(b));
+        static bool payloadEquals(ExternalMessage a, ExternalMessage b, Unit _) => Equals(payload(a), payload(b));
     }
 
     public partial class DelegateCommand

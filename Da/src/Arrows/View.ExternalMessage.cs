@@ -405,7 +405,7 @@ namespace Da.Arrows
             {
                 if (this != null)
                 {
-                    return fju(comp, this, null);
+                    return payloadHash(comp, this, null);
                 }
                 return 0;
             }
@@ -433,7 +433,7 @@ namespace Da.Arrows
                         int b = obj._tag;
                         if (a == b)
                         {
-                            return fjv(this, obj, comp, null);
+                            return payloadEqualsWith(this, obj, comp, null);
                         }
                         return false;
                     }
@@ -470,7 +470,7 @@ namespace Da.Arrows
                         int b = obj._tag;
                         if (a == b)
                         {
-                            return fjw(this, obj, null);
+                            return payloadEquals(this, obj, null);
                         }
                         return false;
                     }

@@ -370,7 +370,7 @@ namespace Da.Report
           }
         }
         /// <summary>
-        /// Orders by finish, then startIdx, then finishIdx, then startInstant. Ties on all four go to eys.
+        /// Orders by finish, then startIdx, then finishIdx, then startInstant. Ties on all four go to compareDrivingPathRest.
         /// DateTime.Compare looks only at ticks, so two values with different Kind but the same
         /// ticks tie here.
         /// </summary>
@@ -426,7 +426,7 @@ namespace Da.Report
                           return fourthResult;
                         }
                         else {
-                          return eys(@this, obj, null);
+                          return compareDrivingPathRest(@this, obj, null);
                         }
                       }
                     }
@@ -438,7 +438,7 @@ namespace Da.Report
         }
         /// <summary>
         /// Same key order as DrivingPathInfoCompare, with the caller's comparer used for the
-        /// optional fields. Ties go to eyu instead of eys.
+        /// optional fields. Ties go to compareDrivingPathRestWith instead of compareDrivingPathRest.
         /// </summary>
         internal static int DrivingPathInfoCompareWith( global::System.Collections.IComparer comp, Core.DrivingPathInfo @this, Core.DrivingPathInfo objTemp, global::Microsoft.FSharp.Core.Unit unitVar) { 
           int result = global::System.DateTime.Compare(@this._finish, objTemp._finish);
@@ -487,7 +487,7 @@ namespace Da.Report
                           return fourthResult;
                         }
                         else {
-                          return eyu(comp, @this, objTemp, null);
+                          return compareDrivingPathRestWith(comp, @this, objTemp, null);
                         }
                       }
                     }

@@ -425,9 +425,9 @@ namespace Da.Report
         }
 
         /// <summary>The rest of two driving paths' order after their finish indexes: finish instant, names, activities, flags.</summary>
-        internal static int eys(DrivingPathInfo @this, DrivingPathInfo obj, Unit unitVar) => eyu(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+        internal static int compareDrivingPathRest(DrivingPathInfo @this, DrivingPathInfo obj, Unit unitVar) => compareDrivingPathRestWith(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
 
-        internal static int eyu(IComparer comp, DrivingPathInfo @this, DrivingPathInfo obj, Unit unitVar)
+        internal static int compareDrivingPathRestWith(IComparer comp, DrivingPathInfo @this, DrivingPathInfo obj, Unit unitVar)
         {
             var c = @this._finishInstant.CompareTo(obj._finishInstant);
             if (c != 0) return c;

@@ -10,12 +10,12 @@ namespace Da.Report.Export;
 
 /// <summary>The header style of a settings or table header range: centred (where asked), filled, white borders.</summary>
 [Serializable]
-internal sealed class azr : FSharpFunc<ExcelRange, Unit>
+internal sealed class HeaderStyleClosure : FSharpFunc<ExcelRange, Unit>
 {
     public bool setHorizontalAlignment;
     public Color background;
 
-    internal azr(bool setHorizontalAlignment, Color background)
+    internal HeaderStyleClosure(bool setHorizontalAlignment, Color background)
     {
         this.setHorizontalAlignment = setHorizontalAlignment;
         this.background = background;

@@ -334,6 +334,6 @@ public static partial class Main
 
     internal static FSharpFunc<ExcelRange, Unit> CreateHeaderStyle(bool setHorizontalAlignment, Color background)
     {
-        return new azr(setHorizontalAlignment, background);
+        return new HeaderStyleClosure(setHorizontalAlignment, background);
     }
 }
