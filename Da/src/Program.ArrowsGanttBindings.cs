@@ -43,7 +43,7 @@ namespace Da
 				default:
 					// Indexes the period array directly with the report's current period, with no
 					// bounds check, so it must already lie within the timeline's periods.
-					var nodes = System.Array.FindAll(d.partitioned.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportData.fdu].Events.rawArrayUnsafe, n => n.NodeType is TimelineNodeType.ScheduleRevisedEvent);
+					var nodes = System.Array.FindAll(d.partitioned.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportData.fdu].Events.rawArrayUnsafe, n => n.NodeType is TimelineNodeType.ScheduleRevisedEvent);
 					if (nodes.Length == 0) {
 						return Msg.NoOp;
 					}

@@ -57,7 +57,7 @@ public static partial class Program
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> resetDurationFromDataset(Model model, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>> matchValue, Unit unitVar)
     {
         Annotations.DatasetModel<Gantt.GanttViewState> ds = matchValue.Item;
-        int minutes = ds.partitioned.fpw.simulationParameters.giu;
+        int minutes = ds.partitioned.simulated.simulationParameters.giu;
         // Dividing by 60d forces floating-point division, so fractions of an hour survive; integer
         // division would turn 90 into 1.
         double hours = minutes / 60d;

@@ -473,8 +473,8 @@ public static partial class Program
     static void highlightFoundActivity(Model model, DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
     {
         if (handle.Tag != 1) return;
-        var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
-        using var inputs = dataset.cache.getInputs(dataset.partitioned.fpx, simPtr);
+        var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, TimelineModule.convertToEventPtr(nodePtr));
+        using var inputs = dataset.cache.getInputs(dataset.partitioned.customized, simPtr);
         var rowId = Gantt.getRowIdFromActId(model.ganttController, dataset.ganttViewState.wbsActivityUnificationTree, inputs.inputs, handle.Item);
         model.ganttController.SetHighlightedRow(rowId.IsSome ? rowId.Item : null, true);
         dataset.networkViewState.controller.SetHighlightedVertex(foundVertex(dataset, nodePtr, handle).Item2, true);
@@ -483,7 +483,7 @@ public static partial class Program
     /// <summary>The network's visual structure at the node's point, and the vertex the found activity is drawn in.</summary>
     static (FSharpValueOption<ScheduleStructure.VisualStructure>, FSharpValueOption<int>) foundVertex(DatasetState dataset, TimelineNodePtr nodePtr, Da.Shared.ElementHandle handle)
     {
-        var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+        var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, TimelineModule.convertToEventPtr(nodePtr));
         var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
         return (visual, visual.IsSome && handle.Tag == 1 ? ValueOption.Map(FoundGeometryId.Instance, UtilFs.General.tryGetValue(visual.Value.activityGeometry, handle.Item)) : FSharpValueOption<int>.ValueNone);
     }

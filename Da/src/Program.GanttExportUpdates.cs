@@ -29,7 +29,7 @@ namespace Da
                 // The date is stored as text formatted with the current culture's month
                 // abbreviations.
                 export.SelectedNodeDataDate = nodeDate.ToString("dd-MMM-yy");
-                UtilFs.Collections.TypedIndexArray<PeriodTimelineEventNodes> periods = dataset.partitioned.fqb.timelineEventNodesByPeriod;
+                UtilFs.Collections.TypedIndexArray<PeriodTimelineEventNodes> periods = dataset.partitioned.timeline.timelineEventNodesByPeriod;
                 UtilFs.Collections.TypedIndexArray<TimelineNode> periodNodes = periods.rawArrayUnsafe[selected.PeriodIdx].Events;
                 TimelineNodeType nodeType = periodNodes.rawArrayUnsafe[selected.EventNodeIdx].NodeType;
                 bool fromProgress;
@@ -43,7 +43,7 @@ namespace Da
                     case 4:
                         {
                             EngineEventProps props = ((TimelineNodeType.EngineEvent)nodeType).item;
-                            UtilFs.Collections.TypedIndexArray<Simulation.DiffSimulation> simulations = dataset.partitioned.fpw.simulations;
+                            UtilFs.Collections.TypedIndexArray<Simulation.DiffSimulation> simulations = dataset.partitioned.simulated.simulations;
                             // The simulation events are looked up by the same period index PeriodIdx
                             // that was used for the timeline nodes above.
                             UtilFs.Collections.TypedIndexArray<Simulation.SimulationEvent> events = simulations.rawArrayUnsafe[selected.PeriodIdx].streamedIrregularActuals;
@@ -395,12 +395,12 @@ namespace Da
             public override global::System.Tuple<Program.Model, global::Microsoft.FSharp.Collections.FSharpList<global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.FSharpFunc<Program.Msg, global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Core.Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset)
             {
                 global::Da.Arrows.Core.PartitionedDataset partitioned;
-                // The scheme is applied to the simulation in dataset.partitioned.fpw, so earlier
+                // The scheme is applied to the simulation in dataset.partitioned.simulated, so earlier
                 // partitioning choices are not carried into the new result. The list box model.timelineController
                 // is passed in as well.
-                partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.timelineController, this.scheme, dataset.partitioned.fpw);
+                partitioned = DelayCalculation.partitionDataset(global::System.Threading.CancellationToken.None, model.timelineController, this.scheme, dataset.partitioned.simulated);
                 UtilFs.Collections.TypedIndexArray<TimelineNode> periodRoots;
-                periodRoots = partitioned.fqb.periodRoots;
+                periodRoots = partitioned.timeline.periodRoots;
                 TimelineNode firstRoot;
                 // This assumes the new partition has at least one period root. An empty
                 // periodRoots array would throw here before any state is replaced.
@@ -408,7 +408,7 @@ namespace Da
                 TimelineEventPtr startEvent;
                 // The new current event is the start instant of the first period root, because
                 // pointers into the old partition are not valid against the new one.
-                startEvent = TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, firstRoot.Id, TimelineModule.getStartInstant(firstRoot)));
+                startEvent = TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.timeline, firstRoot.Id, TimelineModule.getStartInstant(firstRoot)));
                 Annotations.TimelineState oldTimeline = dataset.timelineState;
                 Annotations.TimelineState timeline;
                 // The selected node is reset to ValueNone for the same reason. The remaining
@@ -431,12 +431,12 @@ namespace Da
                 // Collapsed nodes are read from the old partition, before the list box is cleared.
                 // They are then reapplied when the new partition is added, so nodes in these sets
                 // stay collapsed.
-                collapsed = TimelineModule.getCollapsedNodes(dataset.partitioned.fqb);
+                collapsed = TimelineModule.getCollapsedNodes(dataset.partitioned.timeline);
                 // The selection offset has to be stored before Clear. Otherwise the
                 // UseStoredOffset mode built in lc would have no offset to restore.
                 model.timelineController.StoreCurrentSelectionOffset();
                 model.timelineController.Clear();
-                TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.revisionSortKeys, partitioned.fqb);
+                TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsed), timeline.revisionSortKeys, partitioned.timeline);
                 // If the old selection has no matching node in the new timeline, ValueNone is sent
                 // and nothing gets selected.
                 FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> selection = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(lc.Instance, Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned));

@@ -134,7 +134,7 @@ namespace Da {
         static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> changeGanttPredecessorLink(Model model, DatasetModel<GanttViewState> dataset, TimelineNodePtr itemPtr)
         {
             if (dataset.ganttViewState.selectedActivity.IsSome)
-                Gantt.selectActivity(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(itemPtr)), dataset.ganttViewState,
+                Gantt.selectActivity(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, TimelineModule.convertToEventPtr(itemPtr)), dataset.ganttViewState,
                     model.ganttSlimController, dataset.ganttViewState.selectedActivity.Item);
             return new(model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);
         }
@@ -146,7 +146,7 @@ namespace Da {
             s.collapsedWbsRowIds.Clear();
             if (collapsed)
                 for (var row = 0; row < s.wbsActivityUnificationTree.wbsNodeStructure.Length; row++) s.collapsedWbsRowIds.Add(row);
-            s.structureProcessor.SubmitRequest(new StructureRequest(true, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, dataset.timelineState.currentEvent), s.filterGroupSortOptions));
+            s.structureProcessor.SubmitRequest(new StructureRequest(true, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, dataset.timelineState.currentEvent), s.filterGroupSortOptions));
         }
     }
 }

@@ -92,7 +92,7 @@ public static partial class Program
 
         internal Task<Cancellable<Tuple<PartitionedDataset, ArrowsAnalysisResults>>> Invoke()
         {
-            var p = dataset.partitioned.fpw.simulationParameters;
+            var p = dataset.partitioned.simulated.simulationParameters;
             return reanalyze(appCtx, services, model, dataset, withParams(p, p.backwardPassTarget, nearCriticalMaxMinutes), progress, stopProcessing);
         }
     }

@@ -215,12 +215,12 @@ namespace Da;
                             return Msg.NoOp;
                         default:
                             Annotations.DatasetModel<Gantt.GanttViewState> item1 = dataset.Item;
-                            TypedIndexArray<TimelineNode> periodRoots = item1.partitioned.fqb.periodRoots;
+                            TypedIndexArray<TimelineNode> periodRoots = item1.partitioned.timeline.periodRoots;
                             // The timeline node is the root of the current period (the report's current period), and
                             // the instant is that period's cbo.dataDate, so the Gantt opens on the
                             // period as a whole.
                             TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.reportData.fdu];
-                            TypedIndexArray<DiffedSnapshots> frj = item1.partitioned.fpz.diffs;
+                            TypedIndexArray<DiffedSnapshots> frj = item1.partitioned.diffed.diffs;
                             DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.reportData.fdu];
                             int dataDate = diffedSnapshots.before.dataDate;
                             // The messages run in list order: show the Gantt screen, select the
@@ -254,7 +254,7 @@ namespace Da;
                                 return Msg.NoOp;
                             default:
                                 int fdu = item.reportData.fdu;
-                                TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.partitioned.fqb.timelineEventNodesByPeriod;
+                                TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.partitioned.timeline.timelineEventNodesByPeriod;
                                 FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[fdu].Instants);
                                 // No matching event node in this period gives NoOp rather than a
                                 // partial navigation.
@@ -263,7 +263,7 @@ namespace Da;
                                     return Msg.NoOp;
                                 }
                                 TimelineNode item1 = fsharpOption.Value;
-                                TypedIndexArray<DiffedSnapshots> frj = item.partitioned.fpz.diffs;
+                                TypedIndexArray<DiffedSnapshots> frj = item.partitioned.diffed.diffs;
                                 DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[fdu];
                                 // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
                                 // both the node and the instant follow the chosen mode.

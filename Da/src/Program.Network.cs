@@ -25,8 +25,8 @@ public static partial class Program
             var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
             if (visual.IsSome)
             {
-                using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.fpx, simPtr);
-                var others = otherSnapshots(dataset.partitioned.fpx.snapshots, simPtr);
+                using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.customized, simPtr);
+                var others = otherSnapshots(dataset.partitioned.customized.snapshots, simPtr);
                 updateVertexColors(dataset.schedule, dataset.networkViewState, dataset.elementViews, visual.Value, inputsOutputs, others);
                 updateVertexLabels(dataset.schedule, dataset.networkViewState, visual.Value, inputsOutputs, others);
                 visual.Value.networkRenderInputs.NotifyChanged();
@@ -40,12 +40,12 @@ public static partial class Program
         /// </summary>
         internal static void RefreshWbsColors<T>(Annotations.DatasetModel<T> dataset, FSharpOption<Simulation.SimulationPtr> at)
         {
-            var simPtr = at != null ? at.Value : TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, dataset.timelineState.currentEvent);
+            var simPtr = at != null ? at.Value : TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, dataset.timelineState.currentEvent);
             var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
             if (visual.IsSome)
             {
-                using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.fpx, simPtr);
-                updateVertexColors(dataset.schedule, dataset.networkViewState, dataset.elementViews, visual.Value, inputsOutputs, otherSnapshots(dataset.partitioned.fpx.snapshots, simPtr));
+                using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.customized, simPtr);
+                updateVertexColors(dataset.schedule, dataset.networkViewState, dataset.elementViews, visual.Value, inputsOutputs, otherSnapshots(dataset.partitioned.customized.snapshots, simPtr));
                 visual.Value.networkRenderInputs.NotifyChanged();
             }
         }

@@ -247,14 +247,14 @@ public static partial class Program {
 			FSharpValueOption<TimelineNodePtr> corrNode = Program.getCorrespondingNodeInNewTimeline<Gantt.GanttViewState>(dataset, partitioned);
 			// Takes the first period root without a length check, so the new timeline must hold at
 			// least one period root or this throws.
-			TimelineNode periodRoot = partitioned.fqb.periodRoots.rawArrayUnsafe[0];
+			TimelineNode periodRoot = partitioned.timeline.periodRoots.rawArrayUnsafe[0];
 			Annotations.TimelineState state = dataset.timelineState;
 			// The selected event is reset to the start instant of the first period root, and the
 			// timeline node selection mode goes back to its default.
-			Annotations.TimelineState newTimelineState = new Annotations.TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot))), state.renderedInstant, state.renderedTargetFinish, state.revisionSortKeys, state.selectedNodeDetails);
+			Annotations.TimelineState newTimelineState = new Annotations.TimelineState(FSharpValueOption<TimelineNodePtr>.ValueNone, TimelineModule.convertToEventPtr(new TimelineNodePtr(partitioned.timeline, periodRoot.Id, TimelineModule.getStartInstant(periodRoot))), state.renderedInstant, state.renderedTargetFinish, state.revisionSortKeys, state.selectedNodeDetails);
 			// Prefers the node that corresponds to the previous selection; when none is found the
 			// Gantt view is positioned at the start of the first period root instead.
-			TimelineNodePtr rootPtr = corrNode.IsNone ? new TimelineNodePtr(partitioned.fqb, periodRoot.Id, TimelineModule.getStartInstant(periodRoot)) : corrNode.Item;
+			TimelineNodePtr rootPtr = corrNode.IsNone ? new TimelineNodePtr(partitioned.timeline, periodRoot.Id, TimelineModule.getStartInstant(periodRoot)) : corrNode.Item;
 			Gantt.GanttViewState newGanttVM = Gantt.updateViewStateAfterReanalysis(model.ganttController, partitioned, FSharpValueOption<TimelineEventPtr>.NewValueSome(TimelineModule.convertToEventPtr(rootPtr)), dataset.ganttViewState);
 			Annotations.NetworkViewState network = dataset.networkViewState;
 			// A fresh Guid replaces the second annotation state field, so anything keyed on it
@@ -266,28 +266,28 @@ public static partial class Program {
 			Da.Report.ActivityHistograms.ActivityHistogramsView activityHistogramsViewWithTimelineInfo = Da.Report.ActivityHistograms.setPeriod(activityHistogramsView, dataset.reportData.__currentPeriod);
 			// The snapshot count comes from the histogram view built just above, which is why the
 			// histograms are built before the report.
-			Da.Report.Core.ReportData newReport = Da.Report.Core.compileReport(appCtx.database, dataset.cache, dataset.datasetId, System.Array.Empty<int>(), partitioned.fqa.snapshots.rawArrayUnsafe.Length, FSharpValueOption<Da.Report.Core.ReportDataVM>.NewValueSome(dataset.reportData.vm), partitioned);
+			Da.Report.Core.ReportData newReport = Da.Report.Core.compileReport(appCtx.database, dataset.cache, dataset.datasetId, System.Array.Empty<int>(), partitioned.unified.snapshots.rawArrayUnsafe.Length, FSharpValueOption<Da.Report.Core.ReportDataVM>.NewValueSome(dataset.reportData.vm), partitioned);
 			// Report data is recompiled, but the table of contents position, section, remembered
 			// subsections and timeline adjustments are kept, and the previous current period is
 			// applied again.
 			Da.Report.Core.ReportData newReport2 = new Da.Report.Core.ReportData(newReport.overview, newReport.periods, dataset.reportData.currentTableOfContentsIndex, dataset.reportData.currentSection, dataset.reportData.lastSelectedSubsections, dataset.reportData.storedTimelineAdjustments, newReport.vm, newReport.exportVM, newReport.__currentPeriod, newReport.__currentPeriodComboBoxSelectedIndex).SetCurrentPeriod(dataset.reportData.__currentPeriod);
 			// Builds one lazy arrowset id per analysed period, in period order, because the index
 			// passed to the factory also selects the matching cycle boundary.
-			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.cache, model.reportSimpleAnalysisGanttController, model.arrowsDetailsController, partitioned.fpw, dataset.datasetId, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.schedule.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
+			Da.Arrows.View.ArrowsAnalysisViewState analysisViewState = Da.Arrows.View.initReportForNewDataset(appCtx.database, dataset.cache, model.reportSimpleAnalysisGanttController, model.arrowsDetailsController, partitioned.simulated, dataset.datasetId, new TypedIndexArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.ToArray<Da.Arrows.View.LazyArrowsetId>(SeqModule.MapIndexed<Da.Arrows.View.ArrowsAnalysisPeriodResults, Da.Arrows.View.LazyArrowsetId>(new LazyArrowsetIdFactory(appCtx, partitioned, dataset, dataset.schedule.baseDate), arrowsAnalysisResults.periodResults.rawArrayUnsafe))), arrowsAnalysisResults);
 			Annotations.DatasetModel<Gantt.GanttViewState> newDataset = new Annotations.DatasetModel<Gantt.GanttViewState>(dataset.datasetId, dataset.name, newSimulationSettings, dataset.schedule, partitioned, newTimelineState, dataset.cache, activityHistogramsViewWithTimelineInfo, newReport2, analysisViewState, newNetworkViewState, newGanttVM, dataset.elementViews, dataset.activityFind);
 			// Clears the focused annotation set on the old network state, after its collection
 			// reference was copied into the new state above, so both states see the cleared set.
 			dataset.networkViewState.annotationState.pageIndexByNode.Clear();
 			// Collapsed nodes are read from the timeline before reanalysis so that matching nodes
 			// in the new timeline start collapsed too.
-			var collapsedNodes = TimelineModule.getCollapsedNodes(dataset.partitioned.fqb);
+			var collapsedNodes = TimelineModule.getCollapsedNodes(dataset.partitioned.timeline);
 			// The scroll offset is stored before the list box is refilled from the new timeline, so
 			// the reselection sent below can keep the view at the same place; the refill has to
 			// happen before SelectTimelineNode is handled, or the selected node id would not be
 			// present in the list.
 			model.timelineController.StoreCurrentSelectionOffset();
 			model.timelineController.Clear();
-			TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.revisionSortKeys, partitioned.fqb);
+			TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NewNodesInSetsAreCollapsed(collapsedNodes), newTimelineState.revisionSortKeys, partitioned.timeline);
 			// When no corresponding node was found, tsn is ValueNone and the SelectTimelineNode
 			// message is still sent with it.
 			FSharpValueOption<ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>> tsn = ValueOption.Map<TimelineNodePtr, ValueTuple<FSharpValueOption<int>, bool, int, Controls.SuperListBoxSelectionOffsetMode>>(TimelineNodeSelectionAfterReanalysis.Instance, corrNode);
@@ -321,7 +321,7 @@ public static partial class Program {
 		public override Da.Arrows.View.LazyArrowsetId Invoke(int idx, Da.Arrows.View.ArrowsAnalysisPeriodResults results) {
 			// Period boundaries are stored as minute offsets from the dataset base date, so an
 			// instant of 1440 gives the day after the base date.
-			Simulation.DiffSimulation simulation = this.partitioned.fpw.simulations.rawArrayUnsafe[idx];
+			Simulation.DiffSimulation simulation = this.partitioned.simulated.simulations.rawArrayUnsafe[idx];
 			DateTime periodStart = this.baseDate.AddMinutes((double)simulation.diff.pre.dataDate);
 			DateTime periodEnd = this.baseDate.AddMinutes((double)simulation.diff.post.dataDate);
 			// The arrowset is encoded by activity code, as the database keeps it, so a stored
@@ -364,7 +364,7 @@ public static partial class Program {
 		public override Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>> Invoke(Annotations.DatasetModel<Gantt.GanttViewState> dataset) {
 			// The clicked node is one of the network drawn at the timeline's point; with no
 			// network there (a large one), the click does nothing.
-			var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, dataset.timelineState.currentEvent);
+			var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, dataset.timelineState.currentEvent);
 			var visual = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping);
 			if (visual.IsNone)
 				return new Tuple<Program.Model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>>(model, FSharpList<FSharpFunc<FSharpFunc<Program.Msg, Unit>, Unit>>.Empty);

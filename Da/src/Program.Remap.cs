@@ -27,14 +27,14 @@ public static partial class Program
     /// </summary>
     internal static FSharpValueOption<TimelineNodePtr> findScheduleRevisedNodePtr(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int periodId, int dataDate, int batchId)
     {
-        FSharpValueOption<TimelineNode> matchValue = TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.fqb);
+        FSharpValueOption<TimelineNode> matchValue = TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.timeline);
         TimelineNode node;
         if (matchValue.IsNone)
         {
-            FSharpValueOption<TimelineNode> atInstant = TimelineModule.getFirstScheduleRevisedEventNodeAtInstant(dataDate, nextPartitionedDataset.fqb);
+            FSharpValueOption<TimelineNode> atInstant = TimelineModule.getFirstScheduleRevisedEventNodeAtInstant(dataDate, nextPartitionedDataset.timeline);
             if (atInstant.IsNone)
             {
-                node = pickProgressNodeAtInstant(nextPartitionedDataset.fqb, dataDate);
+                node = pickProgressNodeAtInstant(nextPartitionedDataset.timeline, dataDate);
             }
             else
             {
@@ -46,7 +46,7 @@ public static partial class Program
             node = matchValue.Item;
         }
 
-        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(nextPartitionedDataset.fqb, node.Id, dataDate));
+        return FSharpValueOption<TimelineNodePtr>.NewValueSome(new TimelineNodePtr(nextPartitionedDataset.timeline, node.Id, dataDate));
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ public static partial class Program
     /// </summary>
     internal static FSharpValueOption<TimelineNodePtr> findScheduleRevisionNodePtr(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int periodId, int dataDate, int batchId, SyntheticEventKind revisionKind)
     {
-        FSharpValueOption<TimelineNodePtr> matchValue = Microsoft.FSharp.Core.ValueOption.Map<TimelineNode, TimelineNodePtr>(new TimelineNodePointer(nextPartitionedDataset, dataDate), Microsoft.FSharp.Core.ValueOption.Bind<TimelineNode, TimelineNode>(new RevisionGroupNodeOfKind(revisionKind), TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.fqb)));
+        FSharpValueOption<TimelineNodePtr> matchValue = Microsoft.FSharp.Core.ValueOption.Map<TimelineNode, TimelineNodePtr>(new TimelineNodePointer(nextPartitionedDataset, dataDate), Microsoft.FSharp.Core.ValueOption.Bind<TimelineNode, TimelineNode>(new RevisionGroupNodeOfKind(revisionKind), TimelineModule.getScheduleRevisedEventNodeWithSyntheticBatchId(periodId, batchId, nextPartitionedDataset.timeline)));
         if (matchValue.IsNone)
         {
             return findScheduleRevisedNodePtr(nextPartitionedDataset, periodId, dataDate, batchId);
@@ -70,8 +70,8 @@ public static partial class Program
     /// </summary>
     internal static TimelineNode findNodeInPeriod(Da.Arrows.Core.PartitionedDataset nextPartitionedDataset, int prevSelectedNodePeriodId, FSharpFunc<TimelineNodeType, bool> pred)
     {
-        FSharpOption<TimelineNode> found = SeqModule.TryFind<TimelineNode>(new NodeTypePredicate(pred), TimelineModule.traverseExpandedFrontierForward(nextPartitionedDataset.fqb, true, true, nextPartitionedDataset.fqb.periodRoots.rawArrayUnsafe[prevSelectedNodePeriodId]));
-        TimelineNode[] periodEvents = nextPartitionedDataset.fqb.timelineEventNodesByPeriod.rawArrayUnsafe[prevSelectedNodePeriodId].Events.rawArrayUnsafe;
+        FSharpOption<TimelineNode> found = SeqModule.TryFind<TimelineNode>(new NodeTypePredicate(pred), TimelineModule.traverseExpandedFrontierForward(nextPartitionedDataset.timeline, true, true, nextPartitionedDataset.timeline.periodRoots.rawArrayUnsafe[prevSelectedNodePeriodId]));
+        TimelineNode[] periodEvents = nextPartitionedDataset.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[prevSelectedNodePeriodId].Events.rawArrayUnsafe;
         return UtilFs.Option.getOrElse<TimelineNode>(periodEvents[periodEvents.Length - 1], found);
     }
 
@@ -85,7 +85,7 @@ public static partial class Program
         var tnp = matchValue.Item;
         var node = tnp.Node;
         var periodId = TimelineModule.getPeriodId(node);
-        var timeline = nextPartitionedDataset.fqb;
+        var timeline = nextPartitionedDataset.timeline;
         {
             var nodeType = node.NodeType;
             switch (nodeType.Tag)
@@ -118,7 +118,7 @@ public static partial class Program
                         // Engine events are matched by their detail, read from the previous
                         // simulation at the old event index, and not by that index, because
                         // indices can differ after re-analysis.
-                        var prevEvents = prevDatasetModel.partitioned.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
+                        var prevEvents = prevDatasetModel.partitioned.simulated.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
                         Simulation.SimulationEventDetail detail = prevEvents.rawArrayUnsafe[props.partition.Event_idx_start].detail;
                         if (detail.Tag != Simulation.SimulationEventDetail.Tags.EngineEvent)
                         {
@@ -126,7 +126,7 @@ public static partial class Program
                             // engine-event simulation details.
                             throw new Exception("impossible");
                         }
-                        var nextEvents = nextPartitionedDataset.fpw.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
+                        var nextEvents = nextPartitionedDataset.simulated.simulations.rawArrayUnsafe[periodId].streamedIrregularActuals;
                         // ArrayModule.Find throws when no engine event in the new period matches,
                         // so a vanished engine event raises instead of falling back.
                         TimelineNode target = ArrayModule.Find<TimelineNode>(new MatchesSimulationEventDetail(detail, nextEvents), timeline.timelineEventNodesByPeriod.rawArrayUnsafe[periodId].EngineEvents);
@@ -296,11 +296,11 @@ public static partial class Program
 			}
 
 			/// <summary>
-			/// Every node mapped by one instance gets the same dataset fqb and the same dataDate.
+			/// Every node mapped by one instance gets the same timeline and the same dataDate.
 			/// Only Id varies per node.
 			/// </summary>
 			public override TimelineNodePtr Invoke(TimelineNode newNode)
-				=> new TimelineNodePtr(this.nextPartitionedDataset.fqb, newNode.Id, this.dataDate);
+				=> new TimelineNodePtr(this.nextPartitionedDataset.timeline, newNode.Id, this.dataDate);
 		}
 
 		[Serializable]

@@ -335,7 +335,7 @@ public static partial class Program
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
       ReportData report =
-        goToSectionWithIdx(dataset.partitioned.fpw,
+        goToSectionWithIdx(dataset.partitioned.simulated,
           model.reportTableOfContentsController, dataset.ganttViewState.laneShadingProfiles,
           dataset.reportData, dataset.arrowsAnalysis,
           dataset.activityHistograms, index);
@@ -376,7 +376,7 @@ public static partial class Program
       Unit>>> Invoke(DatasetModel<GanttViewState> dataset)
     {
       ReportData report =
-        goToSection(dataset.partitioned.fpw,
+        goToSection(dataset.partitioned.simulated,
           model.reportTableOfContentsController, dataset.ganttViewState.laneShadingProfiles,
           dataset.reportData, dataset.arrowsAnalysis,
           dataset.activityHistograms, section);
@@ -460,7 +460,7 @@ public static partial class Program
         // with the chosen period.
         Tuple<ReportData, ActivityHistogramsView>
           tuple = setCurrentPeriod(
-            dataset.partitioned.fpw,
+            dataset.partitioned.simulated,
             dataset.ganttViewState.laneShadingProfiles, dataset.reportData,
             dataset.arrowsAnalysis, dataset.activityHistograms,
             periodId);
@@ -628,13 +628,13 @@ public static partial class Program
   {
     var (instantToVisit, raiseSelectionChanged, nodeId, offsetMode) = selection;
     model.timelineController.Select(nodeId, offsetMode, raiseSelectionChanged);
-    var timeline = dataset.partitioned.fqb;
+    var timeline = dataset.partitioned.timeline;
     var instant = instantToVisit.IsSome ? instantToVisit.Item : TimelineModule.getStartInstant(timeline.nodesById[nodeId]);
     var nodePtr = new TimelineNodePtr(timeline, nodeId, instant);
     var eventPtr = TimelineModule.convertToEventPtr(nodePtr);
-    var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, eventPtr);
+    var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, eventPtr);
     var sim = simPtr.currentSimulation;
-    using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.fpx, simPtr);
+    using var inputsOutputs = dataset.cache.getInputsAndOutputs(dataset.partitioned.customized, simPtr);
     var visual = ScheduleStructure.getVisualStructure(sim.diff.mapping);
     var details = TimelineDetails.getForNode(dataset.cache, dataset.elementViews, dataset.partitioned, inputsOutputs, dataset.networkViewState.annotationState.annotationSetId, visual.IsSome ? visual.Value.networkRenderInputs : null, nodePtr);
     // The target's finish in the schedule at the instant (inside an event, part of the event's move).
@@ -666,11 +666,11 @@ public static partial class Program
   static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> selectActivityAt(Model model, SelectActivityArgs args,
     DatasetModel<GanttViewState> dataset, TimelineNodePtr nodePtr)
   {
-    var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(nodePtr));
+    var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, TimelineModule.convertToEventPtr(nodePtr));
     var rowId = FSharpValueOption<int>.ValueNone;
     if (args.ActId.HasValue)
     {
-      using var inputs = dataset.cache.getInputs(dataset.partitioned.fpx, simPtr);
+      using var inputs = dataset.cache.getInputs(dataset.partitioned.customized, simPtr);
       rowId = getRowIdFromActId(model.ganttController, dataset.ganttViewState.wbsActivityUnificationTree, inputs.inputs, args.ActId.Value);
     }
     var gantt = selectRow(dataset.cache, dataset.partitioned, simPtr, dataset.ganttViewState, model.ganttController, model.ganttSlimController, SuperListBoxSelectionOffsetMode.SeekCenter, rowId);

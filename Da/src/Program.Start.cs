@@ -160,7 +160,7 @@ public static partial class Program
         Gantt.setLockFilterSortGroup(partitioned, dataset.timelineState.currentEvent, gantt.lockFilterSortGroup, gantt);
         // The timeline's list box filled, the revisions in the lists' order.
         model.timelineController.Clear();
-        TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NoNodesAreCollapsed, dataset.timelineState.revisionSortKeys, partitioned.fqb);
+        TimelineModule.addToListBox(model.timelineController, TimelineModule.IsCollapsedChoice.NoNodesAreCollapsed, dataset.timelineState.revisionSortKeys, partitioned.timeline);
         return Tuple.Create(new Model(datasetTitle(datasetName), model.paneStates, model.ganttColumns, ModalDisplay.NoModal, FSharpValueOption<Annotations.DatasetModel<Gantt.GanttViewState>>.NewValueSome(dataset),
             model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement,
             model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);

@@ -406,13 +406,13 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> dataset = tupledArg.Item2;
                 // A zero maximum is answered with 1 rather than divided into. Dividing by it would
                 // give an infinite scale.
-                if (dataset.partitioned.fqb.maxPushPullSize == 0)
+                if (dataset.partitioned.timeline.maxPushPullSize == 0)
                 {
                     return 1d;
                 }
                 // The scale is the reciprocal of the largest push/pull size. For example, a
                 // maximum of 4 gives 0.25 and a maximum of 1 gives 1.
-                return 1d / dataset.partitioned.fqb.maxPushPullSize;
+                return 1d / dataset.partitioned.timeline.maxPushPullSize;
             }
 
             internal static readonly us cud = new us();
@@ -466,7 +466,7 @@ namespace Da
 
             public override bool Invoke(Da.Shared.TimelinePartitionScheme mode)
             {
-                Da.Shared.TimelinePartitionScheme current = dataset.partitioned.fqb.partitionScheme;
+                Da.Shared.TimelinePartitionScheme current = dataset.partitioned.timeline.partitionScheme;
                 return mode.Equals(current, GenericEqualityComparer);
             }
         }

@@ -87,13 +87,13 @@ public static partial class Program
 
     /// <summary>The row the Gantt's controller selected, with its details and links, at the timeline's point.</summary>
     internal static Tuple<Model, Command> ganttSelectRow(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d, FSharpValueOption<int> rowId) =>
-        withGantt(model, d, Gantt.selectRow(d.cache, d.partitioned, TimelineModule.convertToSimPtr(d.partitioned.fpw.simulations, d.timelineState.currentEvent), d.ganttViewState, model.ganttController, model.ganttSlimController,
+        withGantt(model, d, Gantt.selectRow(d.cache, d.partitioned, TimelineModule.convertToSimPtr(d.partitioned.simulated.simulations, d.timelineState.currentEvent), d.ganttViewState, model.ganttController, model.ganttSlimController,
             SuperListBoxSelectionOffsetMode.NoViewportTracking, rowId));
 
     /// <summary>The rows the Gantt's structure processor made ready shown, at the timeline's point.</summary>
     internal static Tuple<Model, Command> updateGanttStructure(Model model, Annotations.DatasetModel<Gantt.GanttViewState> d)
     {
-        using (var inputs = d.cache.getInputs(d.partitioned.fpx, TimelineModule.convertToSimPtr(d.partitioned.fpw.simulations, d.timelineState.currentEvent)))
+        using (var inputs = d.cache.getInputs(d.partitioned.customized, TimelineModule.convertToSimPtr(d.partitioned.simulated.simulations, d.timelineState.currentEvent)))
             Gantt.applyStructureUpdate(model.ganttController, inputs.inputs, d.ganttViewState);
         return unchanged(model);
     }
@@ -108,7 +108,7 @@ public static partial class Program
         var sorted = new TimelineModule.RevisionSortKeys(keys[0], keys[1], keys[2], keys[3], keys[4], keys[5], keys[6], keys[7], keys[8], keys[9], keys[10], keys[11], keys[12],
             keys[13], keys[14], keys[15], keys[16], keys[17], keys[18], keys[19], keys[20], keys[21], keys[22], keys[23], keys[24], keys[25], keys[26], keys[27], keys[28], keys[29]);
         // The list box refilled in the new order, its collapsed rows and selection kept (the timeline and its node ids stay).
-        var (timeline, selected) = (d.partitioned.fqb, model.timelineController.SelectedId);
+        var (timeline, selected) = (d.partitioned.timeline, model.timelineController.SelectedId);
         var collapsed = TimelineModule.getCollapsedNodes(timeline);
         model.timelineController.StoreCurrentSelectionOffset();
         model.timelineController.Clear();

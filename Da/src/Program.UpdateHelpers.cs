@@ -115,7 +115,7 @@ public static partial class Program
         // Index 0 of periodRoots is read with no bounds check, so this assumes the partitioned
         // dataset has at least one period root. The timeline is reset to point at the start
         // instant of that first root.
-        TimelineEventPtr eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.partitioned.fqb, dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0].Id, TimelineModule.getStartInstant(dataset.partitioned.fqb.periodRoots.rawArrayUnsafe[0])));
+        TimelineEventPtr eventPtr = TimelineModule.convertToEventPtr(new TimelineNodePtr(dataset.partitioned.timeline, dataset.partitioned.timeline.periodRoots.rawArrayUnsafe[0].Id, TimelineModule.getStartInstant(dataset.partitioned.timeline.periodRoots.rawArrayUnsafe[0])));
         // Resets the timeline with no selected node and both DateTime fields at MinValue. It also
         // empties the annotation pages and sets the page index to -1, meaning no current page.
         // Every other dataset field is carried over unchanged.
@@ -175,7 +175,7 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> moveGanttSelectionDown(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowDown(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
+        GanttViewState newGantt = moveSelectedRowDown(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
         Model model0;
         // The move returns the same GanttViewState instance when nothing changed, for example at
         // the last row. In that case the original model is returned as is, so no new Model is
@@ -191,7 +191,7 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> moveGanttSelectionUp(Model model, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = moveSelectedRowUp(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
+        GanttViewState newGantt = moveSelectedRowUp(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttController, model.ganttSlimController);
         Model model0;
         // If the row cannot move up, for example at the first row, the same instance comes back
         // and the model is left untouched.
@@ -206,7 +206,7 @@ public static partial class Program
 
     internal static Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>> cjc(Model model, SelectedActivityDetailsSubView subView, DatasetModel<GanttViewState> dataset, FSharpValueOption<TimelineNodePtr> matchValue, Unit unitVar) {
         TimelineNodePtr item = matchValue.Item;
-        GanttViewState newGantt = changeSelectedActivitySubView(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttSlimController, subView);
+        GanttViewState newGantt = changeSelectedActivitySubView(dataset.cache, dataset.partitioned, TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, TimelineModule.convertToEventPtr(item)), dataset.ganttViewState, model.ganttSlimController, subView);
         // There is no identity check here, unlike the row moves, so a new Model is always built
         // even when the sub-view is unchanged.
         return new Tuple<Model, FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>>(new Model(model.windowTitle, model.paneStates, model.ganttColumns, model.modalDisplay, FSharpValueOption<DatasetModel<GanttViewState>>.NewValueSome(new DatasetModel<GanttViewState>(dataset.datasetId, dataset.name, dataset.simulationSettings, dataset.schedule, dataset.partitioned, dataset.timelineState, dataset.cache, dataset.activityHistograms, dataset.reportData, dataset.arrowsAnalysis, dataset.networkViewState, newGantt, dataset.elementViews, dataset.activityFind)), model.arrowsDetailsController, model.ganttController, model.ganttSelectedActivityDetailsController, model.reportCumAccelDetailTableController, model.ganttSelectedWbsNodeDetailsController, model.ganttPredecessorsController, model.ganttSlimController, model.ganttSuccessorsController, model.timelineController, model.ganttScheduleDetailsController, model.reportSimpleAnalysisGanttController, model.reportActivityHistogramsTableController, model.reportTableOfContentsController, model.screen, model.nearCriticalEdit, model.datasetManagement, model.isClosing, model.cancellation, model.calculationProgress, model.latestVersion), FSharpList<FSharpFunc<FSharpFunc<Msg, Unit>, Unit>>.Empty);

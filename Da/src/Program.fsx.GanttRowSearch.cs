@@ -77,14 +77,14 @@ namespace Da{
         /// </summary>
         static HashSet<int> nodeActivities(DatasetModel<Gantt.GanttViewState> dataset, TimelineNode node){
             var activities = new HashSet<int>();
-            foreach (var n in TimelineModule.traverseExpandedFrontierForward(dataset.partitioned.fqb, true, true, node)) {
+            foreach (var n in TimelineModule.traverseExpandedFrontierForward(dataset.partitioned.timeline, true, true, node)) {
                 switch (n.NodeType) {
                     case TimelineNodeType.ProgressActualsEvent progress:
                         activities.UnionWith(progress.item.startedActivities);
                         activities.UnionWith(progress.item.finishedActivities);
                         break;
                     case TimelineNodeType.EngineEvent engineEvent:
-                        var events = dataset.partitioned.fpw.simulations.rawArrayUnsafe[engineEvent.item.periodId].streamedIrregularActuals;
+                        var events = dataset.partitioned.simulated.simulations.rawArrayUnsafe[engineEvent.item.periodId].streamedIrregularActuals;
                         activities.UnionWith(((Simulation.SimulationEventDetail.EngineEvent)events.rawArrayUnsafe[engineEvent.item.partition.Event_idx_start].detail).Item);
                         break;
                     case TimelineNodeType.ImproperProgressActual actual:

@@ -161,18 +161,18 @@ public static partial class TimelineDetails
 				Types.ExternalRelationshipWithDrivingDate item = added.item;
 				// The title string is only used as callout text; the record itself gets the before
 				// and after details.
-				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item), "External Predecessor Added");
+				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item), "External Predecessor Added");
 			}
 			else
 			{
 				var item2 = modified.item;
-				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item2.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item2.after), "External Predecessor Modified");
+				tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item2.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item2.after), "External Predecessor Modified");
 			}
 		}
 		else
 		{
 			Types.ExternalRelationshipWithDrivingDate item3 = removed.item;
-			tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item3), null, "External Predecessor Removed");
+			tuple = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails, string>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item3), null, "External Predecessor Removed");
 		}
 		string item4 = tuple.Item3;
 		// The same match is repeated to get the before and after pair; both matches must stay in
@@ -185,18 +185,18 @@ public static partial class TimelineDetails
 			{
 				var added2 = (ExternalRelationshipChange.ExternalRelAdded)source2;
 				Types.ExternalRelationshipWithDrivingDate item5 = added2.item;
-				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item5));
+				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(null, mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item5));
 			}
 			else
 			{
 				var item6 = modified2.item;
-				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item6.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item6.after));
+				tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item6.before), mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item6.after));
 			}
 		}
 		else
 		{
 			Types.ExternalRelationshipWithDrivingDate item7 = removed2.item;
-			tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.fqa.schedule, item7), null);
+			tuple3 = new ValueTuple<ExternalRelationshipDetails, ExternalRelationshipDetails>(mapExternalRelationshipDetails<ProcessedCalendar>(partitioned.unified.schedule, item7), null);
 		}
 		ExternalRelationshipDetails beforeExtRelDetails = tuple3.Item1;
 		ExternalRelationshipDetails afterExtRelDetails = tuple3.Item2;
@@ -225,21 +225,21 @@ public static partial class TimelineDetails
 		var matched = dActivityMatch.item;
 		var activityCallout = new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(matched.@event.activityOid)), IconMode.End, RelationshipType.FinishStart);
 		// fromId and toId index the unified WBS array directly and must be in range.
-		Types.UnifiedWbsNode originalWbs = partitioned.fqa.schedule.wbs.nodes.rawArrayUnsafe[matched.@event.fromId];
-		Types.UnifiedWbsNode assignedWbs = partitioned.fqa.schedule.wbs.nodes.rawArrayUnsafe[matched.@event.toId];
+		Types.UnifiedWbsNode originalWbs = partitioned.unified.schedule.wbs.nodes.rawArrayUnsafe[matched.@event.fromId];
+		Types.UnifiedWbsNode assignedWbs = partitioned.unified.schedule.wbs.nodes.rawArrayUnsafe[matched.@event.toId];
 		// The callout text uses the per-side WBS strings from the diff, not the node names, so it
 		// matches beforeWbsName and afterWbsName below.
 		string activityInfo = String.Concat(
 			"WBS: ",
-			partitioned.fqa.schedule.wbs.names.rawArrayUnsafe[diff.pre.wbsNodeName.rawArrayUnsafe[originalWbs.id]],
+			partitioned.unified.schedule.wbs.names.rawArrayUnsafe[diff.pre.wbsNodeName.rawArrayUnsafe[originalWbs.id]],
 			" → ",
-			partitioned.fqa.schedule.wbs.names.rawArrayUnsafe[diff.post.wbsNodeName.rawArrayUnsafe[assignedWbs.id]]);
+			partitioned.unified.schedule.wbs.names.rawArrayUnsafe[diff.post.wbsNodeName.rawArrayUnsafe[assignedWbs.id]]);
 		// Each side keeps both the node's own name and the name looked up through the diff side,
 		// since the two may differ.
 		string originalWbsName = originalWbs.fullCode;
-		string beforeWbsName = partitioned.fqa.schedule.wbs.names.rawArrayUnsafe[diff.pre.wbsNodeName.rawArrayUnsafe[originalWbs.id]];
+		string beforeWbsName = partitioned.unified.schedule.wbs.names.rawArrayUnsafe[diff.pre.wbsNodeName.rawArrayUnsafe[originalWbs.id]];
 		string assignedWbsName = assignedWbs.fullCode;
-		string afterWbsName = partitioned.fqa.schedule.wbs.names.rawArrayUnsafe[diff.post.wbsNodeName.rawArrayUnsafe[assignedWbs.id]];
+		string afterWbsName = partitioned.unified.schedule.wbs.names.rawArrayUnsafe[diff.post.wbsNodeName.rawArrayUnsafe[assignedWbs.id]];
 		GeometryCalloutData calloutData;
 		if (activityGeometryLookup.IsSome)
 		{

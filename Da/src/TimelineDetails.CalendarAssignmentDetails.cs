@@ -18,10 +18,10 @@ namespace Da {
             // The before and after indices point into separate calendar-version arrays, one from
             // each side of the diff. Each unified version then maps to a processed calendar in the
             // same dataset.
-            Types.UnifiedCalendarVersion unifiedVersionBefore = partitioned.fqa.schedule.calendars.versions.rawArrayUnsafe[calendarEvent.beforeCalendarVersionIdx]; // we pop out these two calendars
-            Types.UnifiedCalendarVersion unifiedVersionAfter = partitioned.fqa.schedule.calendars.versions.rawArrayUnsafe[calendarEvent.afterCalendarVersionIdx];  // and show them side-by-side
-            Drarotro.Calendar before = partitioned.fqa.schedule.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionBefore.processedId].SourceCalendar;
-            Drarotro.Calendar after = partitioned.fqa.schedule.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionAfter.processedId].SourceCalendar;
+            Types.UnifiedCalendarVersion unifiedVersionBefore = partitioned.unified.schedule.calendars.versions.rawArrayUnsafe[calendarEvent.beforeCalendarVersionIdx]; // we pop out these two calendars
+            Types.UnifiedCalendarVersion unifiedVersionAfter = partitioned.unified.schedule.calendars.versions.rawArrayUnsafe[calendarEvent.afterCalendarVersionIdx];  // and show them side-by-side
+            Drarotro.Calendar before = partitioned.unified.schedule.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionBefore.processedId].SourceCalendar;
+            Drarotro.Calendar after = partitioned.unified.schedule.calendars.processedCalendars.rawArrayUnsafe[unifiedVersionAfter.processedId].SourceCalendar;
 
             List<Controls.SuperListBoxItem> items = new List<Controls.SuperListBoxItem>();
 

@@ -54,18 +54,18 @@ namespace Da {
         }
       }
       UnifiedCalendar unifiedCalendar =
-        partitioned.fqa.schedule.calendars.items.rawArrayUnsafe[tripIdx];
+        partitioned.unified.schedule.calendars.items.rawArrayUnsafe[tripIdx];
       UnifiedCalendarVersion prevVersion =
-        partitioned.fqa.schedule.calendars.versions.rawArrayUnsafe[
+        partitioned.unified.schedule.calendars.versions.rawArrayUnsafe[
           annotation.@event.prevVIdx];
       UnifiedCalendarVersion currVersion =
-        partitioned.fqa.schedule.calendars.versions.rawArrayUnsafe[
+        partitioned.unified.schedule.calendars.versions.rawArrayUnsafe[
           annotation.@event.currVIdx];
       Calendar prevCalendar =
-        partitioned.fqa.schedule.calendars.processedCalendars.rawArrayUnsafe[
+        partitioned.unified.schedule.calendars.processedCalendars.rawArrayUnsafe[
           prevVersion.processedId].SourceCalendar;
       Calendar currCalendar =
-        partitioned.fqa.schedule.calendars.processedCalendars.rawArrayUnsafe[
+        partitioned.unified.schedule.calendars.processedCalendars.rawArrayUnsafe[
           currVersion.processedId].SourceCalendar;
       List<Controls.SuperListBoxItem> list2 =
         new List<Controls.SuperListBoxItem>();
@@ -313,7 +313,7 @@ namespace Da {
       list2[exceptionsIdx] = new Controls.SuperListBoxItem(exceptionsIdx, buf6, rootIdx, 3, false,
         false, false, exceptionsEdited == 0, false);
       return new CalendarDefinitionRevisedDetails(
-        partitioned.fqa.schedule.calendars.items.rawArrayUnsafe[tripIdx].name, addedDays,
+        partitioned.unified.schedule.calendars.items.rawArrayUnsafe[tripIdx].name, addedDays,
         removedDays, editedDays, addedExceptionIdxs.Count,
         removedExceptionIdxs.Count, updatedCount,
         list2, activityItems.Count, activityItems);

@@ -28,7 +28,7 @@ namespace Da
         timelinePeriodProps = ((TimelineNodeType.TimelinePeriod)root).item;
       else
         throw new Exception("impossible");
-      TypedIndexArray<Customization.CustomizedDiff> sequence = partitioned.fpx.diffs;
+      TypedIndexArray<Customization.CustomizedDiff> sequence = partitioned.customized.diffs;
       int index = sequence.rawArrayUnsafe.Length - 1;
       // The last customized diff has no following period, so it gets -1 as the next period number.
       // Otherwise the next period is periodNum + 1. This assumes the diff array is non-empty, or

@@ -22,7 +22,7 @@ public static partial class TimelineDetails
 
     static ITimelineNodeDetails networkRevisedDetails(Annotations.ScheduleElementViews views, Arrows.Core.PartitionedDataset partitioned, ScheduleStructure.StructureChangeBatch batch)
     {
-        var rels = partitioned.fqa.schedule.network.unifiedRels.rawArrayUnsafe;
+        var rels = partitioned.unified.schedule.network.unifiedRels.rawArrayUnsafe;
         var relationships = batch.relationships.Select(r => (object)new[]
         {
             new NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(FSharpValueOption<int>.NewValueSome(rels[r].predActId)), IconMode.Null, default),

@@ -59,7 +59,7 @@ public static partial class TimelineDetails
         // (cao).
         var calendarId = inputs.activities.rawArrayUnsafe[lagChange.@event.predActId].calendarId;
         var factors = inputs.calendars.rawArrayUnsafe[calendarId].SourceCalendar.ConversionFactors;
-        var relType = partitioned.fqa.schedule.network.unifiedRels.rawArrayUnsafe[lagChange.@event.relId].relType;
+        var relType = partitioned.unified.schedule.network.unifiedRels.rawArrayUnsafe[lagChange.@event.relId].relType;
 
         // The predecessor uses the default icon mode and relationship type. Only the successor row
         // carries the Successor icon and the relationship type, so the pair reads as pred → type →
@@ -96,7 +96,7 @@ public static partial class TimelineDetails
     {
         if (cal.IsSome)
         {
-            var calendar = partitioned.fqa.schedule.calendars.items.rawArrayUnsafe[cal.Value];
+            var calendar = partitioned.unified.schedule.calendars.items.rawArrayUnsafe[cal.Value];
             if (calendar.sharesNameWithOtherCalType)
             {
                 string scope;
@@ -192,7 +192,7 @@ public static partial class TimelineDetails
                 var change = ((AnnotatedSyntheticEvent.AnnotatedActivityNameChanged)syntheticEvent).item;
                 var activity = new TimelineDetails.NetworkRevisionDetailActivityDataContext(views.globalActivityViews.GetActivityView(Microsoft.FSharp.Core.FSharpValueOption<int>.NewValueSome(change.@event.activity)),
                     default(Da.Shared.IconMode), default(Drarotro.RelationshipType));
-                var activityNames = partitioned.fqa.schedule.network.activityNames;
+                var activityNames = partitioned.unified.schedule.network.activityNames;
                 // bzs and bzt are indices into the shared activity-name table, not the names
                 // themselves.
                 var beforeName = activityNames.rawArrayUnsafe[change.@event.beforeName];
@@ -212,7 +212,7 @@ public static partial class TimelineDetails
             case 15:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeAddedOrRemoved)syntheticEvent).item;
-                var wbs = partitioned.fqa.schedule.wbs;
+                var wbs = partitioned.unified.schedule.wbs;
                 var nodeName = wbs.nodes.rawArrayUnsafe[change.wbsNode].fullCode;
                 // The parent is read from the after snapshot (post) when cat is set and from the
                 // before snapshot (pre) otherwise, so a removed node still resolves the parent it
@@ -224,7 +224,7 @@ public static partial class TimelineDetails
             case 16:
             {
                 var change = ((AnnotatedSyntheticEvent.AnnotatedWbsNodeNameChanged)syntheticEvent).item;
-                var wbs = partitioned.fqa.schedule.wbs;
+                var wbs = partitioned.unified.schedule.wbs;
                 var nodeName = wbs.nodes.rawArrayUnsafe[change.wbsNode].fullCode;
                 // beforeName and afterName index the WBS name table (names). wbsNode indexes the node table (nodes),
                 // whose fullCode gives the node's current name.
@@ -270,7 +270,7 @@ public static partial class TimelineDetails
                 var change = ((AnnotatedSyntheticEvent.AnnotatedProjectDefaultCalendarChanged)syntheticEvent).item;
                 // The new default-calendar details report that the change does not affect lags
                 // only when no snapshot in fre uses the project calendar for lags.
-                var usesProjectCalendarLags = System.Array.Exists(partitioned.fqa.snapshots.rawArrayUnsafe,
+                var usesProjectCalendarLags = System.Array.Exists(partitioned.unified.snapshots.rawArrayUnsafe,
                     snapshot => snapshot.lagCalendarMode == Drarotro.LagCalendarMode.UseProjectCalendar);
                 return new Da.Shared.ProjectDefaultCalendarRevisedDetails(printCalendarName(partitioned, change.beforeCalendarId), printCalendarName(partitioned, change.afterCalendarId), !usesProjectCalendarLags);
             }

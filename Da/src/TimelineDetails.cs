@@ -565,12 +565,12 @@ public static partial class TimelineDetails
         TimelineNodePtr nodePtr
     )
     {
-        var timeZeroTimestamp = partitioned.fqa.schedule.baseDate;
+        var timeZeroTimestamp = partitioned.unified.schedule.baseDate;
         var scheduleInputs = inputsOutputs.inputs;
         var timelineNode = nodePtr.Node;
         int diffId = TimelineModule.getPeriodId(timelineNode);
         int periodNumber = TimelineModule.getPeriodNumber(timelineNode);
-        var simulationResult = partitioned.fpw.simulations.rawArrayUnsafe[diffId];
+        var simulationResult = partitioned.simulated.simulations.rawArrayUnsafe[diffId];
         var periodDiff = simulationResult.diff;
         var startBeforeTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.pre.dataDate);
         var startAfterTimestamp = timeZeroTimestamp.AddMinutes(periodDiff.post.dataDate);

@@ -15,7 +15,7 @@ public class ViewsCommandsTests
 		using var window = new ShellScreensTests.Window();
 		var dataset = window.Dataset;
 		// the network drawn at the timeline's point; its vertex ids are its tree nodes' keys
-		var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.fpw.simulations, dataset.timelineState.currentEvent);
+		var simPtr = TimelineModule.convertToSimPtr(dataset.partitioned.simulated.simulations, dataset.timelineState.currentEvent);
 		var nodes = ScheduleStructure.getVisualStructure(simPtr.currentSimulation.diff.mapping).Item.tree.treeNodeByKeyIndex.rawArrayUnsafe;
 		var nodeId = Array.FindIndex(nodes, n => n.nodeType.Tag == Trees.NodeType.Tags.Activity);
 		var activity = ((Trees.NodeType.Activity)nodes[nodeId].nodeType).item;

@@ -14,10 +14,10 @@ namespace Da.Arrows
         }
 
         /// <summary>Equality of a partitioned dataset's fields after its simulated dataset, under the given comparer.</summary>
-        internal static bool fln(PartitionedDataset @this, PartitionedDataset obj, IEqualityComparer comp, Unit unitVar) =>
-            GenericEqualityWithComparerIntrinsic(comp, @this.fpx, obj.fpx) && @this.fpy.Equals(obj.fpy, comp) && @this.fpz.Equals(obj.fpz, comp)
-            && @this.fqa.Equals(obj.fqa, comp) && GenericEqualityWithComparerIntrinsic(comp, @this.fqb, obj.fqb)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.fqc, obj.fqc) && GenericEqualityWithComparerIntrinsic(comp, @this.fqd, obj.fqd)
-            && GenericEqualityWithComparerIntrinsic(comp, @this.fqe, obj.fqe);
+        internal static bool equalsAfterSimulated(PartitionedDataset @this, PartitionedDataset obj, IEqualityComparer comp, Unit unitVar) =>
+            GenericEqualityWithComparerIntrinsic(comp, @this.customized, obj.customized) && @this.analyzed.Equals(obj.analyzed, comp) && @this.diffed.Equals(obj.diffed, comp)
+            && @this.unified.Equals(obj.unified, comp) && GenericEqualityWithComparerIntrinsic(comp, @this.timeline, obj.timeline)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.timelineIntervalsAndInstants, obj.timelineIntervalsAndInstants) && GenericEqualityWithComparerIntrinsic(comp, @this.calendarWorkingIntervals, obj.calendarWorkingIntervals)
+            && GenericEqualityWithComparerIntrinsic(comp, @this.time, obj.time);
     }
 }

@@ -23,7 +23,7 @@ public static partial class Main
         var r1xref2 = cell.RichText.Add(projectName);
         // The data date arrives as a minute offset and is added to the base date to get the date
         // shown in the heading.
-        var r1fl3 = cell.RichText.Add(", data date = " + Helpers.getP6DateOrDateTimeString(partitioned.fqa.schedule.baseDate.AddMinutes((double)dataDate)));
+        var r1fl3 = cell.RichText.Add(", data date = " + Helpers.getP6DateOrDateTimeString(partitioned.unified.schedule.baseDate.AddMinutes((double)dataDate)));
         var r1xref3 = cell.RichText.Add(PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, TXerFile>(" (from .xer file '%P()'),\n", new object[] { xerFile }, null)));
         bool targetListed = false;
         var array = xerValidationErrors.firstMismatchingActivities;
@@ -262,7 +262,7 @@ public static partial class Main
             int activityIndex = activity.Item;
             // The activity index is used directly as a position in the raw array to look up the
             // name that is displayed.
-            targetText = "Activity \"" + partitioned.fqa.schedule.network.activityCodes.rawArrayUnsafe[activityIndex] + "\"";
+            targetText = "Activity \"" + partitioned.unified.schedule.network.activityCodes.rawArrayUnsafe[activityIndex] + "\"";
         }
         AddSettingRow(ws, color, row, col, "Analysis Target", targetText);
         // A threshold of zero or less produces no row at all.
