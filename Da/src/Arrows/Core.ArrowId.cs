@@ -739,10 +739,10 @@ public static partial class Core
     public readonly partial struct Offset : IEquatable<Offset>, IStructuralEquatable, IComparable<Offset>, IComparable, IStructuralComparable
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal readonly int fls;
+        internal readonly int _working;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal readonly int flt;
+        internal readonly int _total;
     }
 
 }

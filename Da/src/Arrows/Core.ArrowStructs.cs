@@ -5,12 +5,12 @@ namespace Da.Arrows;
 
 public static partial class Core {
     public readonly partial struct Offset : IEquatable<Offset>, IStructuralEquatable, IComparable<Offset>, IComparable, IStructuralComparable {
-        public int working => this.fls;
-        public int total => this.flt;
+        public int working => this._working;
+        public int total => this._total;
 
         public Offset(int working, int total) {
-            this.fls = working;
-            this.flt = total;
+            this._working = working;
+            this._total = total;
         }
 
         /// <summary>
@@ -30,11 +30,11 @@ public static partial class Core {
         /// Orders by working time first, then by total, so Offset(1, 0) sorts after Offset(0, 100).
         /// </summary>
         public int CompareTo(Offset other) {
-            int result = this.fls.CompareTo(other.fls);
+            int result = this._working.CompareTo(other.working);
             if (result != 0) {
                 return result;
             }
-            return this.flt.CompareTo(other.flt);
+            return this._total.CompareTo(other.total);
         }
 
         /// <summary>
@@ -50,8 +50,8 @@ public static partial class Core {
 
         public override int GetHashCode() {
             int hash = 0;
-            hash = -1640531527 + (this.flt + ((hash << 6) + (hash >> 2)));
-            hash = -1640531527 + (this.fls + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (this._total + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (this._working + ((hash << 6) + (hash >> 2)));
             return hash;
         }
 
@@ -60,7 +60,7 @@ public static partial class Core {
         /// </summary>
         public int GetHashCode(IEqualityComparer comp) => this.GetHashCode();
 
-        public bool Equals(Offset other) => this.fls == other.fls && this.flt == other.flt;
+        public bool Equals(Offset other) => this._working == other.working && this._total == other.total;
 
         public bool Equals(object obj, IEqualityComparer comp) => obj is Offset other && this.Equals(other);
 
