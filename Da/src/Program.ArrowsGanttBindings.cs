@@ -37,13 +37,13 @@ namespace Da
 				return Msg.NoOp;
 			}
 			var d = model.dataset.Item;
-			switch (d.reportData.fdp) {
+			switch (d.reportData.currentSection) {
 				case ReportSection.Overview:
 					return Msg.NoOp;
 				default:
 					// Indexes the period array directly with the report's current period, with no
 					// bounds check, so it must already lie within the timeline's periods.
-					var nodes = System.Array.FindAll(d.partitioned.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportData.fdu].Events.rawArrayUnsafe, n => n.NodeType is TimelineNodeType.ScheduleRevisedEvent);
+					var nodes = System.Array.FindAll(d.partitioned.timeline.timelineEventNodesByPeriod.rawArrayUnsafe[d.reportData.__currentPeriod].Events.rawArrayUnsafe, n => n.NodeType is TimelineNodeType.ScheduleRevisedEvent);
 					if (nodes.Length == 0) {
 						return Msg.NoOp;
 					}
@@ -179,7 +179,7 @@ namespace Da
 			}
 			if (
 				model.screen.Equals(Screen.Report) &&
-				datasetModel.reportData.fdp == ReportSection.Arrows &&
+				datasetModel.reportData.currentSection == ReportSection.Arrows &&
 				model.modalDisplay.Equals(ModalDisplay.NoModal)
 			) {
 				return Msg.NewForwardArrowsAnalysisAsyncMessage(ExternalMessage.UpdateAnalysis);

@@ -219,9 +219,9 @@ namespace Da;
                             // The timeline node is the root of the current period (the report's current period), and
                             // the instant is that period's cbo.dataDate, so the Gantt opens on the
                             // period as a whole.
-                            TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.reportData.fdu];
+                            TimelineNode timelineNode = periodRoots.rawArrayUnsafe[item1.reportData.__currentPeriod];
                             TypedIndexArray<DiffedSnapshots> frj = item1.partitioned.diffed.diffs;
-                            DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.reportData.fdu];
+                            DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[item1.reportData.__currentPeriod];
                             int dataDate = diffedSnapshots.before.dataDate;
                             // The messages run in list order: show the Gantt screen, select the
                             // period node centred, then go to the activity. Going to the activity
@@ -246,14 +246,14 @@ namespace Da;
                 default:
                     {
                         Annotations.DatasetModel<Gantt.GanttViewState> item = dataset.Item;
-                        switch (item.reportData.fdp)
+                        switch (item.reportData.currentSection)
                         {
                             // The overview section has no single current period, so nothing
                             // happens.
                             case ReportSection.Overview:
                                 return Msg.NoOp;
                             default:
-                                int fdu = item.reportData.fdu;
+                                int fdu = item.reportData.__currentPeriod;
                                 TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.partitioned.timeline.timelineEventNodesByPeriod;
                                 FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[fdu].Instants);
                                 // No matching event node in this period gives NoOp rather than a

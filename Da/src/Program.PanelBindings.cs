@@ -23,7 +23,7 @@ namespace Da
                 // The tag test comes first, so an Arrows section alone never enables the command.
                 // Both conditions must hold, or the binding yields NoOp and the click or key press
                 // never reaches the arrows view.
-                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.fdp == global::Da.Shared.ReportSection.Arrows;
+                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.currentSection == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -53,7 +53,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; only the wrapped
                 // ExternalMessage differs.
-                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.fdp == global::Da.Shared.ReportSection.Arrows;
+                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.currentSection == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {
@@ -79,7 +79,7 @@ namespace Da
                 Annotations.DatasetModel<Gantt.GanttViewState> sdata = tupledArg.Item2;
                 // This is the same gate as in canMakeToggleAllArrowsMessage; here a passing gate
                 // yields the NewScenario message.
-                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.fdp == global::Da.Shared.ReportSection.Arrows;
+                bool canShowArrows = model.screen.Tag == 1 && sdata.reportData.currentSection == global::Da.Shared.ReportSection.Arrows;
                 Program.Msg result;
                 if (canShowArrows)
                 {

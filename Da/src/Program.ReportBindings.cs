@@ -197,14 +197,14 @@ namespace Da {
 
         internal sealed class GetProjectOverview : FSharpFunc<BindingState, ProjectOverviewData> {
             public override ProjectOverviewData Invoke(BindingState state) {
-                return state.Item2.reportData.fdm;
+                return state.Item2.reportData.overview;
             }
             internal static readonly GetProjectOverview Instance = new GetProjectOverview();
         }
 
         internal sealed class GetPeriods : FSharpFunc<BindingState, PeriodData[]> {
             public override PeriodData[] Invoke(BindingState state) {
-                return state.Item2.reportData.fdn.rawArrayUnsafe;
+                return state.Item2.reportData.periods.rawArrayUnsafe;
             }
             internal static readonly GetPeriods Instance = new GetPeriods();
         }
@@ -217,14 +217,14 @@ namespace Da {
                 // The index is used directly against the raw array with no bounds check, so
                 // the current period must lie within the periods; an empty period array or an
                 // out-of-range index throws here.
-                return report.fdn.rawArrayUnsafe[report.fdu];
+                return report.periods.rawArrayUnsafe[report.__currentPeriod];
             }
             internal static readonly GetCurrentPeriod Instance = new GetCurrentPeriod();
         }
 
         internal sealed class GetCurrentSection : FSharpFunc<BindingState, ReportSection> {
             public override ReportSection Invoke(BindingState state) {
-                return state.Item2.reportData.fdp;
+                return state.Item2.reportData.currentSection;
             }
             internal static readonly GetCurrentSection Instance = new GetCurrentSection();
         }
@@ -273,7 +273,7 @@ namespace Da {
 
         internal sealed class GetDetailPeriodId : FSharpFunc<BindingState, int> {
             public override int Invoke(BindingState state) {
-                return state.Item2.reportData.fdu;
+                return state.Item2.reportData.__currentPeriod;
             }
             internal static readonly GetDetailPeriodId Instance = new GetDetailPeriodId();
         }

@@ -12,13 +12,13 @@ public static partial class TimelineDetails
     public sealed partial class CalendarAssigmentRevisedRootNodeDataContext : IEquatable<CalendarAssigmentRevisedRootNodeDataContext>, System.Collections.IStructuralEquatable
     {
         /// <summary>
-        /// Comparer-based equality. eeu goes through the F# generic comparer passed in, while eev
-        /// and eew are compared as ordinal strings, so two nulls match and case differences do not.
+        /// Comparer-based equality. activityView goes through the F# generic comparer passed in, while beforeCalendarName
+        /// and afterCalendarName are compared as ordinal strings, so two nulls match and case differences do not.
         /// </summary>
         public bool Equals(CalendarAssigmentRevisedRootNodeDataContext obj, System.Collections.IEqualityComparer comp) => 
             this == null ? 
             obj == null : 
-            obj != null && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<object>(comp, this.eeu, obj.eeu) && System.String.Equals(this.eev, obj.eev) && System.String.Equals(this.eew, obj.eew)
+            obj != null && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<object>(comp, this.activityView, obj.activityView) && System.String.Equals(this.beforeCalendarName, obj.beforeCalendarName) && System.String.Equals(this.afterCalendarName, obj.afterCalendarName)
 
         ;
 
@@ -31,20 +31,20 @@ public static partial class TimelineDetails
         
 
         /// <summary>
-        /// Unlike the comparer overload, eeu is compared with F# equivalence-relation semantics,
+        /// Unlike the comparer overload, activityView is compared with F# equivalence-relation semantics,
         /// under which a floating-point NaN equals itself. The two overloads can therefore disagree
-        /// when eeu holds NaN.
+        /// when activityView holds NaN.
         /// </summary>
         public bool Equals(CalendarAssigmentRevisedRootNodeDataContext obj) => 
             this == null ? 
             obj == null : 
-            obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<object>(this.eeu, obj.eeu) && System.String.Equals(this.eev, obj.eev) && System.String.Equals(this.eew, obj.eew)
+            obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<object>(this.activityView, obj.activityView) && System.String.Equals(this.beforeCalendarName, obj.beforeCalendarName) && System.String.Equals(this.afterCalendarName, obj.afterCalendarName)
 
         ;
 
         /// <summary>
-        /// Routes through the typed overload, so values equal here must also hash alike on eeu, eev
-        /// and eew.
+        /// Routes through the typed overload, so values equal here must also hash alike on activityView, beforeCalendarName
+        /// and afterCalendarName.
         /// </summary>
         public override sealed bool Equals(Object obj) => 
             obj is CalendarAssigmentRevisedRootNodeDataContext other && this.Equals(other);

@@ -217,89 +217,89 @@ namespace Da {
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class CalendarDiffLabeledShiftsDataContext: IEquatable<CalendarDiffLabeledShiftsDataContext?>, IStructuralEquatable {
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal string eel;
+      internal string _label;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal bool eem;
+      internal bool _isLabelMonospace;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal double een;
+      internal double _labelMinWidth;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal bool eeo;
+      internal bool _isEmphasized;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal IEnumerable<Shared.CalendarDiffShiftLabel> eep;
+      internal IEnumerable<Shared.CalendarDiffShiftLabel> _shiftLabels;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal bool eeq;
+      internal bool _areShiftLabelsMonospace;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal double eer;
+      internal double _leftIndentation;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal bool eet;
+      internal bool _hasChildren;
       [CompilationMapping(SourceConstructFlags.Field, 0)]
       public string label {
         [DebuggerNonUserCode]
         get {
-          return eel;
+          return _label;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 1)]
       public bool isLabelMonospace {
         [DebuggerNonUserCode]
         get {
-          return eem;
+          return _isLabelMonospace;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 2)]
       public double labelMinWidth {
         [DebuggerNonUserCode]
         get {
-          return een;
+          return _labelMinWidth;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 3)]
       public bool isEmphasized {
         [DebuggerNonUserCode]
         get {
-          return eeo;
+          return _isEmphasized;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 4)]
       public IEnumerable<Shared.CalendarDiffShiftLabel> shiftLabels {
         [DebuggerNonUserCode]
         get {
-          return eep;
+          return _shiftLabels;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 5)]
       public bool areShiftLabelsMonospace {
         [DebuggerNonUserCode]
         get {
-          return eeq;
+          return _areShiftLabelsMonospace;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 6)]
       public double leftIndentation {
         [DebuggerNonUserCode]
         get {
-          return eer;
+          return _leftIndentation;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 7)]
       public bool hasChildren {
         [DebuggerNonUserCode]
         get {
-          return eet;
+          return _hasChildren;
         }
       }
       [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(CalendarDiffLabeledShiftsDataContext))]
       public CalendarDiffLabeledShiftsDataContext(string label, bool isLabelMonospace, double labelMinWidth, bool isEmphasized, IEnumerable<Shared.CalendarDiffShiftLabel> shiftLabels, bool areShiftLabelsMonospace, double leftIndentation, bool hasChildren) {
-        eel = label;
-        eem = isLabelMonospace;
-        een = labelMinWidth;
-        eeo = isEmphasized;
+        _label = label;
+        _isLabelMonospace = isLabelMonospace;
+        _labelMinWidth = labelMinWidth;
+        _isEmphasized = isEmphasized;
         // The sequence is kept as given, not copied. Changes to the underlying collection show
         // through this record, and a lazy sequence runs again on each enumeration.
-        eep = shiftLabels;
-        eeq = areShiftLabelsMonospace;
-        eer = leftIndentation;
-        eet = hasChildren;
+        _shiftLabels = shiftLabels;
+        _areShiftLabelsMonospace = areShiftLabelsMonospace;
+        _leftIndentation = leftIndentation;
+        _hasChildren = hasChildren;
       }
       public override string ToString() {
         FSharpFunc<CalendarDiffLabeledShiftsDataContext, string> arg10 = ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<CalendarDiffLabeledShiftsDataContext, string>>(new PrintfFormat<FSharpFunc<CalendarDiffLabeledShiftsDataContext, string>, Unit, string, string, CalendarDiffLabeledShiftsDataContext>("%+A"));
@@ -324,7 +324,7 @@ namespace Da {
       public bool Equals(CalendarDiffLabeledShiftsDataContext? obj) {
         // Labels are compared first with ordinal, null-tolerant string equality, so a mismatch
         // there skips the remaining field comparison.
-        return (this == null)? obj == null: (obj != null)? string.Equals(eel, obj.eel)? TimelineDetails.labeledShiftsEqualsExceptLabel(this, obj, null): false: false;
+        return (this == null)? obj == null: (obj != null)? string.Equals(_label, obj.label)? TimelineDetails.labeledShiftsEqualsExceptLabel(this, obj, null): false: false;
       }
       public sealed override bool Equals(object? obj) {
         return (obj as CalendarDiffLabeledShiftsDataContext is CalendarDiffLabeledShiftsDataContext other)? Equals(other): false;
@@ -337,37 +337,37 @@ namespace Da {
       /// Both names may be null; hashing maps a null name to 0.
       /// </summary>
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal object eeu;
+      internal object _activityView;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal string eev;
+      internal string _beforeCalendarName;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      internal string eew;
+      internal string _afterCalendarName;
       [CompilationMapping(SourceConstructFlags.Field, 0)]
       public object activityView {
         [DebuggerNonUserCode]
         get {
-          return eeu;
+          return _activityView;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 1)]
       public string beforeCalendarName {
         [DebuggerNonUserCode]
         get {
-          return eev;
+          return _beforeCalendarName;
         }
       }
       [CompilationMapping(SourceConstructFlags.Field, 2)]
       public string afterCalendarName {
         [DebuggerNonUserCode]
         get {
-          return eew;
+          return _afterCalendarName;
         }
       }
       [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(CalendarAssigmentRevisedRootNodeDataContext))]
       public CalendarAssigmentRevisedRootNodeDataContext(object activityView, string beforeCalendarName, string afterCalendarName) {
-        eeu = activityView;
-        eev = beforeCalendarName;
-        eew = afterCalendarName;
+        _activityView = activityView;
+        _beforeCalendarName = beforeCalendarName;
+        _afterCalendarName = afterCalendarName;
       }
       public override string ToString() {
         FSharpFunc<CalendarAssigmentRevisedRootNodeDataContext, string> arg10 = ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<CalendarAssigmentRevisedRootNodeDataContext, string>>(new PrintfFormat<FSharpFunc<CalendarAssigmentRevisedRootNodeDataContext, string>, Unit, string, string, CalendarAssigmentRevisedRootNodeDataContext>("%+A"));
@@ -378,11 +378,11 @@ namespace Da {
         int hash = 0;
         // String hashes are randomized per process on .NET, so these values must not be persisted
         // or compared across runs. A null name contributes 0.
-        hash = -1640531527 + ((eew == null? 0: ((object)eew).GetHashCode()) + ((hash << 6) + (hash >> 2)));
-        hash = -1640531527 + ((eev == null? 0: ((object)eev).GetHashCode()) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + ((_afterCalendarName == null? 0: ((object)_afterCalendarName).GetHashCode()) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + ((_beforeCalendarName == null? 0: ((object)_beforeCalendarName).GetHashCode()) + ((hash << 6) + (hash >> 2)));
         // activityView is typed object, so its hash is dispatched on the runtime type through the
         // comparer.
-        hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<object>(comp, eeu) + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<object>(comp, _activityView) + ((hash << 6) + (hash >> 2)));
         return hash;
       }
       public sealed override int GetHashCode() {

@@ -90,20 +90,20 @@ public static partial class TimelineDetails
     internal static int labeledShiftsHash(System.Collections.IEqualityComparer comp, CalendarDiffLabeledShiftsDataContext x, Unit unitVar)
     {
         int hash = 0;
-        foreach (var h in new[] { x.eet ? 1 : 0, x.eer.GetHashCode(), x.eeq ? 1 : 0, x.eep is null ? 0 : x.eep.Aggregate(0, (n, l) => n * 31 + comp.GetHashCode(l)),
-            x.eeo ? 1 : 0, x.een.GetHashCode(), x.eem ? 1 : 0, x.eel is null ? 0 : x.eel.GetHashCode() })
+        foreach (var h in new[] { x.hasChildren ? 1 : 0, x.leftIndentation.GetHashCode(), x.areShiftLabelsMonospace ? 1 : 0, x.shiftLabels is null ? 0 : x.shiftLabels.Aggregate(0, (n, l) => n * 31 + comp.GetHashCode(l)),
+            x.isEmphasized ? 1 : 0, x.labelMinWidth.GetHashCode(), x.isLabelMonospace ? 1 : 0, x.label is null ? 0 : x.label.GetHashCode() })
             hash = -1640531527 + (h + ((hash << 6) + (hash >> 2)));
         return hash;
     }
 
     /// <summary>Labelled shifts rows equal by the comparer: the same label and fields, the shift labels equal in order.</summary>
     internal static bool labeledShiftsEquals(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, System.Collections.IEqualityComparer comp, Unit unitVar) =>
-        y != null && string.Equals(x.eel, y.eel) && labeledShiftsEqualsExceptLabel(x, y, null) && (x.eep == null ? y.eep == null : y.eep != null && x.eep.SequenceEqual(y.eep, new ComparerOf(comp)));
+        y != null && string.Equals(x.label, y.label) && labeledShiftsEqualsExceptLabel(x, y, null) && (x.shiftLabels == null ? y.shiftLabels == null : y.shiftLabels != null && x.shiftLabels.SequenceEqual(y.shiftLabels, new ComparerOf(comp)));
 
     /// <summary>Labelled shifts rows equal in every field but the label, the shift labels equal in order.</summary>
     internal static bool labeledShiftsEqualsExceptLabel(CalendarDiffLabeledShiftsDataContext x, CalendarDiffLabeledShiftsDataContext y, Unit unitVar) =>
-        x.eem == y.eem && x.een == y.een && x.eeo == y.eeo && x.eeq == y.eeq && x.eer == y.eer && x.eet == y.eet &&
-        (x.eep == null ? y.eep == null : y.eep != null && x.eep.SequenceEqual(y.eep));
+        x.isLabelMonospace == y.isLabelMonospace && x.labelMinWidth == y.labelMinWidth && x.isEmphasized == y.isEmphasized && x.areShiftLabelsMonospace == y.areShiftLabelsMonospace && x.leftIndentation == y.leftIndentation && x.hasChildren == y.hasChildren &&
+        (x.shiftLabels == null ? y.shiftLabels == null : y.shiftLabels != null && x.shiftLabels.SequenceEqual(y.shiftLabels));
 
     sealed class ComparerOf(System.Collections.IEqualityComparer comp) : IEqualityComparer<CalendarDiffShiftLabel>
     {

@@ -578,16 +578,16 @@ namespace Da.Report
         /// </summary>
         internal static int ReportDataHash( global::System.Collections.IEqualityComparer comp, Core.ReportData @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
           int hash = 0;
-          hash = -1640531527 + (@this.fdv + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (@this.fdu + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ExportVM>(comp, @this.fdt) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.fds) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<int, System.ValueTuple<Da.Shared.ActivityTimelineTransform, Da.Shared.TimescaleRange>>>(comp, @this.fdr) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<int, int>>(comp, @this.fdq) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + ((int) @this.fdp + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (@this.fdo + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Core.PeriodData>>(comp, @this.fdn) + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ProjectOverviewData>(comp, @this.fdm) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.__currentPeriodComboBoxSelectedIndex + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.__currentPeriod + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ExportVM>(comp, @this.exportVM) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ReportDataVM>(comp, @this.vm) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<int, System.ValueTuple<Da.Shared.ActivityTimelineTransform, Da.Shared.TimescaleRange>>>(comp, @this.storedTimelineAdjustments) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<int, int>>(comp, @this.lastSelectedSubsections) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + ((int) @this.currentSection + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (@this.currentTableOfContentsIndex + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UtilFs.Collections.TypedIndexArray<Core.PeriodData>>(comp, @this.periods) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Core.ProjectOverviewData>(comp, @this.overview) + ((hash << 6) + (hash >> 2)));
           return hash;
         }
         /// <summary>

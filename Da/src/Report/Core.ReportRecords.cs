@@ -405,23 +405,23 @@ namespace Da.Report
 
             public bool Equals(object obj, IEqualityComparer comp) =>
                 obj is ReportData that
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, fdm, that.fdm)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, fdn, that.fdn)
-                && fdo == that.fdo && fdp == that.fdp
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, fdq, that.fdq)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, fdr, that.fdr)
-                && ReferenceEquals(fds, that.fds) && ReferenceEquals(fdt, that.fdt) && fdu == that.fdu && fdv == that.fdv;
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _overview, that.overview)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _periods, that.periods)
+                && _currentTableOfContentsIndex == that.currentTableOfContentsIndex && _currentSection == that.currentSection
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _lastSelectedSubsections, that.lastSelectedSubsections)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _storedTimelineAdjustments, that.storedTimelineAdjustments)
+                && ReferenceEquals(_vm, that.vm) && ReferenceEquals(_exportVM, that.exportVM) && ___currentPeriod == that.__currentPeriod && ___currentPeriodComboBoxSelectedIndex == that.__currentPeriodComboBoxSelectedIndex;
 
             public override bool Equals(object obj) => Equals(obj as ReportData);
 
             /// <summary>The report on another period: the period and the period combo box's selection.</summary>
-            public ReportData SetCurrentPeriod(int period) => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, period, period);
+            public ReportData SetCurrentPeriod(int period) => new ReportData(_overview, _periods, _currentTableOfContentsIndex, _currentSection, _lastSelectedSubsections, _storedTimelineAdjustments, _vm, _exportVM, period, period);
 
             /// <summary>The period combo boxes select the current period again (after a chart drilldown cleared them).</summary>
-            public ReportData RefreshComboBoxIndex() => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, fdu, fdu);
+            public ReportData RefreshComboBoxIndex() => new ReportData(_overview, _periods, _currentTableOfContentsIndex, _currentSection, _lastSelectedSubsections, _storedTimelineAdjustments, _vm, _exportVM, ___currentPeriod, ___currentPeriod);
 
             /// <summary>The period combo boxes select nothing (a chart drilldown on no period).</summary>
-            public ReportData ClearComboBoxIndex() => new ReportData(fdm, fdn, fdo, fdp, fdq, fdr, fds, fdt, fdu, -1);
+            public ReportData ClearComboBoxIndex() => new ReportData(_overview, _periods, _currentTableOfContentsIndex, _currentSection, _lastSelectedSubsections, _storedTimelineAdjustments, _vm, _exportVM, ___currentPeriod, -1);
         }
 
         /// <summary>The rest of two driving paths' order after their finish indexes: finish instant, names, activities, flags.</summary>

@@ -587,102 +587,102 @@ namespace Da.Report {
 			/// by the constructor.
 			/// </summary>
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal global::Da.Report.Core.ProjectOverviewData fdm;
+			internal global::Da.Report.Core.ProjectOverviewData _overview;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal global::UtilFs.Collections.TypedIndexArray<global::Da.Report.Core.PeriodData> fdn;
+			internal global::UtilFs.Collections.TypedIndexArray<global::Da.Report.Core.PeriodData> _periods;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal int fdo;
+			internal int _currentTableOfContentsIndex;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal global::Da.Shared.ReportSection fdp;
+			internal global::Da.Shared.ReportSection _currentSection;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal global::Microsoft.FSharp.Collections.FSharpMap<int, int> fdq;
+			internal global::Microsoft.FSharp.Collections.FSharpMap<int, int> _lastSelectedSubsections;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal global::Microsoft.FSharp.Collections.FSharpMap<int, global::System.ValueTuple<global::Da.Shared.ActivityTimelineTransform, global::Da.Shared.TimescaleRange>> fdr;
+			internal global::Microsoft.FSharp.Collections.FSharpMap<int, global::System.ValueTuple<global::Da.Shared.ActivityTimelineTransform, global::Da.Shared.TimescaleRange>> _storedTimelineAdjustments;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal global::Da.Report.Core.ReportDataVM fds;
+			internal global::Da.Report.Core.ReportDataVM _vm;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal global::Da.Report.Core.ExportVM fdt;
+			internal global::Da.Report.Core.ExportVM _exportVM;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal int fdu;
+			internal int ___currentPeriod;
 
 			[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-			internal int fdv;
+			internal int ___currentPeriodComboBoxSelectedIndex;
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
 			public Da.Report.Core.ProjectOverviewData overview {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdm;
+					return this._overview;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
 			public UtilFs.Collections.TypedIndexArray<Da.Report.Core.PeriodData> periods {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdn;
+					return this._periods;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
 			public int currentTableOfContentsIndex {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdo;
+					return this._currentTableOfContentsIndex;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
 			public Da.Shared.ReportSection currentSection {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdp;
+					return this._currentSection;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
 			public Microsoft.FSharp.Collections.FSharpMap<int, int> lastSelectedSubsections {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdq;
+					return this._lastSelectedSubsections;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
 			public Microsoft.FSharp.Collections.FSharpMap<int, global::System.ValueTuple<Da.Shared.ActivityTimelineTransform, Da.Shared.TimescaleRange>> storedTimelineAdjustments {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdr;
+					return this._storedTimelineAdjustments;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
 			public Da.Report.Core.ReportDataVM vm {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fds;
+					return this._vm;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
 			public Da.Report.Core.ExportVM exportVM {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdt;
+					return this._exportVM;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 8)]
 			public int __currentPeriod {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdu;
+					return this.___currentPeriod;
 				}
 			}
 			[Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
 			public int __currentPeriodComboBoxSelectedIndex {
 				[global::System.Diagnostics.DebuggerNonUserCode]
 				get {
-					return this.fdv;
+					return this.___currentPeriodComboBoxSelectedIndex;
 				}
 			}
 
@@ -695,16 +695,16 @@ namespace Da.Report {
 			public ReportData(Da.Report.Core.ProjectOverviewData overview, UtilFs.Collections.TypedIndexArray<Da.Report.Core.PeriodData> periods, int currentTableOfContentsIndex, Da.Shared.ReportSection currentSection, Microsoft.FSharp.Collections.FSharpMap<int, int> lastSelectedSubsections, Microsoft.FSharp.Collections.FSharpMap<int, System.ValueTuple<Da.Shared.ActivityTimelineTransform, Da.Shared.TimescaleRange>> storedTimelineAdjustments, Da.Report.Core.ReportDataVM vm, Da.Report.Core.ExportVM exportVM, int __currentPeriod, int __currentPeriodComboBoxSelectedIndex) {
 				// Arguments are stored as given. Nothing is checked for null or range, and the
 				// maps and arrays are held by reference.
-				this.fdm = overview;
-				this.fdn = periods;
-				this.fdo = currentTableOfContentsIndex;
-				this.fdp = currentSection;
-				this.fdq = lastSelectedSubsections;
-				this.fdr = storedTimelineAdjustments;
-				this.fds = vm;
-				this.fdt = exportVM;
-				this.fdu = __currentPeriod;
-				this.fdv = __currentPeriodComboBoxSelectedIndex;
+				this._overview = overview;
+				this._periods = periods;
+				this._currentTableOfContentsIndex = currentTableOfContentsIndex;
+				this._currentSection = currentSection;
+				this._lastSelectedSubsections = lastSelectedSubsections;
+				this._storedTimelineAdjustments = storedTimelineAdjustments;
+				this._vm = vm;
+				this._exportVM = exportVM;
+				this.___currentPeriod = __currentPeriod;
+				this.___currentPeriodComboBoxSelectedIndex = __currentPeriodComboBoxSelectedIndex;
 			}
 			public override string ToString() {
 				return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Da.Report.Core.ReportData, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Da.Report.Core.ReportData, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Da.Report.Core.ReportData>("%+A")).Invoke(this);
