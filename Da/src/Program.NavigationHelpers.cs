@@ -253,9 +253,9 @@ namespace Da;
                             case ReportSection.Overview:
                                 return Msg.NoOp;
                             default:
-                                int fdu = item.reportData.__currentPeriod;
+                                int currentPeriod = item.reportData.__currentPeriod;
                                 TypedIndexArray<PeriodTimelineEventNodes> timelineEventNodesByPeriod = item.partitioned.timeline.timelineEventNodesByPeriod;
-                                FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[fdu].Instants);
+                                FSharpOption<TimelineNode> fsharpOption = ArrayModule.TryFind<TimelineNode>(new Program.vf(mode), timelineEventNodesByPeriod.rawArrayUnsafe[currentPeriod].Instants);
                                 // No matching event node in this period gives NoOp rather than a
                                 // partial navigation.
                                 if (fsharpOption == null)
@@ -264,7 +264,7 @@ namespace Da;
                                 }
                                 TimelineNode item1 = fsharpOption.Value;
                                 TypedIndexArray<DiffedSnapshots> frj = item.partitioned.diffed.diffs;
-                                DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[fdu];
+                                DiffedSnapshots diffedSnapshots = frj.rawArrayUnsafe[currentPeriod];
                                 // Mode tag 0 uses the cbp instant and any other mode uses cbo, so
                                 // both the node and the instant follow the chosen mode.
                                 int dataDate = (mode.Tag == 0) ? diffedSnapshots.after.dataDate : diffedSnapshots.before.dataDate;

@@ -573,7 +573,7 @@ namespace Da.Report
 
         }
         /// <summary>
-        /// Folds fdv back to fdm with the same mixing step as the other hashes. fdp enters through
+        /// Folds __currentPeriodComboBoxSelectedIndex back to overview with the same mixing step as the other hashes. currentSection enters through
         /// an int cast.
         /// </summary>
         internal static int ReportDataHash( global::System.Collections.IEqualityComparer comp, Core.ReportData @this, global::Microsoft.FSharp.Core.Unit unitVar) { 
