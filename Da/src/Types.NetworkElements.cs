@@ -20,7 +20,7 @@ namespace Da
             {
                 // This is the length of the slice; a count of zero denotes an activity with no
                 // relationships in that list.
-                get { return this.gth; }
+                get { return this._count; }
             }
 
             [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(RelsHandle))]
@@ -29,7 +29,7 @@ namespace Da
                 // Nothing checks the offset or count here; a handle describes a slice only if
                 // offset plus count stays within the relationship array it indexes.
                 this._offset = offset;
-                this.gth = count;
+                this._count = count;
             }
 
             public override string ToString()
@@ -50,7 +50,7 @@ namespace Da
                 {
                     return result;
                 }
-                return this.gth.CompareTo(obj.gth);
+                return this._count.CompareTo(obj.count);
             }
 
             public int CompareTo(object obj)
@@ -74,7 +74,7 @@ namespace Da
                 // Each step folds the next field into the running value with shifts and a
                 // golden-ratio constant; the integer arithmetic wraps silently on overflow rather
                 // than throwing.
-                num = -1640531527 + (this.gth + (num << 6) + (num >> 2));
+                num = -1640531527 + (this._count + (num << 6) + (num >> 2));
                 // The fields are folded last to first, so swapping this line with the previous one
                 // changes every hash value while equality stays the same.
                 num = -1640531527 + (this.offset + (num << 6) + (num >> 2));
@@ -92,7 +92,7 @@ namespace Da
             /// </summary>
             public bool Equals(RelsHandle obj, System.Collections.IEqualityComparer comp)
             {
-                return this.offset == obj.offset && this.gth == obj.gth;
+                return this.offset == obj.offset && this._count == obj.count;
             }
 
             public bool Equals(object obj, System.Collections.IEqualityComparer comp)
@@ -102,7 +102,7 @@ namespace Da
 
             public bool Equals(RelsHandle obj)
             {
-                return this.offset == obj.offset && this.gth == obj.gth;
+                return this.offset == obj.offset && this._count == obj.count;
             }
 
             public override bool Equals(object obj)

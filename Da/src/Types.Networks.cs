@@ -252,12 +252,12 @@ public static partial class Types {
   [Serializable]
   public class VirtualNetworkSnapshot {
     /// <summary>
-    /// The slice runs from the handle's start (offset) for gth entries. The id is indexed without a
+    /// The slice runs from the handle's start (offset) for count entries. The id is indexed without a
     /// bounds check beyond the array's own, so it must be a valid activity index.
     /// </summary>
     public ReadOnlySpan<VirtualRelationship> GetPredecessors(int actId) {
       var predRelHandle = this.predRelHandles.rawArrayUnsafe[actId];
-      return new ReadOnlySpan<VirtualRelationship>(this.predRels).Slice(predRelHandle.offset, predRelHandle.gth);
+      return new ReadOnlySpan<VirtualRelationship>(this.predRels).Slice(predRelHandle.offset, predRelHandle.count);
     }
 
     /// <summary>
@@ -266,7 +266,7 @@ public static partial class Types {
     /// </summary>
     public ReadOnlySpan<VirtualRelationship> GetSuccessors(int actId) {
       var succRelHandle = this.succRelHandles.rawArrayUnsafe[actId];
-      return new ReadOnlySpan<VirtualRelationship>(this.succRels).Slice(succRelHandle.offset, succRelHandle.gth);
+      return new ReadOnlySpan<VirtualRelationship>(this.succRels).Slice(succRelHandle.offset, succRelHandle.count);
     }
 
 

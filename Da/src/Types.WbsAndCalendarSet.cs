@@ -216,7 +216,7 @@ namespace Da
         public readonly partial struct RelsHandle
         {
             internal readonly int _offset;
-            internal readonly int gth;
+            internal readonly int _count;
 
             public int offset => _offset;
         }
