@@ -137,7 +137,7 @@ public static partial class DatasetManagement
             }
 
             // The new folder's display name runs from just after the last separator to the end of
-            // normalizedPath.
+            // normalizedPath, without the separator that ends it (as below).
             var lastSepIdx = sepIndices[sepIndices.Count - 1];
             // The id is read first and the counter advanced after, so every node created in one
             // call gets a distinct, increasing id.
@@ -145,7 +145,7 @@ public static partial class DatasetManagement
             nextNodeId.Value = nextNodeId.Value + 1;
             var newFolder = new OpenedFolder(
                 newNodeId, normalizedPath,
-                normalizedPath.Substring(lastSepIdx + 1, normalizedPath.Length - lastSepIdx - 1),
+                normalizedPath.Substring(lastSepIdx + 1, normalizedPath.Length - lastSepIdx - 2),
                 Array.Empty<IOpenedDatasetNode>());
             folderNodeId.Value = newFolder.nodeId;
             var wrapped = wrapInFolders(nextNodeId, normalizedPath, sepIndices, startSepNum, newFolder);
@@ -160,11 +160,11 @@ public static partial class DatasetManagement
         // normalizedPath. For "C:\a\b\" with the last separator at 4 the name is "b".
         var name = normalizedPath.AsSpan().Slice(nameStart, normalizedPath.Length - nameStart - 1);
 
-        // Here folderNodeId receives the id of the containing folder, not the matching child,
-        // unlike the file branch, which reports the existing file's own id.
-        if (tryPickFolderWithDisplayPath(name, folder.children) is not null)
+        // Like the file branch, an existing folder changes nothing and reports its own id.
+        var existingFolder = tryPickFolderWithDisplayPath(name, folder.children);
+        if (existingFolder is not null)
         {
-            folderNodeId.Value = folder.nodeId;
+            folderNodeId.Value = existingFolder.nodeId;
             return folder;
         }
 

@@ -66,6 +66,30 @@ public class DatasetManagementTests
 	}
 
 	[Fact]
+	public void AFolderInsideAnOpenedOneJoinsItsTreeOnce()
+	{
+		using var folder = new DaFolder();
+		using var dialog = new DialogDriver(folder);
+		var dir = Path.Combine(folder.Dir, "schedules");
+		var deep = Path.Combine(dir, "new", "deep");
+		Directory.CreateDirectory(deep);
+		File.Copy(DaFolder.Xer("update1.xer"), Path.Combine(dir, "update1.xer"));
+		dialog.SendAndRun(Msg.NewBrowseForFolderCompleted(FSharpOption<string>.Some(dir)), 36);
+		// A folder under one not in the tree yet: "new" is made, and "deep" is named without its separator, once.
+		File.Copy(DaFolder.Xer("update2.xer"), Path.Combine(deep, "update2.xer"));
+		dialog.SendAndRun(Msg.NewBrowseForFolderCompleted(FSharpOption<string>.Some(deep)), 36);
+		var root = Assert.IsType<DatasetManagement.OpenedFolder>(dialog.Model.rootNodes[0]);
+		var made = Assert.IsType<DatasetManagement.OpenedFolder>(root.children[1]).children;
+		Assert.Equal(new[] { "deep" }, made.Select(n => ((DatasetManagement.OpenedFolder)n).displayPath));
+		var file = Assert.IsType<DatasetManagement.OpenedXerFile>(((DatasetManagement.OpenedFolder)made[0]).children[0]);
+		Assert.Equal(("update2.xer", 1), (file.displayPath, ((DatasetManagement.OpenedFolder)made[0]).children.Length));
+		// Added again, the folder keeps its place and gives its own id.
+		var again = DatasetManagement.addFolderToNodes(new(), new(), new FSharpRef<int>(dialog.Model.nextNodeId), deep).Invoke(dialog.Model.rootNodes);
+		Assert.Equal(made[0].Id, again.Item1);
+		Assert.Same(dialog.Model.rootNodes, again.Item2);
+	}
+
+	[Fact]
 	public void ExcludingAndRemovingChangeWhatIsLoaded()
 	{
 		using var folder = new DaFolder();
