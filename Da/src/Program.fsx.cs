@@ -121,7 +121,10 @@ namespace Da{
                 if (exportErrorOption.IsNone && dataset.reportData.exportVM.AutoOpen) {
                     // If we're in the consolidated export model, just open the resulting file when done
                     if (dataset.reportData.exportVM.IsInConsolidatedMode) {
-                        shellOpen(dataset.reportData.exportVM.ConsolidatedPath);
+                        try {
+                            shellOpen(dataset.reportData.exportVM.ConsolidatedPath);
+                        }
+                        catch (Exception) { /* Something like no application defined to open with */ }
                     }
                     else {
                         // Otherwise, open the resulting project overview file

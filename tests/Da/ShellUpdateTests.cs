@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Da;
 using Da.Shared;
 using Microsoft.FSharp.Core;
@@ -95,6 +96,14 @@ public class ShellUpdateTests
 			Assert.Equal((true, 6.5), (edited.dataset.Item.simulationSettings.isEditingNearCritical, edited.dataset.Item.simulationSettings.nearCriticalHours));
 			var cancelled = Update(folder, Program.Msg.CancelNearCriticalEdit, edited).dataset.Item.simulationSettings;
 			Assert.Equal((false, 0.0), (cancelled.isEditingNearCritical, cancelled.nearCriticalHours));
+
+			// A workbook written with auto-open on and no program to open it with: the outcome is shown all the same.
+			var export = dataset.reportData.exportVM;
+			(export.AutoOpen, export.IsInConsolidatedMode, export.ConsolidatedPath) = (true, true, Path.Combine(folder.Dir, "report.xlsx"));
+			File.WriteAllText(export.ConsolidatedPath, "");
+			Update(folder, Program.Msg.NewOnReportExportComplete(Types.Cancellable<FSharpValueOption<global::Da.Report.Core.ExportError>>.NewComplete(
+				FSharpValueOption<global::Da.Report.Core.ExportError>.ValueNone)), model);
+			Assert.Equal("The report was exported.", export.ResultMessage);
 		}
 		finally
 		{
