@@ -481,10 +481,11 @@ namespace Da
                 // be at least that long or the loop throws IndexOutOfRangeException.
                 for(int start=0; start < this.boolFilterBuffer.Length; start += 1)
                 {
-                    // An activity passes only if it is driving and also has a constraint type set.
+                    // An activity passes only if it is driving and exists (the top bit of
+                    // exists_activityConstraint), as in the critical filters.
                     this.boolFilterBuffer[start] =
                         weakCks.rawArrayUnsafe[start * 1].isDriving
-                        && actInputs.rawArrayUnsafe[start * 1].constraintType.IsSome;
+                        && (actInputs.rawArrayUnsafe[start * 1].exists_activityConstraint & int.MinValue) != 0;
                 }
 
                 // Each bool is one byte holding 0 or 1, so the span reads as one 0/1 flag per

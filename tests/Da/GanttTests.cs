@@ -86,6 +86,12 @@ public class GanttTests
 		// Both filters at once: nothing is unstarted and in progress.
 		Assert.Empty(screen.Rows(s => Gantt.setMustMatchAllFilters(screen.folder.Metadata, screen.id, p, ptr, true, s)));
 		Assert.Equal("true", global::Da.Database.tryReadDatasetSetting(screen.folder.Metadata, screen.id, Gantt.GanttBuiltInFilterInProgressSetting).Value);
+		// The driving path alone: its activities, none of them constrained.
+		screen.Rows(s => Gantt.setFilterIsActive(screen.folder.Metadata, screen.id, p, ptr, Gantt.BuiltInActivityFilter.Unstarted, false, s));
+		screen.Rows(s => Gantt.setFilterIsActive(screen.folder.Metadata, screen.id, p, ptr, Gantt.BuiltInActivityFilter.InProgress, false, s));
+		screen.Rows(s => Gantt.setIsGroupedByWbs(screen.folder.Metadata, screen.id, p, ptr, false, s));
+		Assert.Equal(new[] { "A1020", "A1040", "A1050", "A1060", "A1070", "A1080", "A1090" },
+			screen.Rows(s => Gantt.setFilterIsActive(screen.folder.Metadata, screen.id, p, ptr, Gantt.BuiltInActivityFilter.DrivingPath, true, s)));
 	}
 
 	[Fact]
