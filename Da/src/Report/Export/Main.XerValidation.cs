@@ -98,7 +98,7 @@ public static partial class Main
             }
             else
             {
-                int totalCount = xerValidationErrors.totalMismatchingActivities;
+                int totalCount = discrepancyCount;
                 string totalWord;
                 if (totalCount != 1)
                 {
@@ -123,9 +123,8 @@ public static partial class Main
                     totalWord = "one";
                 }
                 string noun;
-                // The noun follows ezs rather than discrepancyCount, so it agrees with the total
-                // that is printed.
-                if (xerValidationErrors.totalMismatchingActivities == 1)
+                // The noun follows the count of rows written below, which is the total printed.
+                if (discrepancyCount == 1)
                 {
                     noun = "discrepancy";
                 }
