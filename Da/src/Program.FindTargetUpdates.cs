@@ -125,11 +125,10 @@ public static partial class Program
                 dataset.activityFind);
 
             // Wbs colours depend on which nodes are expanded, so they are refreshed only when the
-            // network is coloured by Wbs. The refresh receives the dataset from before the
-            // expansion change, not the updated one.
+            // network is coloured by Wbs, from the updated dataset.
             if (dataset.networkViewState.colorMode.Equals(Da.Shared.ColorsMode.WbsColors, LanguagePrimitives.GenericEqualityComparer))
             {
-                RefreshWbsColors(dataset, null);
+                RefreshWbsColors(updated, null);
             }
 
             return new UpdateResult(WithDataset(model, model.modalDisplay, updated), Commands.Empty);
