@@ -505,7 +505,7 @@ namespace Drarotro.Scheduling
                                                         {
                                                             var lagOffset = relatedActivityCalendar.ToRealTimeStart(relatedActivityCalendar.ToWorkingTimeForPotentialNegative(relDrivingDate) - remainingLag)
                                                                 - predLogicalStart;
-                                                            (relConditionProceeds, relDist, relStableDist) = (lagOffset == 0, lagOffset + relatedActivityCalendar.GetWorkingMinutesBetween(relDrivingDate, logicalFinishWithRetainedLogic), Int32.MaxValue);
+                                                            (relConditionProceeds, relDist, relStableDist) = (lagOffset == 0, lagOffset + relatedActivityCalendar.GetWorkingMinutesBetweenForPotentialNegativeStart(relDrivingDate, logicalFinishWithRetainedLogic), Int32.MaxValue);
                                                         }
                                                         else
                                                             (relConditionProceeds, relDist, relStableDist) = (true, logicalFinishWithRetainedLogic - predLogicalStart, Int32.MaxValue);
