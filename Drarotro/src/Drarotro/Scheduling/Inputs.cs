@@ -57,12 +57,6 @@ namespace Drarotro.Scheduling
             get => rd;
             set => rd = value;
         }
-
-        /// <summary>The constraint code, when the low 3 bits hold one.</summary>
-        public FSharpValueOption<ActivityConstraintType> constraintType =>
-            (exists_activityConstraint & 7) != 0
-                ? FSharpValueOption<ActivityConstraintType>.NewValueSome((ActivityConstraintType)(exists_activityConstraint & 7))
-                : FSharpValueOption<ActivityConstraintType>.ValueNone;
     }
 
     /// <summary>
