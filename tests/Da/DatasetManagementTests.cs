@@ -81,11 +81,11 @@ public class DatasetManagementTests
 		var root = Assert.IsType<DatasetManagement.OpenedFolder>(dialog.Model.rootNodes[0]);
 		var made = Assert.IsType<DatasetManagement.OpenedFolder>(root.children[1]).children;
 		Assert.Equal(new[] { "deep" }, made.Select(n => ((DatasetManagement.OpenedFolder)n).displayPath));
-		var file = Assert.IsType<DatasetManagement.OpenedXerFile>(((DatasetManagement.OpenedFolder)made[0]).children[0]);
-		Assert.Equal(("update2.xer", 1), (file.displayPath, ((DatasetManagement.OpenedFolder)made[0]).children.Length));
+		var deepFolder = (DatasetManagement.OpenedFolder)made[0];
+		Assert.Equal(("update2.xer", 1), (Assert.IsType<DatasetManagement.OpenedXerFile>(deepFolder.children[0]).displayPath, deepFolder.children.Length));
 		// Added again, the folder keeps its place and gives its own id.
 		var again = DatasetManagement.addFolderToNodes(new(), new(), new FSharpRef<int>(dialog.Model.nextNodeId), deep).Invoke(dialog.Model.rootNodes);
-		Assert.Equal(made[0].Id, again.Item1);
+		Assert.Equal(deepFolder.nodeId, again.Item1);
 		Assert.Same(dialog.Model.rootNodes, again.Item2);
 	}
 
